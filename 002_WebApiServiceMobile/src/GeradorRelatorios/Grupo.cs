@@ -1,0 +1,12 @@
+using Inside.Util;
+using System.Data.SqlClient;
+using System.Web;
+using WebApiServiceMobile.Handlers;
+
+namespace GeradorRelatorios
+{
+    [FluorineFx.RemotingService]
+    public class Grupo:GeradorRelatoriosDLL.Grupo
+    {
+    }
+}

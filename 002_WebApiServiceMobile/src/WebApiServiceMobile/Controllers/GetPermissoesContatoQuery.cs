@@ -1,0 +1,13 @@
+using Inside.Core.Business.IServices;
+using System.Data.SqlClient;
+using WebApiServiceMobile.Models;
+using WebApiServiceMobile.Resources.Mapa;
+
+namespace WebApiServiceMobile.Controllers
+{
+    public class GetPermissoesContatoQuery
+    {
+        public long CodContato { get; set; }
+        public long CodCliente { get; set; }
+    }
+}

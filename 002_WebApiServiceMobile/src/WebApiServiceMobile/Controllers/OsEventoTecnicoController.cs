@@ -1,0 +1,15 @@
+using System.Data.SqlClient;
+using System.Net.Http;
+using System.Web.Http;
+
+namespace WebApiServiceMobile.Controllers
+{
+    public class OsEventoTecnicoController : ApiController
+    {
+        [HttpPost]
+        public bool PostGravarEventoDeslocamentoTecnico([FromBody] OSEventosTecnico evento)
+        {
+            return evento.gravaEvento(null, null);
+        }
+    }
+}

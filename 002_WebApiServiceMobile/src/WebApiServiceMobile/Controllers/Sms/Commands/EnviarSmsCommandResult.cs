@@ -1,0 +1,10 @@
+using System.Net;
+
+namespace WebApiServiceMobile.Controllers.Sms.Commands
+{
+    public class EnviarSmsCommandResult
+    {
+        public HttpStatusCode StatusCode { get; set; }
+        public string Result { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace WebApiServiceMobile.EditarAgendamento
+{
+  public class EditarAgendamentoTecnicoDto
+  {
+    public long CodTec { get; set; }
+  }
+}

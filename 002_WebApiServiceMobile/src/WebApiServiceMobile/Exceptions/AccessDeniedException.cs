@@ -1,0 +1,9 @@
+using System;
+
+namespace WebApiServiceMobile.Exceptions
+{
+  public class AccessDeniedException: Exception
+  {
+    public AccessDeniedException(string msg) : base(msg) { }
+  }
+}

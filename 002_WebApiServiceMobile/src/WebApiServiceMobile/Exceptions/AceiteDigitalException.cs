@@ -1,0 +1,11 @@
+using System;
+
+namespace WebApiServiceMobile.Exceptions
+{
+  public class AceiteDigitalException: Exception
+  {
+    public AceiteDigitalException(string message): base(message)
+    {
+    }
+  }
+}

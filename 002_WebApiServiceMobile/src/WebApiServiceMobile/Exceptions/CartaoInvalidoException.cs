@@ -1,0 +1,9 @@
+using System;
+
+namespace WebApiServiceMobile.Exceptions
+{
+  public class CartaoInvalidoException: Exception
+  {
+    public CartaoInvalidoException(string msg) : base(msg) { }
+  }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace WebApiServiceMobile.Exceptions
+{
+  public class ErroEmailAceiteException: Exception
+  {
+    public ErroEmailAceiteException(string message) : base(message) { }
+  }
+}

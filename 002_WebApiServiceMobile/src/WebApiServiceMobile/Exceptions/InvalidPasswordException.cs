@@ -1,0 +1,7 @@
+namespace WebApiServiceMobile.Exceptions
+{
+  public class InvalidPasswordException : UnauthorizedException
+  {
+    public InvalidPasswordException(string msg = "Senha inválida!") : base(msg) { }
+  }
+}

@@ -1,0 +1,7 @@
+namespace WebApiServiceMobile.Exceptions
+{
+  public class InvalidRuleException: UnauthorizedException
+  {
+    public InvalidRuleException(string msg) : base(msg) { }
+  }
+}
