@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="WebApiServiceMobile.WebApiApplication" Language="C#" %>

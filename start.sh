@@ -1,0 +1,77 @@
+#!/usr/bin/env bash
+# Starts the web application the way IIS would: fastcgi-mono-server4 behind nginx on 127.0.0.1,
+# with the database stand-in file and the outside-service stand-ins. Prints the URL.
+# Usage: ./start.sh [--no-build]      Stop with ./stop.sh
+set -euo pipefail
+cd "$(dirname "$0")"
+ROOT=$PWD
+RUN=$ROOT/.run
+PORT=${PORT:-8080}
+FCGI_PORT=${FCGI_PORT:-9001}
+export MONO_IOMAP=all
+
+if [ "${1:-}" != "--no-build" ]; then
+  dotnet build WebApiServiceMobile.slnx -nologo -v q -clp:ErrorsOnly
+fi
+[ -f "$RUN/pids" ] && ./stop.sh
+
+# The web root: Web.config (the app rewrites it at run time), Global.asax, bin/ and the data folders.
+WWW=$RUN/www
+mkdir -p "$WWW" "$RUN/log" "$RUN/nginx"
+cp -f 002_WebApiServiceMobile/Web.config 002_WebApiServiceMobile/Global.asax "$WWW/"
+rm -rf "$WWW/bin" && cp -r 002_WebApiServiceMobile/bin "$WWW/bin"
+[ -d 002_WebApiServiceMobile/Areas ] && cp -r 002_WebApiServiceMobile/Areas "$WWW/"
+mkdir -p "$WWW/App_Data" "$WWW/TempRelatorios"
+for f in db/*.sql; do
+  [ -e "$f" ] || continue
+  db="$WWW/App_Data/$(basename "$f" .sql).db"
+  [ -f "$db" ] || sqlite3 "$db" < "$f"
+done
+
+: > "$RUN/pids"
+# Stand-ins of the outside services (stubs/services), when present.
+if [ -x stubs/services/start.sh ]; then
+  stubs/services/start.sh "$RUN" >> "$RUN/pids"
+fi
+
+fastcgi-mono-server4 /applications=/:"$WWW"/ /socket=tcp:127.0.0.1:$FCGI_PORT \
+  /logfile="$RUN/log/fastcgi.log" > "$RUN/log/mono.out" 2>&1 &
+echo $! >> "$RUN/pids"
+
+cat > "$RUN/nginx/nginx.conf" <<CONF
+worker_processes 1;
+pid $RUN/nginx/nginx.pid;
+error_log $RUN/log/nginx-error.log;
+events { worker_connections 256; }
+http {
+  access_log $RUN/log/nginx-access.log;
+  client_body_temp_path $RUN/nginx/body;
+  fastcgi_temp_path $RUN/nginx/fastcgi;
+  proxy_temp_path $RUN/nginx/proxy;
+  uwsgi_temp_path $RUN/nginx/uwsgi;
+  scgi_temp_path $RUN/nginx/scgi;
+  client_max_body_size 50m;
+  server {
+    listen 127.0.0.1:$PORT;
+    root $WWW;
+    location / {
+      fastcgi_pass 127.0.0.1:$FCGI_PORT;
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param PATH_INFO "";
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+      fastcgi_read_timeout 300;
+    }
+  }
+}
+CONF
+nginx -c "$RUN/nginx/nginx.conf" -p "$RUN/nginx"
+sleep 0.5
+cat "$RUN/nginx/nginx.pid" >> "$RUN/pids"
+
+# Wait until the application answers (the first request compiles and starts it).
+for i in $(seq 1 120); do
+  code=$(curl -s -o /dev/null -w '%{http_code}' "http://127.0.0.1:$PORT/api/TesteConexao" || true)
+  [ "$code" != "000" ] && [ "$code" != "502" ] && [ "$code" != "504" ] && break
+  sleep 1
+done
+echo "WebApiServiceMobile: http://127.0.0.1:$PORT/"

@@ -1,0 +1,8 @@
+#!/usr/bin/env bash
+# Stops what start.sh started, each process by its own id.
+cd "$(dirname "$0")"
+[ -f .run/pids ] || exit 0
+while read -r pid; do
+  [ -n "$pid" ] && kill "$pid" 2>/dev/null || true
+done < .run/pids
+rm -f .run/pids
