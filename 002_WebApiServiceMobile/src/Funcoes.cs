@@ -21,6 +21,7 @@ using RestSharp;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Microsoft.VisualBasic;
+using WebApiServiceMobile.Models;
 using static WebApiServiceMobile.Models.OSOrdemServico;
 using System.Text.RegularExpressions;
 

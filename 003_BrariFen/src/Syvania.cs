@@ -1,4 +1,3 @@
-using BrariFen.Commands.Requests;
 using BrariFen.Commands.Results;
 using BrariFen.Controllers;
 

@@ -4,7 +4,7 @@ namespace MyApp
 {
 	public static class AppExtensions
 	{
-		public static string DefaultString(this object value, string defaultValue)
+		public static string DefaultString(this object value, string defaultValue = "")
 		{
 			// DBNull.Value is a singleton, so this reference comparison catches database nulls;
 			// anything else reaching here is converted or throws.
@@ -17,7 +17,7 @@ namespace MyApp
 			return value.ToString().Trim();
 		}
 
-		public static decimal DefaultDecimal(this object value, object defaultValue)
+		public static decimal DefaultDecimal(this object value, object defaultValue = null)
 		{
 			if (value == null || value == Convert.DBNull)
 			{
@@ -29,7 +29,7 @@ namespace MyApp
 			return Convert.ToDecimal(value);
 		}
 
-		public static double DefaultDouble(this object value, object defaultValue)
+		public static double DefaultDouble(this object value, object defaultValue = null)
 		{
 			if (value == null || value == Convert.DBNull)
 			{
@@ -39,7 +39,7 @@ namespace MyApp
 			return Convert.ToDouble(value);
 		}
 
-		public static int DefaultInt(this object value, object defaultValue)
+		public static int DefaultInt(this object value, object defaultValue = null)
 		{
 			if (value == null || value == Convert.DBNull)
 			{
@@ -51,7 +51,7 @@ namespace MyApp
 			return Convert.ToInt32(value);
 		}
 
-		public static long DefaultLong(this object value, object defaultValue)
+		public static long DefaultLong(this object value, object defaultValue = null)
 		{
 			if (value == null || value == Convert.DBNull)
 			{
@@ -61,7 +61,7 @@ namespace MyApp
 			return Convert.ToInt64(value);
 		}
 
-		public static DateTime DefaultDateTime(this object value, object defaultValue)
+		public static DateTime DefaultDateTime(this object value, object defaultValue = null)
 		{
 			if (value == null || value == Convert.DBNull)
 			{
@@ -71,7 +71,7 @@ namespace MyApp
 			return Convert.ToDateTime(value);
 		}
 
-		public static bool DefaultBoolean(this object value, object defaultValue)
+		public static bool DefaultBoolean(this object value, object defaultValue = null)
 		{
 			if (value == null || value == Convert.DBNull)
 			{

@@ -197,7 +197,7 @@ namespace WebApiServiceMobile.Models.V2
                 // Contacts are written through the v1 route and users through the v2 route.
                 var v = contato ? "1" : "2";
 
-                IRestResponse response = this.PUTRequest(empresaSigma: empresaSigma, url: string.Format("v{2}/accounts/{0}/userAndContacts/{1}", centralId, usuario.id, v), body: montarBody(usuario, contato));
+                IRestResponse response = PUTRequest(empresaSigma: empresaSigma, rota: string.Format("v{2}/accounts/{0}/userAndContacts/{1}", centralId, usuario.id, v), body: montarBody(usuario, contato));
 
                 dynamic objRetorno = JsonConvert.DeserializeObject(response.Content);
 
@@ -226,7 +226,7 @@ namespace WebApiServiceMobile.Models.V2
             {
                 var v = contato ? "1" : "2";
 
-                IRestResponse response = this.POSTRequest(empresaSigma: empresaSigma, url: string.Format("v{1}/accounts/{0}/userAndContacts", centralId, v), body: montarBody(usuario, contato));
+                IRestResponse response = POSTRequest(empresaSigma: empresaSigma, rota: string.Format("v{1}/accounts/{0}/userAndContacts", centralId, v), body: montarBody(usuario, contato));
 
                 dynamic objRetorno = JsonConvert.DeserializeObject(response.Content);
 

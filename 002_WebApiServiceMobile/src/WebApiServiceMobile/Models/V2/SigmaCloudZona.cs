@@ -41,7 +41,7 @@ namespace WebApiServiceMobile.Models.V2
                     throw new Exception("Cliente Sigma Cloud não configurado no Service");
                 }
 
-                var client = new RestSharp.RestClient(Models.SigmaCloud.URL + "v1/accounts/" + codCentral + "/zones");
+                var client = new RestSharp.RestClient(SigmaCloud.URL + "v1/accounts/" + codCentral + "/zones");
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("Authorization", bearer);
                 IRestResponse response = client.Execute(request);
@@ -105,7 +105,7 @@ namespace WebApiServiceMobile.Models.V2
                 // reports the service's rejection instead.
                 string bearer = SigmaCloud.ConexaoSigma(empresaSigma);
 
-                var client = new RestSharp.RestClient(Models.SigmaCloud.URL + "v1/accounts/" + codCentral + "/zones");
+                var client = new RestSharp.RestClient(SigmaCloud.URL + "v1/accounts/" + codCentral + "/zones");
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("Authorization", bearer);
                 IRestResponse response = client.Execute(request);
@@ -173,7 +173,7 @@ namespace WebApiServiceMobile.Models.V2
 
 
 
-                var client = new RestSharp.RestClient(Models.SigmaCloud.URL + "v1/accounts/" + codCentral + "/zones");
+                var client = new RestSharp.RestClient(SigmaCloud.URL + "v1/accounts/" + codCentral + "/zones");
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Authorization", bearer);
                 request.AddHeader("Content-Type", "application/json");
@@ -247,7 +247,7 @@ namespace WebApiServiceMobile.Models.V2
                 itensZona.products.Add(new { name = zona.descProduto, id = zona.cdProduto });
 
                 // Update goes under the account path, whereas delete uses the zone id alone.
-                var client = new RestSharp.RestClient(Models.SigmaCloud.URL + "v1/accounts/" + codCentral + "/zones/" + itensZona.id);
+                var client = new RestSharp.RestClient(SigmaCloud.URL + "v1/accounts/" + codCentral + "/zones/" + itensZona.id);
                 var request = new RestRequest(Method.PUT);
                 request.AddHeader("Authorization", bearer);
                 request.AddHeader("Content-Type", "application/json");
@@ -289,7 +289,7 @@ namespace WebApiServiceMobile.Models.V2
 
                 // Deletion addresses the zone by id only, with no account in the path; codCentral
                 // and zona are used only for the email.
-                var client = new RestSharp.RestClient(Models.SigmaCloud.URL + "v1/zones/" + codZona);
+                var client = new RestSharp.RestClient(SigmaCloud.URL + "v1/zones/" + codZona);
                 var request = new RestRequest(Method.DELETE);
                 request.AddHeader("Authorization", bearer);
                 IRestResponse response = client.Execute(request);
@@ -331,7 +331,7 @@ namespace WebApiServiceMobile.Models.V2
 
                 // showDisabled=false leaves disabled products out, so a zone's current product may
                 // be missing from this list.
-                var client = new RestSharp.RestClient(Models.SigmaCloud.URL + "v1/products?showDisabled=false");
+                var client = new RestSharp.RestClient(SigmaCloud.URL + "v1/products?showDisabled=false");
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("Authorization", bearer);
                 IRestResponse response = client.Execute(request);
