@@ -3,7 +3,7 @@ using MyApp;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using static MyApp.Funcoes;
+using static Funcoes;
 
 /// <summary>
 /// Access people (dbAcesso) of a monitored panel; one instance is also the row DTO returned to the

@@ -3,7 +3,7 @@ using MyApp;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using static MyApp.Funcoes;
+using static Funcoes;
 
 [RemotingService]
 public class AcoesVendas

@@ -2,7 +2,6 @@ using System;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using FluorineFx;
-using FluorineFx.IO;
 
 [RemotingService]
 public class ContasReceber {

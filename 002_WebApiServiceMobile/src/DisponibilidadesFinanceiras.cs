@@ -3,13 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Net.Http;
 using FluorineFx;
-using FluorineFx.IO;
-using FluorineFx.Configuration;
-using FluorineFx.Messaging.Api;
-using FluorineFx.Messaging.Rtmp.SO;
-using FluorineFx.Messaging.Api.Event;
-using FluorineFx.Messaging.Api.Service;
-using FluorineFx.Messaging.Api.SharedObject;
 
 
  [RemotingService()]

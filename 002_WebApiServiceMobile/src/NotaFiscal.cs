@@ -1,4 +1,3 @@
-using DevExpress.XtraReports.UI;
 using FluorineFx;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using FluorineFx;
-using FluorineFx.Configuration;
 using WebApiServiceMobile.Models.Util;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using FluorineFx;
-using FluorineFx.AMF3;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

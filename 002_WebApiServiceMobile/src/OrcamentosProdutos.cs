@@ -7,7 +7,6 @@ using WebApiServiceMobile.Macros;
 using WebApiServiceMobile.Models;
 using WebApiServiceMobile.Models.V2;
 using WebApiServiceMobile.Filters;
-using validaLicenca;
 
 /// <summary>
 /// Representa a classe dos produtos do orçamento (Níveis de Suprimento) para o Flex

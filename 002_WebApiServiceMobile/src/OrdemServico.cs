@@ -10,7 +10,7 @@ using WebApiServiceMobile.Models;
 using WebApiServiceMobile.Models.V2;
 using static WebApiServiceMobile.Models.Portal;
 using WebApiServiceMobile;
-using static MyApp.AppExtensions;
+using static MyApp.AppDefaults;
 
 [RemotingService()]
 public class OrdemServico

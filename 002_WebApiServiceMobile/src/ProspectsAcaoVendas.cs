@@ -1,6 +1,4 @@
 using FluorineFx;
-using FluorineFx.Configuration;
-using FluorineFx.Util;
 using Google.GData.Calendar;
 using Google.GData.Client;
 using Google.GData.Extensions;

@@ -81,4 +81,17 @@ namespace MyApp
 			return Convert.ToBoolean(value);
 		}
 	}
+
+	// Plain-call form, DefaultString(valor, padrao), for the files that import it with
+	// "using static": that directive brings extension methods in only for the valor.Metodo() form.
+	public static class AppDefaults
+	{
+		public static string DefaultString(object value, string defaultValue = "") => value.DefaultString(defaultValue);
+		public static decimal DefaultDecimal(object value, object defaultValue = null) => value.DefaultDecimal(defaultValue);
+		public static double DefaultDouble(object value, object defaultValue = null) => value.DefaultDouble(defaultValue);
+		public static int DefaultInt(object value, object defaultValue = null) => value.DefaultInt(defaultValue);
+		public static long DefaultLong(object value, object defaultValue = null) => value.DefaultLong(defaultValue);
+		public static DateTime DefaultDateTime(object value, object defaultValue = null) => value.DefaultDateTime(defaultValue);
+		public static bool DefaultBoolean(object value, object defaultValue = null) => value.DefaultBoolean(defaultValue);
+	}
 }

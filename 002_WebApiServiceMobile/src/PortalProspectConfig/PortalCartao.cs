@@ -8,8 +8,6 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web.Http;
-using WDBConnect.Constantes;
-using WDbLib;
 using WebApiServiceMobile.Handlers;
 using System.Diagnostics;
 using WebApiServiceMobile.Models.Util;

@@ -13,7 +13,6 @@ using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models.RIMaq;
 using System.IO;
 using WebApiServiceMobile.Models.V2;
-using Microsoft.Owin.Security;
 
 namespace WebApiServiceMobile.Controllers
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models.V2;
 

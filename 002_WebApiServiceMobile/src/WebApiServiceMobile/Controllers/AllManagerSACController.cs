@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using WebApiServiceMobile.Models.All_Manager;
 
 namespace WebApiServiceMobile.Controllers

@@ -1,5 +1,4 @@
 using DocumentFormat.OpenXml.Spreadsheet;
-using FirebaseAdmin.Messaging;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

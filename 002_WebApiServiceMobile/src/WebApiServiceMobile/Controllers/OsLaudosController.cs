@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Reflection;
 using System.Web.Http;
 using WebApiServiceMobile.Handlers;
+using WebApiServiceMobile.Models;
 
 namespace WebApiServiceMobile.Controllers
 {

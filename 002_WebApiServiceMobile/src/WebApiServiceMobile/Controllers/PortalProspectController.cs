@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using PortalProspectConfig;
 using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models.V2;

@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Http;
 using System.Reflection;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models.V2;
 

@@ -1,4 +1,3 @@
-using FluorineFx.Util;
 using Inside.Arquivos;
 using System;
 using System.Collections.Generic;

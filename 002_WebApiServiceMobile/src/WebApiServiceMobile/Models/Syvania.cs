@@ -1,4 +1,3 @@
-using FluorineFx.Util;
 using BrariFen;
 using BrariFen.Commands.Results;
 using Inside.Service.Boleto;

@@ -16,7 +16,6 @@ using System.Runtime;
 using WebApiServiceMobile.ConfigSection;
 using Newtonsoft.Json;
 using WebApiServiceMobile.Reports;
-using FluorineFx.Json;
 
 namespace WebApiServiceMobile.Models
 {

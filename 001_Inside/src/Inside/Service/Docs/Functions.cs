@@ -12,7 +12,7 @@ namespace Inside.Service.Docs
 {
     public class Functions
     {
-        private static string LogArquivo = "";
+        private static string LogArquivo = "LogDll.txt";
 
         public static void GeraLogExcecao(string text)
         {

@@ -1,4 +1,3 @@
-using FluorineFx.Json;
 using MyApp;
 using Newtonsoft.Json;
 using RestSharp;

@@ -1,4 +1,3 @@
-using DevExpress.XtraRichEdit.Layout;
 using DocumentFormat.OpenXml.Wordprocessing;
 using BrariFen;
 using RestSharp;

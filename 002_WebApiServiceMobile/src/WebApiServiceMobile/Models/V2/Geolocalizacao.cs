@@ -1,4 +1,3 @@
-using FirebaseAdmin.Messaging;
 using System;
 using System.Data.SqlClient;
 using System.Net;

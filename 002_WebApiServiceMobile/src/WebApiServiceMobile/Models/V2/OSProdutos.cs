@@ -1,4 +1,3 @@
-using Funcoes = WebApiServiceMobile.Models.OSServico;
 
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using Inside.Service.Docs.Modulos;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Newtonsoft.Json;
-using Owin;
 using QRCoder;
 using System;
 using System.Collections.Generic;

@@ -1,15 +1,7 @@
-using DevExpress.Utils.Animation;
-using DevExpress.XtraReports.UI;
-using FirebaseAdminAuthentication.DependencyInjection.Models;
-using FluorineFx.Configuration;
-using FluorineFx.Util;
 using GeradorRelatorios;
 using ICSharpCode.SharpZipLib.Zip;
 using Inside.ServiceTools;
-using Microsoft.Owin.Security.Provider;
-using MySqlX.XDevAPI.Relational;
 using Newtonsoft.Json;
-using NFeInside;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Utilities.Zlib;
 using RestSharp;

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Web;
 using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models.V2.HorusModels;
-using static MyApp.AppExtensions;
+using static MyApp.AppDefaults;
 
 namespace WebApiServiceMobile.Models.V2
 {

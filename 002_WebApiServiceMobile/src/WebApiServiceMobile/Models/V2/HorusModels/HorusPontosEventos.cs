@@ -35,7 +35,7 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
             try
             {
                 List<HorusPontosEventos> listaPontos = new List<HorusPontosEventos>();
-                using (var cn = new System.Data.SqlClient.SqlConnection(MyApp.Funcoes.ConnString(false)))
+                using (var cn = new System.Data.SqlClient.SqlConnection(Funcoes.ConnString(false)))
                 {
                     cn.Open();
                     // Pushes data2 to 23:59:59 of its day; this assumes data2 has zero minutes and
@@ -95,7 +95,7 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
                                     pontosEventos.observacao = "Agente: " + Convert.ToString(dr["NomeCliente"]);
                                     if (pontosEventos.atividade != 0)
                                     {
-                                        pontosEventos.observacao = pontosEventos.observacao + "\nOS: " + Convert.ToString(MyApp.Funcoes.Pesquisa("Ordem", "OSs", "Planílha=" + pontosEventos.atividade, false));
+                                        pontosEventos.observacao = pontosEventos.observacao + "\nOS: " + Convert.ToString(Funcoes.Pesquisa("Ordem", "OSs", "Planílha=" + pontosEventos.atividade, false));
                                     }
 
                                     // Positions always get thinned: non-positive filters fall back
@@ -164,7 +164,7 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
 
                                     if (pontosEventos.atividade != 0)
                                     {
-                                        string os = Convert.ToString(MyApp.Funcoes.Pesquisa("Ordem", "OSs", "Planílha=" + pontosEventos.atividade, false));
+                                        string os = Convert.ToString(Funcoes.Pesquisa("Ordem", "OSs", "Planílha=" + pontosEventos.atividade, false));
                                         pontosEventos.observacao = pontosEventos.observacao + "\nOS: " + os;
                                         // Throws if the order number is not numeric or the lookup
                                         // finds nothing; the catch then rethrows with only message

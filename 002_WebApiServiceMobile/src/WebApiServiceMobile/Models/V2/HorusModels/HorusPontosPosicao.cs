@@ -8,7 +8,7 @@ using WebApiServiceMobile.Exceptions;
 using System.Data;
 using System.Runtime.InteropServices;
 using System.Linq;
-using static MyApp.AppExtensions;
+using static MyApp.AppDefaults;
 
 namespace WebApiServiceMobile.Models.V2.HorusModels
 {
