@@ -1,4 +1,5 @@
 using System;
+using WebApiServiceMobile.Models;
 
 /// <summary>
 /// Descrição resumida de BancoDoNordeste

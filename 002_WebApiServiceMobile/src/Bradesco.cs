@@ -1,6 +1,7 @@
 using System;
 using System.Web;
 using FluorineFx;
+using WebApiServiceMobile.Models;
 
 /// <summary>
 /// Descrição resumida de Bradesco

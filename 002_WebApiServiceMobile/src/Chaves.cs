@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Web;
-using WebApiServiceMobile.DAL;
 using WebApiServiceMobile.Models.V2;
+using SigmaModels = WebApiServiceMobile.Models.V2.SigmaModels;
 
 /// <summary>
 /// Classe utilizada em todo mobile, que se repete em outros pontos. Usada para busca de dados relacionados a chaves.

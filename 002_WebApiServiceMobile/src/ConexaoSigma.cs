@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Web;
-using WebApiServiceMobile.DAL;
 
 /// <summary>
 /// Holds one row of ConexãoSigma, the monitoring-server connection settings for a unit. The Iris

@@ -2,6 +2,7 @@ using System;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using FluorineFx;
+using WebApiServiceMobile.Models;
 
 [RemotingService]
 public class ContasReceber {

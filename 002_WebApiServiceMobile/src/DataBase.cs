@@ -1,7 +1,3 @@
-using WebApiServiceMobile.Models.Cassi.Vendas;
-using WebApiServiceMobile.Models.Cassi.Vendas.WsVenda;
-using WebApiServiceMobile.Models.Cassi.WsVenda;
-using WebApiServiceMobile.Models.ObjetosDeLigacao;
 using WebApiServiceMobile.Models.Util;
 using System;
 using System.Collections.Generic;

@@ -11,6 +11,7 @@ using MyApp;
 using WebApiServiceMobile.Models.Util;
 using FluorineFx;
 using Newtonsoft.Json;
+using WebApiServiceMobile.Models;
 
 [RemotingService]
 public class DuplicatasCliente

@@ -93,6 +93,11 @@ public class Funcoes
         }
     }
 
+    public static string truncarData(DateTime? data)
+    {
+        return string.Format("{0:yyyy/MM/dd HH:mm:ss}", data);
+    }
+
     public static DateTime TruncarDateTime(DateTime data, bool inicial)
     {
         try

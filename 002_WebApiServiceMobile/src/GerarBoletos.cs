@@ -7,6 +7,7 @@ using System;
 using System.Data.SqlClient;
 using System.Drawing.Imaging;
 using System.IO;
+using WebApiServiceMobile.Models;
 
 public class GerarBoletos
 {

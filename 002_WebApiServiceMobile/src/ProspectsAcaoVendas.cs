@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Web;
-using System.Web.UI;
 
 /// <summary>
 /// Remoting service that is also the transfer object for one sales action; public fields are what

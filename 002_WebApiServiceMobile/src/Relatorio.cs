@@ -2,7 +2,7 @@ using iTextSharp.text;
 using iTextSharp.text.pdf;
 using System;
 
-public class Relatorio
+public class Relatorio : GeradorRelatoriosDLL.Relatorio
 {
     public static Font fontePadrao = FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK);
     public static Font fonteNegrito = FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.BLACK);

@@ -3,6 +3,7 @@ using iTextSharp.text.pdf;
 using System;
 using System.IO;
 using System.Web;
+using WebApiServiceMobile.Models;
 
 namespace BoletoBancario
 {

@@ -1,4 +1,3 @@
-using Inside.Util;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

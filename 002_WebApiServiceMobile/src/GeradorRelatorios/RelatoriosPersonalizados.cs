@@ -1,4 +1,3 @@
-using Inside.Util;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -8,7 +7,6 @@ using System.Data.SqlTypes;
 using Dapper;
 using Newtonsoft.Json;
 using WebApiServiceMobile.Entidades;
-using Inside.Service.Arquivos;
 using GeradorRelatoriosDLL;
 
 namespace GeradorRelatorios

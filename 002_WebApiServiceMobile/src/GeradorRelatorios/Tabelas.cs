@@ -1,4 +1,3 @@
-using Inside.Util;
 using System.Data.SqlClient;
 using System.Web;
 using WebApiServiceMobile.Handlers;

@@ -1,5 +1,4 @@
 using GeradorRelatorios;
-using Inside.DBLayer;
 using Newtonsoft.Json;
 using RestSharp;
 using System;

@@ -7,7 +7,6 @@ using System.Web;
 using System.Web.UI;
 using System.Xml.Serialization;
 using FluorineFx;
-using Inside;
 using WebApiServiceMobile.Handlers;
 namespace WebApiServiceMobile
 {

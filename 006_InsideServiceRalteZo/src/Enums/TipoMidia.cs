@@ -1,13 +1,13 @@
 namespace Inside.Service.RalteZo.Enums
 {
     /// <summary>
-    /// Media kind of a message; None (0) is the default and means no attachment.
+    /// Media kind of a message; Texto (0) is the default and means no attachment.
     /// </summary>
     public enum TipoMidia
     {
-        None = 0,
+        Texto = 0,
         Audio = 1,
-        Document = 2,
-        Image = 3
+        Documento = 2,
+        Imagem = 3
     }
 }

@@ -138,10 +138,10 @@ namespace Inside.Service.RalteZo.Services
             {
                 case TipoMidia.Audio:
                     return TipoMidia.Audio.ToString().ToLower();
-                case TipoMidia.Document:
-                    return TipoMidia.Document.ToString().ToLower();
-                case TipoMidia.Image:
-                    return TipoMidia.Image.ToString().ToLower();
+                case TipoMidia.Documento:
+                    return "document";
+                case TipoMidia.Imagem:
+                    return "image";
                 default:
                     // Returns empty for any other value, which makes the caller fall back to
                     // guessing the type from the file name.
@@ -191,10 +191,10 @@ namespace Inside.Service.RalteZo.Services
         private static TipoMidia FromMimeType(string nomeArquivo)
         {
 
-            // No file name means no media, so None maps back to an empty media type string.
+            // No file name means no media, so Texto maps back to an empty media type string.
             if (string.IsNullOrEmpty(nomeArquivo))
             {
-                return TipoMidia.None;
+                return TipoMidia.Texto;
             }
 
             var mimeType = MimeTypeMap.GetMimeType(nomeArquivo);
@@ -206,10 +206,10 @@ namespace Inside.Service.RalteZo.Services
                 case "audio":
                     return TipoMidia.Audio;
                 case "image":
-                    return TipoMidia.Image;
+                    return TipoMidia.Imagem;
                 // Anything that is not audio or image, video included, is sent as a document.
                 default:
-                    return TipoMidia.Document;
+                    return TipoMidia.Documento;
             }
         }
 

@@ -396,4 +396,162 @@ namespace ServicePagamento.BraspagService
             return base.Channel.RefundCreditCardTransaction(request);
         }
     }
+
+    [GeneratedCodeAttribute("System.Xml", "4.6.1064.2")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute(Namespace = "https://www.pagador.com.br/webservice/pagador")]
+    public partial class AddressDataRequest
+    {
+    }
+    [GeneratedCodeAttribute("System.Xml", "4.6.1064.2")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute(Namespace = "https://www.pagador.com.br/webservice/pagador")]
+    public partial class TransactionDataRequest
+    {
+    }
+    [GeneratedCodeAttribute("System.Xml", "4.6.1064.2")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute(Namespace = "https://www.pagador.com.br/webservice/pagador")]
+    public partial class AuthorizeTransactionRequest : AbstractRequest
+    {
+
+        private System.Guid merchantIdField;
+
+        private CustomerDataRequest customerDataField;
+
+        [XmlElementAttribute(Order = 0)]
+        public System.Guid MerchantId
+        {
+            get
+            {
+                return this.merchantIdField;
+            }
+            set
+            {
+                this.merchantIdField = value;
+                this.RaisePropertyChanged("MerchantId");
+            }
+        }
+
+        [XmlElementAttribute(Order = 1)]
+        public CustomerDataRequest CustomerData
+        {
+            get
+            {
+                return this.customerDataField;
+            }
+            set
+            {
+                this.customerDataField = value;
+                this.RaisePropertyChanged("CustomerData");
+            }
+        }
+    }
+    [GeneratedCodeAttribute("System.Xml", "4.6.1064.2")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute(Namespace = "https://www.pagador.com.br/webservice/pagador")]
+    [XmlIncludeAttribute(typeof(AuthorizeTransactionResponse))]
+    [XmlIncludeAttribute(typeof(CaptureCreditCardTransactionResponse))]
+    [XmlIncludeAttribute(typeof(VoidCreditCardTransactionResponse))]
+    [XmlIncludeAttribute(typeof(RefundCreditCardTransactionResponse))]
+    public abstract partial class AbstractResponse : object, System.ComponentModel.INotifyPropertyChanged
+    {
+
+        private System.Guid correlationIdField;
+
+        private bool successField;
+
+        [XmlElementAttribute(Order = 0)]
+        public System.Guid CorrelationId
+        {
+            get
+            {
+                return this.correlationIdField;
+            }
+            set
+            {
+                this.correlationIdField = value;
+                this.RaisePropertyChanged("CorrelationId");
+            }
+        }
+
+        [XmlElementAttribute(Order = 1)]
+        public bool Success
+        {
+            get
+            {
+                return this.successField;
+            }
+            set
+            {
+                this.successField = value;
+                this.RaisePropertyChanged("Success");
+            }
+        }
+
+        private event System.ComponentModel.PropertyChangedEventHandler PropertyChangedEvent;
+
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+            add
+            {
+                this.PropertyChangedEvent = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(this.PropertyChangedEvent, value)));
+            }
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.PropertyChangedEvent = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(this.PropertyChangedEvent, value)));
+            }
+        }
+
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChangedEvent;
+            if ((propertyChanged != null))
+            {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+    [GeneratedCodeAttribute("System.Xml", "4.6.1064.2")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute(Namespace = "https://www.pagador.com.br/webservice/pagador")]
+    public partial class AuthorizeTransactionResponse : AbstractResponse
+    {
+    }
+    [GeneratedCodeAttribute("System.Xml", "4.6.1064.2")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute(Namespace = "https://www.pagador.com.br/webservice/pagador")]
+    public partial class CaptureCreditCardTransactionResponse : AbstractResponse
+    {
+    }
+    [GeneratedCodeAttribute("System.Xml", "4.6.1064.2")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute(Namespace = "https://www.pagador.com.br/webservice/pagador")]
+    public partial class VoidCreditCardTransactionResponse : AbstractResponse
+    {
+    }
+    [GeneratedCodeAttribute("System.Xml", "4.6.1064.2")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute(Namespace = "https://www.pagador.com.br/webservice/pagador")]
+    public partial class RefundCreditCardTransactionResponse : AbstractResponse
+    {
+    }
 }

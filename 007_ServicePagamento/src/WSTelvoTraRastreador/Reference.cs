@@ -666,4 +666,580 @@ namespace ServicePagamento.WSTelvoTraRastreador
             this.Body = Body;
         }
     }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class EditarIdRastreadorRequest
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="EditarIdRastreador", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.EditarIdRastreadorRequestBody Body;
+        
+        public EditarIdRastreadorRequest()
+        {
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://SOLLAVAN.WebService/")]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [DebuggerStepThroughAttribute()]
+    public class EditarIdRastreadorRequestBody
+    {
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public string IdRastreadorTelvotra;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=1)]
+        public string IdRastreador;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=2)]
+        public string Login;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=3)]
+        public string Senha;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=4)]
+        public string Emp;
+        
+        public EditarIdRastreadorRequestBody()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class ListaSaidasRastreadorRequest
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="ListaSaidasRastreador", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.ListaSaidasRastreadorRequestBody Body;
+        
+        public ListaSaidasRastreadorRequest()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class ListaTelemetriasRastreadorResponse
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="ListaTelemetriasRastreadorResponse", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.ListaTelemetriasRastreadorResponseBody Body;
+        
+        public ListaTelemetriasRastreadorResponse()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class CadastraRastreadorResponse
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="CadastraRastreadorResponse", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.CadastraRastreadorResponseBody Body;
+        
+        public CadastraRastreadorResponse()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class AtualizaRastreadorResponse
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="AtualizaRastreadorResponse", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.AtualizaRastreadorResponseBody Body;
+        
+        public AtualizaRastreadorResponse()
+        {
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://SOLLAVAN.WebService/")]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [DebuggerStepThroughAttribute()]
+    public class ListaRastreadorPorVeiculoResponseBody
+    {
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.Rastreador[] ListaRastreadorPorVeiculoResult;
+        
+        public ListaRastreadorPorVeiculoResponseBody()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class CadastraOuAlteraRastreadorRequest
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="CadastraOuAlteraRastreador", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.CadastraOuAlteraRastreadorRequestBody Body;
+        
+        public CadastraOuAlteraRastreadorRequest()
+        {
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://SOLLAVAN.WebService/")]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [DebuggerStepThroughAttribute()]
+    public class CadastraOuAlteraRastreadorRequestBody
+    {
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.Rastreador ParamRastreador;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=1)]
+        public string Login;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=2)]
+        public string Senha;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=3)]
+        public string Emp;
+        
+        public CadastraOuAlteraRastreadorRequestBody()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class CadastraOuAlteraRastreadorResponse
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="CadastraOuAlteraRastreadorResponse", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.CadastraOuAlteraRastreadorResponseBody Body;
+        
+        public CadastraOuAlteraRastreadorResponse()
+        {
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [DebuggerStepThroughAttribute()]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    public class CadastraOuAlteraRastreadorResponseBody
+    {
+        public CadastraOuAlteraRastreadorResponseBody()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class RemoveRastreadorRequest
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="RemoveRastreador", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.RemoveRastreadorRequestBody Body;
+        
+        public RemoveRastreadorRequest()
+        {
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://SOLLAVAN.WebService/")]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [DebuggerStepThroughAttribute()]
+    public class RemoveRastreadorRequestBody
+    {
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public string IdRastreador;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=1)]
+        public string Login;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=2)]
+        public string Senha;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=3)]
+        public string Emp;
+        
+        public RemoveRastreadorRequestBody()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class RemoveRastreadorResponse
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="RemoveRastreadorResponse", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.RemoveRastreadorResponseBody Body;
+        
+        public RemoveRastreadorResponse()
+        {
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [DebuggerStepThroughAttribute()]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    public class RemoveRastreadorResponseBody
+    {
+        public RemoveRastreadorResponseBody()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class ListaProtocolosRequest
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="ListaProtocolos", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.ListaProtocolosRequestBody Body;
+        
+        public ListaProtocolosRequest()
+        {
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://SOLLAVAN.WebService/")]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [DebuggerStepThroughAttribute()]
+    public class ListaProtocolosRequestBody
+    {
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public string Login;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=1)]
+        public string Senha;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=2)]
+        public string Emp;
+        
+        public ListaProtocolosRequestBody()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class ListaProtocolosResponse
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="ListaProtocolosResponse", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.ListaProtocolosResponseBody Body;
+        
+        public ListaProtocolosResponse()
+        {
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [DebuggerStepThroughAttribute()]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    public class ListaProtocolosResponseBody
+    {
+        public ListaProtocolosResponseBody()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class ListaModelosRequest
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="ListaModelos", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.ListaModelosRequestBody Body;
+        
+        public ListaModelosRequest()
+        {
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://SOLLAVAN.WebService/")]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [DebuggerStepThroughAttribute()]
+    public class ListaModelosRequestBody
+    {
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public string Login;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=1)]
+        public string Senha;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=2)]
+        public string Emp;
+        
+        public ListaModelosRequestBody()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class ListaModelosResponse
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="ListaModelosResponse", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.ListaModelosResponseBody Body;
+        
+        public ListaModelosResponse()
+        {
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [DebuggerStepThroughAttribute()]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    public class ListaModelosResponseBody
+    {
+        public ListaModelosResponseBody()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class AtivaSaidaRequest
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="AtivaSaida", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.AtivaSaidaRequestBody Body;
+        
+        public AtivaSaidaRequest()
+        {
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://SOLLAVAN.WebService/")]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [DebuggerStepThroughAttribute()]
+    public class AtivaSaidaRequestBody
+    {
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public string IdRastreadorTelvotra;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=1)]
+        public string IdRastreador;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=2)]
+        public string Login;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=3)]
+        public string Senha;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=4)]
+        public string Emp;
+        
+        public AtivaSaidaRequestBody()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class AtivaSaidaResponse
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="AtivaSaidaResponse", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.AtivaSaidaResponseBody Body;
+        
+        public AtivaSaidaResponse()
+        {
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [DebuggerStepThroughAttribute()]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    public class AtivaSaidaResponseBody
+    {
+        public AtivaSaidaResponseBody()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class ConsultaStatusEnvioComandoRequest
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="ConsultaStatusEnvioComando", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.ConsultaStatusEnvioComandoRequestBody Body;
+        
+        public ConsultaStatusEnvioComandoRequest()
+        {
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://SOLLAVAN.WebService/")]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [DebuggerStepThroughAttribute()]
+    public class ConsultaStatusEnvioComandoRequestBody
+    {
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public string IdRastreadorTelvotra;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=1)]
+        public string IdRastreador;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=2)]
+        public string Login;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=3)]
+        public string Senha;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=4)]
+        public string Emp;
+        
+        public ConsultaStatusEnvioComandoRequestBody()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class ConsultaStatusEnvioComandoResponse
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="ConsultaStatusEnvioComandoResponse", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.ConsultaStatusEnvioComandoResponseBody Body;
+        
+        public ConsultaStatusEnvioComandoResponse()
+        {
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [DebuggerStepThroughAttribute()]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    public class ConsultaStatusEnvioComandoResponseBody
+    {
+        public ConsultaStatusEnvioComandoResponseBody()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class RetornaGatewayRastreadorRequest
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="RetornaGatewayRastreador", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.RetornaGatewayRastreadorRequestBody Body;
+        
+        public RetornaGatewayRastreadorRequest()
+        {
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://SOLLAVAN.WebService/")]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [DebuggerStepThroughAttribute()]
+    public class RetornaGatewayRastreadorRequestBody
+    {
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public string IdRastreadorTelvotra;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=1)]
+        public string IdRastreador;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=2)]
+        public string Login;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=3)]
+        public string Senha;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=4)]
+        public string Emp;
+        
+        public RetornaGatewayRastreadorRequestBody()
+        {
+        }
+    }
+    
+    [DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    [MessageContractAttribute(IsWrapped=false)]
+    public class RetornaGatewayRastreadorResponse
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="RetornaGatewayRastreadorResponse", Namespace="http://SOLLAVAN.WebService/", Order=0)]
+        public ServicePagamento.WSTelvoTraRastreador.RetornaGatewayRastreadorResponseBody Body;
+        
+        public RetornaGatewayRastreadorResponse()
+        {
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [DebuggerStepThroughAttribute()]
+    [EditorBrowsableAttribute(EditorBrowsableState.Advanced)]
+    public class RetornaGatewayRastreadorResponseBody
+    {
+        public RetornaGatewayRastreadorResponseBody()
+        {
+        }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [System.Runtime.Serialization.DataContractAttribute(Name="Rastreador", Namespace="http://SOLLAVAN.WebService/")]
+    public partial class Rastreador : object, System.Runtime.Serialization.IExtensibleDataObject
+    {
+        [System.NonSerializedAttribute()]
+        private System.Runtime.Serialization.ExtensionDataObject extensionDataField;
+        
+        public System.Runtime.Serialization.ExtensionDataObject ExtensionData
+        {
+            get
+            {
+                return this.extensionDataField;
+            }
+            set
+            {
+                this.extensionDataField = value;
+            }
+        }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.CollectionDataContractAttribute(Name="ArrayOfString", Namespace="http://SOLLAVAN.WebService/", ItemName="string")]
+    [System.SerializableAttribute()]
+    public class ArrayOfString : System.Collections.Generic.List<string>
+    {
+    }
 }

@@ -2,8 +2,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web.Http;
 using System.Web;
-using Inside.Service.RalteZo.Boleto.Banco;
-using Inside.Service.RalteZo.Boleto;
+using WebApiServiceMobile.Models;
 using System.Data.SqlClient;
 using Dapper;
 namespace WebApiServiceMobile.Controllers

@@ -1,5 +1,3 @@
-using Inside.Core.Domains;
-using Inside.Service.Commons;
 using System;
 using System.Net;
 using System.Net.Http;

@@ -1,6 +1,4 @@
-using Inside.Core.Business.IServices;
 using System.Data.SqlClient;
-using Inside.Core.Business;
 using WebApiServiceMobile.Models;
 using WebApiServiceMobile.Resources.Mapa;
 

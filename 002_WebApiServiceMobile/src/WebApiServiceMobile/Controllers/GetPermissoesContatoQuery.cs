@@ -1,4 +1,3 @@
-using Inside.Core.Business.IServices;
 using System.Data.SqlClient;
 using WebApiServiceMobile.Models;
 using WebApiServiceMobile.Resources.Mapa;

@@ -49,7 +49,7 @@ namespace WebApiServiceMobile.Controllers
                 if (codigoCliente == 0)
                     return Request.CreateResponse(HttpStatusCode.Forbidden, "É obrigatório o envio do código do cliente para realização do filtro");
 
-                var listaRetorno = Endereco.BuscarEnderecosCliente(codigoCliente);
+                var listaRetorno = Models.V2.HorusModels.Endereco.BuscarEnderecosCliente(codigoCliente);
 
                 return Request.CreateResponse(HttpStatusCode.OK, listaRetorno);
             }

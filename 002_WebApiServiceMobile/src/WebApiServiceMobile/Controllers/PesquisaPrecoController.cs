@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Web.Http;
-using Inside.ServiceTools;
 using WebApiServiceMobile.Handlers;
 
 namespace WebApiServiceMobile.Controllers

@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
-using WebApiServiceMobile.Common;
 
 namespace WebApiServiceMobile.Controllers
 {

@@ -1,4 +1,3 @@
-using Inside.Service.Commons;
 using System.Collections.Generic;
 using System.Web.Http;
 using WebApiServiceMobile.Handlers;

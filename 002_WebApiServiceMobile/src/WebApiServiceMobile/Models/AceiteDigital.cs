@@ -27,6 +27,8 @@ using WebApiServiceMobile.Results;
 using System.Text.RegularExpressions;
 using WebApiServiceMobile.Utils;
 using Inside.Service.RalteZo.Commands.Inputs;
+using Inside.Cryptography;
+using Mensagem = Inside.Service.RalteZo.Commands.Inputs.Mensagem;
 using System.Security.Policy;
 
 namespace WebApiServiceMobile.Models

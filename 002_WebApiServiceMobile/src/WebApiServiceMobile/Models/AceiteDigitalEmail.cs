@@ -76,7 +76,7 @@ namespace WebApiServiceMobile.Models
             String remetente = EmailIpData.remetente;
             String nomeRemetente = EmailIpData.nomeRemetente;
             String mensagem = GetMensagem(aceiteCommand);
-            return Inside.Service.RalteZo.Models.Email.EnviarEmailSemUsuarioService(destinatario, remetente,
+            return Email.EnviarEmailSemUsuarioService(destinatario, remetente,
                 EmailIpData.assunto, mensagem, nomeRemetente);
         }
 

@@ -1,5 +1,6 @@
 using Dapper;
 using ICSharpCode.SharpZipLib.Zip;
+using Inside.Cryptography;
 using RestSharp;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using FluorineFx;
-using Inside.Service.Commons;
 using Newtonsoft.Json;
 using RestSharp;
 using System;

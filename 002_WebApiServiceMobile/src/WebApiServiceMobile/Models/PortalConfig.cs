@@ -1,4 +1,3 @@
-using Inside.Arquivos;
 using System;
 using System.Collections.Generic;
 using System.Data;

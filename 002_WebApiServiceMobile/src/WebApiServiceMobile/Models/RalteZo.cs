@@ -1,13 +1,11 @@
-using Inside.Service.Arquivos.BancoBrasil;
-using Inside.Service.Docs.Boleto;
 using Inside.Service.RalteZo.Commands.Inputs;
+using Mensagem = Inside.Service.RalteZo.Commands.Inputs.Mensagem;
 using Inside.Service.RalteZo.Commands.Results;
 using Inside.Service.RalteZo.Enums;
 using Integradocs.Models;
 using NFeInside.Service.Cliente;
 using QRCoder;
 using MyApp;
-using Inside.ServiceTools;
 using System;
 using System.Collections.Generic;
 using System.Data;

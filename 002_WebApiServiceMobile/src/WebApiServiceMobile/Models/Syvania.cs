@@ -1,6 +1,4 @@
-using BrariFen;
 using BrariFen.Commands.Results;
-using Inside.Service.Boleto;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -3,14 +3,14 @@ using Inside.Service.RalteZo.Enums;
 namespace Inside.Service.RalteZo.Commands.Inputs
 {
     /// <summary>
-    /// Caller-facing message input; TipoMidia defaults to None, meaning a text-only message unless
+    /// Caller-facing message input; TipoMidia defaults to Texto, meaning a text-only message unless
     /// media is set.
     /// </summary>
     public class Mensagem
     {
         public Mensagem()
         {
-            TipoMidia = TipoMidia.None;
+            TipoMidia = TipoMidia.Texto;
         }
 
         public string Telefone { get; set; }

@@ -1,5 +1,4 @@
 using System;
-using BrariFen;
 using WebApiServiceMobile.Models.V2;
 using WebApiServiceMobile.Services;
 using System.Data.SqlClient;

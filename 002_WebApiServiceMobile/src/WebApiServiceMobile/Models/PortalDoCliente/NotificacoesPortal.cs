@@ -12,7 +12,6 @@ using FirebaseAdmin.Messaging;
 using System.Linq.Expressions;
 using static WebApiServiceMobile.Controllers.PortalDoCliente.NotificacoesPortalController;
 using System.Web.Configuration;
-using Inside.Service.Commons;
 using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models.V2;
 

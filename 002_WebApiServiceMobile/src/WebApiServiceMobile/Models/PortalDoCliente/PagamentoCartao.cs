@@ -15,7 +15,6 @@ using System.Linq;
 using System.Text;
 using WebApiServiceMobile.Models.Util;
 using WebApiServiceMobile.Enums;
-using BrariFen;
 
 namespace WebApiServiceMobile.Models.PortalDoCliente
 {

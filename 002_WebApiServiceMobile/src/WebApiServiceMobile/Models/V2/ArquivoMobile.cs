@@ -5,10 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
 using System.Drawing;
-using Inside.Service.Arquivos;
-using WebApiServiceMobile.Models.V1;
 using WebApiServiceMobile.Handlers;
-using Inside.Service.Arquivos.Domain.Dtos;
 using Inside.Service.Arquivos.Infra.Api;
 using Inside.Service.Arquivos.Domain.Dtos.Requests;
 
@@ -186,7 +183,7 @@ namespace WebApiServiceMobile.Models.V2
 			}
 			catch (Exception ex)
 			{
-				LogHandler.WriteErrorLog("BuscarModelosOrcamento", $"{ex.Message}", nameof(FilesMobile));
+				LogHandler.WriteErrorLog("BuscarModelosOrcamento", $"{ex.Message}", "FilesMobile");
 				throw new Exception(ex.Message + " - " + ex.Source);
 			}
 		}
@@ -206,7 +203,7 @@ namespace WebApiServiceMobile.Models.V2
 
 			catch (Exception ex)
 			{
-				LogHandler.WriteErrorLog("BuscarArquivosOSSupervisorS3", $"{ex.Message}", nameof(FilesMobile));
+				LogHandler.WriteErrorLog("BuscarArquivosOSSupervisorS3", $"{ex.Message}", "FilesMobile");
 				throw new Exception(ex.Message + " - " + ex.Source);
 			}
 
@@ -405,7 +402,7 @@ namespace WebApiServiceMobile.Models.V2
 
 			catch (Exception ex)
 			{
-				LogHandler.WriteErrorLog("moverUpLoad", $"{ex.Message}", nameof(FilesMobile));
+				LogHandler.WriteErrorLog("moverUpLoad", $"{ex.Message}", "FilesMobile");
 				throw new Exception(ex.Message + " - " + ex.Source);
 			}
 

@@ -1,5 +1,4 @@
 using FluorineFx;
-using Inside.Service.Commons.Auxiliares;
 using MyApp;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
-using Inside.Service.Commons;
 using RestSharp;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using WebApiServiceMobile.Business;
 using WebApiServiceMobile.Models.V2.HorusModels;
 
 namespace WebApiServiceMobile.Models.V2

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Web;
-using WebApiServiceMobile.Models.DAO;
 using WebApiServiceMobile.Models.Util;
 
 namespace WebApiServiceMobile.Models.V2

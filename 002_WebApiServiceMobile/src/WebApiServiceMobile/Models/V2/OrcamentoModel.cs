@@ -1,6 +1,5 @@
 using GeradorRelatorios;
 using ICSharpCode.SharpZipLib.Zip;
-using Inside.ServiceTools;
 using Newtonsoft.Json;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Utilities.Zlib;

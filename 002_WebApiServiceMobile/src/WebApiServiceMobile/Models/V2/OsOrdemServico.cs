@@ -1,6 +1,4 @@
 using Dapper;
-using Inside.Service.Commons.Logger.Domain;
-using Inside.Service.Commons.Logger.Enums;
 using Microsoft.CSharp.RuntimeBinder;
 using MyApp;
 using Newtonsoft.Json;
@@ -12,8 +10,6 @@ using System.Linq;
 using System.Text.Json;
 using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models.V2.SigmaModels;
-using WebApiServiceMobile.Domain.DataBase;
-using WebApiServiceMobile.Domain.DataBase.Sicronizacao;
 
 namespace WebApiServiceMobile.Models.V2
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using WebApiServiceMobile.Commons;
 using WebApiServiceMobile.Models;
 
 namespace WebApiServiceMobile.Models.V2

@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Dynamic;
 using System.Linq;
 using System.Reflection;
-using Inside.Service.Arquivos.Exceptions;
 using MyApp;
 using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models.Util;

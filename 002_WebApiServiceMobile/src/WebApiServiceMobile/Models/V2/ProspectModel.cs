@@ -3,7 +3,6 @@ using System.Data.SqlClient;
 using System.Drawing.Drawing2D;
 using System.Web.Http;
 using WebApiServiceMobile.Handlers;
-using WebApiServiceMobile.Util;
 
 namespace WebApiServiceMobile.Models.V2
 {

@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Dynamic;
 using System.Web;
 using WebApiServiceMobile.Handlers;
-using WebApiServiceMobile.Models.V1;
 
 
 

@@ -1,10 +1,5 @@
 using System.Collections.Generic;
 using System;
-using WebApiServiceMobile.Business;
-using WebApiServiceMobile.Models.CalculoRotas;
-using WebApiServiceMobile.Models.Flashs;
-using WebApiServiceMobile.Utils;
-using WebApiServiceMobile.Utils.OambientSDKSoap;
 
 namespace WebApiServiceMobile.Models.V2
 {

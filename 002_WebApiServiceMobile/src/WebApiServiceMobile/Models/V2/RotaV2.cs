@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using WebApiServiceMobile.Models.CalculoRotas;
 using WebApiServiceMobile.Models.V2.HorusModels;
 
 namespace WebApiServiceMobile.Models.V2

@@ -31,13 +31,6 @@ namespace WebApiServiceMobile.Models.V2
         public List<SubArea> subAreas;
     }
 
-    public struct TecnicoV2
-    {
-        public int codigo;
-        public int codigoUnidade;
-        public string nome;
-    }
-
     public struct GerenteV2
     {
         public int codigoUnidade;
@@ -52,7 +45,7 @@ namespace WebApiServiceMobile.Models.V2
         public string nome;
         public string fantasia;
         public string logo;
-        public Endereco endereco;
+        public HorusModels.Endereco endereco;
         public int codigoUnidade;
     }
 }

@@ -23,7 +23,7 @@ namespace WebApiServiceMobile.Models.V2
         public int codigoRota;
         public int numOSsRota;
         public int numOSsRealizadasRota;
-        public Endereco endereco;
+        public HorusModels.Endereco endereco;
         public bool gerente;
         
         /// <summary>

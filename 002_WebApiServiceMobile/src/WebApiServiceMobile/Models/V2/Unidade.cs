@@ -1108,7 +1108,7 @@ namespace WebApiServiceMobile.Models.V2
                                 empresa.codigoUnidade = DefaultInt(row["Unidade"], 0);
                                 empresa.nome = DefaultString(row["RazãoSocial"], string.Empty);
                                 empresa.fantasia = DefaultString(row["Fantasia"], string.Empty);
-                                empresa.endereco = Endereco.MapCompanyToModel(Convert.ToString(Funcoes.DbNull(row, "Endereço")),
+                                empresa.endereco = HorusModels.Endereco.MapCompanyToModel(Convert.ToString(Funcoes.DbNull(row, "Endereço")),
                                                                               Convert.ToString(Funcoes.DbNull(row, "Bairro")),
                                                                               Convert.ToString(Funcoes.DbNull(row, "Cidade")),
                                                                               Convert.ToString(Funcoes.DbNull(row, "Estado")),

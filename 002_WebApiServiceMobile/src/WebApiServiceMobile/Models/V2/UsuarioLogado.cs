@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using WebApiServiceMobile.Business;
 
 namespace WebApiServiceMobile.Models.V2
 {

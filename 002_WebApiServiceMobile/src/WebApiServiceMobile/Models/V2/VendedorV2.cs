@@ -20,7 +20,7 @@ namespace WebApiServiceMobile.Models.V2
         public string dataUltimaNotificacaoGeral;
         public string tipoUltimaNotificacao;
         public string tipoUltimoEvento;
-        public Endereco endereco;
+        public HorusModels.Endereco endereco;
         public bool gerente;
     }
 }

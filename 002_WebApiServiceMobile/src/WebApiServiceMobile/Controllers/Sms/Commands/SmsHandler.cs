@@ -1,4 +1,3 @@
-using Inside.Service.Commons;
 using System.Net;
 
 namespace WebApiServiceMobile.Controllers.Sms.Commands

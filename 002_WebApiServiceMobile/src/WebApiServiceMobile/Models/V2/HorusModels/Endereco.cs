@@ -245,7 +245,7 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
 
         #region Constantes
 
-        private static readonly string _TOKEN_GEOCODING_API = "<Key>";
+        internal static readonly string _TOKEN_GEOCODING_API = "<Key>";
 
         #endregion
     }

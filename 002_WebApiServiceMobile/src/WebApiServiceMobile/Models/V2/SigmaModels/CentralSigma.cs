@@ -10,7 +10,6 @@ using System.Data.SqlClient;
 using System.Net;
 using System.Reflection;
 using WebApiServiceMobile.Handlers;
-using WebApiServiceMobile.Models.Sigma;
 using WebApiServiceMobile.Models.Util;
 using WebApiServiceMobile.Models.V2.SigmaModels;
 using WebApiServiceMobile.Models.V2.SigmaModels.Cloud;

@@ -2,6 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using WebApiServiceMobile.Models.V2.SigmaModels.Cloud;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using Newtonsoft.Json;
+using RestSharp;
+using WebApiServiceMobile.Handlers;
 
 namespace WebApiServiceMobile.Models.V2.SigmaModels
 {
@@ -209,6 +215,366 @@ namespace WebApiServiceMobile.Models.V2.SigmaModels
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// Builds the installation view for one account: copies the cloud installation record, then
+        /// loads the panel model catalogue to name the installed model. If the record is null, an
+        /// object with default fields and no panel list is returned.
+        /// </summary>
+        public static DadosInstalacao ListaDadosInstalacaoCloud(int accountId, int empresaSigma)
+        {
+            var objReturn = new DadosInstalacao();
+            try
+            {
+                string token = SigmaCloud.ConexaoSigma(empresaSigma);
+
+                if (String.IsNullOrEmpty(token))
+                {
+                    throw new Exception("Cliente Sigma Cloud não configurado no Service.");
+                }
+
+                dynamic dadosInstalacao = ConsultaDadosInstalacaoCloud(accountId, empresaSigma);
+
+                if (dadosInstalacao != null)
+                {
+                    objReturn.cdCliente = dadosInstalacao.clientId;
+                    // A missing panel id becomes 0, which the lookup below treats as "no model
+                    // installed".
+                    objReturn.codigoModeloCentral = dadosInstalacao.alarmPanelId != null ? dadosInstalacao.alarmPanelId : 0;
+                    objReturn.fone1 = dadosInstalacao.phone01;
+                    objReturn.fone2 = dadosInstalacao.phone02;
+                    objReturn.fonePainel = dadosInstalacao.nextel;
+                    objReturn.pergunta = dadosInstalacao.question;
+                    objReturn.referencia = dadosInstalacao.placesReferences;
+                    objReturn.resposta = dadosInstalacao.answer;
+                    objReturn.senhaCoacao = dadosInstalacao.answerCoercion;
+                    objReturn.localizacaoPainel = dadosInstalacao.alarmPanelLocation;
+                    objReturn.razao = dadosInstalacao.corporateName;
+                    objReturn.alarmeAtivo = dadosInstalacao.alarm;
+
+                    var client = new RestClient(SigmaCloud.URL + "v1/alarmPanels");
+                    var request = new RestRequest(Method.GET);
+                    request.AddHeader("Authorization", token);
+                    IRestResponse response = client.Execute(request);
+
+                    // Non-OK responses are expected to carry a JSON body with status and
+                    // messageKey, which are surfaced in the thrown message.
+                    if (response.StatusCode != HttpStatusCode.OK)
+                    {
+                        dynamic obj = JsonConvert.DeserializeObject<dynamic>(response.Content);
+                        throw new Exception("O servidor SigmaCloud retornou o erro: " + (obj.status) + " - " + (obj.messageKey));
+                    }
+
+                    dynamic retorno3 = JsonConvert.DeserializeObject<dynamic>(response.Content);
+
+                    objReturn.listaPaineis = new List<ModeloCentral>();
+
+                    foreach (dynamic item in retorno3)
+                    {
+                        var model = new ModeloCentral();
+                        model.modeloCentral = item.name;
+                        model.codigoModeloCentral = item.id;
+                        objReturn.listaPaineis.Add(model);
+                    }
+
+                    // Only positive ids are looked up. If no catalogue entry matches, indexing [0]
+                    // throws and the call fails through the catch block.
+                    if (objReturn.codigoModeloCentral > 0)
+                    {
+                        objReturn.modeloCentral = objReturn.listaPaineis.Where(x => x.codigoModeloCentral == objReturn.codigoModeloCentral).ToList()[0].modeloCentral;
+                    }
+                }
+
+                // Runs after the data is assembled and regardless of whether an installation
+                // record was found; its result is not used here.
+                SigmaModels.CentralSigma.ObterLocalizacao(token);
+
+                return objReturn;
+            }
+            catch (Exception ex)
+            {
+                // The error is logged and rethrown as a plain Exception, so the original type and
+                // stack trace are lost to callers.
+                LogHandler.WriteErrorLog(MethodBase.GetCurrentMethod().Name, ex.Message, MethodBase.GetCurrentMethod().DeclaringType.Name);
+                throw new Exception(ex.Message + " - " + ex.Source);
+            }
+        }
+
+        #region [ Métodos - API CLOUD ]
+        /// <summary>
+        /// Returns the service's account JSON as an untyped Newtonsoft object; any failure,
+        /// including an unconfigured company, surfaces only as a generic JsonException.
+        /// </summary>
+        public static object ConsultaDadosInstalacaoCloud(int accountId, int empresaSigma)
+        {
+            string strAuth = "";
+
+            try
+            {
+                strAuth = SigmaCloud.ConexaoSigma(empresaSigma);
+                // An empty credential means the company has no cloud client configured; failing
+                // here avoids an unauthenticated call.
+                if (string.IsNullOrEmpty(strAuth)) throw new Exception($"Cliente Sigma Cloud não configurado no Service.");
+
+                var client = new RestClient(SigmaCloud.URL + "v4/accounts/" + accountId);
+
+                var request = new RestRequest(Method.GET);
+                request.AddHeader("Authorization", strAuth);
+
+                var response = client.Execute(request);
+
+                if (response.StatusCode != HttpStatusCode.OK)
+                {
+                    // Error bodies are read dynamically for status and messageKey; a non-JSON body
+                    // throws here and still ends in the catch below.
+                    dynamic erroJson = JsonConvert.DeserializeObject(response.Content);
+                    throw new Exception($"O servidor SigmaCloud retornou o erro: " + erroJson.status + " - " + erroJson.messageKey);
+                }
+
+                return JsonConvert.DeserializeObject(response.Content);
+
+            }
+            catch (Exception ex)
+            {
+                // The detailed message is logged here because the rethrown exception carries only
+                // generic text.
+                Handlers.LogHandler.WriteErrorLog(MethodBase.GetCurrentMethod().Name, ex.Message, MethodBase.GetCurrentMethod().DeclaringType.Name);
+                throw new JsonException("Erro ao Consultar dados da Instalação no Sigma Cloud");
+            }
+        }
+        #endregion
+
+        /// <summary>
+        /// Rebuilds the whole account from the current cloud record before sending, so the PUT
+        /// carries every stored field and only the technician's changes differ. Returns true only
+        /// after the update succeeds and the notice email has been sent; any failure is logged and
+        /// rethrown as JsonException.
+        /// </summary>
+        public static bool AtualizaDadosInstalacaoCloud(DadosInstalacao dadosInstalacao, Int32 accountId, int empresaSigma, int unidade, string tecnico)
+        {
+            try
+            {
+                // The update is built from this read, so a failed lookup stops the method before
+                // any PUT is sent.
+                dynamic AccountAtual = ConsultaDadosInstalacaoCloud(accountId, empresaSigma);
+                var address = new AddressCloud();
+                var accountData = new AccountData();
+
+                // Address fields are copied unchanged; the technician's data never alters the
+                // address.
+                address.countryId = AccountAtual.address.countryId != null ? AccountAtual.address.countryId : null;
+                address.countryDescription = AccountAtual.address.countryDescription;
+                address.stateId = AccountAtual.address.stateId != null ? AccountAtual.address.stateId : null;
+                address.stateDescription = AccountAtual.address.stateDescription;
+                address.cityId = AccountAtual.address.cityId != null ? AccountAtual.address.cityId : null;
+                address.cityDescription = AccountAtual.address.cityDescription;
+                address.districtId = AccountAtual.address.districtId != null ? AccountAtual.address.districtId : null;
+                address.districtDescription = AccountAtual.address.districtDescription;
+                address.street = AccountAtual.address.street;
+                address.zipCode = AccountAtual.address.zipCode;
+                address.number = AccountAtual.address.number;
+                address.additionalAddressInformation = AccountAtual.address.additionalAddressInformation;
+                address.seccional = AccountAtual.address.seccional != null ? AccountAtual.address.seccional : null;
+                address.regionId = AccountAtual.address.regionId != null ? AccountAtual.address.regionId : null;
+                address.regionDescription = AccountAtual.address.regionDescription;
+
+                accountData.address = address;
+                accountData.accountCode = AccountAtual.accountCode != null ? AccountAtual.accountCode : null;
+                accountData.activityBranchId = AccountAtual.activityBranchId != null ? AccountAtual.activityBranchId : null;
+                accountData.alarmPanelLocation = AccountAtual.alarmPanelLocation != null ? AccountAtual.alarmPanelLocation : null;
+                accountData.clientGroupId = AccountAtual.clientGroupId != null ? AccountAtual.clientGroupId : null;
+                accountData.companyId = AccountAtual.companyId != null ? AccountAtual.companyId : null;
+                accountData.contract = AccountAtual.contract != null ? AccountAtual.contract : null;
+                accountData.customDataEnabled = AccountAtual.customDataEnabled;
+                accountData.email = AccountAtual.email != null ? AccountAtual.email : null;
+                accountData.enabled = AccountAtual.enabled;
+                // The alarm flag always comes from the technician's data, even when it matches the
+                // stored value.
+                accountData.alarm = dadosInstalacao.alarmeAtivo;
+                accountData.federalRegistration = AccountAtual.federalRegistration != null ? AccountAtual.federalRegistration : null;
+                accountData.id = AccountAtual.id != null ? AccountAtual.id : null;
+                accountData.installerId = AccountAtual.installerId != null ? AccountAtual.installerId : null;
+                accountData.lastEmmitedX1Date = AccountAtual.lastEmmitedX1Date != null ? AccountAtual.lastEmmitedX1Date : null;
+                accountData.lastEventReceptionDate = AccountAtual.lastEventReceptionDate != null ? AccountAtual.lastEventReceptionDate : null;
+                accountData.localObservations = AccountAtual.localObservations != null ? AccountAtual.localObservations : null;
+                accountData.nextel = AccountAtual.nextel != null ? AccountAtual.nextel : null;
+                accountData.onDemand = AccountAtual.onDemand;
+
+                // Partitions are copied one by one into typed PartitionCloud objects; with none
+                // stored an empty list is still sent rather than null.
+                if (AccountAtual.partitions.Count > 0)
+                {
+                    accountData.partitions = new List<PartitionCloud>();
+                    foreach (var partition in AccountAtual.partitions)
+                    {
+                        PartitionCloud partCloud = new PartitionCloud();
+                        partCloud.id = partition.id;
+                        partCloud.description = partition.description;
+                        partCloud.enabled = partition.enabled;
+                        partCloud.number = partition.number;
+
+                        accountData.partitions.Add(partCloud);
+                    }
+                }
+                else
+                {
+                    accountData.partitions = new List<PartitionCloud>();
+                }
+
+                accountData.personType = AccountAtual.personType != null ? AccountAtual.personType : null;
+                accountData.placeObservation = AccountAtual.placeObservation != null ? AccountAtual.placeObservation : null;
+                // A null duress password keeps the stored answer, whereas the other technician
+                // fields below overwrite the stored value even when they are null.
+                accountData.answerCoercion = dadosInstalacao.senhaCoacao != null ? dadosInstalacao.senhaCoacao : AccountAtual.answerCoercion;
+                accountData.responsible = AccountAtual.responsible != null ? AccountAtual.responsible : null;
+                accountData.responsibleEmail = AccountAtual.responsibleEmail != null ? AccountAtual.responsibleEmail : null;
+                accountData.route2Id = AccountAtual.route2Id != null ? AccountAtual.route2Id : null;
+                accountData.routeId = AccountAtual.routeId != null ? AccountAtual.routeId : null;
+                accountData.sellerId = AccountAtual.sellerId != null ? AccountAtual.sellerId : null;
+                accountData.tradeName = AccountAtual.tradeName != null ? AccountAtual.tradeName : null;
+                accountData.website = AccountAtual.website != null ? AccountAtual.website : null;
+
+                // From here on technician values replace the stored ones, so these assignments
+                // must stay after the copies above.
+                accountData.clientId = dadosInstalacao.cdCliente;
+                // A panel model code of 0 is sent as null; any other code is sent as its decimal
+                // text, for example 15 becomes "15".
+                accountData.alarmPanelId = dadosInstalacao.codigoModeloCentral.Equals(0) ? null : Convert.ToString(dadosInstalacao.codigoModeloCentral);
+                // This replaces the nextel value copied from the stored account a few lines above.
+                accountData.nextel = dadosInstalacao.fonePainel;
+                accountData.phone01 = dadosInstalacao.fone1;
+                accountData.phone02 = dadosInstalacao.fone2;
+                accountData.question = dadosInstalacao.pergunta;
+                accountData.placesReferences = dadosInstalacao.referencia;
+                accountData.answer = dadosInstalacao.resposta;
+                accountData.corporateName = dadosInstalacao.razao;
+                // Overrides the stored panel location copied earlier.
+                accountData.alarmPanelLocation = dadosInstalacao.localizacaoPainel;
+
+                // The path uses the accountId argument, not the id read from the stored account.
+                var response = PUTRequest(string.Format("v4/accounts/{0}", accountId), accountData, "", empresaSigma);
+                // Only 200 counts as success; any other status, including other 2xx codes, raises
+                // an error carrying the service's message field.
+                if (response.StatusCode != System.Net.HttpStatusCode.OK)
+                {
+                    dynamic err = JsonConvert.DeserializeObject<dynamic>(response.Content);
+                    throw new Exception("Não foi possível Atualizar os dados da Instalação da central. " + err.message);
+                }
+                else
+                {
+                    // The notice email is sent only after a successful update; if sending it
+                    // throws, the method fails even though the account was already changed.
+                    new WebApiServiceMobile.Models.V2.EnvioEmailMonitoramento(unidade).enviaEmailDadosInstalacaoSigma(dadosInstalacao, accountId, empresaSigma, tecnico, EnvioEmailMonitoramento.Operacao.UPDATE);
+                }
+
+                return true;
+            }
+            catch (Exception err)
+            {
+                LogHandler.WriteErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, err.Message, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name);
+                // Every failure, including HTTP errors, reaches the caller as JsonException with
+                // the original message and source.
+                throw new JsonException(err.Message + " - " + err.Source);
+            }
+        }
+
+        /// <summary>
+        /// Leaves every member at its default.
+        /// </summary>
+        public DadosInstalacao()
+        {
+
+        }
+        /// <summary>
+        /// Value type: assigning or passing an AccountData copies it, but the partitions list
+        /// inside is shared by reference between copies. An unset instance has null strings, false
+        /// flags, a zero-valued address and a null partitions list.
+        /// </summary>
+        public struct AccountData
+        {
+            public string accountCode;
+            public string activityBranchId;
+            /// <summary>
+            /// Embedded struct, so editing a copied AccountData's address never changes the
+            /// original.
+            /// </summary>
+            public AddressCloud address;
+            /// <summary>
+            /// Defaults to false when not set, so an absent value reads the same as false.
+            /// </summary>
+            public bool alarm;
+            public string alarmPanelId;
+            public string alarmPanelLocation;
+            public string answer;
+            public string answerCoercion;
+            public string clientGroupId;
+            public string clientId;
+            public string companyId;
+            public string contract;
+            public string corporateName;
+            public bool customDataEnabled;
+            public string email;
+            public bool enabled;
+            public string federalRegistration;
+            public string id;
+            public string installerId;
+            public string lastEmmitedX1Date;
+            public string lastEventReceptionDate;
+            public string localObservations;
+            public string nextel;
+            public bool onDemand;
+            /// <summary>
+            /// Null unless assigned, so check for null before iterating or adding.
+            /// </summary>
+            public List<PartitionCloud> partitions;
+            public string personType;
+            public string phone01;
+            public string phone02;
+            public string placeObservation;
+            public string placesReferences;
+            public string question;
+            public string registerDate;
+            public string responsible;
+            public string responsibleEmail;
+            public string route2Id;
+            public string routeId;
+            public string sellerId;
+            public string tradeName;
+            public string website;
+        }
+        /// <summary>
+        /// Each location level carries both an id and a description, and the two are set
+        /// independently.
+        /// </summary>
+        public struct AddressCloud
+        {
+            public string additionalAddressInformation;
+            public string cityDescription;
+            public string cityId;
+            public string countryDescription;
+            public string countryId;
+            public string districtDescription;
+            public string districtId;
+            public string number;
+            public string regionDescription;
+            public string regionId;
+            public string seccional;
+            public string stateDescription;
+            public string stateId;
+            public string street;
+            public string zipCode;
+        }
+        /// <summary>
+        /// Like the other structs, a copy taken from the list must be written back for edits to
+        /// stick.
+        /// </summary>
+        public struct PartitionCloud
+        {
+            public string description;
+            public string id;
+            public string number;
+            public bool enabled;
         }
     }
 }

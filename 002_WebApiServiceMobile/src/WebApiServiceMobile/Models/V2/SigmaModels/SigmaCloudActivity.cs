@@ -6,7 +6,6 @@ using WebApiServiceMobile.Handlers;
 using Newtonsoft.Json;
 using RestSharp;
 using WebApiServiceMobile.Models.V2.SigmaModels.Cloud;
-using Inside.RalteZo;
 using System.Diagnostics;
 using System.Net;
 

@@ -1,6 +1,7 @@
 namespace Inside.Service.ExternalServices.Services.Itau
 {
    using System;
+   using WebApiServiceMobile.Models;
    using FluorineFx;
 
    /// <summary>

@@ -1,6 +1,7 @@
 namespace Inside.Service.ExternalServices.Services.Santander
 {
    using System;
+   using WebApiServiceMobile.Models;
 
    /// <summary>
     /// Defines the <see cref="Santander" />.

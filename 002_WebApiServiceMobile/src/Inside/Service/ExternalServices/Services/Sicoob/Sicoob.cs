@@ -1,6 +1,7 @@
 namespace Inside.Service.ExternalServices.Services.Sicoob
 {
    using System;
+   using WebApiServiceMobile.Models;
 
    /// <summary>
     /// Defines the <see cref="Sicoob" />.

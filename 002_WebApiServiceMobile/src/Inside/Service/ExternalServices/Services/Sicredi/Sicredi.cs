@@ -2,6 +2,7 @@ namespace Inside.Service.ExternalServices.Services.Sicredi
 {
    using FluorineFx;
    using System;
+   using WebApiServiceMobile.Models;
 
    /// <summary>
     /// Defines the <see cref="Sicredi" />.
