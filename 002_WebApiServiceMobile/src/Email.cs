@@ -5,7 +5,7 @@ using System.Linq;
 using System.Net;
 using WebApiServiceMobile.Enums;
 using WebApiServiceMobile.Handlers;
-using WebApiServiceMobile.Models.Portal;
+using static WebApiServiceMobile.Models.Portal;
 
 [FluorineFx.RemotingService()]
 public class Email
@@ -111,7 +111,7 @@ public class Email
 
     public static bool EnviarEmailPortal(int unidade, string destinatario, string assunto, string mensagem, string arquivo, AlteraTipoEmailPortal alteraTipoEmailPortal = AlteraTipoEmailPortal.DEFAULT)
     {
-        var confgPortal = ConfiguracoesPortal.BuscarConfiguracoesUnidade(unidade);
+        var confgPortal = BuscarConfiguracoesUnidade(unidade);
         var remetente = ObterRemetentePorTipoEmail(confgPortal, alteraTipoEmailPortal);
         var ccRemetente = confgPortal.copia;
         var nomeEmpresa = confgPortal.nome;

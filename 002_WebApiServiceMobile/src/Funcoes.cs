@@ -646,7 +646,7 @@ public class Funcoes
         }
     }
 
-    public static object Pesquisa(string campo, string tabela, string filtro, bool timeoutMax = false)
+    public static object Pesquisa(string campo, string tabela, string filtro = "", bool timeoutMax = false)
     {
         try
         {

@@ -3,10 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using WebApiServiceMobile.Macros;
 using WebApiServiceMobile.Models;
 using WebApiServiceMobile.Models.V2;
-using WebApiServiceMobile.Filters;
 
 /// <summary>
 /// Representa a classe dos produtos do orçamento (Níveis de Suprimento) para o Flex

@@ -10,6 +10,7 @@ using WebApiServiceMobile.Models;
 using WebApiServiceMobile.Models.V2;
 using static WebApiServiceMobile.Models.Portal;
 using WebApiServiceMobile;
+using Enums = WebApiServiceMobile.Enums;
 using static MyApp.AppDefaults;
 
 [RemotingService()]

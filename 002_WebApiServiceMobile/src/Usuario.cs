@@ -9,7 +9,6 @@ using System.Web.Security;
 using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models.V2;
 using static WebApiServiceMobile.Models.V2.Unidade;
-using WebApiServiceMobile.Services.V2;
 using RestSharp;
 using Newtonsoft.Json;
 using System.Reflection;

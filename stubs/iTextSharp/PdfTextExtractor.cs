@@ -63,6 +63,7 @@ namespace iTextSharp.text.pdf.parser
                         }
                         break;
                     case "BT":
+                    case "Tm":
                         if (texto.Length > 0 && texto[texto.Length - 1] != '\n')
                         {
                             texto.Append('\n');

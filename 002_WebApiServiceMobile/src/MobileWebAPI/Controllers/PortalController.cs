@@ -271,7 +271,7 @@ namespace MobileWebAPI.Controllers
         [HttpPut]
         public string imprimeQuitacao(int codCliente, int ano)
         {
-            return Clientes.ImprimirDeclaracaoQuitacaoAnualDebito(codCliente, ano);
+            return Models.Clientes.ImprimirDeclaracaoQuitacaoAnualDebito(codCliente, ano);
         }
 
         [HttpGet]

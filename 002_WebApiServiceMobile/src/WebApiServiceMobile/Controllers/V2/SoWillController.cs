@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Web.Http;
 using WebApiServiceMobile.Handlers;
-using WebApiServiceMobile.Interfaces.AcompanhamentoEx;
-using WebApiServiceMobile.Models.V2.OVM.ExAcompanhamentoModels;
-using WebApiServiceMobile.Models.V2.OVM.ExAcompanhamentoModels.Inspecao;
 using WebApiServiceMobile.Models.V2.SoWill;
 
 namespace WebApiServiceMobile.Controllers.V2
 {
-    public class SoWillController : ApiController
+    public class SoWillV2Controller : ApiController
     {
         ///------------------------------------------------------------------------------------
         /// <summary>

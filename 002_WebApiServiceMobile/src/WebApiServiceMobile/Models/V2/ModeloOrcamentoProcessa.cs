@@ -13,7 +13,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using WebApiServiceMobile.Handlers;
 using static WebApiServiceMobile.Models.V2.FormaPagamento;
-using static WorkingWord;
+using static WebApiServiceMobile.Models.V2.WorkingWord;
 namespace WebApiServiceMobile.Models.V2
 {
     public class ModeloOrcamentoProcessa

@@ -14,9 +14,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using WebApiServiceMobile.Handlers;
-using WebApiServiceMobile.Models.Entidades;
 using WebApiServiceMobile.Models.V2;
-using WebApiServiceMobile.Models.V2.Consts;
 
 namespace WebApiServiceMobile.Models.V2
 {
@@ -681,7 +679,7 @@ namespace WebApiServiceMobile.Models.V2
         /// Retorna Uma Célula para montar uma Tabela
         /// <para>Caso use o mesmo formato para varias células instancie um e mude o texto da célula, não crie células para uma mesma tabela se quer ela existir</para>
         /// </summary>
-        public static TableCell createCell(string texto, bool negrito, string fonte, string fontSizeParagrafo, decimal width, decimal heigth = 0)
+        public static TableCell createCell(string texto, bool negrito = false, string fonte = null, string fontSizeParagrafo = null, decimal width = 0, decimal heigth = 0)
         {
             if (string.IsNullOrEmpty(fonte))
             {

@@ -5,6 +5,18 @@ using System.Web;
 namespace WebApiServiceMobile.Areas.HelpPage.ModelDescriptions
 {
     /// <summary>
+    /// Describes a type used by the API: its model name, the CLR type and its documentation.
+    /// </summary>
+    public abstract class ModelDescription
+    {
+        public string Name { get; set; }
+
+        public Type ModelType { get; set; }
+
+        public string Documentation { get; set; }
+    }
+
+    /// <summary>
     /// Use this attribute to change the name of the <see cref="ModelDescription"/> generated for a type.
     /// </summary>
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum, AllowMultiple = false, Inherited = false)]

@@ -80,7 +80,8 @@ namespace Inside.Service.Arquivos.Infra.Api
                 {
                     BucketName = bucket,
                     Key = request.DiretorioDestino,
-                    FilePath = request.DiretorioArquivo
+                    FilePath = request.DiretorioArquivo,
+                    UseChunkEncoding = false
                 });
 
                 return resposta.HttpStatusCode == HttpStatusCode.OK;
@@ -100,8 +101,9 @@ namespace Inside.Service.Arquivos.Infra.Api
         /// <summary>
         /// Separa o bucket do endereço do serviço: o primeiro trecho do caminho
         /// (http://servidor/bucket) ou, sem caminho, o primeiro nome do host
-        /// (https://bucket.servidor). O acesso é sempre por caminho, o que serve a qualquer
-        /// servidor compatível.
+        /// (https://bucket.servidor). O acesso é sempre por caminho e o envio vai num corpo
+        /// simples (sem aws-chunked nem checksums extras), o que serve a qualquer servidor
+        /// compatível.
         /// </summary>
         private static AmazonS3Client CriarCliente(RepositorioRequest request, out string bucket)
         {
@@ -125,7 +127,9 @@ namespace Inside.Service.Arquivos.Infra.Api
             {
                 ServiceURL = servico,
                 ForcePathStyle = true,
-                AuthenticationRegion = request.Region
+                AuthenticationRegion = request.Region,
+                RequestChecksumCalculation = RequestChecksumCalculation.WHEN_REQUIRED,
+                ResponseChecksumValidation = ResponseChecksumValidation.WHEN_REQUIRED
             };
 
             return new AmazonS3Client(new BasicAWSCredentials(request.AccessKey, request.SecretKey), config);

@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using WebApiServiceMobile.Handlers;
+
+namespace WebApiServiceMobile.Models.V2
+{
+    /// <summary>
+    /// Push notices to the devices of the app users (OneSignal, player id from DispositivosMobile).
+    /// </summary>
+    public class Notificacao
+    {
+        /// <summary>
+        /// Tells the salesperson that a supervisor recorded a visit on one of his orders. A failed
+        /// send is only logged.
+        /// </summary>
+        public bool enviaNotificacaoVendedorAtendimentoSupervisor(string tecnico, long numOS, int codVendedor, long idAtendimento)
+        {
+            try
+            {
+                int idUsuario = Convert.ToInt32(Funcoes.Pesquisa("IDUsuário", "Senhas", $"Funcionário={codVendedor}", false));
+                string playerId = Funcoes.Pesquisa("idFcm", "DispositivosMobile", $"IdUsuário={idUsuario} and Habilitado = 1", false)?.ToString();
+                if (string.IsNullOrEmpty(playerId))
+                    return false;
+
+                HttpWebRequest request = WebRequest.Create("https://onesignal.com/api/v1/notifications") as HttpWebRequest;
+                request.KeepAlive = true;
+                request.Method = "POST";
+                request.ContentType = "application/json";
+                request.Headers.Add("authorization", "Basic <ONESIGNAL_REST_API_KEY>");
+                string appId = "<ONESIGNAL_APP_ID>";
+
+                string message = $"O técnico {tecnico} registrou um atendimento de supervisão na OS número {numOS}.";
+                byte[] byteArray = Encoding.UTF8.GetBytes("{\"app_id\": \"" + appId + "\"," + "\"headings\": {\"en\": \"Atendimento de Supervisão\",\"pt\": \"Atendimento de Supervisão\"}," +
+                        "\"contents\": {\"en\": \"" + message + "\",\"pt\": \"" + message + "\"}," +
+                        "\"include_player_ids\": [\"" + playerId + "\"]," +
+                        "\"data\": {\"TAG\":\"ATENDIMENTO_SUPERVISOR\", \"codInternoAtendimento\": " + idAtendimento + "}}");
+
+                using (Stream dataStream = request.GetRequestStream())
+                {
+                    dataStream.Write(byteArray, 0, byteArray.Length);
+                }
+                using (HttpWebResponse httpResponse = request.GetResponse() as HttpWebResponse)
+                using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream()))
+                {
+                    streamReader.ReadToEnd();
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                LogHandler.WriteErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, e.Message, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name);
+                return false;
+            }
+        }
+    }
+}

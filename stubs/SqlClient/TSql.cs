@@ -1,0 +1,678 @@
+// Stand-in for SQL Server's T-SQL dialect, used by the System.Data.SqlClient stand-in of this folder:
+// rewrites each batch of T-SQL that the code sends into SQLite SQL, statement by statement.
+// Handled: table hints, [brackets], dbo., N'..', ISNULL, LEFT/RIGHT, TOP n (also in subqueries and UNION
+// branches), + and - (TSQL_ADD/TSQL_SUB decide at run time: numbers, dates or text), CAST/CONVERT,
+// DATEADD/DATEDIFF/DATEPART units, SCOPE_IDENTITY()/@@IDENTITY, CURRENT_TIMESTAMP, COLLATE, 'true'/'false'
+// compared with bit columns, date literals (mdy and ISO) -> the stored ISO form, COL_LENGTH,
+// INFORMATION_SCHEMA/sys catalog views, OUTPUT INSERTED -> RETURNING (also INTO a table variable),
+// DECLARE @t TABLE, IF [NOT] EXISTS ... [BEGIN ... END] [ELSE ...], several statements per batch,
+// SET NOCOUNT etc., DELETE without FROM and DELETE alias FROM ... JOIN, CREATE TABLE / ALTER TABLE ADD
+// (IDENTITY, (MAX), COLLATE NOCASE on text columns). The SQL functions live in TSqlFuncoes.cs.
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace System.Data.SqlClient
+{
+    internal enum TipoToken { Nome, NomeCitado, Texto, Numero, Parametro, Simbolo }
+
+    internal sealed class Token
+    {
+        public readonly TipoToken Tipo;
+        public readonly string Texto;
+
+        public Token(TipoToken tipo, string texto) { Tipo = tipo; Texto = texto; }
+
+        public bool E(string s) => Tipo != TipoToken.Texto && Tipo != TipoToken.NomeCitado && string.Equals(Texto, s, StringComparison.OrdinalIgnoreCase);
+        public bool Nome => Tipo == TipoToken.Nome || Tipo == TipoToken.NomeCitado;
+
+        public override string ToString()
+        {
+            switch (Tipo)
+            {
+                case TipoToken.NomeCitado: return "\"" + Texto.Replace("\"", "\"\"") + "\"";
+                case TipoToken.Texto: return "'" + Texto.Replace("'", "''") + "'";
+                default: return Texto;
+            }
+        }
+    }
+
+    /// <summary>One statement of a batch in SQLite SQL; or an IF (Condicao) with its branches; or a BEGIN..END group.</summary>
+    internal sealed class Instrucao
+    {
+        public string Sql;
+        public bool Dml;                   // INSERT, UPDATE or DELETE
+        public string SaidaPara;           // OUTPUT ... INTO @t: the table that receives the RETURNING rows
+        public string Condicao;            // IF: a SELECT giving 1 or 0
+        public List<Instrucao> Entao, Senao;
+        public List<string> Parametros = new List<string>();
+    }
+
+    internal sealed class Lote
+    {
+        public List<Instrucao> Instrucoes;
+        public bool Catalogo;              // uses the INFORMATION_SCHEMA / sys views
+    }
+
+    internal static class TSql
+    {
+        static readonly ConcurrentDictionary<string, Lote> cache = new ConcurrentDictionary<string, Lote>();
+
+        public static Lote Traduzir(string tsql)
+        {
+            if (cache.Count > 5000) cache.Clear();
+            return cache.GetOrAdd(tsql ?? "", s =>
+            {
+                var lote = new Lote();
+                var instrucoes = Separar(Tokenizar(s));
+                int i = 0;
+                lote.Instrucoes = Bloco(instrucoes, ref i, false, lote, new HashSet<string>(StringComparer.OrdinalIgnoreCase));
+                return lote;
+            });
+        }
+
+        // ---------- tokens ----------
+
+        public static List<Token> Tokenizar(string s)
+        {
+            var r = new List<Token>();
+            int i = 0, n = s.Length;
+            while (i < n)
+            {
+                char c = s[i];
+                if (char.IsWhiteSpace(c)) { i++; continue; }
+                if (c == '-' && i + 1 < n && s[i + 1] == '-') { while (i < n && s[i] != '\n') i++; continue; }
+                if (c == '/' && i + 1 < n && s[i + 1] == '*') { int f = s.IndexOf("*/", i + 2, StringComparison.Ordinal); i = f < 0 ? n : f + 2; continue; }
+                if ((c == 'N' || c == 'n') && i + 1 < n && s[i + 1] == '\'') { i++; c = '\''; }
+                if (c == '\'' || c == '[' || c == '"')
+                {
+                    char fim = c == '[' ? ']' : c;
+                    var sb = new StringBuilder();
+                    for (i++; i < n; i++)
+                    {
+                        if (s[i] != fim) { sb.Append(s[i]); continue; }
+                        if (i + 1 < n && s[i + 1] == fim) { sb.Append(fim); i++; continue; }
+                        i++;
+                        break;
+                    }
+                    r.Add(new Token(c == '\'' ? TipoToken.Texto : TipoToken.NomeCitado, sb.ToString()));
+                    continue;
+                }
+                int ini = i;
+                if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(s[i + 1])))
+                {
+                    while (i < n && (char.IsDigit(s[i]) || s[i] == '.')) i++;
+                    if (i < n && (s[i] == 'e' || s[i] == 'E') && i + 1 < n && (char.IsDigit(s[i + 1]) || ((s[i + 1] == '+' || s[i + 1] == '-') && i + 2 < n && char.IsDigit(s[i + 2]))))
+                        for (i += 2; i < n && char.IsDigit(s[i]); i++) { }
+                    r.Add(new Token(TipoToken.Numero, s.Substring(ini, i - ini)));
+                    continue;
+                }
+                if (c == '@' || char.IsLetter(c) || c == '_' || c == '#')
+                {
+                    for (i++; i < n && (char.IsLetterOrDigit(s[i]) || s[i] == '_' || s[i] == '@' || s[i] == '#' || s[i] == '$'); i++) { }
+                    r.Add(new Token(c == '@' ? TipoToken.Parametro : TipoToken.Nome, s.Substring(ini, i - ini)));
+                    continue;
+                }
+                string dois = i + 1 < n ? s.Substring(i, 2) : "";
+                bool duplo = dois == "<=" || dois == ">=" || dois == "<>" || dois == "!=" || dois == "!<" || dois == "!>" || dois == "||";
+                r.Add(new Token(TipoToken.Simbolo, duplo ? dois : c.ToString()));
+                i += duplo ? 2 : 1;
+            }
+            return r;
+        }
+
+        static Token N(string s) => new Token(TipoToken.Nome, s);
+        static Token S(string s) => new Token(TipoToken.Simbolo, s);
+        static Token T(string s) => new Token(TipoToken.Texto, s);
+
+        static string Juntar(IEnumerable<Token> t)
+        {
+            var sb = new StringBuilder();
+            Token ant = null;
+            foreach (var x in t)
+            {
+                if (ant != null && !(x.E(".") || x.E(",") || x.E(")") || ant.E(".") || ant.E("(") || (x.E("(") && ant.Tipo == TipoToken.Nome))) sb.Append(' ');
+                sb.Append(x);
+                ant = x;
+            }
+            return sb.ToString();
+        }
+
+        // Index of the parenthesis matching t[i] ("(" forwards, ")" backwards).
+        static int Par(List<Token> t, int i)
+        {
+            int passo = t[i].E("(") ? 1 : -1, prof = 0;
+            for (int j = i; j >= 0 && j < t.Count; j += passo)
+            {
+                if (t[j].E("(")) prof += passo;
+                else if (t[j].E(")")) prof -= passo;
+                if (prof == 0) return j;
+            }
+            return -1;
+        }
+
+        // Index of the END matching the CASE at t[i] (forwards) or of the CASE matching the END at t[i] (backwards).
+        static int Caso(List<Token> t, int i)
+        {
+            int passo = t[i].E("CASE") ? 1 : -1, prof = 0;
+            for (int j = i; j >= 0 && j < t.Count; j += passo)
+            {
+                if (t[j].E("CASE")) prof += passo;
+                else if (t[j].E("END")) prof -= passo;
+                if (prof == 0) return j;
+            }
+            return -1;
+        }
+
+        // Splits at the commas of depth 0.
+        static List<List<Token>> Virgulas(List<Token> t)
+        {
+            var r = new List<List<Token>> { new List<Token>() };
+            int prof = 0;
+            foreach (var x in t)
+            {
+                if (x.E("(")) prof++;
+                else if (x.E(")")) prof--;
+                if (prof == 0 && x.E(",")) { r.Add(new List<Token>()); continue; }
+                r[r.Count - 1].Add(x);
+            }
+            return r;
+        }
+
+        // ---------- statements and blocks ----------
+
+        static List<List<Token>> Separar(List<Token> t)
+        {
+            var lista = new List<List<Token>>();
+            var atual = new List<Token>();
+            int prof = 0, casos = 0;
+            bool values = false;
+            string verbo = null;
+            Action fechar = () => { if (atual.Count > 0) lista.Add(atual); atual = new List<Token>(); values = false; verbo = null; };
+            for (int i = 0; i < t.Count; i++)
+            {
+                var x = t[i];
+                if (prof == 0 && x.E(";")) { fechar(); continue; }
+                if (prof == 0 && x.Tipo == TipoToken.Nome && atual.Count > 0 && Comeca(t, i, atual, casos, values, verbo)) fechar();
+                atual.Add(x);
+                if (x.E("(")) prof++;
+                else if (x.E(")")) prof--;
+                else if (x.E("CASE")) casos++;
+                else if (x.E("END") && casos > 0) casos--;
+                else if (prof == 0 && x.E("VALUES")) values = true;
+                else if (prof == 0 && verbo == null && (x.E("SELECT") || x.E("INSERT") || x.E("UPDATE") || x.E("DELETE"))) verbo = x.Texto.ToUpperInvariant();
+                if (atual.Count == 1 && prof == 0 && (x.E("END") && casos == 0 || x.E("ELSE") || x.E("BEGIN") && !(i + 1 < t.Count && (t[i + 1].E("TRAN") || t[i + 1].E("TRANSACTION"))))) fechar();
+            }
+            fechar();
+            return lista;
+        }
+
+        // Does the word t[i] (at depth 0) start a new statement, given the statement read so far?
+        static bool Comeca(List<Token> t, int i, List<Token> atual, int casos, bool values, string verbo)
+        {
+            string cab = atual[0].Texto.ToUpperInvariant();
+            var ant = atual[atual.Count - 1];
+            switch (t[i].Texto.ToUpperInvariant())
+            {
+                case "END": case "ELSE": return casos == 0;
+                case "IF": case "BEGIN": case "DECLARE": case "EXEC": case "EXECUTE": case "PRINT": case "RETURN":
+                case "TRUNCATE": case "CREATE": case "ALTER": return true;
+                case "DROP": return cab != "ALTER";
+                case "INSERT": case "UPDATE": case "DELETE": return cab != "ALTER" && cab != "CREATE" && !(cab == "WITH" && verbo == null);
+                case "SET": return verbo != "UPDATE";
+                case "SELECT":
+                    if (ant.E("UNION") || ant.E("ALL") || ant.E("EXCEPT") || ant.E("INTERSECT")) return false;
+                    if (cab == "INSERT" && !values) return false;
+                    return !(cab == "WITH" && verbo == null);
+                case "WITH": return i + 2 < t.Count && t[i + 1].Nome && (t[i + 2].E("AS") || t[i + 2].E("("));
+                default: return false;
+            }
+        }
+
+        static List<Instrucao> Bloco(List<List<Token>> st, ref int i, bool ateEnd, Lote lote, HashSet<string> tabelas)
+        {
+            var r = new List<Instrucao>();
+            while (i < st.Count)
+            {
+                if (st[i][0].E("END") && st[i].Count == 1) { i++; if (ateEnd) break; continue; }
+                r.AddRange(Uma(st, ref i, lote, tabelas));
+            }
+            return r;
+        }
+
+        static List<Instrucao> Uma(List<List<Token>> st, ref int i, Lote lote, HashSet<string> tabelas)
+        {
+            var s = st[i++];
+            if (s[0].E("BEGIN") && s.Count == 1)
+                return new List<Instrucao> { new Instrucao { Entao = Bloco(st, ref i, true, lote, tabelas) } };
+            if (s[0].E("IF"))
+            {
+                var cond = Expressao(s.GetRange(1, s.Count - 1), lote, tabelas);
+                var se = new Instrucao { Condicao = "SELECT CASE WHEN " + Juntar(cond) + " THEN 1 ELSE 0 END", Senao = new List<Instrucao> () };
+                se.Parametros.AddRange(Parametros(cond));
+                se.Entao = i < st.Count ? Uma(st, ref i, lote, tabelas) : new List<Instrucao>();
+                if (i < st.Count && st[i][0].E("ELSE") && st[i].Count == 1) { i++; se.Senao = Uma(st, ref i, lote, tabelas); }
+                return new List<Instrucao> { se };
+            }
+            return Simples(s, lote, tabelas);
+        }
+
+        static readonly HashSet<string> SetsIgnorados = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "NOCOUNT", "DATEFORMAT", "LANGUAGE", "ANSI_NULLS", "ANSI_PADDING", "ANSI_WARNINGS", "ARITHABORT", "QUOTED_IDENTIFIER",
+            "TRANSACTION", "XACT_ABORT", "LOCK_TIMEOUT", "DEADLOCK_PRIORITY", "CONCAT_NULL_YIELDS_NULL", "DATEFIRST", "ROWCOUNT"
+        };
+
+        static List<Instrucao> Simples(List<Token> s, Lote lote, HashSet<string> tabelas)
+        {
+            var r = new List<Instrucao>();
+            string cab = s[0].Texto.ToUpperInvariant();
+            if (cab == "SET" && s.Count > 1 && SetsIgnorados.Contains(s[1].Texto)) return r;
+            if (cab == "ALTER" && s.Count > 3 && s[1].E("TABLE"))
+            {
+                int k = 3;
+                while (k < s.Count && s[k].E(".")) k += 2;           // schema.table
+                var tabela = Juntar(s.GetRange(2, k - 2).Where(x => !x.Texto.Equals("dbo", StringComparison.OrdinalIgnoreCase) && !x.E(".")));
+                if (k < s.Count && s[k].E("ADD"))
+                {
+                    foreach (var def in Virgulas(s.GetRange(k + 1, s.Count - k - 1)))
+                        if (def.Count > 0 && !Restricao(def[0]))
+                            r.Add(Nova("ALTER TABLE " + tabela + " ADD COLUMN " + Juntar(Coluna(Expressao(def, lote, tabelas), out _)), s, false));
+                    return r;
+                }
+                if (k < s.Count && (s[k].E("ALTER") || s[k].E("DROP") && k + 1 < s.Count && s[k + 1].E("CONSTRAINT")))
+                    return r;                                             // SQLite keeps declared types loosely: nothing to change
+            }
+            if (cab == "DECLARE" && s.Count > 3 && s[1].Tipo == TipoToken.Parametro && s[2].E("TABLE"))
+            {
+                tabelas.Add(s[1].Texto);
+                var nome = new Token(TipoToken.NomeCitado, s[1].Texto).ToString();
+                r.Add(Nova("DROP TABLE IF EXISTS temp." + nome, s, false));
+                r.Add(Nova("CREATE TEMP TABLE " + nome + " (" + Juntar(Colunas(Expressao(s.GetRange(4, s.Count - 5), lote, tabelas))) + ")", s, false));
+                return r;
+            }
+            var t = Expressao(s, lote, tabelas);
+            if (cab == "CREATE" && t.Count > 3 && t[1].E("TABLE"))
+            {
+                int a = t.FindIndex(x => x.E("("));
+                return new List<Instrucao> { Nova(Juntar(t.GetRange(0, a + 1)) + Juntar(Colunas(t.GetRange(a + 1, Par(t, a) - a - 1))) + ")", s, false) };
+            }
+            if (cab == "DELETE") Excluir(t);
+            var ins = Nova(null, t, cab == "INSERT" || cab == "UPDATE" || cab == "DELETE" || cab == "WITH" && t.Any(x => x.E("INSERT") || x.E("UPDATE") || x.E("DELETE")));
+            ins.SaidaPara = Saida(t);
+            ins.Sql = Juntar(t);
+            r.Add(ins);
+            return r;
+        }
+
+        static Instrucao Nova(string sql, List<Token> t, bool dml)
+        {
+            var i = new Instrucao { Sql = sql, Dml = dml };
+            i.Parametros.AddRange(Parametros(t));
+            return i;
+        }
+
+        static IEnumerable<string> Parametros(List<Token> t) =>
+            t.Where(x => x.Tipo == TipoToken.Parametro && !x.Texto.StartsWith("@@")).Select(x => x.Texto).Distinct(StringComparer.OrdinalIgnoreCase);
+
+        static bool Restricao(Token x) => x.E("CONSTRAINT") || x.E("PRIMARY") || x.E("FOREIGN") || x.E("UNIQUE") || x.E("CHECK") || x.E("INDEX");
+
+        // ---------- DDL ----------
+
+        // The column list of CREATE TABLE / DECLARE TABLE.
+        static List<Token> Colunas(List<Token> defs)
+        {
+            string identidade = null;
+            var partes = Virgulas(defs).Select(d => d.Count > 0 && !Restricao(d[0]) ? Coluna(d, out _) : d).ToList();
+            foreach (var d in Virgulas(defs)) if (d.Any(x => x.E("IDENTITY"))) identidade = d[0].Texto;
+            var r = new List<Token>();
+            foreach (var d in partes)
+            {
+                // the primary key of the identity column is already on the column (INTEGER PRIMARY KEY)
+                int pk = d.FindIndex(x => x.E("PRIMARY"));
+                if (identidade != null && Restricao(d[0]) && pk >= 0)
+                {
+                    var cols = d.Skip(pk).Where(x => x.Nome && !x.E("PRIMARY") && !x.E("KEY") && !x.E("CLUSTERED") && !x.E("ASC") && !x.E("DESC")).ToList();
+                    if (cols.Count == 1 && string.Equals(cols[0].Texto, identidade, StringComparison.OrdinalIgnoreCase)) continue;
+                }
+                if (r.Count > 0) r.Add(S(","));
+                r.AddRange(d.Where(x => !x.E("CLUSTERED") && !x.E("NONCLUSTERED")));
+            }
+            return r;
+        }
+
+        static readonly Regex TipoTexto = new Regex("^(n?(var)?char|n?text|sysname|xml)$", RegexOptions.IgnoreCase);
+
+        // One column definition: IDENTITY -> INTEGER PRIMARY KEY AUTOINCREMENT, (MAX) dropped, text columns COLLATE NOCASE.
+        static List<Token> Coluna(List<Token> d, out bool identidade)
+        {
+            identidade = d.Any(x => x.E("IDENTITY"));
+            var r = new List<Token> { d[0] };
+            int i = 1;
+            if (identidade)
+            {
+                r.AddRange(new[] { N("INTEGER"), N("PRIMARY"), N("KEY"), N("AUTOINCREMENT") });
+                for (; i < d.Count; i++)
+                {
+                    if (d[i].E("IDENTITY") && i + 1 < d.Count && d[i + 1].E("(")) { i = Par(d, i + 1); continue; }
+                    if (i == 1 || d[i].E("PRIMARY") || d[i].E("KEY") || d[i].E("CLUSTERED") || d[i].E("IDENTITY")) continue;
+                    if (i == 2 && d[i].E("(")) { i = Par(d, i); continue; }           // the size of the declared type
+                    r.Add(d[i]);
+                }
+                return r;
+            }
+            if (i < d.Count)
+            {
+                var tipo = d[i++];
+                r.Add(tipo);
+                if (i < d.Count && d[i].E("("))
+                {
+                    int f = Par(d, i);
+                    if (!d[i + 1].E("MAX")) r.AddRange(d.GetRange(i, f - i + 1));
+                    i = f + 1;
+                }
+                r.AddRange(d.Skip(i));
+                if (TipoTexto.IsMatch(tipo.Texto) && !d.Any(x => x.E("COLLATE"))) { r.Add(N("COLLATE")); r.Add(N("NOCASE")); }
+            }
+            return r;
+        }
+
+        // ---------- expressions ----------
+
+        static readonly HashSet<string> Dicas = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        { "NOLOCK", "ROWLOCK", "UPDLOCK", "HOLDLOCK", "READPAST", "NOWAIT", "TABLOCK", "TABLOCKX", "PAGLOCK", "XLOCK", "READUNCOMMITTED", "READCOMMITTED", "REPEATABLEREAD", "SERIALIZABLE", "INDEX" };
+
+        static readonly HashSet<string> Palavras = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "SELECT", "FROM", "WHERE", "AND", "OR", "NOT", "ON", "AS", "THEN", "ELSE", "WHEN", "CASE", "END", "IN", "IS", "LIKE", "BETWEEN",
+            "BY", "UNION", "ALL", "JOIN", "INNER", "LEFT", "RIGHT", "OUTER", "CROSS", "GROUP", "ORDER", "HAVING", "SET", "VALUES", "INTO",
+            "DISTINCT", "TOP", "EXISTS", "ESCAPE", "COLLATE", "ASC", "DESC", "OVER", "PARTITION", "RETURNING", "LIMIT", "RETURN", "IF", "WITH", "APPLY"
+        };
+
+        static bool Funcao(Token x) => x.Tipo == TipoToken.Nome && !Palavras.Contains(x.Texto);
+
+        static List<Token> Expressao(List<Token> entrada, Lote lote, HashSet<string> tabelas)
+        {
+            var t = new List<Token>(entrada.Count);
+            for (int i = 0; i < entrada.Count; i++)
+            {
+                var x = entrada[i];
+                Token prox = i + 1 < entrada.Count ? entrada[i + 1] : null;
+                if (x.Tipo == TipoToken.Parametro && tabelas.Contains(x.Texto)) { t.Add(new Token(TipoToken.NomeCitado, x.Texto)); continue; }
+                if (x.E("WITH") && prox != null && prox.E("(") && i + 2 < entrada.Count && Dicas.Contains(entrada[i + 2].Texto)) { i = Par(entrada, i + 1); continue; }
+                if (x.Nome && x.Texto.Equals("dbo", StringComparison.OrdinalIgnoreCase) && prox != null && prox.E(".")) { i++; continue; }
+                if (x.Nome && prox != null && prox.E(".") && i + 2 < entrada.Count && (x.Texto.Equals("INFORMATION_SCHEMA", StringComparison.OrdinalIgnoreCase) || x.Texto.Equals("sys", StringComparison.OrdinalIgnoreCase)))
+                {
+                    t.Add(N(x.Texto + "_" + entrada[i + 2].Texto.ToUpperInvariant()));
+                    lote.Catalogo = true;
+                    i += 2;
+                    continue;
+                }
+                if (x.E("@@IDENTITY") || (x.E("SCOPE_IDENTITY") && prox != null && prox.E("(")))
+                {
+                    t.AddRange(new[] { N("last_insert_rowid"), S("("), S(")") });
+                    if (!x.E("@@IDENTITY")) i += 2;
+                    continue;
+                }
+                if (x.E("CURRENT_TIMESTAMP")) { t.AddRange(new[] { N("GETDATE"), S("("), S(")") }); continue; }
+                if (x.E("COLLATE") && prox != null)
+                {
+                    string c = prox.Texto.ToUpperInvariant();
+                    t.Add(x);
+                    t.Add(N(c.Contains("_CI_AI") ? "CI_AI" : c.Contains("_CI_") || c == "NOCASE" ? "NOCASE" : c == "CI_AI" ? c : "BINARY"));
+                    i++;
+                    continue;
+                }
+                if (x.Tipo == TipoToken.Nome && prox != null && prox.E("("))
+                {
+                    string f = x.Texto.ToUpperInvariant();
+                    if (f == "ISNULL") { t.Add(N("IFNULL")); continue; }
+                    if (f == "LEFT" || f == "RIGHT") { t.Add(N("TSQL_" + f)); continue; }
+                    if ((f == "DATEADD" || f == "DATEDIFF" || f == "DATEPART" || f == "DATENAME") && i + 2 < entrada.Count && entrada[i + 2].Tipo == TipoToken.Nome)
+                    {
+                        t.AddRange(new[] { x, prox, T(entrada[i + 2].Texto.ToLowerInvariant()) });
+                        i += 2;
+                        continue;
+                    }
+                    if (f == "CONVERT")
+                    {
+                        int v = i + 2, prof = 0;
+                        for (; v < entrada.Count && !(prof == 0 && (entrada[v].E(",") || entrada[v].E(")"))); v++)
+                            prof += entrada[v].E("(") ? 1 : entrada[v].E(")") ? -1 : 0;
+                        t.AddRange(new[] { x, prox, T(string.Concat(entrada.Skip(i + 2).Take(v - i - 2).Select(y => y.Texto)).ToLowerInvariant()) });
+                        i = v - 1;
+                        continue;
+                    }
+                    if (f == "COL_LENGTH" && i + 5 < entrada.Count)
+                    {
+                        t.AddRange(Tokenizar("(SELECT 1 FROM pragma_table_info(" + entrada[i + 2] + ") WHERE name = " + entrada[i + 4] + " COLLATE NOCASE)"));
+                        i = Par(entrada, i + 1);
+                        continue;
+                    }
+                }
+                t.Add(x);
+            }
+            Cast(t);
+            Logicos(t);
+            Somas(t);
+            SemAcento(t);
+            Top(t);
+            return t;
+        }
+
+        // CAST(x AS type) -> TSQL_CAST(x, 'type')
+        static void Cast(List<Token> t)
+        {
+            for (int i = t.Count - 2; i >= 0; i--)
+            {
+                if (!(t[i].E("CAST") && t[i].Tipo == TipoToken.Nome && t[i + 1].E("("))) continue;
+                int f = Par(t, i + 1), prof = 0, como = -1;
+                for (int j = i + 2; j < f; j++)
+                {
+                    prof += t[j].E("(") ? 1 : t[j].E(")") ? -1 : 0;
+                    if (prof == 0 && t[j].E("AS")) como = j;
+                }
+                if (f < 0 || como < 0) continue;
+                var tipo = T(string.Concat(t.Skip(como + 1).Take(f - como - 1).Select(y => y.Texto)).ToLowerInvariant());
+                t.RemoveRange(como, f - como);
+                t.InsertRange(como, new[] { S(","), tipo });
+                t[i] = N("TSQL_CAST");
+            }
+        }
+
+        static readonly Regex DataMdy = new Regex(@"^\d{1,2}/\d{1,2}/\d{4}( \d{1,2}:\d{2}(:\d{2}(\.\d+)?)?( ?[AP]M)?)?$", RegexOptions.IgnoreCase);
+        static readonly Regex DataIso = new Regex(@"^\d{4}[-/]\d{1,2}[-/]\d{1,2}([ T]\d{1,2}:\d{2}(:\d{2}(\.\d+)?)?)?$");
+
+        // 'true'/'false' next to a comparison or in IFNULL(x, 'false') -> 1/0; date literals -> the stored ISO form.
+        static void Logicos(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (t[i].Tipo != TipoToken.Texto) continue;
+                string v = t[i].Texto.Trim();
+                bool comparado = i > 0 && (t[i - 1].E("=") || t[i - 1].E("<>") || t[i - 1].E("!=")) || i + 1 < t.Count && (t[i + 1].E("=") || t[i + 1].E("<>") || t[i + 1].E("!="))
+                    || i > 0 && i + 1 < t.Count && t[i - 1].E(",") && t[i + 1].E(")") && Par(t, i + 1) is int p && p > 0 && t[p - 1].E("IFNULL");
+                if (comparado && (v.Equals("true", StringComparison.OrdinalIgnoreCase) || v.Equals("false", StringComparison.OrdinalIgnoreCase)))
+                    t[i] = new Token(TipoToken.Numero, v.Length == 4 ? "1" : "0");
+                else if ((DataMdy.IsMatch(v) || DataIso.IsMatch(v)) && TSqlFuncoes.Data(v) is DateTime d)
+                    t[i] = T(TSqlFuncoes.Texto(d));
+            }
+        }
+
+        // a + b -> TSQL_ADD(a, b) and a - b -> TSQL_SUB(a, b): T-SQL decides by the operands' types (numbers, dates, text).
+        static void Somas(List<Token> t)
+        {
+            for (int k = 1; k < t.Count - 1; k++)
+            {
+                if (!(t[k].E("+") || t[k].E("-")) || !Operando(t[k - 1])) continue;
+                int ini = InicioTermo(t, k - 1), fim = FimTermo(t, k + 1);
+                if (ini < 0 || fim < 0) continue;
+                if (t.Skip(ini).Take(fim - ini + 1).All(x => x.Tipo == TipoToken.Numero || x.E("+") || x.E("-"))) continue;
+                var novo = new List<Token> { N(t[k].E("+") ? "TSQL_ADD" : "TSQL_SUB"), S("(") };
+                novo.AddRange(t.GetRange(ini, k - ini));
+                novo.Add(S(","));
+                novo.AddRange(t.GetRange(k + 1, fim - k));
+                novo.Add(S(")"));
+                t.RemoveRange(ini, fim - ini + 1);
+                t.InsertRange(ini, novo);
+                k = ini + 1;
+            }
+        }
+
+        // Can this token end an operand (so that a following + or - is binary)?
+        static bool Operando(Token x) =>
+            x.Tipo == TipoToken.Texto || x.Tipo == TipoToken.Numero || x.Tipo == TipoToken.Parametro || x.Tipo == TipoToken.NomeCitado
+            || x.E(")") || x.E("END") || x.Tipo == TipoToken.Nome && (!Palavras.Contains(x.Texto) || x.E("NULL"));
+
+        static int InicioPrimario(List<Token> t, int f)
+        {
+            if (f < 0) return -1;
+            var x = t[f];
+            if (x.E(")")) { int j = Par(t, f); return j > 0 && Funcao(t[j - 1]) ? j - 1 : j; }
+            if (x.E("END")) return Caso(t, f);
+            if (x.Nome) { while (f >= 2 && t[f - 1].E(".") && t[f - 2].Nome) f -= 2; return Palavras.Contains(t[f].Texto) && !t[f].E("NULL") && t[f].Tipo == TipoToken.Nome ? -1 : f; }
+            return x.Tipo == TipoToken.Texto || x.Tipo == TipoToken.Numero || x.Tipo == TipoToken.Parametro ? f : -1;
+        }
+
+        static int InicioTermo(List<Token> t, int f)
+        {
+            int i = InicioPrimario(t, f);
+            while (i >= 2 && (t[i - 1].E("*") || t[i - 1].E("/") || t[i - 1].E("%")))
+            {
+                int j = InicioPrimario(t, i - 2);
+                if (j < 0) break;
+                i = j;
+            }
+            if (i >= 1 && (t[i - 1].E("-") || t[i - 1].E("+")) && (i == 1 || !Operando(t[i - 2]))) i--;
+            return i;
+        }
+
+        static int FimPrimario(List<Token> t, int i)
+        {
+            if (i >= t.Count) return -1;
+            var x = t[i];
+            if (x.E("-") || x.E("+")) return FimPrimario(t, i + 1);
+            if (x.E("(")) return Par(t, i);
+            if (x.E("CASE")) return Caso(t, i);
+            if (x.Nome)
+            {
+                if (x.Tipo == TipoToken.Nome && Palavras.Contains(x.Texto) && !x.E("NULL")) return -1;
+                while (i + 2 < t.Count && t[i + 1].E(".") && t[i + 2].Nome) i += 2;
+                return i + 1 < t.Count && t[i + 1].E("(") ? Par(t, i + 1) : i;
+            }
+            return x.Tipo == TipoToken.Texto || x.Tipo == TipoToken.Numero || x.Tipo == TipoToken.Parametro ? i : -1;
+        }
+
+        static int FimTermo(List<Token> t, int i)
+        {
+            int f = FimPrimario(t, i);
+            while (f >= 0 && f + 2 < t.Count && (t[f + 1].E("*") || t[f + 1].E("/") || t[f + 1].E("%")))
+            {
+                int g = FimPrimario(t, f + 2);
+                if (g < 0) break;
+                f = g;
+            }
+            return f;
+        }
+
+        // x COLLATE CI_AI LIKE y -> TSQL_LIKE_AI(x, y) (SQLite's LIKE ignores collations)
+        static void SemAcento(List<Token> t)
+        {
+            for (int k = 1; k + 3 < t.Count; k++)
+            {
+                if (!(t[k].E("COLLATE") && t[k + 1].E("CI_AI") && (t[k + 2].E("LIKE") || t[k + 2].E("NOT") && t[k + 3].E("LIKE")))) continue;
+                bool nao = t[k + 2].E("NOT");
+                int ini = InicioTermo(t, k - 1), fim = FimTermo(t, k + (nao ? 4 : 3));
+                if (ini < 0 || fim < 0) continue;
+                var novo = new List<Token>();
+                if (nao) novo.Add(N("NOT"));
+                novo.AddRange(new[] { N("TSQL_LIKE_AI"), S("(") });
+                novo.AddRange(t.GetRange(ini, k - ini));
+                novo.Add(S(","));
+                novo.AddRange(t.GetRange(k + (nao ? 4 : 3), fim - k - (nao ? 3 : 2)));
+                novo.Add(S(")"));
+                t.RemoveRange(ini, fim - ini + 1);
+                t.InsertRange(ini, novo);
+            }
+        }
+
+        // SELECT [DISTINCT] TOP n ... -> SELECT [DISTINCT] ... LIMIT n, at the end of that same SELECT.
+        static void Top(List<Token> t)
+        {
+            for (int i = 1; i < t.Count - 1; i++)
+            {
+                if (!t[i].E("TOP")) continue;
+                int s = t[i - 1].E("DISTINCT") || t[i - 1].E("ALL") ? i - 2 : i - 1;
+                if (s < 0 || !t[s].E("SELECT")) continue;
+                int fimN = t[i + 1].E("(") ? Par(t, i + 1) : i + 1;
+                var lim = new List<Token> { N("LIMIT") };
+                lim.AddRange(t.GetRange(i + 1, fimN - i));
+                t.RemoveRange(i, fimN - i + 1);
+                bool composto = s > 0 && (t[s - 1].E("UNION") || t[s - 1].E("ALL") || t[s - 1].E("EXCEPT") || t[s - 1].E("INTERSECT"));
+                int j = i, prof = 0;
+                for (; j < t.Count; j++)
+                {
+                    if (t[j].E("(")) prof++;
+                    else if (t[j].E(")")) { if (prof == 0) break; prof--; }
+                    else if (prof == 0 && (t[j].E("UNION") || t[j].E("EXCEPT") || t[j].E("INTERSECT"))) { composto = true; break; }
+                }
+                if (composto) lim.Add(S(")"));
+                t.InsertRange(j, lim);
+                if (composto) t.InsertRange(s, Tokenizar("SELECT * FROM ("));
+            }
+        }
+
+        // DELETE t WHERE ... -> DELETE FROM t WHERE ...; DELETE a FROM t a JOIN ... -> DELETE FROM t WHERE rowid IN (SELECT a.rowid FROM t a JOIN ...)
+        static void Excluir(List<Token> t)
+        {
+            if (t.Count < 2 || !t[1].Nome || t[1].E("FROM")) return;
+            if (t.Count > 2 && t[2].E("FROM"))
+            {
+                var alvo = t[1];
+                var resto = t.GetRange(3, t.Count - 3);
+                int k = resto.FindIndex(x => x.Nome && string.Equals(x.Texto, alvo.Texto, StringComparison.OrdinalIgnoreCase));
+                var tabela = k > 1 && resto[k - 1].E("AS") ? resto[k - 2] : k > 0 && resto[k - 1].Nome ? resto[k - 1] : alvo;
+                var novo = new List<Token> { t[0], N("FROM"), tabela, N("WHERE"), N("rowid"), N("IN"), S("("), N("SELECT"), alvo, S("."), N("rowid"), N("FROM") };
+                novo.AddRange(resto);
+                novo.Add(S(")"));
+                t.Clear();
+                t.AddRange(novo);
+            }
+            else t.Insert(1, N("FROM"));
+        }
+
+        // OUTPUT INSERTED.a, ... [INTO @t] -> RETURNING a, ...; gives the table that receives the rows.
+        static string Saida(List<Token> t)
+        {
+            int prof = 0, o = -1;
+            for (int i = 0; i < t.Count && o < 0; i++)
+            {
+                prof += t[i].E("(") ? 1 : t[i].E(")") ? -1 : 0;
+                if (prof == 0 && t[i].E("OUTPUT")) o = i;
+            }
+            if (o < 0) return null;
+            int f = o + 1;
+            while (f < t.Count && !(t[f].E("INTO") || t[f].E("VALUES") || t[f].E("SELECT") || t[f].E("WHERE") || t[f].E("FROM") || t[f].E("DEFAULT"))) f++;
+            var cols = new List<Token>();
+            for (int i = o + 1; i < f; i++)
+            {
+                if ((t[i].E("INSERTED") || t[i].E("DELETED")) && i + 1 < f && t[i + 1].E(".")) { i++; continue; }
+                cols.Add(t[i]);
+            }
+            string destino = null;
+            if (f < t.Count && t[f].E("INTO"))
+            {
+                destino = t[f + 1].ToString();
+                f += 2;
+                if (f < t.Count && t[f].E("(")) f = Par(t, f) + 1;
+            }
+            t.RemoveRange(o, f - o);
+            t.Add(N("RETURNING"));
+            t.AddRange(cols);
+            return destino;
+        }
+    }
+}
