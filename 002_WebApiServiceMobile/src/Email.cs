@@ -31,7 +31,7 @@ public class Email
     /// <param name="assunto">Assunto</param>
     /// <param name="mensagem">Mensagem</param>
     /// <param name="arquivo">Anexo</param>
-    public static bool enviarEmailMailer(string usuario, string destinatario, string assunto, string mensagem, string arquivo)
+    public static bool enviarEmailMailer(string usuario, string destinatario, string assunto, string mensagem, string arquivo = "")
     {
         try
         {

@@ -6,11 +6,9 @@ using WebApiServiceMobile.Models;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Net;
-using WebApiServiceMobile.Models.NotaFiscal;
 using WebApiServiceMobile.Exceptions;
 using System.Reflection;
 using WebApiServiceMobile.Handlers;
-using WebApiServiceMobile.Models.RIMaq;
 using System.IO;
 using WebApiServiceMobile.Models.V2;
 
@@ -188,7 +186,7 @@ namespace WebApiServiceMobile.Controllers
                     return this.Request.CreateResponse(HttpStatusCode.NoContent, "Aceite não Encontrado");
                 }
 
-                var eventos = AceiteDigital.RetornaEventosAceite(aceite.codigo);
+                var eventos = AceiteDigital.RetornaEventosAceite(aceite.codigo, null, null);
                 string html = await AceiteDigital.CriaCertificadoAceite(aceite, eventos, null, null, enviarEmail);
 
                

@@ -5,6 +5,8 @@ using WebApiServiceMobile.Models.V2;
 
 namespace WebApiServiceMobile.Controllers
 {
+    using Agenda = WebApiServiceMobile.Models.V2.Agenda;
+
     public class AgendaController : ApiController
     {
         #region Métodos

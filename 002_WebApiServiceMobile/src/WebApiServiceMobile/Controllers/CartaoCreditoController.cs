@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Web.Http;
 using WebApiServiceMobile.Exceptions;
 using WebApiServiceMobile.Handlers;
+using WebApiServiceMobile.Models;
 using WebApiServiceMobile.Models.Util;
 
 namespace WebApiServiceMobile.Controllers

@@ -2,10 +2,8 @@ using System;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
-using WebApiServiceMobile.App_Start;
 using WebApiServiceMobile.Models;
 using WebApiServiceMobile.Models.V2;
-using WebApiServiceMobile.Resources;
 
 namespace WebApiServiceMobile.Controllers
 {
@@ -44,8 +42,8 @@ namespace WebApiServiceMobile.Controllers
         {
             try
             {
-                var usuario = Email.RetornaUsuario(codUsuario);
-                var resultado = Email.EnviarEmailMailer(usuario, destinatario,
+                var usuario = Models.V2.Email.RetornaUsuario(codUsuario);
+                var resultado = Models.V2.Email.EnviarEmailMailer(usuario, destinatario,
                                                         "Email teste", "Teste de envio de email", string.Empty, "", false);
                 return Request.CreateResponse(HttpStatusCode.OK, resultado);
             }

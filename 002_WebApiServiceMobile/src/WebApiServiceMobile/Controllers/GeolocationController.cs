@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Web.Http;
-using WebApiServiceMobile.Commons;
 using WebApiServiceMobile.Handlers;
 
 namespace WebApiServiceMobile.Controllers

@@ -11,6 +11,8 @@ using WebApiServiceMobile.Models.V2.HorusModels;
 
 namespace WebApiServiceMobile.Controllers
 {
+    using OrdemServico = WebApiServiceMobile.Models.V2.HorusModels.OrdemServico;
+
     public class HorusOsController : ApiController
     {
         [Authorize(Roles = "Horus")]

@@ -11,12 +11,8 @@ using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models;
 using WebApiServiceMobile.Models.Util;
 using WebApiServiceMobile.Models.V2;
-using WebApiServiceMobile.Models.V2.Equipamento;
-using WebApiServiceMobile.Models.V2.Lead;
-using WebApiServiceMobile.Models.V2.Login;
-using WebApiServiceMobile.Models.V2.Orcamento;
-using WebApiServiceMobile.Models.V2.Unidade;
-using WebApiServiceMobile.Service;
+using static WebApiServiceMobile.Models.V2.Orcamento;
+using static WebApiServiceMobile.Models.V2.Unidade;
 
 namespace WebApiServiceMobile.Controllers
 {
@@ -217,7 +213,7 @@ namespace WebApiServiceMobile.Controllers
         {
 
             Orcamento orcamento = obj["orcamento"].ToObject<Orcamento>();
-            Usuario user = obj["usuario"].ToObject<Usuario>();
+            Login.Usuario user = obj["usuario"].ToObject<Login.Usuario>();
 
             return await orcamento.AtualizaModeloOrcamento(orcamento, user, codUnidade, empresa, decomporkit);
 

@@ -7,6 +7,8 @@ using WebApiServiceMobile.Models.V2;
 
 namespace WebApiServiceMobile.Controllers
 {
+    using PosVenda = WebApiServiceMobile.Models.V2.PosVenda;
+
     public class PosVendaController : ApiController
     {
         [Authorize]

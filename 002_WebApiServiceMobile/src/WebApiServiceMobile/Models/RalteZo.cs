@@ -3,7 +3,6 @@ using Mensagem = Inside.Service.RalteZo.Commands.Inputs.Mensagem;
 using Inside.Service.RalteZo.Commands.Results;
 using Inside.Service.RalteZo.Enums;
 using Integradocs.Models;
-using NFeInside.Service.Cliente;
 using QRCoder;
 using MyApp;
 using System;

@@ -14,7 +14,7 @@ namespace WebApiServiceMobile.Controllers.All_Manager
         {
             try
             {
-                var informacoesCadastros = new Prospect().buscarInformacoesCadastro(unidade);
+                object informacoesCadastros = new Prospect().buscarInformacoesCadastro(unidade);
                 return Request.CreateResponse(HttpStatusCode.OK, informacoesCadastros);
             }
             catch (Exception ex)

@@ -4,6 +4,7 @@ using System.Web.Http;
 using System.Linq;
 using System.Net;
 using WebApiServiceMobile.Exceptions;
+using WebApiServiceMobile.Models;
 using WebApiServiceMobile.Controllers.CriarOsIntegracao.Exceptions;
 using WebApiServiceMobile.Controllers.CriarOsWhatsapp.Exceptions;
 using WebApiServiceMobile.Controllers.CriarOsIntegracao.Queries;

@@ -21,7 +21,7 @@ namespace WebApiServiceMobile.Models.V2
         /// Lists only the top level of the folder, without subfolders, and returns the full keys of
         /// matching files for the unit's storage.
         /// </summary>
-        public async Task<List<string>> BuscarArquivosPastaS3(int codUnidade, string pasta, string nomeArquivoBuscado, bool nomeExato)
+        public async Task<List<string>> BuscarArquivosPastaS3(int codUnidade, string pasta, string nomeArquivoBuscado, bool nomeExato = false)
         {
             try
             {
@@ -74,7 +74,7 @@ namespace WebApiServiceMobile.Models.V2
         /// Same matching as BuscarArquivosPastaS3, but downloads every match one after another;
         /// with nomeExato it does not stop after the first hit.
         /// </summary>
-        public async Task<List<string>> ObterArquivosPastaS3(int codUnidade, string pasta, string nomeArquivoBuscado, bool nomeExato)
+        public async Task<List<string>> ObterArquivosPastaS3(int codUnidade, string pasta, string nomeArquivoBuscado, bool nomeExato = false)
         {
             try
             {

@@ -714,7 +714,7 @@ namespace WebApiServiceMobile.Models.V2
                 {
                     dynamic itensAtualizacao = itensAtualizar;
 
-                    Orcamento.AtualizaDadosOrcamento(typeof(Orcamento), itensAtualizacao, prospect);
+                    Orcamento.AtualizaDadosOrcamento(itensAtualizacao, prospect);
                 }
 
                 return prospect;

@@ -1129,8 +1129,8 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
                                 cliente.tipoCadastro = row["Tipo"].DefaultString("C");
                                 // Phones keep only digits. For example, "(11) 9999-0000" becomes
                                 // "1199990000".
-                                cliente.telefone = row["Telefone"].DefaultString("").KeepDigits();
-                                cliente.celular = row["Celular"].DefaultString("").KeepDigits();
+                                cliente.telefone = Funcoes.KeepDigits(row["Telefone"].DefaultString(""));
+                                cliente.celular = Funcoes.KeepDigits(row["Celular"].DefaultString(""));
                                 result.Add(cliente);
                             }
                         }
@@ -1164,7 +1164,7 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
                     produtoPesquisado = produtoPesquisado.ToUpper();
                     produtosOs = produtosOs.Where(x => x.codigoProduto.ToString().Contains(produtoPesquisado) || x.descricao.Contains(produtoPesquisado) || x.descricaoAlternativa.Contains(produtoPesquisado)).ToList();
                 }
-                Unidade unidade = Unidade.BuscarUnidade(codigoUnidade);
+                Unidade.UnidadeModel unidade = Unidade.BuscarUnidade(codigoUnidade);
                 List<Empresa> empresasVinculadasaUnidade = Empresa.BuscarEmpresasUnidade(codigoUnidade);
                 List<ProdutoEstoque> estoquesPesquisados = ProdutoOs.BuscarEstoqueProdutos(codigoEmpresaOs);
                 foreach (ProdutoOs produto in produtosOs)

@@ -55,7 +55,7 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
             os.codigoUnidade = dataRow["Unidade"].DefaultInt();
             os.codigoCliente = dataRow["Cliente"].DefaultInt();
             os.nomeCliente = dataRow["NomeCliente"].DefaultString();
-            os.telefoneCliente = dataRow["FoneCliente"].DefaultString().KeepDigits();
+            os.telefoneCliente = Funcoes.KeepDigits(dataRow["FoneCliente"].DefaultString());
             os.fantasiaCliente = dataRow["ClienteFantasia"].DefaultString();
             os.codigoEmpresa = dataRow["Empresa"].DefaultInt();
             os.tipo = dataRow["tipo"].DefaultString();
@@ -65,7 +65,7 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
             os.agendada = dataRow["Agendada"].DefaultInt() != 0;
             os.codigoTecnico = dataRow["Técnico"].DefaultInt();
             os.nomeTecnico = dataRow["NomeTécnico"].DefaultString();
-            os.telefoneTecnico = dataRow["FoneTecnico"].DefaultString().KeepDigits();
+            os.telefoneTecnico = Funcoes.KeepDigits(dataRow["FoneTecnico"].DefaultString());
             os.latitude = dataRow["Latitude"].DefaultDouble();
             os.longitude = dataRow["Longitude"].DefaultDouble();
             os.dataAbertura = dataRow["DataAbertura"].DefaultString();
@@ -183,7 +183,7 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
                 nome = dataRow["NomeCliente"].DefaultString(),
                 modalidade = dataRow["Modalidade"].DefaultString("Venda"),
                 nomeFantasia = dataRow["ClienteFantasia"].DefaultString(),
-                telefone = dataRow["FoneCliente"].DefaultString().KeepDigits(),
+                telefone = Funcoes.KeepDigits(dataRow["FoneCliente"].DefaultString()),
                 tipo = "C"
             };
         }
@@ -199,7 +199,7 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
                 codigo = dataRow["Técnico"].DefaultInt(),
                 nome = dataRow["NomeTécnico"].DefaultString(),
                 nomeFantasia = "",
-                telefone = dataRow["FoneTecnico"].DefaultString().KeepDigits(),
+                telefone = Funcoes.KeepDigits(dataRow["FoneTecnico"].DefaultString()),
                 tipo = "T"
             };
         }

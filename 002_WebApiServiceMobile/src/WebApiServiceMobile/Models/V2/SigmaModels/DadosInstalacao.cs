@@ -200,7 +200,7 @@ namespace WebApiServiceMobile.Models.V2.SigmaModels
                                                    "<br> Modelo: " + HttpUtility.HtmlEncode(modeloCentral);
                         // The send result is not checked, so a failed e-mail does not change the
                         // returned true.
-                        Boolean bRetEmail = Email.EnviarEmailMailer(usuarioService, emailOperador, strAssuntoEmail, strEmailMensagem, "", "", true);
+                        String bRetEmail = Email.EnviarEmailMailer(usuarioService, emailOperador, strAssuntoEmail, strEmailMensagem, "", "", true);
                     }
 
                     return true;

@@ -88,7 +88,7 @@ namespace WebApiServiceMobile.Models.V2.SigmaModels
                 if (string.IsNullOrEmpty(conexaoSigma))
                     throw new Exception("Cliente Sigma Cloud não configurado no Service.");
 
-                dynamic detalhesOsSigmaCloud = SigmaCloud.DetalhesOSSigma(conexaoSigma, codOsSigmaCloud: codOsSigma);
+                dynamic detalhesOsSigmaCloud = SigmaCloud.DetalhesOSSigma(conexaoSigma, codOs: codOsSigma);
                 // Only the first activity of the service order is copied and paused; an order with
                 // an empty activities array fails here and is rethrown by the catch below.
                 dynamic atividade = detalhesOsSigmaCloud.activities[0];

@@ -1,0 +1,168 @@
+// Stand-in for System.Data.SqlClient.SqlCommand (SQL Server client): runs the command's T-SQL on the SQLite
+// file of its SqlConnection, after TSql.Traduzir has rewritten it; IF blocks and OUTPUT ... INTO run here,
+// the plain statements go to SQLite together, as one command.
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Mono.Data.Sqlite;
+
+namespace System.Data.SqlClient
+{
+    public sealed class SqlCommand : DbCommand
+    {
+        readonly SqlParameterCollection parametros = new SqlParameterCollection();
+
+        public SqlCommand() { }
+        public SqlCommand(string cmdText) { CommandText = cmdText; }
+        public SqlCommand(string cmdText, SqlConnection connection) : this(cmdText) { Connection = connection; }
+        public SqlCommand(string cmdText, SqlConnection connection, SqlTransaction transaction) : this(cmdText, connection) { Transaction = transaction; }
+
+        public override string CommandText { get; set; } = "";
+        public override int CommandTimeout { get; set; } = 30;
+        public override CommandType CommandType { get; set; } = CommandType.Text;
+        public override bool DesignTimeVisible { get; set; }
+        public override UpdateRowSource UpdatedRowSource { get; set; }
+        public new SqlConnection Connection { get; set; }
+        public new SqlTransaction Transaction { get; set; }
+        public new SqlParameterCollection Parameters => parametros;
+
+        protected override DbConnection DbConnection { get => Connection; set => Connection = (SqlConnection)value; }
+        protected override DbTransaction DbTransaction { get => Transaction; set => Transaction = (SqlTransaction)value; }
+        protected override DbParameterCollection DbParameterCollection => parametros;
+        protected override DbParameter CreateDbParameter() => new SqlParameter();
+        public override void Cancel() { }
+        public override void Prepare() { }
+
+        public new SqlDataReader ExecuteReader() => ExecuteReader(CommandBehavior.Default);
+        public new SqlDataReader ExecuteReader(CommandBehavior behavior) => Executar(behavior);
+        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) => Executar(behavior);
+        public new Task<SqlDataReader> ExecuteReaderAsync() => Task.FromResult(ExecuteReader());
+        public new Task<SqlDataReader> ExecuteReaderAsync(CancellationToken cancellationToken) => Task.FromResult(ExecuteReader());
+
+        public override int ExecuteNonQuery()
+        {
+            using (var r = Executar(CommandBehavior.Default))
+            {
+                r.Close();
+                return r.RecordsAffected;
+            }
+        }
+
+        public override object ExecuteScalar()
+        {
+            using (var r = Executar(CommandBehavior.Default))
+                return r.Read() ? r.GetValue(0) : null;
+        }
+
+        // ---------- execution ----------
+
+        SqlDataReader Executar(CommandBehavior comportamento)
+        {
+            if (Connection == null || Connection.State != ConnectionState.Open)
+                throw new InvalidOperationException("ExecuteReader requires an open and available Connection. The connection's current state is closed.");
+            if (CommandType == CommandType.StoredProcedure)
+                throw new SqlException("Could not find stored procedure '" + CommandText + "' (the SQLite stand-in has no stored procedures).", null);
+            var lote = TSql.Traduzir(CommandText);
+            var pendentes = new List<Instrucao>();
+            int afetados = 0;
+            bool dml = false;
+            try
+            {
+                if (lote.Catalogo) Connection.CriarCatalogo();
+                Rodar(lote.Instrucoes, pendentes, ref afetados, ref dml);
+                var fecharConexao = (comportamento & CommandBehavior.CloseConnection) != 0 ? Connection : null;
+                if (pendentes.Count == 0) return new SqlDataReader(null, null, dml ? afetados : -1, fecharConexao);
+                dml |= pendentes.Any(i => i.Dml);
+                var comando = Comando(pendentes);
+                try
+                {
+                    var leitor = comando.ExecuteReader();
+                    Verificar();
+                    return new SqlDataReader(comando, leitor, dml ? afetados : -1, fecharConexao);
+                }
+                catch { comando.Dispose(); throw; }
+            }
+            catch (SqliteException e) { throw Erro(e); }
+        }
+
+        // Runs IFs and OUTPUT ... INTO now; plain statements wait in pendentes, to be run together.
+        void Rodar(List<Instrucao> lista, List<Instrucao> pendentes, ref int afetados, ref bool dml)
+        {
+            foreach (var ins in lista)
+            {
+                if (ins.Condicao != null)
+                {
+                    Descarregar(pendentes, ref afetados, ref dml);
+                    object cond;
+                    using (var c = Comando(new List<Instrucao> { new Instrucao { Sql = ins.Condicao, Parametros = ins.Parametros } })) cond = c.ExecuteScalar();
+                    Verificar();
+                    Rodar(Convert.ToInt64(cond) != 0 ? ins.Entao : ins.Senao, pendentes, ref afetados, ref dml);
+                }
+                else if (ins.Sql == null) Rodar(ins.Entao, pendentes, ref afetados, ref dml);
+                else if (ins.SaidaPara != null)
+                {
+                    Descarregar(pendentes, ref afetados, ref dml);
+                    var linhas = new List<object[]>();
+                    using (var c = Comando(new List<Instrucao> { ins }))
+                    using (var r = c.ExecuteReader())
+                        while (r.Read()) { var v = new object[r.FieldCount]; r.GetValues(v); linhas.Add(v); }
+                    Verificar();
+                    foreach (var v in linhas)
+                        using (var c = new SqliteCommand("INSERT INTO " + ins.SaidaPara + " VALUES (" + string.Join(",", v.Select((_, i) => "@p" + i)) + ")", Connection.Sqlite))
+                        {
+                            for (int i = 0; i < v.Length; i++) c.Parameters.Add(new SqliteParameter("@p" + i, v[i]));
+                            c.ExecuteNonQuery();
+                        }
+                    afetados += linhas.Count;
+                    dml = true;
+                }
+                else pendentes.Add(ins);
+            }
+        }
+
+        void Descarregar(List<Instrucao> pendentes, ref int afetados, ref bool dml)
+        {
+            if (pendentes.Count == 0) return;
+            using (var c = Comando(pendentes)) afetados += Math.Max(0, c.ExecuteNonQuery());
+            Verificar();
+            dml |= pendentes.Any(i => i.Dml);
+            pendentes.Clear();
+        }
+
+        SqliteCommand Comando(List<Instrucao> instrucoes)
+        {
+            var c = new SqliteCommand(string.Join(";\n", instrucoes.Select(i => i.Sql)), Connection.Sqlite)
+            {
+                CommandTimeout = CommandTimeout <= 0 || CommandTimeout > 3600 ? 3600 : CommandTimeout,
+                Transaction = Connection.Transacao?.Sqlite
+            };
+            foreach (var nome in instrucoes.SelectMany(i => i.Parametros).Distinct(StringComparer.OrdinalIgnoreCase))
+            {
+                var p = parametros.Procurar(nome) ?? throw new SqlException("Must declare the scalar variable \"" + nome + "\".", null);
+                if (p.Value == null)
+                    throw new SqlException("The parameterized query expects the parameter '" + p.Nome + "', which was not supplied.", null);
+                c.Parameters.Add(new SqliteParameter(nome, TSqlFuncoes.ParaSqlite(p.Value, p.TipoDefinido)));
+            }
+            return c;
+        }
+
+        // An error met inside a registered function (e.g. a failed conversion) fails the command, as on SQL Server.
+        internal static void Verificar()
+        {
+            var e = TSqlFuncoes.Erro;
+            if (e == null) return;
+            TSqlFuncoes.Erro = null;
+            throw new SqlException(e.Message, e);
+        }
+
+        SqlException Erro(SqliteException e)
+        {
+            TSqlFuncoes.Erro = null;
+            string msg = e.Message.Replace("SQLite error", "").Trim();
+            Console.Error.WriteLine("[SqlClient stand-in] " + msg + "\n  T-SQL: " + CommandText);
+            return new SqlException(msg, e);
+        }
+    }
+}

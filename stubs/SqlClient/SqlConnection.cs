@@ -1,0 +1,162 @@
+// Stand-in for System.Data.SqlClient.SqlConnection, SqlTransaction and SqlException (SQL Server client):
+// a connection to a SQLite file through Mono.Data.Sqlite. The connection string's "Data Source" names the
+// file; a relative path is taken from the application's base directory (the web root).
+// Compiled into the project as source, so these types win over the framework's (warning CS0436).
+using System.Collections.Generic;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using Mono.Data.Sqlite;
+
+namespace System.Data.SqlClient
+{
+    public sealed class SqlConnection : DbConnection
+    {
+        string connectionString = "";
+        internal SqliteConnection Sqlite;
+        internal SqlTransaction Transacao;
+        bool catalogo;
+
+        static SqlConnection() { TSqlFuncoes.Registrar(); }
+
+        public SqlConnection() { }
+        public SqlConnection(string connectionString) { ConnectionString = connectionString; }
+
+        public override string ConnectionString
+        {
+            get => connectionString;
+            set => connectionString = value ?? "";
+        }
+
+        // "key=value" pairs split by ';', with any whitespace or line breaks around them.
+        string Chave(params string[] nomes)
+        {
+            foreach (var parte in connectionString.Split(';'))
+            {
+                int i = parte.IndexOf('=');
+                if (i < 0) continue;
+                string chave = string.Join(" ", parte.Substring(0, i).Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
+                if (nomes.Any(n => n.Equals(chave, StringComparison.OrdinalIgnoreCase))) return parte.Substring(i + 1).Trim();
+            }
+            return "";
+        }
+
+        public override string DataSource => Chave("Data Source", "Server", "Address", "Addr", "Network Address");
+        public override string Database => Chave("Initial Catalog", "Database");
+        public override string ServerVersion => "12.00.2000";
+        public override ConnectionState State => Sqlite != null && Sqlite.State == ConnectionState.Open ? ConnectionState.Open : ConnectionState.Closed;
+
+        string Arquivo
+        {
+            get
+            {
+                string f = DataSource.Replace('\\', '/');
+                return Path.IsPathRooted(f) ? f : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, f);
+            }
+        }
+
+        public override void Open()
+        {
+            if (State == ConnectionState.Open) throw new InvalidOperationException("The connection was not closed. The connection's current state is open.");
+            string arquivo = Arquivo;
+            if (DataSource == "" || !File.Exists(arquivo))
+                throw new SqlException("Cannot open database \"" + Database + "\" requested by the login: the database file " + arquivo + " does not exist.", null);
+            Sqlite = new SqliteConnection("Data Source=" + arquivo + ";Version=3");
+            Sqlite.Open();
+            using (var c = new SqliteCommand("PRAGMA journal_mode=WAL; PRAGMA busy_timeout=30000;", Sqlite)) c.ExecuteNonQuery();
+            catalogo = false;
+        }
+
+        public override void Close()
+        {
+            if (Transacao != null) Transacao.Rollback();
+            Sqlite?.Dispose();
+            Sqlite = null;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) Close();
+            base.Dispose(disposing);
+        }
+
+        public override void ChangeDatabase(string databaseName) => throw new NotSupportedException("ChangeDatabase");
+
+        public new SqlTransaction BeginTransaction() => BeginTransaction(IsolationLevel.ReadCommitted);
+        public new SqlTransaction BeginTransaction(IsolationLevel iso)
+        {
+            if (State != ConnectionState.Open) throw new InvalidOperationException("Invalid operation. The connection is closed.");
+            if (Transacao != null) throw new InvalidOperationException("SqlConnection does not support parallel transactions.");
+            return Transacao = new SqlTransaction(this, iso);
+        }
+        protected override DbTransaction BeginDbTransaction(IsolationLevel iso) => BeginTransaction(iso);
+
+        public new SqlCommand CreateCommand() => new SqlCommand { Connection = this };
+        protected override DbCommand CreateDbCommand() => CreateCommand();
+
+        // The INFORMATION_SCHEMA and sys views that the code's catalog queries read, made on first use.
+        internal void CriarCatalogo()
+        {
+            if (catalogo) return;
+            const string colunas = "FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type IN ('table','view') AND m.name NOT LIKE 'sqlite%'";
+            var sql = new List<string>
+            {
+                "CREATE TEMP VIEW IF NOT EXISTS INFORMATION_SCHEMA_COLUMNS AS SELECT 'main' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, " +
+                "p.name COLLATE NOCASE AS COLUMN_NAME, p.cid + 1 AS ORDINAL_POSITION, p.dflt_value AS COLUMN_DEFAULT, CASE WHEN p.\"notnull\" THEN 'NO' ELSE 'YES' END AS IS_NULLABLE, " +
+                "TSQL_TIPO(p.type, 0) COLLATE NOCASE AS DATA_TYPE, TSQL_TIPO(p.type, 1) AS CHARACTER_MAXIMUM_LENGTH, TSQL_TIPO(p.type, 2) AS NUMERIC_PRECISION, TSQL_TIPO(p.type, 3) AS NUMERIC_SCALE " + colunas,
+                "CREATE TEMP VIEW IF NOT EXISTS INFORMATION_SCHEMA_TABLES AS SELECT 'main' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name COLLATE NOCASE AS TABLE_NAME, " +
+                "CASE type WHEN 'view' THEN 'VIEW' ELSE 'BASE TABLE' END AS TABLE_TYPE FROM main.sqlite_master WHERE type IN ('table','view') AND name NOT LIKE 'sqlite%'",
+                "CREATE TEMP VIEW IF NOT EXISTS INFORMATION_SCHEMA_DOMAINS AS SELECT NULL AS DOMAIN_NAME, NULL AS DATA_TYPE WHERE 0",
+                "CREATE TEMP VIEW IF NOT EXISTS sys_COLUMNS AS SELECT m.name COLLATE NOCASE AS object_id, p.name COLLATE NOCASE AS name, TSQL_TIPO(p.type, 0) AS system_type_id, " +
+                "TSQL_TIPO(p.type, 0) AS user_type_id, p.pk = 1 AND upper(p.type) = 'INTEGER' AS is_identity, 1 - p.\"notnull\" AS is_nullable " + colunas,
+                "CREATE TEMP VIEW IF NOT EXISTS sys_TYPES AS SELECT DISTINCT system_type_id, user_type_id, system_type_id AS name FROM sys_COLUMNS",
+                "CREATE TEMP VIEW IF NOT EXISTS sys_SYSTYPES AS SELECT NULL AS xtype, NULL AS name WHERE 0",
+            };
+            using (var c = new SqliteCommand(string.Join(";", sql), Sqlite)) c.ExecuteNonQuery();
+            catalogo = true;
+        }
+    }
+
+    public sealed class SqlTransaction : DbTransaction
+    {
+        SqlConnection conexao;
+        SqliteTransaction sqlite;
+        readonly IsolationLevel nivel;
+
+        internal SqlTransaction(SqlConnection conexao, IsolationLevel nivel)
+        {
+            this.conexao = conexao;
+            this.nivel = nivel;
+            sqlite = conexao.Sqlite.BeginTransaction();     // SQLite has one level: serializable
+        }
+
+        internal SqliteTransaction Sqlite => sqlite;
+        public new SqlConnection Connection => conexao;
+        protected override DbConnection DbConnection => conexao;
+        public override IsolationLevel IsolationLevel => nivel;
+
+        public override void Commit() { Concluida().Commit(); }
+        public override void Rollback() { Concluida().Rollback(); }
+
+        SqliteTransaction Concluida()
+        {
+            if (conexao == null) throw new InvalidOperationException("This SqlTransaction has completed; it is no longer usable.");
+            var t = sqlite;
+            conexao.Transacao = null;
+            conexao = null;
+            sqlite = null;
+            return t;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && conexao != null) Rollback();
+            base.Dispose(disposing);
+        }
+    }
+
+    public sealed class SqlException : DbException
+    {
+        internal SqlException(string message, Exception inner) : base(message, inner) { }
+    }
+}
