@@ -161,7 +161,8 @@ namespace System.Data.SqlClient
         {
             TSqlFuncoes.Erro = null;
             string msg = e.Message.Replace("SQLite error", "").Trim();
-            Console.Error.WriteLine("[SqlClient stand-in] " + msg + "\n  T-SQL: " + CommandText);
+            string sql = CommandText.Trim();
+            Console.Error.WriteLine("[SqlClient stand-in] " + msg + "\n  T-SQL: " + (sql.Length > 1000 ? sql.Substring(0, 1000) + " ..." : sql));
             return new SqlException(msg, e);
         }
     }

@@ -219,7 +219,8 @@ namespace System.Data.SqlClient
             {
                 case "END": case "ELSE": return casos == 0;
                 case "IF": case "BEGIN": case "DECLARE": case "EXEC": case "EXECUTE": case "PRINT": case "RETURN":
-                case "TRUNCATE": case "CREATE": case "ALTER": return true;
+                case "TRUNCATE": case "CREATE": return true;
+                case "ALTER": return cab != "ALTER";
                 case "DROP": return cab != "ALTER";
                 case "INSERT": case "UPDATE": case "DELETE": return cab != "ALTER" && cab != "CREATE" && !(cab == "WITH" && verbo == null);
                 case "SET": return verbo != "UPDATE";
@@ -290,8 +291,8 @@ namespace System.Data.SqlClient
             {
                 tabelas.Add(s[1].Texto);
                 var nome = new Token(TipoToken.NomeCitado, s[1].Texto).ToString();
-                r.Add(Nova("DROP TABLE IF EXISTS temp." + nome, s, false));
-                r.Add(Nova("CREATE TEMP TABLE " + nome + " (" + Juntar(Colunas(Expressao(s.GetRange(4, s.Count - 5), lote, tabelas))) + ")", s, false));
+                r.Add(Nova("DROP TABLE IF EXISTS temp." + nome, new List<Token>(), false));
+                r.Add(Nova("CREATE TEMP TABLE " + nome + " (" + Juntar(Colunas(Expressao(s.GetRange(4, s.Count - 5), lote, tabelas))) + ")", new List<Token>(), false));
                 return r;
             }
             var t = Expressao(s, lote, tabelas);
@@ -326,7 +327,7 @@ namespace System.Data.SqlClient
         static List<Token> Colunas(List<Token> defs)
         {
             string identidade = null;
-            var partes = Virgulas(defs).Select(d => d.Count > 0 && !Restricao(d[0]) ? Coluna(d, out _) : d).ToList();
+            var partes = Virgulas(defs).Where(d => d.Count > 0).Select(d => Restricao(d[0]) ? d : Coluna(d, out _)).ToList();
             foreach (var d in Virgulas(defs)) if (d.Any(x => x.E("IDENTITY"))) identidade = d[0].Texto;
             var r = new List<Token>();
             foreach (var d in partes)

@@ -170,7 +170,7 @@ namespace System.Data.SqlClient
                 return Texto(Base.AddDays((dataA ? (DataOuErro(a) - Base).TotalDays : Convert.ToDouble(a, Inv)) + sinal * (dataB ? (DataOuErro(b) - Base).TotalDays : Convert.ToDouble(b, Inv))));
             if ((numA || numB) && Numero(a, out var x) && Numero(b, out var y))
             {
-                if (a is long la && b is long lb) return sinal > 0 ? la + lb : la - lb;
+                if (!(a is double) && !(b is double) && x % 1 == 0 && y % 1 == 0 && Math.Abs(x) < 9e15 && Math.Abs(y) < 9e15) return (long)x + sinal * (long)y;
                 return x + sinal * y;
             }
             if (sinal > 0) return Str(a) + Str(b);
@@ -348,6 +348,7 @@ namespace System.Data.SqlClient
         public static object Direita(object v, object n) => Nulo(v) || Nulo(n) ? null : (object)new string(Str(v).Reverse().Take(Convert.ToInt32(n, Inv)).Reverse().ToArray());
         public static object Replicar(object v, object n) => Nulo(v) || Nulo(n) ? null : string.Concat(Enumerable.Repeat(Str(v), Math.Max(0, Convert.ToInt32(n, Inv))));
         public static object EhNumero(object v) => v is long || v is double || v is string s && s.Trim().Length > 0 && decimal.TryParse(s, NumberStyles.Any, Inv, out _) ? 1L : 0L;
+        public static object DataLength(object v) => Nulo(v) ? null : v is byte[] b ? (long)b.Length : v is string s ? 2L * s.Length : (object)8L;
         public static object Concat(object[] a) => string.Concat(a.Select(x => Nulo(x) ? "" : Str(x)));
 
         /// <summary>Information on a declared type for the INFORMATION_SCHEMA views: 0 DATA_TYPE, 1 length, 2 precision, 3 scale.</summary>
@@ -456,6 +457,7 @@ namespace System.Data.SqlClient
         [SqliteFunction(Name = "REPLICATE", Arguments = 2, FuncType = FunctionType.Scalar)] class FReplicate : Funcao { protected override object Calcular(object[] a) => Replicar(a[0], a[1]); }
         [SqliteFunction(Name = "SPACE", Arguments = 1, FuncType = FunctionType.Scalar)] class FSpace : Funcao { protected override object Calcular(object[] a) => Replicar(" ", a[0]); }
         [SqliteFunction(Name = "ISNUMERIC", Arguments = 1, FuncType = FunctionType.Scalar)] class FIsNumeric : Funcao { protected override object Calcular(object[] a) => EhNumero(a[0]); }
+        [SqliteFunction(Name = "DATALENGTH", Arguments = 1, FuncType = FunctionType.Scalar)] class FDataLength : Funcao { protected override object Calcular(object[] a) => DataLength(a[0]); }
         [SqliteFunction(Name = "CONCAT", Arguments = -1, FuncType = FunctionType.Scalar)] class FConcat : Funcao { protected override object Calcular(object[] a) => Concat(a); }
         [SqliteFunction(Name = "UPPER", Arguments = 1, FuncType = FunctionType.Scalar)] class FUpper : Funcao { protected override object Calcular(object[] a) => Nulo(a[0]) ? null : Str(a[0]).ToUpperInvariant(); }
         [SqliteFunction(Name = "LOWER", Arguments = 1, FuncType = FunctionType.Scalar)] class FLower : Funcao { protected override object Calcular(object[] a) => Nulo(a[0]) ? null : Str(a[0]).ToLowerInvariant(); }

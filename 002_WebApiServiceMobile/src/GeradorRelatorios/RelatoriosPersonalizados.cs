@@ -6,7 +6,6 @@ using WebApiServiceMobile.Handlers;
 using System.Data.SqlTypes;
 using Dapper;
 using Newtonsoft.Json;
-using WebApiServiceMobile.Entidades;
 using GeradorRelatoriosDLL;
 
 namespace GeradorRelatorios

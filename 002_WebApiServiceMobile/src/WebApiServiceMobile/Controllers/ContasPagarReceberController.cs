@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Web.Http;
 using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models;
-using static WebApiServiceMobile.Models.DuplicatasCliente;
+using static DuplicatasCliente;
 
 namespace WebApiServiceMobile.Controllers
 {
@@ -24,7 +24,7 @@ namespace WebApiServiceMobile.Controllers
             }
             catch (Exception ex)
             {
-                var response = LogHandler.WriteErrorLog(MethodBase.GetCurrentMethod().Name, ex.Message, MethodBase.GetCurrentMethod().DeclaringType.Name);
+                LogHandler.WriteErrorLog(MethodBase.GetCurrentMethod().Name, ex.Message, MethodBase.GetCurrentMethod().DeclaringType.Name);
                 return Request.CreateResponse(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
@@ -52,7 +52,7 @@ namespace WebApiServiceMobile.Controllers
             }
             catch (Exception ex)
             {
-                var response = LogHandler.WriteErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.Message, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name);
+                LogHandler.WriteErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.Message, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name);
                 return Request.CreateResponse(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
@@ -90,7 +90,7 @@ namespace WebApiServiceMobile.Controllers
             }
             catch (Exception ex)
             {
-                var response = LogHandler.WriteErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.Message, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name);
+                LogHandler.WriteErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.Message, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name);
                 return Request.CreateResponse(HttpStatusCode.InternalServerError, ex.Message);
             }
         }

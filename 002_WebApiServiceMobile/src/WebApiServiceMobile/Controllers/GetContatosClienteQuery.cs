@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using WebApiServiceMobile.Models;
-using WebApiServiceMobile.Resources.Mapa;
 
 namespace WebApiServiceMobile.Controllers
 {

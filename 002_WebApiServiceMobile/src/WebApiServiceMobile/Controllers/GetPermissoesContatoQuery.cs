@@ -1,6 +1,5 @@
 using System.Data.SqlClient;
 using WebApiServiceMobile.Models;
-using WebApiServiceMobile.Resources.Mapa;
 
 namespace WebApiServiceMobile.Controllers
 {

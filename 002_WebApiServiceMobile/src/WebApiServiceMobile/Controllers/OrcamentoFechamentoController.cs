@@ -1,9 +1,7 @@
 using System.Net.Http;
 using System.Web.Http;
 using WebApiServiceMobile.Handlers;
-using WebApiServiceMobile.Models.V2.Orcamento;
-using WebApiServiceMobile.Models.V2.Operacao;
-using WebApiServiceMobile.Models.V2.Unidade;
+using WebApiServiceMobile.Models.V2;
 
 namespace WebApiServiceMobile.Controllers
 {

@@ -37,7 +37,7 @@ namespace WebApiServiceMobile.Controllers
                 }
 
                 var retorno = Models.PortalDoCliente.PagamentoCartao.pagar(param.cartao, param.duplicata);
-                if (retorno == Models.PortalDoCliente.PagamentoCartao.StatusPagamentoCartao.PAGAMENTOREALIZADO)
+                if (retorno == Models.PortalDoCliente.PagamentoCartao.StatusPagamentoCartao.SUCESSO)
                 {
                     _registroPagamento.Add(new RegistroPagamento { CodInternoDuplicata = param.duplicata.codInterno, DataRegistroPagamento = DateTime.Now });
                     return Request.CreateResponse(HttpStatusCode.OK, "Pagamento Realizado com Sucesso!");

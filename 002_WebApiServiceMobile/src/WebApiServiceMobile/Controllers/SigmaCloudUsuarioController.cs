@@ -87,7 +87,7 @@ namespace WebApiServiceMobile.Controllers
             try
             {
                 var objSigmaCloudUsuario = new SigmaCloudUsuario();                
-                var result = objSigmaCloudUsuario.deletarUsuario(empresaSigma, usuarioId);
+                var result = objSigmaCloudUsuario.deletarUsuario(empresaSigma, usuarioId, new SigmaCloudUsuario.Usuario(), 0, 0, "");
 
                 return this.Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(result));
             }

@@ -1,4 +1,5 @@
 using System;
+using WebApiServiceMobile.Models;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;

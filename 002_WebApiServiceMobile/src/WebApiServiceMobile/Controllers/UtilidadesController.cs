@@ -3,7 +3,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
-using WebApiServiceMobile.Models.Portal;
+using static WebApiServiceMobile.Models.Portal;
 using WebApiServiceMobile.Models.V2;
 using static WebApiServiceMobile.Models.V2.Unidade;
 

@@ -2,7 +2,6 @@ using FluorineFx;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System;
-using WebApiServiceMobile.Models.Adapters;
 using WebApiServiceMobile.Enums;
 
 namespace WebApiServiceMobile.Models

@@ -7,7 +7,6 @@ using System.Drawing.Drawing2D;
 using System.IO;
 using System.Linq;
 using System.Web.Helpers;
-using WebApiServiceMobile.Controllers.Portal;
 using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models.PortalDoCliente;
 using WebApiServiceMobile.Models.Util;

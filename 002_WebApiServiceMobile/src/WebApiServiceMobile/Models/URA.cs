@@ -15,7 +15,6 @@ using WebApiServiceMobile.Handlers;
 using System.Runtime;
 using WebApiServiceMobile.ConfigSection;
 using Newtonsoft.Json;
-using WebApiServiceMobile.Reports;
 
 namespace WebApiServiceMobile.Models
 {

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models.PortalDoCliente;
-using WebApiServiceMobile.Models.PortalDoCliente.NotificacoesPortal;
+using static WebApiServiceMobile.Models.PortalDoCliente.NotificacoesPortal;
 
 namespace WebApiServiceMobile.Controllers.PortalDoCliente
 {

@@ -5,7 +5,7 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Web.Hosting;
 using WebApiServiceMobile.Models.V2;
-using WebApiServiceMobile.Models.V2.Unidade;
+using static WebApiServiceMobile.Models.V2.Unidade;
 
 namespace WebApiServiceMobile.Models.Pdf
 {

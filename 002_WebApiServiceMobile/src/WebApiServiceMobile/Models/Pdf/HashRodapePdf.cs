@@ -1,4 +1,4 @@
-using WebApiServiceMobile.Models.V2.Unidade;
+using static WebApiServiceMobile.Models.V2.Unidade;
 using System;
 using System.Collections.Generic;
 using System.IO;

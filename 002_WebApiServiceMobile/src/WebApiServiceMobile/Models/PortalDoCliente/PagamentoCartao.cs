@@ -81,7 +81,7 @@ namespace WebApiServiceMobile.Models.PortalDoCliente
 
                 body = MascaraDadosCartao(body);
 
-                Funcoes.gravaEventoAPI(typeof(Funcoes), "Portal", "PJBank", "POST", url, body.ToString(), "X-CHAVE: [omitindo chave de autenticação]", "", Convert.ToString(responseData["status"]), String.Join(Environment.NewLine, responseData));
+                Funcoes.gravaEventoAPI("Portal", "PJBank", "POST", url, body.ToString(), "X-CHAVE: [omitindo chave de autenticação]", "", Convert.ToString(responseData["status"]), String.Join(Environment.NewLine, responseData));
 
                 // Card saving, recording and confirmations run only on an approved charge; an
                 // expired card or error returns straight to the caller after logging.
@@ -317,7 +317,7 @@ namespace WebApiServiceMobile.Models.PortalDoCliente
             {
                 // The unit comes from the duplicate's company and selects which portal e-mail
                 // settings are used.
-                WebApiServiceMobile.Handlers.Email.EnviarEmailPortal(Convert.ToInt32(Funcoes.Pesquisa("Unidade", "Empresas", "CodEmpresa =" + duplicata.empresa)),
+                global::Email.EnviarEmailPortal(Convert.ToInt32(Funcoes.Pesquisa("Unidade", "Empresas", "CodEmpresa =" + duplicata.empresa)),
                     email,
                     (msgCartao.assuntoEmail != "") ? msgCartao.assuntoEmail : "Pagamento Recebido Via Cartão de Crédito",
                     retornaMensagemEmail(msgCartao),

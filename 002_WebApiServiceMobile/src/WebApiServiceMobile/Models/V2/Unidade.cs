@@ -696,7 +696,7 @@ namespace WebApiServiceMobile.Models.V2
         /// </summary>
         /// <param name="codUnidade"> Código da unidade</param>
         /// <returns>Lista de telefones</returns>
-        public static List<Portal.TelefoneUtil> BuscaTelefonesUteis(int codUnidade)
+        public static List<Portal.TelefoneUtil> BuscaTelefonesUteis(int codUnidade = 0)
         {
             try
             {

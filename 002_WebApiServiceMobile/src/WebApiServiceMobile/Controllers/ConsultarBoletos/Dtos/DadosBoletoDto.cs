@@ -1,4 +1,5 @@
 using System;
+using WebApiServiceMobile.Models;
 
 namespace WebApiServiceMobile.Controllers.ConsultarBoletos.Dtos
 {

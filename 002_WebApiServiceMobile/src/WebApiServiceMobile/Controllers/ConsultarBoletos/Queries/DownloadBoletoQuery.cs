@@ -1,4 +1,5 @@
 using System;
+using WebApiServiceMobile.Models;
 using System.Threading.Tasks;
 using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Utils;
