@@ -18,7 +18,9 @@ fi
 # The web root: Web.config (the app rewrites it at run time), Global.asax, bin/ and the data folders.
 WWW=$RUN/www
 mkdir -p "$WWW" "$RUN/log" "$RUN/nginx"
-cp -f 002_WebApiServiceMobile/Web.config 002_WebApiServiceMobile/Global.asax "$WWW/"
+cp -f 002_WebApiServiceMobile/Web.config 002_WebApiServiceMobile/Global.asax 002_WebApiServiceMobile/Gateway.aspx "$WWW/"
+# A fresh random key signs the bearer tokens of this run (appSetting chaveToken; none is committed).
+sed -i "s|key=\"chaveToken\" value=\"\"|key=\"chaveToken\" value=\"$(head -c 32 /dev/urandom | base64 | tr -d '\n/+=')\"|" "$WWW/Web.config"
 rm -rf "$WWW/bin" && cp -r 002_WebApiServiceMobile/bin "$WWW/bin"
 [ -d 002_WebApiServiceMobile/Areas ] && cp -r 002_WebApiServiceMobile/Areas "$WWW/"
 mkdir -p "$WWW/App_Data" "$WWW/TempRelatorios"

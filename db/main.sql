@@ -120,3 +120,69 @@ CREATE TABLE "ConexãoSigma" (
 );
 INSERT INTO "ConexãoSigma" (Unidade, IDSigma, "TipoConexão", Servidor, Banco, "Usuário", Senha, "ConexãoPadrão")
 VALUES (1, 1, 0, 'App_Data/sigma.db', 'sigma', 'sa', 'senha', 1);
+
+-- Customers (Portal.ValidarClientesPortal: the portal's sign-in by code, e-mail or CPF/CNPJ; SenhaOnline is the
+-- portal password, stored as Funcoes.CriptografaSenha gives it).
+CREATE TABLE Clientes (
+    CodCliente INTEGER PRIMARY KEY,
+    Nome nvarchar(100) COLLATE NOCASE,
+    Unidade int,
+    CGCCPF nvarchar(20) COLLATE NOCASE,
+    Email nvarchar(100) COLLATE NOCASE,
+    SenhaOnline nvarchar(50) COLLATE NOCASE,
+    Inativo bit DEFAULT 0
+);
+
+-- The customer portal's settings per unit (a unit without a row has no portal).
+CREATE TABLE ConfiguracoesPortal (
+    CodInterno INTEGER PRIMARY KEY,
+    Uni_Codigo int,
+    ConfigPortalBloqueiaInativos bit NOT NULL DEFAULT 0
+);
+
+-- Units (branches). ModLib: the mask of the modules enabled for the unit (position 10 'A' = customer portal).
+CREATE TABLE Unidades (
+    CodUnidade INTEGER PRIMARY KEY,
+    Unidade nvarchar(100) COLLATE NOCASE,
+    ModLib nvarchar(50) COLLATE NOCASE,
+    "EndereçoExternoIntegra" nvarchar(200) COLLATE NOCASE,
+    "EndereçoInternoIntegra" nvarchar(200) COLLATE NOCASE
+);
+
+-- The units each user may reach (Unidade.BuscarUnidades).
+CREATE TABLE SenhasUnidades (
+    CodInterno INTEGER PRIMARY KEY,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    Unidade int
+);
+
+-- Companies of the group, each in a unit (Widgets, Funcoes.retornaConciliadas).
+CREATE TABLE Empresas (
+    CodEmpresa INTEGER PRIMARY KEY,
+    Unidade int
+);
+
+-- Quotes (sales); Widgets sums them by month of Fechamento (or of Liberação).
+CREATE TABLE "Orçamentos" (
+    "Planílha" INTEGER PRIMARY KEY,
+    Empresa int,
+    Vendedor int,
+    Status nvarchar(1) COLLATE NOCASE,
+    Fechamento datetime,
+    "Liberação" datetime,
+    TotalProdutos money,
+    "TotalServiços" money,
+    ValorCrea money,
+    ValorMonitoramento money,
+    ValorComodato money
+);
+
+-- Sales targets per salesperson and month (Widgets: the "meta").
+CREATE TABLE "PrevisãoVendas" (
+    CodInterno INTEGER PRIMARY KEY,
+    Vendedor int,
+    "Mês" int,
+    Ano int,
+    Vendas money,
+    Monitoramento money
+);

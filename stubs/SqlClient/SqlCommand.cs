@@ -4,6 +4,7 @@
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Mono.Data.Sqlite;
@@ -31,7 +32,8 @@ namespace System.Data.SqlClient
         protected override DbConnection DbConnection { get => Connection; set => Connection = (SqlConnection)value; }
         protected override DbTransaction DbTransaction { get => Transaction; set => Transaction = (SqlTransaction)value; }
         protected override DbParameterCollection DbParameterCollection => parametros;
-        protected override DbParameter CreateDbParameter() => new SqlParameter();
+        public new SqlParameter CreateParameter() => new SqlParameter();
+        protected override DbParameter CreateDbParameter() => CreateParameter();
         public override void Cancel() { }
         public override void Prepare() { }
 
@@ -79,12 +81,11 @@ namespace System.Data.SqlClient
                 try
                 {
                     var leitor = comando.ExecuteReader();
-                    Verificar();
                     return new SqlDataReader(comando, leitor, dml ? afetados : -1, fecharConexao);
                 }
                 catch { comando.Dispose(); throw; }
             }
-            catch (SqliteException e) { throw Erro(e); }
+            catch (SqliteException e) { throw Erro(e, CommandText); }
         }
 
         // Runs IFs and OUTPUT ... INTO now; plain statements wait in pendentes, to be run together.
@@ -97,7 +98,6 @@ namespace System.Data.SqlClient
                     Descarregar(pendentes, ref afetados, ref dml);
                     object cond;
                     using (var c = Comando(new List<Instrucao> { new Instrucao { Sql = ins.Condicao, Parametros = ins.Parametros } })) cond = c.ExecuteScalar();
-                    Verificar();
                     Rodar(Convert.ToInt64(cond) != 0 ? ins.Entao : ins.Senao, pendentes, ref afetados, ref dml);
                 }
                 else if (ins.Sql == null) Rodar(ins.Entao, pendentes, ref afetados, ref dml);
@@ -108,11 +108,10 @@ namespace System.Data.SqlClient
                     using (var c = Comando(new List<Instrucao> { ins }))
                     using (var r = c.ExecuteReader())
                         while (r.Read()) { var v = new object[r.FieldCount]; r.GetValues(v); linhas.Add(v); }
-                    Verificar();
                     foreach (var v in linhas)
                         using (var c = new SqliteCommand("INSERT INTO " + ins.SaidaPara + " VALUES (" + string.Join(",", v.Select((_, i) => "@p" + i)) + ")", Connection.Sqlite))
                         {
-                            for (int i = 0; i < v.Length; i++) c.Parameters.Add(new SqliteParameter("@p" + i, v[i]));
+                            for (int i = 0; i < v.Length; i++) c.Parameters.Add(new SqliteParameter("@p" + i, TSqlFuncoes.ParaSqlite(v[i], null)));
                             c.ExecuteNonQuery();
                         }
                     afetados += linhas.Count;
@@ -126,7 +125,6 @@ namespace System.Data.SqlClient
         {
             if (pendentes.Count == 0) return;
             using (var c = Comando(pendentes)) afetados += Math.Max(0, c.ExecuteNonQuery());
-            Verificar();
             dml |= pendentes.Any(i => i.Dml);
             pendentes.Clear();
         }
@@ -148,22 +146,16 @@ namespace System.Data.SqlClient
             return c;
         }
 
-        // An error met inside a registered function (e.g. a failed conversion) fails the command, as on SQL Server.
-        internal static void Verificar()
+        // SQLite's message; a missing column or table as SQL Server words it (the code reads Number 207 and the name).
+        internal static SqlException Erro(SqliteException e, string sql)
         {
-            var e = TSqlFuncoes.Erro;
-            if (e == null) return;
-            TSqlFuncoes.Erro = null;
-            throw new SqlException(e.Message, e);
-        }
-
-        SqlException Erro(SqliteException e)
-        {
-            TSqlFuncoes.Erro = null;
             string msg = e.Message.Replace("SQLite error", "").Trim();
-            string sql = CommandText.Trim();
+            sql = sql.Trim();
             Console.Error.WriteLine("[SqlClient stand-in] " + msg + "\n  T-SQL: " + (sql.Length > 1000 ? sql.Substring(0, 1000) + " ..." : sql));
-            return new SqlException(msg, e);
+            var m = Regex.Match(msg, @"no such (column|table): (?:\w+\.)?(.+)$");
+            if (!m.Success) return new SqlException(msg, e);
+            bool coluna = m.Groups[1].Value == "column";
+            return new SqlException((coluna ? "Invalid column name '" : "Invalid object name '") + m.Groups[2].Value.Trim() + "'.", e, coluna ? 207 : 208);
         }
     }
 }

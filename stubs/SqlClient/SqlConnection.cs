@@ -157,6 +157,9 @@ namespace System.Data.SqlClient
 
     public sealed class SqlException : DbException
     {
-        internal SqlException(string message, Exception inner) : base(message, inner) { }
+        internal SqlException(string message, Exception inner, int number = 0) : base(message, inner) { Number = number; }
+
+        /// <summary>207 invalid column, 208 invalid object; 0 for the other errors.</summary>
+        public int Number { get; }
     }
 }

@@ -17,6 +17,7 @@ namespace System.Data.SqlClient
         readonly SqlConnection fecharConexao;
         Type[] tipos;
         int[] escalas;
+        bool fechado, temLinhas;
 
         internal SqlDataReader(SqliteCommand comando, SqliteDataReader leitor, int afetados, SqlConnection fecharConexao)
         {
@@ -24,6 +25,7 @@ namespace System.Data.SqlClient
             this.leitor = leitor;
             this.afetados = afetados;
             this.fecharConexao = fecharConexao;
+            temLinhas = leitor != null && leitor.HasRows;
         }
 
         void Tipos()
@@ -70,35 +72,30 @@ namespace System.Data.SqlClient
         public override bool Read()
         {
             if (leitor == null) return false;
-            try
-            {
-                bool r = leitor.Read();
-                SqlCommand.Verificar();
-                return r;
-            }
-            catch (SqliteException e) { throw new SqlException(e.Message.Replace("SQLite error", "").Trim(), e); }
+            try { return leitor.Read(); }
+            catch (SqliteException e) { throw SqlCommand.Erro(e, ""); }
         }
 
         public override bool NextResult()
         {
             tipos = null;
-            return leitor != null && leitor.NextResult();
+            bool r = leitor != null && leitor.NextResult();
+            temLinhas = r && leitor.HasRows;
+            return r;
         }
 
         public override void Close()
         {
-            if (leitor == null && comando == null) return;
+            if (fechado) return;
+            fechado = true;
             leitor?.Close();
             comando?.Dispose();
-            comando = null;
-            if (fecharConexao != null) fecharConexao.Close();
-            fechado = true;
+            fecharConexao?.Close();
         }
 
-        bool fechado;
         public override bool IsClosed => fechado;
         public override int RecordsAffected => afetados < 0 ? -1 : afetados + (leitor?.RecordsAffected ?? 0);
-        public override bool HasRows => leitor != null && leitor.HasRows;
+        public override bool HasRows => temLinhas;      // as SqlClient: still true once the rows are read
         public override int FieldCount => leitor?.FieldCount ?? 0;
         public override int Depth => 0;
         public override object this[int ordinal] => GetValue(ordinal);

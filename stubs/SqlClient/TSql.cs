@@ -10,7 +10,6 @@
 // (IDENTITY, (MAX), COLLATE NOCASE on text columns). The SQL functions live in TSqlFuncoes.cs.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -252,7 +251,7 @@ namespace System.Data.SqlClient
             if (s[0].E("IF"))
             {
                 var cond = Expressao(s.GetRange(1, s.Count - 1), lote, tabelas);
-                var se = new Instrucao { Condicao = "SELECT CASE WHEN " + Juntar(cond) + " THEN 1 ELSE 0 END", Senao = new List<Instrucao> () };
+                var se = new Instrucao { Condicao = "SELECT CASE WHEN " + Juntar(cond) + " THEN 1 ELSE 0 END", Senao = new List<Instrucao>() };
                 se.Parametros.AddRange(Parametros(cond));
                 se.Entao = i < st.Count ? Uma(st, ref i, lote, tabelas) : new List<Instrucao>();
                 if (i < st.Count && st[i][0].E("ELSE") && st[i].Count == 1) { i++; se.Senao = Uma(st, ref i, lote, tabelas); }
@@ -281,7 +280,7 @@ namespace System.Data.SqlClient
                 {
                     foreach (var def in Virgulas(s.GetRange(k + 1, s.Count - k - 1)))
                         if (def.Count > 0 && !Restricao(def[0]))
-                            r.Add(Nova("ALTER TABLE " + tabela + " ADD COLUMN " + Juntar(Coluna(Expressao(def, lote, tabelas), out _)), s, false));
+                            r.Add(Nova("ALTER TABLE " + tabela + " ADD COLUMN " + Juntar(Coluna(Expressao(def, lote, tabelas))), s, false));
                     return r;
                 }
                 if (k < s.Count && (s[k].E("ALTER") || s[k].E("DROP") && k + 1 < s.Count && s[k + 1].E("CONSTRAINT")))
@@ -327,7 +326,7 @@ namespace System.Data.SqlClient
         static List<Token> Colunas(List<Token> defs)
         {
             string identidade = null;
-            var partes = Virgulas(defs).Where(d => d.Count > 0).Select(d => Restricao(d[0]) ? d : Coluna(d, out _)).ToList();
+            var partes = Virgulas(defs).Where(d => d.Count > 0).Select(d => Restricao(d[0]) ? d : Coluna(d)).ToList();
             foreach (var d in Virgulas(defs)) if (d.Any(x => x.E("IDENTITY"))) identidade = d[0].Texto;
             var r = new List<Token>();
             foreach (var d in partes)
@@ -348,12 +347,11 @@ namespace System.Data.SqlClient
         static readonly Regex TipoTexto = new Regex("^(n?(var)?char|n?text|sysname|xml)$", RegexOptions.IgnoreCase);
 
         // One column definition: IDENTITY -> INTEGER PRIMARY KEY AUTOINCREMENT, (MAX) dropped, text columns COLLATE NOCASE.
-        static List<Token> Coluna(List<Token> d, out bool identidade)
+        static List<Token> Coluna(List<Token> d)
         {
-            identidade = d.Any(x => x.E("IDENTITY"));
             var r = new List<Token> { d[0] };
             int i = 1;
-            if (identidade)
+            if (d.Any(x => x.E("IDENTITY")))
             {
                 r.AddRange(new[] { N("INTEGER"), N("PRIMARY"), N("KEY"), N("AUTOINCREMENT") });
                 for (; i < d.Count; i++)

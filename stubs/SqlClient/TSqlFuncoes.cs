@@ -15,9 +15,6 @@ namespace System.Data.SqlClient
 {
     internal static class TSqlFuncoes
     {
-        /// <summary>The error a function met on this thread; the command turns it into a SqlException.</summary>
-        [ThreadStatic] public static Exception Erro;
-
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         static readonly DateTime Base = new DateTime(1900, 1, 1);
         static readonly Regex FormaData = new Regex(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3}$");
@@ -150,13 +147,10 @@ namespace System.Data.SqlClient
             if (tipo == typeof(bool)) return v is string b ? b.Trim() == "1" || b.Trim().Equals("true", StringComparison.OrdinalIgnoreCase) : Convert.ToDouble(v, Inv) != 0;
             if (tipo == typeof(Guid)) return v is byte[] g ? new Guid(g) : new Guid(Str(v));
             if (tipo == typeof(byte[])) return v as byte[] ?? Encoding.UTF8.GetBytes(Str(v));
-            if (tipo == typeof(decimal))
-            {
-                decimal d = Convert.ToDecimal(v, Inv);
-                return decimal.Parse(Math.Round(d, escala, MidpointRounding.AwayFromZero).ToString("F" + escala, Inv), Inv);
-            }
             if (v is string n) { if (!Numero(n, out var x)) return v; v = x; }
-            return Convert.ChangeType(v, tipo, Inv);
+            if (tipo != typeof(decimal)) return Convert.ChangeType(v, tipo, Inv);
+            decimal valor = Math.Round(Convert.ToDecimal(v, Inv), escala, MidpointRounding.AwayFromZero);
+            return decimal.Parse(valor.ToString("F" + escala, Inv), Inv);          // with the column's scale, as SqlClient gives it
         }
 
         // ---------- T-SQL functions ----------
@@ -428,7 +422,7 @@ namespace System.Data.SqlClient
             public override object Invoke(object[] a)
             {
                 try { return Calcular(a); }
-                catch (Exception e) { Erro = e; return null; }
+                catch (Exception e) { return e; }      // Mono.Data.Sqlite makes it the statement's error
             }
             protected abstract object Calcular(object[] a);
         }

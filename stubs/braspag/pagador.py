@@ -2,7 +2,8 @@
 # Stand-in for the Braspag Pagador SOAP service (PagadorTransaction: AuthorizeTransaction,
 # CaptureCreditCardTransaction, VoidCreditCardTransaction, RefundCreditCardTransaction) that
 # 007_ServicePagamento's generated client calls. It is a billing stand-in: every transaction is
-# declined (Success false). The answer echoes the request's RequestId as CorrelationId.
+# declined (Success false), except a RequestId that a test approved (only through the stand-ins of
+# stubs/services, which answer this service too). The answer echoes the RequestId as CorrelationId.
 # Usage: python3 pagador.py [port]   (default 8091; listens on 127.0.0.1)
 import re
 import sys
@@ -13,32 +14,40 @@ OPERACOES = ("AuthorizeTransaction", "CaptureCreditCardTransaction",
              "VoidCreditCardTransaction", "RefundCreditCardTransaction")
 
 
+def responder(acao, corpo, aprovados=()):
+    """(status, SOAP answer) for one operation; Success only for a RequestId in aprovados."""
+    if acao not in OPERACOES:
+        return 400, ("SOAPAction desconhecida: " + acao).encode("utf-8")
+    achado = re.search(r"<(?:\w+:)?RequestId>([^<]*)</", corpo)
+    request_id = achado.group(1) if achado else "00000000-0000-0000-0000-000000000000"
+    resposta = (
+        '<?xml version="1.0" encoding="utf-8"?>'
+        '<soap:Envelope xmlns:soap="http://schemas.xmlsoap.org/soap/envelope/">'
+        '<soap:Body>'
+        f'<{acao}Response xmlns="{NS}">'
+        f'<{acao}Result>'
+        f'<CorrelationId>{request_id}</CorrelationId>'
+        f'<Success>{"true" if request_id in aprovados else "false"}</Success>'
+        f'</{acao}Result>'
+        f'</{acao}Response>'
+        '</soap:Body></soap:Envelope>').encode("utf-8")
+    sys.stderr.write(f"pagador: {acao} RequestId={request_id} -> {'approved' if request_id in aprovados else 'declined'}\n")
+    return 200, resposta
+
+
 class Pagador(BaseHTTPRequestHandler):
     def do_POST(self):
         corpo = self.rfile.read(int(self.headers.get("Content-Length") or 0)).decode("utf-8", "replace")
         acao = (self.headers.get("SOAPAction") or "").strip('"').rsplit("/", 1)[-1]
-        if acao not in OPERACOES:
-            self.send_error(400, "SOAPAction desconhecida: " + acao)
+        status, resposta = responder(acao, corpo)
+        if status != 200:
+            self.send_error(status, resposta.decode("utf-8"))
             return
-        achado = re.search(r"<(?:\w+:)?RequestId>([^<]*)</", corpo)
-        request_id = achado.group(1) if achado else "00000000-0000-0000-0000-000000000000"
-        resposta = (
-            '<?xml version="1.0" encoding="utf-8"?>'
-            '<soap:Envelope xmlns:soap="http://schemas.xmlsoap.org/soap/envelope/">'
-            '<soap:Body>'
-            f'<{acao}Response xmlns="{NS}">'
-            f'<{acao}Result>'
-            f'<CorrelationId>{request_id}</CorrelationId>'
-            '<Success>false</Success>'
-            f'</{acao}Result>'
-            f'</{acao}Response>'
-            '</soap:Body></soap:Envelope>').encode("utf-8")
         self.send_response(200)
         self.send_header("Content-Type", "text/xml; charset=utf-8")
         self.send_header("Content-Length", str(len(resposta)))
         self.end_headers()
         self.wfile.write(resposta)
-        sys.stderr.write(f"pagador: {acao} RequestId={request_id} -> declined\n")
 
     def log_message(self, *args):
         pass

@@ -1,5 +1,8 @@
 using System.Diagnostics;
 using System.Net.Http.Headers;
+using System.Security.Cryptography;
+using System.Text;
+using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace WebApiServiceMobile.Tests
@@ -29,11 +32,35 @@ namespace WebApiServiceMobile.Tests
 
         public static JToken Json(string body) => JToken.Parse(body);
 
+        /// <summary>Posts a form (application/x-www-form-urlencoded).</summary>
+        public static async Task<(int Status, string Body)> PostForm(string path, params (string Name, string Value)[] fields)
+        {
+            var res = await Http.PostAsync(path, new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Name, f.Value))));
+            return ((int)res.StatusCode, await res.Content.ReadAsStringAsync());
+        }
+
+        /// <summary>Signs in through POST /token; client_id is the role asked for (Service, Portal, Horus, PortalAdmin).</summary>
+        public static Task<(int Status, string Body)> SignIn(string clientId, string user, string password) =>
+            PostForm("token", ("grant_type", "password"), ("username", user), ("password", password), ("client_id", clientId));
+
+        /// <summary>The bearer token that POST /token issues after a successful sign-in (name, roles, valid for an hour), signed
+        /// with the running program's key (appSetting chaveToken of .run/www/Web.config). For the actions whose sign-in stays
+        /// behind the licence check (Portal: name = the customer code; Horus: name = the user).</summary>
+        public static string Token(string name, params string[] roles)
+        {
+            string key = XDocument.Load(Path.Combine(Root, ".run/www/Web.config")).Descendants("add")
+                .First(e => (string)e.Attribute("key") == "chaveToken").Attribute("value").Value;
+            static string B64(byte[] b) => Convert.ToBase64String(b).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            var payload = new JObject { ["unique_name"] = name, ["role"] = new JArray(roles), ["exp"] = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds() };
+            string data = B64(Encoding.UTF8.GetBytes("{\"alg\":\"HS256\",\"typ\":\"JWT\"}")) + "." + B64(Encoding.UTF8.GetBytes(payload.ToString(Newtonsoft.Json.Formatting.None)));
+            return data + "." + B64(HMACSHA256.HashData(Encoding.UTF8.GetBytes(key), Encoding.UTF8.GetBytes(data)));
+        }
+
         /// <summary>Runs SQL on a stand-in database file with the sqlite3 program; returns its output.</summary>
         public static string Sql(string sql, string db = null)
         {
             var p = Process.Start(new ProcessStartInfo("sqlite3", new[] { db ?? MainDb }) { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true });
-            p.StandardInput.Write(sql);
+            p.StandardInput.Write(".timeout 10000\n" + sql);   // waits while the program or another test writes
             p.StandardInput.Close();
             string output = p.StandardOutput.ReadToEnd();
             string error = p.StandardError.ReadToEnd();

@@ -15,19 +15,9 @@ using System.Reflection;
 using System.Web.Http;
 using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models;
-using WebApiServiceMobile.Models.LeituraConsumo;
-using WebApiServiceMobile.Models.Servicos;
-using WebApiServiceMobile.Models.TecnoAns;
 using WebApiServiceMobile.Services;
-using static ApiTecnoAns.Models.Periodicidades;
 using static GeradorRelatoriosDLL.Relatorio;
-using static WebApiServiceMobile.Models.Clientes;
-using static WebApiServiceMobile.Models.Equipamentos;
 using static WebApiServiceMobile.Models.Funcoes;
-using static WebApiServiceMobile.Models.Linha;
-using static WebApiServiceMobile.Models.LogSistema;
-using static WebApiServiceMobile.Models.NotaFiscal;
-using static WebApiServiceMobile.Models.NotaFiscalLista;
 using static WebApiServiceMobile.Models.RecibosLocacao;
 using Font = iTextSharp.text.Font;
 
@@ -66,7 +56,7 @@ namespace WebApiServiceMobile.Controllers
                 Font fontTitulo = FontFactory.GetFont("Arial", 11, Font.NORMAL, BaseColor.BLACK);
 
 
-                RecibosLocacao recibo = RecibosLocacao.retornaRecibo(codigoRecibo);
+                RecibosLocacao recibo = RecibosLocacao.RetornaRecibo(codigoRecibo);
                 Empresa empresa = RecibosLocacao.retornaDadosEmpresa(recibo.codigoEmpresa);
 
                 bool alterarNomenclaturaParaNotaCobranca = RecibosLocacao.alterarNomenclaturaParaNotaCobranca(recibo.codigoEmpresa);

@@ -12,6 +12,10 @@ using WebApiServiceMobile.Models.Inboleto;
 using WebApiServiceMobile.Models.V2.IntegraDocs;
 using FluorineFx;
 using WebApiServiceMobile.Models.V2.IntegraDocs.Commands;
+using Inside.Service.ExternalServices.Services.Itau;
+using Inside.Service.ExternalServices.Services.Santander;
+using Inside.Service.ExternalServices.Services.Sicoob;
+using Inside.Service.ExternalServices.Services.Sicredi;
 
 namespace WebApiServiceMobile.Models
 {
@@ -626,7 +630,7 @@ namespace WebApiServiceMobile.Models
                 else
                 {
                     if (gravaEventoPortal)
-                        Models.ContasReceber.GravaEventoPortal(dadosBoleto, false);
+                        global::ContasReceber.GravaEventoPortal(dadosBoleto, false);
 
                     // The Fatura2 type uses the invoice-style layout; every other type uses the
                     // single-slip layout.
@@ -677,7 +681,7 @@ namespace WebApiServiceMobile.Models
                 // the event records the provider's number.
                 dadosBoleto.bolNossoNumero = response.nossoNumero.ToString();
 
-                Models.ContasReceber.GravaEventoPortal(dadosBoleto, true);
+                global::ContasReceber.GravaEventoPortal(dadosBoleto, true);
             }
 
             return response;

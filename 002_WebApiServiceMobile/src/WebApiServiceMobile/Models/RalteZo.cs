@@ -2,7 +2,6 @@ using Inside.Service.RalteZo.Commands.Inputs;
 using Mensagem = Inside.Service.RalteZo.Commands.Inputs.Mensagem;
 using Inside.Service.RalteZo.Commands.Results;
 using Inside.Service.RalteZo.Enums;
-using Integradocs.Models;
 using QRCoder;
 using MyApp;
 using System;
