@@ -3,10 +3,15 @@ namespace WebApiServiceMobile.Tests
     public class StartTests
     {
         [Fact]
-        public async Task TheProgramAnswersThroughWebApi()
+        public async Task TheConnectionProbesAnswer()
         {
             var (status, body) = await Api.Get("api/TesteConexao");
-            Assert.Contains("No HTTP resource was found", body);
+            Assert.Equal(200, status);
+            Assert.Equal("true", body);
+
+            (status, body) = await Api.Get("api/Conexao");
+            Assert.Equal(200, status);
+            Assert.True((bool)Api.Json(body)["StatusConexao"]);
         }
     }
 }

@@ -33,13 +33,8 @@ namespace WebApiServiceMobile.Controllers.PortalDoCliente
         {
             try
             {
-                var notification = NotificacoesPortal.SalvarNotificacaoCliente(
-                    @params.codigoCliente,
-                    @params.titulo,
-                    @params.descricao,
-                    @params.tela,
-                    PortalDoCliente.GetKeyApplicationValue
-                );
+                var notification = NotificacoesPortal.FormatarNotificacao(@params);
+                NotificacoesPortal.SalvarNotificacaoCliente(@params.codigoCliente, notification);
 
                 await NotificationsHub.SendMessageForAll(notification);
 
