@@ -2,18 +2,23 @@
 # Starts the web application the way IIS would: fastcgi-mono-server4 behind nginx on 127.0.0.1,
 # with the database stand-in file and the outside-service stand-ins. Prints the URL.
 # Usage: ./start.sh [--no-build]      Stop with ./stop.sh
+# RUN_DIR (default .run), PORT and FCGI_PORT let several copies run side by side; they share the
+# stand-ins of the outside services (started by the first copy).
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$PWD
-RUN=$ROOT/.run
+RUN=${RUN_DIR:-$ROOT/.run}
+export RUN_DIR=$RUN
 PORT=${PORT:-8080}
 FCGI_PORT=${FCGI_PORT:-9001}
 export MONO_IOMAP=all
 
+[ -f "$RUN/pids" ] && ./stop.sh
+exec 9> /tmp/WebApiServiceMobile.build.lock
+flock 9
 if [ "${1:-}" != "--no-build" ]; then
   dotnet build WebApiServiceMobile.slnx -nologo -v q -clp:ErrorsOnly
 fi
-[ -f "$RUN/pids" ] && ./stop.sh
 
 # The web root: Web.config (the app rewrites it at run time), Global.asax, bin/ and the data folders.
 WWW=$RUN/www
@@ -24,6 +29,7 @@ sed -i "s|key=\"chaveToken\" value=\"\"|key=\"chaveToken\" value=\"$(head -c 32 
 rm -rf "$WWW/bin" && cp -r 002_WebApiServiceMobile/bin "$WWW/bin"
 [ -d 002_WebApiServiceMobile/Areas ] && cp -r 002_WebApiServiceMobile/Areas "$WWW/"
 mkdir -p "$WWW/App_Data" "$WWW/TempRelatorios"
+flock -u 9
 for f in db/*.sql; do
   [ -e "$f" ] || continue
   db="$WWW/App_Data/$(basename "$f" .sql).db"
@@ -32,8 +38,9 @@ done
 
 : > "$RUN/pids"
 # Stand-ins of the outside services (stubs/services), when present.
-if [ -x stubs/services/start.sh ]; then
+if [ -x stubs/services/start.sh ] && ! (exec 3<>/dev/tcp/127.0.0.1/8089) 2>/dev/null; then
   stubs/services/start.sh "$RUN" >> "$RUN/pids"
+  touch "$RUN/services.started"
 fi
 
 fastcgi-mono-server4 /applications=/:"$WWW"/ /socket=tcp:127.0.0.1:$FCGI_PORT \

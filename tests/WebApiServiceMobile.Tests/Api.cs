@@ -12,7 +12,8 @@ namespace WebApiServiceMobile.Tests
     {
         public static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
         public static readonly string BaseUrl = Environment.GetEnvironmentVariable("BASE_URL") ?? "http://127.0.0.1:8080/";
-        public static readonly string MainDb = Path.Combine(Root, ".run/www/App_Data/main.db");
+        public static readonly string RunDir = Environment.GetEnvironmentVariable("RUN_DIR") ?? Path.Combine(Root, ".run");
+        public static readonly string MainDb = Path.Combine(RunDir, "www/App_Data/main.db");
 
         public static readonly HttpClient Http = new HttpClient { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(3) };
 
@@ -44,11 +45,11 @@ namespace WebApiServiceMobile.Tests
             PostForm("token", ("grant_type", "password"), ("username", user), ("password", password), ("client_id", clientId));
 
         /// <summary>The bearer token that POST /token issues after a successful sign-in (name, roles, valid for an hour), signed
-        /// with the running program's key (appSetting chaveToken of .run/www/Web.config). For the actions whose sign-in stays
+        /// with the running program's key (appSetting chaveToken of the run's www/Web.config). For the actions whose sign-in stays
         /// behind the licence check (Portal: name = the customer code; Horus: name = the user).</summary>
         public static string Token(string name, params string[] roles)
         {
-            string key = XDocument.Load(Path.Combine(Root, ".run/www/Web.config")).Descendants("add")
+            string key = XDocument.Load(Path.Combine(RunDir, "www/Web.config")).Descendants("add")
                 .First(e => (string)e.Attribute("key") == "chaveToken").Attribute("value").Value;
             static string B64(byte[] b) => Convert.ToBase64String(b).TrimEnd('=').Replace('+', '-').Replace('/', '_');
             var payload = new JObject { ["unique_name"] = name, ["role"] = new JArray(roles), ["exp"] = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds() };
