@@ -24,8 +24,10 @@ fi
 WWW=$RUN/www
 mkdir -p "$WWW" "$RUN/log" "$RUN/nginx"
 cp -f 002_WebApiServiceMobile/Web.config 002_WebApiServiceMobile/Global.asax 002_WebApiServiceMobile/Gateway.aspx "$WWW/"
-# A fresh random key signs the bearer tokens of this run (appSetting chaveToken; none is committed).
+# A fresh random key signs the bearer tokens of this run (appSetting chaveToken; none is committed), and
+# a fresh token is the one the Evbetor partner must send (appSetting EvbetorToken).
 sed -i "s|key=\"chaveToken\" value=\"\"|key=\"chaveToken\" value=\"$(head -c 32 /dev/urandom | base64 | tr -d '\n/+=')\"|" "$WWW/Web.config"
+sed -i "s|key=\"EvbetorToken\" value=\"\"|key=\"EvbetorToken\" value=\"$(head -c 32 /dev/urandom | base64 | tr -d '\n/+=')\"|" "$WWW/Web.config"
 rm -rf "$WWW/bin" && cp -r 002_WebApiServiceMobile/bin "$WWW/bin"
 [ -d 002_WebApiServiceMobile/Areas ] && cp -r 002_WebApiServiceMobile/Areas "$WWW/"
 mkdir -p "$WWW/App_Data" "$WWW/TempRelatorios"

@@ -28,7 +28,32 @@ CREATE TABLE Senhas (
     LimitaAcesso bit DEFAULT 0,
     TrabalhaFeriados bit DEFAULT 0,
     ConfiguraPortal bit DEFAULT 0,
-    "Funcionário" int
+    "Funcionário" int,
+    "NívelLiberação" int DEFAULT 0,
+    Empresa int,
+    FeedbackUsuario bit,
+    "DataDesativação" datetime,
+    EscondeTelefoneOS bit DEFAULT 0,
+    ControlaRastreabilidade bit DEFAULT 0,
+    OSMobileAlteraEtapa bit DEFAULT 0,
+    OSMobileNaoEnviaCritica bit DEFAULT 0,
+    Email nvarchar(100) COLLATE NOCASE,
+    CopiaEmail bit DEFAULT 0,
+    "NãoListarTarefas" bit DEFAULT 0,
+    GruposProdBloqueados nvarchar(200) COLLATE NOCASE,
+    AllFinanceiro bit DEFAULT 0,
+    AllLiberacao bit DEFAULT 0,
+    AllTecnica bit DEFAULT 0,
+    AllVendas bit DEFAULT 0,
+    VisualizaVendedores bit DEFAULT 0,
+    VisualizaTecnico bit DEFAULT 0,
+    VisualizaOs bit DEFAULT 0,
+    AcessaHorus bit DEFAULT 0,
+    AcessaRoteirizacaoOs bit DEFAULT 0,
+    HorusOcultaValores bit DEFAULT 0,
+    Nome nvarchar(100) COLLATE NOCASE,
+    MobileCtrlEstTec bit DEFAULT 0,
+    MobileLibEstTec bit DEFAULT 0
 );
 
 -- Working hours of the users whose LimitaAcesso is set (Dia: 1 = Sunday, as DATEPART(WEEKDAY)).
@@ -61,12 +86,28 @@ CREATE TABLE Agenda (
     Detalhes ntext COLLATE NOCASE,
     CodContato int,
     Fim datetime,
-    Local nvarchar(100) COLLATE NOCASE
+    Local nvarchar(100) COLLATE NOCASE,
+    CodCancelamento int,
+    "UsuárioCadastro" nvarchar(50) COLLATE NOCASE
 );
 
 CREATE TABLE ProspectsContatos (
     CodContato INTEGER PRIMARY KEY,
-    CodProspect int
+    CodProspect int,
+    Nome nvarchar(100) COLLATE NOCASE,
+    Fone1 nvarchar(20) COLLATE NOCASE,
+    Fone2 nvarchar(20) COLLATE NOCASE,
+    Celular nvarchar(20) COLLATE NOCASE,
+    Fax nvarchar(20) COLLATE NOCASE,
+    Email nvarchar(100) COLLATE NOCASE,
+    Skype nvarchar(50) COLLATE NOCASE,
+    Outros nvarchar(100) COLLATE NOCASE,
+    Nascimento datetime,
+    Setor nvarchar(50) COLLATE NOCASE,
+    "Função" nvarchar(50) COLLATE NOCASE,
+    "Observações" ntext COLLATE NOCASE,
+    Origem int,
+    CodCliente int
 );
 
 CREATE TABLE "ProspectsAçãoVendas" (
@@ -130,14 +171,168 @@ CREATE TABLE Clientes (
     CGCCPF nvarchar(20) COLLATE NOCASE,
     Email nvarchar(100) COLLATE NOCASE,
     SenhaOnline nvarchar(50) COLLATE NOCASE,
-    Inativo bit DEFAULT 0
+    Inativo bit DEFAULT 0,
+    Fantasia nvarchar(100) COLLATE NOCASE,
+    "Endereço" nvarchar(100) COLLATE NOCASE,
+    NumCasa nvarchar(10) COLLATE NOCASE,
+    "ComplEndereço" nvarchar(50) COLLATE NOCASE,
+    Bairro nvarchar(50) COLLATE NOCASE,
+    Cidade nvarchar(50) COLLATE NOCASE,
+    Estado nvarchar(2) COLLATE NOCASE,
+    Latitude float,
+    Longitude float,
+    Fone1 nvarchar(20) COLLATE NOCASE,
+    Fone2 nvarchar(20) COLLATE NOCASE,
+    Celular nvarchar(20) COLLATE NOCASE,
+    CelularOS nvarchar(20) COLLATE NOCASE,
+    "ReferênciaSigma" nvarchar(50) COLLATE NOCASE,
+    AceitandoOS bit DEFAULT 0,
+    Empresa int,
+    Tipo nchar(1) COLLATE NOCASE,
+    Cep nvarchar(10) COLLATE NOCASE,
+    FaturaLote bit DEFAULT 0,
+    ValorME money,
+    "EndereçoCobrança" nvarchar(100) COLLATE NOCASE,
+    "NumCasaCobrança" nvarchar(10) COLLATE NOCASE,
+    "BairroCobrança" nvarchar(50) COLLATE NOCASE,
+    "Praça" nvarchar(50) COLLATE NOCASE,
+    "EstadoCobrança" nvarchar(2) COLLATE NOCASE,
+    "ComplementoEndCobrança" nvarchar(50) COLLATE NOCASE,
+    "CEPCobrança" nvarchar(10) COLLATE NOCASE,
+    TaxaBoletos bit DEFAULT 0,
+    "InscriçãoEstadual" nvarchar(20) COLLATE NOCASE,
+    Consumidor bit DEFAULT 0,
+    ListaChaves nvarchar(500) COLLATE NOCASE,
+    ValorNF money,
+    DiaVencimento int,
+    ValorComodato money,
+    PrimeiroFaturamento datetime,
+    Cancelamento datetime,
+    Modalidade nvarchar(1) COLLATE NOCASE,
+    DataCadastro datetime,
+    AlteroSenhaPadrao bit,
+    MotivoCancelamento nvarchar(200) COLLATE NOCASE,
+    RG nvarchar(20) COLLATE NOCASE,
+    "OrgãoEmissorRG" nvarchar(20) COLLATE NOCASE,
+    EstadoNaturalidade nvarchar(2) COLLATE NOCASE,
+    "DataEmissãoRG" datetime,
+    Naturalidade nvarchar(50) COLLATE NOCASE,
+    Pai nvarchar(100) COLLATE NOCASE,
+    "Mãe" nvarchar(100) COLLATE NOCASE,
+    Nascimento datetime,
+    "Gênero" nvarchar(1) COLLATE NOCASE,
+    Representante nvarchar(100) COLLATE NOCASE,
+    RgRepresentante nvarchar(20) COLLATE NOCASE,
+    CPFRepresentante nvarchar(20) COLLATE NOCASE,
+    RepresentanteDataNascimento datetime,
+    "EndereçoRepresentante" nvarchar(100) COLLATE NOCASE,
+    NumRepesentante nvarchar(10) COLLATE NOCASE,
+    FoneRepresentante nvarchar(20) COLLATE NOCASE,
+    CelularRepresentante nvarchar(20) COLLATE NOCASE,
+    CidadeRepresentante nvarchar(50) COLLATE NOCASE,
+    EstadoRepresentante nvarchar(2) COLLATE NOCASE,
+    ContatoRepresentante nvarchar(50) COLLATE NOCASE,
+    CepRepresentante nvarchar(10) COLLATE NOCASE,
+    EmailRepresentante nvarchar(100) COLLATE NOCASE,
+    FaxRepresentante nvarchar(20) COLLATE NOCASE,
+    "EmailCobrança" nvarchar(100) COLLATE NOCASE,
+    "TelefoneCobrança" nvarchar(20) COLLATE NOCASE,
+    "EndereçoNF" nvarchar(100) COLLATE NOCASE,
+    NumCasaNF nvarchar(10) COLLATE NOCASE,
+    BairroNF nvarchar(50) COLLATE NOCASE,
+    CidadeNF nvarchar(50) COLLATE NOCASE,
+    EstadoNF nvarchar(2) COLLATE NOCASE,
+    CEPNF nvarchar(10) COLLATE NOCASE,
+    ComplementoNF nvarchar(50) COLLATE NOCASE,
+    EmailNotaDigital nvarchar(100) COLLATE NOCASE,
+    "Técnico" int,
+    "BrasPagNomeCartão" nvarchar(50) COLLATE NOCASE,
+    "BrasPagNúmeroCartão" nvarchar(50) COLLATE NOCASE,
+    BrasPagExpiracao nvarchar(10) COLLATE NOCASE,
+    BrasPagCCV nvarchar(10) COLLATE NOCASE,
+    InCardToken nvarchar(100) COLLATE NOCASE,
+    Gecom int,
+    "OrçamentoOrigem" int,
+    Fax nvarchar(20) COLLATE NOCASE,
+    "CodTabelaPreçosVinculada" int,
+    "Área" int,
+    "SubÁrea" int,
+    SigmaLocalizaPainel nvarchar(200) COLLATE NOCASE,
+    CodigoSigma int,
+    IdColaboradorSigma int,
+    NaoExibeMySecurity bit DEFAULT 0,
+    Foto ntext COLLATE NOCASE
 );
 
 -- The customer portal's settings per unit (a unit without a row has no portal).
 CREATE TABLE ConfiguracoesPortal (
-    CodInterno INTEGER PRIMARY KEY,
+    ConPor_Codigo INTEGER PRIMARY KEY,
+    CodInterno int,
     Uni_Codigo int,
-    ConfigPortalBloqueiaInativos bit NOT NULL DEFAULT 0
+    ConfigPortalBloqueiaInativos bit NOT NULL DEFAULT 0,
+    ConPor_Servidor nvarchar(300) COLLATE NOCASE,
+    ConPor_Email nvarchar(300) COLLATE NOCASE,
+    ConPor_Nome nvarchar(300) COLLATE NOCASE,
+    ConPor_Autentica bit,
+    ConPor_Usuario nvarchar(50) COLLATE NOCASE,
+    ConPor_Senha nvarchar(50) COLLATE NOCASE,
+    ConPor_Porta nvarchar(10) COLLATE NOCASE,
+    ConPor_SSL int,
+    ConPor_Leitura bit,
+    ConPor_Copia bit,
+    ConPor_EnviaEmailViagem bit,
+    ConPor_EmailViagem nvarchar(300) COLLATE NOCASE,
+    ConPor_LimitaOs bit,
+    ConPor_BolEntradaConfirmada bit,
+    ConPor_NfsOcultarInfos bit,
+    ConPor_NfsOcultarLink bit,
+    ConPor_BolExibeOriginal bit,
+    ConPor_StyleExibeAbertura bit,
+    ConPor_StyleExibeAviso bit,
+    ConPor_ExibeAlteracaoCadastro bit,
+    ConPor_EmailAlteracaoCadastro nvarchar(1000) COLLATE NOCASE,
+    ConPor_EmailSac nvarchar(1000) COLLATE NOCASE,
+    ConPor_ExibeAlteracaoCartao bit,
+    ConPor_EmailAlteracaoCartao nvarchar(1000) COLLATE NOCASE,
+    ConPor_ExibeChavesAvisoViagem bit,
+    ConPor_EnviarAvisoAberturaOs bit,
+    ConPor_EmailOs nvarchar(1000) COLLATE NOCASE,
+    ConPor_ExibirOsFechadas bit,
+    ConPor_AbrirOsSemFaturamento bit,
+    ComPor_OsSemTecnico int,
+    ComPor_BolOcultaFormasPgto bit,
+    ComPor_OSEmpresaPadrao nvarchar(4) COLLATE NOCASE,
+    ComPor_BolAtualizaBoletos bit,
+    ComPor_EmpresaPadraoOS bit,
+    ComPor_PagamentoCartaoAtivo bit,
+    ConPor_ExibeMensagemAberturaOS bit,
+    ConPor_MensagemAberturaOS nvarchar(1000) COLLATE NOCASE,
+    ConPor_AlteraFormaPgtoAutomatico bit,
+    ConPor_ChaveResidenciaViagem bit,
+    ConPor_MensagemSMSConfirmacaoPgto nvarchar(600) COLLATE NOCASE,
+    ConPor_AssuntoEmailConfirmacaoPgto nvarchar(600) COLLATE NOCASE,
+    ConPor_MensagemEmailConfirmacaoPgto nvarchar(600) COLLATE NOCASE,
+    ConfigPortalAceite char(1) COLLATE NOCASE,
+    ConfigPortalOS char(1) COLLATE NOCASE,
+    ConfigPortalSAC char(1) COLLATE NOCASE,
+    ConfigPortalNFE char(1) COLLATE NOCASE,
+    ConfigPortalContrato char(1) COLLATE NOCASE,
+    ConfigPortalBoleto char(1) COLLATE NOCASE,
+    ConfigPortalEventos char(1) COLLATE NOCASE,
+    ConfigPortalRastreamento char(1) COLLATE NOCASE,
+    ConfigPortalDadosConta char(1) COLLATE NOCASE,
+    ConfigPortalCartaoCredito char(1) COLLATE NOCASE,
+    ConfigPortalFoneUtil char(1) COLLATE NOCASE,
+    ConfigPortalDocumentoUtil char(1) COLLATE NOCASE,
+    ConfigPortalViagem char(1) COLLATE NOCASE,
+    VisualizaDetalhesContrato char(1) COLLATE NOCASE,
+    LimiteDiasVisualizaCritica int NOT NULL DEFAULT 0,
+    ConfigPortalListaChave bit NOT NULL DEFAULT 0,
+    ConfigPortalValidaCartaoCredito bit NOT NULL DEFAULT 1,
+    ConfigPortalVisualizaFaturaCartaoVencida bit NOT NULL DEFAULT 0,
+    ConfigPortalTema text COLLATE NOCASE,
+    LimiteDataRetroativa datetime,
+    ConfigBoletosAssessoria bit NOT NULL DEFAULT 0
 );
 
 -- Units (branches). ModLib: the mask of the modules enabled for the unit (position 10 'A' = customer portal).
@@ -146,7 +341,31 @@ CREATE TABLE Unidades (
     Unidade nvarchar(100) COLLATE NOCASE,
     ModLib nvarchar(50) COLLATE NOCASE,
     "EndereçoExternoIntegra" nvarchar(200) COLLATE NOCASE,
-    "EndereçoInternoIntegra" nvarchar(200) COLLATE NOCASE
+    "EndereçoInternoIntegra" nvarchar(200) COLLATE NOCASE,
+    TituloEmailMBX nvarchar(200) COLLATE NOCASE,
+    CorpoEmailMBX ntext COLLATE NOCASE,
+    LibValorMinimo money,
+    BoletosMascararCPFCNPJ bit DEFAULT 0,
+    EnviaSMSDeslocamentoOS bit DEFAULT 0,
+    "TextoSMSDeslocamento" nvarchar(500) COLLATE NOCASE,
+    TipoEnvioWhats int,
+    UsaServidorWhats bit DEFAULT 0,
+    S3Ativo bit DEFAULT 0,
+    OrcDll bit DEFAULT 0,
+    OSsOcultarProdEstZero bit DEFAULT 0,
+    "OcultaDadosZeradosOrçamento" bit DEFAULT 0,
+    UsaDescAlterOrc bit DEFAULT 0,
+    "UsaIndicaçãoCliente" bit DEFAULT 0,
+    DocumentIDFirebase nvarchar(50) COLLATE NOCASE,
+    "BloquearProdutosSemAtualização" int,
+    "BloquearProdutosSemAtualizaçãoTipo" int,
+    "DiasSemAtualização" int,
+    OrcOcultarProdEstZero bit DEFAULT 0,
+    "DecompoeKitOrçamento" bit DEFAULT 0,
+    Ent275Custo bit DEFAULT 0,
+    UsaDescAlterMobile bit DEFAULT 0,
+    "OSMobileEmailAlteraçãoCentral" nvarchar(200) COLLATE NOCASE,
+    TempoBloqueioCentralSigma real
 );
 
 -- The units each user may reach (Unidade.BuscarUnidades).
@@ -159,12 +378,36 @@ CREATE TABLE SenhasUnidades (
 -- Companies of the group, each in a unit (Widgets, Funcoes.retornaConciliadas).
 CREATE TABLE Empresas (
     CodEmpresa INTEGER PRIMARY KEY,
-    Unidade int
+    Unidade int,
+    Fantasia nvarchar(100) COLLATE NOCASE,
+    CGC nvarchar(20) COLLATE NOCASE,
+    ChaveBearerSecreJalralix nvarchar(200) COLLATE NOCASE,
+    "RazãoSocial" nvarchar(100) COLLATE NOCASE,
+    "Endereço" nvarchar(100) COLLATE NOCASE,
+    Bairro nvarchar(50) COLLATE NOCASE,
+    "Município" nvarchar(50) COLLATE NOCASE,
+    Uf nvarchar(2) COLLATE NOCASE,
+    Telefone nvarchar(20) COLLATE NOCASE,
+    CEP nvarchar(10) COLLATE NOCASE,
+    Logo varbinary(8000),
+    "InscriçãoMunicipal" nvarchar(20) COLLATE NOCASE,
+    "LocaçãoUsaContador" bit DEFAULT 0,
+    Conciliadora int,
+    "BloquearProdutosSemAtualização" int,
+    "BloquearProdutosSemAtualizaçãoTipo" int,
+    "DiasSemAtualização" int,
+    SerasaProducao bit DEFAULT 0,
+    "SerasaUsuário" nvarchar(50) COLLATE NOCASE,
+    SerasaSenha nvarchar(50) COLLATE NOCASE,
+    SerasaScore bit DEFAULT 0,
+    SerasaTipoConsulta nvarchar(1) COLLATE NOCASE
 );
 
--- Quotes (sales); Widgets sums them by month of Fechamento (or of Liberação).
+-- Quotes (sales); Widgets sums them by month of Fechamento (or of Liberação). CodInterno is the identity;
+-- Planílha, the number that ties the quote to its items, comes from Funcoes.addPlanilha.
 CREATE TABLE "Orçamentos" (
-    "Planílha" INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
     Empresa int,
     Vendedor int,
     Status nvarchar(1) COLLATE NOCASE,
@@ -174,7 +417,103 @@ CREATE TABLE "Orçamentos" (
     "TotalServiços" money,
     ValorCrea money,
     ValorMonitoramento money,
-    ValorComodato money
+    ValorComodato money,
+    Cliente int,
+    "Emissão" datetime,
+    "NumOrçamento" int,
+    ClienteNome nvarchar(100) COLLATE NOCASE,
+    ClienteNovo int,
+    Gecom int,
+    FormaPagto int,
+    "CondiçãoPagto" int,
+    "PréOrçamento" int,
+    Observ ntext COLLATE NOCASE,
+    Desconto money,
+    Prospect int,
+    CodContato int,
+    "DescontoServiços" money,
+    "PDescontoServiços" real,
+    "VeículosSeguro" money,
+    "VeículosAssistência" money,
+    valorEntrada float,
+    CGCCPF nvarchar(100) COLLATE NOCASE,
+    "Inscrição" nvarchar(100) COLLATE NOCASE,
+    "Endereço" nvarchar(100) COLLATE NOCASE,
+    "Número" nvarchar(100) COLLATE NOCASE,
+    Bairro nvarchar(100) COLLATE NOCASE,
+    Cidade nvarchar(100) COLLATE NOCASE,
+    UF nvarchar(100) COLLATE NOCASE,
+    Fone nvarchar(100) COLLATE NOCASE,
+    Fax nvarchar(100) COLLATE NOCASE,
+    Celular nvarchar(100) COLLATE NOCASE,
+    CEP nvarchar(100) COLLATE NOCASE,
+    Validade datetime,
+    "OrgãoEmissorRG" nvarchar(100) COLLATE NOCASE,
+    "MesesRetornoLocação" int,
+    Titulo nvarchar(100) COLLATE NOCASE,
+    "TipoServiço" int,
+    Fantasia nvarchar(100) COLLATE NOCASE,
+    "InscriçãoMunicipal" nvarchar(100) COLLATE NOCASE,
+    "ComplEndereço" nvarchar(100) COLLATE NOCASE,
+    Email nvarchar(100) COLLATE NOCASE,
+    "EndereçoCobrança" nvarchar(100) COLLATE NOCASE,
+    "NumCasaCobrança" nvarchar(100) COLLATE NOCASE,
+    "BairroCobrança" nvarchar(100) COLLATE NOCASE,
+    "TelefoneCobrança" nvarchar(100) COLLATE NOCASE,
+    "CidadeCobrança" nvarchar(100) COLLATE NOCASE,
+    "EstadoCobrança" nvarchar(100) COLLATE NOCASE,
+    "CEPCobrança" nvarchar(100) COLLATE NOCASE,
+    "EmailCobrança" nvarchar(100) COLLATE NOCASE,
+    "EndereçoNF" nvarchar(100) COLLATE NOCASE,
+    NumCasaNF nvarchar(100) COLLATE NOCASE,
+    BairroNF nvarchar(100) COLLATE NOCASE,
+    CidadeNF nvarchar(100) COLLATE NOCASE,
+    EstadoNF nvarchar(100) COLLATE NOCASE,
+    CEPNF nvarchar(100) COLLATE NOCASE,
+    EmailNotaDigital nvarchar(100) COLLATE NOCASE,
+    Representante nvarchar(100) COLLATE NOCASE,
+    "EndereçoRepresentante" nvarchar(100) COLLATE NOCASE,
+    NumRepresentante nvarchar(100) COLLATE NOCASE,
+    BairroRepresentante nvarchar(100) COLLATE NOCASE,
+    CidadeRepresentante nvarchar(100) COLLATE NOCASE,
+    EstadoRepresentante nvarchar(100) COLLATE NOCASE,
+    RGRepresentante nvarchar(100) COLLATE NOCASE,
+    CPFRepresentante nvarchar(100) COLLATE NOCASE,
+    CepRepresentante nvarchar(100) COLLATE NOCASE,
+    Telefone bit,
+    GPRS bit,
+    Radio bit,
+    Internet bit,
+    HoraTeste nvarchar(100) COLLATE NOCASE,
+    TesteRadio int,
+    TipoInternet nvarchar(100) COLLATE NOCASE,
+    Area nvarchar(100) COLLATE NOCASE,
+    FPgto nvarchar(100) COLLATE NOCASE,
+    estadoCivil nvarchar(100) COLLATE NOCASE,
+    naturalidade nvarchar(100) COLLATE NOCASE,
+    "Gênero" nvarchar(100) COLLATE NOCASE,
+    nascimento datetime,
+    pai nvarchar(100) COLLATE NOCASE,
+    "mãe" nvarchar(100) COLLATE NOCASE,
+    EstadoNaturalidade nvarchar(100) COLLATE NOCASE,
+    CodTabela int,
+    VeiculosMensal money,
+    "VeículosComodato" money,
+    "ContatoJurídica1" nvarchar(100) COLLATE NOCASE,
+    VencimentoPor int,
+    NParcelas int,
+    VencInt int,
+    VencDias int,
+    Modalidade nvarchar(1) COLLATE NOCASE,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    "UsuárioAbertura" nvarchar(50) COLLATE NOCASE,
+    VeiculosQuantidade int,
+    PDesconto real,
+    "Comissão" money,
+    "HoraEmissão" datetime,
+    "EventosOrçamento" ntext COLLATE NOCASE,
+    ObsCancelamentos nvarchar(200) COLLATE NOCASE,
+    "DataEmissãoRG" datetime
 );
 
 -- Sales targets per salesperson and month (Widgets: the "meta").
@@ -185,4 +524,1498 @@ CREATE TABLE "PrevisãoVendas" (
     Ano int,
     Vendas money,
     Monitoramento money
+);
+
+-- Lists of codes kept per entity (CodEntidade; 117 = SAC ticket types, TiposAtendimentoSAC).
+CREATE TABLE DadosEntidades (
+    CodInterno INTEGER PRIMARY KEY,
+    CodEntidade int,
+    Codigo nvarchar(10) COLLATE NOCASE,
+    Descreve nvarchar(100) COLLATE NOCASE,
+    Unidade int,
+    Inativa bit DEFAULT 0
+);
+
+-- Customer service tickets (Reclamacoes.gravarReclamacao: AllManagerSAC, SAC).
+CREATE TABLE "SACReclamações" (
+    CodInterno INTEGER PRIMARY KEY,
+    Data datetime,
+    Hora datetime,
+    Cliente int,
+    Contato nvarchar(50) COLLATE NOCASE,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    "Reclamação" ntext COLLATE NOCASE,
+    Origem nchar(1) COLLATE NOCASE,
+    "Ação" nchar(1) COLLATE NOCASE,
+    Status nchar(1) COLLATE NOCASE,
+    Tipo nchar(3) COLLATE NOCASE,
+    Setor int,
+    Portal bit
+);
+
+-- Positions of the field staff (technicians, salesmen) sent by the mobile apps (Geolocalizacao.registraGeocoder,
+-- VendasMobile.registraGeocoder); CodCliente is the person's code (a Clientes row). Evento: 'S' a plain position.
+CREATE TABLE "GeoLocalização" (
+    CodInterno INTEGER PRIMARY KEY,
+    CodCliente int,
+    DataEvento datetime,
+    Latitude float,
+    Longitude float,
+    Atividade int,
+    "Precisão" float,
+    Evento char(1) COLLATE NOCASE,
+    CodRota int,
+    InfoBateria nvarchar(30) COLLATE NOCASE
+);
+
+-- Service orders (OS). Planílha is the order's sheet number that the other OS tables (OSAtendimentos, OSProdutos,
+-- OSServiços, ...) point at; Ordem the number the customer sees. Status: A open, P pending, B closed, F billed,
+-- C cancelled. DataAgenda holds the day, HoraAgenda the time on 1899-12-30 (DataAgenda+HoraAgenda+2 = the moment).
+CREATE TABLE OSs (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    Ordem int,
+    Empresa int,
+    Cliente int,
+    "CodEndereço" int,
+    "Técnico" int,
+    Getec int,
+    Vendedor int,
+    Status nchar(1) COLLATE NOCASE,
+    Tipo nchar(1) COLLATE NOCASE,
+    Modalidade nchar(1) COLLATE NOCASE,
+    Prioridade nchar(1) COLLATE NOCASE,
+    Solicitante nvarchar(50) COLLATE NOCASE,
+    "Observações" ntext COLLATE NOCASE,
+    DataAbertura datetime,
+    DataEntrega datetime,
+    Agendada bit DEFAULT 0,
+    DataAgenda datetime,
+    HoraAgenda datetime,
+    "DuraçãoAgenda" datetime,
+    FimAgenda datetime,
+    DataFechamento datetime,
+    HoraFechamento datetime,
+    DataReabertura datetime,
+    "ObservaçõesFechamento" ntext COLLATE NOCASE,
+    ObservacoesInternas ntext COLLATE NOCASE,
+    EncodeAssinatura ntext COLLATE NOCASE,
+    MobileEncerrada bit DEFAULT 0,
+    MobileEncerramento datetime,
+    CodCausa int,
+    "CodSolução" int,
+    CodCheckList int,
+    Garantia bit DEFAULT 0,
+    FaturaCROS bit DEFAULT 0,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    OrigemOS nvarchar(50) COLLATE NOCASE,
+    Token nvarchar(100) COLLATE NOCASE,
+    EmpresaSigma int,
+    OSSigma int,
+    CentralSigma nvarchar(20) COLLATE NOCASE,
+    "Partição" nvarchar(10) COLLATE NOCASE,
+    DefeitoSigma nvarchar(200) COLLATE NOCASE,
+    IDDefeitoSigma int,
+    "TotalServiços" money,
+    TotalProdutos money,
+    Gecom int,
+    EventosOs ntext COLLATE NOCASE,
+    EvbetorPK nvarchar(50) COLLATE NOCASE,
+    DataCancelamento datetime,
+    "PDescontoServiços" float,
+    PlaService int,
+    "FaturadoCRServiços" bit DEFAULT 0,
+    ValorCREA money,
+    "PlanílhaAntecipação" int,
+    PDesconto float,
+    Desconto money,
+    "Orçamento" int,
+    DataFaturamento datetime,
+    "UsuárioFechamento" nvarchar(50) COLLATE NOCASE,
+    "UsuárioReabertura" nvarchar(50) COLLATE NOCASE
+);
+
+-- ---------------------------------------------------------------- Customer portal (jobs J68-J94)
+
+-- The portal's social-media links: one row per unit, and the default row (Unidade null) that the
+-- table's creation (AtualizaBancoScripts.AdicionarTabelaLinksRedesSociaisPortal) seeds.
+CREATE TABLE ConfiguracoesPortalLinksRedesSociais (
+    CodInterno INTEGER PRIMARY KEY,
+    ConPorLinkFacebook nvarchar(200) COLLATE NOCASE,
+    ConPorLinkWhatsapp nvarchar(200) COLLATE NOCASE,
+    ConPorLinkInstagram nvarchar(200) COLLATE NOCASE,
+    ConPorLinkTelegram nvarchar(200) COLLATE NOCASE,
+    ConPorLinkLinkedin nvarchar(200) COLLATE NOCASE,
+    ConPorLinkTiktok nvarchar(200) COLLATE NOCASE,
+    ConPorLinkYoutube nvarchar(200) COLLATE NOCASE,
+    ConPorPhone nvarchar(200) COLLATE NOCASE,
+    Unidade int
+);
+INSERT INTO ConfiguracoesPortalLinksRedesSociais (ConPorLinkFacebook, ConPorLinkWhatsapp, ConPorLinkInstagram, ConPorLinkTelegram,
+    ConPorLinkLinkedin, ConPorLinkTiktok, ConPorLinkYoutube, ConPorPhone) VALUES ('', '', '', '', '', '', '', '');
+
+-- Receivables (duplicatas): the portal's slips, PIX and card payments (DuplicatasCliente, Boleto, URA, Syvania).
+-- Saldo is what is still owed (0 = paid); Debito what was paid. FormaPagamento points at FormasPagto and, with Empresa,
+-- at the bank account of BancosEmpresa that issues the slip.
+CREATE TABLE ContasReceber (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    Cliente int,
+    Empresa int,
+    "Número" int,
+    Letra nvarchar(2) COLLATE NOCASE,
+    "Série" nvarchar(5) COLLATE NOCASE,
+    NotaFiscal int,
+    "DataEmissão" datetime,
+    Vencimento datetime,
+    VencimentoOriginal datetime,
+    DataPagamento datetime,
+    ValorDuplicata money,
+    Saldo money,
+    Debito money,
+    JurosBoleto money,
+    FormaPagamento int,
+    NossoNumero nvarchar(30) COLLATE NOCASE,
+    BoletoLinhaDigitavel nvarchar(100) COLLATE NOCASE,
+    BoletoCodigoBarras nvarchar(100) COLLATE NOCASE,
+    LinkBoleto nvarchar(500) COLLATE NOCASE,
+    IdInBoleto nvarchar(100) COLLATE NOCASE,
+    IDUnicoPJ nvarchar(100) COLLATE NOCASE,
+    PixURL nvarchar(500) COLLATE NOCASE,
+    PixEmv nvarchar(500) COLLATE NOCASE,
+    Assessoria bit DEFAULT 0,
+    BoletoProtestado bit DEFAULT 0,
+    EntradaConfirmada datetime,
+    "Operação" nvarchar(10) COLLATE NOCASE,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    Pago bit DEFAULT 0,
+    EventosDuplicata ntext COLLATE NOCASE,
+    Protesto bit DEFAULT 0
+);
+
+-- Payment methods; Bloqueto is the bank code of the slip it issues (900/950: slips issued outside).
+CREATE TABLE FormasPagto (
+    CodFormaPagto INTEGER PRIMARY KEY,
+    FormaPagto nvarchar(50) COLLATE NOCASE,
+    Bloqueto nvarchar(3) COLLATE NOCASE,
+    "CartãoCrédito" bit DEFAULT 0,
+    Inativa bit DEFAULT 0,
+    LimiteDesconto decimal(18,2),
+    LimiteDescontoServ decimal(18,2),
+    "MínimoEntrada" decimal(18,2),
+    "Orçamento" bit DEFAULT 0,
+    EmpresasLiberadas nvarchar(500) COLLATE NOCASE
+);
+
+-- The bank accounts of each company, per payment method: the slip's layout data.
+CREATE TABLE BancosEmpresa (
+    CodInterno INTEGER PRIMARY KEY,
+    Empresa int,
+    FormaPagamento int,
+    CodBanco nvarchar(3) COLLATE NOCASE,
+    "DígitoGeral" nvarchar(1) COLLATE NOCASE,
+    "Agência" nvarchar(10) COLLATE NOCASE,
+    "DígitoAgência" nvarchar(2) COLLATE NOCASE,
+    Conta nvarchar(20) COLLATE NOCASE,
+    "DígitoConta" nvarchar(2) COLLATE NOCASE,
+    Digito nvarchar(2) COLLATE NOCASE,
+    "TipoCobrança" nvarchar(10) COLLATE NOCASE,
+    "TipoConvênio" nvarchar(20) COLLATE NOCASE,
+    "ConvênioDébito" nvarchar(20) COLLATE NOCASE,
+    "CódigoEmpresa" nvarchar(20) COLLATE NOCASE,
+    Modalidade nvarchar(10) COLLATE NOCASE,
+    Cobradora nvarchar(50) COLLATE NOCASE,
+    Pagavel nvarchar(200) COLLATE NOCASE,
+    Aceite nvarchar(1) COLLATE NOCASE,
+    Multa money,
+    Mora money,
+    Tarifa money,
+    MensagemProtesto nvarchar(200) COLLATE NOCASE,
+    MensagemLivre nvarchar(200) COLLATE NOCASE,
+    TipoBoleto nvarchar(20) COLLATE NOCASE,
+    CrediCacoal bit DEFAULT 0,
+    "NãoAtualizaPortal" bit DEFAULT 0,
+    CorrespondenteSicoob bit DEFAULT 0,
+    TempoExibirPortal int DEFAULT 0,
+    Credencial nvarchar(100) COLLATE NOCASE,
+    Chave nvarchar(100) COLLATE NOCASE
+);
+
+-- Invoices issued (NFS-e/NF-e) and the temporary ones, by sheet (Planílha) of the receivable or the OS.
+CREATE TABLE "NotasFiscaisSaída" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    Empresa int,
+    Cliente int,
+    "NúmeroNota" int,
+    "Série" nvarchar(5) COLLATE NOCASE,
+    Status nchar(1) COLLATE NOCASE,
+    "DataEmissão" datetime,
+    ValorNota money,
+    "Locação" money,
+    "NúmeroReciboLocação" int,
+    TextoNF1 nvarchar(200) COLLATE NOCASE, TextoNF2 nvarchar(200) COLLATE NOCASE, TextoNF3 nvarchar(200) COLLATE NOCASE,
+    TextoNF4 nvarchar(200) COLLATE NOCASE, TextoNF5 nvarchar(200) COLLATE NOCASE, TextoNF6 nvarchar(200) COLLATE NOCASE,
+    TextoNF7 nvarchar(200) COLLATE NOCASE, TextoNF8 nvarchar(200) COLLATE NOCASE, TextoNF9 nvarchar(200) COLLATE NOCASE,
+    TextoNF10 nvarchar(200) COLLATE NOCASE
+);
+
+CREATE TABLE "NotasFiscaisSaídaTemp" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    Empresa int,
+    Status nchar(1) COLLATE NOCASE,
+    ValorNota money,
+    "Locação" money,
+    TextoNF1 nvarchar(200) COLLATE NOCASE, TextoNF2 nvarchar(200) COLLATE NOCASE, TextoNF3 nvarchar(200) COLLATE NOCASE,
+    TextoNF4 nvarchar(200) COLLATE NOCASE, TextoNF5 nvarchar(200) COLLATE NOCASE, TextoNF6 nvarchar(200) COLLATE NOCASE,
+    TextoNF7 nvarchar(200) COLLATE NOCASE, TextoNF8 nvarchar(200) COLLATE NOCASE, TextoNF9 nvarchar(200) COLLATE NOCASE,
+    TextoNF10 nvarchar(200) COLLATE NOCASE
+);
+
+-- Service invoices' RPS and the NFS-e number the city gave them.
+CREATE TABLE RPS (
+    CodInterno INTEGER PRIMARY KEY,
+    CodEmpresa int,
+    NumeroRPS int,
+    SerieRPS nvarchar(5) COLLATE NOCASE,
+    StatusRPS nchar(1) COLLATE NOCASE,
+    NumeroNFSe nvarchar(20) COLLATE NOCASE
+);
+
+-- Deliveries of an OS (each billed with its own invoice sheet) and receivables grouped into one.
+CREATE TABLE OSEntregas (
+    CodInterno INTEGER PRIMARY KEY,
+    "PlanílhaOS" int,
+    "PlanílhaEntrega" int
+);
+
+CREATE TABLE ContasReceberAgrupadas (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    DuplAgrupada int
+);
+
+-- Portal payment settings per unit: the payment methods hidden from the portal, and those whose slips it does not update.
+CREATE TABLE ConfiguracoesPortalFormasPagto (
+    CodFormaPagto numeric(18,0),
+    Unidade numeric(18,0)
+);
+
+CREATE TABLE ConfiguracoesPortalFormasPagtoNaoAtualiza (
+    CodFormaPagto numeric(18,0),
+    Unidade numeric(18,0)
+);
+
+-- Receivables paid by card through the portal (PJBank), and the customers' stored cards.
+CREATE TABLE PagamentoCartaoPortal (
+    CodCliente numeric(18,0),
+    CodDuplicata numeric(18,0),
+    TokenCartao nvarchar(40) COLLATE NOCASE,
+    Chave nvarchar(40) COLLATE NOCASE,
+    Credencial nvarchar(40) COLLATE NOCASE,
+    Tid nvarchar(30) COLLATE NOCASE,
+    PrevisaoCredito datetime,
+    Autorizacao nvarchar(30) COLLATE NOCASE,
+    Autorizada bit,
+    CodigoToken nvarchar(40) COLLATE NOCASE,
+    DataHoraTransacao datetime,
+    Tarifa numeric(18,2),
+    TarifaAntecipacao numeric(18,2),
+    TarifaTransacao numeric(18,2),
+    Taxa numeric(18,2),
+    TidConciliacao nvarchar(40) COLLATE NOCASE,
+    Valor numeric(18,2),
+    ValorLiquido numeric(18,2),
+    Baixada bit
+);
+
+CREATE TABLE CartaoCliente (
+    Id INTEGER PRIMARY KEY,
+    CodCliente numeric(18,0),
+    Nome nvarchar(50) COLLATE NOCASE,
+    Vencimento char(7) COLLATE NOCASE,
+    Numero nvarchar(50) COLLATE NOCASE,
+    CCV nvarchar(10) COLLATE NOCASE,
+    Documento nvarchar(25) COLLATE NOCASE,
+    Telefone nvarchar(25) COLLATE NOCASE,
+    Token nvarchar(40) COLLATE NOCASE,
+    Email nvarchar(150) COLLATE NOCASE
+);
+
+CREATE TABLE LogCartaoCreditoPortal (
+    CodCliente numeric(18,0),
+    Log nvarchar(200) COLLATE NOCASE,
+    DataHora datetime
+);
+
+-- Satisfaction surveys: the questions (general ones have no unit) and the answers, one row per survey with a column
+-- P<ordem> per question (SACPesquisas.GravarPesquisaOs). Tipo: M maintenance/I installation OS, R complaint, P periodic.
+CREATE TABLE "SacQuestões" (
+    CodInterno INTEGER PRIMARY KEY,
+    Unidade int,
+    "TipoAvaliação" nchar(1) COLLATE NOCASE,
+    Ordem int,
+    "Questão" nvarchar(200) COLLATE NOCASE,
+    "tpSimNão" bit DEFAULT 0
+);
+
+CREATE TABLE SACPesquisas (
+    CodInterno INTEGER PRIMARY KEY,
+    CodCliente int,
+    Tipo nchar(1) COLLATE NOCASE,
+    Data datetime,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    Contato nvarchar(50) COLLATE NOCASE,
+    "Sugestão" ntext COLLATE NOCASE,
+    CodOS int,
+    "NãoOpinou" bit DEFAULT 0,
+    NPS int,
+    P1 int, P2 int, P3 int, P4 int, P5 int, P6 int, P7 int, P8 int, P9 int, P10 int,
+    P11 int, P12 int, P13 int, P14 int, P15 int, P16 int, P17 int, P18 int, P19 int, P20 int
+);
+
+-- The portal's sign-ins (Portal.gravarLogLogin), read by the admin's access statistics.
+CREATE TABLE LogAcessoPortal (
+    Cliente numeric(18,0),
+    DataLogin datetime
+);
+
+-- Useful phone numbers that the portal shows (Unidade null: all units).
+CREATE TABLE TelefonesUteisPortal (
+    Descricao nvarchar(50) COLLATE NOCASE,
+    Telefone nvarchar(15) COLLATE NOCASE,
+    Unidade int
+);
+
+-- The portal's lead-capture form (PortalProspect): on/off and its text, and per unit the areas of interest offered
+-- (ConPorProUni_CodInteresse: a DadosEntidades row of entity 68) with the e-mail that receives the new leads.
+CREATE TABLE ConfiguracoesPortalProspect (
+    ConPorPro_Descricao nvarchar(50) COLLATE NOCASE,
+    ConPorPro_Ativo bit
+);
+
+CREATE TABLE ConfiguracoesPortalProspectUnidade (
+    ConPorProUni_CodInteresse numeric(18,0),
+    ConPorProUni_Descricao nvarchar(50) COLLATE NOCASE,
+    ConPorProUni_Email nvarchar(50) COLLATE NOCASE,
+    ConPorProUni_Unidade numeric(18,0)
+);
+
+-- The customer's contract (portal "Meu contrato").
+CREATE TABLE ClientesContratos (
+    CodInterno INTEGER PRIMARY KEY,
+    CodCliente int,
+    NumContrato nvarchar(30) COLLATE NOCASE,
+    "TérminoContrato" datetime
+);
+
+-- The portal's contacts: people who sign in to the portal (e-mail and password) for one or more customers, with
+-- what each customer lets them see (PortalContatosLiberacao).
+CREATE TABLE PortalContatos (
+    CodInterno INTEGER PRIMARY KEY,
+    NomeContato varchar(200) COLLATE NOCASE NOT NULL,
+    ContatoCPF varchar(11) COLLATE NOCASE NOT NULL,
+    Email varchar(200) COLLATE NOCASE NOT NULL,
+    SenhaPortal varchar(8000) COLLATE NOCASE NOT NULL,
+    Celular varchar(11) COLLATE NOCASE NOT NULL,
+    Funcao varchar(100) COLLATE NOCASE,
+    Observacoes nvarchar(4000) COLLATE NOCASE,
+    StatusContato bit NOT NULL DEFAULT 1,
+    Unidade numeric(18,0)
+);
+
+CREATE TABLE PortalContatosLiberacao (
+    CodInterno INTEGER PRIMARY KEY,
+    CodContato int,
+    CodCliente int,
+    LiberaAceiteDigital bit,
+    LiberaAvisoViagem bit,
+    LiberaCartao bit,
+    LiberaFinanceiro bit,
+    LiberaMeuContrato bit,
+    LiberaMonitoramento bit,
+    LiberaOrdensServico bit,
+    LiberaNotasFiscais bit,
+    LiberaRastreamento bit,
+    LiberaSAC bit
+);
+
+-- ---------------------------------------------------------------- (end of the customer portal tables)
+
+-- What the technicians report from the mobile app about their day and each OS (OSEventosTecnico.gravaEvento):
+-- TipoNotificação "In", "Out", "Em Deslocamento", "No Local", "Em Pausa", "Encerrada", "Cancelamento", ...
+CREATE TABLE "OSNotificações" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Técnico" int,
+    "TipoNotificação" nvarchar(30) COLLATE NOCASE,
+    Data datetime,
+    "PlanílhaOS" int,
+    Latitude float,
+    Longitude float,
+    Supervisor bit DEFAULT 0,
+    InfoBateria nvarchar(30) COLLATE NOCASE
+);
+
+-- Installations sold through the Dorbevio start-up process, followed by the technician's events (OSEventosTecnico).
+CREATE TABLE DorbevioStartup (
+    CodInterno INTEGER PRIMARY KEY,
+    "PlanílhaOS" int,
+    Status nchar(1) COLLATE NOCASE,
+    "StatusInstalação" nchar(1) COLLATE NOCASE,
+    LogProcesso ntext COLLATE NOCASE,
+    "DataFinalizaçãoTécnico" datetime,
+    "UsuárioFinalizaçãoTécnico" nvarchar(50) COLLATE NOCASE
+);
+
+-- ---------------------------------------------------------------- Integrations (jobs J95-J115)
+
+-- Calls of the MBX collection IVR: the customer each CallID came from (MBXController).
+CREATE TABLE "OpensLigações" (
+    CodInterno INTEGER PRIMARY KEY,
+    CallID nvarchar(100) COLLATE NOCASE,
+    Cliente int
+);
+
+-- E-mails queued for the mail job (Status 'P' pending), e.g. the MBX slips (DuplicatasBoleto: the receivables).
+CREATE TABLE EmailsControle (
+    CodInterno INTEGER PRIMARY KEY,
+    Para nvarchar(500) COLLATE NOCASE,
+    Assunto nvarchar(200) COLLATE NOCASE,
+    Mensagem ntext COLLATE NOCASE,
+    CCO bit DEFAULT 0,
+    "DataGeração" datetime,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    Status nchar(1) COLLATE NOCASE,
+    Cliente int,
+    DuplicatasBoleto nvarchar(500) COLLATE NOCASE,
+    Empresa int
+);
+
+-- Cheques received; Status 'D' returned, 'P' pending (the debt check of CriarOsIntegracao).
+CREATE TABLE ChequesRecebidos (
+    CodInterno INTEGER PRIMARY KEY,
+    Cliente int,
+    ValorCheque money,
+    Status nchar(1) COLLATE NOCASE
+);
+
+-- The customers' alarm panels (keys) at the monitoring company (EmpresaSigma), with their partition.
+CREATE TABLE Chaves (
+    CodInterno INTEGER PRIMARY KEY,
+    CodCliente int,
+    EmpresaSigma int,
+    Chave nvarchar(20) COLLATE NOCASE,
+    "Partição" nvarchar(10) COLLATE NOCASE,
+    IDMonitoramento int
+);
+
+-- Other addresses of a customer (an OS may point at one with CodEndereço).
+CREATE TABLE "ClientesEndereços" (
+    CodInterno INTEGER PRIMARY KEY,
+    CodCliente int,
+    "Endereço" nvarchar(100) COLLATE NOCASE,
+    NumCasa nvarchar(10) COLLATE NOCASE,
+    Bairro nvarchar(50) COLLATE NOCASE,
+    Cidade nvarchar(50) COLLATE NOCASE,
+    Estado nvarchar(2) COLLATE NOCASE,
+    Cep nvarchar(10) COLLATE NOCASE,
+    Latitude float,
+    Longitude float,
+    Complemento nvarchar(50) COLLATE NOCASE
+);
+
+-- Visits of an OS (by Planílha); the times on 1899-12-30.
+CREATE TABLE OSAtendimentos (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    Data datetime,
+    HoraInicial datetime,
+    HoraFinal datetime,
+    "Técnico" int,
+    "Observações" ntext COLLATE NOCASE,
+    "MobileResponsável" nvarchar(50) COLLATE NOCASE,
+    TipoAtendimento nvarchar(50) COLLATE NOCASE,
+    Parecer nvarchar(200) COLLATE NOCASE,
+    CodParecer int
+);
+
+-- Services, products used and products to take back of an OS (by Planílha).
+CREATE TABLE "OSServiços" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    "CodServiço" int,
+    "Descrição" nvarchar(200) COLLATE NOCASE,
+    Quantidade decimal(18,4),
+    "Unitário" money,
+    Total money,
+    CobraCliente bit DEFAULT 0,
+    Custo money,
+    CustoTotal money,
+    Bruto money,
+    TotalBruto money,
+    "CustoTécnico" money,
+    "CustoTécnicoTotal" money
+);
+CREATE TABLE OSProdutos (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    CodProduto int,
+    "Descrição" nvarchar(200) COLLATE NOCASE,
+    Quantidade decimal(18,4),
+    "Unitário" money,
+    Total money,
+    Motivo nvarchar(200) COLLATE NOCASE,
+    Custo money,
+    CobraCliente bit DEFAULT 0,
+    Liquido money,
+    TotalLiquido money,
+    Entregue real DEFAULT 0
+);
+CREATE TABLE OSProdutosRetirar (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    CodProduto int,
+    "Descrição" nvarchar(200) COLLATE NOCASE,
+    Quantidade decimal(18,4),
+    "Unitário" money,
+    Total money,
+    Motivo nvarchar(200) COLLATE NOCASE,
+    Entregue decimal(18,4)
+);
+
+-- Sigma's own codes kept locally (Entidade 'D': defects), by their code in Sigma.
+CREATE TABLE EntidadesSigma (
+    CodInterno INTEGER PRIMARY KEY,
+    Entidade nchar(1) COLLATE NOCASE,
+    CodSigma int,
+    DescricaoSigma nvarchar(200) COLLATE NOCASE,
+    Ativo bit DEFAULT 1,
+    Unidade int
+);
+
+-- The Sigma event types the customer portal shows (EventosSigma: the portal's "eventos exibidos").
+CREATE TABLE EventosSigmaOcultaPortal (
+    ID_EVENTO nvarchar(10) COLLATE NOCASE,
+    DESCRICAO nvarchar(100) COLLATE NOCASE
+);
+
+-- Stored procedures: SQLite has none, so the SQL Server stand-in (stubs/SqlClient, SqlCommand.Procedimento) runs a
+-- CommandType.StoredProcedure command as the T-SQL Corpo of its row here (Nome without [dbo]. and brackets); its
+-- output parameters take the columns of the same name of the body's first row.
+CREATE TABLE "StandIn.Procedimentos" (
+    Nome nvarchar(128) PRIMARY KEY COLLATE NOCASE,
+    Corpo ntext
+);
+-- fn_AddPlanilha (@pla OUTPUT; AbrirOrdemServicoIntegracaoCommandHandler): the next sheet number (Planílha), the
+-- counter of entity 16 in DadosEntidades, as Funcoes.AddPlanilha takes it.
+INSERT INTO "StandIn.Procedimentos" (Nome, Corpo) VALUES ('fn_AddPlanilha',
+    'UPDATE DadosEntidades SET Codigo = CAST(Codigo AS int) + 1 WHERE CodEntidade = 16;
+     SELECT CAST(Codigo AS bigint) AS pla FROM DadosEntidades WHERE CodEntidade = 16');
+
+-- The technicians' trips to an OS (DeslocamentoMobile) and the positions sent along each trip (EventoDeslocamento).
+CREATE TABLE Deslocamento (
+    Codigo INTEGER PRIMARY KEY,
+    PlanilhaOs int,
+    CodTecnico int,
+    DataInicio datetime,
+    DataFinal datetime
+);
+CREATE TABLE EventoDeslocamento (
+    Codigo INTEGER PRIMARY KEY,
+    CodigoDeslocamento int,
+    Latitude float,
+    Longitude float,
+    Precisao int,
+    DataMobile datetime,
+    DataGravacao datetime,
+    Checkin bit DEFAULT 0
+);
+
+-- Requests for a manager's approval (Liberacoes, LiberacaoGerencial): pending while Ok = 0; approved when
+-- LiberadoPor is set, denied when BloqueadoPor is set.
+CREATE TABLE "Liberações" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    Data datetime,
+    Mensagem nvarchar(500) COLLATE NOCASE,
+    "Nível" int,
+    Ok bit DEFAULT 0,
+    MensagemL nvarchar(500) COLLATE NOCASE,
+    LiberadoPor nvarchar(50) COLLATE NOCASE,
+    BloqueadoPor nvarchar(50) COLLATE NOCASE,
+    "DataLiberação" datetime,
+    Unidade int
+);
+
+-- Companies a user may not reach (Empresa.BuscarEmpresas).
+CREATE TABLE EmpresasRestritas (
+    CodInterno INTEGER PRIMARY KEY,
+    Empresa int,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    Unidade int
+);
+
+-- Payment plans of each method: the entry and the days of up to 12 instalments (FormaPagamento).
+CREATE TABLE "CondiçõesPagto" (
+    "CodCondição" INTEGER PRIMARY KEY,
+    CodFormaPagto int,
+    Entrada nvarchar(10) COLLATE NOCASE,
+    Data1 int,
+    Data2 int,
+    Data3 int,
+    Data4 int,
+    Data5 int,
+    Data6 int,
+    Data7 int,
+    Data8 int,
+    Data9 int,
+    Data10 int,
+    Data11 int,
+    Data12 int,
+    "JuroDiário" decimal(18,4) DEFAULT 0,
+    CondInativa bit DEFAULT 0
+);
+
+-- ---------------------------------------------------------------- Sales app (jobs J1, J3, J5-J15)
+
+-- The mobile apps' devices: one app (IDPacote) on one phone (GUID) of one user (Login.LoginUsuarioMobile,
+-- LogoffUsuarioMobile, ValidaUsuarioVersao: the highest VersãoApp of a package is the current one).
+CREATE TABLE DispositivosMobile (
+    CodInterno INTEGER PRIMARY KEY,
+    "IDUsuário" int,
+    GUID nvarchar(100) COLLATE NOCASE,
+    IDFcm nvarchar(500) COLLATE NOCASE,
+    IDPacote nvarchar(100) COLLATE NOCASE,
+    Habilitado bit DEFAULT 0,
+    UltimoAcesso datetime,
+    UsuarioLogado bit,
+    "VersãoApp" nvarchar(20) COLLATE NOCASE
+);
+
+-- Credit checks at Serasa (Serasa.efetuarPesquisa): each answer is kept, and one younger than the unit's validity
+-- (DadosEntidades 240, Descreve in days) is reused; the prospect's timeline lists those of its CodProspect.
+CREATE TABLE ConsultasSPC (
+    CodInterno INTEGER PRIMARY KEY,
+    CodCliente int,
+    CodProspect int,
+    Consulta datetime,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    Documento nvarchar(20) COLLATE NOCASE,
+    TipoConsulta nvarchar(20) COLLATE NOCASE,
+    "ComRestrição" bit DEFAULT 0,
+    XMLRetorno ntext COLLATE NOCASE,
+    HTMLRetorno ntext COLLATE NOCASE,
+    Nome nvarchar(100) COLLATE NOCASE,
+    Fantasia nvarchar(100) COLLATE NOCASE,
+    "Endereço" nvarchar(100) COLLATE NOCASE,
+    NumCasa nvarchar(10) COLLATE NOCASE,
+    Bairro nvarchar(50) COLLATE NOCASE,
+    Cidade nvarchar(50) COLLATE NOCASE,
+    Estado nvarchar(2) COLLATE NOCASE,
+    CEP nvarchar(10) COLLATE NOCASE,
+    RG nvarchar(20) COLLATE NOCASE,
+    "Inscrição" nvarchar(20) COLLATE NOCASE,
+    Email nvarchar(100) COLLATE NOCASE,
+    Telefone nvarchar(20) COLLATE NOCASE,
+    Celular nvarchar(20) COLLATE NOCASE,
+    Fax nvarchar(20) COLLATE NOCASE,
+    Complemento nvarchar(50) COLLATE NOCASE,
+    Unidade int
+);
+
+-- Prospects (sales leads) of the mobile seller app; Ficha: the registration sheet (FichaTecnica). Interesse, Atividade,
+-- Origem and inativoMotivo point at DadosEntidades (68, 6, 69, 245); CodCliente is the customer it became.
+CREATE TABLE Prospects (
+    CodProspect INTEGER PRIMARY KEY,
+    Ficha ntext COLLATE NOCASE,
+    CodCliente int,
+    Vendedor int,
+    DataCadastro datetime,
+    Unidade int,
+    Nome nvarchar(100) COLLATE NOCASE,
+    "Endereço" nvarchar(100) COLLATE NOCASE,
+    NumCasa nvarchar(10) COLLATE NOCASE,
+    Complemento nvarchar(50) COLLATE NOCASE,
+    Bairro nvarchar(50) COLLATE NOCASE,
+    Cidade nvarchar(50) COLLATE NOCASE,
+    Estado nvarchar(2) COLLATE NOCASE,
+    CEP nvarchar(10) COLLATE NOCASE,
+    Latitude float,
+    Longitude float,
+    Fone1 nvarchar(20) COLLATE NOCASE,
+    Fax nvarchar(20) COLLATE NOCASE,
+    Email nvarchar(100) COLLATE NOCASE,
+    CPF nvarchar(20) COLLATE NOCASE,
+    Interesse int DEFAULT 0,
+    Atividade int DEFAULT 0,
+    Origem int DEFAULT 0,
+    Status nvarchar(1) COLLATE NOCASE,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    OrigemMobile bit DEFAULT 0,
+    OrigemSistema char(1) COLLATE NOCASE,
+    Indicante int,
+    Repassado bit DEFAULT 0,
+    Inativo bit DEFAULT 0,
+    inativoData datetime,
+    inativoPor nvarchar(50) COLLATE NOCASE,
+    inativoMotivo int,
+    inativadoMotivoDescreve nvarchar(200) COLLATE NOCASE
+);
+
+-- Tasks (Tarefa.gravaTarefa): Descrição as HTML, DescriçãoTXT as typed; Tempo a time on 1899-12-30.
+CREATE TABLE Tarefas (
+    CodTarefa INTEGER PRIMARY KEY,
+    "Descrição" ntext COLLATE NOCASE,
+    Status nvarchar(20) COLLATE NOCASE,
+    "Responsável" nvarchar(50) COLLATE NOCASE,
+    "DataGeração" datetime,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    "PrevisãoEncerramento" datetime,
+    "LogAlterações" ntext COLLATE NOCASE,
+    Colaboradores nvarchar(500) COLLATE NOCASE,
+    Predecessora int,
+    "DescriçãoTXT" ntext COLLATE NOCASE,
+    Prioridade nvarchar(20) COLLATE NOCASE,
+    ClienteVinculado int,
+    Tempo datetime
+);
+
+-- Forms a user may not open (FormuláriosRestritos: e.g. 'HistóricoFinanceiro', Cliente.AcessaDadosFinanceirosCliente).
+CREATE TABLE "FormuláriosRestritos" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    "Formulário" nvarchar(100) COLLATE NOCASE
+);
+
+-- Additional services (monthly extras) offered in quotes and contracted by customers.
+CREATE TABLE "ServiçosAdicionais" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Descrição" nvarchar(100) COLLATE NOCASE,
+    CodPlanoSeguradora int,
+    Inativo bit DEFAULT 0
+);
+
+-- The additional services each customer contracted, with their monthly value (ServicoCliente).
+CREATE TABLE "ClientesServiçosAdicionais" (
+    CodInterno INTEGER PRIMARY KEY,
+    CodCliente int,
+    "CodServiço" int,
+    "ValorServiço" money,
+    Quantidade int,
+    DataCadastro datetime
+);
+
+-- Corrections of the rented equipment of a customer (Cliente.ConsultaCliente).
+CREATE TABLE CorrigeLocados (
+    CodInterno INTEGER PRIMARY KEY,
+    CodCliente int,
+    CodProduto int,
+    Quantidade decimal(18,4),
+    Data datetime
+);
+
+-- The products of each customer as last computed, per type ('Locado', 'Vendido'), with their cost.
+CREATE TABLE TempProdutosCliente (
+    CodInterno INTEGER PRIMARY KEY,
+    Cliente int,
+    CodProduto int,
+    Custo money,
+    "Descrição" nvarchar(100) COLLATE NOCASE,
+    Tipo nvarchar(20) COLLATE NOCASE
+);
+
+-- Vehicles of the tracking customers (Veiculo: after-sales, quotes' vehicles).
+CREATE TABLE "Veículos" (
+    "CodVeículo" INTEGER PRIMARY KEY,
+    "Veículo" nvarchar(100) COLLATE NOCASE,
+    Placa nvarchar(10) COLLATE NOCASE,
+    Ativo bit DEFAULT 1,
+    Unidade int
+);
+
+-- After-sales contacts with a customer (PosVenda): Data the day, Hora the time on 1899-12-30.
+CREATE TABLE "PósVenda" (
+    CodInterno INTEGER PRIMARY KEY,
+    CodCliente int,
+    Data datetime,
+    Hora datetime,
+    "Título" nvarchar(100) COLLATE NOCASE,
+    "Descrição" ntext COLLATE NOCASE,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    Contato nvarchar(100) COLLATE NOCASE,
+    Executor int,
+    "codVeículo" int
+);
+
+-- The vehicles of a tracking quote (Orcamento, Veiculo.listaVeiculosEmInstalacao).
+CREATE TABLE "OrçamentosVeículos" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    Placa nvarchar(10) COLLATE NOCASE,
+    "Observações" nvarchar(500) COLLATE NOCASE,
+    Modelo nvarchar(100) COLLATE NOCASE,
+    "Combustível" nvarchar(20) COLLATE NOCASE,
+    Ano nvarchar(10) COLLATE NOCASE,
+    Cor nvarchar(30) COLLATE NOCASE,
+    Renavam nvarchar(20) COLLATE NOCASE,
+    Chassis nvarchar(30) COLLATE NOCASE,
+    Bloqueio nvarchar(10) COLLATE NOCASE,
+    Panico bit DEFAULT 0,
+    DataVencimentoContrato datetime,
+    Seguro bit DEFAULT 0,
+    ValorSeguro money,
+    "Assistência" bit DEFAULT 0,
+    "ValorAssistência" money,
+    UsaBloqueio bit DEFAULT 0,
+    ValorBloqueio money,
+    ReleInvertido bit DEFAULT 0,
+    ValorRastreamento money,
+    "ValorLocação" money,
+    Voltagem nvarchar(10) COLLATE NOCASE,
+    "TipoVeículo" int,
+    seguroCodPlano int,
+    seguroNomeSegurado nvarchar(100) COLLATE NOCASE,
+    seguroCPFSegurado nvarchar(20) COLLATE NOCASE,
+    seguroNascimentoSegurado datetime,
+    "SeguroInícioVigência" datetime,
+    "SeguroFimVigência" datetime
+);
+
+-- Cash movements and cash/bank accounts (EmpresaAllManager: balances per company).
+CREATE TABLE MovimentoCaixa (
+    CodInterno INTEGER PRIMARY KEY,
+    Empresa int,
+    Caixa int,
+    Movimento datetime,
+    Origem nvarchar(2) COLLATE NOCASE,
+    Entrada money DEFAULT 0,
+    "Saída" money DEFAULT 0,
+    Compensado bit DEFAULT 0,
+    Eliminado bit DEFAULT 0
+);
+
+CREATE TABLE ContasCaixa (
+    CodCaixa INTEGER PRIMARY KEY,
+    Descreve nvarchar(50) COLLATE NOCASE,
+    ContaCorrente int DEFAULT 0,
+    "Aplicação" bit DEFAULT 0,
+    Inativo bit DEFAULT 0
+);
+
+-- Payables (EmpresaAllManager: due buckets per company).
+CREATE TABLE ContasPagar (
+    CodInterno INTEGER PRIMARY KEY,
+    Empresa int,
+    Vencimento datetime,
+    Saldo money
+);
+
+-- Customers' cancellation requests (EmpresaAllManager: pending 'P' / in validation 'V').
+CREATE TABLE ClientesCancelamentos (
+    CodInterno INTEGER PRIMARY KEY,
+    CodCliente int,
+    "DataComunicação" datetime,
+    StatusCancelamento nchar(1) COLLATE NOCASE,
+    "Observações" ntext COLLATE NOCASE
+);
+
+-- Which OS a quote was turned into (EmpresaAllManager: sales by the OS's opening date).
+CREATE TABLE "OSImportação" (
+    CodInterno INTEGER PRIMARY KEY,
+    "PlanílhaOrçamento" int,
+    "PlanílhaOS" int
+);
+
+-- The portal app's devices (push tokens) per customer and the notifications sent to each customer
+-- (NotificacoesPortal; AtualizaBancoScripts creates them as here when they are missing).
+CREATE TABLE ClienteTokenNotificacaoPortal (
+    CodInterno INTEGER PRIMARY KEY,
+    TokenDispositivo nvarchar COLLATE NOCASE,
+    CodCliente numeric(18,0),
+    RecebeNotificacao bit,
+    DataCadastro datetime
+);
+CREATE TABLE ClienteNotificacoesPortal (
+    CodInterno INTEGER PRIMARY KEY,
+    Title nvarchar(50) COLLATE NOCASE,
+    Body nvarchar COLLATE NOCASE,
+    Screen nvarchar COLLATE NOCASE,
+    CodCliente numeric(18,0),
+    DataEnvio datetime
+);
+
+-- Technicians whose OSs another technician also sees in the mobile app (the pending OS list).
+CREATE TABLE "TécnicosVinculados" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Técnico" int,
+    Vinculado int
+);
+
+-- The OSs of each route (RoteirizacaoOS): Status 'A' open, Ordenacao the visiting order.
+CREATE TABLE OSsRotas (
+    CodOSRota INTEGER PRIMARY KEY,
+    CodRota int,
+    CodOS int,
+    Status nchar(1) COLLATE NOCASE,
+    Priorizada bit DEFAULT 0,
+    KmRota float,
+    Ordenacao int
+);
+
+-- The services that are sold and done (catalogue per unit).
+CREATE TABLE "Serviços" (
+    "CodServiço" INTEGER PRIMARY KEY,
+    "Descrição" nvarchar(200) COLLATE NOCASE,
+    "Unitário" money,
+    Custo money,
+    Unidade int,
+    "AlteraDescrição" bit DEFAULT 0,
+    "ExigeCobrança" bit DEFAULT 0,
+    CobraLocado bit DEFAULT 0,
+    SomaPontos bit DEFAULT 0,
+    "GrupoOrçamento" nvarchar(50) COLLATE NOCASE,
+    Inativo bit DEFAULT 0,
+    "CustoTécnico" money
+);
+
+-- Every sheet number (Planílha) in use (Funcoes.addPlanilha skips them when it takes the next one).
+CREATE VIEW "ViewAgregaPlanílha" AS
+    SELECT "Planílha" FROM OSs UNION SELECT "Planílha" FROM "Orçamentos" UNION SELECT "Planílha" FROM ContasReceber;
+-- The counters kept in DadosEntidades: 16 = the last sheet number (Funcoes.addPlanilha).
+INSERT INTO DadosEntidades (CodEntidade, Codigo) VALUES (16, '0');
+
+-- Technical reports of an OS (laudos): a product to be changed, with its quantity; Status 'A' active, 'X' removed.
+CREATE TABLE OSLaudos (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    DataLaudo datetime,
+    "UsuárioLaudo" nvarchar(50) COLLATE NOCASE,
+    Laudo ntext COLLATE NOCASE,
+    Produto int,
+    Quantidade real,
+    Status nchar(1) COLLATE NOCASE,
+    Motivo nvarchar(100) COLLATE NOCASE
+);
+
+-- Problems found at an OS (Problema: a DadosEntidades row) and their pending action.
+CREATE TABLE "OSProblemas" (
+    CodInterno INTEGER PRIMARY KEY,
+    "PlanílhaOS" int,
+    DataInicial datetime,
+    DataFinal datetime,
+    Problema int,
+    "Pendência" nvarchar(200) COLLATE NOCASE,
+    Origem nvarchar(50) COLLATE NOCASE,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    DataCadastro datetime
+);
+
+-- Vehicles of an OS (tracking installations) and the customers' tracked vehicles (GRVeículos), with the chips and
+-- trackers (GRChip, GRRastreador) in each; OSVeículosRetirar: the customer's vehicles an OS takes the equipment from.
+CREATE TABLE "OSVeículos" (
+    CodInterno INTEGER PRIMARY KEY,
+    CodVei int,
+    "Planílha" int,
+    Placa nvarchar(10) COLLATE NOCASE,
+    Modelo nvarchar(50) COLLATE NOCASE,
+    "Combustível" nvarchar(20) COLLATE NOCASE,
+    Ano nvarchar(10) COLLATE NOCASE,
+    Cor nvarchar(20) COLLATE NOCASE,
+    Renavam nvarchar(20) COLLATE NOCASE,
+    Chassis nvarchar(30) COLLATE NOCASE,
+    "ObsVeículo" nvarchar(500) COLLATE NOCASE,
+    Voltagem nvarchar(10) COLLATE NOCASE,
+    "TipoVeículo" int,
+    "LocalizaçãoMódulo" nvarchar(100) COLLATE NOCASE,
+    LocalSirene nvarchar(100) COLLATE NOCASE,
+    "LocalBotão" nvarchar(100) COLLATE NOCASE,
+    Bloqueio int,
+    Panico bit DEFAULT 0,
+    ReleInvertido bit DEFAULT 0
+);
+CREATE TABLE "OSVeículosRetirar" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    "CodVeículo" int
+);
+CREATE TABLE "GRVeículos" (
+    CodInterno INTEGER PRIMARY KEY,
+    Cliente int,
+    Placa nvarchar(10) COLLATE NOCASE,
+    ID nvarchar(30) COLLATE NOCASE,
+    Modelo nvarchar(50) COLLATE NOCASE,
+    Ativo bit DEFAULT 1
+);
+CREATE TABLE GRChip (
+    CodInterno INTEGER PRIMARY KEY,
+    Serial nvarchar(30) COLLATE NOCASE,
+    DDD int,
+    Linha nvarchar(20) COLLATE NOCASE,
+    Operadora int,
+    Unidade int
+);
+CREATE TABLE GRRastreador (
+    CodInterno INTEGER PRIMARY KEY,
+    IdChip nvarchar(30) COLLATE NOCASE,
+    "IdVersão" nvarchar(10) COLLATE NOCASE,
+    Modelo nvarchar(50) COLLATE NOCASE,
+    CodChip int,
+    Unidade int
+);
+CREATE TABLE "GRVeículosChip" (
+    CodInterno INTEGER PRIMARY KEY,
+    "CodVeículo" int,
+    CodChip int
+);
+CREATE TABLE "GRVeículosRastreador" (
+    CodInterno INTEGER PRIMARY KEY,
+    "CodVeículo" int,
+    CodRastreador int
+);
+CREATE TABLE "OsVeículosChip" (
+    CodInterno INTEGER PRIMARY KEY,
+    "CodVeículo" int,
+    CodChip int
+);
+CREATE TABLE "OsVeículosRastreador" (
+    CodInterno INTEGER PRIMARY KEY,
+    "CodVeículo" int,
+    CodRastreador int
+);
+
+-- The vehicle questionnaire of tracking installations and the technicians' answers per OS and vehicle.
+CREATE TABLE OsCheckListsVeiculosPerguntas (
+    CodPergunta INTEGER PRIMARY KEY,
+    Descricao nvarchar(200) COLLATE NOCASE
+);
+CREATE TABLE OsCheckListsVeiculosRespostas (
+    CodInterno INTEGER PRIMARY KEY,
+    CodTecnico int,
+    CodVeiculo int,
+    CodOS int,
+    CodPergunta int,
+    AntesInstalacao bit,
+    DepoisInstalacao bit,
+    NaoTem bit,
+    "Usuário" text COLLATE NOCASE,
+    DataPreenchimento datetime
+);
+
+-- How new prospects are handed to sellers (Prospect.ValidDistribuicao): Tipo 1 = phone area code range, 2 = CEP
+-- prefix range, 3 = interest (ValorTipo), 4 = city/state, 0 = any; the seller longest without one comes first.
+CREATE TABLE ProspectsVendedoresRoteamento (
+    CodInterno INTEGER PRIMARY KEY,
+    Vendedor int,
+    Tipo int,
+    ValorTipo nvarchar(20) COLLATE NOCASE,
+    ValorTipoFinal nvarchar(20) COLLATE NOCASE,
+    Cidade nvarchar(50) COLLATE NOCASE,
+    Estado nvarchar(2) COLLATE NOCASE,
+    Ativo bit DEFAULT 1,
+    UltimoRepasse datetime
+);
+
+CREATE TABLE ProspectsVendedoresRoteamentoEventos (
+    CodInterno INTEGER PRIMARY KEY,
+    Vendedor int,
+    DataHora datetime,
+    Evento nvarchar(200) COLLATE NOCASE,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    CodProspect int
+);
+
+-- Digital acceptances of documents (quotes, addenda, cancellations) sent to customers: AceiteDigital,
+-- AceiteBravezaicoController. Ace_Status: A open, F closed (accepted), N refused, C cancelled.
+CREATE TABLE AceiteDigital (
+    Ace_Codigo INTEGER PRIMARY KEY,
+    Ace_Tipo nvarchar(20) COLLATE NOCASE,
+    Ace_Email nvarchar(500) COLLATE NOCASE,
+    Ace_Status nchar(1) COLLATE NOCASE,
+    Ace_Pdf nvarchar(500) COLLATE NOCASE,
+    Ace_PdfBackup nvarchar(500) COLLATE NOCASE,
+    Cli_Codigo int,
+    Orc_Codigo int,
+    Adt_Codigo int,
+    Distrato_Codigo int,
+    Posto_Servico_Codigo int,
+    Ace_Visualizado bit DEFAULT 0,
+    Ace_CaminhoPdfService nvarchar(500) COLLATE NOCASE,
+    Ace_User nvarchar(50) COLLATE NOCASE,
+    Ace_FormatoEnvio nvarchar(20) COLLATE NOCASE,
+    Ace_AssuntoOutros nvarchar(200) COLLATE NOCASE,
+    Ace_TextoOutros ntext COLLATE NOCASE,
+    Ace_WhatsappOutros nvarchar(50) COLLATE NOCASE,
+    Ace_EmpresaIntegracao int,
+    Ace_Link nvarchar(500) COLLATE NOCASE,
+    Ace_HashProcesso nvarchar(500) COLLATE NOCASE,
+    Ace_Hash256 nvarchar(100) COLLATE NOCASE,
+    Ace_Hash512 nvarchar(200) COLLATE NOCASE,
+    Ace_Hash256Texto nvarchar(100) COLLATE NOCASE,
+    Ace_Hash512Texto nvarchar(200) COLLATE NOCASE,
+    Ace_TextoDocumento ntext COLLATE NOCASE,
+    Ace_CPFInformado nvarchar(20) COLLATE NOCASE,
+    Ace_NomeInformado nvarchar(100) COLLATE NOCASE,
+    Ace_IP nvarchar(50) COLLATE NOCASE,
+    Ace_Organisation nvarchar(200) COLLATE NOCASE,
+    Ace_Region nvarchar(100) COLLATE NOCASE,
+    Ace_Country nvarchar(100) COLLATE NOCASE,
+    Ace_City nvarchar(100) COLLATE NOCASE,
+    Ace_MotivoRecusa ntext COLLATE NOCASE,
+    Ace_DataHoraAceite datetime,
+    Ace_Cep nvarchar(20) COLLATE NOCASE,
+    Ace_Ddd nvarchar(10) COLLATE NOCASE,
+    Ace_Asn nvarchar(50) COLLATE NOCASE,
+    Ace_AsnName nvarchar(200) COLLATE NOCASE,
+    Ace_AsnDomain nvarchar(200) COLLATE NOCASE,
+    Ace_AsnRoute nvarchar(100) COLLATE NOCASE,
+    Ace_AsnType nvarchar(50) COLLATE NOCASE,
+    Ace_TimezoneName nvarchar(100) COLLATE NOCASE,
+    Ace_TimezoneAbbr nvarchar(20) COLLATE NOCASE,
+    Ace_TimezoneOffset nvarchar(20) COLLATE NOCASE,
+    Ace_TimezoneCurrentTime nvarchar(50) COLLATE NOCASE,
+    Ace_PrecisaoCidade nvarchar(100) COLLATE NOCASE,
+    Ace_PrecisaoEstado nvarchar(100) COLLATE NOCASE,
+    Ace_PrecisaoPais nvarchar(100) COLLATE NOCASE,
+    Ace_PrecisaoLatitude nvarchar(10) COLLATE NOCASE,
+    Ace_PrecisaoLongitude nvarchar(10) COLLATE NOCASE,
+    Ace_AssinaturaAceite ntext COLLATE NOCASE
+);
+
+-- The history of each digital acceptance (AceiteDigital.GravarEvento).
+CREATE TABLE AceiteDigitalEventos (
+    AceEve_Codigo INTEGER PRIMARY KEY,
+    Ace_Codigo int,
+    AceEve_Data datetime,
+    AceEve_Descricao nvarchar(500) COLLATE NOCASE
+);
+
+-- The vehicles' additional services of a tracking quote.
+CREATE TABLE "OrçamentosVeículosServiçosAdicionais" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    "CodVeículoOrc" int,
+    "CodServiço" int,
+    "ValorServiço" money
+);
+
+-- The one-off services of a quote.
+CREATE TABLE "OrçamentoServiços" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    "CodServiço" int,
+    "Descrição" nvarchar(200) COLLATE NOCASE,
+    Quantidade real,
+    "Unitário" money,
+    Total money,
+    CobraLocado bit DEFAULT 0,
+    ContaPontos bit DEFAULT 0,
+    Custo money,
+    CustoTotal money,
+    Bruto money,
+    TotalBruto money,
+    "GrupoOrçamento" nvarchar(50) COLLATE NOCASE,
+    "PreçoReal" money
+);
+
+-- The monthly additional services of a quote.
+CREATE TABLE "OrçamentosServiçosAdicionais" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    "CodServiço" int,
+    "ValorServiço" money,
+    "Manutenção" bit DEFAULT 0,
+    "Observações" nvarchar(500) COLLATE NOCASE,
+    Quantidade real,
+    DescontoTotal money
+);
+
+-- The products of a quote.
+CREATE TABLE "OrçamentosProdutos" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    CodProduto int,
+    "Descrição" nvarchar(200) COLLATE NOCASE,
+    Quantidade real,
+    QtdadeSugerida real,
+    "Unitário" money,
+    Total money,
+    "Líquido" money,
+    "TotalLíquido" money,
+    CobraLocado bit DEFAULT 0,
+    CustoGerencial money,
+    ContaPontos bit DEFAULT 0,
+    QuantidadePontos float,
+    "GrupoOrçamento" nvarchar(50) COLLATE NOCASE,
+    "PreçoReal" money,
+    "LocalInstalação" nvarchar(200) COLLATE NOCASE
+);
+
+-- The payment plans offered in a quote.
+CREATE TABLE "OrçamentosCondições" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    "Condição" int
+);
+
+-- Quote values as saved each time (OrcamentoEventos.gravarValores).
+CREATE TABLE "OrçamentosValores" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Orçamento" int,
+    Data datetime,
+    ValorMonitoramento money,
+    TotalProdutos money,
+    "TotalServiços" money,
+    PDesconto real,
+    Desconto money,
+    "Usuário" nvarchar(50) COLLATE NOCASE
+);
+
+-- Stock types of each unit (Unidade 0: every unit).
+CREATE TABLE TiposEstoque (
+    CodEstoque INTEGER PRIMARY KEY,
+    TipoEstoque nvarchar(50) COLLATE NOCASE,
+    Unidade int DEFAULT 0,
+    Inativo bit DEFAULT 0,
+    "Técnico" int
+);
+
+-- Price tables and their items (TipoItem P product, S service; TipoIndice P percent, else value).
+CREATE TABLE ProdutosTabelas (
+    CodInterno INTEGER PRIMARY KEY,
+    Nome nvarchar(100) COLLATE NOCASE,
+    UtilizaValoresProprios bit DEFAULT 0,
+    UtilizaPrecoCusto bit DEFAULT 0,
+    UtilizaPrecoVenda bit DEFAULT 0
+);
+
+CREATE TABLE ProdutosTabelasItens (
+    CodInterno INTEGER PRIMARY KEY,
+    CodTabela int,
+    CodProduto int,
+    TipoItem nchar(1) COLLATE NOCASE,
+    TipoIndice nchar(1) COLLATE NOCASE,
+    ValorIndice decimal(18,4),
+    PrecoCusto money,
+    PrecoVenda money
+);
+
+-- The products that make up a kit.
+CREATE TABLE ProdutosKits (
+    CodInterno INTEGER PRIMARY KEY,
+    CodProdutoKit int,
+    CodProdutoAgregado int,
+    Quantidade decimal(18,4),
+    Percentual decimal(18,4)
+);
+
+-- Stock movements and cost history (the "products without price update" block, Produto).
+CREATE TABLE EstoqueMovimento (
+    CodInterno INTEGER PRIMARY KEY,
+    CodProduto int,
+    "Planílha" int,
+    DataMovimento datetime
+);
+
+CREATE TABLE NotasFiscaisEntrada (
+    CodInterno INTEGER PRIMARY KEY,
+    Planilha int
+);
+
+CREATE TABLE "HistóricoCustos" (
+    CodInterno INTEGER PRIMARY KEY,
+    CodProduto int,
+    "Atualização" datetime
+);
+
+-- The minimum monthly value of each additional service per unit.
+CREATE TABLE "ServiçosAdicionaisMínimo" (
+    CodInterno INTEGER PRIMARY KEY,
+    "CodServiço" int,
+    Unidade int,
+    "ValorMínimo" money
+);
+
+-- Insurance plans an additional service may carry (per unit).
+CREATE TABLE SeguradorasPlanos (
+    CodInterno INTEGER PRIMARY KEY,
+    "Descrição" nvarchar(100) COLLATE NOCASE,
+    Valor money,
+    Seguradora int,
+    ProdutoSeguradora nvarchar(50) COLLATE NOCASE,
+    PlanoProduto nvarchar(50) COLLATE NOCASE,
+    Ativo bit DEFAULT 1,
+    Unidade int,
+    SeguroLimiteIdade int,
+    "SeguroLimiteAnoVeículo" int
+);
+
+-- Quote templates (pre-models) of each unit and their items.
+CREATE TABLE "PréOrçamento" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Descrição" nvarchar(100) COLLATE NOCASE,
+    "Observações" ntext COLLATE NOCASE,
+    Unidade int
+);
+
+CREATE TABLE "PréOrçamentoProdutos" (
+    CodInterno INTEGER PRIMARY KEY,
+    "CodPréOrçamento" int,
+    CodProduto int,
+    Quantidade real,
+    "GrupoOrçamento" nvarchar(50) COLLATE NOCASE
+);
+
+CREATE TABLE "PréOrçamentoServiços" (
+    CodInterno INTEGER PRIMARY KEY,
+    "CodPréOrçamento" int,
+    "CodServiço" int,
+    Quantidade real,
+    "GrupoOrçamento" nvarchar(50) COLLATE NOCASE
+);
+
+CREATE TABLE "PréOrçamentoServiçosAdicionais" (
+    CodInterno INTEGER PRIMARY KEY,
+    "CodPréOrçamento" int,
+    "CodServiçoAdicional" int,
+    Quantidade real
+);
+
+-- Canned texts of each unit; Identifica tells their use ('Orc': quote observations).
+CREATE TABLE Texto (
+    CodInterno INTEGER PRIMARY KEY,
+    Unidade int,
+    Identifica nvarchar(10) COLLATE NOCASE,
+    Texto ntext COLLATE NOCASE
+);
+
+-- Products (catalogue per unit, CodUnidade 0 = every unit), and each product's stock, cost and price per company and
+-- stock type (LocalizaProdutos: TipoEstoque 1 the company's main stock, else a technician's stock, TiposEstoque).
+CREATE TABLE Produtos (
+    CodProduto INTEGER PRIMARY KEY,
+    "Descriçao" nvarchar(200) COLLATE NOCASE,
+    DescrAlternativa nvarchar(200) COLLATE NOCASE,
+    CodFabricante nvarchar(50) COLLATE NOCASE,
+    ModeloFabricante nvarchar(50) COLLATE NOCASE,
+    CodigoBarras nvarchar(50) COLLATE NOCASE,
+    CodMarca int,
+    CodUnidade int DEFAULT 0,
+    "UnidadesExcessões" nvarchar(200) COLLATE NOCASE,
+    Unidade nvarchar(10) COLLATE NOCASE,
+    "GrupoOrçamento" nvarchar(50) COLLATE NOCASE,
+    "Aplicaçao" nvarchar(200) COLLATE NOCASE,
+    CobraLocado bit DEFAULT 0,
+    Pontos money,
+    ProdutoKit bit DEFAULT 0,
+    ItemGeral bit DEFAULT 0,
+    ControlaRastreabilidade bit DEFAULT 0,
+    ValorComodatoMensal money,
+    DataCadastro datetime,
+    "DescriçaoNF" nvarchar(200) COLLATE NOCASE,
+    CodGrupo int,
+    "Preço" money,
+    Cancelado bit DEFAULT 0,
+    VendaNegativa bit DEFAULT 0,
+    "SemDevolução" bit DEFAULT 0
+);
+CREATE TABLE LocalizaProdutos (
+    CodInterno INTEGER PRIMARY KEY,
+    CodProduto int,
+    CodEmpresa int,
+    TipoEstoque int DEFAULT 1,
+    Estoque float,
+    "Preço" money,
+    Custo money,
+    "CustoMédio" money,
+    CustoGerencial money,
+    Minimo decimal(18,4),
+    Maximo decimal(18,4),
+    "CustoReposição" money
+);
+
+-- Log of the changes to the products and services of an OS (LogOsProdutos).
+CREATE TABLE LogOSProdutos (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    DataHora datetime,
+    Evento nvarchar(500) COLLATE NOCASE
+);
+
+-- Routes of OSs planned for a technician (Horus route planning, HorusRoteirizacao). Status: A open, F closed,
+-- M closed on the mobile app, C cancelled, D removed. Coords*: "lat, lon" with dot decimals.
+CREATE TABLE RoteirizacaoOS (
+    CodRota INTEGER PRIMARY KEY,
+    CodTecnico int,
+    Descricao nvarchar(100) COLLATE NOCASE,
+    DataInicio datetime,
+    DataCadastro datetime,
+    Status nchar(1) COLLATE NOCASE,
+    MontarRota nchar(1) COLLATE NOCASE,
+    CoordsInicio nvarchar(100) COLLATE NOCASE,
+    CoordsFim nvarchar(100) COLLATE NOCASE,
+    EnderecoInicio nvarchar(300) COLLATE NOCASE,
+    EnderecoFim nvarchar(300) COLLATE NOCASE,
+    Unidade int,
+    CaminhoRota text COLLATE NOCASE,
+    MotivoCancelamento nvarchar(300) COLLATE NOCASE
+);
+
+
+-- Serial/trace codes of the products used (ProdutoARetirar 0) or taken back (1) at an OS (CodOrdem: OSs.CodInterno).
+CREATE TABLE ProdutosRastreioMobile (
+    CodInterno INTEGER PRIMARY KEY,
+    CodRastreio nvarchar(100) COLLATE NOCASE,
+    CodOrdem int,
+    CodProduto int,
+    RegistroData datetime,
+    ProdutoARetirar bit
+);
+
+-- Areas and sub-areas that customers belong to (Clientes.Área, SubÁrea; Horus filters).
+CREATE TABLE "Áreas" (
+    "CodÁrea" INTEGER PRIMARY KEY,
+    "DescrÁrea" nvarchar(50) COLLATE NOCASE
+);
+
+CREATE TABLE "SubÁreas" (
+    "CodSubÁrea" INTEGER PRIMARY KEY,
+    "DescrSub" nvarchar(50) COLLATE NOCASE,
+    "Área" int
+);
+
+-- Trace (serial) codes of the products in stock (CodRastreio) and the product each one is.
+CREATE TABLE ProdutosRastreio (
+    CodInterno INTEGER PRIMARY KEY,
+    CodRastreio int,
+    CodProduto int
+);
+
+-- OS checklists per unit (Unidade 0: every unit; OSSupervisor: the supervisor's checklist), their questions and the
+-- answers given at each OS (by Planílha).
+CREATE TABLE OSCheckLists (
+    CodInterno INTEGER PRIMARY KEY,
+    Unidade int,
+    "Operação" nvarchar(10) COLLATE NOCASE,
+    "Título" nvarchar(100) COLLATE NOCASE,
+    Ativo bit DEFAULT 1,
+    OSSupervisor bit DEFAULT 0,
+    "LogAlterações" ntext COLLATE NOCASE
+);
+CREATE TABLE OSCheckListsPerguntas (
+    CodInterno INTEGER PRIMARY KEY,
+    CodCheckList int,
+    Pergunta nvarchar(200) COLLATE NOCASE,
+    ExigeFoto bit DEFAULT 0,
+    Descritiva bit DEFAULT 0,
+    NaoExigeDescrNegativa bit DEFAULT 0
+);
+CREATE TABLE OSCheckListsRespostas (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    CodPergunta int,
+    Resposta bit,
+    Detalhes text COLLATE NOCASE,
+    "Usuário" text COLLATE NOCASE,
+    DataPreenchimento datetime
 );

@@ -366,7 +366,7 @@ public class Funcoes
 
     public static void AdicionarAppSettingsFirebaseTags()
     {
-        var config = WebConfigurationManager.OpenWebConfiguration("~");
+        var config = WebConfigurationManager.OpenWebConfiguration(System.Web.Hosting.HostingEnvironment.ApplicationVirtualPath);
         if (config.AppSettings.Settings["firebasePortalProjectId"] == null)
         {
             config.AppSettings.Settings.Add("firebasePortalProjectId", "<FIREBASE_PROJECT_ID>");
@@ -394,7 +394,7 @@ public class Funcoes
 
     private static string validaConexaoCriptografada(bool multiplosDataReader = false)
     {
-        System.Configuration.Configuration appconfig = WebConfigurationManager.OpenWebConfiguration("~");
+        System.Configuration.Configuration appconfig = WebConfigurationManager.OpenWebConfiguration(System.Web.Hosting.HostingEnvironment.ApplicationVirtualPath);
         RemoveTagAppSettings("pastaArquivos", appconfig);
         if (appconfig.AppSettings.Settings["usuarioBanco"] != null &&
             appconfig.AppSettings.Settings["senhaBanco"] != null)
@@ -1025,7 +1025,8 @@ public class Funcoes
                 throw new Exception("Diretório de arquivos não configurado para a unidade informada.");
             }
 
-            var directorySecurity = !aws ? Directory.GetAccessControl(caminho) : null;
+            // Mono has no ACLs (Directory.GetAccessControl is not supported there): listing the folder checks the same access.
+            var directorySecurity = !aws ? Directory.GetFileSystemEntries(caminho) : null;
         }
         catch (Exception ex)
         {

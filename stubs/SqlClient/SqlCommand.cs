@@ -65,7 +65,7 @@ namespace System.Data.SqlClient
             if (Connection == null || Connection.State != ConnectionState.Open)
                 throw new InvalidOperationException("ExecuteReader requires an open and available Connection. The connection's current state is closed.");
             if (CommandType == CommandType.StoredProcedure)
-                throw new SqlException("Could not find stored procedure '" + CommandText + "' (the SQLite stand-in has no stored procedures).", null);
+                return Procedimento();
             var lote = TSql.Traduzir(CommandText);
             var pendentes = new List<Instrucao>();
             int afetados = 0;
@@ -86,6 +86,35 @@ namespace System.Data.SqlClient
                 catch { comando.Dispose(); throw; }
             }
             catch (SqliteException e) { throw Erro(e, CommandText); }
+        }
+
+        // SQLite has no stored procedures: a procedure runs as the T-SQL body (Corpo) of its row in the database's
+        // table "StandIn.Procedimentos" (Nome without [dbo]. and brackets), with the command's parameters; the
+        // output parameters take the columns of the same name of the body's first row.
+        SqlDataReader Procedimento()
+        {
+            string nome = Regex.Replace(CommandText.Replace("[", "").Replace("]", "").Trim(), @"^dbo\.", "", RegexOptions.IgnoreCase), corpo = null;
+            try
+            {
+                using (var c = new SqliteCommand("SELECT Corpo FROM \"StandIn.Procedimentos\" WHERE Nome = @nome", Connection.Sqlite))
+                {
+                    c.Parameters.Add(new SqliteParameter("@nome", nome));
+                    corpo = c.ExecuteScalar() as string;
+                }
+            }
+            catch (SqliteException) { }
+            if (corpo == null)
+                throw new SqlException("Could not find stored procedure '" + CommandText + "'.", null);
+            var comando = new SqlCommand(corpo, Connection, Transaction) { CommandTimeout = CommandTimeout };
+            foreach (var p in parametros.Cast<SqlParameter>().Where(p => p.Direction != ParameterDirection.Output)) comando.Parameters.Add(p);
+            using (var r = comando.ExecuteReader())
+                if (r.Read())
+                    foreach (var p in parametros.Cast<SqlParameter>().Where(p => p.Direction != ParameterDirection.Input))
+                    {
+                        var v = r[p.Nome.Substring(1)];     // in the parameter's type, as SqlClient gives it
+                        p.Value = v != DBNull.Value && Enum.TryParse(p.DbType.ToString(), out TypeCode tipo) ? Convert.ChangeType(v, tipo) : v;
+                    }
+            return new SqlDataReader(null, null, -1, null);
         }
 
         // Runs IFs and OUTPUT ... INTO now; plain statements wait in pendentes, to be run together.
@@ -133,8 +162,7 @@ namespace System.Data.SqlClient
         {
             var c = new SqliteCommand(string.Join(";\n", instrucoes.Select(i => i.Sql)), Connection.Sqlite)
             {
-                CommandTimeout = CommandTimeout <= 0 || CommandTimeout > 3600 ? 3600 : CommandTimeout,
-                Transaction = Connection.Transacao?.Sqlite
+                CommandTimeout = CommandTimeout <= 0 || CommandTimeout > 3600 ? 3600 : CommandTimeout
             };
             foreach (var nome in instrucoes.SelectMany(i => i.Parametros).Distinct(StringComparer.OrdinalIgnoreCase))
             {

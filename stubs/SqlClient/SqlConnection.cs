@@ -1,11 +1,16 @@
 // Stand-in for System.Data.SqlClient.SqlConnection, SqlTransaction and SqlException (SQL Server client):
 // a connection to a SQLite file through Mono.Data.Sqlite. The connection string's "Data Source" names the
 // file; a relative path is taken from the application's base directory (the web root).
+// SQLite has one writer at a time, SQL Server locks rows: so a connection opened while another connection of the
+// same thread and request holds a transaction on that file shares its SQLite connection (it sees that
+// transaction's rows, as NOLOCK does, and its own BeginTransaction is a SAVEPOINT); otherwise it gets its own.
+// WAL mode: readers and one writer at a time, the others wait (busy timeout).
 // Compiled into the project as source, so these types win over the framework's (warning CS0436).
 using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Mono.Data.Sqlite;
 
 namespace System.Data.SqlClient
@@ -13,9 +18,24 @@ namespace System.Data.SqlClient
     public sealed class SqlConnection : DbConnection
     {
         string connectionString = "";
-        internal SqliteConnection Sqlite;
+        Fisica fisica;
         internal SqlTransaction Transacao;
-        bool catalogo;
+
+        // One SQLite connection, used by one or more SqlConnections; Transacoes: BEGIN, then SAVEPOINTs.
+        internal sealed class Fisica
+        {
+            public SqliteConnection Sqlite;
+            public string Arquivo;
+            public object Fluxo;
+            public int Usos;
+            public readonly List<SqlTransaction> Transacoes = new List<SqlTransaction>();
+        }
+
+        // This thread's SQLite connections that hold a transaction; Fluxo tells the requests apart (an async request
+        // may leave the thread while its transaction is open).
+        [ThreadStatic] static List<Fisica> emTransacao;
+        static readonly AsyncLocal<object> fluxo = new AsyncLocal<object>();
+        internal SqliteConnection Sqlite => fisica?.Sqlite;
 
         static SqlConnection() { TSqlFuncoes.Registrar(); }
 
@@ -44,7 +64,7 @@ namespace System.Data.SqlClient
         public override string DataSource => Chave("Data Source", "Server", "Address", "Addr", "Network Address");
         public override string Database => Chave("Initial Catalog", "Database");
         public override string ServerVersion => "12.00.2000";
-        public override ConnectionState State => Sqlite != null && Sqlite.State == ConnectionState.Open ? ConnectionState.Open : ConnectionState.Closed;
+        public override ConnectionState State => fisica != null ? ConnectionState.Open : ConnectionState.Closed;
 
         string Arquivo
         {
@@ -61,17 +81,78 @@ namespace System.Data.SqlClient
             string arquivo = Arquivo;
             if (DataSource == "" || !File.Exists(arquivo))
                 throw new SqlException("Cannot open database \"" + Database + "\" requested by the login: the database file " + arquivo + " does not exist.", null);
-            Sqlite = new SqliteConnection("Data Source=" + arquivo + ";Version=3");
-            Sqlite.Open();
-            using (var c = new SqliteCommand("PRAGMA journal_mode=WAL; PRAGMA busy_timeout=30000;", Sqlite)) c.ExecuteNonQuery();
-            catalogo = false;
+            emTransacao?.RemoveAll(f => f.Transacoes.Count == 0);
+            fisica = emTransacao?.LastOrDefault(f => f.Arquivo == arquivo && f.Fluxo == fluxo.Value);
+            if (fisica == null)
+            {
+                // Mono.Data.Sqlite sets the journal mode named here at each open (by default DELETE, which waits for the others)
+                var sqlite = new SqliteConnection("Data Source=" + arquivo + ";Version=3;Journal Mode=WAL");
+                sqlite.Open();
+                using (var c = new SqliteCommand("PRAGMA busy_timeout=30000;", sqlite)) c.ExecuteNonQuery();
+                fisica = new Fisica { Sqlite = sqlite, Arquivo = arquivo };
+                Grafias();
+            }
+            fisica.Usos++;
         }
 
         public override void Close()
         {
+            if (fisica == null) return;
             if (Transacao != null) Transacao.Rollback();
-            Sqlite?.Dispose();
-            Sqlite = null;
+            if (--fisica.Usos == 0) fisica.Sqlite.Dispose();
+            fisica = null;
+        }
+
+        static readonly Dictionary<string, long> versoes = new Dictionary<string, long>();
+
+        // Tells the rewriter how the database spells its names, again after each change of the schema.
+        void Grafias()
+        {
+            var nomes = new List<string>();
+            using (var c = new SqliteCommand("PRAGMA schema_version", fisica.Sqlite))
+            {
+                long versao = Convert.ToInt64(c.ExecuteScalar());
+                lock (versoes)
+                {
+                    if (versoes.TryGetValue(fisica.Arquivo, out var v) && v == versao) return;
+                    versoes[fisica.Arquivo] = versao;
+                }
+            }
+            try
+            {
+                using (var c = new SqliteCommand("SELECT m.name, p.name FROM sqlite_master m LEFT JOIN pragma_table_info(m.name) p WHERE m.type IN ('table', 'view')", fisica.Sqlite))
+                using (var r = c.ExecuteReader())
+                    while (r.Read()) { nomes.Add(r.GetString(0)); if (!r.IsDBNull(1)) nomes.Add(r.GetString(1)); }
+            }
+            catch (SqliteException) { }                  // a view over a missing table
+            TSql.Grafias(nomes);
+        }
+
+        // BEGIN IMMEDIATE (takes the write lock now, waiting for the other writers), or a SAVEPOINT inside a shared one.
+        internal void Iniciar(SqlTransaction t)
+        {
+            int nivel = fisica.Transacoes.Count;
+            Executar(nivel == 0 ? "BEGIN IMMEDIATE" : "SAVEPOINT tsql" + nivel);
+            fisica.Transacoes.Add(t);
+            if (nivel > 0) return;
+            fisica.Fluxo = fluxo.Value ?? (fluxo.Value = new object());
+            (emTransacao ?? (emTransacao = new List<Fisica>())).Add(fisica);
+        }
+
+        // Ends t and the transactions begun after it on the same SQLite connection.
+        internal void Concluir(SqlTransaction t, bool confirmar)
+        {
+            var f = fisica;
+            int nivel = f.Transacoes.IndexOf(t);
+            if (nivel < 0) return;                       // already ended by the transaction it was inside
+            f.Transacoes.RemoveRange(nivel, f.Transacoes.Count - nivel);
+            Executar(nivel == 0 ? (confirmar ? "COMMIT" : "ROLLBACK") : confirmar ? "RELEASE tsql" + nivel : "ROLLBACK TO tsql" + nivel + "; RELEASE tsql" + nivel);
+        }
+
+        void Executar(string sql)
+        {
+            try { using (var c = new SqliteCommand(sql, fisica.Sqlite)) c.ExecuteNonQuery(); }
+            catch (SqliteException e) { throw SqlCommand.Erro(e, sql); }
         }
 
         protected override void Dispose(bool disposing)
@@ -94,10 +175,9 @@ namespace System.Data.SqlClient
         public new SqlCommand CreateCommand() => new SqlCommand { Connection = this };
         protected override DbCommand CreateDbCommand() => CreateCommand();
 
-        // The INFORMATION_SCHEMA and sys views that the code's catalog queries read, made on first use.
+        // The INFORMATION_SCHEMA and sys views that the code's catalog queries read, made when missing (a rollback drops them).
         internal void CriarCatalogo()
         {
-            if (catalogo) return;
             const string colunas = "FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type IN ('table','view') AND m.name NOT LIKE 'sqlite%'";
             var sql = new List<string>
             {
@@ -113,39 +193,35 @@ namespace System.Data.SqlClient
                 "CREATE TEMP VIEW IF NOT EXISTS sys_SYSTYPES AS SELECT NULL AS xtype, NULL AS name WHERE 0",
             };
             using (var c = new SqliteCommand(string.Join(";", sql), Sqlite)) c.ExecuteNonQuery();
-            catalogo = true;
         }
     }
 
     public sealed class SqlTransaction : DbTransaction
     {
         SqlConnection conexao;
-        SqliteTransaction sqlite;
         readonly IsolationLevel nivel;
 
         internal SqlTransaction(SqlConnection conexao, IsolationLevel nivel)
         {
+            this.nivel = nivel;                                 // SQLite has one level: serializable
+            conexao.Iniciar(this);
             this.conexao = conexao;
-            this.nivel = nivel;
-            sqlite = conexao.Sqlite.BeginTransaction();     // SQLite has one level: serializable
         }
 
-        internal SqliteTransaction Sqlite => sqlite;
         public new SqlConnection Connection => conexao;
         protected override DbConnection DbConnection => conexao;
         public override IsolationLevel IsolationLevel => nivel;
 
-        public override void Commit() { Concluida().Commit(); }
-        public override void Rollback() { Concluida().Rollback(); }
+        public override void Commit() { Concluir(true); }
+        public override void Rollback() { Concluir(false); }
 
-        SqliteTransaction Concluida()
+        void Concluir(bool confirmar)
         {
             if (conexao == null) throw new InvalidOperationException("This SqlTransaction has completed; it is no longer usable.");
-            var t = sqlite;
-            conexao.Transacao = null;
+            var c = conexao;
+            c.Transacao = null;
             conexao = null;
-            sqlite = null;
-            return t;
+            c.Concluir(this, confirmar);
         }
 
         protected override void Dispose(bool disposing)

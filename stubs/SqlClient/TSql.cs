@@ -6,8 +6,11 @@
 // compared with bit columns, date literals (mdy and ISO) -> the stored ISO form, COL_LENGTH,
 // INFORMATION_SCHEMA/sys catalog views, OUTPUT INSERTED -> RETURNING (also INTO a table variable),
 // DECLARE @t TABLE, IF [NOT] EXISTS ... [BEGIN ... END] [ELSE ...], several statements per batch,
-// SET NOCOUNT etc., DELETE without FROM and DELETE alias FROM ... JOIN, CREATE TABLE / ALTER TABLE ADD
-// (IDENTITY, (MAX), COLLATE NOCASE on text columns). The SQL functions live in TSqlFuncoes.cs.
+// SET NOCOUNT etc., DELETE without FROM and DELETE alias FROM ... JOIN, UPDATE ... FROM, INSERT ... (SELECT ...),
+// OUTER/CROSS APPLY (SELECT [TOP 1] ...), (SELECT ... FOR XML PATH('')[, TYPE]).value(...), the database's own
+// scalar functions (FuncoesDoBanco), 'true'/'false' in VALUES, identifiers spelled with other accented capitals
+// than the database's (Grafias), CREATE TABLE / ALTER TABLE ADD (IDENTITY, (MAX), COLLATE NOCASE on text columns).
+// The SQL functions live in TSqlFuncoes.cs.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,6 +62,18 @@ namespace System.Data.SqlClient
     internal static class TSql
     {
         static readonly ConcurrentDictionary<string, Lote> cache = new ConcurrentDictionary<string, Lote>();
+
+        /// <summary>The database's names that hold accented letters, by their upper-case form: SQLite ignores the case
+        /// of ASCII letters only (TÉCNICO is not Técnico), SQL Server of all letters.</summary>
+        static readonly ConcurrentDictionary<string, string> grafias = new ConcurrentDictionary<string, string>();
+
+        public static void Grafias(IEnumerable<string> nomes)
+        {
+            bool nova = false;
+            foreach (var n in nomes.Where(n => n.Any(c => c > 127)))
+                if (!grafias.TryGetValue(n.ToUpperInvariant(), out var g) || g != n) { grafias[n.ToUpperInvariant()] = n; nova = true; }
+            if (nova) cache.Clear();
+        }
 
         public static Lote Traduzir(string tsql)
         {
@@ -134,7 +149,7 @@ namespace System.Data.SqlClient
             foreach (var x in t)
             {
                 if (ant != null && !(x.E(".") || x.E(",") || x.E(")") || ant.E(".") || ant.E("(") || (x.E("(") && ant.Tipo == TipoToken.Nome))) sb.Append(' ');
-                sb.Append(x);
+                sb.Append(x.Nome && grafias.TryGetValue(x.Texto.ToUpperInvariant(), out var g) ? new Token(x.Tipo, g) : x);
                 ant = x;
             }
             return sb.ToString();
@@ -301,6 +316,12 @@ namespace System.Data.SqlClient
                 return new List<Instrucao> { Nova(Juntar(t.GetRange(0, a + 1)) + Juntar(Colunas(t.GetRange(a + 1, Par(t, a) - a - 1))) + ")", s, false) };
             }
             if (cab == "DELETE") Excluir(t);
+            if (cab == "UPDATE") Atualizar(t);
+            if (cab == "INSERT" && t[t.Count - 1].E(")") && Par(t, t.Count - 1) is int a1 && a1 > 0 && t[a1 - 1].E(")") && (t[a1 + 1].E("SELECT") || t[a1 + 1].E("WITH")))
+            {
+                t.RemoveAt(t.Count - 1);                                  // INSERT INTO t (cols) (SELECT ...)
+                t.RemoveAt(a1);
+            }
             var ins = Nova(null, t, cab == "INSERT" || cab == "UPDATE" || cab == "DELETE" || cab == "WITH" && t.Any(x => x.E("INSERT") || x.E("UPDATE") || x.E("DELETE")));
             ins.SaidaPara = Saida(t);
             ins.Sql = Juntar(t);
@@ -428,6 +449,17 @@ namespace System.Data.SqlClient
                 if (x.Tipo == TipoToken.Nome && prox != null && prox.E("("))
                 {
                     string f = x.Texto.ToUpperInvariant();
+                    if (FuncoesDoBanco.TryGetValue(f, out var corpo))
+                    {
+                        int fim = Par(entrada, i + 1);
+                        var args = Virgulas(entrada.GetRange(i + 2, fim - i - 2));
+                        var expansao = Tokenizar(corpo).SelectMany(y => y.Tipo == TipoToken.Parametro && y.Texto.StartsWith("@arg") ? args[y.Texto[4] - '0'] : new List<Token> { y });
+                        entrada = new List<Token>(entrada);
+                        entrada.RemoveRange(i, fim - i + 1);
+                        entrada.InsertRange(i, expansao);
+                        i--;
+                        continue;
+                    }
                     if (f == "ISNULL") { t.Add(N("IFNULL")); continue; }
                     if (f == "LEFT" || f == "RIGHT") { t.Add(N("TSQL_" + f)); continue; }
                     if ((f == "DATEADD" || f == "DATEDIFF" || f == "DATEPART" || f == "DATENAME") && i + 2 < entrada.Count && entrada[i + 2].Tipo == TipoToken.Nome)
@@ -456,10 +488,109 @@ namespace System.Data.SqlClient
             }
             Cast(t);
             Logicos(t);
+            ParaXml(t);
             Somas(t);
             SemAcento(t);
             Top(t);
+            Aplicar(t);
             return t;
+        }
+
+        // The database's own scalar functions (dbo.fn_...), as the code uses them: SQL with @arg0, @arg1...
+        static readonly Dictionary<string, string> FuncoesDoBanco = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["fn_RetornaUltimaDataAcaoProspect"] = "(SELECT MAX(Data) FROM ProspectsAçãoVendas WHERE CodProspect = @arg0)",   // date of the prospect's last action
+        };
+
+        // Index of the first of the words at depth 0 in t[de..], or t.Count.
+        static int Nivel0(List<Token> t, int de, params string[] palavras)
+        {
+            int prof = 0;
+            for (int j = de; j < t.Count; j++)
+            {
+                if (t[j].E("(")) prof++;
+                else if (t[j].E(")")) { if (--prof < 0) return j; }
+                else if (prof == 0 && palavras.Any(p => t[j].E(p))) return j;
+            }
+            return t.Count;
+        }
+
+        // (SELECT x FROM ... FOR XML PATH('')[, TYPE])[.value(...)] -> (SELECT group_concat(tsql_x, '') FROM (SELECT x AS tsql_x FROM ...))
+        static void ParaXml(List<Token> t)
+        {
+            for (int k = t.FindIndex(x => x.E("FOR")); k > 0; k = t.FindIndex(k + 1, x => x.E("FOR")))
+            {
+                if (!(k + 3 < t.Count && t[k + 1].E("XML") && t[k + 2].E("PATH"))) continue;
+                int abre = k - 1, prof = 0;
+                for (; abre >= 0 && !(t[abre].E("(") && prof == 0); abre--) prof += t[abre].E(")") ? 1 : t[abre].E("(") ? -1 : 0;
+                int fecha = Par(t, abre), fim = fecha;
+                if (abre < 0 || !t[abre + 1].E("SELECT")) continue;
+                if (fim + 2 < t.Count && t[fim + 1].E(".") && t[fim + 2].E("value")) fim = Par(t, fim + 3);
+                int de = Nivel0(t, abre + 2, "FROM");
+                var novo = Tokenizar("(SELECT group_concat(tsql_x, '') FROM (SELECT");
+                novo.AddRange(t.GetRange(abre + 2, de - abre - 2));
+                novo.AddRange(Tokenizar("AS tsql_x"));
+                novo.AddRange(t.GetRange(de, k - de));
+                novo.AddRange(Tokenizar("))"));
+                t.RemoveRange(abre, fim - abre + 1);
+                t.InsertRange(abre, novo);
+                k = abre;
+            }
+        }
+
+        // {OUTER|CROSS} APPLY (SELECT a, b AS c FROM ... LIMIT 1) [AS] x: each x.a becomes (SELECT a FROM ... LIMIT 1),
+        // a row each (TOP 1, aggregates); CROSS keeps the outer rows that have one (EXISTS in the WHERE).
+        static void Aplicar(List<Token> t)
+        {
+            for (int i = 0; i + 3 < t.Count; i++)
+            {
+                if (!((t[i].E("OUTER") || t[i].E("CROSS")) && t[i + 1].E("APPLY") && t[i + 2].E("(") && t[i + 3].E("SELECT"))) continue;
+                int f = Par(t, i + 2), a = f + 1 < t.Count && t[f + 1].E("AS") ? f + 2 : f + 1;
+                string nome = t[a].Texto;
+                var sub = t.GetRange(i + 4, f - i - 4);
+                int de = Nivel0(sub, 0, "FROM");
+                var resto = sub.GetRange(de, sub.Count - de);
+                var colunas = new Dictionary<string, List<Token>>(StringComparer.OrdinalIgnoreCase);
+                foreach (var item in Virgulas(sub.GetRange(sub[0].E("DISTINCT") ? 1 : 0, de - (sub[0].E("DISTINCT") ? 1 : 0))))
+                {
+                    var ult = item[item.Count - 1];
+                    bool apelido = item.Count > 1 && ult.Nome && !Palavras.Contains(ult.Texto) && !item[item.Count - 2].E(".");
+                    int n = !apelido ? item.Count : item[item.Count - 2].E("AS") ? item.Count - 2 : item.Count - 1;
+                    colunas[ult.Texto] = item.GetRange(0, n);
+                }
+                bool cruzado = t[i].E("CROSS");
+                var novo = new List<Token>();
+                int marca = -1;
+                for (int j = 0; j < t.Count; j++)
+                {
+                    if (j == i) { marca = novo.Count; j = a; continue; }
+                    if (j + 2 < t.Count && t[j].Nome && t[j].Texto.Equals(nome, StringComparison.OrdinalIgnoreCase) && t[j + 1].E(".") && colunas.TryGetValue(t[j + 2].Texto, out var e))
+                    {
+                        novo.Add(S("("));
+                        novo.Add(N("SELECT"));
+                        novo.AddRange(e);
+                        novo.AddRange(resto);
+                        novo.Add(S(")"));
+                        if (j + 3 < t.Count && (t[j + 3].E(",") || t[j + 3].E("FROM")) && NaLista(novo, novo.Count - e.Count - resto.Count - 3))
+                            novo.AddRange(new[] { N("AS"), t[j + 2] });            // a column of the select list keeps its name
+                        j += 2;
+                        continue;
+                    }
+                    novo.Add(t[j]);
+                }
+                if (cruzado)
+                {
+                    int w = Nivel0(novo, marca, "WHERE", "GROUP", "ORDER", "HAVING", "UNION", "EXCEPT", "INTERSECT", "LIMIT");
+                    var existe = new List<Token> { N("EXISTS"), S("("), N("SELECT"), new Token(TipoToken.Numero, "1") };
+                    existe.AddRange(resto);
+                    existe.Add(S(")"));
+                    if (w < novo.Count && novo[w].E("WHERE")) { existe.Add(N("AND")); novo.InsertRange(w + 1, existe); }
+                    else { existe.Insert(0, N("WHERE")); novo.InsertRange(w, existe); }
+                }
+                t.Clear();
+                t.AddRange(novo);
+                i = marca - 1;
+            }
         }
 
         // CAST(x AS type) -> TSQL_CAST(x, 'type')
@@ -485,15 +616,17 @@ namespace System.Data.SqlClient
         static readonly Regex DataMdy = new Regex(@"^\d{1,2}/\d{1,2}/\d{4}( \d{1,2}:\d{2}(:\d{2}(\.\d+)?)?( ?[AP]M)?)?$", RegexOptions.IgnoreCase);
         static readonly Regex DataIso = new Regex(@"^\d{4}[-/]\d{1,2}[-/]\d{1,2}([ T]\d{1,2}:\d{2}(:\d{2}(\.\d+)?)?)?$");
 
-        // 'true'/'false' next to a comparison or in IFNULL(x, 'false') -> 1/0; date literals -> the stored ISO form.
+        // 'true'/'false' next to a comparison, in IFNULL(x, 'false') or a VALUES list -> 1/0; date literals -> the stored ISO form.
         static void Logicos(List<Token> t)
         {
+            int valores = t.FindIndex(x => x.E("VALUES"));
             for (int i = 0; i < t.Count; i++)
             {
                 if (t[i].Tipo != TipoToken.Texto) continue;
                 string v = t[i].Texto.Trim();
                 bool comparado = i > 0 && (t[i - 1].E("=") || t[i - 1].E("<>") || t[i - 1].E("!=")) || i + 1 < t.Count && (t[i + 1].E("=") || t[i + 1].E("<>") || t[i + 1].E("!="))
-                    || i > 0 && i + 1 < t.Count && t[i - 1].E(",") && t[i + 1].E(")") && Par(t, i + 1) is int p && p > 0 && t[p - 1].E("IFNULL");
+                    || i > 0 && i + 1 < t.Count && t[i - 1].E(",") && t[i + 1].E(")") && Par(t, i + 1) is int p && p > 0 && t[p - 1].E("IFNULL")
+                    || valores >= 0 && i > valores && (t[i - 1].E(",") || t[i - 1].E("(")) && i + 1 < t.Count && (t[i + 1].E(",") || t[i + 1].E(")"));
                 if (comparado && (v.Equals("true", StringComparison.OrdinalIgnoreCase) || v.Equals("false", StringComparison.OrdinalIgnoreCase)))
                     t[i] = new Token(TipoToken.Numero, v.Length == 4 ? "1" : "0");
                 else if ((DataMdy.IsMatch(v) || DataIso.IsMatch(v)) && TSqlFuncoes.Data(v) is DateTime d)
@@ -577,9 +710,19 @@ namespace System.Data.SqlClient
             return f;
         }
 
-        // x COLLATE CI_AI LIKE y -> TSQL_LIKE_AI(x, y) (SQLite's LIKE ignores collations)
+        // x COLLATE CI_AI LIKE y (or x LIKE y COLLATE CI_AI) -> TSQL_LIKE_AI(x, y) (SQLite's LIKE ignores collations)
         static void SemAcento(List<Token> t)
         {
+            for (int k = 1; k + 1 < t.Count; k++)
+            {
+                if (!t[k].E("LIKE")) continue;
+                int fim = FimTermo(t, k + 1);
+                if (fim < 0 || fim + 2 >= t.Count || !t[fim + 1].E("COLLATE") || !t[fim + 2].E("CI_AI")) continue;
+                var colacao = t.GetRange(fim + 1, 2);
+                t.RemoveRange(fim + 1, 2);
+                t.InsertRange(t[k - 1].E("NOT") ? k - 1 : k, colacao);
+                k += 2;
+            }
             for (int k = 1; k + 3 < t.Count; k++)
             {
                 if (!(t[k].E("COLLATE") && t[k + 1].E("CI_AI") && (t[k + 2].E("LIKE") || t[k + 2].E("NOT") && t[k + 3].E("LIKE")))) continue;
@@ -641,6 +784,55 @@ namespace System.Data.SqlClient
                 t.AddRange(novo);
             }
             else t.Insert(1, N("FROM"));
+        }
+
+        // Is t[i] the start of an item of a select list?
+        static bool NaLista(List<Token> t, int i)
+        {
+            for (int j = i - 1, prof = 0; j >= 0; j--)
+            {
+                if (t[j].E(")")) prof++;
+                else if (t[j].E("(") && --prof < 0) return false;
+                else if (prof == 0 && t[j].Tipo == TipoToken.Nome && Palavras.Contains(t[j].Texto) && !t[j].E("AS") && !t[j].E("DISTINCT") && !t[j].E("NULL") && !t[j].E("ALL"))
+                    return t[j].E("SELECT") && (t[i - 1].E(",") || t[i - 1].E("SELECT") || t[i - 1].E("DISTINCT"));
+                else if (prof == 0 && t[j].E("CASE")) return false;
+            }
+            return false;
+        }
+
+        // UPDATE x SET a = e, ... FROM <tables, x among them> [WHERE w] -> UPDATE t AS tsql_alvo SET (a, ...) =
+        // (SELECT e, ... FROM <tables> WHERE x.rowid = tsql_alvo.rowid [AND (w)]) WHERE tsql_alvo.rowid IN (SELECT x.rowid FROM <tables> [WHERE w])
+        static void Atualizar(List<Token> t)
+        {
+            int set = Nivel0(t, 0, "SET"), de = Nivel0(t, set, "FROM");
+            if (set != 2 || de == t.Count) return;
+            string alvo = t[1].Texto;
+            int w = Nivel0(t, de, "WHERE"), k = t.FindIndex(de, x => x.Nome && x.Texto.Equals(alvo, StringComparison.OrdinalIgnoreCase));
+            if (k < 0 || k > w) return;
+            var tabela = k > de + 1 && t[k - 1].E("AS") ? t[k - 2] : k > de + 1 && t[k - 1].Nome && !Palavras.Contains(t[k - 1].Texto) ? t[k - 1] : t[k];
+            var cols = new List<Token>();
+            var exprs = new List<Token>();
+            foreach (var a in Virgulas(t.GetRange(set + 1, de - set - 1)))
+            {
+                int igual = a.FindIndex(x => x.E("="));
+                if (cols.Count > 0) { cols.Add(S(",")); exprs.Add(S(",")); }
+                cols.Add(a[igual - 1]);                                       // x.a -> a
+                exprs.AddRange(a.GetRange(igual + 1, a.Count - igual - 1));
+            }
+            var origem = t.GetRange(de, w - de);
+            var filtro = t.GetRange(Math.Min(w + 1, t.Count), t.Count - Math.Min(w + 1, t.Count));
+            var novo = new List<Token> { t[0], tabela, N("AS"), N("tsql_alvo"), N("SET"), S("(") };
+            novo.AddRange(cols);
+            novo.AddRange(new[] { S(")"), S("="), S("("), N("SELECT") });
+            novo.AddRange(exprs);
+            novo.AddRange(origem);
+            novo.AddRange(Tokenizar("WHERE " + t[1] + ".rowid = tsql_alvo.rowid"));
+            if (filtro.Count > 0) { novo.AddRange(new[] { N("AND"), S("(") }); novo.AddRange(filtro); novo.Add(S(")")); }
+            novo.AddRange(Tokenizar(") WHERE tsql_alvo.rowid IN (SELECT " + t[1] + ".rowid"));
+            novo.AddRange(t.GetRange(de, t.Count - de));
+            novo.Add(S(")"));
+            t.Clear();
+            t.AddRange(novo);
         }
 
         // OUTPUT INSERTED.a, ... [INTO @t] -> RETURNING a, ...; gives the table that receives the rows.

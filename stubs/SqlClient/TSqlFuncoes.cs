@@ -44,6 +44,8 @@ namespace System.Data.SqlClient
             string s = Convert.ToString(v, Inv).Trim();
             if (FormaData.IsMatch(s)) return DateTime.ParseExact(s, "yyyy-MM-dd HH:mm:ss.fff", Inv);
             s = Regex.Replace(s, @"\s+", " ");
+            // hh:mi:ss:mmm (style 114): after a colon the milliseconds are thousandths
+            s = Regex.Replace(s, @"(\d{1,2}:\d{1,2}:\d{1,2}):(\d{1,3})$", x => x.Groups[1].Value + "." + x.Groups[2].Value.PadLeft(3, '0'));
             string[] formatos = estilo == 103 || estilo == 3 ? new[] { "d/M/yyyy H:m:s.FFFFFFF", "d/M/yyyy H:m", "d/M/yyyy", "d/M/yy" }
                 : estilo == 104 || estilo == 4 ? new[] { "d.M.yyyy H:m:s.FFFFFFF", "d.M.yyyy", "d.M.yy" }
                 : estilo == 105 ? new[] { "d-M-yyyy H:m:s.FFFFFFF", "d-M-yyyy" } : Formatos;
@@ -72,13 +74,15 @@ namespace System.Data.SqlClient
                 switch (tipo)
                 {
                     case SqlDbType.DateTime: case SqlDbType.SmallDateTime: case SqlDbType.DateTime2: case SqlDbType.Date:
-                        v = Data(s) ?? (object)s; break;
+                        // as SqlClient converts a text value (Convert.ChangeType): in the thread's culture first
+                        v = (DateTime.TryParse(s, CultureInfo.CurrentCulture, DateTimeStyles.None, out var dc) ? dc : Data(s)) ?? (object)s; break;
                     case SqlDbType.Time: v = TimeSpan.TryParse(s, Inv, out var h) ? h : (object)s; break;
                     case SqlDbType.Bit: v = s.Trim() == "1" || s.Trim().Equals("true", StringComparison.OrdinalIgnoreCase); break;
                     case SqlDbType.Int: case SqlDbType.BigInt: case SqlDbType.SmallInt: case SqlDbType.TinyInt:
                         v = long.TryParse(s.Trim(), NumberStyles.Integer, Inv, out var l) ? l : (object)s; break;
                     case SqlDbType.Decimal: case SqlDbType.Money: case SqlDbType.SmallMoney: case SqlDbType.Float: case SqlDbType.Real:
-                        v = double.TryParse(s.Trim(), NumberStyles.Float, Inv, out var d) ? d : (object)s; break;
+                        // as SqlClient converts a text value (Convert.ChangeType): in the thread's culture
+                        v = double.TryParse(s.Trim(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out var d) ? d : (object)s; break;
                 }
             switch (v)
             {
@@ -345,6 +349,19 @@ namespace System.Data.SqlClient
         public static object DataLength(object v) => Nulo(v) ? null : v is byte[] b ? (long)b.Length : v is string s ? 2L * s.Length : (object)8L;
         public static object Concat(object[] a) => string.Concat(a.Select(x => Nulo(x) ? "" : Str(x)));
 
+        /// <summary>STUFF(s, inicio, n, novo): s with n characters from inicio replaced by novo (NULL when inicio is outside s).</summary>
+        public static object Stuff(object v, object inicio, object n, object novo)
+        {
+            if (Nulo(v) || Nulo(inicio) || Nulo(n)) return null;
+            string s = Str(v);
+            int i = Convert.ToInt32(inicio, Inv), q = Convert.ToInt32(n, Inv);
+            if (i < 1 || i > s.Length || q < 0) return null;
+            return s.Remove(i - 1, Math.Min(q, s.Length - i + 1)).Insert(i - 1, Nulo(novo) ? "" : Str(novo));
+        }
+
+        /// <summary>dbo.fn_extrairnumero(s), the database's own function: the digits of s (a CPF/CNPJ without its punctuation).</summary>
+        public static object ExtrairNumero(object v) => Nulo(v) ? null : new string(Str(v).Where(char.IsDigit).ToArray());
+
         /// <summary>Information on a declared type for the INFORMATION_SCHEMA views: 0 DATA_TYPE, 1 length, 2 precision, 3 scale.</summary>
         public static object InfoTipo(object declarado, object parte)
         {
@@ -455,6 +472,8 @@ namespace System.Data.SqlClient
         [SqliteFunction(Name = "CONCAT", Arguments = -1, FuncType = FunctionType.Scalar)] class FConcat : Funcao { protected override object Calcular(object[] a) => Concat(a); }
         [SqliteFunction(Name = "UPPER", Arguments = 1, FuncType = FunctionType.Scalar)] class FUpper : Funcao { protected override object Calcular(object[] a) => Nulo(a[0]) ? null : Str(a[0]).ToUpperInvariant(); }
         [SqliteFunction(Name = "LOWER", Arguments = 1, FuncType = FunctionType.Scalar)] class FLower : Funcao { protected override object Calcular(object[] a) => Nulo(a[0]) ? null : Str(a[0]).ToLowerInvariant(); }
+        [SqliteFunction(Name = "STUFF", Arguments = 4, FuncType = FunctionType.Scalar)] class FStuff : Funcao { protected override object Calcular(object[] a) => Stuff(a[0], a[1], a[2], a[3]); }
+        [SqliteFunction(Name = "fn_extrairnumero", Arguments = 1, FuncType = FunctionType.Scalar)] class FExtrairNumero : Funcao { protected override object Calcular(object[] a) => ExtrairNumero(a[0]); }
         [SqliteFunction(Name = "OBJECT_NAME", Arguments = 1, FuncType = FunctionType.Scalar)] class FObjectName : Funcao { protected override object Calcular(object[] a) => a[0]; }
         [SqliteFunction(Name = "TSQL_TIPO", Arguments = 2, FuncType = FunctionType.Scalar)] class FTipo : Funcao { protected override object Calcular(object[] a) => InfoTipo(a[0], a[1]); }
         [SqliteFunction(Name = "LIKE", Arguments = 2, FuncType = FunctionType.Scalar)] class FLike2 : Funcao { protected override object Calcular(object[] a) => Like(a[0], a[1], null, false); }

@@ -356,6 +356,11 @@ def pjbank(p):
             pj["transacoes"][tid] = dict(transacao, cancelada=False)
             salvar_estado()
         return js(transacao, 201)
+    if partes[2] == "transacoes" and len(partes) == 4 and p.metodo == "GET":
+        # a slip of the account (credencial) by its id_unico, with its PIX code: what a test put in
+        # POST /_stubs/estado/pjbank/boletos {"credencial", "id_unico", "pix", ...}
+        boletos = [b for b in pj.get("boletos", []) if str(b.get("credencial")) == p.partes[1] and str(b.get("id_unico")) == p.partes[3]]
+        return js(boletos) if boletos else js({"status": "404", "msg": "Transação não encontrada."}, 404)
     if partes[2] == "transacoes" and len(partes) == 4 and p.metodo == "DELETE":
         transacao = pj["transacoes"].get(p.partes[3])
         if not transacao or transacao["cancelada"]:
@@ -938,7 +943,10 @@ def serasa(p):
     xml_retorno = "" if erro else f"<consulta><documento>{documento}</documento><restricao>{str(restricao).lower()}</restricao><pendencias>" + "".join(
         f"<pendencia><credor>{escape(x['credor'])}</credor><valor>{x['valor']}</valor><data>{x['data']}</data></pendencia>" for x in registro.get("pendencias", [])) + "</pendencias></consulta>"
     html_retorno = "" if erro else f"<html><body><h3>{escape(saida['nome'])}</h3><p>{'COM RESTRIÇÃO' if restricao else 'NADA CONSTA'}</p></body></html>"
-    campos = [("documento", documento), ("restricao", str(restricao).lower()), ("xmlRetorno", xml_retorno), ("htmlRetorno", html_retorno)]
+    # the document comes back formatted (CPF 000.000.000-00, CNPJ 00.000.000/0000-00), as the caller keeps it in its history
+    formatado = re.sub(r"(\d{3})(\d{3})(\d{3})(\d{2})", r"\1.\2.\3-\4", documento) if len(documento) == 11 else \
+        re.sub(r"(\d{2})(\d{3})(\d{3})(\d{4})(\d{2})", r"\1.\2.\3/\4-\5", documento) if len(documento) == 14 else documento
+    campos = [("documento", formatado), ("restricao", str(restricao).lower()), ("xmlRetorno", xml_retorno), ("htmlRetorno", html_retorno)]
     campos += list(saida.items()) + [("erro", erro)]
     corpo = ('<?xml version="1.0" encoding="utf-8"?><soap:Envelope xmlns:soap="http://schemas.xmlsoap.org/soap/envelope/" '
              'xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance" xmlns:xsd="http://www.w3.org/2001/XMLSchema"><soap:Body>'
@@ -986,9 +994,12 @@ def controle(p):
             return js({"guardado": os.path.relpath(alvo, SERV)}, 201)
         if partes[:1] == ["outbox"] and len(partes) == 2 and p.metodo == "GET":
             pasta = os.path.join(OUTBOX, partes[1])
-            nomes = sorted(n for n in os.listdir(pasta) if n.endswith(".json")) if os.path.isdir(pasta) else []
+            nomes = sorted(n for n in os.listdir(pasta) if n.endswith((".json", ".eml"))) if os.path.isdir(pasta) else []
             registros = []
             for n in nomes:
+                if n.endswith(".eml"):
+                    registros.append(ler_eml(os.path.join(pasta, n)))
+                    continue
                 with open(os.path.join(pasta, n), encoding="utf-8") as f:
                     registros.append(json.load(f))
             return js(registros)
@@ -1069,6 +1080,16 @@ class ServidorTLS(ThreadingHTTPServer):
             Atendente(seguro_, client_address, self)
         finally:
             seguro_.close()
+
+
+def ler_eml(caminho):
+    """An SMTP message of the outbox as the outbox route lists it: envelope, subject, text and attachments' names."""
+    with open(caminho, "rb") as f:
+        msg = email.parser.BytesParser(policy=email.policy.default).parse(f)
+    corpo = msg.get_body(preferencelist=("html", "plain"))
+    return {"arquivo": os.path.basename(caminho), "de": msg["X-Envelope-From"], "para": msg["X-Envelope-To"],
+            "assunto": msg["Subject"], "mensagem": corpo.get_content() if corpo else "",
+            "anexos": [a.get_filename() for a in msg.iter_attachments()]}
 
 
 class Smtp(socketserver.StreamRequestHandler):

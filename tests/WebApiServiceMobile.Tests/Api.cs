@@ -31,7 +31,20 @@ namespace WebApiServiceMobile.Tests
         public static Task<(int Status, string Body)> Post(string path, object body, string token = null) =>
             Send(HttpMethod.Post, path, Newtonsoft.Json.JsonConvert.SerializeObject(body), token);
 
-        public static JToken Json(string body) => JToken.Parse(body);
+        /// <summary>Parses a JSON answer. Each property also answers under its name with the first letter's case turned:
+        /// a portal sign-in (Portal.ValidarClientesPortal) switches the program's JSON to camelCase for the rest of its run,
+        /// so "StatusConexao" and "statusConexao" both read the same value (as the apps' case-blind Newtonsoft reading).</summary>
+        public static JToken Json(string body)
+        {
+            var json = JToken.Parse(body);
+            foreach (var o in ((json as JContainer)?.DescendantsAndSelf() ?? []).OfType<JObject>().Reverse().ToList())
+                foreach (var p in o.Properties().ToList())
+                {
+                    string outro = p.Name.Length == 0 ? p.Name : (char.IsUpper(p.Name[0]) ? char.ToLowerInvariant(p.Name[0]) : char.ToUpperInvariant(p.Name[0])) + p.Name.Substring(1);
+                    if (o.Property(outro) == null) o[outro] = p.Value.DeepClone();
+                }
+            return json;
+        }
 
         /// <summary>Posts a form (application/x-www-form-urlencoded).</summary>
         public static async Task<(int Status, string Body)> PostForm(string path, params (string Name, string Value)[] fields)

@@ -6,6 +6,8 @@ namespace WebApiServiceMobile
     {
         public static void Register(HttpConfiguration config)
         {
+            config.MessageHandlers.Add(new Providers.AutenticacaoToken());
+            config.Routes.MapHttpRoute("Token", "token", null, null, new Providers.ProvedorToken());
             config.MapHttpAttributeRoutes();
 
             config.Routes.MapHttpRoute(

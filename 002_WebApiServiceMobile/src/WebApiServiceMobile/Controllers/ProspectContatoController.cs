@@ -10,7 +10,7 @@ namespace WebApiServiceMobile.Controllers
         [HttpGet]
         public List<ProspectContato> GetListarProspectsContato(int paginacao, int codProspect, string filtro)
         {
-            return ProspectContato.ListarContatos(paginacao, codProspect, filtro);
+            return ProspectContato.ListarContatos(codProspect, paginacao, filtro);
         }
     }
 }

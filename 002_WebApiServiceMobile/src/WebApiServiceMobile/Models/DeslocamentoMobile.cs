@@ -471,7 +471,7 @@ namespace WebApiServiceMobile.Models
             {
                 // Runs under Task.Run and nobody observes the task, so this rethrown exception is
                 // lost.
-                throw new Exception($@"Ocorreu o seguinte erro: {ex.Message}");
+                Console.Error.WriteLine("DEBUGCAMPO " + ex); throw new Exception($@"Ocorreu o seguinte erro: {ex.Message}");
             }
         }
 

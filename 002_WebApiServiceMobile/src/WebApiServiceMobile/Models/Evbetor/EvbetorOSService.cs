@@ -195,9 +195,9 @@ namespace WebApiServiceMobile.Models.Evbetor
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 IRestResponse response = client.Execute(request);
 
-                // This throws only when the body neither starts with '{' nor ends with '}'. A body
-                // matching just one of the two still goes on to parsing.
-                if (!response.Content.StartsWith("{") && !response.Content.EndsWith("}"))
+                // The platform answers the JSON as a quoted string, so this throws only when the
+                // body neither starts with "{ nor ends with }" (e.g. a quoted error message).
+                if (!response.Content.StartsWith("\"{") && !response.Content.EndsWith("}\""))
                 {
                     throw new Exception(response.Content);
                 }

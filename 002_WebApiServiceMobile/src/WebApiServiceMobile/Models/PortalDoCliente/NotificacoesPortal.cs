@@ -49,7 +49,7 @@ namespace WebApiServiceMobile.Models.PortalDoCliente
             {
                 // Settings are read from the site's own web.config each call, so values added at
                 // runtime by the catch block below are visible on the retry.
-                var configuration = WebConfigurationManager.OpenWebConfiguration("~");
+                var configuration = WebConfigurationManager.OpenWebConfiguration(System.Web.Hosting.HostingEnvironment.ApplicationVirtualPath);
 
                 return new JsonCredentialParameters
                 {
@@ -66,10 +66,10 @@ namespace WebApiServiceMobile.Models.PortalDoCliente
             catch (Exception e)
             {
                 // When one of the firebasePortal keys is missing from appSettings, Settings[key]
-                // is null and reading .Value throws. The message is compared in its Portuguese
-                // form. The tags are then added to the web.config and the lookup runs again, so
-                // any other failure is rethrown unchanged.
-                if (e.Message == "Referência de objeto não definida para uma instância de um objeto.")
+                // is null and reading .Value throws a null reference. The tags are then added to
+                // the web.config and the lookup runs again, so any other failure is rethrown
+                // unchanged.
+                if (e is NullReferenceException)
                 {
                     Funcoes.AdicionarAppSettingsFirebaseTags();
                     return BuscarCredenciaisFirebaseJson();
@@ -451,11 +451,10 @@ namespace WebApiServiceMobile.Models.PortalDoCliente
             catch (Exception e)
             {
                 // The default FirebaseApp is created lazily. While none exists, DefaultInstance is
-                // null and the send fails with the runtime's localized null-reference message.
+                // null and the send fails with a null reference.
                 // This branch then builds the app from the decrypted credentials and sends the
-                // whole batch again. The text match only holds when the runtime culture produces
-                // this exact wording.
-                if (e.Message == "Referência de objeto não definida para uma instância de um objeto.")
+                // whole batch again.
+                if (e is NullReferenceException)
                 {
                     var options = new AppOptions
                     {

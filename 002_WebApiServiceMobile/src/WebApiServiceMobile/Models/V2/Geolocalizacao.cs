@@ -311,10 +311,10 @@ namespace WebApiServiceMobile.Models.V2
                             // from the customer's Chaves record.
                             cmd.CommandText = "UPDATE dbCENTRAL SET NU_LATITUDE = @latitude, NU_LONGITUDE = @longitude WHERE dbCENTRAL.ID_CENTRAL = @chave AND dbCENTRAL.ID_EMPRESA= @empresa AND PARTICAO= @particao";
 
-                            // float.Parse uses the current culture and gets the original dotted
-                            // text, unlike the local updates, which swap in a comma first.
-                            cmd.Parameters.Add("@latitude", System.Data.SqlDbType.Float).Value = float.Parse(latitude);
-                            cmd.Parameters.Add("@longitude", System.Data.SqlDbType.Float).Value = float.Parse(longitude);
+                            // Same dot-to-comma replacement as the local updates, as float.Parse
+                            // reads the current culture.
+                            cmd.Parameters.Add("@latitude", System.Data.SqlDbType.Float).Value = float.Parse(latitude.Replace(".", ","));
+                            cmd.Parameters.Add("@longitude", System.Data.SqlDbType.Float).Value = float.Parse(longitude.Replace(".", ","));
                             cmd.Parameters.Add("@chave", System.Data.SqlDbType.VarChar).Value = chave.chave.ToString();
                             cmd.Parameters.Add("@empresa", System.Data.SqlDbType.Int).Value = chave.empresaSigma;
                             cmd.Parameters.Add("@particao", System.Data.SqlDbType.VarChar).Value = chave.particao.ToString();

@@ -86,7 +86,7 @@ namespace WebApiServiceMobile.Models.V2
                             Unidades.CodUnidade as CodigoUnidade,
                             ISNULL(Unidades.EndereçoExternoIntegra, '') EndereçoExternoIntegra,
                             ISNULL(Unidades.EndereçoInternoIntegra, '') EndereçoInternoIntegra,
-                            ISNULL(Unidade,'') as NomeUnidade
+                            ISNULL(Unidades.Unidade,'') as NomeUnidade
                         FROM Unidades
                         ";
 
