@@ -53,7 +53,9 @@ CREATE TABLE Senhas (
     HorusOcultaValores bit DEFAULT 0,
     Nome nvarchar(100) COLLATE NOCASE,
     MobileCtrlEstTec bit DEFAULT 0,
-    MobileLibEstTec bit DEFAULT 0
+    MobileLibEstTec bit DEFAULT 0,
+    "ExcluiOrçamento" bit DEFAULT 0,
+    "EmailCópias" nvarchar(500) COLLATE NOCASE
 );
 
 -- Working hours of the users whose LimitaAcesso is set (Dia: 1 = Sunday, as DATEPART(WEEKDAY)).
@@ -107,7 +109,8 @@ CREATE TABLE ProspectsContatos (
     "Função" nvarchar(50) COLLATE NOCASE,
     "Observações" ntext COLLATE NOCASE,
     Origem int,
-    CodCliente int
+    CodCliente int,
+    Inativo bit DEFAULT 0
 );
 
 CREATE TABLE "ProspectsAçãoVendas" (
@@ -261,7 +264,9 @@ CREATE TABLE Clientes (
     CodigoSigma int,
     IdColaboradorSigma int,
     NaoExibeMySecurity bit DEFAULT 0,
-    Foto ntext COLLATE NOCASE
+    Foto ntext COLLATE NOCASE,
+    FormaPagamento int,
+    IncardTokenInside nvarchar(100) COLLATE NOCASE
 );
 
 -- The customer portal's settings per unit (a unit without a row has no portal).
@@ -365,7 +370,28 @@ CREATE TABLE Unidades (
     Ent275Custo bit DEFAULT 0,
     UsaDescAlterMobile bit DEFAULT 0,
     "OSMobileEmailAlteraçãoCentral" nvarchar(200) COLLATE NOCASE,
-    TempoBloqueioCentralSigma real
+    TempoBloqueioCentralSigma real,
+    SyvaniaApi nvarchar(200) COLLATE NOCASE,
+    SyvaniaApiKey nvarchar(200) COLLATE NOCASE,
+    SyvaniaChannelReturn nvarchar(100) COLLATE NOCASE,
+    SyvaniaVersion int,
+    SyvaniaLogin nvarchar(100) COLLATE NOCASE,
+    SyvaniaPass nvarchar(100) COLLATE NOCASE,
+    SyvaniaCloseSession decimal(18,2),
+    SyvaniaEnviaTemplate bit,
+    UrlAmbienteS3 nvarchar(200) COLLATE NOCASE,
+    ChaveAcessoS3 nvarchar(100) COLLATE NOCASE,
+    ChaveSecretS3 nvarchar(100) COLLATE NOCASE,
+    OSSupervisorOSM bit DEFAULT 0,
+    OSSupervisorOSV bit DEFAULT 0,
+    OSSupervisorOSP bit DEFAULT 0,
+    OSSupervisorOSA bit DEFAULT 0,
+    OSSupervisorOSR bit DEFAULT 0,
+    OSSupervisorOSI bit DEFAULT 0,
+    "NãoListarOSAtendidaParaAvaliação" bit DEFAULT 0,
+    ExibeApoliceMoninfo bit DEFAULT 0,
+    UsaAceite bit DEFAULT 0,
+    OSSolicitaMotivoAgenda bit DEFAULT 0
 );
 
 -- The units each user may reach (Unidade.BuscarUnidades).
@@ -400,7 +426,14 @@ CREATE TABLE Empresas (
     "SerasaUsuário" nvarchar(50) COLLATE NOCASE,
     SerasaSenha nvarchar(50) COLLATE NOCASE,
     SerasaScore bit DEFAULT 0,
-    SerasaTipoConsulta nvarchar(1) COLLATE NOCASE
+    SerasaTipoConsulta nvarchar(1) COLLATE NOCASE,
+    SyvaniaChannel nvarchar(100) COLLATE NOCASE,
+    SyvaniaAgent nvarchar(100) COLLATE NOCASE,
+    ChaveConSecreJalralix nvarchar(200) COLLATE NOCASE,
+    "LogoOrçamentos" varbinary(8000),
+    LinkConsultaNotaPortal nvarchar(500) COLLATE NOCASE,
+    "InscriçãoEstadual" nvarchar(20) COLLATE NOCASE,
+    "NomenclaturaNotaCobrança" bit DEFAULT 0
 );
 
 -- Quotes (sales); Widgets sums them by month of Fechamento (or of Liberação). CodInterno is the identity;
@@ -513,7 +546,21 @@ CREATE TABLE "Orçamentos" (
     "HoraEmissão" datetime,
     "EventosOrçamento" ntext COLLATE NOCASE,
     ObsCancelamentos nvarchar(200) COLLATE NOCASE,
-    "DataEmissãoRG" datetime
+    "DataEmissãoRG" datetime,
+    RGCliente nvarchar(20) COLLATE NOCASE,
+    "Observações" ntext COLLATE NOCASE,
+    DiaVcto int,
+    Financiado bit DEFAULT 0,
+    "BrasPagNomeCartão" nvarchar(100) COLLATE NOCASE,
+    "BrasPagNúmeroCartão" nvarchar(200) COLLATE NOCASE,
+    BrasPagCCV nvarchar(100) COLLATE NOCASE,
+    BrasPagExpiracao nvarchar(10) COLLATE NOCASE,
+    EmiteVenda bit DEFAULT 0,
+    EmiteMonitoramento bit DEFAULT 0,
+    ComplementoNF nvarchar(100) COLLATE NOCASE,
+    "ComplementoEndCobrança" nvarchar(100) COLLATE NOCASE,
+    FaturarVendaDireta bit DEFAULT 0,
+    idAceite int
 );
 
 -- Sales targets per salesperson and month (Widgets: the "meta").
@@ -757,7 +804,22 @@ CREATE TABLE "NotasFiscaisSaída" (
     TextoNF1 nvarchar(200) COLLATE NOCASE, TextoNF2 nvarchar(200) COLLATE NOCASE, TextoNF3 nvarchar(200) COLLATE NOCASE,
     TextoNF4 nvarchar(200) COLLATE NOCASE, TextoNF5 nvarchar(200) COLLATE NOCASE, TextoNF6 nvarchar(200) COLLATE NOCASE,
     TextoNF7 nvarchar(200) COLLATE NOCASE, TextoNF8 nvarchar(200) COLLATE NOCASE, TextoNF9 nvarchar(200) COLLATE NOCASE,
-    TextoNF10 nvarchar(200) COLLATE NOCASE
+    TextoNF10 nvarchar(200) COLLATE NOCASE,
+    ValorNF money,
+    ProcNFE ntext COLLATE NOCASE,
+    "DataSaída" datetime,
+    VencimentoNota datetime,
+    "TextoReciboLocação" ntext COLLATE NOCASE,
+    NomeCliente nvarchar(100) COLLATE NOCASE,
+    CGCCPF nvarchar(20) COLLATE NOCASE,
+    "Inscrição" nvarchar(20) COLLATE NOCASE,
+    "Endereço" nvarchar(100) COLLATE NOCASE,
+    "Número" nvarchar(10) COLLATE NOCASE,
+    Bairro nvarchar(50) COLLATE NOCASE,
+    Cidade nvarchar(50) COLLATE NOCASE,
+    Estado nvarchar(2) COLLATE NOCASE,
+    CEP nvarchar(10) COLLATE NOCASE,
+    Fone nvarchar(20) COLLATE NOCASE
 );
 
 CREATE TABLE "NotasFiscaisSaídaTemp" (
@@ -780,20 +842,38 @@ CREATE TABLE RPS (
     NumeroRPS int,
     SerieRPS nvarchar(5) COLLATE NOCASE,
     StatusRPS nchar(1) COLLATE NOCASE,
-    NumeroNFSe nvarchar(20) COLLATE NOCASE
+    NumeroNFSe nvarchar(20) COLLATE NOCASE,
+    NumeroLote int,
+    DataEmissaoNFSe datetime,
+    CodigoVerificacao nvarchar(50) COLLATE NOCASE,
+    URLNFSe nvarchar(500) COLLATE NOCASE,
+    RPSProducao bit DEFAULT 0
 );
 
 -- Deliveries of an OS (each billed with its own invoice sheet) and receivables grouped into one.
 CREATE TABLE OSEntregas (
     CodInterno INTEGER PRIMARY KEY,
     "PlanílhaOS" int,
-    "PlanílhaEntrega" int
+    "PlanílhaEntrega" int,
+    Tipo nchar(1) COLLATE NOCASE,
+    CodProduto int,
+    DescreveProduto nvarchar(200) COLLATE NOCASE,
+    Entregando real,
+    DataEntrega datetime,
+    AutorizadoApp bit,
+    AssinaMobile bit,
+    "MotivoNãoAutoriza" nvarchar(500) COLLATE NOCASE
 );
 
 CREATE TABLE ContasReceberAgrupadas (
     CodInterno INTEGER PRIMARY KEY,
     "Planílha" int,
-    DuplAgrupada int
+    DuplAgrupada int,
+    Empresa int,
+    Cliente int,
+    VencimentoOriginal datetime,
+    "Número" int,
+    "Operação" nvarchar(10) COLLATE NOCASE
 );
 
 -- Portal payment settings per unit: the payment methods hidden from the portal, and those whose slips it does not update.
@@ -872,7 +952,27 @@ CREATE TABLE SACPesquisas (
     "NãoOpinou" bit DEFAULT 0,
     NPS int,
     P1 int, P2 int, P3 int, P4 int, P5 int, P6 int, P7 int, P8 int, P9 int, P10 int,
-    P11 int, P12 int, P13 int, P14 int, P15 int, P16 int, P17 int, P18 int, P19 int, P20 int
+    P11 int, P12 int, P13 int, P14 int, P15 int, P16 int, P17 int, P18 int, P19 int, P20 int,
+    "SugestãoP1" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP2" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP3" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP4" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP5" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP6" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP7" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP8" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP9" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP10" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP11" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP12" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP13" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP14" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP15" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP16" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP17" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP18" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP19" nvarchar(500) COLLATE NOCASE,
+    "SugestãoP20" nvarchar(500) COLLATE NOCASE
 );
 
 -- The portal's sign-ins (Portal.gravarLogLogin), read by the admin's access statistics.
@@ -939,6 +1039,51 @@ CREATE TABLE PortalContatosLiberacao (
     LiberaNotasFiscais bit,
     LiberaRastreamento bit,
     LiberaSAC bit
+);
+
+-- Batches of RPS sent to the city (Status 'NFS-e Gerada' once the city issued the NFS-e).
+CREATE TABLE EnviosLoteRPS (
+    CodInterno INTEGER PRIMARY KEY,
+    CodEmpresa int,
+    NumeroLote int,
+    Status nvarchar(50) COLLATE NOCASE
+);
+
+-- NFS-e settings per company: the city's provider, its authenticity-link template, the logo printed on the DANFE,
+-- and the company's DevExpress mirror layout (if any).
+CREATE TABLE ParametrosNFSe (
+    CodInterno INTEGER PRIMARY KEY,
+    CodEmpresa int,
+    Prestadora nvarchar(100) COLLATE NOCASE,
+    "URLAutenticidade" nvarchar(500) COLLATE NOCASE,
+    UtilizarDevExpress bit DEFAULT 0,
+    RelatorioDevExpressArray varbinary(8000),
+    LogoEmpresa varbinary(8000)
+);
+
+-- Bonuses granted to a customer (a month not charged); BonificaIntegral: the whole month.
+CREATE TABLE "ClientesBonificações" (
+    CodInterno INTEGER PRIMARY KEY,
+    CodCliente int,
+    Data datetime,
+    Cancelado bit DEFAULT 0,
+    Faturada bit DEFAULT 0,
+    BonificaIntegral bit DEFAULT 0
+);
+
+-- Calls the program made to outside APIs (Funcoes.gravaEventoAPI), with what was sent and answered.
+CREATE TABLE LogChamadasAPIs (
+    CodInterno INTEGER PRIMARY KEY,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    DataEvento datetime,
+    Integrador nvarchar(50) COLLATE NOCASE,
+    "Método" nvarchar(10) COLLATE NOCASE,
+    URL nvarchar(500) COLLATE NOCASE,
+    Body ntext COLLATE NOCASE,
+    headers ntext COLLATE NOCASE,
+    erro ntext COLLATE NOCASE,
+    retornostatus nvarchar(50) COLLATE NOCASE,
+    Response ntext COLLATE NOCASE
 );
 
 -- ---------------------------------------------------------------- (end of the customer portal tables)
@@ -1022,7 +1167,10 @@ CREATE TABLE "ClientesEndereços" (
     Cep nvarchar(10) COLLATE NOCASE,
     Latitude float,
     Longitude float,
-    Complemento nvarchar(50) COLLATE NOCASE
+    Complemento nvarchar(50) COLLATE NOCASE,
+    "Identificação" nvarchar(50) COLLATE NOCASE,
+    "Padrão" bit DEFAULT 0,
+    Inativo bit DEFAULT 0
 );
 
 -- Visits of an OS (by Planílha); the times on 1899-12-30.
@@ -1886,7 +2034,8 @@ CREATE TABLE Texto (
     CodInterno INTEGER PRIMARY KEY,
     Unidade int,
     Identifica nvarchar(10) COLLATE NOCASE,
-    Texto ntext COLLATE NOCASE
+    Texto ntext COLLATE NOCASE,
+    "Título" nvarchar(100) COLLATE NOCASE
 );
 
 -- Products (catalogue per unit, CodUnidade 0 = every unit), and each product's stock, cost and price per company and
@@ -2018,4 +2167,26 @@ CREATE TABLE OSCheckListsRespostas (
     Detalhes text COLLATE NOCASE,
     "Usuário" text COLLATE NOCASE,
     DataPreenchimento datetime
+);
+
+-- The tracker chips with the operator's name and whether a tracked vehicle uses them (Uso 'Em Uso' / 'Sem Uso').
+CREATE VIEW ViewCHIPs AS
+    SELECT c.CodInterno, c.Serial, c.DDD, c.Linha, IFNULL(c.Unidade, 0) AS Unidade, o.Descreve AS Operadora,
+           CASE WHEN EXISTS (SELECT 1 FROM "GRVeículosChip" v WHERE v.CodChip = c.CodInterno) THEN 'Em Uso' ELSE 'Sem Uso' END AS Uso
+    FROM GRChip c
+    LEFT JOIN DadosEntidades o ON o.CodInterno = c.Operadora AND o.CodEntidade = 188;
+
+-- Helper technicians of an OS besides its main one (Horus lists and maps).
+CREATE TABLE "OSsTécnicosAuxiliares" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    "Técnico" int
+);
+
+-- Supervision visits of an OS the seller is told of (NotificacaoAtendimentoSupervisor): the visit (OSAtendimentos).
+CREATE TABLE SupervisorAtendimentosNotificacao (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    Vendedor int,
+    CodInternoAtendimento int
 );

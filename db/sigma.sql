@@ -35,7 +35,8 @@ CREATE TABLE dbCENTRAL (
 -- Sigma's service orders; FECHADO: 0 open, 2 technician on site, 3 paused (OSEventosTecnico).
 CREATE TABLE dbOrdem (
     ID_ORDEM INTEGER PRIMARY KEY,
-    FECHADO int DEFAULT 0
+    FECHADO int DEFAULT 0,
+    ID_INSTALADOR int
 );
 
 -- The panels' models (dbCENTRAL.ID_MODELO).

@@ -258,7 +258,8 @@ public class GerarBoletos
         // Cria o documento de trabalho
         Document PdfReport = new Document(PageSize.A4, 10, 10, 10, 10);
         // FileMode.Create truncates any existing file of the same name.
-        PdfWriter PdfWriterDoc = PdfWriter.GetInstance(PdfReport, new FileStream(arq, FileMode.Create));
+        FileStream arquivoPdf = new FileStream(arq, FileMode.Create);
+        PdfWriter PdfWriterDoc = PdfWriter.GetInstance(PdfReport, arquivoPdf);
         //Abre o documento de trabalho
         PdfReport.Open();
 
@@ -298,6 +299,9 @@ public class GerarBoletos
         {
             // Runs on both the success and failure paths.
             PdfReport.Dispose();
+            // iTextSharp.LGPLv2.Core leaves the file open when the document closes (iTextSharp 5 closed it),
+            // which blocks the next print of the same slip.
+            arquivoPdf.Dispose();
         }
     }
 
@@ -311,7 +315,8 @@ public class GerarBoletos
         string arq = Funcoes.RetornaPastaPDF() + "Boleto" + dadosBoleto.NossoNumeroOriginal + ".pdf";
         // Cria o documento de trabalho
         Document PdfReport = new Document(PageSize.A4, 10, 10, 10, 10);
-        PdfWriter PdfWriterDoc = PdfWriter.GetInstance(PdfReport, new FileStream(arq, FileMode.Create));
+        FileStream arquivoPdf = new FileStream(arq, FileMode.Create);
+        PdfWriter PdfWriterDoc = PdfWriter.GetInstance(PdfReport, arquivoPdf);
         //Abre o documento de trabalho
         PdfReport.Open();
         // LineSeparator draws the horizontal rule that divides the parts.
@@ -325,6 +330,7 @@ public class GerarBoletos
         PdfReport.Add(Relatorio.GerarTabela(new string[] { "- Autenticação Mecânica - Ficha de Compensação -" }, new float[] { 1f }, aliRigth, 1, 4, 1, borBranco, fontePadraoTitulos));
         PdfReport.Add(GeraCodigoBarrasBoleto(dadosBoleto.bolCodigoDeBarras, PdfWriterDoc));
         PdfReport.Close();
+        arquivoPdf.Dispose();
 
         return arq.Substring(arq.LastIndexOf("\\") + 1, arq.Length - (arq.LastIndexOf("\\") + 1));
 

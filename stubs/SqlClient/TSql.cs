@@ -309,6 +309,11 @@ namespace System.Data.SqlClient
                 r.Add(Nova("CREATE TEMP TABLE " + nome + " (" + Juntar(Colunas(Expressao(s.GetRange(4, s.Count - 5), lote, tabelas))) + ")", new List<Token>(), false));
                 return r;
             }
+            if (cab == "TRUNCATE" && s.Count > 2 && s[1].E("TABLE"))     // SQLite has no TRUNCATE: DELETE FROM the table
+            {
+                s = new List<Token> { new Token(TipoToken.Nome, "DELETE"), new Token(TipoToken.Nome, "FROM") }.Concat(s.Skip(2)).ToList();
+                cab = "DELETE";
+            }
             var t = Expressao(s, lote, tabelas);
             if (cab == "CREATE" && t.Count > 3 && t[1].E("TABLE"))
             {
@@ -613,8 +618,8 @@ namespace System.Data.SqlClient
             }
         }
 
-        static readonly Regex DataMdy = new Regex(@"^\d{1,2}/\d{1,2}/\d{4}( \d{1,2}:\d{2}(:\d{2}(\.\d+)?)?( ?[AP]M)?)?$", RegexOptions.IgnoreCase);
-        static readonly Regex DataIso = new Regex(@"^\d{4}[-/]\d{1,2}[-/]\d{1,2}([ T]\d{1,2}:\d{2}(:\d{2}(\.\d+)?)?)?$");
+        internal static readonly Regex DataMdy = new Regex(@"^\d{1,2}/\d{1,2}/\d{4}( \d{1,2}:\d{2}(:\d{2}(\.\d+)?)?( ?[AP]M)?)?$", RegexOptions.IgnoreCase);
+        internal static readonly Regex DataIso = new Regex(@"^\d{4}[-/]\d{1,2}[-/]\d{1,2}([ T]\d{1,2}:\d{2}(:\d{2}(\.\d+)?)?)?$");
 
         // 'true'/'false' next to a comparison, in IFNULL(x, 'false') or a VALUES list -> 1/0; date literals -> the stored ISO form.
         static void Logicos(List<Token> t)

@@ -70,6 +70,9 @@ namespace System.Data.SqlClient
         /// <summary>A parameter value as SQLite stores it; tipo is the SqlDbType the code set, if any.</summary>
         public static object ParaSqlite(object v, SqlDbType? tipo)
         {
+            // an untyped text value in a date form (AddWithValue("@d", "2024/03/10 00:00:00")): the stored ISO form, as the
+            // date literals of the SQL text (TSql.Logicos), so that it compares with datetime columns as SQL Server converts it
+            if (v is string u && tipo == null && (TSql.DataMdy.IsMatch(u.Trim()) || TSql.DataIso.IsMatch(u.Trim())) && Data(u) is DateTime ud) v = ud;
             if (v is string s && tipo != null)
                 switch (tipo)
                 {

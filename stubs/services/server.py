@@ -499,6 +499,9 @@ def sigmacloud(p):
             if tipo == "zones" and any(pertence(z, pais) and igual(z.get("zoneCode"), (corpo or {}).get("zoneCode")) for z in loja.get("zones", [])):
                 return erro(400, "duplicated_zone", "Zona já cadastrada.")
             item = novo(tipo, corpo, pais)
+            if tipo == "userAndContacts":   # the platform's own fields of a person: v1 adds contacts, v2 panel users
+                item.setdefault("showUserAsContact", p.partes[:1] == ["v1"])
+                item.setdefault("partitions", {"allPartitions": False, "codeAllPartitions": None, "partitions": []})
             if tipo == "serviceOrders":
                 item.update(serviceOrderNumber=item["id"], status="OPEN", openingDate=agora().isoformat(timespec="seconds"))
                 novo("activities", {"serviceOrderId": item["id"], "serviceOrderNumber": item["id"],
@@ -687,6 +690,15 @@ def sowill(p):
     return NAO_ENCONTRADO
 
 
+def numerica(a, b):
+    """Collation of the Moni columns kept as text but compared as numbers when both are (Particao '01' = 01)."""
+    try:
+        a, b = float(a), float(b)
+    except ValueError:
+        pass
+    return (a > b) - (a < b)
+
+
 def moni(p):
     # {ConexãoSigma.Banco}/LerDados | ExecutarComando | ConsultarEventos | ConsultarEventosModoTeste:
     # the monitoring server runs the SQL it gets on its own database (here SQLite, RUN/services/moni.db).
@@ -697,6 +709,7 @@ def moni(p):
         return js({"Mensagem": "Usuário ou senha inválidos."}, 401)
     sem_registros = [{"Resultado": "Sem registros"}]
     with trava, sqlite3.connect(os.path.join(SERV, "moni.db")) as banco:
+        banco.create_collation("NUMERICA", numerica)
         banco.row_factory = sqlite3.Row
         try:
             if acao == "LerDados":
@@ -1200,6 +1213,7 @@ def main():
     if os.path.exists(banco):
         os.remove(banco)
     with sqlite3.connect(banco) as con, open(os.path.join(DADOS, "moni.sql"), encoding="utf-8") as f:
+        con.create_collation("NUMERICA", numerica)
         con.executescript(f.read())
     ThreadingHTTPServer.daemon_threads = True
     ThreadingHTTPServer.allow_reuse_address = True

@@ -11,8 +11,9 @@ namespace WebApiServiceMobile.Tests
     {
         static string Data(DateTime d) => d.ToString("yyyy-MM-dd HH:mm:ss.fff");
 
-        static async Task<JArray> Outbox(string servico) =>
-            JArray.Parse((await new HttpClient().GetStringAsync("http://127.0.0.1:8089/_stubs/outbox/" + servico)));
+        /// <summary>The messages of a stand-in's outbox (shared by every run: pass the count taken before to see only the new ones).</summary>
+        static async Task<List<JToken>> Outbox(string servico, int desde = 0) =>
+            JArray.Parse(await new HttpClient().GetStringAsync("http://127.0.0.1:8089/_stubs/outbox/" + servico)).Skip(desde).ToList();
 
         static async Task<JToken> Estado(string servico) =>
             JToken.Parse(await new HttpClient().GetStringAsync("http://127.0.0.1:8089/_stubs/estado/" + servico));
@@ -102,12 +103,13 @@ namespace WebApiServiceMobile.Tests
         [Fact]
         public async Task EmailGoesToEachAddressOfTheList()
         {
+            int antes = (await Outbox("smtp")).Count;
             var (status, body) = await Api.Post("api/Email", new { destinatario = "a6004@destino.example;b6004@destino.example", remetente = "avisos@empresa.example",
                 assunto = "Aviso 6004", mensagem = "Sua OS foi agendada.", nomeRemetente = "Empresa" }, Api.Token("tecnico", "Service"));
 
             Assert.Equal(200, status);
             Assert.True((bool)Api.Json(body));
-            var msg = (await Outbox("smtp")).Single(m => (string)m["assunto"] == "Aviso 6004");
+            var msg = (await Outbox("smtp", antes)).Single(m => (string)m["assunto"] == "Aviso 6004");
             Assert.Equal("avisos@empresa.example", (string)msg["de"]);
             Assert.Equal("a6004@destino.example, b6004@destino.example", (string)msg["para"]);
             Assert.StartsWith("Sua OS foi agendada.", (string)msg["mensagem"]);
@@ -124,12 +126,13 @@ namespace WebApiServiceMobile.Tests
         [Fact]
         public async Task SmsGoesThroughTheConfiguredProvider()
         {
+            int antes = (await Outbox("sms-notifica")).Count;
             ProvedorSms("6");
             var (status, body) = await Enviar(HttpMethod.Post, "api/v1/sms/enviar-sms", "{\"Telefone\":\"(11)99999-6005\",\"Mensagem\":\"Técnico a caminho\"}", ("accessToken", "X-Sms-Token"));
 
             Assert.Equal(200, status);
             Assert.Equal("Message Sent", (string)Api.Json(body));
-            var sms = (await Outbox("sms-notifica")).Single(m => (string)m["para"] == "11999996005");
+            var sms = (await Outbox("sms-notifica", antes)).Single(m => (string)m["para"] == "11999996005");
             Assert.Equal("Técnico a caminho", (string)sms["mensagem"]);
             Assert.Equal("Notifica", (string)sms["de"]);
         }
@@ -137,6 +140,7 @@ namespace WebApiServiceMobile.Tests
         [Fact]
         public async Task SmsRefusesAWrongTokenAMissingPhoneAndAnUnsupportedProvider()
         {
+            int antes = (await Outbox("sms-notifica")).Count;
             ProvedorSms("6");
             var (status, body) = await Enviar(HttpMethod.Post, "api/v1/sms/enviar-sms", "{\"Telefone\":\"11999996006\",\"Mensagem\":\"x\"}", ("accessToken", "outro"));
             Assert.Equal(401, status);
@@ -148,7 +152,216 @@ namespace WebApiServiceMobile.Tests
             (status, body) = await Enviar(HttpMethod.Post, "api/v1/sms/enviar-sms", "{\"Telefone\":\"11999996006\",\"Mensagem\":\"x\"}", ("accessToken", "X-Sms-Token"));
             Assert.Equal(400, status);
             Assert.Equal("Integração com o provider Human não implementada", (string)Api.Json(body));
-            Assert.DoesNotContain(await Outbox("sms-notifica"), m => (string)m["para"] == "11999996006");
+            Assert.DoesNotContain(await Outbox("sms-notifica", antes), m => (string)m["para"] == "11999996006");
+        }
+
+        // ------------------------------------------------------------ J100-J103 Sigma Desk (the monitoring centre's own database)
+
+        static readonly string Sigma = Path.Combine(Api.RunDir, "www/App_Data/sigma.db");
+        const string Central = "unidade=6000&empresaSigma=6000&chave=6100&particao=01&usuario=web&usuarioService=tec6000";
+
+        /// <summary>Unit 6000 reaches the Sigma Desk database (ConexãoSigma IDSigma 6000 -> App_Data/sigma.db) and
+        /// mails the panel's changes to its address; panel 6100 (account 6100-01) is there.</summary>
+        static void SigmaDesk()
+        {
+            Api.Sql(@"DELETE FROM ""ConexãoSigma"" WHERE Unidade = 6000;
+                      INSERT INTO ""ConexãoSigma"" (Unidade, IDSigma, ""TipoConexão"", Servidor, Banco, ""Usuário"", Senha) VALUES (6000, 6000, 0, 'App_Data/sigma.db', 'sigma', 'sa', 'senha');
+                      INSERT OR REPLACE INTO Unidades (CodUnidade, Unidade, ""OSMobileEmailAlteraçãoCentral"", TempoBloqueioCentralSigma) VALUES (6000, 'Unidade 6000', 'central6000@empresa.example', 3);
+                      INSERT OR REPLACE INTO Senhas (""IDUsuário"", ""Usuário"", Email, ""Funcionário"") VALUES (6000, 'tec6000', 'tec6000@empresa.example', 6060);
+                      INSERT OR REPLACE INTO Clientes (CodCliente, Nome, CodigoSigma, IdColaboradorSigma) VALUES (6060, 'Técnico 6060', 6060, 6050);");
+            Api.Sql(@"INSERT OR REPLACE INTO dbCENTRAL (CD_CLIENTE, ID_CENTRAL, PARTICAO, ID_EMPRESA, RAZAO, OBSERVACAO, ID_MODELO, FONE1, Manutencao) VALUES (6100, '6100', '01', 6000, 'Central 6100', 'Cachorro bravo', 6001, '1130000000', 0);
+                      INSERT OR REPLACE INTO Funcao (CD_FUNCAO, NM_FUNCAO) VALUES (6001, 'Proprietário'), (6002, 'Vizinho');
+                      INSERT OR REPLACE INTO Produto (CD_PRODUTO, DS_PRODUTO, FG_ATIVO) VALUES (6001, 'Sensor IVP', 1), (6002, 'Sensor antigo', 0);
+                      INSERT OR REPLACE INTO MODELO_CENTRAL VALUES (6001, 'Paradox 6001'), (6002, 'JFL 6002');
+                      INSERT OR REPLACE INTO USUARIO VALUES (6050, 'Operador 6050');
+                      INSERT OR REPLACE INTO COLABORADOR VALUES (6060, 'Técnico 6060');", Sigma);
+        }
+
+        [Fact]
+        public async Task SigmaDeskAccessUsersAndContactsAreSavedLoggedAndMailed()
+        {
+            int antes = (await Outbox("smtp")).Count;
+            SigmaDesk();
+            Api.Sql("DELETE FROM dbAcesso WHERE CD_CLIENTE = 6100; DELETE FROM dbProvidencia WHERE CD_CLIENTE = 6100; DELETE FROM dbAcesso_Log; DELETE FROM dbProvidencia_Log;", Sigma);
+            string token = Api.Token("tec6000", "Service");
+
+            var (status, body) = await Api.Post("api/AcessoSigma?" + Central, new { cdAcesso = 0, cdCliente = 6100, idAcesso = 7, idFuncao = 6001, nome = "JOÃO", fone = "11999990000", obs = "dono" }, token);
+            Assert.Equal(200, status);
+            var acesso = Api.Json(body).Single();
+            Assert.Equal("Proprietário", (string)acesso["descFuncao"]);
+            (status, body) = await Api.Post("api/AcessoSigma?" + Central, new { cdAcesso = (int)acesso["cdAcesso"], cdCliente = 6100, idAcesso = 8, idFuncao = 6001, nome = "JOÃO SILVA", fone = "11999990001" }, token);
+            Assert.Equal(8, (int)Api.Json(body).Single()["idAcesso"]);
+            Assert.Equal("7|JOÃO|1", Api.Sql($"SELECT l.ID_ACESSO, l.NOME, g.Log_Operation FROM dbAcesso_Log l JOIN Log g ON g.ID = l.Log_ID WHERE l.CD_ACESSO = {(int)acesso["cdAcesso"]};", Sigma));
+
+            (status, body) = await Api.Post("api/ContatoSigma?" + Central, new { cdProvidencia = 0, cdCliente = 6100, idFuncao = 6002, nome = "Maria", fone1 = "1133330000", violacao = true, prioridade = 2 }, token);
+            var contato = Api.Json(body).Single();
+            (status, body) = await Api.Get("api/ContatoSigma?unidade=6000&chave=6100&particao=01&empresaSigma=6000", token);
+            Assert.Equal("Maria|Vizinho|True", Api.Json(body).Select(c => $"{c["nome"]}|{c["descFuncao"]}|{c["violacao"]}").Single());
+            (status, body) = await Api.Send(HttpMethod.Delete, "api/ContatoSigma?" + Central, Newtonsoft.Json.JsonConvert.SerializeObject(new { cdProvidencia = (int)contato["cdProvidencia"], cdCliente = 6100, nome = "Maria" }), token);
+            Assert.Empty(Api.Json(body));
+            Assert.Equal("Maria|2", Api.Sql($"SELECT l.NOME, g.Log_Operation FROM dbProvidencia_Log l JOIN Log g ON g.ID = l.Log_ID WHERE l.CD_PROVIDENCIA = {(int)contato["cdProvidencia"]};", Sigma));
+
+            var mails = (await Outbox("smtp", antes)).Where(m => ((string)m["assunto"]).EndsWith("Central 6100-01/6000")).ToList();
+            Assert.Contains(mails, m => (string)m["assunto"] == "Alteração no acesso da Central 6100-01/6000" && (string)m["para"] == "central6000@empresa.example" && (string)m["de"] == "tec6000@empresa.example");
+            Assert.Contains(mails, m => (string)m["assunto"] == "Remoção do contato da Central 6100-01/6000");
+        }
+
+        [Fact]
+        public async Task SigmaDeskZonesSortByNumberAndShowOnlyActiveProducts()
+        {
+            int antes = (await Outbox("smtp")).Count;
+            SigmaDesk();
+            Api.Sql("DELETE FROM dbEvento WHERE CD_CLIENTE = 6100;", Sigma);
+            string token = Api.Token("tec6000", "Service");
+
+            var (_, body) = await Api.Get("api/SetorSigma?unidade=6000&empresaSigma=6000", token);
+            Assert.Contains(Api.Json(body), p => (int)p["cdProduto"] == 6001);
+            Assert.DoesNotContain(Api.Json(body), p => (int)p["cdProduto"] == 6002);
+
+            await Api.Post("api/SetorSigma?" + Central, new { cdEvento = 0, cdCliente = 6100, idEvento = "10", cdProduto = 6002, descricao = "Cozinha" }, token);
+            var (status, corpo) = await Api.Post("api/SetorSigma?" + Central, new { cdEvento = 0, cdCliente = 6100, idEvento = "3", cdProduto = 6001, descricao = "Sala", obs = "janela" }, token);
+            Assert.Equal(200, status);
+            var zonas = Api.Json(corpo);
+            Assert.Equal(new[] { "3", "10" }, zonas.Select(z => (string)z["idEvento"]));
+            Assert.Equal(new[] { "Sensor IVP", "" }, zonas.Select(z => (string)z["descProduto"]));
+            Assert.Contains(await Outbox("smtp", antes), m => (string)m["assunto"] == "Alteração no zoneamento da Central 6100-01/6000" && ((string)m["mensagem"]).Contains("Zona: 3 - Sala"));
+        }
+
+        [Fact]
+        public async Task SigmaDeskBlocksThePanelListsItsEventsAndUnblocksIt()
+        {
+            SigmaDesk();
+            Api.Sql($@"DELETE FROM DBTECNICOMANUT WHERE CD_CLIENTE = 6100;
+                       INSERT OR REPLACE INTO HISTORICO_FRASE_EVENTO VALUES (6001, 'Disparo de alarme');
+                       DELETE FROM HISTORICO_ALARME WHERE CD_CLIENTE = 6100; DELETE FROM HISTORICO_ARME WHERE CD_CLIENTE = 6100;
+                       INSERT INTO HISTORICO_ALARME (CD_CLIENTE, CD_EVENTO, NU_AUXILIAR, CD_FRASE_EVENTO, DT_RECEBIDO) VALUES
+                         (6100, 'E130', '3', 6001, '{Data(DateTime.Now)}'), (6100, 'E130', '4', 6001, '{Data(DateTime.Now.AddDays(-1))}');", Sigma);
+            string token = Api.Token("tec6000", "Service");
+
+            var (status, body) = await Api.Get("api/Sigma?unidade=6000&chave=6100&particao=01&empresaSigma=6000&usuario=tec6000", token);
+            Assert.Equal(200, status);
+            Assert.Equal(6100, (int)Api.Json(body)["codCentral"]);
+            Assert.Equal("Cachorro bravo", (string)Api.Json(body)["obs"]);
+            Assert.Equal("1", Api.Sql("SELECT Manutencao FROM dbCENTRAL WHERE CD_CLIENTE = 6100;", Sigma));
+            // the technician's Sigma operator and collaborator; the unit's 3 hours
+            Assert.Equal("6050|6060|1|03:00", Api.Sql("SELECT ID_OPERADOR, CD_COLABORADOR, ATIVADO, NU_TEMPO_MANUTENCAO FROM DBTECNICOMANUT WHERE CD_CLIENTE = 6100;", Sigma));
+
+            (status, body) = await Api.Post("api/Sigma?unidade=6000&empresaSigma=6000", new[] { new { codCentral = 6100 } }, token);
+            Assert.Equal("E130|3|Disparo de alarme", Api.Json(body).Select(e => $"{e["evento"]}|{e["aux"]}|{e["descricao"]}").Single());
+
+            (status, body) = await Api.Send(HttpMethod.Put, "api/Sigma?unidade=6000&empresaSigma=6000", "[{\"codCentral\":6100}]", token);
+            Assert.True((bool)Api.Json(body));
+            Assert.Equal("0|0", Api.Sql("SELECT Manutencao, (SELECT ATIVADO FROM DBTECNICOMANUT WHERE CD_CLIENTE = 6100) FROM dbCENTRAL WHERE CD_CLIENTE = 6100;", Sigma));
+
+            (status, body) = await Api.Get("api/Sigma?unidade=6000&chave=6199&particao=01&empresaSigma=6000&usuario=tec6000", token);
+            Assert.Equal(500, status);
+            Assert.Contains("Central não encontrada", body);
+        }
+
+        [Fact]
+        public async Task SigmaDeskInstallationDataIsReadAndSaved()
+        {
+            int antes = (await Outbox("smtp")).Count;
+            SigmaDesk();
+            Api.Sql("DELETE FROM dbAcesso WHERE CD_CLIENTE = 6100; INSERT INTO dbAcesso (CD_CLIENTE, NOME, SENHA) VALUES (6100, 'MASTER', '1234'), (6100, 'PAINEL', '5678');", Sigma);
+            Api.Sql("INSERT OR REPLACE INTO Clientes (CodCliente, Nome, SigmaLocalizaPainel) VALUES (6101, 'Cliente 6101', 'Garagem');");
+            string token = Api.Token("tec6000", "Service");
+
+            var (_, body) = await Api.Get("api/Sigma?unidade=6000&empresaSigma=6000", token);
+            Assert.Equal(new[] { "JFL 6002", "Paradox 6001" }, Api.Json(body).Select(m => (string)m["modeloCentral"]).Where(m => m.EndsWith(" 6001") || m.EndsWith(" 6002")));
+            (_, body) = await Api.Get("api/Sigma?idCentral=6100&unidade=6000&empresaSigma=6000&clienteService=6101", token);
+            var dados = Api.Json(body);
+            Assert.Equal("Paradox 6001|1130000000|Garagem|1234|5678", string.Join("|", new[] { "modeloCentral", "fone1", "localizacaoPainel", "senhaMaster", "senhaPainel" }.Select(k => (string)dados[k])));
+
+            var (status, corpo) = await Api.Post("api/Sigma?" + Central + "&update=true&clienteService=6101", new { cdCliente = "6100", fone1 = "11 3000 1111", fone2 = "", fonePainel = "11 4000 2222",
+                pergunta = "Cor?", resposta = "Azul", senhaCoacao = "9999", referencia = "Perto da praça", codigoModeloCentral = 6002, modeloCentral = "JFL 6002", razao = "Central 6100", localizacaoPainel = "Cozinha" }, token);
+            Assert.Equal(200, status);
+            Assert.True((bool)Api.Json(corpo));
+            Assert.Equal("1130001111|1140002222|6002|Cozinha|Azul", Api.Sql("SELECT FONE1, FONEPAINEL, ID_MODELO, TX_LOCALIZACAO_PAINEL, RESPOSTA FROM dbCENTRAL WHERE CD_CLIENTE = 6100;", Sigma));
+            Assert.Equal("Cozinha", Api.Sql("SELECT SigmaLocalizaPainel FROM Clientes WHERE CodCliente = 6101;"));
+            Assert.Contains(await Outbox("smtp", antes), m => (string)m["assunto"] == "Alteração nos dados da instalação da Central 6100-01/6000");
+        }
+
+        /// <summary>The text of a PDF that the program made (the app serves its report folder), from its content streams.</summary>
+        static async Task<string> TextoPdf(string arquivo)
+        {
+            byte[] pdf = await Api.Http.GetByteArrayAsync("TempRelatorios/" + arquivo);
+            string bruto = Encoding.Latin1.GetString(pdf), texto = "";
+            Assert.StartsWith("%PDF", bruto);
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(bruto, @">>\s*stream\r?\n"))
+            {
+                int inicio = m.Index + m.Length, fim = bruto.IndexOf("endstream", inicio);
+                try
+                {
+                    using var z = new System.IO.Compression.ZLibStream(new MemoryStream(pdf, inicio, fim - inicio), System.IO.Compression.CompressionMode.Decompress);
+                    using var r = new StreamReader(z, Encoding.Latin1);
+                    texto += r.ReadToEnd();
+                }
+                catch (InvalidDataException) { }
+            }
+            return texto;
+        }
+
+        [Fact]
+        public async Task ThePortalListsTheCustomersSigmaEventsOfThePeriodAndPrintsThem()
+        {
+            SigmaDesk();
+            Api.Sql(@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade) VALUES (6000, 6000);
+                      INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade, Empresa) VALUES (6102, 'Cliente 6102', 6000, 6000);
+                      DELETE FROM Chaves WHERE CodCliente = 6102;
+                      INSERT INTO Chaves (CodCliente, EmpresaSigma, Chave, ""Partição"") VALUES (6102, 6000, '6100', '01');
+                      DELETE FROM EventosSigmaOcultaPortal;");
+            var hoje = DateTime.Today;
+            Api.Sql($@"INSERT OR REPLACE INTO HISTORICO_FRASE_EVENTO VALUES (6001, 'Disparo de alarme'), (6002, 'Arme pelo usuário');
+                       DELETE FROM HISTORICO_ALARME WHERE CD_CLIENTE = 6100; DELETE FROM HISTORICO_ARME WHERE CD_CLIENTE = 6100;
+                       INSERT INTO HISTORICO_ALARME (CD_CLIENTE, CD_EVENTO, NU_AUXILIAR, CD_FRASE_EVENTO, DT_RECEBIDO) VALUES
+                         (6100, 'E130', '3', 6001, '{Data(hoje.AddHours(18))}'), (6100, 'E130', '4', 6001, '{Data(hoje.AddDays(-3))}');
+                       INSERT INTO HISTORICO_ARME (CD_CLIENTE, CD_EVENTO, NU_AUXILIAR, CD_FRASE_EVENTO, DT_RECEBIDO) VALUES (6100, 'R401', '1', 6002, '{Data(hoje.AddDays(-1).AddHours(8))}');", Sigma);
+            string token = Api.Token("6102", "Portal");
+            static string dia(DateTime d) => d.ToString("yyyy-MM-dd");
+
+            // The period runs through the whole of its last day.
+            var (status, body) = await Api.Get($"api/EventosSigma?empresa=6000&cliente=6102&dataIni={dia(hoje.AddDays(-1))}&dataFinal={dia(hoje)}&filtro=rbTodos&idSigma=6000", token);
+            Assert.Equal(200, status);
+            var eventos = Api.Json(body);
+            Assert.Equal(new[] { "R401|1|Arme pelo usuário", "E130|3|Disparo de alarme" }, eventos.Select(e => $"{e["evento"]}|{e["aux"]}|{e["descricao"]}"));
+
+            (status, body) = await Api.Post("api/EventosSigma", eventos, token);
+            Assert.Equal(200, status);
+            string pdf = await TextoPdf((string)Api.Json(body));
+            Assert.Contains("(Eventos Alarmes do Sigma)", pdf);
+            Assert.Contains("(Arme pelo usu", pdf);
+            Assert.Contains("(Disparo de alarme)", pdf);
+        }
+
+        [Fact]
+        public async Task ThePortalShowsOnlyTheEventTypesChosenInBothSpellings()
+        {
+            SigmaDesk();
+            Api.Sql(@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade) VALUES (6000, 6000);
+                      INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade, Empresa) VALUES (6103, 'Cliente 6103', 6000, 6000);
+                      DELETE FROM Chaves WHERE CodCliente = 6103;
+                      INSERT INTO Chaves (CodCliente, EmpresaSigma, Chave, ""Partição"") VALUES (6103, 6000, '6100', '01');");
+            Api.Sql($@"INSERT OR REPLACE INTO dbEVENTCTID VALUES ('E130', 'Disparo'), ('R401', 'Arme'), ('E602', 'Teste periódico');
+                       INSERT OR REPLACE INTO HISTORICO_FRASE_EVENTO VALUES (6001, 'Disparo de alarme'), (6002, 'Arme pelo usuário');
+                       DELETE FROM HISTORICO_ALARME WHERE CD_CLIENTE = 6100; DELETE FROM HISTORICO_ARME WHERE CD_CLIENTE = 6100;
+                       INSERT INTO HISTORICO_ALARME (CD_CLIENTE, CD_EVENTO, NU_AUXILIAR, CD_FRASE_EVENTO, DT_RECEBIDO) VALUES (6100, 'E130', '3', 6001, '{Data(DateTime.Today.AddHours(1))}');
+                       INSERT INTO HISTORICO_ARME (CD_CLIENTE, CD_EVENTO, NU_AUXILIAR, CD_FRASE_EVENTO, DT_RECEBIDO) VALUES (6100, '3401', '1', 6002, '{Data(DateTime.Today.AddHours(2))}');", Sigma);
+            string admin = Api.Token("tec6000", "Service");
+
+            var (status, body) = await Api.Post("api/portal/sigmadesk/gravar-eventos-exibidos", new[] { new { codigo = "R401", descricao = "Arme" } }, admin);
+            Assert.Equal(200, status);
+            (_, body) = await Api.Get("api/portal/sigmadesk/listar-conexoes", admin);
+            int conexao = Api.Json(body).Where(c => (int)c["idSigma"] == 6000).Select(c => (int)c["codigo"]).Single();
+            (_, body) = await Api.Get($"api/portal/sigmadesk/listar-eventos?codInterno={conexao}", admin);
+            Assert.Equal(new[] { "R401" }, Api.Json(body)["listaExibidos"].Select(e => (string)e["codigo"]));
+            Assert.Equal("R401 / 3401", (string)Api.Json(body)["listaExibidos"][0]["codigoExibicao"]);
+            Assert.DoesNotContain(Api.Json(body)["listaTipos"], e => (string)e["codigo"] == "R401");
+
+            string dia = DateTime.Today.ToString("yyyy-MM-dd");
+            (_, body) = await Api.Get($"api/EventosSigma?empresa=6000&cliente=6103&dataIni={dia}&dataFinal={dia}&filtro=rbTodos&idSigma=6000", Api.Token("6103", "Portal"));
+            Assert.Equal(new[] { "3401" }, Api.Json(body).Select(e => (string)e["evento"]));
+            Api.Sql("DELETE FROM EventosSigmaOcultaPortal;");
         }
 
         // ------------------------------------------------------------ J114 partner OS integration ("hash" header)
@@ -164,7 +377,8 @@ namespace WebApiServiceMobile.Tests
                       DELETE FROM Chaves WHERE CodCliente = 6114;
                       INSERT INTO Chaves (CodCliente, EmpresaSigma, Chave, ""Partição"") VALUES (6114, 1, '6114', '01'), (6114, 1, '6115', '02');
                       DELETE FROM DadosEntidades WHERE CodEntidade IN (16, 51);
-                      INSERT INTO DadosEntidades (CodEntidade, Codigo, Unidade) VALUES (16, '6100', NULL), (51, '6200', 6000);");
+                      INSERT INTO DadosEntidades (CodEntidade, Codigo, Unidade) VALUES (16, '6100', NULL), (51, '6200', 6000);
+                      DELETE FROM OSs WHERE Cliente = 6114;");
             var hash = ("hash", "hash-6000");
 
             var (status, body) = await Enviar(HttpMethod.Get, "api/CriarOsIntegracao/permite-abrir-os?documento=11144477735", null, hash);
@@ -237,6 +451,7 @@ namespace WebApiServiceMobile.Tests
                        INSERT OR REPLACE INTO OSs (CodInterno, ""Planílha"", Ordem, Empresa, Cliente, Status, Tipo, Solicitante, ""Observações"", DataEntrega, ""TotalServiços"")
                          VALUES ({os}, {os}, {os}, 6000, {os}, 'A', 'M', 'Joana', 'Trocar sensor. ', '2026-12-20 10:00:00.000', 150);
                        DELETE FROM ""OSServiços"" WHERE ""Planílha"" = {os};
+                       DELETE FROM OSAtendimentos WHERE ""Planílha"" = {os};
                        INSERT INTO ""OSServiços"" (""Planílha"", ""CodServiço"", ""Descrição"") VALUES ({os}, 11, 'Manutenção');");
         }
 

@@ -12,7 +12,8 @@ namespace WebApiServiceMobile.Tests
         static readonly string Servico = Api.Token("admin", "Service");
         static string Portal(int cliente) => Api.Token(cliente.ToString(), "Portal");
 
-        // The passwords and link codes as the product stores them (Funcoes.CriptografaSenha: each character + 23).
+        // The passwords and link codes as the product stores them (Funcoes.CriptografaSenha: each character + 23; past
+        // 'h' it goes through the ANSI code page, so keep these to digits, capitals and symbols).
         static string Cripto(string texto) => new string(texto.Select(c => (char)(c + 23)).ToArray());
 
         // What an outside-service stand-in received (GET :8089/_stubs/outbox/<service>).
@@ -37,6 +38,44 @@ namespace WebApiServiceMobile.Tests
                        VALUES ({cliente}, 'Cliente {cliente}', 'Fantasia {cliente}', {unidade}, {unidade}, '123.456.789-09', 'cliente{cliente}@exemplo.com.br', '{Cripto(senha)}', '41999990000'{extraValores});");
         }
 
+        // A document the program wrote under its web root, fetched as the portal fetches it: it must be a PDF; returns
+        // the text of its (deflated) content streams, where each shown string stands as "(text)Tj".
+        static async Task<string> Pdf(string caminho)
+        {
+            var bytes = await Api.Http.GetByteArrayAsync(caminho);
+            Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
+            var latin1 = System.Text.Encoding.Latin1;
+            string bruto = latin1.GetString(bytes), texto = "";
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(bruto, "stream\r?\n(.*?)\r?\nendstream", System.Text.RegularExpressions.RegexOptions.Singleline))
+            {
+                try
+                {
+                    using var z = new System.IO.Compression.ZLibStream(new MemoryStream(latin1.GetBytes(m.Groups[1].Value)), System.IO.Compression.CompressionMode.Decompress);
+                    using var r = new StreamReader(z, latin1);
+                    texto += r.ReadToEnd() + "\n";
+                }
+                catch (InvalidDataException) { }
+            }
+            return texto;
+        }
+
+        // A receivable of the customer with its slip registered at the bank (barcode and digitable line as the bank gave them).
+        static void Duplicata(int codigo, int cliente, int empresa, int formaPagamento, string nossoNumero, decimal saldo, string vencimento, string extraColunas = "", string extraValores = "")
+        {
+            Api.Sql($@"INSERT INTO ContasReceber (CodInterno, ""Planílha"", Cliente, Empresa, ""Número"", Letra, ""DataEmissão"", Vencimento, VencimentoOriginal, ValorDuplicata, Saldo, Debito,
+                                                  FormaPagamento, NossoNumero, BoletoCodigoBarras, BoletoLinhaDigitavel{extraColunas})
+                       VALUES ({codigo}, {codigo}, {cliente}, {empresa}, {codigo}, 'A', '2030-01-02 00:00:00.000', '{vencimento} 00:00:00.000', '{vencimento} 00:00:00.000', {saldo}, {saldo}, 0,
+                               {formaPagamento}, '{nossoNumero}', '23793381286000000500109000000050001234567890', '23790.90006 00000.050001 12345.678902 3 38128600000150'{extraValores});");
+        }
+
+        // A Bradesco (237) account of the company for its slips.
+        static void ContaBradesco(int empresa, int formaPagamento)
+        {
+            Api.Sql($@"INSERT INTO FormasPagto (CodFormaPagto, FormaPagto, Bloqueto) VALUES ({formaPagamento}, 'Boleto Bradesco', '237');
+                       INSERT INTO BancosEmpresa (Empresa, FormaPagamento, CodBanco, ""DígitoGeral"", ""Agência"", ""DígitoAgência"", Conta, ""DígitoConta"", ""TipoCobrança"", Pagavel, Aceite, Multa, Mora, Tarifa)
+                       VALUES ({empresa}, {formaPagamento}, '237', '2', '1234', '5', '0012345', '6', '09', 'Pagável em qualquer banco', 'N', 2, 1, 0);");
+        }
+
         // ------------------------------------------------------------------ J68 portal admin configuration
 
         [Fact]
@@ -44,13 +83,14 @@ namespace WebApiServiceMobile.Tests
         {
             Api.Sql(@"INSERT INTO Unidades (CodUnidade, Unidade) VALUES (5020, 'Unidade 5020');
                       INSERT INTO Empresas (CodEmpresa, Unidade) VALUES (5021, 5020);");
-            var config = Api.Json((await Api.Get("api/portal/configs?codUnidade=5020", Servico)).Body);
+            // Sent back as it came (JToken.Parse: Api.Json adds each name's other-case twin, which the program would read too).
+            var config = JToken.Parse((await Api.Get("api/portal/configs?codUnidade=5020", Servico)).Body);
             Assert.Equal(0, (int)config["conPorCodigo"]);     // no portal row yet
 
             config["servidorSmtp"] = "127.0.0.1";
             config["email"] = "portal5020@exemplo.com.br";
             config["nome"] = "Portal 5020";
-            config["senha"] = "segredo";
+            config["senha"] = "SEGREDO1";
             config["empresaPadraoOS"] = true;
             config["osEmpresaPadrao"] = "5021";
             var (status, body) = await Api.Send(HttpMethod.Put, "api/portal/config", config.ToString(), Servico);
@@ -59,9 +99,9 @@ namespace WebApiServiceMobile.Tests
             config = Api.Json((await Api.Get("api/portal/configs?codUnidade=5020", Servico)).Body);
             Assert.True((int)config["conPorCodigo"] > 0);
             Assert.Equal("portal5020@exemplo.com.br", (string)config["email"]);
-            Assert.Equal("segredo", (string)config["senha"]);     // stored encrypted, read back in clear
+            Assert.Equal("SEGREDO1", (string)config["senha"]);     // stored encrypted, read back in clear
             Assert.Equal("5021", (string)config["osEmpresaPadrao"]);
-            Assert.Equal(Cripto("segredo"), Api.Sql("SELECT ConPor_Senha FROM ConfiguracoesPortal WHERE Uni_Codigo = 5020;"));
+            Assert.Equal(Cripto("SEGREDO1"), Api.Sql("SELECT ConPor_Senha FROM ConfiguracoesPortal WHERE Uni_Codigo = 5020;"));
 
             // A useful phone of the unit, and the portal's CSS variables (config.css of the portal in the web root).
             Assert.Equal("true", (await Api.Send(HttpMethod.Post, "api/Portal?descricao=Central%205020&telefone=4130305020&unidade=5020&excluir=false", null, Servico)).Body);
@@ -83,7 +123,7 @@ namespace WebApiServiceMobile.Tests
         {
             Api.Sql(@"INSERT INTO Unidades (CodUnidade, Unidade) VALUES (5600, 'Unidade 5600'), (5601, 'Unidade 5601');
                       INSERT INTO Empresas (CodEmpresa, Unidade) VALUES (5602, 5601);");
-            var config = Api.Json((await Api.Get("api/portal/configs?codUnidade=5600", Servico)).Body);
+            var config = JToken.Parse((await Api.Get("api/portal/configs?codUnidade=5600", Servico)).Body);
             config["empresaPadraoOS"] = true;
             config["osEmpresaPadrao"] = "5602";     // a company of another unit
             var (status, body) = await Api.Send(HttpMethod.Put, "api/portal/config", config.ToString(), Servico);
@@ -238,10 +278,12 @@ namespace WebApiServiceMobile.Tests
             Cliente(5120, 5120, senha: "0123");
             var (status, body) = await Api.Send(HttpMethod.Post, "api/alteraSenhaPadrao?cliente=5120&novaSenha=Nova%40123&senhaPadrao=true", null, Portal(5120));
             Assert.Equal("true", body);
-            Assert.Equal(Cripto("Nova@123") + "|1", Api.Sql("SELECT SenhaOnline, AlteroSenhaPadrao FROM Clientes WHERE CodCliente = 5120;"));
+            Assert.Equal("1", Api.Sql("SELECT AlteroSenhaPadrao FROM Clientes WHERE CodCliente = 5120;"));
+            Assert.NotEqual(Cripto("0123"), Api.Sql("SELECT SenhaOnline FROM Clientes WHERE CodCliente = 5120;"));
 
-            Assert.Equal("true", (await Api.Send(HttpMethod.Post, "api/Clientes?cliente=5120&senhaAtual=Nova%40123&novaSenha=Outra%40456", null, Portal(5120))).Body);
-            Assert.Equal(Cripto("Outra@456"), Api.Sql("SELECT SenhaOnline FROM Clientes WHERE CodCliente = 5120;"));
+            // The change of a known password checks the current one (as stored by the change above).
+            Assert.Equal("true", (await Api.Send(HttpMethod.Post, "api/Clientes?cliente=5120&senhaAtual=Nova%40123&novaSenha=OUTRA%40456", null, Portal(5120))).Body);
+            Assert.Equal(Cripto("OUTRA@456"), Api.Sql("SELECT SenhaOnline FROM Clientes WHERE CodCliente = 5120;"));
         }
 
         [Fact]
@@ -249,7 +291,7 @@ namespace WebApiServiceMobile.Tests
         {
             UnidadeComPortal(5630);
             Cliente(5630, 5630, senha: "0123");
-            foreach (var fraca in new[] { "Ab1%40", "abcdef1%40", "ABCDEF1%40", "Abcdefg%40", "Abcdef12" })
+            foreach (var fraca in new[] { "Ab1%40", "abcdef1%40", "ABCDEF1%40", "Abcdefg%40", "Abcdef12" })     // short; no capital; no small; no digit; no symbol
             {
                 var (status, body) = await Api.Send(HttpMethod.Post, $"api/alteraSenhaPadrao?cliente=5630&novaSenha={fraca}&senhaPadrao=true", null, Portal(5630));
                 Assert.Equal(400, status);
@@ -257,6 +299,252 @@ namespace WebApiServiceMobile.Tests
             }
             Assert.Equal("false", (await Api.Send(HttpMethod.Post, "api/Clientes?cliente=5630&senhaAtual=errada&novaSenha=Outra%40456", null, Portal(5630))).Body);
             Assert.Equal(Cripto("0123"), Api.Sql("SELECT SenhaOnline FROM Clientes WHERE CodCliente = 5630;"));
+        }
+
+        // ------------------------------------------------------------------ J74 contacts, permissions, contract data
+
+        [Fact]
+        public async Task J74_ContractServicesAndWhatAPortalContactMaySee()
+        {
+            UnidadeComPortal(5140);
+            Cliente(5140, 5140, extraColunas: ", Modalidade, DiaVencimento, ValorME, ValorComodato, PrimeiroFaturamento", extraValores: ", 'M', 10, 200, 30, '2030-01-05 00:00:00.000'");
+            Api.Sql(@"INSERT INTO ClientesContratos (CodCliente, NumContrato, ""TérminoContrato"") VALUES (5140, 'CT-5140', '2032-01-05 00:00:00.000');
+                      INSERT INTO ""ServiçosAdicionais"" (CodInterno, ""Descrição"") VALUES (5140, 'Ronda noturna');
+                      INSERT INTO ""ClientesServiçosAdicionais"" (CodCliente, ""CodServiço"", Quantidade, ""ValorServiço"", DataCadastro) VALUES (5140, 5140, 1, 50, '2030-01-05 00:00:00.000');");
+            var contrato = Api.Json((await Api.Get("api/portal/dados-contrato?codigoCliente=5140", Portal(5140))).Body);
+            Assert.Equal("CT-5140", (string)contrato["numContrato"]);
+            Assert.Equal(10, (int)contrato["diaVencimento"]);
+            // The monthly value splits into monitoring (200 - 50 - 30), the loan of equipment and the extra service.
+            Assert.Equal(new[] { "MONITORAMENTO:120", "COMODATO:30", "Ronda noturna:50" },
+                contrato["servicosContratados"].Select(s => $"{s["cliSerContDescricao"]}:{(decimal)s["cliSerContValor"]:0}"));
+
+            // A portal contact (own e-mail and password) of this customer, who may see the finances and the SAC only.
+            Api.Sql($@"INSERT INTO PortalContatos (CodInterno, NomeContato, ContatoCPF, Email, SenhaPortal, Celular) VALUES (5140, 'Carla', '12345678909', 'carla5140@exemplo.com.br', '{Cripto("CARLA@51")}', '41999990000');
+                       INSERT INTO PortalContatosLiberacao (CodContato, CodCliente, LiberaFinanceiro, LiberaSAC) VALUES (5140, 5140, 1, 1);");
+            var contatos = Api.Json((await Api.Get("api/portal/contatos?email=carla5140@exemplo.com.br&senha=CARLA%4051", Portal(5140))).Body);
+            Assert.True((bool)contatos["Contato"]);
+            Assert.Equal(5140, (int)Assert.Single(contatos["ClientesContato"])["CodContato"]);
+            Assert.False((bool)Api.Json((await Api.Get("api/portal/contatos?email=carla5140@exemplo.com.br&senha=errada", Portal(5140))).Body)["Contato"]);
+            Assert.Equal(5140, (int)Assert.Single(Api.Json((await Api.Get("api/portal/contatos/clientes?codContato=5140", Portal(5140))).Body))["CodCliente"]);
+
+            var permissoes = Api.Json((await Api.Get("api/portal/contatos/permissoes?codContato=5140&codCliente=5140", Portal(5140))).Body);
+            Assert.True((bool)permissoes["LiberaFinanceiro"]);
+            Assert.True((bool)permissoes["LiberaSAC"]);
+            Assert.False((bool)permissoes["LiberaCartao"]);
+            // For a customer the contact isn't linked to, nothing is allowed.
+            permissoes = Api.Json((await Api.Get("api/portal/contatos/permissoes?codContato=5140&codCliente=5141", Portal(5140))).Body);
+            Assert.All(permissoes.Children<JProperty>(), p => Assert.False((bool)p.Value));
+        }
+
+        // ------------------------------------------------------------------ J75 receivables: slips, PIX
+
+        [Fact]
+        public async Task J75_TheCustomersSlipsAndThePixOfAnInsideSlip()
+        {
+            UnidadeComPortal(5160);
+            Cliente(5160, 5160);
+            ContaBradesco(5160, 5160);
+            Api.Sql(@"INSERT INTO FormasPagto (CodFormaPagto, FormaPagto, Bloqueto) VALUES (5161, 'Boleto Inside', '900');
+                      INSERT INTO BancosEmpresa (Empresa, FormaPagamento, CodBanco, Credencial, Chave) VALUES (5160, 5161, '900', 'cred-5160', 'chave-5160');");
+            Duplicata(5160, 5160, 5160, 5160, "00000005160", 150m, "2030-02-10");
+            Duplicata(5161, 5160, 5160, 5161, "5161", 99.9m, "2030-03-10", ", IDUnicoPJ", ", 'pj-5161'");
+            Duplicata(5162, 5160, 5160, 5160, "00000005162", 0m, "2030-01-10");      // paid
+
+            var abertas = Api.Json((await Api.Get("api/lista-boletos?codigoCliente=5160&situacao=em%20aberto", Portal(5160))).Body);
+            Assert.Equal(new[] { 5160, 5161 }, abertas.Select(d => (int)d["codInterno"]));
+            Assert.Equal("23790.90006 00000.050001 12345.678902 3 38128600000150", (string)abertas[0]["linhaDigitavel"]);
+            Assert.Equal(237, (int)abertas[0]["codBanco"]);
+            Assert.Equal("em Aberto", (string)abertas[0]["situacao"]);
+            Assert.Equal(new[] { 5162 }, Api.Json((await Api.Get("api/lista-boletos?codigoCliente=5160&situacao=Pagas", Portal(5160))).Body).Select(d => (int)d["codInterno"]));
+            Assert.Equal(403, (await Api.Get("api/lista-boletos?codigoCliente=5160&situacao=vencidas", Portal(5160))).Status);
+
+            // The PIX code of the Inside slip comes from its PJBank transaction.
+            await Api.Http.PostAsync("http://127.0.0.1:8089/_stubs/estado/pjbank/boletos",
+                new StringContent("{\"credencial\":\"cred-5160\",\"id_unico\":\"pj-5161\",\"pix\":\"00020101021226PIX5161\"}"));
+            Assert.Equal("00020101021226PIX5161", (string)Api.Json((await Api.Get("api/boleto/pix?codInternoDuplicata=5161", Portal(5160))).Body));
+            // A slip of another bank has no PIX here.
+            var (status, body) = await Api.Get("api/boleto/pix?codInternoDuplicata=5160", Portal(5160));
+            Assert.Equal(403, status);
+            Assert.Equal("Banco não homologado para geração do pix", (string)Api.Json(body));
+        }
+
+        // ------------------------------------------------------------------ J76 slip PDF (bank layout)
+
+        [Fact]
+        public async Task J76_TheSlipIsPrintedInTheBanksLayoutAndLoggedOnTheReceivable()
+        {
+            UnidadeComPortal(5180);
+            Cliente(5180, 5180);
+            ContaBradesco(5180, 5180);
+            Duplicata(5180, 5180, 5180, 5180, "00000005180", 150m, "2030-02-10");
+
+            for (int vez = 0; vez < 2; vez++)     // printed again: the same file is written over
+            {
+                var (status, body) = await Api.Get("api/Boletos?nossoNumero=00000005180&codigoCliente=5180&codBanco=237");
+                Assert.Equal(200, status);
+                Assert.Equal("Boleto00000005180.pdf", (string)Api.Json(body));
+            }
+            string pdf = await Pdf("TempRelatorios/Boleto00000005180.pdf");
+            Assert.Contains("(237-2)Tj", pdf);
+            Assert.Contains("(23790.90006 00000.050001 12345.678902 3 38128600000150)Tj", pdf);
+            Assert.Contains("(09/0000000518-0)Tj", pdf);     // Bradesco's "carteira/nosso número-dígito"
+            Assert.Contains("(10/02/2030)Tj", pdf);
+            Assert.Contains("Boleto impresso pelo Portal - Valor: R$ 150,00", Api.Sql("SELECT EventosDuplicata FROM ContasReceber WHERE CodInterno = 5180;"));
+        }
+
+        // ------------------------------------------------------------------ J77 partner slip query/download (hash header)
+
+        static async Task<(int Status, JToken Body)> ComHash(string caminho, string hash)
+        {
+            var req = new HttpRequestMessage(HttpMethod.Get, caminho);
+            req.Headers.Add("hash", hash);
+            var res = await Api.Http.SendAsync(req);
+            return ((int)res.StatusCode, Api.Json(await res.Content.ReadAsStringAsync()));
+        }
+
+        [Fact]
+        public async Task J77_APartnerWithTheCompanysHashListsAndDownloadsSlips()
+        {
+            UnidadeComPortal(5200);
+            Api.Sql("UPDATE Empresas SET ChaveBearerSecreJalralix = 'hash-5200' WHERE CodEmpresa = 5200;");
+            Cliente(5200, 5200);
+            ContaBradesco(5200, 5200);
+            Duplicata(5200, 5200, 5200, 5200, "00000005200", 80m, "2030-02-10");
+            Duplicata(5201, 5200, 5200, 5200, "00000005201", 80m, "2030-06-10");     // out of the period
+
+            var (status, body) = await ComHash("api/ConsultarBoletos?codCliente=5200&dataInicioVencimento=2030-01-01&dataFinalVencimento=2030-03-31", "hash-5200");
+            Assert.Equal(200, status);
+            var boleto = Assert.Single(body["data"]);
+            Assert.Equal("00000005200", (string)boleto["NossoNumero"]);
+            Assert.Equal("23790.90006 00000.050001 12345.678902 3 38128600000150", (string)boleto["LinhaDigitavel"]);
+
+            (status, body) = await ComHash("api/consultarBoletos/download?nossoNumero=00000005200&codCliente=5200&codBanco=237", "hash-5200");
+            Assert.Equal("Boleto00000005200.pdf", (string)body["data"]);
+            Assert.Contains("(23790.90006 00000.050001 12345.678902 3 38128600000150)Tj", await Pdf("TempRelatorios/Boleto00000005200.pdf"));
+
+            // Without the company's hash: refused.
+            (status, body) = await ComHash("api/ConsultarBoletos?codCliente=5200&dataInicioVencimento=2030-01-01&dataFinalVencimento=2030-03-31", "outro");
+            Assert.Equal(400, status);
+            Assert.Equal("O hash informado é inválido.", (string)body["data"]);
+            Assert.Equal(400, (await ComHash("api/consultarBoletos/download?nossoNumero=00000005200&codCliente=5200&codBanco=237", " ")).Status);
+        }
+
+        // ------------------------------------------------------------------ J78 chatbot 2nd-copy slip (Syvania)
+
+        [Fact]
+        public async Task J78_TheChatbotSendsTheSlipsDataAndItsPdfOnWhatsapp()
+        {
+            UnidadeComPortal(5220);
+            Api.Sql(@"UPDATE Unidades SET SyvaniaApi = 'http://127.0.0.1:8089/syvania/', SyvaniaApiKey = 'chave-5220', SyvaniaVersion = 3,
+                             SyvaniaChannelReturn = 'retorno-5220', SyvaniaEnviaTemplate = 0 WHERE CodUnidade = 5220;
+                      UPDATE Empresas SET SyvaniaChannel = 'canal-5220', SyvaniaAgent = 'agente-5220' WHERE CodEmpresa = 5220;");
+            Cliente(5220, 5220);
+            Api.Sql("UPDATE Clientes SET CGCCPF = '522.052.205-20' WHERE CodCliente = 5220;");
+            ContaBradesco(5220, 5220);
+            Duplicata(5220, 5220, 5220, 5220, "00000005220", 150m, "2030-02-10");
+
+            var (status, body) = await Api.Get("api/v1/syvania/boleto/segundavia?telefone=5541952205220&documento=522.052.205-20&data=2030-12-31");
+            Assert.True((bool)Api.Json(body)["Success"]);
+            var enviadas = (await Outbox("whatsapp-syvania")).Where(m => (string)m["campos"]["number"] == "5541952205220").ToList();
+            Assert.Contains("00000005220", (string)enviadas[^2]["campos"]["message"]);
+            Assert.Equal("23790900060000005000112345678902338128600000150", (string)enviadas[^1]["campos"]["message"]);
+            Assert.Equal("canal-5220", (string)enviadas[^1]["campos"]["channel_key"]);
+
+            (status, body) = await Api.Get("api/v1/syvania/boleto/segundavia/pdf?telefone=5541952205220&documento=52205220520&data=2030-12-31");
+            Assert.Equal("Arquivo enviado com sucesso", (string)Api.Json(body)["Message"]);
+            var pdf = (await Outbox("whatsapp-syvania")).Last(m => (string)m["campos"]["number"] == "5541952205220");
+            Assert.Equal("api/v1/message/media", (string)pdf["rota"]);
+            Assert.Equal("Boleto00000005220.pdf", (string)pdf["campos"]["filename"]);
+            Assert.Single(pdf["anexos"]);
+        }
+
+        [Fact]
+        public async Task J78_NoOpenSlipTellsTheCustomerOnTheReturnChannel()
+        {
+            UnidadeComPortal(5640);
+            Api.Sql(@"UPDATE Unidades SET SyvaniaApi = 'http://127.0.0.1:8089/syvania/', SyvaniaApiKey = 'chave-5640', SyvaniaVersion = 3,
+                             SyvaniaChannelReturn = 'retorno-5640', SyvaniaEnviaTemplate = 0 WHERE CodUnidade = 5640;");
+            Cliente(5640, 5640);
+            Api.Sql("UPDATE Clientes SET CGCCPF = '564.056.405-64' WHERE CodCliente = 5640;");
+            ContaBradesco(5640, 5640);
+            Duplicata(5640, 5640, 5640, 5640, "00000005640", 150m, "2030-02-10", ", Protesto", ", 1");     // under protest: not offered
+            Duplicata(5641, 5640, 5640, 5640, "00000005641", 0m, "2030-02-10");                             // paid
+
+            await Api.Get("api/v1/syvania/boleto/segundavia?telefone=5541956405640&documento=56405640564&data=2030-12-31");
+            var msg = (await Outbox("whatsapp-syvania")).Last(m => (string)m["campos"]["number"] == "5541956405640");
+            Assert.Equal("Não foram encontrados boletos para o Cpf/Cnpj 56405640564", (string)msg["campos"]["message"]);
+            Assert.Equal("retorno-5640", (string)msg["campos"]["channel_key"]);
+
+            // A phone number without the country code is refused before anything is looked up.
+            var (status, body) = await Api.Get("api/v1/syvania/boleto/segundavia?telefone=41956405640&documento=56405640564&data=2030-12-31");
+            Assert.False((bool)Api.Json(body)["Success"]);
+        }
+
+        // ------------------------------------------------------------------ J79 WhatsApp-bot 2nd-copy invoice (RalteZo)
+
+        [Fact]
+        public async Task J79_TheBotGetsTheIssuedNfseOfTheCustomersDocumentOrPhone()
+        {
+            Api.Sql(@"INSERT INTO Empresas (CodEmpresa, Unidade, ChaveConSecreJalralix) VALUES (5240, 5240, 'canal-5240'), (5241, 5240, 'canal-5241');
+                      INSERT INTO Clientes (CodCliente, Nome, Unidade, Empresa, CGCCPF, Celular) VALUES (5240, 'Cliente 5240', 5240, 5240, '524.052.405-24', '(41) 95240-5240');
+                      INSERT INTO ""NotasFiscaisSaída"" (""Planílha"", Empresa, Cliente, ""NúmeroNota"", ""Série"", Status, ""DataEmissão"", ValorNF) VALUES
+                        (5240, 5240, 5240, 7240, 'A', 'A', '2030-03-05 10:00:00.000', 250), (5241, 5241, 5240, 7241, 'A', 'A', '2030-03-06 10:00:00.000', 99);
+                      INSERT INTO RPS (CodEmpresa, NumeroRPS, SerieRPS, StatusRPS, NumeroNFSe, NumeroLote, DataEmissaoNFSe, CodigoVerificacao, URLNFSe) VALUES
+                        (5240, 7240, 'A', 'A', '2030000240', 9240, '2030-03-05 11:00:00.000', 'ABC240', 'https://nfse.exemplo/2030000240'),
+                        (5241, 7241, 'A', 'A', '2030000241', 9241, '2030-03-06 11:00:00.000', 'ABC241', 'https://nfse.exemplo/2030000241');
+                      INSERT INTO EnviosLoteRPS (CodEmpresa, NumeroLote, Status) VALUES (5240, 9240, 'NFS-e Gerada'), (5241, 9241, 'NFS-e Gerada');");
+            string rota = "api/v1/raltezo/notafiscal/segundavia?canal=canal-5240&dataInicial=2030-03-01&dataFinal=2030-03-31&tipoNota=1";
+
+            var notas = Api.Json((await Api.Get(rota + "&telefone=&documento=52405240524")).Body)["NotasFiscais"];
+            var nota = Assert.Single(notas);     // only the channel's company
+            Assert.Equal("2030000240", (string)nota["NumeroNFSe"]);
+            Assert.Equal("https://nfse.exemplo/2030000240", (string)nota["Link"]);
+
+            // By the WhatsApp number (with the country code), also telling whose it is.
+            var porTelefone = Api.Json((await Api.Get(rota + "&telefone=5541952405240&documento=52405240524&notaSegura=true")).Body);
+            Assert.Equal(5240, (int)porTelefone["NotaFiscalSegura"]["CodCliente"]);
+            Assert.Equal("2030000240", (string)Assert.Single(porTelefone["NotasFiscais"])["NumeroNFSe"]);
+
+            Assert.Equal(404, (await Api.Get(rota.Replace("tipoNota=1", "tipoNota=0") + "&telefone=&documento=52405240524")).Status);
+        }
+
+        // ------------------------------------------------------------------ J80 invoices list, DANFE
+
+        [Fact]
+        public async Task J80_TheCustomersNfeAndItsDanfe()
+        {
+            UnidadeComPortal(5260);
+            Cliente(5260, 5260);
+            string xml = @"<nfeProc xmlns=""http://www.portalfiscal.inf.br/nfe"" versao=""4.00""><NFe><infNFe Id=""NFe41300511222333000181550010000072601000072601"" versao=""4.00"">" +
+                "<ide><natOp>VENDA DE MERCADORIA</natOp><serie>1</serie><nNF>7260</nNF><dhEmi>2030-05-10T10:00:00-03:00</dhEmi><tpNF>1</tpNF></ide>" +
+                "<emit><CNPJ>11222333000181</CNPJ><xNome>SEGURANCA 5260 LTDA</xNome><enderEmit><xLgr>RUA A</xLgr><nro>10</nro><xBairro>CENTRO</xBairro><xMun>CURITIBA</xMun><UF>PR</UF><CEP>80000000</CEP></enderEmit><IE>1234567890</IE></emit>" +
+                "<dest><CPF>12345678909</CPF><xNome>CLIENTE 5260</xNome><enderDest><xLgr>RUA B</xLgr><nro>20</nro><xBairro>BATEL</xBairro><xMun>CURITIBA</xMun><UF>PR</UF><CEP>80420000</CEP></enderDest></dest>" +
+                "<det nItem=\"1\"><prod><cProd>CAM01</cProd><xProd>CAMERA IP</xProd><NCM>85258929</NCM><CFOP>5102</CFOP><uCom>UN</uCom><qCom>2.0000</qCom><vUnCom>125.00</vUnCom><vProd>250.00</vProd></prod></det>" +
+                "<total><ICMSTot><vProd>250.00</vProd><vNF>250.00</vNF></ICMSTot></total></infNFe></NFe>" +
+                "<protNFe versao=\"4.00\"><infProt><nProt>141300000072600</nProt><dhRecbto>2030-05-10T10:05:00-03:00</dhRecbto></infProt></protNFe></nfeProc>";
+            Api.Sql($@"INSERT INTO ""NotasFiscaisSaída"" (""Planílha"", Empresa, Cliente, ""NúmeroNota"", ""Série"", Status, ""DataEmissão"", ValorNota, ProcNFE) VALUES
+                         (5260, 5260, 5260, 7260, '1', 'A', '2030-05-10 10:00:00.000', 250, '{xml}'),
+                         (5261, 5260, 5260, 7261, '1', 'C', '2030-05-11 10:00:00.000', 90, '{xml}');");
+
+            var notas = JToken.Parse((await Api.Get("api/NotasFiscais?cliCodigo=5260&dtInicial=2030-05-01&dtFinal=2030-05-31", Portal(5260))).Body);
+            var nota = (JObject)Assert.Single(notas["arrNF"]);     // the cancelled one isn't listed
+            Assert.Equal("7260", (string)nota["notaNumero"]);
+
+            nota["nfNumeroNota"] = nota["notaNumero"];
+            nota["nfSerieNota"] = nota["notaSerie"];
+            var (status, body) = await Api.Post("api/portal/gerar-danfe", new { cliCodigo = 5260, notaFiscal = nota }, Portal(5260));
+            string arquivo = (string)Api.Json(body);
+            Assert.Matches(@"^Danfe\d{14}_NFe72601_User-5260\.pdf$", arquivo);
+            string pdf = await Pdf("TempRelatorios/Danfe/5260/" + arquivo);
+            Assert.Contains("(DANFE)Tj", pdf);
+            Assert.Contains("(SEGURANCA 5260 LTDA)Tj", pdf);
+            Assert.Contains("(CAMERA IP)Tj", pdf);
+
+            // An invoice without its authorization protocol has no DANFE.
+            nota["notaProcNFE"] = "";
+            (status, body) = await Api.Post("api/portal/gerar-danfe", new { cliCodigo = 5260, notaFiscal = nota }, Portal(5260));
+            Assert.Equal(403, status);
+            Assert.Equal("Nota fiscal não possui protocolo, campo NotasFiscaisSaída.ProcNfe", (string)Api.Json(body));
         }
 
         // ------------------------------------------------------------------ J93 satisfaction survey (public link)

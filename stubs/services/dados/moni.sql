@@ -1,6 +1,7 @@
 -- Database of the Moni monitoring server stand-in (stubs/services/server.py runs the code's LerDados and
--- ExecutarComando SQL on it); the columns are those the code's commands name.
-CREATE TABLE Clientes (CODIGO INTEGER PRIMARY KEY, SEGUNDOCODIGO TEXT, Particao NUMERIC, Empresa INTEGER, Nome TEXT,
+-- ExecutarComando SQL on it); the columns are those the code's commands name. Particao keeps its text ('01') and
+-- compares as a number (collation NUMERICA, server.py), as the code compares it both ways.
+CREATE TABLE Clientes (CODIGO INTEGER PRIMARY KEY, SEGUNDOCODIGO TEXT, Particao TEXT COLLATE NUMERICA, Empresa INTEGER, Nome TEXT,
   ModoTeste INTEGER DEFAULT 0, PeriodoMT INTEGER, ContatoMT TEXT, CodigoOSMT TEXT, DddMT INTEGER, CelularMT INTEGER,
   EmailMT TEXT, UsuarioMobileMT TEXT, ObservacaoMT TEXT, ModoTesteEm TEXT);
 CREATE TABLE Equipamentos (Codigo INTEGER PRIMARY KEY, Descricao TEXT);

@@ -279,7 +279,7 @@ namespace WebApiServiceMobile.Controllers
                 }
                 if (codigosOSsRemover.Count() > 0)
                 {
-                    HorusRoteirizacao.RemoveVinculoOSsRota(alterarOsRotaParams.codigoRota, alterarOsRotaParams.usuario, $"OS não vinculada mais a Rota {rota.descricao} devido a mesma ter sido alterada!", codigosOSsRemover);
+                    HorusRoteirizacao.RemoveVinculoOSsRota(alterarOsRotaParams.codigoRota, rota.descricao, alterarOsRotaParams.usuario, codigosOSsRemover);
                 }
 
                 HorusRoteirizacao.AlterarOrdemOsRota(alterarOsRotaParams.codigoRota, alterarOsRotaParams.oss);

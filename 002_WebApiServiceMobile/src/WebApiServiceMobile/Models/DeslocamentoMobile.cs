@@ -224,9 +224,7 @@ namespace WebApiServiceMobile.Models
                             GerarLog(planilhaOS, nomeTecnico, retorno == null || !retorno.Success
                                 ? $@"Falha no envio de mensagem sobre deslocamento iniciado {retorno?.Message}."
                                 : $@"Enviado mensagem sobre deslocamento iniciado, para o número {telefoneDestinatario}.", osVariaveis.codInterno);
-                            // If retorno is null, reading retorno.Success throws, and the catch
-                            // block then logs a failure and rethrows.
-                            return retorno.Success || EnviarSMS(telefoneDestinatario, mensagemFinal, osVariaveis.codInterno, planilhaOS, nomeTecnico);
+                            return (retorno != null && retorno.Success) || EnviarSMS(telefoneDestinatario, mensagemFinal, osVariaveis.codInterno, planilhaOS, nomeTecnico);
                         }
                     case 2:
                         {
@@ -236,7 +234,7 @@ namespace WebApiServiceMobile.Models
                                 GerarLog(planilhaOS, nomeTecnico, retorno == null || !retorno.Success
                                     ? $@"Falha no envio de mensagem sobre deslocamento iniciado {retorno?.Message}."
                                     : $@"Enviado mensagem sobre deslocamento iniciado, para o número {telefoneDestinatario}.", osVariaveis.codInterno);
-                                return retorno.Success || EnviarSMS(telefoneDestinatario, mensagemFinal, osVariaveis.codInterno, planilhaOS, nomeTecnico);
+                                return (retorno != null && retorno.Success) || EnviarSMS(telefoneDestinatario, mensagemFinal, osVariaveis.codInterno, planilhaOS, nomeTecnico);
                             }
                             else
                             {
@@ -471,7 +469,7 @@ namespace WebApiServiceMobile.Models
             {
                 // Runs under Task.Run and nobody observes the task, so this rethrown exception is
                 // lost.
-                Console.Error.WriteLine("DEBUGCAMPO " + ex); throw new Exception($@"Ocorreu o seguinte erro: {ex.Message}");
+                throw new Exception($@"Ocorreu o seguinte erro: {ex.Message}");
             }
         }
 

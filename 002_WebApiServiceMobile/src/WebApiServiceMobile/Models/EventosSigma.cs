@@ -298,7 +298,7 @@ namespace WebApiServiceMobile.Models
                                 // Both bounds go through truncarData before binding, and BETWEEN
                                 // includes both ends.
                                 comando.Parameters.Add("@dtInicial", System.Data.SqlDbType.DateTime).Value = Funcoes.truncarData(dtInicial, true);
-                                comando.Parameters.Add("@dtFinal", System.Data.SqlDbType.DateTime).Value = Funcoes.truncarData(dtFinal);
+                                comando.Parameters.Add("@dtFinal", System.Data.SqlDbType.DateTime).Value = Funcoes.truncarData(dtFinal, false);
 
                                 // Key and hidden-code parameters are bound after the dates. Their
                                 // names must match those written into the SQL text above.

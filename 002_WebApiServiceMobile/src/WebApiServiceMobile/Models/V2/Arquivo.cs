@@ -214,8 +214,9 @@ namespace WebApiServiceMobile.Models.V2
             try
             {
                 // Throws when the path is unreadable or access is denied, which sends control to
-                // the error-text return.
-                Directory.GetAccessControl(diretorio);
+                // the error-text return. Mono has no ACLs (Directory.GetAccessControl is not
+                // supported there): listing the folder checks the same access.
+                Directory.GetFileSystemEntries(diretorio);
 
                 /*Valida se diretório existe*/
                 if (!Directory.Exists(diretorio)) { throw new Exception("Diretório de arquivos não localizado ou não acessível."); }

@@ -60,7 +60,7 @@ namespace WebApiServiceMobile.Models.V2
 				List<ArquivoModel> arquivosRetorno = new List<ArquivoModel>();
 				for (int i = 0; i < arquivos.Count; i++)
 				{
-					if (arquivos[i].ToString().IndexOf(codProspect) == 0)
+					if (arquivos[i].Name.IndexOf(codProspect) == 0)
 					{
 						ArquivoModel item = new ArquivoModel();
 						item.extensaoArquivo = arquivos[i].Extension;
@@ -119,7 +119,7 @@ namespace WebApiServiceMobile.Models.V2
 				List<ArquivoModel> arquivosRetorno = new List<ArquivoModel>();
 				for (int i = 0; i < arquivos.Count; i++)
 				{
-					if (arquivos[i].ToString().IndexOf(codOS) == 0 || arquivos[i].ToString().IndexOf(codSupervisor) == 0)
+					if (arquivos[i].Name.IndexOf(codOS) == 0 || arquivos[i].Name.IndexOf(codSupervisor) == 0)
 					{
 						ArquivoModel item = new ArquivoModel();
 						item.extensaoArquivo = arquivos[i].Extension;
@@ -347,7 +347,14 @@ namespace WebApiServiceMobile.Models.V2
 			{
 				LogHandler.WriteAlertLog("MapToModel", nameof(ArquivoMobile));
 
-				return MapToModel(arquivosTempS3);
+				// Each file downloaded from the bucket becomes a temporary file, as the local files do.
+				return arquivosTempS3.Select(arquivo => new ArquivoModel
+				{
+					extensaoArquivo = Path.GetExtension(arquivo),
+					url = CriaArquivoTemporario(arquivo, IsImagem(Path.GetExtension(arquivo))),
+					tipoArquivo = IsImagem(Path.GetExtension(arquivo)) ? "imagem" : "arquivo",
+					mimeType = MimeMapping.GetMimeMapping(arquivo)
+				}).ToList();
 			}
 
 			catch (Exception ex)

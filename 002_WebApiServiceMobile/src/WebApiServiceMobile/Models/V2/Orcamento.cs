@@ -1951,6 +1951,9 @@ namespace WebApiServiceMobile.Models.V2
             // The document is created outside the try block so the catch handler can still close
             // it when any later step fails.
             var doc = new Document(PageSize.A4, 10f, 10f, 10f, 10f);
+            // iTextSharp.LGPLv2.Core (the iTextSharp 4 port) leaves the file stream it writes open on doc.Close(), which
+            // iTextSharp 5 closed: it is closed here after the document.
+            FileStream arquivoPdf = null;
 
             try
             {
@@ -1972,7 +1975,7 @@ namespace WebApiServiceMobile.Models.V2
 
                 // The writer must be bound before doc.Open, and the file stream is created with
                 // FileMode.Create, overwriting any earlier PDF for this quote.
-                var writer = PdfWriter.GetInstance(doc, new FileStream(diretorioArquivo, FileMode.Create));
+                var writer = PdfWriter.GetInstance(doc, arquivoPdf = new FileStream(diretorioArquivo, FileMode.Create));
 
                 //Configura as fontes
                 var fontTitulo = FontFactory.GetFont("Tahoma", 12, Font.BOLD, BaseColor.BLACK);
@@ -3523,6 +3526,7 @@ namespace WebApiServiceMobile.Models.V2
                 // were appended.
                 doc.Add(orc);
                 doc.Close();
+                arquivoPdf.Close();
 
                 // The finished file is copied to the caller's destination, replacing any existing
                 // file there. The original stays in place and its path is returned.
@@ -3540,6 +3544,7 @@ namespace WebApiServiceMobile.Models.V2
                 // then rethrows with the source and message only.
                 Handlers.LogHandler.WriteErrorLog(MethodBase.GetCurrentMethod().Name, ex.Message, MethodBase.GetCurrentMethod().DeclaringType.Name);
                 doc.Close();
+                arquivoPdf?.Close();
 
                 throw new Exception($"{ex.Source} - {ex.Message}");
             }

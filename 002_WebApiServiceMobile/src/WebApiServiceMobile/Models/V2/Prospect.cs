@@ -723,8 +723,8 @@ namespace WebApiServiceMobile.Models.V2
             {
                 // When an error mentions OrigemSistema, the column is added to the database and
                 // the whole save is tried again from the start. The failed insert was rolled back
-                // by then. Other errors are rethrown as a plain Exception that keeps only the
-                // message.
+                // by then. Other errors are rethrown as they are (the duplicate-prospect exceptions
+                // keep their type for AllManagerProspectController).
                 if (error.ToString().Contains("OrigemSistema"))
                 {
                     AtualizaBancoScripts.AdicionaCampoOrigemSistema();
@@ -732,7 +732,7 @@ namespace WebApiServiceMobile.Models.V2
                     return GravarProspect(prospect, origemSistema, duplica, itensAtualizar);
                 }
 
-                throw new Exception(error.Message);   
+                throw;
             }
         }
 

@@ -83,7 +83,7 @@ namespace WebApiServiceMobile.Models.V2
                     pessoa.prioridade = item.priority;
                     // IsContato is set for every item, but only items whose flag is true reach the
                     // list below.
-                    pessoa.IsContato = (item.showUserAsContact) ? true : false ;
+                    pessoa.IsContato = (item.showUserAsContact == true) ? true : false ;
 
                     // The partition object is taken from the person, changed and assigned back, so
                     // only isTodasParticoes is set here.

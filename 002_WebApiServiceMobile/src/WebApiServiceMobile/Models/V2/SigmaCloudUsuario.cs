@@ -287,8 +287,8 @@ namespace WebApiServiceMobile.Models.V2
                 // be added to in the loop below.
                 body.partitions = new
                 {
-                    isTodasParticoes = usuario.particao.isTodasParticoes,
-                    codigoTodasParticoes = usuario.particao.codigoTodasParticoes ?? "",
+                    allPartitions = usuario.particao.isTodasParticoes,
+                    codeAllPartitions = usuario.particao.codigoTodasParticoes ?? "",
                     partitions = new List<object>()
                 };
 

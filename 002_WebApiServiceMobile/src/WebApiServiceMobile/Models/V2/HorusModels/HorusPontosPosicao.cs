@@ -816,9 +816,7 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
             {
                 if (!new[] { "M", "V", "P", "A", "R", "I" }.Contains(buscarOSsMapa.tiposOs[index].ToString().ToUpper()))
                 {
-                    // descricao must be at least 4 characters long, or Substring throws instead of
-                    // the intended rule error.
-                    var modalidadesOs = Unidade.BuscarModalidadesOS().Select(modalidade => $"{modalidade.tipo.ToUpper()} - {modalidade.descricao.Substring(4)}");
+                    var modalidadesOs = Unidade.BuscarModalidadesOS().Select(modalidade => $"{modalidade.tipo.ToUpper()} - {modalidade.descricao}");
                     throw new InvalidRuleException($"Tipo de Os inválido deve ser informado os tipos {string.Join(", ", modalidadesOs)}");
                 }
             }

@@ -1,0 +1,386 @@
+using Newtonsoft.Json.Linq;
+
+namespace WebApiServiceMobile.Tests
+{
+    /// <summary>The seller's and technician's mobile app around quotes and customers (jobs J16-J32): quotes (list, catalogue,
+    /// save, closing, PDF and e-mail), approvals, digital acceptance, customers, referrals, after-sales, tasks, reference
+    /// data, the technical sheet and address lookups. The mobile sign-in stays behind the licence check for the module
+    /// (SignInTests), so the actions are called with the token that /token issues (Api.Token(user, "Service")).
+    /// Keys 2000-2999: each test has its own unit (2016 for J16, ...; 21xx for the fault tests), company and customer.</summary>
+    public class OrcamentoClienteTests
+    {
+        static readonly string Servico = Api.Token("vendedor2000", "Service");
+
+        // The password as the product stores it (Funcoes.CriptografaSenha: each character + 23).
+        static string Cripto(string texto) => new string(texto.Select(c => (char)(c + 23)).ToArray());
+
+        static async Task<JArray> Outbox(string servico) =>
+            JArray.Parse(await Api.Http.GetStringAsync("http://127.0.0.1:8089/_stubs/outbox/" + servico));
+
+        static async Task<JToken> Get(string path)
+        {
+            var (status, body) = await Api.Get(path, Servico);
+            Assert.True(status == 200, $"{path}: {status} {body}");
+            return Api.Json(body);
+        }
+
+        static async Task<JToken> Send(HttpMethod metodo, string path, object corpo = null)
+        {
+            var (status, body) = await Api.Send(metodo, path, corpo == null ? null : Newtonsoft.Json.JsonConvert.SerializeObject(corpo), Servico);
+            Assert.True(status == 200, $"{path}: {status} {body}");
+            return Api.Json(body);
+        }
+
+        // A unit u with its company u (its own conciliadora), the unit's quote settings (270 vehicles not detailed,
+        // 41 validity days, 12 the last quote number), a customer u, the unit's consumer (u + 600) and a seller (u + 300,
+        // a Clientes row of Tipo 'V').
+        static void Unidade(int u)
+        {
+            Api.Sql($@"INSERT INTO Unidades (CodUnidade, Unidade, ModLib) VALUES ({u}, 'Unidade {u}', 'XXXXXXXXXXXXXXXXXXXX');
+                       INSERT INTO Empresas (CodEmpresa, Unidade, Fantasia, Conciliadora, CGC, ""Endereço"", Bairro, ""Município"", Uf, Telefone)
+                       VALUES ({u}, {u}, 'Segurança {u}', {u}, '11.222.333/0001-81', 'Rua das Flores, 100', 'Centro', 'São Paulo', 'SP', '(11) 3333-4444');
+                       INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade) VALUES (270, '0', 'Detalha veículos', {u}), (41, '30', 'Validade', {u}), (12, '2500', '{u}', NULL);
+                       INSERT INTO Clientes (CodCliente, Nome, Unidade, Empresa, CGCCPF, Email, ""Endereço"", Cidade, Estado, CEP, Fone1)
+                       VALUES ({u}, 'Cliente {u}', {u}, {u}, '123.456.789-09', 'cliente{u}@exemplo.com.br', 'Rua A, 1', 'São Paulo', 'SP', '01310-100', '(11) 3000-0000');
+                       INSERT INTO Clientes (CodCliente, Nome, Unidade, Consumidor) VALUES ({u + 600}, 'Consumidor {u}', {u}, 1);
+                       INSERT INTO Clientes (CodCliente, Nome, Unidade, Tipo, Email, Celular) VALUES ({u + 300}, 'Vendedor {u}', {u}, 'V', 'vendedor{u}@exemplo.com.br', '(11) 99999-{u}');");
+        }
+
+        // A product of the catalogue with its brand (a DadosEntidades row) and its price and stock at company 'empresa'.
+        static void Produto(int codigo, int empresa, string descricao, decimal preco, decimal estoque, string grupo = "Equipamentos")
+        {
+            Api.Sql($@"INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve) VALUES (5, 'M{codigo}', 'Marca {codigo}');
+                       INSERT INTO Produtos (CodProduto, ""Descriçao"", CodMarca, CodUnidade, Pontos, ""GrupoOrçamento"")
+                       VALUES ({codigo}, '{descricao}', (SELECT MAX(CodInterno) FROM DadosEntidades WHERE Codigo = 'M{codigo}'), 0, 0, '{grupo}');
+                       INSERT INTO LocalizaProdutos (CodProduto, CodEmpresa, TipoEstoque, Estoque, ""Preço"", CustoGerencial, ""CustoMédio"", Custo)
+                       VALUES ({codigo}, {empresa}, 1, {estoque}, {preco}, {preco / 2}, {preco / 2}, {preco / 2});");
+        }
+
+        // A quote as the office saved it: number = planilha = CodInterno = codigo, company u, customer u, seller u + 300.
+        static void Orcamento(int codigo, int u, string status = "A", string validade = "2099-12-31 00:00:00.000")
+        {
+            Api.Sql($@"INSERT INTO ""Orçamentos"" (CodInterno, ""Planílha"", ""NumOrçamento"", Cliente, ClienteNome, Empresa, Vendedor, ""Emissão"", Validade, Status,
+                                         Modalidade, ""Usuário"", TotalProdutos, ""TotalServiços"", ValorMonitoramento, ValorComodato, Email, CGCCPF, Titulo, Observ)
+                       VALUES ({codigo}, {codigo}, {codigo}, {u}, 'Cliente {u}', {u}, {u + 300}, '2026-01-10 09:00:00.000', '{validade}', '{status}',
+                               'V', 'VENDEDOR{u}', 800, 150, 90, 0, 'cliente{u}@exemplo.com.br', '123.456.789-09', 'Alarme {codigo}', '');");
+        }
+
+        // ------------------------------------------------------------------ J16 quote list, read, templates, observations
+
+        [Fact]
+        public async Task J16_SellerListsAndReadsAQuoteAndGetsTheTemplatesAndObservations()
+        {
+            Unidade(2016);
+            Produto(2016, 2016, "Central de alarme 2016", 800, 5);
+            Orcamento(2016, 2016);
+            Api.Sql(@"INSERT INTO ""OrçamentosProdutos"" (""Planílha"", CodProduto, ""Descrição"", Quantidade, ""Unitário"", Total, ""PreçoReal"", CustoGerencial)
+                      VALUES (2016, 2016, 'Central de alarme 2016', 1, 800, 800, 800, 400);
+                      INSERT INTO ""PréOrçamento"" (CodInterno, ""Descrição"", Unidade) VALUES (2016, 'Kit residencial 2016', 2016);
+                      INSERT INTO Texto (Unidade, Identifica, Texto) VALUES (2016, 'Orc', 'Instalação em até 10 dias úteis.');");
+
+            var lista = await Get("api/Orcamento?paginacao=0&filtro=2016&usuario=0&ordenacao=E&abertos=true&cancelados=false&encerrados=false" +
+                                  "&fechados=false&liberados=false&pendenteLiberacao=false&codEmpresa=2016");
+            var item = Assert.Single(lista);
+            Assert.Equal("Cliente 2016", (string)item["clienteNome"]);
+            Assert.Equal("ativo", (string)item["status"]);
+            Assert.Equal(950m, (decimal)item["totalOrcamentos"]);
+            Assert.Equal(2016, (int)item["produtos"][0]["codProduto"]);
+
+            var orcamento = await Get("api/Orcamento?numOrcamento=2016&codEmpresa=2016");
+            Assert.Equal(2016, (int)orcamento["planilha"]);
+            Assert.Equal("Marca 2016", (string)orcamento["produtos"][0]["marca"]);
+            Assert.Equal(90m, (decimal)orcamento["totalRecorrentes"]);
+
+            var modelos = await Get("api/Orcamento?codUnidade=2016");
+            Assert.Equal(new[] { "EM BRANCO", "KIT RESIDENCIAL 2016" }, modelos.Select(m => (string)m["descreve"]));
+            Assert.Equal(new[] { "Instalação em até 10 dias úteis." }, (await Get("api/Orcamento?codigoUnidade=2016")).Select(o => (string)o));
+        }
+
+        [Fact]
+        public async Task J16_ListKeepsToTheChosenStatusesAndHidesQuotesPastTheUnitsExtraValidity()
+        {
+            Unidade(2116);
+            Api.Sql("INSERT INTO DadosEntidades (CodEntidade, Codigo, Unidade) VALUES (42, '5', 2116);");   // 5 days beyond Validade
+            Orcamento(2116, 2116);                                                   // open, valid
+            Orcamento(2117, 2116, status: "C");                                      // cancelled
+            Orcamento(2118, 2116, validade: DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd 00:00:00.000"));   // open, expired 10 days ago
+            Orcamento(2119, 2116, validade: DateTime.Now.AddDays(-2).ToString("yyyy-MM-dd 00:00:00.000"));    // open, expired 2 days ago
+
+            string Lista(bool abertos, bool cancelados) =>
+                $"api/Orcamento?paginacao=0&filtro=&usuario=0&ordenacao=E&abertos={abertos}&cancelados={cancelados}&encerrados=false" +
+                "&fechados=false&liberados=false&pendenteLiberacao=false&codEmpresa=2116";
+
+            Assert.Equal(new[] { 2116, 2119 }, (await Get(Lista(true, false))).Select(o => (int)o["numOrcamento"]).OrderBy(n => n));
+            Assert.Equal(new[] { 2117 }, (await Get(Lista(false, true))).Select(o => (int)o["numOrcamento"]));
+        }
+
+        // ------------------------------------------------------------------ J17 item catalogue and price lookup
+
+        [Fact]
+        public async Task J17_SellerSearchesProductsServicesAndExtrasWithThePriceTable()
+        {
+            Unidade(2017);
+            Produto(2017, 2017, "Central 2017", 800, 5);
+            Produto(2018, 2017, "Sensor 2017", 90, 30);
+            Api.Sql(@"INSERT OR IGNORE INTO TiposEstoque (CodEstoque, TipoEstoque, Unidade) VALUES (1, 'Principal', 0);
+                      INSERT INTO ""Serviços"" (""CodServiço"", ""Descrição"", ""Unitário"", Custo, Unidade, ""GrupoOrçamento"") VALUES (2019, 'Instalação 2017', 150, 50, 2017, 'Instalação');
+                      INSERT INTO ""ServiçosAdicionais"" (CodInterno, ""Descrição"") VALUES (2017, 'Monitoramento 2017');
+                      INSERT INTO ""ServiçosAdicionaisMínimo"" (""CodServiço"", Unidade, ""ValorMínimo"") VALUES (2017, 2017, 99.9);
+                      INSERT INTO ProdutosTabelas (CodInterno, Nome) VALUES (2017, 'Tabela 2017');
+                      INSERT INTO ProdutosTabelasItens (CodTabela, CodProduto, TipoItem, TipoIndice, ValorIndice) VALUES (2017, 2017, 'P', 'P', 10), (2017, 2019, 'S', 'V', 20);");
+
+            var produtos = await Get("api/v1/Orcamento/produtos-orcamento?codFuncionario=2317&empresa=2017&unidade=2017&filtroProd=2017");
+            Assert.Equal(new[] { 2017, 2018 }, produtos.Select(p => (int)p["codProduto"]));
+            Assert.Equal(90m, (decimal)produtos[1]["precoVenda"]);
+            Assert.Equal(30.0, (double)produtos[1]["estoquePorEmpresa"][0]["quantidade"]);
+
+            var preco = Assert.Single(await Get("api/PesquisaPreco?paginacao=0&empresa=2017&codTabela=2017&filtro=Central%202017"));
+            Assert.Equal(880m, (decimal)preco["precoVenda"]);                                  // 800 + 10 % of the table
+
+            var servico = Assert.Single(await Get("api/Orcamento?filtroServ=Instala%C3%A7%C3%A3o%202017&unidade=2017&tabelaPreco=2017"));
+            Assert.Equal(170m, (decimal)servico["precoVenda"]);                                // 150 + 20 of the table
+
+            var extra = (await Get("api/Servicos?unidade=2017")).Single(s => (int)s["codServico"] == 2017);
+            Assert.Equal(99.9m, (decimal)extra["valor"]);
+        }
+
+        [Fact]
+        public async Task J17_ProductGroupsBlockedForTheSellerAreLeftOut()
+        {
+            Unidade(2117);
+            Produto(2117, 2117, "Central 2117", 800, 5);
+            Produto(2118, 2117, "Camera 2117", 300, 5);
+            Api.Sql(@"INSERT OR IGNORE INTO TiposEstoque (CodEstoque, TipoEstoque, Unidade) VALUES (1, 'Principal', 0);
+                      UPDATE Produtos SET CodGrupo = 71 WHERE CodProduto = 2118;
+                      INSERT INTO Senhas (""IDUsuário"", ""Usuário"", ""Funcionário"", GruposProdBloqueados) VALUES (2617, 'vendedor2617', 2617, '70,71');");
+
+            var livre = await Get("api/v1/Orcamento/produtos-orcamento?codFuncionario=2616&empresa=2117&unidade=2117&filtroProd=2117");
+            Assert.Equal(new[] { 2117, 2118 }, livre.Select(p => (int)p["codProduto"]));
+            var bloqueado = await Get("api/v1/Orcamento/produtos-orcamento?codFuncionario=2617&empresa=2117&unidade=2117&filtroProd=2117");
+            Assert.Equal(new[] { 2117 }, bloqueado.Select(p => (int)p["codProduto"]));
+        }
+
+        // ------------------------------------------------------------------ J18 save, update, duplicate, reopen, deactivate, log
+
+        // What the app sends to save a new quote from a template: the quote and the seller's settings.
+        static object NovoOrcamento(int u, int modelo) => new
+        {
+            orcamento = new
+            {
+                codCliente = u, codEmpresa = u, codVendedor = u + 300, clienteNome = $"Cliente {u}", usuario = $"vendedor{u}",
+                modalidade = "V", status = "A", preOrcamento = modelo, clienteNovo = true, CGCCPF = "", inscricao = "",
+                titulo = $"Alarme {u}", observacoes = "Obs", orgaoEmissorRG = "", pai = "", mae = "", naturalidade = "",
+                estadoNaturalidade = "", genero = "", estadoCivil = "",
+                produtos = new object[0], servicos = new object[0], servicosAdicionais = new object[0], veiculos = new object[0]
+            },
+            usuario = new { codUnidade = u, usuario = $"vendedor{u}", valorMinimoMonitoramento = 70 }
+        };
+
+        [Fact]
+        public async Task J18_SellerSavesAQuoteFromATemplateDuplicatesReopensAndLogsIt()
+        {
+            Unidade(2018);
+            Produto(2019, 2018, "Central 2018", 800, 5);
+            Api.Sql(@"INSERT INTO ""PréOrçamento"" (CodInterno, ""Descrição"", Unidade) VALUES (2018, 'Kit 2018', 2018);
+                      INSERT INTO ""PréOrçamentoProdutos"" (""CodPréOrçamento"", CodProduto, Quantidade) VALUES (2018, 2019, 2);");
+
+            var salvo = await Send(HttpMethod.Put, "api/Orcamento?codUnidade=2018&empresa=2018", NovoOrcamento(2018, 2018));
+            int numero = (int)salvo["numOrcamento"], codInterno = (int)salvo["codInterno"];
+            Assert.Equal(2501, numero);                                                       // the unit's counter was 2500
+            Assert.Equal("2019|2.0|800|1600", Api.Sql($@"SELECT CodProduto, Quantidade, ""Unitário"", Total FROM ""OrçamentosProdutos""
+                                                          WHERE ""Planílha"" = {(int)salvo["planilha"]}"));
+            Assert.Equal("A|1600|70", Api.Sql($@"SELECT Status, TotalProdutos, ValorMonitoramento FROM ""Orçamentos"" WHERE CodInterno = {codInterno}"));
+
+            var copia = await Send(HttpMethod.Post, "api/Orcamento?enviaEmail=false&vencido=false", new
+            {
+                numOrcamento = numero, codEmpresa = 2018, codCliente = 2018, codVendedor = 2318, clienteNome = "Cliente 2018", usuario = "vendedor2018"
+            });
+            Assert.Equal(2502, (int)copia["numOrcamento"]);
+            Assert.Equal(1600m, (decimal)copia["totalProdutos"]);
+
+            Assert.True((bool)await Send(HttpMethod.Post, $"api/Orcamento?codInterno={codInterno}&status=E"));
+            Assert.True((bool)await Send(HttpMethod.Post, $"api/Orcamento?codInterno={codInterno}&status=A"));
+            Assert.True((bool)await Send(HttpMethod.Post, "api/Orcamento?mensagemEvento=Cliente%20pediu%20desconto", new { codInterno, usuario = "vendedor2018" }));
+            Assert.Matches(@"^<vendedor2018 \d\d/\d\d/\d{4} \d\d:\d\d:\d\d> Cliente pediu desconto$",
+                           Api.Sql($@"SELECT ""EventosOrçamento"" FROM ""Orçamentos"" WHERE CodInterno = {codInterno}"));
+        }
+
+        [Fact]
+        public async Task J18_OnlyAUserAllowedToDeleteQuotesDeactivatesOne()
+        {
+            Unidade(2118);
+            Orcamento(2120, 2118);
+            Api.Sql(@"INSERT INTO Senhas (""IDUsuário"", ""Usuário"", ""ExcluiOrçamento"") VALUES (2118, 'vendedor2118', 0), (2119, 'gerente2118', 1);");
+
+            var (status, body) = await Api.Post("api/Orcamento", new { codInterno = 2120, usuarioLogado = "vendedor2118" }, Servico);
+            Assert.Equal(500, status);
+            Assert.Equal("Usuário sem permissão para desativar o Orçamento, verifique com seu superior!", body);
+            Assert.Equal("A", Api.Sql(@"SELECT Status FROM ""Orçamentos"" WHERE CodInterno = 2120"));
+
+            await Send(HttpMethod.Post, "api/Orcamento", new { codInterno = 2120, usuarioLogado = "gerente2118" });
+            Assert.Equal("C", Api.Sql(@"SELECT Status FROM ""Orçamentos"" WHERE CodInterno = 2120"));
+        }
+
+        [Fact]
+        public async Task J18_DuplicatingAnExpiredQuoteTakesTodaysPrices()
+        {
+            Unidade(2218);
+            Produto(2218, 2218, "Central 2218", 800, 5);
+            Orcamento(2218, 2218);
+            Api.Sql(@"INSERT INTO ""OrçamentosProdutos"" (""Planílha"", CodProduto, ""Descrição"", Quantidade, ""Unitário"", Total, ""PreçoReal"", CustoGerencial)
+                      VALUES (2218, 2218, 'Central 2218', 1, 800, 800, 800, 400);
+                      UPDATE LocalizaProdutos SET ""Preço"" = 950 WHERE CodProduto = 2218;");
+            object Copia() => new { numOrcamento = 2218, codEmpresa = 2218, codCliente = 2218, codVendedor = 2518, clienteNome = "Cliente 2218", usuario = "vendedor2218" };
+
+            Assert.Equal(800m, (decimal)(await Send(HttpMethod.Post, "api/Orcamento?enviaEmail=false&vencido=false", Copia()))["produtos"][0]["precoVenda"]);
+            Assert.Equal(950m, (decimal)(await Send(HttpMethod.Post, "api/Orcamento?enviaEmail=false&vencido=true", Copia()))["produtos"][0]["precoVenda"]);
+        }
+
+        // ------------------------------------------------------------------ J19 closing and its validations
+
+        // The quote as the app sends it to be closed: read back, with the customer's data completed on the device.
+        static async Task<JObject> ParaFechar(int numero, int empresa)
+        {
+            var orcamento = (JObject)await Get($"api/Orcamento?numOrcamento={numero}&codEmpresa={empresa}");
+            foreach (var campo in new[] { "fantasia", "inscricaoMunicipal", "complEndereco", "celular", "cobEndereco", "cobNumCasa", "cobBairro", "cobFone",
+                                          "cobCidade", "cobEstado", "cobCEP", "cobEmail", "nfEndereco", "nfNumCasa", "nfBairro", "nfCidade", "nfEstado", "nfCEP",
+                                          "nfEmail", "representante", "repEndereco", "repNumCasa", "repBairro", "repCidade", "repEstado", "repCEP", "repRG", "repCPF",
+                                          "comuFoneHoraTeste", "comuTipoInternet", "comuArea", "comuFormaPagto", "encodeAssinatura" })
+                if (orcamento[campo] == null || orcamento[campo].Type == JTokenType.Null) orcamento[campo] = "";
+            return orcamento;
+        }
+
+        [Fact]
+        public async Task J19_SellerValidatesAndClosesAQuote()
+        {
+            Unidade(2019);
+            Produto(2020, 2019, "Central 2019", 800, 5);
+            Orcamento(2019, 2019);
+            Api.Sql(@"INSERT INTO ""OrçamentosProdutos"" (""Planílha"", CodProduto, ""Descrição"", Quantidade, ""Unitário"", Total, ""PreçoReal"", CustoGerencial)
+                      VALUES (2019, 2020, 'Central 2019', 2, 800, 1600, 800, 400);
+                      INSERT INTO ""OrçamentosVeículos"" (""Planílha"", Placa) VALUES (2019, 'ABC2019');
+                      INSERT INTO DadosEntidades (CodEntidade, Codigo, Unidade) VALUES (205, '1', 2019);
+                      INSERT INTO ""ProspectsAçãoVendas"" (CodProspect, Probabilidade) VALUES (2019, 100);");
+            var orcamento = await ParaFechar(2019, 2019);
+
+            var validacao = await Send(HttpMethod.Post, "api/OrcamentoFechamento", orcamento);
+            Assert.Equal("", (string)validacao["produtoCancelado"]);
+            Assert.Equal("", (string)validacao["produtosSemEstoque"]);
+            Assert.True((bool)await Get("api/OrcamentoFechamento?codProspect=2019"));
+            Assert.False((bool)await Get("api/OrcamentoFechamento?codProspect=2119"));
+            Assert.Equal("Liberado", (string)Api.Json((await Api.Post("api/Veiculo", orcamento)).Body));
+
+            orcamento["CGCCPF"] = "98765432100";
+            orcamento["cep"] = "01310100";
+            orcamento["usuario"] = "vendedor2019";
+            Assert.Equal("Orçamento fechado com sucesso", (string)await Send(HttpMethod.Post, "api/Orcamento?visualizaPdf=false", orcamento));
+            Assert.Equal($"P|987.654.321-00|01310-100|{DateTime.Now:yyyy-MM-dd} 00:00:00.000|1",
+                         Api.Sql(@"SELECT Status, CGCCPF, CEP, Fechamento, ClienteNovo FROM ""Orçamentos"" WHERE CodInterno = 2019"));
+            Assert.EndsWith("Fechamento de Orçamento - Modalidade: Venda - ProspectMobile", Api.Sql(@"SELECT ""EventosOrçamento"" FROM ""Orçamentos"" WHERE CodInterno = 2019"));
+        }
+
+        [Fact]
+        public async Task J19_ClosingChecksStopAtACancelledProductListEveryShortageAndFindPlatesInOtherInstallations()
+        {
+            Unidade(2119);
+            Produto(2120, 2119, "Central 2119", 800, 1);
+            Produto(2121, 2119, "Sensor 2119", 90, 2);
+            Orcamento(2121, 2119, status: "F");
+            Api.Sql(@"INSERT INTO DadosEntidades (CodEntidade, Codigo, Unidade) VALUES (205, '1', 2119);
+                      INSERT INTO ""OrçamentosVeículos"" (""Planílha"", Placa) VALUES (2121, 'XYZ2119');");
+            object Orc(params (int cod, int qtd)[] itens) => new
+            {
+                numOrcamento = 2120, codEmpresa = 2119, clienteNome = "Cliente 2119", planilha = 2120,
+                produtos = itens.Select(i => new { codProduto = i.cod, descricao = $"Produto {i.cod}", quantidade = i.qtd }),
+                veiculos = new[] { new { placa = "AAA0001" }, new { placa = "XYZ2119" } }
+            };
+
+            var validacao = await Send(HttpMethod.Post, "api/OrcamentoFechamento", Orc((2120, 3), (2121, 5)));
+            Assert.Equal("", (string)validacao["produtoCancelado"]);
+            Assert.Equal("Liberar Orçamento com Produtos em Falta de Estoque \n Orçamento: 002120 - Cliente 2119 \n " +
+                         "\n Prod 00002120 - Produto 2120 - Venda: 3 - Estoque: 1\n Prod 00002121 - Produto 2121 - Venda: 5 - Estoque: 2",
+                         (string)validacao["produtosSemEstoque"]);
+
+            Api.Sql("UPDATE Produtos SET Cancelado = 1 WHERE CodProduto = 2121;");
+            validacao = await Send(HttpMethod.Post, "api/OrcamentoFechamento", Orc((2120, 3), (2121, 5)));
+            Assert.Equal("00002121 - Produto 2121", (string)validacao["produtoCancelado"]);
+            Assert.Equal("", (string)validacao["produtosSemEstoque"]);
+
+            Assert.Equal("Existem veículos com placas que já estão em instalação!", (string)Api.Json((await Api.Post("api/Veiculo", Orc())).Body));
+        }
+
+        // ------------------------------------------------------------------ J20 PDF, e-mail, template configuration
+
+        // The unit's files folder (DadosEntidades 87), where the quote PDF is written.
+        static string PastaArquivos(int u)
+        {
+            string pasta = Path.Combine(Api.RunDir, $"arquivos{u}") + "/";
+            Directory.CreateDirectory(pasta);
+            Api.Sql($"INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade) VALUES (87, '0', '{pasta}', {u});");
+            return pasta;
+        }
+
+        [Fact]
+        public async Task J20_QuotePdfIsMadeAndEMailedToTheContact()
+        {
+            Unidade(2020);
+            string pasta = PastaArquivos(2020);
+            Produto(2021, 2020, "Central 2020", 800, 5);
+            Orcamento(2020, 2020);
+            Api.Sql(@"INSERT INTO ""OrçamentosProdutos"" (""Planílha"", CodProduto, ""Descrição"", Quantidade, ""Unitário"", Total, ""PreçoReal"", CustoGerencial, ""GrupoOrçamento"")
+                      VALUES (2020, 2021, 'Central 2020', 1, 800, 800, 800, 400, 'Centrais');
+                      UPDATE ""Orçamentos"" SET Prospect = 2020, CodContato = 2020 WHERE CodInterno = 2020;
+                      INSERT INTO Prospects (CodProspect, Nome, Unidade, Vendedor, DataCadastro) VALUES (2020, 'Cliente 2020', 2020, 2320, '2026-01-05 10:00:00.000');
+                      INSERT INTO ProspectsContatos (CodContato, CodProspect, Nome, Email) VALUES (2020, 2020, 'Maria 2020', 'maria2020@exemplo.com.br');
+                      INSERT INTO Senhas (""IDUsuário"", ""Usuário"", Email) VALUES (2020, 'vendedor2020', 'vendedor2020@exemplo.com.br');");
+
+            string caminho = (string)await Send(HttpMethod.Post, "api/Orcamento?numOrcamento=2020&codEmpresa=2020");
+            Assert.EndsWith("Orc2020.pdf", caminho);
+            Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(pasta + "Orc2020.pdf"), 0, 4));
+
+            var resposta = await Send(HttpMethod.Post, "api/Orcamento?exibeValores=true&assuntoEmail=Proposta", new
+            {
+                numOrcamento = 2020, codEmpresa = 2020, codContato = 2020, codProspect = 2020, email = "", usuario = "vendedor2020",
+                usuarioLogado = "vendedor2020", mensagemEmail = "Segue a proposta."
+            });
+            Assert.Equal("Email enviado com sucesso!", (string)resposta);
+            var email = (await Outbox("smtp")).Last(m => (string)m["para"] == "maria2020@exemplo.com.br");
+            Assert.Equal("vendedor2020@exemplo.com.br", (string)email["de"]);
+            Assert.Equal("Orçamento nº 2020  Proposta", (string)email["assunto"]);
+            Assert.EndsWith("Orc2020.pdf", (string)email["anexos"][0]);
+            Assert.Matches("Orçamento 002020 enviado por email para maria2020@exemplo.com.br",
+                           Api.Sql(@"SELECT ""Descrição"" FROM ""ProspectsAçãoVendas"" WHERE CodProspect = 2020 AND ""Ação"" = 629"));
+        }
+
+        [Fact]
+        public async Task J20_TemplateConfigCheckFindsTheOfficeSuiteAndReportsWhatIsWrong()
+        {
+            Unidade(2120);
+            Unidade(2121);
+            Unidade(2122);
+            string modelo = Path.Combine(Api.RunDir, "modelo2120.docx");
+            File.WriteAllBytes(modelo, new byte[] { 0x50, 0x4B, 0x03, 0x04 });
+            Api.Sql($@"INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade) VALUES (215, '1', '{modelo}', 2120), (215, '1', 'modelo.pdf', 2121);");
+
+            var (status, body) = await Api.Get("api/Orcamento/ValidaConfigOrcamento/2120");
+            Assert.Equal(200, status);
+            var config = Api.Json(body);
+            Assert.True((bool)config["UsaMSOffice"] && (bool)config["AbriuDocMSOffice"]);
+            Assert.Empty(config["Erros"]);
+
+            Assert.Equal("Extensão do arquivo inválida! Espera-se .odt, .doc ou .docx",
+                         (string)Api.Json((await Api.Get("api/Orcamento/ValidaConfigOrcamento/2121")).Body)["Erros"][0]);
+            Assert.Equal("Modelo de orçamento não configurado para a unidade.",
+                         (string)Api.Json((await Api.Get("api/Orcamento/ValidaConfigOrcamento/2122")).Body)["Erros"][0]);
+            (status, body) = await Api.Get("api/Orcamento/ValidaConfigOrcamento/0");
+            Assert.Equal((400, "Unidade não informada ou inválida."), (status, (string)Api.Json(body)));
+
+            // A unit with its own template goes through part 001's COM document generator, which Mono can't activate:
+            // the controller answers the generator's error.
+            Orcamento(2120, 2120);
+            (status, body) = await Api.Post("api/Orcamento?numOrcamento=2120&codEmpresa=2120", null, Servico);
+            Assert.Equal(500, status);
+            Assert.StartsWith("Ocorreu um erro na geração do documento", (string)Api.Json(body));
+        }
+    }
+}
