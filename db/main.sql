@@ -1086,6 +1086,31 @@ CREATE TABLE LogChamadasAPIs (
     Response ntext COLLATE NOCASE
 );
 
+-- PJBank's webhook: the changes of the card transactions (chargebacks, cancellations), per company.
+CREATE TABLE WebHookTransacao (
+    CodInterno INTEGER PRIMARY KEY,
+    operacao varchar(50) COLLATE NOCASE,
+    tipo varchar(50) COLLATE NOCASE,
+    tid varchar(50) COLLATE NOCASE,
+    valor varchar(20) COLLATE NOCASE,
+    valor_liquido varchar(20) COLLATE NOCASE,
+    pedido_numero varchar(50) COLLATE NOCASE,
+    autorizada varchar(5) COLLATE NOCASE,
+    cancelada varchar(5) COLLATE NOCASE,
+    parcelas varchar(5) COLLATE NOCASE,
+    data_transacao varchar(30) COLLATE NOCASE,
+    data_cancelamento varchar(30) COLLATE NOCASE,
+    motivo_cancelamento varchar(200) COLLATE NOCASE,
+    previsao_credito varchar(30) COLLATE NOCASE,
+    convenio_proprio varchar(5) COLLATE NOCASE,
+    tid_conciliacao varchar(50) COLLATE NOCASE,
+    msg_erro varchar(200) COLLATE NOCASE,
+    msg_erro_estorno varchar(200) COLLATE NOCASE,
+    credencial varchar(100) COLLATE NOCASE,
+    chave varchar(100) COLLATE NOCASE,
+    empresa int
+);
+
 -- ---------------------------------------------------------------- (end of the customer portal tables)
 
 -- What the technicians report from the mobile app about their day and each OS (OSEventosTecnico.gravaEvento):
@@ -2189,4 +2214,26 @@ CREATE TABLE SupervisorAtendimentosNotificacao (
     "Planílha" int,
     Vendedor int,
     CodInternoAtendimento int
+);
+
+-- Messages (SMS, or WhatsApp when Whats) queued for the unit's own sending server: Status 'A' waiting.
+CREATE TABLE SMSControle (
+    CodInterno INTEGER PRIMARY KEY,
+    CodCliente int,
+    Celular nvarchar(20) COLLATE NOCASE,
+    Mensagem ntext COLLATE NOCASE,
+    "DataGeração" datetime,
+    DataEnvio datetime,
+    TentativaEnvio int,
+    TextoErro nvarchar(500) COLLATE NOCASE,
+    Status nchar(1) COLLATE NOCASE,
+    CodPerfil int,
+    CodDuplicata int,
+    Whats bit DEFAULT 0,
+    "ExcluídoPor" nvarchar(50) COLLATE NOCASE,
+    "ExcluídoData" datetime,
+    CodLembrete int,
+    Empresa int,
+    CanalEnvioWhatsMH int,
+    PrioridadeEnvio int
 );

@@ -672,6 +672,10 @@ def sowill(p):
             conta["modo_teste"] = agora().isoformat(timespec="seconds")
             salvar_estado()
             return js({"resposta": "ok", "mensagem": "Manutenção gerada"})
+        if acao == "return_events.php":   # the account's events since datahora_inicial (tests add them to estado.sowill.eventos)
+            eventos = [e for e in s.get("eventos", []) if igual(e.get("ClientID"), corpo.get("ClientID"))
+                       and str(e.get("datahora", "")) >= str(corpo.get("datahora_inicial") or "")]
+            return js(eventos) if eventos else nao_encontrado
         if acao in ("return_users.php", "return_zones.php"):
             lista, conta = ("usuarios", corpo.get("cliente")) if acao == "return_users.php" else ("zonas", corpo.get("ClientID"))
             itens = [x for x in s[lista] if igual(x.get("id"), conta)]

@@ -559,7 +559,7 @@ namespace WebApiServiceMobile.Tests
             (status, _) = await Api.Post("api/v3/AllManager/RegistraLoginOut", new { Usuario = "GER4920", Acao = "Login", Versao = "2.4.0" });
             Assert.Equal(200, status);
 
-            var registros = (await Estado("metricas")).Where(r => (string)r["usuario"] == "GER4920").TakeLast(2).ToList();   // the stand-in keeps earlier runs'
+            var registros = (await Estado("metricas")).Where(r => (string)r["usuario"] == "GER4920").TakeLast(2).ToList();   // the stand-in keeps earlier runs' records
             Assert.Equal(new[] { "LOGOFF:0.0.0", "LOGIN:2.4.0" }, registros.Select(r => $"{r["acao"]}:{r["versao"]}"));
             Assert.All(registros, r => Assert.Equal("All Manager", (string)r["app"]));
             Assert.All(registros, r => Assert.Equal("ger4920@exemplo.com.br", (string)r["email"]));

@@ -35,6 +35,7 @@ namespace WebApiServiceMobile.Tests
                        INSERT OR REPLACE INTO FormasPagto (CodFormaPagto, FormaPagto, Bloqueto) VALUES (6000, 'Boleto', '341');
                        INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade, Empresa, Email, Fone1, CGCCPF) VALUES ({cliente}, 'Cliente {cliente}', 6000, 6000, 'c{cliente}@cliente.example', '1133334444', '{documento}');
                        DELETE FROM ContasReceber WHERE Cliente = {cliente};
+                       DELETE FROM EmailsControle WHERE Cliente = {cliente};
                        INSERT INTO ContasReceber (CodInterno, Cliente, Empresa, FormaPagamento, Vencimento, Saldo, NossoNumero) VALUES
                          ({cliente}1, {cliente}, 6000, 6000, '{Data(hoje.AddDays(-10))}', 100, '{cliente}1'),
                          ({cliente}2, {cliente}, 6000, 6000, '{Data(hoje.AddDays(5))}', 80, '{cliente}2'),
@@ -362,6 +363,437 @@ namespace WebApiServiceMobile.Tests
             (_, body) = await Api.Get($"api/EventosSigma?empresa=6000&cliente=6103&dataIni={dia}&dataFinal={dia}&filtro=rbTodos&idSigma=6000", Api.Token("6103", "Portal"));
             Assert.Equal(new[] { "3401" }, Api.Json(body).Select(e => (string)e["evento"]));
             Api.Sql("DELETE FROM EventosSigmaOcultaPortal;");
+        }
+
+        // ------------------------------------------------------------ J104-J107 Sigma Cloud (the platform's stand-in keeps what it gets)
+
+        static readonly HttpClient Plataformas = new HttpClient();
+
+        /// <summary>Adds records to a platform stand-in's collection (POST :8089/_stubs/estado/service/collection).</summary>
+        static Task Plataforma(string servico, string colecao, object registros) =>
+            Plataformas.PostAsync($"http://127.0.0.1:8089/_stubs/estado/{servico}/{colecao}", new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(registros)));
+
+        /// <summary>Monitoring company 6200 is a Sigma Cloud one (its token), the default of unit 6200; account 6200 (panel
+        /// 6200-001) is on the platform with its data and partition 6211.</summary>
+        static async Task SigmaCloud()
+        {
+            Api.Sql(@"DELETE FROM ""ConexãoSigma"" WHERE IDSigma = 6200;
+                      INSERT INTO ""ConexãoSigma"" (Unidade, IDSigma, ""TipoConexão"", TokenSigmaCloud, ""ConexãoPadrão"") VALUES (6200, 6200, 2, 'tok-6200', 1);
+                      INSERT OR REPLACE INTO Unidades (CodUnidade, Unidade, ""OSMobileEmailAlteraçãoCentral"") VALUES (6000, 'Unidade 6000', 'central6000@empresa.example');
+                      INSERT OR REPLACE INTO Senhas (""IDUsuário"", ""Usuário"", Email) VALUES (6000, 'tec6000', 'tec6000@empresa.example');");
+            var estado = await Estado("sigmacloud");
+            if (!estado["accounts"].Any(a => (int)a["id"] == 6200))
+                await Plataforma("sigmacloud", "accounts", new { id = 6200, companyId = 6200, accountCode = "6200", partition = "001", clientId = 6201, corporateName = "CENTRAL 6200",
+                    placeObservation = "Portão azul", alarm = true, alarmPanelId = 1, phone01 = "1130006200", question = "Cor?", answer = "Azul", partitions = new[] { new { id = 6211, description = "Casa" } } });
+        }
+
+        [Fact]
+        public async Task SigmaCloudContactsAreCreatedOnThePlatformAndListedAsContacts()
+        {
+            await SigmaCloud();
+            int antes = (await Outbox("smtp")).Count;
+            string token = Api.Token("tec6000", "Service"), nome = "Contato " + Guid.NewGuid().ToString("N")[..6];
+
+            var (status, body) = await Api.Post("api/SigmaCloudContato?codCentral=6200&empresaSigma=6200&unidade=6000&tecnico=tec6000",
+                new { cdProvidencia = 0, nome, fone1 = "11999996200", prioridade = 1, lista = 1, idFuncao = 2, descFuncao = "Contato" }, token);
+            Assert.Equal(200, status);
+            var contato = Api.Json(body)["usuarios"].Single(u => (string)u["nome"] == nome);
+            Assert.True((bool)contato["IsContato"]);
+            var naPlataforma = (await Estado("sigmacloud"))["userAndContacts"].Single(u => (string)u["name"] == nome);
+            Assert.Equal("6200", (string)naPlataforma["_pais"]["accounts"]);
+            Assert.Equal(2, (int)naPlataforma["function"]["id"]);
+
+            (status, body) = await Api.Get("api/portal/sigmacloud/lista-contatos?codCentral=6200&empresaSigma=6200", Api.Token("6201", "Portal"));
+            Assert.Contains(Api.Json(body)["usuarios"], u => (string)u["nome"] == nome && (string)u["fone1"] == "11999996200");
+            Assert.Contains(await Outbox("smtp", antes), m => (string)m["assunto"] == "Alteração nos Contatos da Central 6200/6200" && ((string)m["mensagem"]).Contains(nome));
+
+            (status, body) = await Api.Send(HttpMethod.Delete, $"api/SigmaCloudContato?codContato={(int)contato["id"]}&empresaSigma=6200&unidade=6000&codCentral=6200&tecnico=tec6000",
+                Newtonsoft.Json.JsonConvert.SerializeObject(new { cdProvidencia = (int)contato["id"], nome }), token);
+            Assert.True((bool)Api.Json(body));
+            Assert.DoesNotContain((await Estado("sigmacloud"))["userAndContacts"], u => (string)u["name"] == nome);
+        }
+
+        [Fact]
+        public async Task SigmaCloudPanelUsersKeepTheirPartitionsAndUpdates()
+        {
+            await SigmaCloud();
+            string token = Api.Token("tec6000", "Service"), nome = "Usuário " + Guid.NewGuid().ToString("N")[..6];
+            var particao = new { isTodasParticoes = false, codigoTodasParticoes = "", particoes = new[] { new { codigo = "1234", particao = "001", id = 6211 } } };
+
+            var (status, body) = await Api.Post("api/SigmaCloudUsuario?empresaSigma=6200&centralId=6200&unidade=6000&tecnico=tec6000",
+                new { nome, lista = 0, prioridade = 1, senhaPergunta = "Cor?", senhaResposta = "Azul", particao, idFuncao = 1, fone1 = "11911116200" }, token);
+            Assert.Equal(200, status);
+            int id = int.Parse((string)JToken.Parse((string)Api.Json(body)));    // the id, serialized twice
+
+            // all partitions, with one code for them all
+            (status, body) = await Api.Send(HttpMethod.Put, "api/SigmaCloudUsuario?empresaSigma=6200&centralId=6200&unidade=6000&tecnico=tec6000",
+                Newtonsoft.Json.JsonConvert.SerializeObject(new { id, nome, lista = 0, prioridade = 2, particao = new { isTodasParticoes = true, codigoTodasParticoes = "4321", particoes = new object[0] }, idFuncao = 1, fone1 = "11933336200" }), token);
+            Assert.Equal(200, status);
+
+            (_, body) = await Api.Get("api/SigmaCloudUsuario?codCentral=6200&empresaSigma=6200", token);
+            var usuario = Api.Json(body)["usuarios"].Single(u => (int)u["id"] == id);
+            Assert.Equal("11933336200", (string)usuario["fone1"]);
+            Assert.True((bool)usuario["particao"]["isTodasParticoes"]);
+            Assert.Equal("4321", (string)usuario["particao"]["codigoTodasParticoes"]);
+            Assert.False((bool)usuario["IsContato"]);
+            // a panel user (a code in a partition) is no contact of the panel
+            (_, body) = await Api.Get("api/SigmaCloudContato?codCentral=6200&empresaSigma=6200", token);
+            Assert.DoesNotContain(Api.Json(body)["usuarios"], u => (int)u["id"] == id);
+        }
+
+        [Fact]
+        public async Task SigmaCloudZonesRefuseARepeatedZoneCode()
+        {
+            await SigmaCloud();
+            string token = Api.Token("tec6000", "Service"), codigo = Random.Shared.Next(100, 999).ToString();
+
+            var (status, body) = await Api.Post("api/SigmaCloudZona?codCentral=6200&empresaSigma=6200&unidade=6000&tecnico=tec6000",
+                new { cdEvento = 0, cdCliente = 6200, idEvento = codigo, cdProduto = 2, descProduto = "Sensor magnético", descricao = "Porta", obs = "fundos" }, token);
+            Assert.Equal(200, status);
+            var zona = Api.Json(body).Single(z => (string)z["idEvento"] == codigo);
+            Assert.Equal("Sensor magnético", (string)zona["descProduto"]);
+
+            (status, body) = await Api.Post("api/SigmaCloudZona?codCentral=6200&empresaSigma=6200&unidade=6000&tecnico=tec6000",
+                new { cdEvento = 0, cdCliente = 6200, idEvento = codigo, cdProduto = 1, descricao = "Outra porta" }, token);
+            Assert.Equal(500, status);
+            Assert.Contains("Setor Já cadastrado com o ID existente", body);
+
+            (status, body) = await Api.Post("api/SigmaCloudZona?codCentral=6200&empresaSigma=6200&unidade=6000&tecnico=tec6000",
+                new { cdEvento = (int)zona["cdEvento"], cdCliente = 6200, idEvento = codigo, cdProduto = 1, descProduto = "Sensor infravermelho", descricao = "Porta da cozinha" }, token);
+            Assert.Equal("Porta da cozinha|Sensor infravermelho", Api.Json(body).Where(z => (string)z["idEvento"] == codigo).Select(z => $"{z["descricao"]}|{z["descProduto"]}").Single());
+            (_, body) = await Api.Get("api/SigmaCloudZona?empresaSigma=6200", token);
+            Assert.Contains(Api.Json(body), p => (string)p["descricao"] == "Sensor infravermelho");
+        }
+
+        [Fact]
+        public async Task SigmaCloudBlocksThePanelByStartingTheOsActivityAndUnblocksByPausingIt()
+        {
+            await SigmaCloud();
+            // the monitoring centre opens the OS on the platform (one activity, for technician 6277)
+            var abrir = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:8089/sigmacloud/v1/serviceOrders") { Content = new StringContent("{\"companyId\":6200,\"accountId\":6200,\"technicianId\":6277}") };
+            abrir.Headers.TryAddWithoutValidation("Authorization", "tok-6200");
+            int codOs = (int)JObject.Parse(await (await Plataformas.SendAsync(abrir)).Content.ReadAsStringAsync())["id"];
+            string token = Api.Token("tec6000", "Service");
+            Func<JToken> atividade = () => Estado("sigmacloud").Result["activities"].Single(a => (int)a["serviceOrderId"] == codOs);
+
+            var (status, body) = await Api.Get($"api/SigmaCloud?codOs={codOs}&chave=6200&particao=001&empresaSigma=6200", token);
+            Assert.Equal(200, status);
+            var central = JObject.Parse((string)Api.Json(body));
+            Assert.Equal(6200, (int)central["codCentral"]);
+            Assert.Equal("Portão azul", (string)central["obs"]);
+            Assert.Equal((int)atividade()["id"], (int)central["idAtividade"]);
+            Assert.Equal(11, (int)atividade()["status"]);              // started
+            Assert.NotNull(atividade()["arrivalDate"]);
+
+            // already in maintenance: the same activity, no error
+            (status, body) = await Api.Get($"api/SigmaCloud?codOs={codOs}&chave=6200&particao=001&empresaSigma=6200", token);
+            Assert.Equal(200, status);
+            Assert.Equal((int)central["idAtividade"], (int)JObject.Parse((string)Api.Json(body))["idAtividade"]);
+
+            (status, body) = await Api.Send(HttpMethod.Put, $"api/SigmaCloud?codOs={codOs}&idActivity={(int)central["idAtividade"]}&empresaOs=6200", "", token);
+            Assert.Equal(200, status);
+            Assert.Equal(12, (int)atividade()["status"]);              // paused
+            Assert.Equal("Finalizou Manutenção da Central - OS Mobile", (string)atividade()["reasonComments"]);
+        }
+
+        [Fact]
+        public async Task SigmaCloudInstallationDataAndThePortalsKeys()
+        {
+            await SigmaCloud();
+            Api.Sql(@"INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade) VALUES (6201, 'Cliente 6201', 6200);
+                      DELETE FROM Chaves WHERE CodCliente = 6201;
+                      INSERT INTO Chaves (CodCliente, EmpresaSigma, Chave, ""Partição"", IDMonitoramento) VALUES (6201, 6200, '6200', '001', 6211);");
+
+            var (status, body) = await Api.Get("api/SigmaCloud?accountId=6200&empresaSigma=6200", Api.Token("tec6000", "Service"));
+            Assert.Equal(200, status);
+            var dados = JObject.Parse((string)Api.Json(body));
+            Assert.Equal("CENTRAL 6200|1130006200|Azul|Central de alarme", $"{dados["razao"]}|{dados["fone1"]}|{dados["resposta"]}|{dados["modeloCentral"]}");
+
+            (status, body) = await Api.Get("api/sigmacloud/lista-chaves?codCliente=6201", Api.Token("6201", "Portal"));
+            Assert.Equal(200, status);
+            var chave = Api.Json(body).Single();
+            Assert.Equal("Casa", (string)chave["descParticao"]);
+            Assert.Equal("Portão azul", (string)chave["dadosCentral"]["placeObservation"]);
+        }
+
+        // ------------------------------------------------------------ J108-J109 Remoty
+
+        static async Task Remoty(int equipamento)
+        {
+            Api.Sql(@"DELETE FROM ""ConexãoSigma"" WHERE IDSigma = 6300;
+                      INSERT INTO ""ConexãoSigma"" (Unidade, IDSigma, ""TipoConexão"", TokenSigmaCloud) VALUES (6300, 6300, 3, 'tok-6300');");
+            await Plataforma("remoty", "equipments", new { idEquipment = equipamento, nmEquipment = $"Central {equipamento}", nmAccount = equipamento.ToString(), partition = "1", flActive = true, flMonitoring = true, flMaintenance = false });
+            await Plataforma("remoty", "serviceOrders", new { idServiceOrder = equipamento + 1, idEquipment = equipamento, nmDescription = "Troca de bateria", serviceOrderStatus = new { idServiceOrderStatus = 1, nmServiceOrderStatus = "Aberta" } });
+        }
+
+        [Fact]
+        public async Task RemotyPutsThePanelInMaintenanceForTheOsAndListsItsEvents()
+        {
+            int eq = 6300 + Random.Shared.Next(1, 300) * 2;
+            await Remoty(eq);
+            await Plataforma("remoty", "events", new[] {
+                new { idEquipment = eq, dtEventFormatted = DateTime.Today.AddHours(10).ToString("dd/MM/yyyy HH:mm:ss"), @event = new { idEvent = 1, codEvent = "E130", nmEvent = "Disparo" }, nmCodUser = "1", nrPartition = 1, nmPanelUser = "ZONA 1" },
+                new { idEquipment = eq, dtEventFormatted = DateTime.Today.AddDays(-40).ToString("dd/MM/yyyy HH:mm:ss"), @event = new { idEvent = 2, codEvent = "R401", nmEvent = "Arme" }, nmCodUser = "1", nrPartition = 1, nmPanelUser = "" } });
+            string token = Api.Token("tec6000", "Service");
+            Func<JToken> equipamento = () => Estado("remoty").Result["equipments"].Last(e => (int)e["idEquipment"] == eq);
+            Func<JToken> ordem = () => Estado("remoty").Result["serviceOrders"].Last(o => (int)o["idServiceOrder"] == eq + 1);
+
+            var (status, body) = await Api.Send(HttpMethod.Put, $"api/Remoty?codOs={eq + 1}&empresaMonitoramento=6300&bloqueia=true&tempoManutencao=2", "", token);
+            Assert.Equal(200, status);
+            Assert.Equal(eq, (int)Api.Json(body));
+            Assert.True((bool)equipamento()["flMaintenance"]);
+            Assert.Equal(2, (int)equipamento()["tmMaintenance"]);
+            Assert.Equal(2, (int)ordem()["serviceOrderStatus"]["idServiceOrderStatus"]);     // em atendimento
+
+            // by key and partition; no time given: one hour
+            (status, body) = await Api.Send(HttpMethod.Put, $"api/Remoty?codOs={eq + 1}&empresaMonitoramento=6300&bloqueia=false&chave={eq}&particao=1", "", token);
+            Assert.Equal(eq, (int)Api.Json(body));
+            Assert.False((bool)equipamento()["flMaintenance"]);
+            Assert.Equal(1, (int)equipamento()["tmMaintenance"]);
+            Assert.Equal(1, (int)ordem()["serviceOrderStatus"]["idServiceOrderStatus"]);     // aberta
+
+            string dia(DateTime d) => d.ToString("yyyy-MM-dd");
+            (status, body) = await Api.Get($"api/portal/remoty/eventos?idEquipamento={eq}&empresaMonitoramento=6300&dtInicio={dia(DateTime.Today.AddDays(-7))}&dtFim={dia(DateTime.Today)}", Api.Token("6301", "Portal"));
+            Assert.Equal(200, status);
+            Assert.Equal(new[] { "E130" }, JArray.Parse((string)Api.Json(body)).Select(e => (string)e["event"]["codEvent"]));
+        }
+
+        [Fact]
+        public async Task RemotyContactsZonesAndUsersAreChangedOnThePlatform()
+        {
+            int eq = 6301 + Random.Shared.Next(1, 300) * 2;
+            await Remoty(eq);
+            await Plataforma("remoty", "zones", new[] { new { idEquipmentZone = eq * 10, codZone = 1, nmZone = "SALA", flActive = true, idEquipment = eq }, new { idEquipmentZone = eq * 10 + 1, codZone = 2, nmZone = "COZINHA", flActive = true, idEquipment = eq } });
+            await Plataforma("remoty", "users", new { idPassword = eq * 10, codPassword = 1, nmUserPassword = "USUARIO 1", idEquipment = eq });
+            string token = Api.Token("tec6000", "Service");
+
+            var (status, body) = await Api.Post($"api/remoty/adicionaContato?idEquipamento={eq}&empresaMonitoramento=6300",
+                new { nmDeviceUser = "Ana", nmDeviceEmail = "ana@cliente.example", nmDevicePhone = "11955556300", deviceGroup = new { idDeviceGroup = 1 } }, token);
+            Assert.Equal(200, status);
+            Assert.Equal("Ana|11955556300", Api.Json(body).Select(c => $"{c["nmDeviceUser"]}|{c["nmDevicePhone"]}").Single());
+
+            (status, body) = await Api.Send(HttpMethod.Put, $"api/remoty/atualizaSetores?nomeSetor=SALA%20DE%20ESTAR&idEquipamento={eq * 10}&empresaMonitoramento=6300&ativo=false", "", token);
+            Assert.True((bool)Api.Json(body));
+            (_, body) = await Api.Get($"api/remoty/listaSetores?idEquipamento={eq}&empresaMonitoramento=6300", token);
+            Assert.Equal(new[] { "SALA DE ESTAR|False", "COZINHA|True" }, Api.Json(body).Select(z => $"{z["nmZone"]}|{z["flActive"]}"));
+
+            (status, body) = await Api.Send(HttpMethod.Put, $"api/remoty/atualizaUsuario?usuario=JOSE&idUsuario={eq * 10}&empresaMonitoramento=6300", "", token);
+            Assert.True((bool)Api.Json(body));
+            (_, body) = await Api.Get($"api/remoty/listaUsuarios?idEquipamento={eq}&empresaMonitoramento=6300", token);
+            Assert.Equal("JOSE", (string)Api.Json(body).Single()["nmUserPassword"]);
+
+            // a zone the platform doesn't have: its own message; a panel without zones: an empty list
+            (status, body) = await Api.Send(HttpMethod.Put, $"api/remoty/atualizaSetores?nomeSetor=X&idEquipamento=6999999&empresaMonitoramento=6300&ativo=true", "", token);
+            Assert.Equal(500, status);
+            Assert.Contains("Não foi possível atualizar o Setor da Central do cliente Registro não encontrado.", body);
+            (_, body) = await Api.Get($"api/remoty/listaSetores?idEquipamento=6999999&empresaMonitoramento=6300", token);
+            Assert.Empty(Api.Json(body));
+        }
+
+        // ------------------------------------------------------------ J110 Moni (the monitoring server runs the SQL it gets)
+
+        static async Task<JToken> MoniSql(string acao, string comando)
+        {
+            var req = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:8089/moni/" + acao) { Content = new StringContent(new JObject { ["Comando"] = comando }.ToString()) };
+            req.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("moni:senha")));
+            return JToken.Parse(await (await Plataformas.SendAsync(req)).Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task MoniPanelUsersAreAddedChangedAndRemovedOnTheServer()
+        {
+            Api.Sql(@"DELETE FROM ""ConexãoSigma"" WHERE IDSigma = 6400;
+                      INSERT INTO ""ConexãoSigma"" (Unidade, IDSigma, ""TipoConexão"", Banco, ""Usuário"", Senha) VALUES (6000, 6400, 1, 'http://127.0.0.1:8089/moni/', 'moni', 'senha');
+                      DELETE FROM Chaves WHERE IDMonitoramento = 6400;
+                      INSERT INTO Chaves (CodCliente, EmpresaSigma, Chave, ""Partição"", IDMonitoramento) VALUES (6401, 6400, '6400', '001', 6400);");
+            await MoniSql("ExecutarComando", "DELETE FROM Clientes WHERE CODIGO = 6400");
+            await MoniSql("ExecutarComando", "DELETE FROM ClientesUsuarios WHERE CLIENTE = 6400");
+            await MoniSql("ExecutarComando", "INSERT INTO Clientes (CODIGO, SEGUNDOCODIGO, Particao, Empresa, Nome) VALUES (6400, '6400', '01', 6400, 'CLIENTE 6400')");
+            string token = Api.Token("tec6000", "Service"), consulta = "unidade=6000&empresaMoni=6400&codCliente=6400&tecnico=tec6000";
+
+            var (status, body) = await Api.Post("api/moni/cadastraUsuario?" + consulta, new { codUsuarioAlarme = 7, codCliente = 6400, nome = "Zé D'Ávila", palavraChave = "AZUL", dddCelular = "11", celular = "999996400", observacao = "dono" }, token);
+            Assert.Equal(200, status);
+            (_, body) = await Api.Get("api/moni/listaUsuarios?" + consulta, token);
+            var usuario = JArray.Parse((string)Api.Json(body)).Single();
+            Assert.Equal("Zé D'Ávila|AZUL|01", $"{usuario["nome"]}|{usuario["palavraChave"]}|{usuario["Particao"]}");
+
+            await Api.Post("api/moni/atualizaUsuario?" + consulta, new { codUsuarioAlarme = 7, codCliente = 6400, nome = "Zé", palavraChave = "VERDE", dddCelular = "11", celular = "999996401", observacao = "" }, token);
+            Assert.Equal("Zé|VERDE|999996401", (await MoniSql("LerDados", "SELECT NOME, PALAVRACHAVE, CELULAR FROM ClientesUsuarios WHERE CLIENTE = 6400")).Select(u => $"{u["NOME"]}|{u["PALAVRACHAVE"]}|{u["CELULAR"]}").Single());
+
+            (status, body) = await Api.Send(HttpMethod.Delete, "api/moni/removeUsuario?" + consulta, "{\"codUsuarioAlarme\":7,\"codCliente\":6400,\"nome\":\"Zé\"}", token);
+            Assert.Equal(200, status);
+            Assert.Equal("Sem registros", (string)(await MoniSql("LerDados", "SELECT * FROM ClientesUsuarios WHERE CLIENTE = 6400"))[0]["Resultado"]);
+        }
+
+        [Fact]
+        public async Task MoniReportsAnUpdateThatChangedNothingAndAKeyWithoutPartition()
+        {
+            Api.Sql(@"DELETE FROM ""ConexãoSigma"" WHERE IDSigma = 6400;
+                      INSERT INTO ""ConexãoSigma"" (Unidade, IDSigma, ""TipoConexão"", Banco, ""Usuário"", Senha) VALUES (6000, 6400, 1, 'http://127.0.0.1:8089/moni/', 'moni', 'senha');
+                      DELETE FROM Chaves WHERE IDMonitoramento IN (6400, 6402);");
+            await MoniSql("ExecutarComando", "DELETE FROM ClientesUsuarios WHERE CLIENTE = 6402");
+            string token = Api.Token("tec6000", "Service");
+
+            var (status, body) = await Api.Post("api/moni/atualizaUsuario?unidade=6000&empresaMoni=6400&codCliente=6402", new { codUsuarioAlarme = 9, codCliente = 6402, nome = "Ninguém" }, token);
+            Assert.Equal(500, status);
+            Assert.Contains("Nenhum registro afetado.", body);
+            (status, body) = await Api.Get("api/moni/listaUsuarios?unidade=6000&empresaMoni=6400&codCliente=6402", token);
+            Assert.Contains("Não foi possível obter a partição do cliente no Service.", body);
+        }
+
+        // ------------------------------------------------------------ J111-J112 SoWill (key 6501 of company 6500)
+
+        static async Task SoWill()
+        {
+            Api.Sql(@"DELETE FROM ""ConexãoSigma"" WHERE IDSigma = 6500;
+                      INSERT INTO ""ConexãoSigma"" (Unidade, IDSigma, ""TipoConexão"", Servidor, Banco, ""Usuário"", Senha) VALUES (6000, 6500, 5, 'http://127.0.0.1:8089/sowill', 'db6500', '12345678000190', 'tok-6500');
+                      INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade) VALUES (6501, 'Cliente 6501', 6000);
+                      INSERT OR REPLACE INTO Chaves (CodInterno, CodCliente, EmpresaSigma, Chave, ""Partição"") VALUES (6501, 6501, 6500, '6500', '1');");
+            if (!(await Estado("sowill"))["contas"].Any(c => (string)c["id"] == "SW-6500"))
+                await Plataforma("sowill", "contas", new { id = "SW-6500", ClientID = "6500", receiver = new[] { "1" }, clientName = "CLIENTE 6500", pc = "6500", cnpj = "12345678000190", partition = "1" });
+        }
+
+        [Fact]
+        public async Task SoWillPutsTheAccountInTestModeAndListsItsEventsAndKeys()
+        {
+            await SoWill();
+            await Plataforma("sowill", "eventos", new[] { new { ClientID = "SW-6500", datahora = Data(DateTime.Now.AddMinutes(-5)), evento = "E130" }, new { ClientID = "SW-6500", datahora = Data(DateTime.Now.AddDays(-2)), evento = "R401" } });
+
+            var (status, body) = await Api.Send(HttpMethod.Put, "api/soWill/bloqueiaCentral?empresaMonitoramento=6500&chave=6500&particao=1", "", Api.Token("tec6000", "Service"));
+            Assert.Equal(200, status);
+            Assert.Equal("SW-6500|6501", $"{Api.Json(body)["IdCliente"]}|{Api.Json(body)["CodInternoChave"]}");
+            Assert.NotNull((await Estado("sowill"))["contas"].Single(c => (string)c["id"] == "SW-6500")["modo_teste"]);
+
+            (status, body) = await Api.Post($"api/soWill/listaEventos?dateTimeInicioManutencao={DateTime.Now.AddHours(-1):yyyy-MM-ddTHH:mm:ss}", new { IdCliente = "SW-6500", CodInternoChave = 6501 }, Api.Token("6501", "Portal"));
+            Assert.Equal(200, status);
+            Assert.Contains(Api.Json(body), e => (string)e["evento"] == "E130");
+            Assert.DoesNotContain(Api.Json(body), e => (string)e["evento"] == "R401");
+
+            (_, body) = await Api.Get("api/v2/sowill/buscaChaves?codCliente=6501&unidade=6000");
+            Assert.Equal("6500|1|6500", Api.Json(body).Select(c => $"{c["chave"]}|{c["particao"]}|{c["empresaMonitoramento"]}").Single());
+            (_, body) = await Api.Get("api/v2/sowill/retornaCodChave?empresaMonitoramento=6500&chave=6500&particao=1");
+            Assert.Equal(6501, (int)Api.Json(body));
+            (status, body) = await Api.Get("api/v2/sowill/buscaChaves?codCliente=6599&unidade=6000");
+            Assert.Contains("Não há chaves para o cliente!", body);
+        }
+
+        [Fact]
+        public async Task SoWillUsersAndZonesAreAddedAndInactivated()
+        {
+            await SoWill();
+            var conta = new { IdCliente = "SW-6500", CodInternoChave = 6501 };
+            string nome = "João " + Guid.NewGuid().ToString("N")[..6];
+
+            var (status, body) = await Api.Post("api/soWill/cadastraUsuario", new { usuario = new { nome, usuario_alarme = "X" }, identificadorSoWill = conta });
+            Assert.Equal(404, status);
+            Assert.Equal("Informar S = Sim ou N = Não", (string)Api.Json(body));
+            (status, body) = await Api.Post("api/soWill/cadastraUsuario", new { usuario = new { nome, usuario_alarme = "S", telefone_1 = "11977776500", senha = "1111", contra_senha = "2222", situacao = "A" }, identificadorSoWill = conta });
+            Assert.Equal("Cadastrado com sucesso", (string)Api.Json(body));
+            (_, body) = await Api.Post("api/soWill/listaUsuarios", conta);
+            string registro = (string)Api.Json(body).Single(u => (string)u["nome"] == nome)["registro"];
+
+            (status, body) = await Api.Send(HttpMethod.Delete, "api/soWill/inativaUsuario", Newtonsoft.Json.JsonConvert.SerializeObject(new { usuario = new { registro, nome, usuario_alarme = "S" }, identificadorSoWill = conta }));
+            Assert.Equal("Atualizado com sucesso", (string)Api.Json(body));
+            Assert.Equal("I", (string)(await Estado("sowill"))["usuarios"].Single(u => (string)u["registro"] == registro)["situacao"]);
+
+            string zona = "PORTA " + Guid.NewGuid().ToString("N")[..6];
+            (status, body) = await Api.Post("api/soWill/cadastraZona", new { zona = new { descricao = zona, auxiliar = "002", situacao = "A" }, identificadorSoWill = conta });
+            Assert.Equal("Cadastrado com sucesso", (string)Api.Json(body));
+            (_, body) = await Api.Post("api/soWill/listaZonas", conta);
+            Assert.Equal("002|A", Api.Json(body).Where(z => (string)z["descricao"] == zona).Select(z => $"{z["auxiliar"]}|{z["situacao"]}").Single());
+        }
+
+        // ------------------------------------------------------------ J113 Sentinela
+
+        [Fact]
+        public async Task SentinelaListsTheAccountsSetsMaintenanceAndReadsTheHistory()
+        {
+            Api.Sql(@"DELETE FROM Chaves WHERE CodCliente = 6601;
+                      INSERT INTO Chaves (CodCliente, EmpresaSigma, Chave, ""Partição"") VALUES (6601, 6600, '6600', '002');");
+            string conta = "66" + Random.Shared.Next(10000, 99999);
+            await Plataforma("sentinela", "eventos", new[] {
+                new { conta, data = Data(DateTime.Today.AddDays(-1).AddHours(9)), codigo = "E130", userZone = "003", descricao = "Disparo" },
+                new { conta, data = Data(DateTime.Today.AddDays(-4).AddHours(9)), codigo = "E131", userZone = "004", descricao = "Antigo" } });
+            await Plataforma("sentinela", "personalizacoes", new { conta, zona = "003", descricao = "SALA", data = Data(DateTime.Today), usuario = "OPERADOR" });
+            string token = Api.Token("tec6000", "Service");
+
+            var (status, body) = await Api.Get("api/Sentinela?codCliente=6601", token);
+            Assert.Equal("6600|2", Api.Json(body).Select(c => $"{c["Chave"]}|{c["Particao"]}").Single());
+
+            (status, body) = await Api.Get($"api/Sentinela?idConta={conta}&status=1", token);
+            Assert.Equal(200, status);
+            Assert.Equal("1", (string)(await Estado("sentinela"))["manutencao"][conta]);
+
+            // today and the two days before
+            (status, body) = await Api.Get($"api/Sentinela?idConta={conta}&dataAtual={DateTime.Today:yyyy-MM-dd}&mostrarTresDiasAnterior=true", token);
+            Assert.Equal(new[] { "E130" }, JObject.Parse((string)Api.Json(body)["Content"])["eventos"].Select(e => (string)e["codigo"]));
+            (status, body) = await Api.Get($"api/Sentinela?idConta={conta}&dataAtual={DateTime.Today:yyyy-MM-dd}&mostrarTresDiasAnterior=false", token);
+            Assert.Empty(JObject.Parse((string)Api.Json(body)["Content"])["eventos"]);
+
+            (status, body) = await Api.Get($"api/Sentinela?idConta={conta}", token);
+            Assert.Equal("003|SALA", JObject.Parse((string)Api.Json(body)["Content"])["personalizacoes"].Select(z => $"{z["zona"]}|{z["descricao"]}").Single());
+
+            (status, body) = await Api.Get("api/Sentinela?codCliente=6699", token);
+            Assert.Equal(500, status);
+            Assert.Contains("Cliente não possui conta no Sentinela", body);
+        }
+
+        // ------------------------------------------------------------ J95 IntegraDocs (a document by the hash of its link)
+
+        /// <summary>The link's hash: HashBase64 (Inside.Cryptography) of the 3-character document type and the identifier.</summary>
+        static string Hash(string tipo, int identificador)
+        {
+            using var des = TripleDES.Create();
+            des.Key = MD5.HashData(Encoding.UTF8.GetBytes("Inside.Cryptography.HashBase64"));
+            des.Mode = CipherMode.ECB;
+            des.Padding = PaddingMode.PKCS7;
+            byte[] dados = Encoding.UTF8.GetBytes(tipo + identificador);
+            return Uri.EscapeDataString(Convert.ToBase64String(des.CreateEncryptor().TransformFinalBlock(dados, 0, dados.Length)));
+        }
+
+        static void BoletoInside(int planilha, string link)
+        {
+            Api.Sql($@"INSERT OR REPLACE INTO Unidades (CodUnidade, Unidade) VALUES (6000, 'Unidade 6000');
+                       INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade, ""RazãoSocial"", CGC) VALUES (6000, 6000, 'Alfa Segurança', '12.345.678/0001-90');
+                       INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade, Empresa, CGCCPF) VALUES ({planilha}, 'Cliente {planilha}', 6000, 6000, '111.444.777-35');
+                       INSERT OR REPLACE INTO FormasPagto (CodFormaPagto, FormaPagto, Bloqueto) VALUES (6900, 'Boleto Inside', '900');
+                       DELETE FROM BancosEmpresa WHERE Empresa = 6000 AND FormaPagamento = 6900;
+                       INSERT INTO BancosEmpresa (Empresa, FormaPagamento, CodBanco, ""DígitoGeral"") VALUES (6000, 6900, '900', '0');
+                       DELETE FROM ContasReceber WHERE ""Planílha"" = {planilha};
+                       INSERT INTO ContasReceber (CodInterno, ""Planílha"", Cliente, Empresa, ""Número"", Letra, FormaPagamento, ""DataEmissão"", Vencimento, VencimentoOriginal, Saldo, Pago, NossoNumero, LinkBoleto, BoletoLinhaDigitavel)
+                         VALUES ({planilha}, {planilha}, {planilha}, 6000, {planilha}, 'A', 6900, '{Data(DateTime.Today)}', '{Data(DateTime.Today.AddDays(10))}', '{Data(DateTime.Today.AddDays(10))}', 150, 0, '{planilha}0', {(link == null ? "NULL" : $"'{link}'")}, '00190.00009 0{planilha}.000000');");
+        }
+
+        [Fact]
+        public async Task IntegraDocsGivesTheSlipOfTheLink()
+        {
+            BoletoInside(6700, "https://contaderecebimento.com.br/boletos/6700.pdf");
+            string conteudo = "%PDF-1.4 boleto 6700 " + Guid.NewGuid();
+            await Plataformas.PutAsync("http://127.0.0.1:8089/_stubs/arquivos/contaderecebimento/boletos/6700.pdf", new StringContent(conteudo));
+
+            var (status, body) = await Api.Get("api/IntegraDocs?hash=" + Hash("001", 6700));
+            Assert.Equal(200, status);
+            var documento = Api.Json(body).Single();
+            Assert.Equal("00190.00009 06700.000000", (string)documento["LinhaDigitavel"]);
+            Assert.Equal(conteudo, await Api.Http.GetStringAsync("TempRelatorios/" + (string)documento["Link"]));
+        }
+
+        [Fact]
+        public async Task IntegraDocsRefusesAnOtherTypeAPaidSheetAndASlipNotIssued()
+        {
+            BoletoInside(6701, null);
+            var (status, body) = await Api.Get("api/IntegraDocs?hash=" + Hash("009", 6701));
+            Assert.Equal(400, status);
+            Assert.Equal("Tipo de documento 009 não disponível no IntegraDocs.", (string)Api.Json(body));
+
+            (status, body) = await Api.Get("api/IntegraDocs?hash=" + Hash("001", 6701));
+            Assert.Equal(400, status);
+            Assert.Contains("Boleto Inside não foi gerado.", (string)Api.Json(body));
+
+            Api.Sql("UPDATE ContasReceber SET Pago = 1 WHERE \"Planílha\" = 6701;");
+            (status, body) = await Api.Get("api/IntegraDocs?hash=" + Hash("001", 6701));
+            Assert.Equal(400, status);
+            Assert.Contains("Não existem documentos com os parâmetros informados.", (string)Api.Json(body));
         }
 
         // ------------------------------------------------------------ J114 partner OS integration ("hash" header)

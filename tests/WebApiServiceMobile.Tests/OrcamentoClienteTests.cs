@@ -241,7 +241,8 @@ namespace WebApiServiceMobile.Tests
         // The quote as the app sends it to be closed: read back, with the customer's data completed on the device.
         static async Task<JObject> ParaFechar(int numero, int empresa)
         {
-            var orcamento = (JObject)await Get($"api/Orcamento?numOrcamento={numero}&codEmpresa={empresa}");
+            // Read as sent (Api.Json would add each property under its other-cased name too, and the copy would win).
+            var orcamento = JObject.Parse((await Api.Get($"api/Orcamento?numOrcamento={numero}&codEmpresa={empresa}", Servico)).Body);
             foreach (var campo in new[] { "fantasia", "inscricaoMunicipal", "complEndereco", "celular", "cobEndereco", "cobNumCasa", "cobBairro", "cobFone",
                                           "cobCidade", "cobEstado", "cobCEP", "cobEmail", "nfEndereco", "nfNumCasa", "nfBairro", "nfCidade", "nfEstado", "nfCEP",
                                           "nfEmail", "representante", "repEndereco", "repNumCasa", "repBairro", "repCidade", "repEstado", "repCEP", "repRG", "repCPF",

@@ -547,6 +547,173 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("Nota fiscal não possui protocolo, campo NotasFiscaisSaída.ProcNfe", (string)Api.Json(body));
         }
 
+        // ------------------------------------------------------------------ J81 rental receipt PDF
+
+        [Fact]
+        public async Task J81_TheRentalReceiptOfTheCustomersListIsPrinted()
+        {
+            UnidadeComPortal(5280);
+            Api.Sql(@"UPDATE Empresas SET ""Endereço"" = 'Rua A, 10', Bairro = 'Centro', ""Município"" = 'Curitiba', Uf = 'PR', CEP = '80000-000',
+                             Telefone = '4133334444', ""InscriçãoEstadual"" = 'ISENTO' WHERE CodEmpresa = 5280;
+                      INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade) VALUES (181, '1', 'Documento sem valor fiscal', 5280);");
+            Cliente(5280, 5280);
+            Api.Sql(@"INSERT INTO ""NotasFiscaisSaída"" (CodInterno, ""Planílha"", Empresa, Cliente, ""NúmeroNota"", ""Série"", Status, ""DataEmissão"", VencimentoNota, ""Locação"",
+                          ""TextoReciboLocação"", NomeCliente, CGCCPF, ""Inscrição"", ""Endereço"", ""Número"", Bairro, Cidade, Estado, CEP, Fone)
+                      VALUES (5280, 5280, 5280, 5280, 8280, 'L', 'A', '2030-04-01 00:00:00.000', '2030-04-10 00:00:00.000', 345.67,
+                          'Locação de equipamentos de segurança', 'Cliente 5280', '123.456.789-09', '', 'Rua B', '20', 'Batel', 'Curitiba', 'PR', '80420-000', '41999990000');");
+
+            var recibos = Api.Json((await Api.Get("api/NotasFiscais?cliCodigo=5280&dtInicial=2030-04-01&dtFinal=2030-04-30", Portal(5280))).Body)["arrRecibos"];
+            var recibo = Assert.Single(recibos);
+            Assert.Equal("20300000008280", (string)recibo["notaNumero"]);     // year + invoice number (no own receipt counter)
+
+            var (status, body) = await Api.Get($"api/portal/gerar-recibo-locacao?codigoRecibo={recibo["nfNumeroNota"]}", Portal(5280));
+            string pdf = await Pdf("TempRelatorios/" + (string)Api.Json(body));
+            Assert.Contains("(Recibo de Loca", pdf);
+            Assert.Contains("20300000008280)Tj", pdf);
+            Assert.Contains("(Locação de equipamentos de segurança)Tj", pdf);
+            Assert.Contains("(CLIENTE 5280)Tj", pdf);
+        }
+
+        // ------------------------------------------------------------------ J82 annual debt-discharge declaration
+
+        [Fact]
+        public async Task J82_TheDeclarationListsTheYearsPaidInvoices()
+        {
+            UnidadeComPortal(5300);
+            Api.Sql(@"UPDATE Empresas SET ""Endereço"" = 'Rua A, 10', Bairro = 'Centro', ""Município"" = 'Curitiba', Uf = 'PR', CEP = '80000-000', Conciliadora = 5300 WHERE CodEmpresa = 5300;");
+            Cliente(5300, 5300, extraColunas: @", ""Endereço"", NumCasa, Bairro, CEP, Cidade, Estado", extraValores: ", 'Rua B', '20', 'Batel', '80420-000', 'Curitiba', 'PR'");
+            Api.Sql(@"INSERT INTO ContasReceber (CodInterno, ""Planílha"", Cliente, Empresa, ""Número"", Vencimento, VencimentoOriginal, DataPagamento, ValorDuplicata, Saldo, ""Operação"") VALUES
+                        (53001, 53001, 5300, 5300, 53001, '2029-01-10 00:00:00.000', '2029-01-10 00:00:00.000', '2029-01-09 00:00:00.000', 100, 0, 'Fatura'),
+                        (53002, 53002, 5300, 5300, 53002, '2029-02-10 00:00:00.000', '2029-02-10 00:00:00.000', '2029-02-11 00:00:00.000', 100, 0, 'Fatura'),
+                        (53003, 53003, 5300, 5300, 53003, '2030-01-10 00:00:00.000', '2030-01-10 00:00:00.000', NULL, 100, 100, 'Fatura');");
+
+            var (status, body) = await Api.Send(HttpMethod.Put, "api/Portal?codCliente=5300&ano=2029", null, Portal(5300));
+            string arquivo = (string)Api.Json(body);
+            Assert.Matches(@"^quitacaoDebitos\d{14}\.pdf$", arquivo);
+            string pdf = await Pdf("TempRelatorios/" + arquivo);
+            Assert.Contains("(DECLARA", pdf);
+            Assert.Contains("(PARA : 005300 - Cliente 5300)Tj", pdf);
+            Assert.Contains("(53001)Tj", pdf);
+            Assert.Contains("(53002)Tj", pdf);
+            Assert.Contains("(11/02/2029)Tj", pdf);     // paid on
+            Assert.DoesNotContain("(53003)Tj", pdf);
+
+            // A year with anything still owed has no declaration.
+            Assert.Equal("\"\"", (await Api.Send(HttpMethod.Put, "api/Portal?codCliente=5300&ano=2030", null, Portal(5300))).Body);
+        }
+
+        // ------------------------------------------------------------------ J83 stored credit card (PJBank)
+
+        static Task Aprovar(string cartao) =>
+            Api.Http.PostAsync("http://127.0.0.1:8089/_stubs/pjbank/aprovar", new StringContent("{\"cartao\":\"" + cartao + "\"}"));
+
+        [Fact]
+        public async Task J83_AnApprovedCardIsStoredAndShownMasked()
+        {
+            UnidadeComPortal(5320);
+            Api.Sql("UPDATE ConfiguracoesPortal SET ConPor_ExibeAlteracaoCartao = 1, ConPor_EmailAlteracaoCartao = 'financeiro5320@exemplo.com.br' WHERE Uni_Codigo = 5320;");
+            Cliente(5320, 5320);
+            var cartao = new { CodCliente = 5320, Unidade = 5320, nome = "Cliente 5320", numero = "4111 1111 1111 5320", expiracao = "12/2030", ccv = "123", email = "cliente5320@exemplo.com.br" };
+            await Aprovar("4111111111115320");
+
+            var (status, body) = await Api.Post("api/portal/gravar-cartao-credito", cartao, Portal(5320));
+            Assert.Equal("As informações do Cartão de Crédito foram salvas com sucesso!", (string)Api.Json(body));
+            var salvo = Api.Json((await Api.Get("api/portal/buscar-cartao-credito?codCliente=5320", Portal(5320))).Body);
+            Assert.Equal("**** **** **** 5320", (string)salvo["numero"]);
+            Assert.Equal("CLIENTE 5320", (string)salvo["nome"]);
+            Assert.DoesNotContain("4111", Api.Sql(@"SELECT ""BrasPagNúmeroCartão"" FROM Clientes WHERE CodCliente = 5320;"));     // stored encrypted
+            Assert.NotEqual("", Api.Sql("SELECT IncardTokenInside FROM Clientes WHERE CodCliente = 5320;"));                  // PJBank's token
+            Assert.Equal("Alteração de cartão de crédito via Portal do Cliente", (string)(await UltimoEmailPara("financeiro5320@exemplo.com.br"))["assunto"]);
+        }
+
+        [Fact]
+        public async Task J83_ADeclinedOrIncompleteCardIsNotStoredAndOthersCardsAreNotShown()
+        {
+            UnidadeComPortal(5650);
+            Cliente(5650, 5650);
+            var cartao = new { CodCliente = 5650, Unidade = 5650, nome = "Cliente 5650", numero = "4111111111115650", expiracao = "12/2030", ccv = "123", email = "cliente5650@exemplo.com.br" };
+            var (status, body) = await Api.Post("api/portal/gravar-cartao-credito", cartao, Portal(5650));     // PJBank (stand-in) declines it
+            Assert.Equal(403, status);
+            Assert.Equal("Cartão não autorizado pela operadora.", (string)Api.Json(body));
+            Assert.Equal(403, (await Api.Post("api/portal/gravar-cartao-credito", cartao with { ccv = "" }, Portal(5650))).Status);
+            Assert.Equal(403, (await Api.Post("api/portal/gravar-cartao-credito", cartao with { email = "" }, Portal(5650))).Status);
+            Assert.Equal(204, (await Api.Get("api/portal/buscar-cartao-credito?codCliente=5650", Portal(5650))).Status);
+            Assert.Equal(401, (await Api.Get("api/portal/buscar-cartao-credito?codCliente=5650", Portal(5651))).Status);
+        }
+
+        // ------------------------------------------------------------------ J84 card payment of a receivable
+
+        [Fact]
+        public async Task J84_AReceivableIsPaidByCardAndTheCustomerIsToldBySmsAndEmail()
+        {
+            UnidadeComPortal(5340);
+            Api.Sql(@"UPDATE ConfiguracoesPortal SET ComPor_PagamentoCartaoAtivo = 1, ConPor_AssuntoEmailConfirmacaoPgto = 'Pagamento recebido',
+                             ConPor_MensagemEmailConfirmacaoPgto = 'Recebemos R$ [valor] de [nome], cartão final [finalCartao].' WHERE Uni_Codigo = 5340;
+                      INSERT INTO FormasPagto (CodFormaPagto, FormaPagto, Bloqueto) VALUES (5340, 'Cartão Inside', '901');
+                      INSERT INTO BancosEmpresa (Empresa, FormaPagamento, CodBanco, Credencial, Chave) VALUES (5340, 5340, '901', 'cred-5340', 'chave-5340');
+                      INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade) VALUES (104, '5340account', 'sms-5340', 5340), (104, '5340code', 'senha-5340', 5340);
+                      INSERT INTO ContasReceber (CodInterno, Cliente, Empresa, ""Número"", Vencimento, ValorDuplicata, Saldo, FormaPagamento) VALUES (5340, 5340, 5340, 5340, '2030-02-10 00:00:00.000', 80, 80, 5340);");
+            Cliente(5340, 5340);
+            await Aprovar("4111111111115340");
+
+            var (status, body) = await Api.Post("api/PagamentoCartao", new
+            {
+                duplicata = new { codInterno = 5340, cliente = 5340, empresa = "5340", valorAtualizado = 80.00m, nossoNumero = "" },
+                cartao = new { numero = "4111111111115340", nome = "CLIENTE 5340", expiracao = "12/2030", ccv = "123", email = "cliente5340@exemplo.com.br", telefone = "41999995340" }
+            }, Portal(5340));
+            Assert.Equal("Pagamento Realizado com Sucesso!", (string)Api.Json(body));
+            string tid = Api.Sql("SELECT Tid FROM PagamentoCartaoPortal WHERE CodDuplicata = 5340;");
+            Assert.Equal("80.00", (string)Api.Json(await Api.Http.GetStringAsync("http://127.0.0.1:8089/_stubs/estado/pjbank"))["transacoes"][tid]["valor"]);
+            Assert.Equal("5340|80|1", Api.Sql("SELECT CodCliente, Valor, Autorizada FROM PagamentoCartaoPortal WHERE CodDuplicata = 5340;"));
+            Assert.Equal("Recebemos R$ 80,00 de CLIENTE 5340, cartão final 5340.", ((string)(await UltimoEmailPara("cliente5340@exemplo.com.br"))["mensagem"]).Trim());
+            var sms = (await Outbox("sms")).Last(m => (string)m["para"] == "5541999995340");
+            Assert.Equal("sms-5340", (string)sms["usuario"]);
+            Assert.Contains("R$ 80,00", (string)sms["mensagem"]);
+        }
+
+        [Fact]
+        public async Task J84_ADeclinedCardPaysNothing()
+        {
+            UnidadeComPortal(5660);
+            Api.Sql(@"INSERT INTO FormasPagto (CodFormaPagto, FormaPagto, Bloqueto) VALUES (5660, 'Cartão Inside', '901');
+                      INSERT INTO BancosEmpresa (Empresa, FormaPagamento, CodBanco, Credencial, Chave) VALUES (5660, 5660, '901', 'cred-5660', 'chave-5660');");
+            Cliente(5660, 5660);
+            var (status, body) = await Api.Post("api/PagamentoCartao", new
+            {
+                duplicata = new { codInterno = 5660, cliente = 5660, empresa = "5660", valorAtualizado = 80.00m, nossoNumero = "" },
+                cartao = new { numero = "4111111111115660", nome = "CLIENTE 5660", expiracao = "12/2030", ccv = "123", email = "cliente5660@exemplo.com.br" }
+            }, Portal(5660));
+            Assert.Equal(406, status);
+            Assert.Equal("Pagamento Não Autorizado!", (string)Api.Json(body));
+            Assert.Equal("0", Api.Sql("SELECT COUNT(1) FROM PagamentoCartaoPortal WHERE CodDuplicata = 5660;"));
+            Assert.Null(await UltimoEmailPara("cliente5660@exemplo.com.br"));
+        }
+
+        // ------------------------------------------------------------------ J85 PJBank transaction change/cancel
+
+        [Fact]
+        public async Task J85_PjbanksChangeIsRecordedAndATransactionCancelled()
+        {
+            Api.Sql(@"INSERT INTO FormasPagto (CodFormaPagto, FormaPagto, Bloqueto) VALUES (5360, 'Cartão Inside', '901');
+                      INSERT INTO BancosEmpresa (Empresa, FormaPagamento, CodBanco, Credencial, Chave) VALUES (5360, 5360, '900', 'cred-5360', 'chave-5360');");
+            var (status, body) = await Api.Send(HttpMethod.Put, "api/TransacaoPJBank?empresa=5360",
+                "{\"operacao\":\"chargeback\",\"tid\":\"536001\",\"valor\":\"80.00\",\"cancelada\":\"1\",\"motivo_cancelamento\":\"Contestação\",\"credencial\":\"cred-5360\",\"chave\":\"chave-5360\"}");
+            Assert.Equal("true", body);
+            Assert.Equal("chargeback|Contestação|5360", Api.Sql("SELECT operacao, motivo_cancelamento, empresa FROM WebHookTransacao WHERE tid = '536001';"));
+            // With another key the change isn't recorded.
+            Assert.Equal("\"Chave inválida ou não cadastrada.\"", (await Api.Send(HttpMethod.Put, "api/TransacaoPJBank?empresa=5360", "{\"tid\":\"536002\",\"chave\":\"outra\"}")).Body);
+            Assert.Equal("0", Api.Sql("SELECT COUNT(1) FROM WebHookTransacao WHERE tid = '536002';"));
+
+            // A card charge (PJBank stand-in, approved card), cancelled; a second cancel gets PJBank's answer.
+            await Aprovar("4111111111115360");
+            var cobranca = await Api.Http.PostAsync("http://127.0.0.1:8089/pjbank/recebimentos/cred-5360/transacoes", new StringContent("{\"numero_cartao\":\"4111111111115360\",\"valor\":\"10.00\"}"));
+            string tid = (string)JToken.Parse(await cobranca.Content.ReadAsStringAsync())["tid"];
+            string cancelar = "{\"Credencial\":\"cred-5360\",\"Chave\":\"chave-5360\",\"IdTransacao\":\"" + tid + "\"}";
+            Assert.Equal("true", (await Api.Send(HttpMethod.Delete, "api/TransacaoPJBank", cancelar)).Body);
+            Assert.True((bool)Api.Json(await Api.Http.GetStringAsync("http://127.0.0.1:8089/_stubs/estado/pjbank"))["transacoes"][tid]["cancelada"]);
+            Assert.Equal("\"Transação não encontrada.\"", (await Api.Send(HttpMethod.Delete, "api/TransacaoPJBank", cancelar)).Body);
+        }
+
         // ------------------------------------------------------------------ J93 satisfaction survey (public link)
 
         [Fact]

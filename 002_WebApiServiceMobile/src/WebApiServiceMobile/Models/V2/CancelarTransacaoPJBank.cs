@@ -37,7 +37,7 @@ namespace WebApiServiceMobile.Models.V2
             // Any status other than 200 throws, using the provider's msg when the body carries
             // one.
             if (retorno.StatusCode != HttpStatusCode.OK)
-                throw new Exception(json != null && !string.IsNullOrEmpty(json.msg) ? json.msg : "Ocorreu erro na requisição de cancelamento da transação");
+                throw new Exception(json != null && !string.IsNullOrEmpty((string)json.msg) ? (string)json.msg : "Ocorreu erro na requisição de cancelamento da transação");
 
             // HTTP 200 alone is not success; the body's status field must also equal "200",
             // otherwise false.
