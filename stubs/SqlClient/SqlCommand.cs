@@ -1,6 +1,7 @@
 // Stand-in for System.Data.SqlClient.SqlCommand (SQL Server client): runs the command's T-SQL on the SQLite
 // file of its SqlConnection, after TSql.Traduzir has rewritten it; IF blocks and OUTPUT ... INTO run here,
-// the plain statements go to SQLite together, as one command.
+// the plain statements go to SQLite together, as one command; a stored procedure runs as the body that the
+// database keeps for it (table "StandIn.Procedimentos").
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;

@@ -9,7 +9,8 @@
 // SET NOCOUNT etc., DELETE without FROM and DELETE alias FROM ... JOIN, UPDATE ... FROM, INSERT ... (SELECT ...),
 // OUTER/CROSS APPLY (SELECT [TOP 1] ...), (SELECT ... FOR XML PATH('')[, TYPE]).value(...), the database's own
 // scalar functions (FuncoesDoBanco), 'true'/'false' in VALUES, identifiers spelled with other accented capitals
-// than the database's (Grafias), CREATE TABLE / ALTER TABLE ADD (IDENTITY, (MAX), COLLATE NOCASE on text columns).
+// than the database's (Grafias), CREATE TABLE / ALTER TABLE ADD (IDENTITY, (MAX), COLLATE NOCASE on text columns),
+// TRUNCATE TABLE -> DELETE FROM.
 // The SQL functions live in TSqlFuncoes.cs.
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -687,8 +687,11 @@ namespace WebApiServiceMobile.Tests
         {
             Base(3870);
             Os(3870, 3870);
-            Api.Sql(@"UPDATE Unidades SET S3Ativo = 1, UrlAmbienteS3 = 'http://127.0.0.1:4568/arquivos', ChaveAcessoS3 = 'S3RVER', ChaveSecretS3 = 'S3RVER' WHERE CodUnidade = 3870;
-                      INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade) VALUES (87, '1', 'arquivos-3870/', 3870);");
+            // The unit's folder still receives the upload before it goes to the bucket.
+            string pasta = Path.Combine(Api.RunDir, "arquivos-3870") + "/";
+            Directory.CreateDirectory(pasta);
+            Api.Sql($@"UPDATE Unidades SET S3Ativo = 1, UrlAmbienteS3 = 'http://127.0.0.1:4568/arquivos', ChaveAcessoS3 = 'S3RVER', ChaveSecretS3 = 'S3RVER' WHERE CodUnidade = 3870;
+                       INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade) VALUES (87, '1', '{pasta}', 3870);");
             Assert.Equal(200, await Enviar(3870, 3870, "foto2.png", Png));
             string bucket = await Api.Http.GetStringAsync("http://127.0.0.1:4568/arquivos?prefix=IntegraService/ArquivosMobile/OS0000003870");
             Assert.Contains("foto2.png</Key>", bucket);

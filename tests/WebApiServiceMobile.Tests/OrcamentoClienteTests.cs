@@ -33,7 +33,8 @@ namespace WebApiServiceMobile.Tests
 
         // A unit u with its company u (its own conciliadora), the unit's quote settings (270 vehicles not detailed,
         // 41 validity days, 12 the last quote number), a customer u, the unit's consumer (u + 600) and a seller (u + 300,
-        // a Clientes row of Tipo 'V').
+        // a Clientes row of Tipo 'V'). Quote 2999 keeps the quotes the program numbers (CodInterno = max + 1) above the
+        // quotes these tests insert.
         static void Unidade(int u)
         {
             Api.Sql($@"INSERT INTO Unidades (CodUnidade, Unidade, ModLib) VALUES ({u}, 'Unidade {u}', 'XXXXXXXXXXXXXXXXXXXX');
@@ -43,7 +44,8 @@ namespace WebApiServiceMobile.Tests
                        INSERT INTO Clientes (CodCliente, Nome, Unidade, Empresa, CGCCPF, Email, ""Endereço"", Cidade, Estado, CEP, Fone1)
                        VALUES ({u}, 'Cliente {u}', {u}, {u}, '123.456.789-09', 'cliente{u}@exemplo.com.br', 'Rua A, 1', 'São Paulo', 'SP', '01310-100', '(11) 3000-0000');
                        INSERT INTO Clientes (CodCliente, Nome, Unidade, Consumidor) VALUES ({u + 600}, 'Consumidor {u}', {u}, 1);
-                       INSERT INTO Clientes (CodCliente, Nome, Unidade, Tipo, Email, Celular) VALUES ({u + 300}, 'Vendedor {u}', {u}, 'V', 'vendedor{u}@exemplo.com.br', '(11) 99999-{u}');");
+                       INSERT INTO Clientes (CodCliente, Nome, Unidade, Tipo, Email, Celular) VALUES ({u + 300}, 'Vendedor {u}', {u}, 'V', 'vendedor{u}@exemplo.com.br', '(11) 99999-{u}');
+                       INSERT OR IGNORE INTO ""Orçamentos"" (CodInterno, Status) VALUES (2999, 'X');");
         }
 
         // A product of the catalogue with its brand (a DadosEntidades row) and its price and stock at company 'empresa'.
@@ -209,16 +211,16 @@ namespace WebApiServiceMobile.Tests
         public async Task J18_OnlyAUserAllowedToDeleteQuotesDeactivatesOne()
         {
             Unidade(2118);
-            Orcamento(2120, 2118);
+            Orcamento(2122, 2118);
             Api.Sql(@"INSERT INTO Senhas (""IDUsuário"", ""Usuário"", ""ExcluiOrçamento"") VALUES (2118, 'vendedor2118', 0), (2119, 'gerente2118', 1);");
 
-            var (status, body) = await Api.Post("api/Orcamento", new { codInterno = 2120, usuarioLogado = "vendedor2118" }, Servico);
+            var (status, body) = await Api.Post("api/Orcamento", new { codInterno = 2122, usuarioLogado = "vendedor2118" }, Servico);
             Assert.Equal(500, status);
             Assert.Equal("Usuário sem permissão para desativar o Orçamento, verifique com seu superior!", body);
-            Assert.Equal("A", Api.Sql(@"SELECT Status FROM ""Orçamentos"" WHERE CodInterno = 2120"));
+            Assert.Equal("A", Api.Sql(@"SELECT Status FROM ""Orçamentos"" WHERE CodInterno = 2122"));
 
-            await Send(HttpMethod.Post, "api/Orcamento", new { codInterno = 2120, usuarioLogado = "gerente2118" });
-            Assert.Equal("C", Api.Sql(@"SELECT Status FROM ""Orçamentos"" WHERE CodInterno = 2120"));
+            await Send(HttpMethod.Post, "api/Orcamento", new { codInterno = 2122, usuarioLogado = "gerente2118" });
+            Assert.Equal("C", Api.Sql(@"SELECT Status FROM ""Orçamentos"" WHERE CodInterno = 2122"));
         }
 
         [Fact]
@@ -382,6 +384,77 @@ namespace WebApiServiceMobile.Tests
             (status, body) = await Api.Post("api/Orcamento?numOrcamento=2120&codEmpresa=2120", null, Servico);
             Assert.Equal(500, status);
             Assert.StartsWith("Ocorreu um erro na geração do documento", (string)Api.Json(body));
+        }
+
+        // ------------------------------------------------------------------ J21 approvals asked from the mobile app
+
+        // A manager of unit u: user gerente{u}, password "GER{u}", approval level 'nivel'.
+        static void Gerente(int u, int nivel) =>
+            Api.Sql($@"INSERT INTO Senhas (""IDUsuário"", ""Usuário"", SenhaSis, ""NívelLiberação"") VALUES ({u}, 'gerente{u}', '{Cripto($"GER{u}")}', {nivel});");
+
+        [Fact]
+        public async Task J21_SellerAsksForAnApprovalAndAManagerGrantsItOnTheDevice()
+        {
+            Unidade(2021);
+            Orcamento(2021, 2021);
+            Gerente(2021, 3);
+
+            int codigo = (int)await Send(HttpMethod.Post, "api/Liberacoes", new { unidade = 2021, usuario = "vendedor2021", mensagem = "Desconto de 15%", nivel = 2 });
+            Assert.Equal("vendedor2021|Desconto de 15%|2|0|2021", Api.Sql($@"SELECT ""Usuário"", Mensagem, ""Nível"", Ok, Unidade FROM ""Liberações"" WHERE CodInterno = {codigo}"));
+            Assert.Equal("0", (string)Api.Json((await Api.Get($"api/Liberacoes?codigoLiberacao={codigo}")).Body));
+
+            var (status, body) = await Api.Send(HttpMethod.Put, "api/Liberacoes?numOrcamento=2021&codEmpresa=2021",
+                                                Newtonsoft.Json.JsonConvert.SerializeObject(new { codigo, senha = "ger2021", unidade = 2021, usuario = "gerente2021" }));
+            Assert.Equal((200, "true"), (status, body));
+            Assert.Equal("\"1\"", (await Api.Get($"api/Liberacoes?codigoLiberacao={codigo}")).Body);
+            Assert.Equal("1|gerente2021", Api.Sql($@"SELECT Ok, LiberadoPor FROM ""Liberações"" WHERE CodInterno = {codigo}"));
+            Assert.Contains("Liberada por gerente2021", Api.Sql(@"SELECT ""EventosOrçamento"" FROM ""Orçamentos"" WHERE CodInterno = 2021"));
+
+            Assert.Equal(1, (int)await Send(HttpMethod.Delete, $"api/Liberacoes?codLiberacao={codigo}"));
+            Assert.Equal("0", Api.Sql($@"SELECT COUNT(*) FROM ""Liberações"" WHERE CodInterno = {codigo}"));
+        }
+
+        [Fact]
+        public async Task J21_AWrongPasswordOrATooLowLevelDoesNotApprove()
+        {
+            Unidade(2121);
+            Gerente(2121, 1);
+            int codigo = (int)await Send(HttpMethod.Post, "api/Liberacoes", new { unidade = 2121, usuario = "vendedor2121", mensagem = "Desconto de 30%", nivel = 2 });
+            async Task<string> Liberar(string senha) =>
+                (await Api.Send(HttpMethod.Put, "api/Liberacoes", Newtonsoft.Json.JsonConvert.SerializeObject(new { codigo, senha, unidade = 2121, usuario = "gerente2121" }))).Body;
+
+            Assert.Equal("false", await Liberar("errada"));
+            Assert.Equal("false", await Liberar("GER2121"));                 // right password, level 1 < 2
+            Assert.Equal("\"0\"", (await Api.Get($"api/Liberacoes?codigoLiberacao={codigo}")).Body);
+            Api.Sql(@"UPDATE Senhas SET ""NívelLiberação"" = 2 WHERE ""IDUsuário"" = 2121;");
+            Assert.Equal("true", await Liberar("GER2121"));
+        }
+
+        // ------------------------------------------------------------------ J22 management approval requests (api/v3)
+
+        [Fact]
+        public async Task J22_ManagerAppListsTodaysPendingRequestsAndApprovesOrDenies()
+        {
+            string hoje = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
+            Api.Sql($@"INSERT INTO ""Liberações"" (CodInterno, ""Usuário"", Data, Mensagem, ""Nível"", Ok, Unidade) VALUES
+                       (2022, 'vendedor2022', '{hoje}', 'Desconto de 10%', 1, 0, 2022),
+                       (2023, 'vendedor2022', '{hoje}', 'Prazo de 90 dias', 2, 0, 2022),
+                       (2024, 'vendedor2022', '2020-01-02 10:00:00.000', 'Pedido antigo', 1, 0, 2022),
+                       (2025, 'vendedor2022', '{hoje}', 'Já decidido', 1, 1, 2022);");
+
+            var (status, body) = await Api.Get("api/v3/LiberacaoGerencial?unidade=2022");
+            Assert.Equal(200, status);
+            Assert.Equal(new[] { 2022, 2023 }, Api.Json(body).Select(l => (int)l["codSolicitacao"]).OrderBy(c => c));
+
+            Assert.Equal("true", (await Api.Post("api/v3/LiberacaoGerencial", new { codSolicitacao = 2022, usuarioLiberacao = "gerente2022" })).Body);
+            Assert.Equal("true", (await Api.Post("api/v3/LiberacaoGerencial", new { codSolicitacao = 2023, usuarioLiberacao = "gerente2022", justificativaNegacao = "Margem baixa" })).Body);
+            Assert.Equal("1|gerente2022||", Api.Sql(@"SELECT Ok, LiberadoPor, BloqueadoPor, MensagemL FROM ""Liberações"" WHERE CodInterno = 2022"));
+            Assert.Equal("1||gerente2022|Margem baixa", Api.Sql(@"SELECT Ok, LiberadoPor, BloqueadoPor, MensagemL FROM ""Liberações"" WHERE CodInterno = 2023"));
+
+            // What the seller's app then reads (J21): approved, denied.
+            Assert.Equal("\"1\"", (await Api.Get("api/Liberacoes?codigoLiberacao=2022")).Body);
+            Assert.Equal("\"2\"", (await Api.Get("api/Liberacoes?codigoLiberacao=2023")).Body);
+            Assert.Empty(Api.Json((await Api.Get("api/v3/LiberacaoGerencial?unidade=2022")).Body));
         }
     }
 }
