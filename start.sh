@@ -45,8 +45,9 @@ if [ -x stubs/services/start.sh ] && ! (exec 3<>/dev/tcp/127.0.0.1/8089) 2>/dev/
   touch "$RUN/services.started"
 fi
 
-fastcgi-mono-server4 /applications=/:"$WWW"/ /socket=tcp:127.0.0.1:$FCGI_PORT \
-  /logfile="$RUN/log/fastcgi.log" > "$RUN/log/mono.out" 2>&1 &
+# The program's current folder is the web root (what it writes there, e.g. 001's LogDll.txt, stays in the run).
+(cd "$WWW" && exec fastcgi-mono-server4 /applications=/:"$WWW"/ /socket=tcp:127.0.0.1:$FCGI_PORT \
+  /logfile="$RUN/log/fastcgi.log" > "$RUN/log/mono.out" 2>&1) &
 echo $! >> "$RUN/pids"
 
 cat > "$RUN/nginx/nginx.conf" <<CONF

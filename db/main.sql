@@ -1111,6 +1111,37 @@ CREATE TABLE WebHookTransacao (
     empresa int
 );
 
+-- The customers' insurance policies (ApoliceSeguradora: quotes made through the insurer, monthly value and status).
+CREATE TABLE ApoliceSeguradora (
+    CodInterno INTEGER PRIMARY KEY,
+    CodCotacao int,
+    CodCliente int,
+    ValorApoliceServiceMensal float,
+    DataCriacao datetime,
+    DataCancelamento datetime,
+    StatusApolice bit DEFAULT 0
+);
+
+-- Minimum and default price per vehicle type (DadosEntidades) and unit, for the vehicle-blocking service.
+CREATE TABLE "GRVeículosValorMínimo" (
+    CodInterno INTEGER PRIMARY KEY,
+    "TipoVeículo" int,
+    Unidade int,
+    "ValorMínimo" money,
+    "ValorPadrão" money,
+    ExigePlaca bit DEFAULT 0
+);
+
+-- LGPD terms accepted by customers (CodCliente) or witnesses (CodTestemunha), per term and app ("termo-geral", "cookie-geral").
+CREATE TABLE TermosAceiteLGPD (
+    CodInterno INTEGER PRIMARY KEY,
+    CodCliente numeric(18,0),
+    CodTestemunha numeric(18,0),
+    DataAceite datetime,
+    Aplicativo varchar(50) COLLATE NOCASE,
+    IdTermo int
+);
+
 -- ---------------------------------------------------------------- (end of the customer portal tables)
 
 -- What the technicians report from the mobile app about their day and each OS (OSEventosTecnico.gravaEvento):
@@ -1718,7 +1749,10 @@ CREATE TABLE "GRVeículos" (
     Placa nvarchar(10) COLLATE NOCASE,
     ID nvarchar(30) COLLATE NOCASE,
     Modelo nvarchar(50) COLLATE NOCASE,
-    Ativo bit DEFAULT 1
+    Ativo bit DEFAULT 1,
+    "Combustível" nvarchar(20) COLLATE NOCASE,
+    Ano nvarchar(10) COLLATE NOCASE,
+    Cor nvarchar(20) COLLATE NOCASE
 );
 CREATE TABLE GRChip (
     CodInterno INTEGER PRIMARY KEY,

@@ -209,7 +209,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J35_TheNoticeFallsBackToSmsQueuesForTheUnitsServerAndFailsWithoutAPhone()
+        public async Task J35_TheNoticeFallsBackToSmsGoesByWhatsAppQueuesForTheUnitsServerAndFailsWithoutAPhone()
         {
             ContaSms();
             // TipoEnvioWhats 0 (WhatsApp by Syvania) without Syvania set up: the SMS goes instead.
@@ -220,6 +220,18 @@ namespace WebApiServiceMobile.Tests
             var (status, body) = await Api.Send(HttpMethod.Put, "api/Deslocamento?planilhaOS=3150&unidade=3150&nomeTecnico=Joao", "", Tecnico);
             Assert.True(status == 200, body);
             Assert.Equal("Técnico a caminho da OS 3150", (string)(await Outbox("sms-notifica")).Last(m => (string)m["para"] == "5514998763150")["mensagem"]);
+
+            // With Syvania set up (version 3) the notice goes by WhatsApp, and no SMS.
+            Base(3190);
+            Os(3190, 3190);
+            Api.Sql(@"UPDATE Unidades SET TipoEnvioWhats = 0, SyvaniaVersion = 3, SyvaniaApi = 'http://127.0.0.1:8089/syvania/', SyvaniaApiKey = 'chave-3190',
+                             SyvaniaChannelReturn = 'canal-3190', SyvaniaCloseSession = 0, TextoSMSDeslocamento = 'Técnico a caminho da OS [ordem]' WHERE CodUnidade = 3190;
+                      UPDATE Empresas SET SyvaniaAgent = 'agente3190' WHERE CodEmpresa = 3190;");
+            (status, body) = await Api.Send(HttpMethod.Put, "api/Deslocamento?planilhaOS=3190&unidade=3190&nomeTecnico=Joao", "", Tecnico);
+            Assert.True(status == 200, body);
+            var whats = (await Outbox("whatsapp-syvania")).Last(m => (string)m["campos"]?["number"] == "5514998763190");
+            Assert.Equal("Técnico a caminho da OS 3190|canal-3190", $"{whats["campos"]["message"]}|{whats["campos"]["channel_key"]}");
+            Assert.DoesNotContain(await Outbox("sms-notifica"), m => (string)m["para"] == "5514998763190");
 
             // TipoEnvioWhats 2 with the unit's own WhatsApp server: the message is queued in SMSControle (without the 55).
             Base(3160);

@@ -456,5 +456,202 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("\"2\"", (await Api.Get("api/Liberacoes?codigoLiberacao=2023")).Body);
             Assert.Empty(Api.Json((await Api.Get("api/v3/LiberacaoGerencial?unidade=2022")).Body));
         }
+
+        // ------------------------------------------------------------------ J26 customer lookup for seller and technician
+
+        [Fact]
+        public async Task J26_SellerLooksUpACustomersContractReceivablesAndInstalledEquipment()
+        {
+            Unidade(2026);
+            Api.Sql(@"UPDATE Clientes SET ValorNF = 300, ValorComodato = 50, ValorME = 300, Modalidade = 'L', DiaVencimento = 10, DataCadastro = '2025-03-01 00:00:00.000'
+                      WHERE CodCliente = 2026;
+                      INSERT INTO ""ServiçosAdicionais"" (CodInterno, ""Descrição"") VALUES (2026, 'Seguro 2026');
+                      INSERT INTO ""ClientesServiçosAdicionais"" (CodCliente, ""CodServiço"", ""ValorServiço"") VALUES (2026, 2026, 70);
+                      INSERT INTO ContasReceber (CodInterno, Cliente, Empresa, ""Número"", Letra, ""DataEmissão"", Vencimento, VencimentoOriginal, DataPagamento, ValorDuplicata, Saldo) VALUES
+                      (2026, 2026, 2026, 2026, 'A', '2026-01-01 00:00:00.000', '2026-01-10 00:00:00.000', '2026-01-10 00:00:00.000', '2026-01-15 00:00:00.000', 300, 0),
+                      (2027, 2026, 2026, 2027, 'A', '2026-02-01 00:00:00.000', '2026-02-10 00:00:00.000', '2026-02-10 00:00:00.000', NULL, 300, 300);
+                      INSERT INTO OSs (""Planílha"", Cliente, Status, Modalidade, DataFechamento) VALUES (2026, 2026, 'F', 'L', '2025-03-05 00:00:00.000');
+                      INSERT INTO OSProdutos (""Planílha"", CodProduto, ""Descrição"", Quantidade, ""Unitário"", Custo, Motivo, CobraCliente) VALUES
+                      (2026, 2026, 'Câmera 2026', 3, 200, 100, 'Locado', 0);
+                      INSERT INTO OSProdutosRetirar (""Planílha"", CodProduto, ""Descrição"", Entregue, Motivo, ""Unitário"") VALUES (2026, 2026, 'Câmera 2026', 1, 'Locado', 200);");
+
+            var cliente = await Get("api/Cliente?codCliente=2026&codVendedor=2326");
+            Assert.Equal("Cliente 2026", (string)cliente["nomeCliente"]);
+            Assert.Equal(new[] { "COMODATO/LOCAÇÃO DE EQUIPAMENTOS:50", "MONITORAMENTO MENSAL:180", "Seguro 2026:70" },
+                         cliente["servicosContratados"].Select(s => $"{(string)s["descreveServico"]}:{(decimal)s["valorServico"]:0}").OrderBy(s => s));
+            Assert.Equal(new[] { "2027:Pendente", "2026:Pago" }, cliente["contasReceber"].Select(c => $"{(int)c["numeroDuplicata"]}:{(string)c["situacao"]}"));
+            Assert.Equal(5, (int)cliente["contasReceber"][1]["diasAtraso"]);
+            var instalado = Assert.Single(cliente["itensInstalados"]);
+            Assert.Equal("Locado:2", $"{(string)instalado["modalidade"]}:{(decimal)instalado["quantidade"]:0}");
+            Assert.Equal("Vendedor 2026", (string)cliente["dadosVendedor"]["nome"]);
+
+            // The customer list: its seller (from the prospect) and the latest of quote, sales action and prospect dates.
+            Api.Sql(@"INSERT INTO Prospects (CodProspect, CodCliente, Vendedor, DataCadastro, Unidade) VALUES (2026, 2026, 2326, '2025-02-01 00:00:00.000', 2026);
+                      INSERT INTO ""Orçamentos"" (CodInterno, Cliente, ""Emissão"", Empresa) VALUES (2026, 2026, '2025-02-10 00:00:00.000', 2026);
+                      INSERT INTO ""ProspectsAçãoVendas"" (CodProspect, Data) VALUES (2026, '2025-02-20 00:00:00.000');");
+            var lista = Assert.Single(await Get("api/Cliente?paginacao=0&filtro=Cliente%202026&unidade=2026"));
+            Assert.Equal("Vendedor 2026", (string)lista["nomeVendedor"]);
+            Assert.Equal(new DateTime(2025, 2, 20), (DateTime)lista["dataUltimoEvento"]);
+            Assert.Equal(300m, (decimal)lista["valorDuplicata"]);
+
+            Assert.Equal(new[] { "Vendedor 2026" }, (await Get("api/Cliente?unidade=2026")).Select(g => (string)g["nomeCliente"]));
+        }
+
+        [Fact]
+        public async Task J26_FinancialHistoryIsClosedToAUserWithTheFormRestricted()
+        {
+            Api.Sql(@"INSERT INTO ""FormuláriosRestritos"" (""Usuário"", ""Formulário"") VALUES ('tecnico2126', 'HistóricoFinanceiro'), ('tecnico2127', 'Orçamentos');");
+            Assert.False((bool)await Get("api/Cliente?usuario=tecnico2126"));
+            Assert.True((bool)await Get("api/Cliente?usuario=tecnico2127"));
+        }
+
+        // ------------------------------------------------------------------ J27 customer referrals
+
+        [Fact]
+        public async Task J27_ReferralsListActiveCustomersWhenTheUnitUsesThem()
+        {
+            Unidade(2027);
+            Unidade(2127);
+            Api.Sql(@"UPDATE Unidades SET ""UsaIndicaçãoCliente"" = 1 WHERE CodUnidade = 2027;
+                      INSERT INTO Clientes (CodCliente, Nome, Unidade, Cancelamento) VALUES (2227, 'Cancelado 2027', 2027, '2025-01-01 00:00:00.000');
+                      INSERT INTO Clientes (CodCliente, Nome, Unidade, Inativo) VALUES (2228, 'Inativo 2027', 2027, 1);");
+
+            Assert.True((bool)await Get("api/temIndicacaoCliente?codUnidade=2027"));
+            Assert.False((bool)await Get("api/temIndicacaoCliente?codUnidade=2127"));
+            var codigos = (await Get("api/getIndicacaoClientes")).Select(c => (int)c["codCliente"]).ToList();
+            Assert.Contains(2027, codigos);
+            Assert.DoesNotContain(2227, codigos);
+            Assert.DoesNotContain(2228, codigos);
+        }
+
+        // ------------------------------------------------------------------ J28 after-sales records and candidates
+
+        [Fact]
+        public async Task J28_AfterSalesContactIsRecordedEditedAndDeleted()
+        {
+            Unidade(2028);
+            Api.Sql(@"INSERT INTO ""Veículos"" (""CodVeículo"", ""Veículo"", Placa, Ativo, Unidade) VALUES (2028, 'Gol 2028', 'GOL2028', 1, 2028), (2029, 'Uno 2028', 'UNO2028', 0, 2028);
+                      INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve) VALUES (189, '2028', 'Ligação de boas-vindas 2028');");
+
+            Assert.Equal(new[] { 2028 }, (await Get("api/Cliente?paginacao=0&codUnidade=2028&filtro=Cliente")).Select(c => (int)c["codCliente"]));
+            Assert.Equal(new[] { "GOL2028" }, (await Get("api/Veiculo?paginacao=0&codUnidade=2028&filtro=2028")).Select(v => (string)v["placa"]));
+            Assert.Contains("LIGAÇÃO DE BOAS-VINDAS 2028", (await Get("api/PosVenda")).Select(t => (string)t["descreve"]));
+
+            var lista = await Send(HttpMethod.Post, "api/PosVenda", new
+            {
+                codInterno = 0, codCliente = 2028, codVeiculo = 2028, executor = 2328, data = "2026-12-10T14:30:00", titulo = "Ligação de boas-vindas",
+                descricao = "Cliente satisfeito", usuario = "vendedor2028", contato = "Maria"
+            });
+            var registro = Assert.Single(lista);
+            Assert.Equal(new DateTime(2026, 12, 10, 14, 30, 0), (DateTime)registro["data"]);
+            Assert.Equal("Gol 2028|Vendedor 2028", $"{(string)registro["veiculoModelo"]}|{(string)registro["clienteNome"]}");
+            int codigo = (int)registro["codInterno"];
+
+            lista = await Send(HttpMethod.Post, "api/PosVenda", new
+            {
+                codInterno = codigo, codCliente = 2028, codVeiculo = 2028, executor = 2328, data = "2026-12-11T09:00:00", titulo = "Retorno",
+                descricao = "Sem pendências", usuario = "vendedor2028", contato = "Maria"
+            });
+            Assert.Equal("Retorno|2026-12-11 00:00:00.000|1899-12-30 09:00:00.000",
+                         Api.Sql($@"SELECT ""Título"", Data, Hora FROM ""PósVenda"" WHERE CodInterno = {codigo}"));
+            Assert.Empty(await Send(HttpMethod.Delete, "api/PosVenda", new { codInterno = codigo, codCliente = 2028 }));
+        }
+
+        // ------------------------------------------------------------------ J29 tasks
+
+        [Fact]
+        public async Task J29_SellerAssignsATaskToAUserForACustomer()
+        {
+            Unidade(2029);
+            Api.Sql(@"INSERT INTO Senhas (""IDUsuário"", ""Usuário"") VALUES (2029, 'ana2029');
+                      INSERT INTO Senhas (""IDUsuário"", ""Usuário"", ""DataDesativação"") VALUES (2030, 'bruno2029', '2020-01-01 00:00:00.000');
+                      INSERT INTO Senhas (""IDUsuário"", ""Usuário"", ""NãoListarTarefas"") VALUES (2031, 'carla2029', 1);");
+
+            var usuarios = (await Get("api/Tarefa")).Select(u => (string)u).ToList();
+            Assert.Contains("ana2029", usuarios);
+            Assert.DoesNotContain("bruno2029", usuarios);
+            Assert.DoesNotContain("carla2029", usuarios);
+            Assert.Equal(new[] { 2029 }, (await Get("api/Tarefa?cliente=Cliente&pagina=0&unidade=2029")).Select(c => (int)c["codCliente"]));
+
+            Assert.True((bool)await Send(HttpMethod.Post, "api/Tarefa", new
+            {
+                previsaoEncerramento = "2026-12-20 18:00:00", tempo = "01:30", usuario = "vendedor2029", descricao = "Levar <contrato>",
+                responsavel = "ana2029", prioridade = "Alta", status = "A", clienteNome = "Cliente 2029", ClienteVinculado = 2029
+            }));
+            Assert.Equal("<div>Levar &lt;contrato&gt;</div>|Levar <contrato>|ana2029|vendedor2029|Alta",
+                         Api.Sql(@"SELECT ""Descrição"", ""DescriçãoTXT"", ""Responsável"", ""Usuário"", Prioridade FROM Tarefas WHERE ClienteVinculado = 2029"));
+            Assert.Contains("Cliente Vinculado: <b>2029 - Cliente 2029</b>", Api.Sql(@"SELECT ""LogAlterações"" FROM Tarefas WHERE ClienteVinculado = 2029"));
+        }
+
+        // ------------------------------------------------------------------ J30 reference data
+
+        [Fact]
+        public async Task J30_CompaniesEntitiesAndPaymentMethodsOfTheUser()
+        {
+            Unidade(2030);
+            Unidade(2130);
+            Api.Sql(@"UPDATE Unidades SET ModLib = 'XXXXXXXXXXXXA' WHERE CodUnidade = 2130;            -- the mobile sales kit (position 13)
+                      INSERT INTO Empresas (CodEmpresa, Unidade, Fantasia, Conciliadora) VALUES (2230, 2130, 'Restrita 2130', 2130);
+                      INSERT INTO Senhas (""IDUsuário"", ""Usuário"", Empresa) VALUES (2032, 'vendedor2030', 2030);
+                      INSERT INTO SenhasUnidades (""Usuário"", Unidade) VALUES ('vendedor2030', 2130);
+                      INSERT INTO EmpresasRestritas (Empresa, ""Usuário"") VALUES (2230, 'vendedor2030');
+                      INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade) VALUES (2030, '1', 'Zeta', 2030), (2030, '2', 'alfa', NULL), (2030, '3', 'Outra', 2130);
+                      INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade, Inativa) VALUES (2030, '4', 'Inativa', 2030, 1);
+                      INSERT INTO FormasPagto (CodFormaPagto, FormaPagto, LimiteDesconto, ""Orçamento"", EmpresasLiberadas) VALUES
+                      (2030, 'Boleto 2030', 10, 1, ''), (2031, 'Cartão 2030', 8, 1, '2130'), (2032, 'Permuta 2030', 0, 0, '');
+                      INSERT INTO ""CondiçõesPagto"" (""CodCondição"", CodFormaPagto, Entrada, Data1, Data2, ""JuroDiário"") VALUES (2030, 2030, '0', 30, 60, 0.033);
+                      INSERT INTO ""CondiçõesPagto"" (""CodCondição"", CodFormaPagto, Entrada, ""JuroDiário"", CondInativa) VALUES (2031, 2030, '1', 0, 1);");
+
+            // Unit 2030 has no module in ModLib and the licence stand-in refuses the segment: its company is left out.
+            Assert.Equal(new[] { 2130 }, (await Get("api/Empresa?usuario=vendedor2030")).Select(e => (int)e["codEmpresa"]));
+
+            Assert.Equal(new[] { "ALFA", "ZETA" }, (await Get("api/Entidade?codEntidade=2030&codUnidade=2030")).Select(e => (string)e["descreve"]));
+            var (status, body) = await Api.Get("api/Entidade?filtro=(nome=Cliente%202030;cpf_cnpj=123.456.789-09)");
+            Assert.Equal(200, status);
+            Assert.Equal(new[] { 2030 }, Api.Json(body).Select(e => (int)e["codigo"]));
+
+            var formas = (await Get("api/FormaPagamento?codEmpresa=2030")).Where(f => (int)f["codFormaPagamento"] >= 2030 && (int)f["codFormaPagamento"] < 2040).ToList();
+            var boleto = Assert.Single(formas);
+            Assert.Equal("0/30/60 0,0330% a.d.", (string)Assert.Single(boleto["condicoes"])["descricao"]);
+            Assert.Equal(new[] { 2030, 2031 }, (await Get("api/FormaPagamento?codEmpresa=2130")).Select(f => (int)f["codFormaPagamento"]).Where(c => c >= 2030 && c < 2040));
+        }
+
+        // ------------------------------------------------------------------ J31 technical sheet
+
+        [Fact]
+        public async Task J31_TechnicalSheetOfAProspectIsSaved()
+        {
+            Api.Sql("INSERT INTO Prospects (CodProspect, Nome) VALUES (2031, 'Prospect 2031');");
+            Assert.True((bool)await Send(HttpMethod.Post, "api/FichaTecnica?codProspect=2031&fichaCadastral=" + Uri.EscapeDataString("{\"area\":120,\"pavimentos\":2}")));
+            Assert.Equal("{\"area\":120,\"pavimentos\":2}", Api.Sql("SELECT Ficha FROM Prospects WHERE CodProspect = 2031"));
+        }
+
+        // ------------------------------------------------------------------ J32 address lookup (geocoding and ViaCEP stand-ins)
+
+        [Fact]
+        public async Task J32_AddressFromCoordinatesAndFromACep()
+        {
+            var endereco = await Get("api/Endereco?latitude=-23.5649&longitude=-46.652");
+            Assert.Equal("Avenida Paulista|1000|São Paulo|SP|01310-100",
+                         $"{endereco["endereco"]}|{endereco["numero"]}|{endereco["cidade"]}|{endereco["uf"]}|{endereco["cep"]}");
+
+            endereco = await Get("api/Endereco?cep=80020310&isCep=true");            // ViaCEP, then the CEP's coordinates
+            Assert.Equal("Rua XV de Novembro|Curitiba|PR|-25.4296|-49.2713",
+                         $"{endereco["endereco"]}|{endereco["cidade"]}|{endereco["estado"]}|{endereco["geoLatitude"]}|{endereco["geoLongitude"]}");
+        }
+
+        [Fact]
+        public async Task J32_AnUnknownCepIsRetriedAsTheCitysGeneralCepAndThenRefused()
+        {
+            var endereco = await Get("api/Endereco?cep=95701-123&isCep=false");     // 95701 is retried as 95700-000
+            Assert.Equal("Bento Gonçalves|95700-000", $"{endereco["cidade"]}|{endereco["cep"]}");
+
+            var (status, body) = await Api.Get("api/Endereco?cep=12345-678&isCep=false", Servico);
+            Assert.Equal(500, status);
+            Assert.Contains("Digite um CEP válido!", body);
+            (status, body) = await Api.Get("api/Endereco?cep=99999999&isCep=true", Servico);
+            Assert.Equal(500, status);
+            Assert.Contains("Digite um CEP válido!", body);
+        }
     }
 }
