@@ -679,7 +679,8 @@ CREATE TABLE OSs (
     "Orçamento" int,
     DataFaturamento datetime,
     "UsuárioFechamento" nvarchar(50) COLLATE NOCASE,
-    "UsuárioReabertura" nvarchar(50) COLLATE NOCASE
+    "UsuárioReabertura" nvarchar(50) COLLATE NOCASE,
+    Etapa int
 );
 
 -- ---------------------------------------------------------------- Customer portal (jobs J68-J94)
