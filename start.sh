@@ -30,6 +30,7 @@ sed -i "s|key=\"chaveToken\" value=\"\"|key=\"chaveToken\" value=\"$(head -c 32 
 sed -i "s|key=\"EvbetorToken\" value=\"\"|key=\"EvbetorToken\" value=\"$(head -c 32 /dev/urandom | base64 | tr -d '\n/+=')\"|" "$WWW/Web.config"
 rm -rf "$WWW/bin" && cp -r 002_WebApiServiceMobile/bin "$WWW/bin"
 [ -d 002_WebApiServiceMobile/Areas ] && cp -r 002_WebApiServiceMobile/Areas "$WWW/"
+[ -d 002_WebApiServiceMobile/AceiteDigital ] && cp -r 002_WebApiServiceMobile/AceiteDigital "$WWW/"   # images the acceptance PDFs stamp
 mkdir -p "$WWW/App_Data" "$WWW/TempRelatorios"
 flock -u 9
 for f in db/*.sql; do

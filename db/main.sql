@@ -266,7 +266,9 @@ CREATE TABLE Clientes (
     NaoExibeMySecurity bit DEFAULT 0,
     Foto ntext COLLATE NOCASE,
     FormaPagamento int,
-    IncardTokenInside nvarchar(100) COLLATE NOCASE
+    IncardTokenInside nvarchar(100) COLLATE NOCASE,
+    "CodSituação" int,
+    "CodOcupação" int
 );
 
 -- The customer portal's settings per unit (a unit without a row has no portal).
@@ -391,7 +393,9 @@ CREATE TABLE Unidades (
     "NãoListarOSAtendidaParaAvaliação" bit DEFAULT 0,
     ExibeApoliceMoninfo bit DEFAULT 0,
     UsaAceite bit DEFAULT 0,
-    OSSolicitaMotivoAgenda bit DEFAULT 0
+    OSSolicitaMotivoAgenda bit DEFAULT 0,
+    UsaServerEmailsAceite bit DEFAULT 0,
+    "NãoSolicitarRepresentanteContratos" bit DEFAULT 0
 );
 
 -- The units each user may reach (Unidade.BuscarUnidades).
@@ -433,7 +437,10 @@ CREATE TABLE Empresas (
     "LogoOrçamentos" varbinary(8000),
     LinkConsultaNotaPortal nvarchar(500) COLLATE NOCASE,
     "InscriçãoEstadual" nvarchar(20) COLLATE NOCASE,
-    "NomenclaturaNotaCobrança" bit DEFAULT 0
+    "NomenclaturaNotaCobrança" bit DEFAULT 0,
+    AceiteDigitalComFoto bit DEFAULT 0,
+    AceiteFotoOpcional bit DEFAULT 0,
+    CertificadoAceiteEnvolvidos bit DEFAULT 0
 );
 
 -- Quotes (sales); Widgets sums them by month of Fechamento (or of Liberação). CodInterno is the identity;
@@ -560,7 +567,8 @@ CREATE TABLE "Orçamentos" (
     ComplementoNF nvarchar(100) COLLATE NOCASE,
     "ComplementoEndCobrança" nvarchar(100) COLLATE NOCASE,
     FaturarVendaDireta bit DEFAULT 0,
-    idAceite int
+    idAceite int,
+    emailRepresentante nvarchar(200) COLLATE NOCASE
 );
 
 -- Sales targets per salesperson and month (Widgets: the "meta").
@@ -1141,6 +1149,19 @@ CREATE TABLE TermosAceiteLGPD (
     DataAceite datetime,
     Aplicativo varchar(50) COLLATE NOCASE,
     IdTermo int
+);
+
+-- What the IVR (URA) sent: the customer's slips e-mailed on a phone request (S sent, E error), per option chosen.
+CREATE TABLE UraHistorico (
+    CodInterno INTEGER PRIMARY KEY,
+    Cliente int,
+    Telefone nvarchar(20) COLLATE NOCASE,
+    Documento nvarchar(20) COLLATE NOCASE,
+    Status nvarchar(1) COLLATE NOCASE,
+    Descricao nvarchar(500) COLLATE NOCASE,
+    DataHoraEvento datetime,
+    Email nvarchar(200) COLLATE NOCASE,
+    Opcao nvarchar(5) COLLATE NOCASE
 );
 
 -- ---------------------------------------------------------------- (end of the customer portal tables)
@@ -1887,7 +1908,8 @@ CREATE TABLE AceiteDigital (
     Ace_PrecisaoPais nvarchar(100) COLLATE NOCASE,
     Ace_PrecisaoLatitude nvarchar(10) COLLATE NOCASE,
     Ace_PrecisaoLongitude nvarchar(10) COLLATE NOCASE,
-    Ace_AssinaturaAceite ntext COLLATE NOCASE
+    Ace_AssinaturaAceite ntext COLLATE NOCASE,
+    ACE_FotoAssinaturaAceite varchar(500) COLLATE NOCASE
 );
 
 -- The history of each digital acceptance (AceiteDigital.GravarEvento).
@@ -2271,4 +2293,100 @@ CREATE TABLE SMSControle (
     Empresa int,
     CanalEnvioWhatsMH int,
     PrioridadeEnvio int
+);
+
+-- The senders of the digital-acceptance messages per unit (and integration company): SMTP server and the texts of
+-- each document type (AceiteDigitalEmail). The program adds the *Distrato/*Outros columns itself when missing.
+CREATE TABLE RemetenteAceiteBravezaico (
+    Codigo INTEGER PRIMARY KEY,
+    CodUnidade int,
+    Empresa int,
+    Email nvarchar(200) COLLATE NOCASE,
+    DisplayName nvarchar(200) COLLATE NOCASE,
+    Servidor nvarchar(200) COLLATE NOCASE,
+    Porta int,
+    SSL int DEFAULT 0,
+    Autentica bit DEFAULT 0,
+    AutenticaOAuth bit DEFAULT 0,
+    Usuario nvarchar(200) COLLATE NOCASE,
+    Senha nvarchar(200) COLLATE NOCASE,
+    ConfirmaLeitura bit DEFAULT 0,
+    EmailCopia nvarchar(500) COLLATE NOCASE,
+    EnviaCopiaRemetente bit DEFAULT 0,
+    Assunto nvarchar(500) COLLATE NOCASE,
+    TextoEmail ntext COLLATE NOCASE,
+    URLLogo nvarchar(500) COLLATE NOCASE,
+    TextoAceiteNegrito bit DEFAULT 0,
+    AssuntoContrato nvarchar(500) COLLATE NOCASE,
+    "AssuntoOrçamento" nvarchar(500) COLLATE NOCASE,
+    AssuntoAditivo nvarchar(500) COLLATE NOCASE,
+    TextoEmailContrato ntext COLLATE NOCASE,
+    "TextoEmailOrçamento" ntext COLLATE NOCASE,
+    TextoEmailAditivo ntext COLLATE NOCASE,
+    TextoWhatsAppContrato ntext COLLATE NOCASE,
+    "TextoWhatsAppOrçamento" ntext COLLATE NOCASE,
+    TextoWhatsAppDistrato ntext COLLATE NOCASE,
+    TextoWhatsAppAditivo ntext COLLATE NOCASE,
+    TemplateWhatsAppContrato int,
+    TemplateWhatsAppOrcamento int,
+    TemplateWhatsAppAditivo int,
+    TemplateWhatsAppDistrato int
+);
+
+-- The witnesses and second signers a unit registered (AceiteDigitalTestemunha), and each one's invitation to an
+-- acceptance with its link and answer (AceiteDigitalEnvioTestemunha). The program adds the signature columns itself.
+CREATE TABLE AceiteDigitalTestemunha (
+    CodInterno INTEGER PRIMARY KEY,
+    Nome nvarchar(100) COLLATE NOCASE,
+    Email nvarchar(200) COLLATE NOCASE,
+    Cpf nvarchar(20) COLLATE NOCASE,
+    Telefone nvarchar(20) COLLATE NOCASE,
+    CodCliente int,
+    Unidade int
+);
+
+CREATE TABLE AceiteDigitalEnvioTestemunha (
+    CodInterno INTEGER PRIMARY KEY,
+    AceiteCodigo int,
+    CodInternoTestemunha int,
+    Tipotestemunha int,
+    Link nvarchar(500) COLLATE NOCASE,
+    Assinado bit DEFAULT 0,
+    Recusado bit DEFAULT 0,
+    MotivoRecusa nvarchar(500) COLLATE NOCASE,
+    PrecisaoLatitude nvarchar(10) COLLATE NOCASE,
+    PrecisaoLongitude nvarchar(10) COLLATE NOCASE,
+    Ip nvarchar(50) COLLATE NOCASE,
+    DataHoraAceite datetime,
+    CpfInformado nvarchar(20) COLLATE NOCASE,
+    NomeInformado nvarchar(100) COLLATE NOCASE,
+    Ace_AssinaturaAceite ntext COLLATE NOCASE,
+    ACE_FotoAssinaturaAceite varchar(500) COLLATE NOCASE
+);
+
+-- The files attached to a digital acceptance.
+CREATE TABLE AceiteAnexos (
+    CodInterno INTEGER PRIMARY KEY,
+    Ace_Codigo int,
+    Anexo_Arquivo nvarchar(500) COLLATE NOCASE,
+    Anexo_ArquivoBackup nvarchar(500) COLLATE NOCASE,
+    Anexo_ArquivoBackupService nvarchar(500) COLLATE NOCASE,
+    Anexo_Base64 ntext COLLATE NOCASE,
+    Anexo_Hash256 nvarchar(100) COLLATE NOCASE,
+    Anexo_Hash512 nvarchar(200) COLLATE NOCASE,
+    Anexo_Base64Hash256 nvarchar(100) COLLATE NOCASE,
+    Anexo_Base64Hash512 nvarchar(200) COLLATE NOCASE
+);
+
+-- The Syvania WhatsApp templates (official API) and how their variables map to the program's ([CLI.Nome], {vURLAceite}...).
+CREATE TABLE TemplateSyvania (
+    CodInterno INTEGER PRIMARY KEY,
+    NomeTemplate nvarchar(200) COLLATE NOCASE
+);
+
+CREATE TABLE TemplateSyvaniaVariavel (
+    CodInterno INTEGER PRIMARY KEY,
+    CodTemplate int,
+    VariavelTemplate nvarchar(100) COLLATE NOCASE,
+    VariavelService nvarchar(100) COLLATE NOCASE
 );

@@ -1658,7 +1658,8 @@ public class Funcoes
 
             System.IO.File.WriteAllText(novoPath, novoConfig);
             ConfigurationManager.RefreshSection("appSettings");
-            wConfig.Save();
+            // wConfig is unchanged (the section was written as text above): on .NET its Save writes nothing, while
+            // Mono's rewrote Web.config from it, dropping appSettings and the new section.
             return true;
         }
         else

@@ -10,7 +10,7 @@
 // OUTER/CROSS APPLY (SELECT [TOP 1] ...), (SELECT ... FOR XML PATH('')[, TYPE]).value(...), the database's own
 // scalar functions (FuncoesDoBanco), 'true'/'false' in VALUES, identifiers spelled with other accented capitals
 // than the database's (Grafias), CREATE TABLE / ALTER TABLE ADD (IDENTITY, (MAX), COLLATE NOCASE on text columns),
-// TRUNCATE TABLE -> DELETE FROM.
+// TRUNCATE TABLE -> DELETE FROM, comparisons of datetime with text as datetimes (COLLATE TSQL).
 // The SQL functions live in TSqlFuncoes.cs.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -116,6 +116,7 @@ namespace System.Data.SqlClient
                     r.Add(new Token(c == '\'' ? TipoToken.Texto : TipoToken.NomeCitado, sb.ToString()));
                     continue;
                 }
+                if (c == '$' && i + 1 < n && char.IsDigit(s[i + 1])) { c = s[++i]; }   // a money literal ($12.50): its number
                 int ini = i;
                 if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(s[i + 1])))
                 {
@@ -267,6 +268,7 @@ namespace System.Data.SqlClient
             if (s[0].E("IF"))
             {
                 var cond = Expressao(s.GetRange(1, s.Count - 1), lote, tabelas);
+                Comparacoes(cond);
                 var se = new Instrucao { Condicao = "SELECT CASE WHEN " + Juntar(cond) + " THEN 1 ELSE 0 END", Senao = new List<Instrucao>() };
                 se.Parametros.AddRange(Parametros(cond));
                 se.Entao = i < st.Count ? Uma(st, ref i, lote, tabelas) : new List<Instrucao>();
@@ -316,6 +318,7 @@ namespace System.Data.SqlClient
                 cab = "DELETE";
             }
             var t = Expressao(s, lote, tabelas);
+            if (cab != "CREATE") Comparacoes(t);
             if (cab == "CREATE" && t.Count > 3 && t[1].E("TABLE"))
             {
                 int a = t.FindIndex(x => x.E("("));
@@ -714,6 +717,46 @@ namespace System.Data.SqlClient
                 f = g;
             }
             return f;
+        }
+
+        static readonly HashSet<string> Operadores = new HashSet<string> { "=", "<>", "!=", "<", ">", "<=", ">=" };
+
+        // a <op> b -> a <op> b COLLATE TSQL (and x BETWEEN a COLLATE TSQL AND b COLLATE TSQL) unless both sides are columns:
+        // that collation compares a datetime with text as datetimes, as SQL Server converts the text side (datetime has the
+        // higher precedence), e.g. CONVERT(VARCHAR(10), Data, 23) = @Data with @Data a DateTime.
+        static void Comparacoes(List<Token> t)
+        {
+            for (int k = t.Count - 2; k >= 1; k--)
+            {
+                bool entre = t[k].E("BETWEEN");
+                if (!entre && !(t[k].Tipo == TipoToken.Simbolo && Operadores.Contains(t[k].Texto)) || k >= 2 && t[k - 2].E("COLLATE")) continue;
+                int ini = InicioTermo(t, k - 1), fim = FimTermo(t, k + 1), fim2 = -1;
+                if (fim < 0) continue;
+                if (entre && (fim + 2 >= t.Count || !t[fim + 1].E("AND") || (fim2 = FimTermo(t, fim + 2)) < 0)) continue;
+                if (ini >= 0 && SoColuna(t, ini, k - 1) && SoColuna(t, k + 1, fim) && (fim2 < 0 || SoColuna(t, fim + 2, fim2))) continue;
+                if (fim2 >= 0 && Comparavel(t, fim + 2, fim2)) t.InsertRange(fim2 + 1, new[] { N("COLLATE"), N("TSQL") });
+                if (Comparavel(t, k + 1, fim)) t.InsertRange(fim + 1, new[] { N("COLLATE"), N("TSQL") });
+            }
+        }
+
+        static bool SoColuna(List<Token> t, int ini, int fim)
+        {
+            for (int j = ini; j <= fim; j++)
+                if (!(t[j].E(".") || t[j].Nome && !(t[j].Tipo == TipoToken.Nome && Palavras.Contains(t[j].Texto)))) return false;
+            return true;
+        }
+
+        // Can t[ini..fim] be text (not a number, NULL or a product) without a collation of its own?
+        static bool Comparavel(List<Token> t, int ini, int fim)
+        {
+            if (fim + 1 < t.Count && t[fim + 1].E("COLLATE") || t[ini].E("NULL")) return false;
+            if (t.Skip(ini).Take(fim - ini + 1).All(x => x.Tipo == TipoToken.Numero || x.E("-") || x.E("+"))) return false;
+            for (int j = ini, prof = 0; j <= fim; j++)
+            {
+                prof += t[j].E("(") ? 1 : t[j].E(")") ? -1 : 0;
+                if (prof == 0 && (t[j].E("*") || t[j].E("/") || t[j].E("%"))) return false;
+            }
+            return true;
         }
 
         // x COLLATE CI_AI LIKE y (or x LIKE y COLLATE CI_AI) -> TSQL_LIKE_AI(x, y) (SQLite's LIKE ignores collations)

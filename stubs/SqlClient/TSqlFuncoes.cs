@@ -423,6 +423,16 @@ namespace System.Data.SqlClient
         public static int Comparar(string a, string b, bool semAcento) =>
             string.Compare(a.TrimEnd(' '), b.TrimEnd(' '), Inv, CompareOptions.IgnoreCase | (semAcento ? CompareOptions.IgnoreNonSpace : 0));
 
+        /// <summary>Collation TSQL (TSql.Comparacoes): a datetime (the stored form) against text compares as datetimes, the text
+        /// converted as SQL Server converts it (datetime has the higher precedence); other text as NOCASE.</summary>
+        public static int CompararValores(string a, string b)
+        {
+            bool da = a.Length == 23 && FormaData.IsMatch(a), db = b.Length == 23 && FormaData.IsMatch(b);
+            if (da != db && Data(da ? b : a) is DateTime d)
+                return da ? DateTime.Compare(Data(a).Value, d) : DateTime.Compare(d, Data(b).Value);
+            return Comparar(a, b, false);
+        }
+
         static bool registradas;
 
         /// <summary>Registers the functions below with Mono.Data.Sqlite; they are bound to every connection opened afterwards.</summary>
@@ -483,6 +493,7 @@ namespace System.Data.SqlClient
         [SqliteFunction(Name = "LIKE", Arguments = 3, FuncType = FunctionType.Scalar)] class FLike3 : Funcao { protected override object Calcular(object[] a) => Like(a[0], a[1], a[2], false); }
         [SqliteFunction(Name = "TSQL_LIKE_AI", Arguments = 2, FuncType = FunctionType.Scalar)] class FLikeAi : Funcao { protected override object Calcular(object[] a) => Like(a[1], a[0], null, true); }
         [SqliteFunction(Name = "NOCASE", FuncType = FunctionType.Collation)] class CNoCase : SqliteFunction { public override int Compare(string a, string b) => Comparar(a, b, false); }
+        [SqliteFunction(Name = "TSQL", FuncType = FunctionType.Collation)] class CTsql : SqliteFunction { public override int Compare(string a, string b) => CompararValores(a, b); }
         [SqliteFunction(Name = "CI_AI", FuncType = FunctionType.Collation)] class CCiAi : SqliteFunction { public override int Compare(string a, string b) => Comparar(a, b, true); }
     }
 }

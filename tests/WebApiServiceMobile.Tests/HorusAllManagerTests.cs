@@ -599,7 +599,7 @@ namespace WebApiServiceMobile.Tests
 
         // ---------------------------------------------------------------- J64 AllManager calendar
 
-        [Fact(Skip = "The SQL stand-in compares CONVERT(VARCHAR(10), Data, 23) with the datetime parameter @Data as text; SQL Server converts the text to datetime (reported)")]
+        [Fact]
         public async Task TheCalendarListsTheUsersActiveEventsOfToday()
         {
             Api.Sql($@"DELETE FROM Agenda WHERE CodAtividade BETWEEN 4940 AND 4949;

@@ -359,11 +359,11 @@ namespace WebApiServiceMobile.Tests
         public async Task J20_TemplateConfigCheckFindsTheOfficeSuiteAndReportsWhatIsWrong()
         {
             Unidade(2120);
-            Unidade(2121);
-            Unidade(2122);
+            Unidade(2220);
+            Unidade(2221);
             string modelo = Path.Combine(Api.RunDir, "modelo2120.docx");
             File.WriteAllBytes(modelo, new byte[] { 0x50, 0x4B, 0x03, 0x04 });
-            Api.Sql($@"INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade) VALUES (215, '1', '{modelo}', 2120), (215, '1', 'modelo.pdf', 2121);");
+            Api.Sql($@"INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade) VALUES (215, '1', '{modelo}', 2120), (215, '1', 'modelo.pdf', 2220);");
 
             var (status, body) = await Api.Get("api/Orcamento/ValidaConfigOrcamento/2120");
             Assert.Equal(200, status);
@@ -372,9 +372,9 @@ namespace WebApiServiceMobile.Tests
             Assert.Empty(config["Erros"]);
 
             Assert.Equal("Extensão do arquivo inválida! Espera-se .odt, .doc ou .docx",
-                         (string)Api.Json((await Api.Get("api/Orcamento/ValidaConfigOrcamento/2121")).Body)["Erros"][0]);
+                         (string)Api.Json((await Api.Get("api/Orcamento/ValidaConfigOrcamento/2220")).Body)["Erros"][0]);
             Assert.Equal("Modelo de orçamento não configurado para a unidade.",
-                         (string)Api.Json((await Api.Get("api/Orcamento/ValidaConfigOrcamento/2122")).Body)["Erros"][0]);
+                         (string)Api.Json((await Api.Get("api/Orcamento/ValidaConfigOrcamento/2221")).Body)["Erros"][0]);
             (status, body) = await Api.Get("api/Orcamento/ValidaConfigOrcamento/0");
             Assert.Equal((400, "Unidade não informada ou inválida."), (status, (string)Api.Json(body)));
 
@@ -455,6 +455,202 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("\"1\"", (await Api.Get("api/Liberacoes?codigoLiberacao=2022")).Body);
             Assert.Equal("\"2\"", (await Api.Get("api/Liberacoes?codigoLiberacao=2023")).Body);
             Assert.Empty(Api.Json((await Api.Get("api/v3/LiberacaoGerencial?unidade=2022")).Body));
+        }
+
+        // ------------------------------------------------------------------ J23-J25 digital acceptance
+
+        // A unit ready for digital acceptances of its quotes: the API's external address, the sender (SMTP stand-in), the
+        // contracts and files folders, and quote u with its PDF made by the program (J20). Returns the PDF's path.
+        static async Task<string> AceiteUnidade(int u)
+        {
+            Unidade(u);
+            string pasta = PastaArquivos(u);
+            string contratos = Path.Combine(Api.RunDir, $"contratos{u}") + "/";
+            Directory.CreateDirectory(contratos);
+            Produto(u, u, $"Central {u}", 800, 5);
+            Orcamento(u, u);
+            Api.Sql($@"UPDATE Unidades SET ""EndereçoExternoIntegra"" = 'https://integra{u}.example/' WHERE CodUnidade = {u};
+                       INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade) VALUES (76, '0', '{contratos}', {u});
+                       INSERT INTO RemetenteAceiteBravezaico (CodUnidade, Email, DisplayName, Servidor, Porta, SSL, Autentica, Usuario, Senha, ""AssuntoOrçamento"", ""TextoEmailOrçamento"")
+                       VALUES ({u}, 'aceite{u}@exemplo.com.br', 'Segurança {u}', '127.0.0.1', 2525, 0, 1, 'aceite', 'segredo', 'Aceite do orçamento', 'Confira e aceite o orçamento.');
+                       INSERT INTO ""OrçamentosProdutos"" (""Planílha"", CodProduto, ""Descrição"", Quantidade, ""Unitário"", Total, ""PreçoReal"", CustoGerencial)
+                       VALUES ({u}, {u}, 'Central {u}', 1, 800, 800, 800, 400);");
+            await Send(HttpMethod.Post, $"api/Orcamento?numOrcamento={u}&codEmpresa={u}");
+            return pasta + $"Orc{u}.pdf";
+        }
+
+        static async Task<string> NovoAceite(object comando)
+        {
+            var (status, body) = await Api.Post("api/AceiteBravezaico", comando);
+            Assert.True(status == 200, $"{status} {body}");
+            return (string)Api.Json(body);
+        }
+
+        // The answer the signer's page sends: the acceptance as read by its link, signed (a PNG) or with the refusal reason.
+        static async Task<JObject> Assinado(string link, string nome, string documento)
+        {
+            var (status, body) = await Api.Get("api/AceiteBravezaico?link=" + link);   // the link is already URL-encoded, as in the e-mail
+            Assert.True(status == 200, $"{status} {body}");
+            var aceite = JObject.Parse(body);
+            aceite["AssinaturaAceite"] = "data:image/png;base64," + Convert.ToBase64String(Png);
+            aceite["aceNomeInformado"] = nome;
+            aceite["aceDocumentoInformado"] = documento;
+            aceite["aceIp"] = "200.1.2.3";
+            return aceite;
+        }
+
+        static readonly byte[] Png = File.ReadAllBytes(Path.Combine(Api.Root, "002_WebApiServiceMobile/AceiteDigital/assets/comprovante/favicon.png"));
+
+        [Fact]
+        public async Task J23_AcceptanceOfAQuoteIsSentByEMailToTheCustomerAndItsWitness()
+        {
+            string pdf = await AceiteUnidade(2023);
+            Api.Sql("INSERT INTO AceiteDigitalTestemunha (CodInterno, Nome, Email, Cpf, Unidade) VALUES (2023, 'Testemunha 2023', 'testemunha2023@exemplo.com.br', '111.111.111-11', 2023);");
+
+            string link = await NovoAceite(new
+            {
+                cliCodigo = 2023, tipo = "O", orcCodigo = 2023, formatoEnvio = "E", usuario = "vendedor2023", textoCabecalho = "Sua proposta", pdf, testemunhaPrimaria = 2023
+            });
+            Assert.Matches("^A\\|O\\|cliente2023@exemplo.com.br\\|[0-9A-F]{32}\\|[0-9A-F]{64}$",
+                           Api.Sql($@"SELECT Ace_Status, Ace_Tipo, Ace_Email, Ace_HashProcesso, Ace_Hash256 FROM AceiteDigital WHERE Orc_Codigo = 2023 AND Ace_Link = '{link}'"));
+
+            var emails = await Outbox("smtp");
+            var cliente = emails.Last(m => (string)m["para"] == "cliente2023@exemplo.com.br");
+            Assert.Equal("aceite2023@exemplo.com.br", (string)cliente["de"]);
+            Assert.Contains($"https://integra2023.example/AceiteDigital/#/aceite/{link}", (string)cliente["mensagem"]);
+            Assert.Equal(new[] { "Orc2023.pdf" }, cliente["anexos"].Select(a => (string)a));
+            Assert.Contains("/AceiteDigital/#/testemunha/", (string)emails.Last(m => (string)m["para"] == "testemunha2023@exemplo.com.br")["mensagem"]);
+
+            int codigo = int.Parse(Api.Sql($"SELECT Ace_Codigo FROM AceiteDigital WHERE Ace_Link = '{link}'"));
+            int enviados = (await Outbox("smtp")).Count(m => (string)m["para"] == "testemunha2023@exemplo.com.br");
+            var (status, body) = await Api.Post("api/aceite/reenviar-email-testemunhas", new { CodigoAceite = codigo, Assunto = "Lembrete", Anexos = new string[0], TextoCabecalho = "Falta sua assinatura", Usuario = "vendedor2023" });
+            Assert.True(status == 200, body);
+            Assert.Equal(enviados + 1, (await Outbox("smtp")).Count(m => (string)m["para"] == "testemunha2023@exemplo.com.br"));
+        }
+
+        [Fact]
+        public async Task J23_WhatsAppAcceptanceGoesThroughSyvaniaWithAShortLinkAndAPendingOneBlocksANewOne()
+        {
+            string pdf = await AceiteUnidade(2123);
+            Api.Sql($@"UPDATE Unidades SET SyvaniaApi = 'http://127.0.0.1:8089/syvania/', SyvaniaLogin = 'seg2123', SyvaniaPass = '{Cripto("SENHA1")}',
+                              SyvaniaEnviaTemplate = 1, TipoEnvioWhats = 0 WHERE CodUnidade = 2123;
+                       UPDATE Empresas SET SyvaniaChannel = 'canal2123', SyvaniaAgent = 'agente2123' WHERE CodEmpresa = 2123;
+                       INSERT INTO TemplateSyvania (CodInterno, NomeTemplate) VALUES (2123, 'aceite_orcamento_2123');
+                       INSERT INTO TemplateSyvaniaVariavel (CodTemplate, VariavelTemplate, VariavelService) VALUES (2123, 'nome', '[CLI.Nome]'), (2123, 'link', '{{vURLAceite}}');
+                       UPDATE RemetenteAceiteBravezaico SET Empresa = 2123, TemplateWhatsAppOrcamento = 2123 WHERE CodUnidade = 2123;");
+            object Comando(string formato) => new
+            {
+                cliCodigo = 2123, tipo = "O", orcCodigo = 2123, formatoEnvio = formato, telefoneDestinatario = "11988882123", empresaIntegracao = 2123,
+                usuario = "vendedor2123", textoCabecalho = "Sua proposta", pdf
+            };
+
+            Assert.Equal("Parâmetro 'FormatoEnvio' inválido. Informar 'E' para E-mail ou 'W' para WhatsApp", await NovoAceite(Comando("X")));
+
+            string link = await NovoAceite(Comando("W"));
+            var mensagem = (await Outbox("whatsapp-syvania")).Last(m => (string)m["campos"]?["hsm_template"] == "aceite_orcamento_2123")["campos"];
+            Assert.Equal("5511988882123|canal2123|Cliente 2123", $"{mensagem["platform_id"]}|{mensagem["channel_key"]}|{mensagem["lead"]["variables"]["nome"]}");
+            string curto = (string)mensagem["lead"]["variables"]["link"];
+            Assert.StartsWith("https://shortlink.example/", curto);
+            var encurtados = JObject.Parse(await Api.Http.GetStringAsync("http://127.0.0.1:8089/_stubs/estado/encurtador"));
+            Assert.Equal($"https://integra2123.example/AceiteDigital/#/aceite/{link}", (string)encurtados[curto.Substring(curto.LastIndexOf('/') + 1)]);
+
+            var (status, body) = await Api.Post("api/AceiteBravezaico", Comando("W"));   // the quote already has a pending acceptance
+            Assert.Equal(300, status);
+        }
+
+        [Fact]
+        public async Task J24_CustomerAndWitnessSignAndBothGetTheCertificate()
+        {
+            string pdf = await AceiteUnidade(2024);
+            Api.Sql("INSERT INTO AceiteDigitalTestemunha (CodInterno, Nome, Email, Cpf, Unidade) VALUES (2024, 'Testemunha 2024', 'testemunha2024@exemplo.com.br', '111.111.111-11', 2024);");
+            string link = await NovoAceite(new { cliCodigo = 2024, tipo = "O", orcCodigo = 2024, formatoEnvio = "E", usuario = "vendedor2024", textoCabecalho = "Proposta", pdf, testemunhaPrimaria = 2024 });
+
+            var aceite = await Assinado(link, "Cliente 2024", "123.456.789-09");
+            Assert.Equal("A|Cliente 2024|2024", $"{aceite["status"]}|{aceite["nomeCliente"]}|{aceite["orcamento"]["orcNumero"]}");
+            Assert.Equal("true", (await Api.Post("api/AceiteBravezaico?aprovado=true", aceite)).Body);
+            int codigo = (int)aceite["codigo"];
+            Assert.Equal("A|Cliente 2024", Api.Sql($"SELECT Ace_Status, Ace_NomeInformado FROM AceiteDigital WHERE Ace_Codigo = {codigo}"));   // the witness is missing
+
+            var (status, body) = await Api.Post("api/AceiteBravezaicoTestemunha?aceiteAceito=true", new
+            {
+                codigo, testemunha = 2024, tipoTestemunha = 2, AssinaturaAceite = "data:image/png;base64," + Convert.ToBase64String(Png),
+                aceNomeInformado = "Testemunha 2024", aceDocumentoInformado = "111.111.111-11", aceIp = "200.1.2.4", email = "testemunha2024@exemplo.com.br"
+            });
+            Assert.True(status == 200, body);
+            Assert.Equal("F", Api.Sql($"SELECT Ace_Status FROM AceiteDigital WHERE Ace_Codigo = {codigo}"));
+            Assert.Equal("1|Testemunha 2024", Api.Sql($"SELECT Assinado, NomeInformado FROM AceiteDigitalEnvioTestemunha WHERE AceiteCodigo = {codigo}"));
+            var certificado = (await Outbox("smtp")).Last(m => ((string)m["assunto"]).StartsWith("CERTIFICADO DE ACEITE DIGITAL") && ((string)m["para"]).Contains("cliente2024@"));
+            Assert.Single(certificado["anexos"]);
+
+            (status, body) = await Api.Post($"api/AceiteBravezaico?link={link}&enviarEmail=false", null);
+            Assert.Equal(200, status);
+            Assert.Contains("Aceite Digital do Orçamento Nº 002024", (string)Api.Json(body));
+        }
+
+        [Fact]
+        public async Task J24_RefusalInvalidSignatureRequiredPhotoAndCancellation()
+        {
+            string pdf = await AceiteUnidade(2124);
+
+            // A refusal: status N, the quote's history and the seller are told.
+            string link = await NovoAceite(new { cliCodigo = 2124, tipo = "O", orcCodigo = 2124, formatoEnvio = "E", usuario = "vendedor2124", textoCabecalho = "Proposta", pdf });
+            var aceite = await Assinado(link, "Cliente 2124", "123.456.789-09");
+            aceite["motivoRecusa"] = "Preço alto";
+            Assert.Equal("true", (await Api.Post("api/AceiteBravezaico?aprovado=false", aceite)).Body);
+            Assert.Equal("N|Preço alto", Api.Sql($"SELECT Ace_Status, Ace_MotivoRecusa FROM AceiteDigital WHERE Ace_Link = '{link}'"));
+            Assert.Contains("Aceite Digital Recusado  por: Cliente 2124", Api.Sql(@"SELECT ""EventosOrçamento"" FROM ""Orçamentos"" WHERE CodInterno = 2124"));
+            Assert.Contains("acaba de RECUSAR o aceite digital referente a seu ORÇAMENTO",
+                            (string)(await Outbox("smtp")).Last(m => ((string)m["para"]).Contains("vendedor2124@exemplo.com.br"))["mensagem"]);
+
+            // A company that asks for a photo: no valid signature, then no photo, is refused; the photo is uploaded.
+            Api.Sql("UPDATE Empresas SET AceiteDigitalComFoto = 1, AceiteFotoOpcional = 0 WHERE CodEmpresa = 2124;");
+            link = await NovoAceite(new { cliCodigo = 2124, tipo = "O", orcCodigo = 2124, formatoEnvio = "E", usuario = "vendedor2124", textoCabecalho = "Proposta", pdf, empresaIntegracao = 2124 });
+            aceite = await Assinado(link, "Cliente 2124", "123.456.789-09");
+            var semAssinatura = (JObject)aceite.DeepClone();
+            semAssinatura["AssinaturaAceite"] = "data:image/png;base64,AAAA";
+            Assert.Equal((400, "A Assinatura é inválida. Verifique."), await Resposta(await Api.Post("api/AceiteBravezaico?aprovado=true", semAssinatura)));
+            Assert.Equal((400, "É obrigatório informar a foto para assinatura do Aceite Digital."), await Resposta(await Api.Post("api/AceiteBravezaico?aprovado=true", aceite)));
+
+            int codigo = (int)aceite["codigo"];
+            var foto = new MultipartFormDataContent { { new StringContent(codigo.ToString()), "CodAceite" }, { new ByteArrayContent(Png), "Arquivo", "foto.png" } };
+            var enviada = await Api.Http.PostAsync("api/AceiteBravezaico/UploadFoto", foto);
+            Assert.Equal(200, (int)enviada.StatusCode);
+            string caminho = Api.Sql($"SELECT ACE_FotoAssinaturaAceite FROM AceiteDigital WHERE Ace_Codigo = {codigo}");
+            Assert.Equal(Png, File.ReadAllBytes(caminho.Replace('\\', '/')));
+            Assert.Equal("true", (await Api.Post("api/AceiteBravezaico?aprovado=true", aceite)).Body);
+            Assert.Equal("P", Api.Sql($"SELECT Ace_Status FROM AceiteDigital WHERE Ace_Codigo = {codigo}"));
+
+            // The seller cancels a pending one.
+            link = await NovoAceite(new { cliCodigo = 2124, tipo = "C", formatoEnvio = "E", usuario = "vendedor2124", textoCabecalho = "Contrato", pdf });
+            var (status, body) = await Api.Post("api/AceiteBravezaico?usuario=vendedor2124&motivo=Enviado%20errado", new { cliCodigo = 2124, tipo = "C" });
+            Assert.Equal((200, "Aceite cancelado com sucesso!"), (status, (string)Api.Json(body)));
+            Assert.Equal("C", Api.Sql($"SELECT Ace_Status FROM AceiteDigital WHERE Ace_Link = '{link}'"));
+        }
+
+        static async Task<(int, string)> Resposta(Task<(int Status, string Body)> chamada) { var (s, b) = await chamada; return (s, (string)Api.Json(b)); }
+        static Task<(int, string)> Resposta((int Status, string Body) r) => Resposta(Task.FromResult(r));
+
+        [Fact]
+        public async Task J25_PortalListsTheCustomersAcceptancesAndDownloadsTheDocument()
+        {
+            string pdf = await AceiteUnidade(2025);
+            string portal = Api.Token("2025", "Portal");
+            string pendente = await NovoAceite(new { cliCodigo = 2025, tipo = "O", orcCodigo = 2025, formatoEnvio = "E", usuario = "vendedor2025", textoCabecalho = "Proposta", pdf });
+
+            async Task<JToken> Lista(string status) =>
+                Api.Json((await Api.Get($"api/portal/lista-aceite-bravezaico?codCliente=2025&dtInicial=2026-01-01&dtFinal=2099-12-31&status={status}", portal)).Body);
+            var item = Assert.Single(await Lista("Ambos"));
+            Assert.Equal($"Orçamento|Pendente|https://integra2025.example/AceiteDigital/#/aceite/{pendente}", $"{item["tipoAceite"]}|{item["statusAceite"]}|{item["urlAceite"]}");
+            Assert.Empty(await Lista("autorizados"));
+            var (status, body) = await Api.Get("api/portal/lista-aceite-bravezaico?codCliente=2025&dtInicial=2026-01-01&dtFinal=2099-12-31&status=todos", portal);
+            Assert.Equal(403, status);
+
+            (status, body) = await Api.Get($"api/AceiteBravezaico?codigoAceite={(int)item["idAceite"]}", portal);
+            Assert.Equal(200, status);
+            string arquivo = ((string)Api.Json(body)).Replace('\\', '/');
+            Assert.Equal("TempFiles/ArquivosAceiteDigital/Orc2025.pdf", arquivo);
+            var documento = await Api.Http.GetByteArrayAsync(arquivo);
+            Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(documento, 0, 4));
         }
 
         // ------------------------------------------------------------------ J26 customer lookup for seller and technician

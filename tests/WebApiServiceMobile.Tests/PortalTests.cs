@@ -392,6 +392,38 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("Boleto impresso pelo Portal - Valor: R$ 150,00", Api.Sql("SELECT EventosDuplicata FROM ContasReceber WHERE CodInterno = 5180;"));
         }
 
+        [Fact]
+        public async Task J76_TheIvrEmailsTheCustomersUpcomingSlipsAsPdf()
+        {
+            UnidadeComPortal(5190);
+            Cliente(5190, 5190);
+            Api.Sql("UPDATE Clientes SET CGCCPF = '519.051.905-19', Email = 'ura5190@exemplo.com.br' WHERE CodCliente = 5190;");
+            ContaBradesco(5190, 5190);
+            Duplicata(5190, 5190, 5190, 5190, "00000005190", 70m, DateTime.Today.AddDays(10).ToString("yyyy-MM-dd"));     // due within a month
+            Duplicata(5191, 5190, 5190, 5190, "00000005191", 70m, DateTime.Today.AddDays(60).ToString("yyyy-MM-dd"));     // later: not sent
+
+            // The IVR's first call declares its e-mail settings in Web.config (the file UraIntegracao.config, made then; one
+            // left by an earlier run of this web root, without that declaration, is removed first); the unit's IT fills them
+            // in with its SMTP server, here the stand-in. Web.config changes, so the application restarts.
+            string www = Path.Combine(Api.RunDir, "www");
+            if (!File.ReadAllText(Path.Combine(www, "Web.config")).Contains("remetenteUra")) File.Delete(Path.Combine(www, "UraIntegracao.config"));
+            await Api.Get("api/URA?documento=51905190519");
+            for (int i = 0; i < 60 && (await Api.Get("api/TesteConexao")).Body != "true"; i++) await Task.Delay(1000);
+            Assert.True((bool)Api.Json((await Api.Get("api/URA?documento=51905190519")).Body)["avencer"]);
+            File.WriteAllText(Path.Combine(www, "UraIntegracao.config"),
+                "<uraintegracao servidorSmtp=\"127.0.0.1\" email=\"ura@empresa5190.exemplo\" portaSmtp=\"2525\" tipoProtocolo=\"0\" autenticacao=\"0\" usuario=\"\" senha=\"\" " +
+                "confirmaLeitura=\"0\" copiaRemetente=\"0\" assunto=\"Boletos Integração URA\" mensagem=\"Segue em anexo os boletos conforme solicitado via telefone.\" nomeExibicao=\"\">\n</uraintegracao>\n");
+
+            var (status, body) = await Api.Post("api/URA", new { documento = "51905190519", statusBoleto = 2, telefone = "41999995190" });
+            var historico = Assert.Single(Api.Json(body));
+            Assert.Equal("S", (string)historico["status"]);
+            Assert.Equal("S|ura5190@exemplo.com.br|2", Api.Sql("SELECT Status, Email, Opcao FROM UraHistorico WHERE Cliente = 5190;"));
+            var msg = await UltimoEmailPara("ura5190@exemplo.com.br");
+            Assert.Equal("Boletos Integração URA", (string)msg["assunto"]);
+            Assert.Equal(new[] { "Boleto00000005190.pdf" }, msg["anexos"].Select(a => (string)a));
+            Assert.Contains("(23790.90006 00000.050001 12345.678902 3 38128600000150)Tj", await Pdf("TempRelatorios/Boleto00000005190.pdf"));
+        }
+
         // ------------------------------------------------------------------ J77 partner slip query/download (hash header)
 
         static async Task<(int Status, JToken Body)> ComHash(string caminho, string hash)
@@ -712,6 +744,230 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("true", (await Api.Send(HttpMethod.Delete, "api/TransacaoPJBank", cancelar)).Body);
             Assert.True((bool)Api.Json(await Api.Http.GetStringAsync("http://127.0.0.1:8089/_stubs/estado/pjbank"))["transacoes"][tid]["cancelada"]);
             Assert.Equal("\"Transação não encontrada.\"", (await Api.Send(HttpMethod.Delete, "api/TransacaoPJBank", cancelar)).Body);
+        }
+
+        // ------------------------------------------------------------------ J86 portal OS: open, list, details by token
+
+        [Fact]
+        public async Task J86_TheCustomerOpensAnOsSeesItListedAndItsDetailsByToken()
+        {
+            UnidadeComPortal(5380);
+            Api.Sql(@"UPDATE ConfiguracoesPortal SET ComPor_OSEmpresaPadrao = '5380', ComPor_EmpresaPadraoOS = 1, ConPor_AbrirOsSemFaturamento = 1,
+                             ConPor_EnviarAvisoAberturaOs = 1, ConPor_EmailOs = 'os5380@exemplo.com.br' WHERE Uni_Codigo = 5380;
+                      INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade) VALUES (51, '700', 'Contador de OS', 5380);");
+            Cliente(5380, 5380, extraColunas: ", ListaChaves", extraValores: ", '5380'");
+
+            var (status, body) = await Api.Post("api/OS", new
+            {
+                cliente = 5380, codigoUnidade = 5380, empresa = 5380, status = "A", tipo = "M", prioridade = "N",
+                observacoes = "Sensor da sala não funciona", solicitante = "Ana", usuario = "Portal"
+            }, Portal(5380));
+            Assert.Equal("701", body);     // the unit's OS counter + 1
+            Assert.Equal("701|5380|A|Sensor da sala não funciona|cliente", Api.Sql(@"SELECT Ordem, Empresa, Status, ""Observações"", OrigemOS FROM OSs WHERE Cliente = 5380;"));
+            Assert.Equal("701", Api.Sql("SELECT Codigo FROM DadosEntidades WHERE CodEntidade = 51 AND Unidade = 5380;"));
+            Assert.Equal("Abertura de OS - Portal Service", (string)(await UltimoEmailPara("os5380@exemplo.com.br"))["assunto"]);
+
+            var lista = Api.Json((await Api.Get("api/portal/lista-oss?codigoCliente=5380&codigoUnidade=5380&dataInicial=2020-01-01&dataFinal=2040-12-31&situacao=em%20aberto", Portal(5380))).Body);
+            Assert.Equal(701, (int)Assert.Single(lista["listaOS"])["ordem"]);
+            Assert.Equal(403, (await Api.Get("api/portal/lista-oss?codigoCliente=5380&codigoUnidade=5380&dataInicial=2020-01-01&dataFinal=2040-12-31&situacao=atrasadas", Portal(5380))).Status);
+
+            // The OS link the customer gets (its token) shows it without a sign-in, for a limited time after closing.
+            Api.Sql("UPDATE OSs SET Token = 'token-5380', Status = 'B', DataFechamento = '" + DateTime.Today.AddDays(-10).ToString("yyyy-MM-dd") + " 00:00:00.000' WHERE Cliente = 5380;");
+            var os = Api.Json((await Api.Get("api/portal/dados-os?token=token-5380")).Body);
+            Assert.Equal(701, (int)os["numOS"]);
+            Assert.Equal("Sensor da sala não funciona", (string)os["executar"]);
+            Api.Sql("UPDATE ConfiguracoesPortal SET LimiteDiasVisualizaCritica = 2 WHERE Uni_Codigo = 5380;");
+            (status, body) = await Api.Get("api/portal/dados-os?token=token-5380");
+            Assert.Equal(403, status);
+            Assert.Equal(500, (await Api.Get("api/portal/dados-os?token=outro")).Status);
+        }
+
+        [Fact]
+        public async Task J86_ACustomerOverdueBeyondTheLimitCantOpenAnOs()
+        {
+            UnidadeComPortal(5670);
+            Api.Sql($@"UPDATE ConfiguracoesPortal SET ComPor_OSEmpresaPadrao = '5670', ComPor_EmpresaPadraoOS = 1, ConPor_AbrirOsSemFaturamento = 1 WHERE Uni_Codigo = 5670;
+                       INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade) VALUES (173, '1', '10', 5670), (51, '100', 'Contador de OS', 5670);
+                       INSERT INTO ContasReceber (CodInterno, Cliente, Empresa, Vencimento, ValorDuplicata, Saldo) VALUES (5670, 5670, 5670, '{DateTime.Today.AddDays(-30):yyyy-MM-dd} 00:00:00.000', 50, 50);");
+            Cliente(5670, 5670);
+            var os = new { cliente = 5670, codigoUnidade = 5670, empresa = 5670, status = "A", tipo = "M", prioridade = "N", observacoes = "Teste", solicitante = "Ana", usuario = "Portal" };
+
+            var (status, body) = await Api.Post("api/OS", os, Portal(5670));     // 30 days overdue, limit 10
+            Assert.Equal(403, status);
+            Assert.Equal("Não foi possível abrir a Ordem de Serviço. Por favor, entre em contato com o financeiro.", (string)Api.Json(body));
+            Assert.Equal("0", Api.Sql("SELECT COUNT(1) FROM OSs WHERE Cliente = 5670;"));
+
+            Api.Sql("UPDATE ContasReceber SET Saldo = 0 WHERE CodInterno = 5670;");     // paid
+            Assert.Equal("101", (await Api.Post("api/OS", os, Portal(5670))).Body);
+        }
+
+        // ------------------------------------------------------------------ J87 portal SAC
+
+        [Fact]
+        public async Task J87_TheCustomersComplaintIsRecordedListedAndSentToTheSac()
+        {
+            UnidadeComPortal(5400);
+            Cliente(5400, 5400);
+            Api.Sql("INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve) VALUES (117, 'RC1', 'Reclamação 5400'), (117, 'SG1', 'Sugestão 5400');");
+
+            var (status, body) = await Api.Post("api/portal/gravar-sac?isPortal=true", new
+            {
+                codCliente = 5400, unidade = 5400, nomeCliente = "Cliente 5400", reclamante = "Maria", reclamacao = "O alarme disparou sozinho",
+                tipo = "RC1", tipoDescricao = "Reclamação"
+            }, Portal(5400));
+            int codigo = int.Parse(body);
+            Assert.Equal("5400|Maria|PORTAL|O alarme disparou sozinho|C|A|RC1|1",
+                Api.Sql($@"SELECT Cliente, Contato, ""Usuário"", ""Reclamação"", Origem, Status, Tipo, Portal FROM ""SACReclamações"" WHERE CodInterno = {codigo};"));
+            var msg = await UltimoEmailPara("sac5400@exemplo.com.br");
+            Assert.Equal("SAC Nova Reclamação - Portal do Cliente - Sistema Service", (string)msg["assunto"]);
+            Assert.Contains("O alarme disparou sozinho", (string)msg["mensagem"]);
+
+            var sacs = Api.Json((await Api.Get("api/portal/lista-sacs?codigoCliente=5400", Portal(5400))).Body);
+            var sac = Assert.Single(sacs["listaReclamacoes"]);
+            Assert.Equal(codigo, (int)sac["codReclamacao"]);
+            Assert.Equal("Reclamação 5400", (string)sac["descricaoTipo"]);
+            Assert.Contains(sacs["listaTipoAtendimento"], t => (string)t["codigo"] == "SG1");
+        }
+
+        // ------------------------------------------------------------------ J88 portal notifications
+
+        [Fact]
+        public async Task J88_ANotificationIsSavedForTheCustomerAndListed()
+        {
+            UnidadeComPortal(5420);
+            Api.Sql(@"UPDATE Unidades SET ""EndereçoExternoIntegra"" = 'https://portal5420.exemplo.com.br' WHERE CodUnidade = 5420;");
+            Cliente(5420, 5420);
+            var (status, body) = await Api.Post("api/portal/enviar-notificacao-cliente",
+                new { codigoCliente = 5420, titulo = "Fatura disponível", descricao = "Sua fatura de março está disponível", tela = "financeiro" }, Portal(5420));
+            Assert.Equal("Notificação criada com sucesso", (string)Api.Json(body)["message"]);
+
+            var notificacao = Assert.Single(Api.Json((await Api.Get("api/portal/buscar-notificacoes-cliente?codigo=5420", Portal(5420))).Body));
+            Assert.Equal("Fatura disponível", (string)notificacao["title"]);
+            Assert.Equal("financeiro", (string)notificacao["screen"]);
+        }
+
+        [Fact]
+        public async Task J88_WithoutTheUnitsExternalAddressNothingIsSent()
+        {
+            UnidadeComPortal(5680);
+            Cliente(5680, 5680);
+            var (status, body) = await Api.Post("api/portal/enviar-notificacao-cliente",
+                new { codigoCliente = 5680, titulo = "Aviso", descricao = "Teste", tela = "home" }, Portal(5680));
+            Assert.Equal(500, status);
+            Assert.Contains("Não é possível enviar notificações sem URL externa no Service", body);
+            Assert.Empty(Api.Json((await Api.Get("api/portal/buscar-notificacoes-cliente?codigo=5680", Portal(5680))).Body));
+            Assert.Equal(403, (await Api.Get("api/portal/buscar-notificacoes-cliente?codigo=0", Portal(5680))).Status);
+        }
+
+        // ------------------------------------------------------------------ J89 useful documents and phones
+
+        [Fact]
+        public async Task J89_TheUnitsUsefulDocumentsAndPhones()
+        {
+            Api.Sql(@"INSERT INTO Unidades (CodUnidade, Unidade) VALUES (5440, 'Unidade 5440');
+                      INSERT INTO TelefonesUteisPortal (Descricao, Telefone, Unidade) VALUES ('Central 24h', '08000005440', 5440);");
+            using (var form = new MultipartFormDataContent())
+            {
+                form.Add(new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes("Regulamento da unidade 5440")), "file", "regulamento5440.pdf");
+                var req = new HttpRequestMessage(HttpMethod.Post, "api/Files?unidade=5440") { Content = form };
+                req.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", Servico);
+                var res = await Api.Http.SendAsync(req);
+                Assert.Equal(200, (int)res.StatusCode);
+            }
+
+            var uteis = Api.Json((await Api.Get("api/Utilidades?unidade=5440", Portal(5440))).Body);
+            Assert.Equal("regulamento5440.pdf", (string)Assert.Single(uteis["arquivosUteis"])["nome"]);
+            Assert.Equal("08000005440", (string)Assert.Single(uteis["telefonesUteis"])["telefone"]);
+
+            Assert.Equal("true", (await Api.Send(HttpMethod.Delete, "api/Utilidades?arquivo=regulamento5440.pdf&unidade=5440", null, Servico)).Body);
+            Assert.Empty(Api.Json((await Api.Get("api/Utilidades?unidade=5440", Portal(5440))).Body)["arquivosUteis"]);
+        }
+
+        // ------------------------------------------------------------------ J90 portal lead capture
+
+        [Fact]
+        public async Task J90_ALeadFromThePortalIsRoutedToASalespersonWhoIsEmailed()
+        {
+            UnidadeComPortal(5460);
+            Api.Sql(@"INSERT INTO Clientes (CodCliente, Nome, Unidade, Tipo) VALUES (5461, 'Vendedor 5461', 5460, 'V');
+                      INSERT INTO ProspectsVendedoresRoteamento (Vendedor, Tipo, Ativo) VALUES (5461, 0, 1);");
+            var lead = new
+            {
+                nome = "Joana Lead 5460", endereco = "Rua C", numeroEndereco = "30", bairro = "Centro", cidade = "Curitiba", estado = "PR", cep = "80010000",
+                complemento = "", fone = "41988885460", fax = "", emailUrl = "Joana5460@Exemplo.com.br", codUnidade = 5460, fichaCadastral = "",
+                cpf = "546.054.605-46", status = "A", usuario = "Portal"
+            };
+            var (status, body) = await Api.Post("api/portal/gravar-prospect?email=vendas5460@exemplo.com.br&origemSistema=P", lead);
+            var prospect = Api.Json(body);
+            Assert.Equal(5461, (int)prospect["codVendedor"]);
+            Assert.Equal("Joana Lead 5460|5461|5460|joana5460@exemplo.com.br|80010-000|P",
+                Api.Sql($"SELECT Nome, Vendedor, Unidade, Email, CEP, OrigemSistema FROM Prospects WHERE CodProspect = {prospect["codProspect"]};"));
+            Assert.Equal("Prospect Joana Lead 5460 atribuído ao vendedor", Api.Sql("SELECT Evento FROM ProspectsVendedoresRoteamentoEventos WHERE Vendedor = 5461;"));
+            var msg = await UltimoEmailPara("vendas5460@exemplo.com.br");
+            Assert.Equal("Novo Prospect cadastrado", (string)msg["assunto"]);
+            Assert.Contains("Repassado para Vendedor 5461", (string)msg["mensagem"]);
+
+            // The same CPF again: refused, nothing saved.
+            (status, body) = await Api.Post("api/portal/gravar-prospect?email=vendas5460@exemplo.com.br&origemSistema=P", lead with { nome = "Outra" });
+            Assert.Equal(403, status);
+            Assert.Equal("0", Api.Sql("SELECT COUNT(1) FROM Prospects WHERE Nome = 'Outra';"));
+        }
+
+        // ------------------------------------------------------------------ J91 insurance policies
+
+        [Fact]
+        public async Task J91_PoliciesAreListedAndTheCertificateDownloaded()
+        {
+            Api.Sql("INSERT INTO ApoliceSeguradora (CodCotacao, CodCliente, ValorApoliceServiceMensal, DataCriacao, StatusApolice) VALUES (9480, 5480, 29.9, '2030-01-05 00:00:00.000', 1);");
+            byte[] certificado = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4\n% certificado do cliente 5480\n");
+            await Api.Http.PutAsync("http://127.0.0.1:8089/_stubs/arquivos/seguro/certificado/download/5480.pdf", new ByteArrayContent(certificado));
+
+            var apolice = Assert.Single(Api.Json((await Api.Get("api/Seguro?codCliente=5480", Portal(5480))).Body)["ListarApolices"]);
+            Assert.Equal(9480, (int)apolice["codCotacao"]);
+            Assert.True((bool)apolice["statusApolice"]);
+
+            string arquivo = (string)Api.Json((await Api.Get("api/BaixaApolice?codCliente=5480", Portal(5480))).Body);
+            Assert.StartsWith("CertificadoDeSeguro_5480_", arquivo);
+            Assert.Equal(certificado, await Api.Http.GetByteArrayAsync("TempRelatorios/" + arquivo));
+        }
+
+        // ------------------------------------------------------------------ J92 vehicle tracking and blocking
+
+        [Fact]
+        public async Task J92_TheCustomersTrackedVehiclesAndTheBlockingPrices()
+        {
+            Api.Sql(@"INSERT INTO ""GRVeículos"" (CodInterno, Cliente, Placa, ID, Modelo, Ativo, ""Combustível"", Ano, Cor) VALUES
+                        (5500, 5500, 'ABC1D23', 'TRK5500', 'Onix', 1, 'Flex', '2029', 'Prata'), (5501, 5500, 'XYZ9K87', 'TRK5501', 'HB20', 0, 'Flex', '2028', 'Preto');
+                      INSERT INTO DadosEntidades (CodInterno, CodEntidade, Codigo, Descreve) VALUES (5502, 5502, 'M', 'Moto'), (5503, 5502, 'C', 'Carro');
+                      INSERT INTO ""GRVeículosValorMínimo"" (""TipoVeículo"", Unidade, ""ValorMínimo"", ""ValorPadrão"", ExigePlaca) VALUES (5503, 0, 49.9, 59.9, 1);");
+            var veiculo = Assert.Single(Api.Json((await Api.Get("api/portal/rastreamento?codCliente=5500", Portal(5500))).Body));     // the active one
+            Assert.Equal("ABC1D23", (string)veiculo["Placa"]);
+            var detalhes = Api.Json((await Api.Get($"api/portal/detalhesRastreamento?codCliente=5500&codInterno={veiculo["CodInterno"]}", Portal(5500))).Body);
+            Assert.Equal("Onix|Prata|2029|Flex", $"{detalhes["Modelo"]}|{detalhes["Cor"]}|{detalhes["Ano"]}|{detalhes["Combustivel"]}");
+
+            var tipos = Api.Json((await Api.Get("api/Veiculo?codEntidade=5502", Servico)).Body);
+            Assert.Equal(new[] { "Carro:59.9", "Moto:0" }, tipos.Select(t => $"{t["descreve"]}:{(decimal)t["valorPadrao"]:0.#}"));
+        }
+
+        // ------------------------------------------------------------------ J94 LGPD terms
+
+        [Fact]
+        public async Task J94_TheCustomersAcceptanceOfATermIsRecorded()
+        {
+            var termos = Api.Json((await Api.Get("api/lgpd?usuario=5540", Servico)).Body);
+            Assert.False((bool)termos["termoGeral"]);
+
+            var (status, body) = await Api.Post("api/lgpd/cliente", new { IdTermo = 1, CodCliente = 5540, Aplicativo = "termo-geral", DataAceite = "2030-03-01T10:00:00-03:00" }, Servico);
+            Assert.Equal(201, status);
+            Assert.Equal("5540|1|termo-geral", Api.Sql("SELECT CodCliente, IdTermo, Aplicativo FROM TermosAceiteLGPD WHERE CodCliente = 5540;"));
+            Assert.True((bool)Api.Json((await Api.Get("api/lgpd/cliente?idTermo=1&codCliente=5540", Servico)).Body)["TermoAceito"]);
+            Assert.False((bool)Api.Json((await Api.Get("api/lgpd/cliente?idTermo=2&codCliente=5540", Servico)).Body)["TermoAceito"]);
+            termos = Api.Json((await Api.Get("api/lgpd?usuario=5540", Servico)).Body);
+            Assert.True((bool)termos["termoGeral"]);
+            Assert.False((bool)termos["cookieGeral"]);
+
+            // A back-office user unknown by name: not found.
+            Assert.Equal(404, (await Api.Get("api/lgpd?usuario=ninguem5540", Servico)).Status);
         }
 
         // ------------------------------------------------------------------ J93 satisfaction survey (public link)
