@@ -608,8 +608,8 @@ namespace WebApiServiceMobile.Tests
             aceite = await Assinado(link, "Cliente 2124", "123.456.789-09");
             var semAssinatura = (JObject)aceite.DeepClone();
             semAssinatura["AssinaturaAceite"] = "data:image/png;base64,AAAA";
-            Assert.Equal((400, "A Assinatura é inválida. Verifique."), await Resposta(await Api.Post("api/AceiteBravezaico?aprovado=true", semAssinatura)));
-            Assert.Equal((400, "É obrigatório informar a foto para assinatura do Aceite Digital."), await Resposta(await Api.Post("api/AceiteBravezaico?aprovado=true", aceite)));
+            Assert.Equal((400, "A Assinatura é inválida. Verifique."), Resposta(await Api.Post("api/AceiteBravezaico?aprovado=true", semAssinatura)));
+            Assert.Equal((400, "É obrigatório informar a foto para assinatura do Aceite Digital."), Resposta(await Api.Post("api/AceiteBravezaico?aprovado=true", aceite)));
 
             int codigo = (int)aceite["codigo"];
             var foto = new MultipartFormDataContent { { new StringContent(codigo.ToString()), "CodAceite" }, { new ByteArrayContent(Png), "Arquivo", "foto.png" } };
@@ -627,8 +627,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("C", Api.Sql($"SELECT Ace_Status FROM AceiteDigital WHERE Ace_Link = '{link}'"));
         }
 
-        static async Task<(int, string)> Resposta(Task<(int Status, string Body)> chamada) { var (s, b) = await chamada; return (s, (string)Api.Json(b)); }
-        static Task<(int, string)> Resposta((int Status, string Body) r) => Resposta(Task.FromResult(r));
+        static (int, string) Resposta((int Status, string Body) r) => (r.Status, (string)Api.Json(r.Body));
 
         [Fact]
         public async Task J25_PortalListsTheCustomersAcceptancesAndDownloadsTheDocument()

@@ -406,7 +406,7 @@ namespace WebApiServiceMobile.Tests
             // left by an earlier run of this web root, without that declaration, is removed first); the unit's IT fills them
             // in with its SMTP server, here the stand-in. Web.config changes, so the application restarts.
             string www = Path.Combine(Api.RunDir, "www");
-            if (!File.ReadAllText(Path.Combine(www, "Web.config")).Contains("remetenteUra")) File.Delete(Path.Combine(www, "UraIntegracao.config"));
+            if (!File.ReadAllText(Path.Combine(www, "Web.config")).Contains("<remetenteUra>")) File.Delete(Path.Combine(www, "UraIntegracao.config"));
             await Api.Get("api/URA?documento=51905190519");
             for (int i = 0; i < 60 && (await Api.Get("api/TesteConexao")).Body != "true"; i++) await Task.Delay(1000);
             Assert.True((bool)Api.Json((await Api.Get("api/URA?documento=51905190519")).Body)["avencer"]);
