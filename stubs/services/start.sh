@@ -18,10 +18,11 @@ NOMES=$(python3 "$AQUI/server.py" --nomes)
 "$AQUI/stop.sh" "$RUN" --so-hosts
 { echo "# stubs/services BEGIN"; for n in $NOMES; do echo "127.0.0.1 $n"; done; echo "# stubs/services END"; } >> /etc/hosts
 
-# CA (kept in RUN, never committed) and the stand-ins' certificate for all the names.
+# CA (kept in RUN, never committed; its name is its own, so that no CA of another run is taken for it) and
+# the stand-ins' certificate for all the names.
 if [ ! -f "$S/ca.crt" ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -keyout "$S/ca.key" -out "$S/ca.crt" \
-    -subj "/CN=Stand-ins WebApiServiceMobile CA" -addext "basicConstraints=critical,CA:TRUE" \
+    -subj "/CN=Stand-ins WebApiServiceMobile CA $(date +%Y%m%d%H%M%S)-$$" -addext "basicConstraints=critical,CA:TRUE" \
     -addext "keyUsage=critical,keyCertSign,cRLSign" 2>/dev/null
 fi
 openssl req -newkey rsa:2048 -nodes -keyout "$S/servidor.key" -out "$S/servidor.csr" -subj "/CN=stand-ins" 2>/dev/null
