@@ -2390,3 +2390,14 @@ CREATE TABLE TemplateSyvaniaVariavel (
     VariavelTemplate nvarchar(100) COLLATE NOCASE,
     VariavelService nvarchar(100) COLLATE NOCASE
 );
+
+-- The Microsoft OAuth tokens of the users who send e-mail through an OAuth sender (AceiteDigitalEmail.RetornaTokenMicrosoft:
+-- refreshes from the ADMIN row's RefreshTokenUser and saves the new tokens on the row of the user who sends).
+CREATE TABLE SenhasEmailOAuth (
+    Usuario nvarchar(50) COLLATE NOCASE,
+    AccesTokenUser nvarchar(4000) COLLATE NOCASE,
+    TokenTypeUser nvarchar(50) COLLATE NOCASE,
+    RefreshTokenUser nvarchar(4000) COLLATE NOCASE,
+    ExprireInUser nvarchar(50) COLLATE NOCASE,
+    DataAtualizacaoToken datetime
+);

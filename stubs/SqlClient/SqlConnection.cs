@@ -2,7 +2,7 @@
 // a connection to a SQLite file through Mono.Data.Sqlite. The connection string's "Data Source" names the
 // file; a relative path is taken from the application's base directory (the web root).
 // SQLite has one writer at a time, SQL Server locks rows: so a connection opened while another connection of the
-// same thread and request holds a transaction on that file shares its SQLite connection (it sees that
+// same request (on any thread) holds a transaction on that file shares its SQLite connection (it sees that
 // transaction's rows, as NOLOCK does, and its own BeginTransaction is a SAVEPOINT); otherwise it gets its own.
 // WAL mode: readers and one writer at a time, the others wait (busy timeout).
 // Compiled into the project as source, so these types win over the framework's (warning CS0436).
@@ -31,13 +31,11 @@ namespace System.Data.SqlClient
             public readonly List<SqlTransaction> Transacoes = new List<SqlTransaction>();
         }
 
-        // This thread's SQLite connections that hold a transaction; Fluxo tells the requests apart (an async request
-        // may leave the thread while its transaction is open).
-        [ThreadStatic] static List<Fisica> emTransacao;
+        // The SQLite connections that hold a transaction; Fluxo (an AsyncLocal, so it follows an async request from
+        // thread to thread while its transaction is open) tells the requests apart.
+        static readonly List<Fisica> emTransacao = new List<Fisica>();
         static readonly AsyncLocal<object> fluxo = new AsyncLocal<object>();
         internal SqliteConnection Sqlite => fisica?.Sqlite;
-
-        static SqlConnection() { TSqlFuncoes.Registrar(); }
 
         public SqlConnection() { }
         public SqlConnection(string connectionString) { ConnectionString = connectionString; }
@@ -81,13 +79,17 @@ namespace System.Data.SqlClient
             string arquivo = Arquivo;
             if (DataSource == "" || !File.Exists(arquivo))
                 throw new SqlException("Cannot open database \"" + Database + "\" requested by the login: the database file " + arquivo + " does not exist.", null);
-            emTransacao?.RemoveAll(f => f.Transacoes.Count == 0);
-            fisica = emTransacao?.LastOrDefault(f => f.Arquivo == arquivo && f.Fluxo == fluxo.Value);
+            lock (emTransacao)
+            {
+                emTransacao.RemoveAll(f => f.Transacoes.Count == 0);
+                fisica = emTransacao.LastOrDefault(f => f.Arquivo == arquivo && f.Fluxo == fluxo.Value);
+            }
             if (fisica == null)
             {
                 // Mono.Data.Sqlite sets the journal mode named here at each open (by default DELETE, which waits for the others)
                 var sqlite = new SqliteConnection("Data Source=" + arquivo + ";Version=3;Journal Mode=WAL");
                 sqlite.Open();
+                TSqlFuncoes.Registrar(sqlite);
                 using (var c = new SqliteCommand("PRAGMA busy_timeout=30000;", sqlite)) c.ExecuteNonQuery();
                 fisica = new Fisica { Sqlite = sqlite, Arquivo = arquivo };
                 Grafias();
@@ -136,7 +138,7 @@ namespace System.Data.SqlClient
             fisica.Transacoes.Add(t);
             if (nivel > 0) return;
             fisica.Fluxo = fluxo.Value ?? (fluxo.Value = new object());
-            (emTransacao ?? (emTransacao = new List<Fisica>())).Add(fisica);
+            lock (emTransacao) emTransacao.Add(fisica);
         }
 
         // Ends t and the transactions begun after it on the same SQLite connection.

@@ -7,6 +7,7 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
@@ -433,67 +434,128 @@ namespace System.Data.SqlClient
             return Comparar(a, b, false);
         }
 
-        static bool registradas;
+        // Bound to each SQLite connection through the native library itself, with static callbacks (the function's index in
+        // its table as the user data): Mono.Data.Sqlite's own binding (SqliteFunction) marshals instance delegates, which
+        // Mono 6.8 aborts on (marshal.c, delegate_hash_table_add) once the web application's AppDomain has been recycled.
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate void Escalar(IntPtr contexto, int n, IntPtr argumentos);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate int Colacao(IntPtr indice, int n1, IntPtr s1, int n2, IntPtr s2);
+        static readonly Escalar escalar = ChamarFuncao;
+        static readonly Colacao colacao = ChamarColacao;
+        static readonly IntPtr Transiente = new IntPtr(-1);    // SQLITE_TRANSIENT: SQLite copies the value
+        static readonly FieldInfo CampoSql = typeof(SqliteConnection).GetField("_sql", BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly FieldInfo CampoBanco = typeof(SqliteConnection).Assembly.GetType("Mono.Data.Sqlite.SQLite3").GetField("_sql", BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly FieldInfo CampoPonteiro = typeof(CriticalHandle).GetField("handle", BindingFlags.NonPublic | BindingFlags.Instance);
 
-        /// <summary>Registers the functions below with Mono.Data.Sqlite; they are bound to every connection opened afterwards.</summary>
-        public static void Registrar()
+        [DllImport("sqlite3", CallingConvention = CallingConvention.Cdecl)] static extern int sqlite3_create_function_v2(IntPtr db, byte[] nome, int n, int codificacao, IntPtr app, Escalar f, IntPtr passo, IntPtr fim, IntPtr destruir);
+        [DllImport("sqlite3", CallingConvention = CallingConvention.Cdecl)] static extern int sqlite3_create_collation_v2(IntPtr db, byte[] nome, int codificacao, IntPtr app, Colacao f, IntPtr destruir);
+        [DllImport("sqlite3", CallingConvention = CallingConvention.Cdecl)] static extern IntPtr sqlite3_user_data(IntPtr contexto);
+        [DllImport("sqlite3", CallingConvention = CallingConvention.Cdecl)] static extern int sqlite3_value_type(IntPtr v);
+        [DllImport("sqlite3", CallingConvention = CallingConvention.Cdecl)] static extern long sqlite3_value_int64(IntPtr v);
+        [DllImport("sqlite3", CallingConvention = CallingConvention.Cdecl)] static extern double sqlite3_value_double(IntPtr v);
+        [DllImport("sqlite3", CallingConvention = CallingConvention.Cdecl)] static extern IntPtr sqlite3_value_text(IntPtr v);
+        [DllImport("sqlite3", CallingConvention = CallingConvention.Cdecl)] static extern IntPtr sqlite3_value_blob(IntPtr v);
+        [DllImport("sqlite3", CallingConvention = CallingConvention.Cdecl)] static extern int sqlite3_value_bytes(IntPtr v);
+        [DllImport("sqlite3", CallingConvention = CallingConvention.Cdecl)] static extern void sqlite3_result_null(IntPtr contexto);
+        [DllImport("sqlite3", CallingConvention = CallingConvention.Cdecl)] static extern void sqlite3_result_int64(IntPtr contexto, long v);
+        [DllImport("sqlite3", CallingConvention = CallingConvention.Cdecl)] static extern void sqlite3_result_double(IntPtr contexto, double v);
+        [DllImport("sqlite3", CallingConvention = CallingConvention.Cdecl)] static extern void sqlite3_result_text(IntPtr contexto, byte[] v, int n, IntPtr destruir);
+        [DllImport("sqlite3", CallingConvention = CallingConvention.Cdecl)] static extern void sqlite3_result_blob(IntPtr contexto, byte[] v, int n, IntPtr destruir);
+        [DllImport("sqlite3", CallingConvention = CallingConvention.Cdecl)] static extern void sqlite3_result_error(IntPtr contexto, byte[] v, int n);
+
+        static byte[] Utf8(string s) => Encoding.UTF8.GetBytes(s + "\0");
+        static byte[] Bytes(IntPtr p, int n) { var b = new byte[n]; if (n > 0) Marshal.Copy(p, b, 0, n); return b; }
+
+        /// <summary>Binds the functions and collations below to a SQLite connection just opened.</summary>
+        public static void Registrar(SqliteConnection conexao)
         {
-            lock (padroes)
+            var db = (IntPtr)CampoPonteiro.GetValue(CampoBanco.GetValue(CampoSql.GetValue(conexao)));   // its sqlite3*
+            for (int i = 0; i < Funcoes.Length; i++)
             {
-                if (registradas) return;
-                foreach (var t in typeof(TSqlFuncoes).GetNestedTypes(BindingFlags.NonPublic))
-                    if (t.IsDefined(typeof(SqliteFunctionAttribute), false)) SqliteFunction.RegisterFunction(t);
-                registradas = true;
+                int rc = sqlite3_create_function_v2(db, Utf8(Funcoes[i].Nome), Funcoes[i].Args, 1, (IntPtr)i, escalar, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+                if (rc != 0) throw new SqliteException(rc, "sqlite3_create_function_v2 " + Funcoes[i].Nome);
+            }
+            for (int i = 0; i < Colacoes.Length; i++)
+            {
+                int rc = sqlite3_create_collation_v2(db, Utf8(Colacoes[i].Nome), 1, (IntPtr)i, colacao, IntPtr.Zero);
+                if (rc != 0) throw new SqliteException(rc, "sqlite3_create_collation_v2 " + Colacoes[i].Nome);
             }
         }
 
-        abstract class Funcao : SqliteFunction
+        // The arguments as Mono.Data.Sqlite gave them (long, double, string, byte[], DBNull); the result as it set it.
+        static void ChamarFuncao(IntPtr contexto, int n, IntPtr argumentos)
         {
-            public override object Invoke(object[] a)
+            var a = new object[n];
+            for (int i = 0; i < n; i++)
             {
-                try { return Calcular(a); }
-                catch (Exception e) { return e; }      // Mono.Data.Sqlite makes it the statement's error
+                IntPtr v = Marshal.ReadIntPtr(argumentos, i * IntPtr.Size);
+                switch (sqlite3_value_type(v))
+                {
+                    case 1: a[i] = sqlite3_value_int64(v); break;
+                    case 2: a[i] = sqlite3_value_double(v); break;
+                    case 3: a[i] = Encoding.UTF8.GetString(Bytes(sqlite3_value_text(v), sqlite3_value_bytes(v))); break;
+                    case 4: a[i] = Bytes(sqlite3_value_blob(v), sqlite3_value_bytes(v)); break;
+                    default: a[i] = DBNull.Value; break;
+                }
             }
-            protected abstract object Calcular(object[] a);
+            object r;
+            try { r = Funcoes[(int)sqlite3_user_data(contexto)].Calcular(a); }
+            catch (Exception e) { r = e; }      // the statement's error
+            var tipo = Convert.GetTypeCode(r);
+            if (r == null || r is DBNull) sqlite3_result_null(contexto);
+            else if (r is Exception e) sqlite3_result_error(contexto, Utf8(e.Message), -1);
+            else if (r is byte[] b) sqlite3_result_blob(contexto, b, b.Length, Transiente);
+            else if (tipo >= TypeCode.Boolean && tipo <= TypeCode.UInt64) sqlite3_result_int64(contexto, Convert.ToInt64(r, Inv));
+            else if (tipo >= TypeCode.Single && tipo <= TypeCode.Decimal) sqlite3_result_double(contexto, Convert.ToDouble(r, Inv));
+            else { var s = Utf8(r.ToString()); sqlite3_result_text(contexto, s, s.Length - 1, Transiente); }
         }
 
-        [SqliteFunction(Name = "GETDATE", Arguments = 0, FuncType = FunctionType.Scalar)] class FGetDate : Funcao { protected override object Calcular(object[] a) => Texto(DateTime.Now); }
-        [SqliteFunction(Name = "YEAR", Arguments = 1, FuncType = FunctionType.Scalar)] class FYear : Funcao { protected override object Calcular(object[] a) => DatePart("year", a[0]); }
-        [SqliteFunction(Name = "MONTH", Arguments = 1, FuncType = FunctionType.Scalar)] class FMonth : Funcao { protected override object Calcular(object[] a) => DatePart("month", a[0]); }
-        [SqliteFunction(Name = "DAY", Arguments = 1, FuncType = FunctionType.Scalar)] class FDay : Funcao { protected override object Calcular(object[] a) => DatePart("day", a[0]); }
-        [SqliteFunction(Name = "DATEADD", Arguments = 3, FuncType = FunctionType.Scalar)] class FDateAdd : Funcao { protected override object Calcular(object[] a) => DateAdd(a[0], a[1], a[2]); }
-        [SqliteFunction(Name = "DATEDIFF", Arguments = 3, FuncType = FunctionType.Scalar)] class FDateDiff : Funcao { protected override object Calcular(object[] a) => DateDiff(a[0], a[1], a[2]); }
-        [SqliteFunction(Name = "DATEPART", Arguments = 2, FuncType = FunctionType.Scalar)] class FDatePart : Funcao { protected override object Calcular(object[] a) => DatePart(a[0], a[1]); }
-        [SqliteFunction(Name = "CONVERT", Arguments = 2, FuncType = FunctionType.Scalar)] class FConvert2 : Funcao { protected override object Calcular(object[] a) => Converter(Str(a[0]), a[1], 0); }
-        [SqliteFunction(Name = "CONVERT", Arguments = 3, FuncType = FunctionType.Scalar)] class FConvert3 : Funcao { protected override object Calcular(object[] a) => Converter(Str(a[0]), a[1], Nulo(a[2]) ? 0 : Convert.ToInt32(a[2], Inv)); }
-        [SqliteFunction(Name = "TSQL_CAST", Arguments = 2, FuncType = FunctionType.Scalar)] class FCast : Funcao { protected override object Calcular(object[] a) => Converter(Str(a[1]), a[0], 0); }
-        [SqliteFunction(Name = "TSQL_ADD", Arguments = 2, FuncType = FunctionType.Scalar)] class FAdd : Funcao { protected override object Calcular(object[] a) => Somar(a[0], a[1], 1); }
-        [SqliteFunction(Name = "TSQL_SUB", Arguments = 2, FuncType = FunctionType.Scalar)] class FSub : Funcao { protected override object Calcular(object[] a) => Somar(a[0], a[1], -1); }
-        [SqliteFunction(Name = "LEN", Arguments = 1, FuncType = FunctionType.Scalar)] class FLen : Funcao { protected override object Calcular(object[] a) => Len(a[0]); }
-        [SqliteFunction(Name = "TSQL_LEFT", Arguments = 2, FuncType = FunctionType.Scalar)] class FLeft : Funcao { protected override object Calcular(object[] a) => Esquerda(a[0], a[1]); }
-        [SqliteFunction(Name = "TSQL_RIGHT", Arguments = 2, FuncType = FunctionType.Scalar)] class FRight : Funcao { protected override object Calcular(object[] a) => Direita(a[0], a[1]); }
-        [SqliteFunction(Name = "SUBSTRING", Arguments = 3, FuncType = FunctionType.Scalar)] class FSubstring : Funcao { protected override object Calcular(object[] a) => Substring(a[0], a[1], a[2]); }
-        [SqliteFunction(Name = "CHARINDEX", Arguments = 2, FuncType = FunctionType.Scalar)] class FCharIndex2 : Funcao { protected override object Calcular(object[] a) => CharIndex(a[0], a[1], null); }
-        [SqliteFunction(Name = "CHARINDEX", Arguments = 3, FuncType = FunctionType.Scalar)] class FCharIndex3 : Funcao { protected override object Calcular(object[] a) => CharIndex(a[0], a[1], a[2]); }
-        [SqliteFunction(Name = "STR", Arguments = 1, FuncType = FunctionType.Scalar)] class FStr1 : Funcao { protected override object Calcular(object[] a) => StrFixo(a[0], null, null); }
-        [SqliteFunction(Name = "STR", Arguments = 2, FuncType = FunctionType.Scalar)] class FStr2 : Funcao { protected override object Calcular(object[] a) => StrFixo(a[0], a[1], null); }
-        [SqliteFunction(Name = "STR", Arguments = 3, FuncType = FunctionType.Scalar)] class FStr3 : Funcao { protected override object Calcular(object[] a) => StrFixo(a[0], a[1], a[2]); }
-        [SqliteFunction(Name = "REPLICATE", Arguments = 2, FuncType = FunctionType.Scalar)] class FReplicate : Funcao { protected override object Calcular(object[] a) => Replicar(a[0], a[1]); }
-        [SqliteFunction(Name = "SPACE", Arguments = 1, FuncType = FunctionType.Scalar)] class FSpace : Funcao { protected override object Calcular(object[] a) => Replicar(" ", a[0]); }
-        [SqliteFunction(Name = "ISNUMERIC", Arguments = 1, FuncType = FunctionType.Scalar)] class FIsNumeric : Funcao { protected override object Calcular(object[] a) => EhNumero(a[0]); }
-        [SqliteFunction(Name = "DATALENGTH", Arguments = 1, FuncType = FunctionType.Scalar)] class FDataLength : Funcao { protected override object Calcular(object[] a) => DataLength(a[0]); }
-        [SqliteFunction(Name = "CONCAT", Arguments = -1, FuncType = FunctionType.Scalar)] class FConcat : Funcao { protected override object Calcular(object[] a) => Concat(a); }
-        [SqliteFunction(Name = "UPPER", Arguments = 1, FuncType = FunctionType.Scalar)] class FUpper : Funcao { protected override object Calcular(object[] a) => Nulo(a[0]) ? null : Str(a[0]).ToUpperInvariant(); }
-        [SqliteFunction(Name = "LOWER", Arguments = 1, FuncType = FunctionType.Scalar)] class FLower : Funcao { protected override object Calcular(object[] a) => Nulo(a[0]) ? null : Str(a[0]).ToLowerInvariant(); }
-        [SqliteFunction(Name = "STUFF", Arguments = 4, FuncType = FunctionType.Scalar)] class FStuff : Funcao { protected override object Calcular(object[] a) => Stuff(a[0], a[1], a[2], a[3]); }
-        [SqliteFunction(Name = "fn_extrairnumero", Arguments = 1, FuncType = FunctionType.Scalar)] class FExtrairNumero : Funcao { protected override object Calcular(object[] a) => ExtrairNumero(a[0]); }
-        [SqliteFunction(Name = "OBJECT_NAME", Arguments = 1, FuncType = FunctionType.Scalar)] class FObjectName : Funcao { protected override object Calcular(object[] a) => a[0]; }
-        [SqliteFunction(Name = "TSQL_TIPO", Arguments = 2, FuncType = FunctionType.Scalar)] class FTipo : Funcao { protected override object Calcular(object[] a) => InfoTipo(a[0], a[1]); }
-        [SqliteFunction(Name = "LIKE", Arguments = 2, FuncType = FunctionType.Scalar)] class FLike2 : Funcao { protected override object Calcular(object[] a) => Like(a[0], a[1], null, false); }
-        [SqliteFunction(Name = "LIKE", Arguments = 3, FuncType = FunctionType.Scalar)] class FLike3 : Funcao { protected override object Calcular(object[] a) => Like(a[0], a[1], a[2], false); }
-        [SqliteFunction(Name = "TSQL_LIKE_AI", Arguments = 2, FuncType = FunctionType.Scalar)] class FLikeAi : Funcao { protected override object Calcular(object[] a) => Like(a[1], a[0], null, true); }
-        [SqliteFunction(Name = "NOCASE", FuncType = FunctionType.Collation)] class CNoCase : SqliteFunction { public override int Compare(string a, string b) => Comparar(a, b, false); }
-        [SqliteFunction(Name = "TSQL", FuncType = FunctionType.Collation)] class CTsql : SqliteFunction { public override int Compare(string a, string b) => CompararValores(a, b); }
-        [SqliteFunction(Name = "CI_AI", FuncType = FunctionType.Collation)] class CCiAi : SqliteFunction { public override int Compare(string a, string b) => Comparar(a, b, true); }
+        static int ChamarColacao(IntPtr indice, int n1, IntPtr s1, int n2, IntPtr s2) =>
+            Colacoes[(int)indice].Comparar(Encoding.UTF8.GetString(Bytes(s1, n1)), Encoding.UTF8.GetString(Bytes(s2, n2)));
+
+        static readonly (string Nome, int Args, Func<object[], object> Calcular)[] Funcoes =
+        {
+            ("GETDATE", 0, a => Texto(DateTime.Now)),
+            ("YEAR", 1, a => DatePart("year", a[0])),
+            ("MONTH", 1, a => DatePart("month", a[0])),
+            ("DAY", 1, a => DatePart("day", a[0])),
+            ("DATEADD", 3, a => DateAdd(a[0], a[1], a[2])),
+            ("DATEDIFF", 3, a => DateDiff(a[0], a[1], a[2])),
+            ("DATEPART", 2, a => DatePart(a[0], a[1])),
+            ("CONVERT", 2, a => Converter(Str(a[0]), a[1], 0)),
+            ("CONVERT", 3, a => Converter(Str(a[0]), a[1], Nulo(a[2]) ? 0 : Convert.ToInt32(a[2], Inv))),
+            ("TSQL_CAST", 2, a => Converter(Str(a[1]), a[0], 0)),
+            ("TSQL_ADD", 2, a => Somar(a[0], a[1], 1)),
+            ("TSQL_SUB", 2, a => Somar(a[0], a[1], -1)),
+            ("LEN", 1, a => Len(a[0])),
+            ("TSQL_LEFT", 2, a => Esquerda(a[0], a[1])),
+            ("TSQL_RIGHT", 2, a => Direita(a[0], a[1])),
+            ("SUBSTRING", 3, a => Substring(a[0], a[1], a[2])),
+            ("CHARINDEX", 2, a => CharIndex(a[0], a[1], null)),
+            ("CHARINDEX", 3, a => CharIndex(a[0], a[1], a[2])),
+            ("STR", 1, a => StrFixo(a[0], null, null)),
+            ("STR", 2, a => StrFixo(a[0], a[1], null)),
+            ("STR", 3, a => StrFixo(a[0], a[1], a[2])),
+            ("REPLICATE", 2, a => Replicar(a[0], a[1])),
+            ("SPACE", 1, a => Replicar(" ", a[0])),
+            ("ISNUMERIC", 1, a => EhNumero(a[0])),
+            ("DATALENGTH", 1, a => DataLength(a[0])),
+            ("CONCAT", -1, a => Concat(a)),
+            ("UPPER", 1, a => Nulo(a[0]) ? null : Str(a[0]).ToUpperInvariant()),
+            ("LOWER", 1, a => Nulo(a[0]) ? null : Str(a[0]).ToLowerInvariant()),
+            ("STUFF", 4, a => Stuff(a[0], a[1], a[2], a[3])),
+            ("fn_extrairnumero", 1, a => ExtrairNumero(a[0])),
+            ("OBJECT_NAME", 1, a => a[0]),
+            ("TSQL_TIPO", 2, a => InfoTipo(a[0], a[1])),
+            ("LIKE", 2, a => Like(a[0], a[1], null, false)),
+            ("LIKE", 3, a => Like(a[0], a[1], a[2], false)),
+            ("TSQL_LIKE_AI", 2, a => Like(a[1], a[0], null, true)),
+        };
+
+        static readonly (string Nome, Func<string, string, int> Comparar)[] Colacoes =
+        {
+            ("NOCASE", (a, b) => Comparar(a, b, false)),
+            ("TSQL", CompararValores),
+            ("CI_AI", (a, b) => Comparar(a, b, true)),
+        };
     }
 }

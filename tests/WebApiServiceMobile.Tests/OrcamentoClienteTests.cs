@@ -558,6 +558,23 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(300, status);
         }
 
+        // A sender that signs in with OAuth: the program refreshes the Microsoft token from the ADMIN row, keeps it on the
+        // sending user's row and signs in to SMTP with XOAUTH2 (the SMTP stand-in takes only tokens the Microsoft one issued).
+        // Keys 75xx (unit 7523; the unit helper also writes customers 7823 and 8123).
+        [Fact]
+        public async Task J23_AnOAuthSenderRefreshesTheMicrosoftTokenAndSignsInToSmtpWithIt()
+        {
+            string pdf = await AceiteUnidade(7523);
+            Api.Sql(@"UPDATE RemetenteAceiteBravezaico SET AutenticaOAuth = 1, Usuario = 'aceite7523@exemplo.com.br', Senha = NULL WHERE CodUnidade = 7523;
+                      INSERT INTO SenhasEmailOAuth (Usuario, RefreshTokenUser) VALUES ('ADMIN', 'refresh-admin'), ('vendedor7523', 'refresh-7523');");
+
+            await NovoAceite(new { cliCodigo = 7523, tipo = "O", orcCodigo = 7523, formatoEnvio = "E", usuario = "vendedor7523", textoCabecalho = "Sua proposta", pdf });
+
+            Assert.Contains(await Outbox("smtp"), m => (string)m["para"] == "cliente7523@exemplo.com.br" && (string)m["de"] == "aceite7523@exemplo.com.br");
+            var emitidos = JObject.Parse(await Api.Http.GetStringAsync("http://127.0.0.1:8089/_stubs/estado/microsoft"))["tokens"].Select(t => (string)t);
+            Assert.Contains(Api.Sql("SELECT AccesTokenUser FROM SenhasEmailOAuth WHERE Usuario = 'vendedor7523'"), emitidos);
+        }
+
         [Fact]
         public async Task J24_CustomerAndWitnessSignAndBothGetTheCertificate()
         {
