@@ -402,18 +402,8 @@ namespace WebApiServiceMobile.Tests
             Duplicata(5190, 5190, 5190, 5190, "00000005190", 70m, DateTime.Today.AddDays(10).ToString("yyyy-MM-dd"));     // due within a month
             Duplicata(5191, 5190, 5190, 5190, "00000005191", 70m, DateTime.Today.AddDays(60).ToString("yyyy-MM-dd"));     // later: not sent
 
-            // The IVR's first call declares its e-mail settings in Web.config (the file UraIntegracao.config, made then; one
-            // left by an earlier run of this web root, without that declaration, is removed first); the unit's IT fills them
-            // in with its SMTP server, here the stand-in. Web.config changes, so the application restarts.
-            string www = Path.Combine(Api.RunDir, "www");
-            if (!File.ReadAllText(Path.Combine(www, "Web.config")).Contains("<remetenteUra>")) File.Delete(Path.Combine(www, "UraIntegracao.config"));
-            await Api.Get("api/URA?documento=51905190519");
-            for (int i = 0; i < 60 && (await Api.Get("api/TesteConexao")).Body != "true"; i++) await Task.Delay(1000);
+            // The IVR's e-mail sender is UraIntegracao.config, shipped beside Web.config: the SMTP stand-in.
             Assert.True((bool)Api.Json((await Api.Get("api/URA?documento=51905190519")).Body)["avencer"]);
-            File.WriteAllText(Path.Combine(www, "UraIntegracao.config"),
-                "<uraintegracao servidorSmtp=\"127.0.0.1\" email=\"ura@empresa5190.exemplo\" portaSmtp=\"2525\" tipoProtocolo=\"0\" autenticacao=\"0\" usuario=\"\" senha=\"\" " +
-                "confirmaLeitura=\"0\" copiaRemetente=\"0\" assunto=\"Boletos Integração URA\" mensagem=\"Segue em anexo os boletos conforme solicitado via telefone.\" nomeExibicao=\"\">\n</uraintegracao>\n");
-
             var (status, body) = await Api.Post("api/URA", new { documento = "51905190519", statusBoleto = 2, telefone = "41999995190" });
             var historico = Assert.Single(Api.Json(body));
             Assert.Equal("S", (string)historico["status"]);
