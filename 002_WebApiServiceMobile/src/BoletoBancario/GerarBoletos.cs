@@ -3,7 +3,6 @@ using iTextSharp.text.pdf;
 using System;
 using System.IO;
 using System.Web;
-using WebApiServiceMobile.Models;
 
 namespace BoletoBancario
 {

@@ -9,6 +9,7 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using DocumentFormat.OpenXml.Validation;
 using System.Text.RegularExpressions;
+using WebApiServiceMobile.Classes;
 using WebApiServiceMobile.Handlers;
 using System.Net;
 using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
@@ -112,7 +113,7 @@ namespace WebApiServiceMobile.Models.Util
         {
             try
             {
-                using (var con = new System.Data.SqlClient.SqlConnection(Funcoes.ConnString(false)))
+                using (var con = new System.Data.SqlClient.SqlConnection(Classes.Funcoes.ConnString(false)))
                 {
                     con.Open();
                     using (var comm = new System.Data.SqlClient.SqlCommand())
