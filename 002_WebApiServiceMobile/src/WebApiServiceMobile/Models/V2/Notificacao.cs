@@ -19,34 +19,9 @@ namespace WebApiServiceMobile.Models.V2
         {
             try
             {
-                int idUsuario = Convert.ToInt32(Funcoes.Pesquisa("IDUsuário", "Senhas", $"Funcionário={codVendedor}", false));
-                string playerId = Funcoes.Pesquisa("idFcm", "DispositivosMobile", $"IdUsuário={idUsuario} and Habilitado = 1", false)?.ToString();
-                if (string.IsNullOrEmpty(playerId))
-                    return false;
-
-                HttpWebRequest request = WebRequest.Create("https://onesignal.com/api/v1/notifications") as HttpWebRequest;
-                request.KeepAlive = true;
-                request.Method = "POST";
-                request.ContentType = "application/json";
-                request.Headers.Add("authorization", "Basic <ONESIGNAL_REST_API_KEY>");
-                string appId = "<ONESIGNAL_APP_ID>";
-
                 string message = $"O técnico {tecnico} registrou um atendimento de supervisão na OS número {numOS}.";
-                byte[] byteArray = Encoding.UTF8.GetBytes("{\"app_id\": \"" + appId + "\"," + "\"headings\": {\"en\": \"Atendimento de Supervisão\",\"pt\": \"Atendimento de Supervisão\"}," +
-                        "\"contents\": {\"en\": \"" + message + "\",\"pt\": \"" + message + "\"}," +
-                        "\"include_player_ids\": [\"" + playerId + "\"]," +
-                        "\"data\": {\"TAG\":\"ATENDIMENTO_SUPERVISOR\", \"codInternoAtendimento\": " + idAtendimento + "}}");
-
-                using (Stream dataStream = request.GetRequestStream())
-                {
-                    dataStream.Write(byteArray, 0, byteArray.Length);
-                }
-                using (HttpWebResponse httpResponse = request.GetResponse() as HttpWebResponse)
-                using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream()))
-                {
-                    streamReader.ReadToEnd();
-                }
-                return true;
+                return EnviarOneSignal(codVendedor, "Atendimento de Supervisão", "\"" + message + "\"",
+                    "{\"TAG\":\"ATENDIMENTO_SUPERVISOR\", \"codInternoAtendimento\": " + idAtendimento + "}");
             }
             catch (Exception e)
             {
@@ -63,40 +38,50 @@ namespace WebApiServiceMobile.Models.V2
         {
             try
             {
-                int idUsuario = Convert.ToInt32(Funcoes.Pesquisa("IDUsuário", "Senhas", $"Funcionário={os.codSupervisor}", false));
-                string playerId = Funcoes.Pesquisa("idFcm", "DispositivosMobile", $"IdUsuário={idUsuario} and Habilitado = 1", false)?.ToString();
-                if (string.IsNullOrEmpty(playerId))
-                    return false;
-
-                HttpWebRequest request = WebRequest.Create("https://onesignal.com/api/v1/notifications") as HttpWebRequest;
-                request.KeepAlive = true;
-                request.Method = "POST";
-                request.ContentType = "application/json";
-                request.Headers.Add("authorization", "Basic <ONESIGNAL_REST_API_KEY>");
-                string appId = "<ONESIGNAL_APP_ID>";
-
                 string message = Newtonsoft.Json.JsonConvert.ToString($"O técnico {os.nomeTecnico} relatou um problema na OS número {os.ordem}: {problema.pendencia}");
-                byte[] byteArray = Encoding.UTF8.GetBytes("{\"app_id\": \"" + appId + "\"," + "\"headings\": {\"en\": \"Problema na OS\",\"pt\": \"Problema na OS\"}," +
-                        "\"contents\": {\"en\": " + message + ",\"pt\": " + message + "}," +
-                        "\"include_player_ids\": [\"" + playerId + "\"]," +
-                        "\"data\": {\"TAG\":\"RELATO_PROBLEMA\", \"planilha\": " + problema.planilha + "}}");
-
-                using (Stream dataStream = request.GetRequestStream())
-                {
-                    dataStream.Write(byteArray, 0, byteArray.Length);
-                }
-                using (HttpWebResponse httpResponse = request.GetResponse() as HttpWebResponse)
-                using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream()))
-                {
-                    streamReader.ReadToEnd();
-                }
-                return true;
+                return EnviarOneSignal(os.codSupervisor, "Problema na OS", message,
+                    "{\"TAG\":\"RELATO_PROBLEMA\", \"planilha\": " + problema.planilha + "}");
             }
             catch (Exception e)
             {
                 LogHandler.WriteErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, e.Message, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Sends one notice to the enabled device of the employee's user; false when he has none.
+        /// <paramref name="conteudo"/> and <paramref name="dados"/> are JSON (a string and an object).
+        /// </summary>
+        private static bool EnviarOneSignal(int funcionario, string titulo, string conteudo, string dados)
+        {
+            int idUsuario = Convert.ToInt32(Funcoes.Pesquisa("IDUsuário", "Senhas", $"Funcionário={funcionario}", false));
+            string playerId = Funcoes.Pesquisa("idFcm", "DispositivosMobile", $"IdUsuário={idUsuario} and Habilitado = 1", false)?.ToString();
+            if (string.IsNullOrEmpty(playerId))
+                return false;
+
+            HttpWebRequest request = WebRequest.Create("https://onesignal.com/api/v1/notifications") as HttpWebRequest;
+            request.KeepAlive = true;
+            request.Method = "POST";
+            request.ContentType = "application/json";
+            request.Headers.Add("authorization", "Basic <ONESIGNAL_REST_API_KEY>");
+            string appId = "<ONESIGNAL_APP_ID>";
+
+            byte[] byteArray = Encoding.UTF8.GetBytes("{\"app_id\": \"" + appId + "\"," + "\"headings\": {\"en\": \"" + titulo + "\",\"pt\": \"" + titulo + "\"}," +
+                    "\"contents\": {\"en\": " + conteudo + ",\"pt\": " + conteudo + "}," +
+                    "\"include_player_ids\": [\"" + playerId + "\"]," +
+                    "\"data\": " + dados + "}");
+
+            using (Stream dataStream = request.GetRequestStream())
+            {
+                dataStream.Write(byteArray, 0, byteArray.Length);
+            }
+            using (HttpWebResponse httpResponse = request.GetResponse() as HttpWebResponse)
+            using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream()))
+            {
+                streamReader.ReadToEnd();
+            }
+            return true;
         }
     }
 }
