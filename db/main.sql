@@ -691,6 +691,37 @@ CREATE TABLE OSs (
     Etapa int
 );
 
+-- ---------------------------------------------------------------- Remoting: field service (issue 20, OS/Sigma classes)
+
+-- Service requests offered to a technician (OSRequisicoes): he sees (Visto), accepts (Aceito) or refuses (Cancelado)
+-- one; once the office confirms it (OSConfirmada) the OS comes from its Vigzul start-up (CodStartup).
+CREATE TABLE "OSRequisições" (
+    CodInterno INTEGER PRIMARY KEY,
+    "Técnico" int,
+    Visto bit DEFAULT 0,
+    Aceito bit DEFAULT 0,
+    Cancelado bit DEFAULT 0,
+    "OSConfirmada" bit DEFAULT 0,
+    CodStartup int
+);
+
+-- Installations of the Vigzul start-up process and the OS each one opened.
+CREATE TABLE VigzulStartup (
+    CodInterno INTEGER PRIMARY KEY,
+    "PlanílhaOS" int
+);
+
+-- Calls (dispatches) per monitored key and day, brought from the monitoring centre (ParetoDeslocamento).
+CREATE TABLE Chamados (
+    CodInterno INTEGER PRIMARY KEY,
+    Unidade int,
+    EmpresaSigma int,
+    Chave nvarchar(20) COLLATE NOCASE,
+    "Partição" nvarchar(10) COLLATE NOCASE,
+    Data datetime,
+    Quantidade int
+);
+
 -- ---------------------------------------------------------------- Customer portal (jobs J68-J94)
 
 -- The portal's social-media links: one row per unit, and the default row (Unidade null) that the
