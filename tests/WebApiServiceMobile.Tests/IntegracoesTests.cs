@@ -765,17 +765,27 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task IntegraDocsGivesTheSlipOfTheLink()
+        public async Task IntegraDocsGivesEachSlipOfTheSheetItsOwnFile()
         {
             BoletoInside(6700, "https://contaderecebimento.com.br/boletos/6700.pdf");
-            string conteudo = "%PDF-1.4 boleto 6700 " + Guid.NewGuid();
-            await Plataformas.PutAsync("http://127.0.0.1:8089/_stubs/arquivos/contaderecebimento/boletos/6700.pdf", new StringContent(conteudo));
+            Api.Sql($@"INSERT INTO ContasReceber (CodInterno, ""Planílha"", Cliente, Empresa, ""Número"", Letra, FormaPagamento, ""DataEmissão"", Vencimento, VencimentoOriginal, Saldo, Pago, NossoNumero, LinkBoleto, BoletoLinhaDigitavel)
+                       SELECT CodInterno + n, ""Planílha"", Cliente, Empresa, ""Número"", 'B', FormaPagamento, ""DataEmissão"", Vencimento, VencimentoOriginal, Saldo, Pago, NossoNumero + n,
+                              'https://contaderecebimento.com.br/boletos/' || (CodInterno + n) || '.pdf', '00190.00009 0' || (CodInterno + n) || '.000000'
+                       FROM ContasReceber, (SELECT 2 AS n UNION SELECT 3) WHERE CodInterno = 6700;");
+            var conteudos = new List<string>();
+            foreach (var boleto in new[] { 6700, 6702, 6703 })
+            {
+                conteudos.Add($"%PDF-1.4 boleto {boleto} " + Guid.NewGuid());
+                await Plataformas.PutAsync($"http://127.0.0.1:8089/_stubs/arquivos/contaderecebimento/boletos/{boleto}.pdf", new StringContent(conteudos.Last()));
+            }
 
+            // All three are fetched within about a second: each has a file of its own.
             var (status, body) = await Api.Get("api/IntegraDocs?hash=" + Hash("001", 6700));
             Assert.Equal(200, status);
-            var documento = Api.Json(body).Single();
-            Assert.Equal("00190.00009 06700.000000", (string)documento["LinhaDigitavel"]);
-            Assert.Equal(conteudo, await Api.Http.GetStringAsync("TempRelatorios/" + (string)documento["Link"]));
+            var documentos = Api.Json(body).OrderBy(d => (string)d["LinhaDigitavel"]).ToList();
+            Assert.Equal(new[] { "00190.00009 06700.000000", "00190.00009 06702.000000", "00190.00009 06703.000000" }, documentos.Select(d => (string)d["LinhaDigitavel"]));
+            for (int i = 0; i < 3; i++)
+                Assert.Equal(conteudos[i], await Api.Http.GetStringAsync("TempRelatorios/" + (string)documentos[i]["Link"]));
         }
 
         [Fact]

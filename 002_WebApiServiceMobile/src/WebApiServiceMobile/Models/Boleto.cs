@@ -610,9 +610,7 @@ namespace WebApiServiceMobile.Models
                     if (string.IsNullOrEmpty(dadosBoleto.linkBoletoInside))
                         throw new NullReferenceException("Boleto Inside não foi gerado.");
 
-                    // The name uses the time to the second with a 12-hour clock, so two slips
-                    // saved in the same second get the same name.
-                    var nomeArquivo = $"boleto-{DateTime.Now.ToString("ddMMyyyyhhmmss")}-IntegraDocs.pdf";
+                    var nomeArquivo = $"boleto-{DateTime.Now.ToString("ddMMyyyyhhmmss")}-{dadosBoleto.bolNumeroDocumento}-IntegraDocs.pdf";
 
                     //Realizar download do Boleto Inside.
                     WebApiServiceMobile.Models.Funcoes.DownloadFile(dadosBoleto.linkBoletoInside, $"{HttpContext.Current.Server.MapPath("~")}\\TempRelatorios\\", nomeArquivo);
