@@ -365,6 +365,23 @@ namespace WebApiServiceMobile.Tests
             Api.Sql("DELETE FROM EventosSigmaOcultaPortal;");
         }
 
+        [Fact]
+        public async Task TheServicePagesThePanelsSigmaEventsWithOrWithoutAClosingNote()
+        {
+            SigmaDesk();
+            Api.Sql("INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade) VALUES (6000, 6000);");
+            Api.Sql($@"INSERT OR REPLACE INTO dbCENTRAL (CD_CLIENTE, ID_CENTRAL, PARTICAO, ID_EMPRESA, RAZAO) VALUES (6104, '6104', '01', 6000, 'Central 6104');
+                       INSERT OR REPLACE INTO HISTORICO_FRASE_EVENTO VALUES (6001, 'Disparo de alarme'), (6003, 'Falha de comunicação');
+                       DELETE FROM HISTORICO_ALARME WHERE CD_CLIENTE = 6104; DELETE FROM HISTORICO WHERE CD_CLIENTE = 6104;
+                       INSERT INTO HISTORICO_ALARME (CD_CLIENTE, CD_EVENTO, NU_AUXILIAR, CD_FRASE_EVENTO, DT_RECEBIDO, TX_OBSERVACAO_FECHAMENTO) VALUES (6104, 'E130', '3', 6001, '{Data(DateTime.Today.AddHours(1))}', 'Falso alarme');
+                       INSERT INTO HISTORICO (CD_CLIENTE, CD_EVENTO, NU_AUXILIAR, CD_FRASE_EVENTO, DT_RECEBIDO) VALUES (6104, 'E350', NULL, 6003, '{Data(DateTime.Today.AddHours(2))}');", Sigma);
+
+            string dia = DateTime.Today.ToString("yyyy-MM-dd");
+            var (status, body) = await Api.Get($"api/EventosSigma?empresa=6000&cliente=6104&empresaSigma=6000&chave=6104&particao=01&dataIni={dia}&dataFinal={dia}&pagina=1", Api.Token("tec6000", "Service"));
+            Assert.Equal(200, status);
+            Assert.Equal(new[] { "E130|3|Falso alarme", "E350||" }, Api.Json(body).Select(e => $"{e["evento"]}|{e["aux"]}|{e["observacao"]}"));
+        }
+
         // ------------------------------------------------------------ J104-J107 Sigma Cloud (the platform's stand-in keeps what it gets)
 
         static readonly HttpClient Plataformas = new HttpClient();

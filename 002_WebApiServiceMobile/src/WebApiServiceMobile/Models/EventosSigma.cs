@@ -1117,13 +1117,11 @@ namespace WebApiServiceMobile.Models
                                 {
                                     EventosSigma eventoSigma = new EventosSigma();
 
-                                    // Without the null-conditional, a NULL text column makes
-                                    // ToString throw if DbNull returns null for it.
-                                    eventoSigma.evento = Funcoes.DbNull(dr, "CD_EVENTO").ToString();
-                                    eventoSigma.aux = Funcoes.DbNull(dr, "NU_AUXILIAR").ToString();
-                                    eventoSigma.descricao = Funcoes.DbNull(dr, "NM_FRASE_EVENTO").ToString();
+                                    eventoSigma.evento = Funcoes.DbNull(dr, "CD_EVENTO")?.ToString();
+                                    eventoSigma.aux = Funcoes.DbNull(dr, "NU_AUXILIAR")?.ToString();
+                                    eventoSigma.descricao = Funcoes.DbNull(dr, "NM_FRASE_EVENTO")?.ToString();
                                     eventoSigma.dataEvento = Convert.ToDateTime(Funcoes.DbNull(dr, "DT_RECEBIDO"));
-                                    eventoSigma.observacao = Funcoes.DbNull(dr, "TX_OBSERVACAO_FECHAMENTO").ToString();
+                                    eventoSigma.observacao = Funcoes.DbNull(dr, "TX_OBSERVACAO_FECHAMENTO")?.ToString();
                                     eventoSigma.empresaSigma = Convert.ToInt32(Funcoes.DbNull(dr, "EMPRESASIGMA"));
 
                                     listaEventosSigma.Add(eventoSigma);
