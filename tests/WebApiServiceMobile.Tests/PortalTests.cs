@@ -868,6 +868,9 @@ namespace WebApiServiceMobile.Tests
             var uteis = Api.Json((await Api.Get("api/Utilidades?unidade=5440", Portal(5440))).Body);
             Assert.Equal("regulamento5440.pdf", (string)Assert.Single(uteis["arquivosUteis"])["nome"]);
             Assert.Equal("08000005440", (string)Assert.Single(uteis["telefonesUteis"])["telefone"]);
+            var (status, body) = await Api.Get("api/Utilidades", Portal(5440));     // every unit's
+            Assert.Equal(200, status);
+            Assert.Equal("regulamento5440.pdf", (string)Api.Json(body).Single(u => (int)u["unidade"] == 5440)["arrArquivosUteisPortal"].Single()["nome"]);
 
             Assert.Equal("true", (await Api.Send(HttpMethod.Delete, "api/Utilidades?arquivo=regulamento5440.pdf&unidade=5440", null, Servico)).Body);
             Assert.Empty(Api.Json((await Api.Get("api/Utilidades?unidade=5440", Portal(5440))).Body)["arquivosUteis"]);
