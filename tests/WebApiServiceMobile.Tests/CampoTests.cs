@@ -688,6 +688,7 @@ namespace WebApiServiceMobile.Tests
             Assert.True(status == 200, body);
             var arquivo = ((JArray)Api.Json(body)).Single();
             Assert.Equal("OS0000003550-foto1.png|imagem|image/png", $"{arquivo["url"]}|{arquivo["tipoArquivo"]}|{arquivo["mimeType"]}");
+            Assert.Equal(200, (int)(await Api.Http.GetAsync("TempFiles/Thumb/OS0000003550-foto1.png")).StatusCode);     // its thumbnail
 
             (status, body) = await Api.Send(HttpMethod.Delete, "api/FilesMobile?imagem=OS0000003550-foto1.png&unidade=3550", "", Tecnico);
             Assert.Equal("true", body);

@@ -336,7 +336,7 @@ namespace WebApiServiceMobile.Models.V2
 				di.Attributes = FileAttributes.Directory | FileAttributes.Hidden;
 			}
 			var thumbImagePath = String.Format(@"{0}{1}", thumbPath, fileName);
-			thumb.Save(thumbImagePath);
+			thumb.Save(thumbImagePath.Replace('\\', Path.DirectorySeparatorChar));
 			bmp.Dispose();
 			thumb.Dispose();
 		}
