@@ -594,6 +594,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("20300000008280)Tj", pdf);
             Assert.Contains("(Locação de equipamentos de segurança)Tj", pdf);
             Assert.Contains("(CLIENTE 5280)Tj", pdf);
+
+            // Printed again at once by either route: the file name holds only the second, so each print must leave its file closed.
+            foreach (var caminho in new[] { "api/RecibosLocacao", "api/portal/gerar-recibo-locacao", "api/RecibosLocacao" })
+                Assert.Equal(200, (await Api.Get($"{caminho}?codigoRecibo={recibo["nfNumeroNota"]}", caminho.Contains("portal") ? Portal(5280) : Servico)).Status);
         }
 
         // ------------------------------------------------------------------ J82 annual debt-discharge declaration

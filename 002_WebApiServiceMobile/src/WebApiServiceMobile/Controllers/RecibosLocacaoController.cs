@@ -42,7 +42,8 @@ namespace WebApiServiceMobile.Controllers
                 }
 
                 Document document = new Document(PageSize.A4, 10, 10, 10, 10);
-                PdfWriter.GetInstance(document, new FileStream(caminhoRelatorios + nomeArquivo, FileMode.Create));
+                FileStream arquivoPdf = new FileStream(caminhoRelatorios + nomeArquivo, FileMode.Create);
+                PdfWriter.GetInstance(document, arquivoPdf);
 
                 document.Open();
 
@@ -230,6 +231,7 @@ namespace WebApiServiceMobile.Controllers
                 document.Add(tblDadosCalculo3);
 
                 document.Close();
+                arquivoPdf.Dispose();
 
                 return nomeArquivo;
             }
@@ -257,7 +259,8 @@ namespace WebApiServiceMobile.Controllers
                 }
 
                 Document document = new Document(PageSize.A4, 10, 10, 10, 10);
-                PdfWriter.GetInstance(document, new FileStream(caminhoRelatorios + nomeArquivo, FileMode.Create));
+                FileStream arquivoPdf = new FileStream(caminhoRelatorios + nomeArquivo, FileMode.Create);
+                PdfWriter.GetInstance(document, arquivoPdf);
 
                 document.Open();
 
@@ -445,6 +448,7 @@ namespace WebApiServiceMobile.Controllers
                 document.Add(tblDadosCalculo3);
 
                 document.Close();
+                arquivoPdf.Dispose();
 
                 return nomeArquivo;
             }
