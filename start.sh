@@ -31,6 +31,7 @@ sed -i "s|key=\"EvbetorToken\" value=\"\"|key=\"EvbetorToken\" value=\"$(head -c
 rm -rf "$WWW/bin" && cp -r 002_WebApiServiceMobile/bin "$WWW/bin"
 [ -d 002_WebApiServiceMobile/Areas ] && cp -r 002_WebApiServiceMobile/Areas "$WWW/"
 [ -d 002_WebApiServiceMobile/AceiteDigital ] && cp -r 002_WebApiServiceMobile/AceiteDigital "$WWW/"   # images the acceptance PDFs stamp
+cp -rn 002_WebApiServiceMobile/PortalService "$WWW/"   # the portal front end's theme and manifest, which the program rewrites: kept when there
 mkdir -p "$WWW/App_Data" "$WWW/TempRelatorios"
 flock -u 9
 for f in db/*.sql; do

@@ -103,11 +103,9 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("5021", (string)config["osEmpresaPadrao"]);
             Assert.Equal(Cripto("SEGREDO1"), Api.Sql("SELECT ConPor_Senha FROM ConfiguracoesPortal WHERE Uni_Codigo = 5020;"));
 
-            // A useful phone of the unit, and the portal's CSS variables (config.css of the portal in the web root).
+            // A useful phone of the unit, and the portal's CSS variables (config.css of the portal, shipped into the web root).
             Assert.Equal("true", (await Api.Send(HttpMethod.Post, "api/Portal?descricao=Central%205020&telefone=4130305020&unidade=5020&excluir=false", null, Servico)).Body);
             string css = Path.Combine(Api.RunDir, "www/PortalService/css/config.css");
-            Directory.CreateDirectory(Path.GetDirectoryName(css));
-            File.WriteAllText(css, ":root {\n\t--MAIN-COLOR: #5B2A8C;\n\t--MENU-ITEM-COLOR: #FFFFFF;\n\t--HEIGTH-LOGO: 30px;\n}\n");
             Assert.Equal("true", (await Api.Post("api/Portal?reset=false", new { mainColor = "#102030", menuColor = "#405060", heigthLogo = "42" }, Servico)).Body);
             Assert.Contains("--MAIN-COLOR: #102030;", File.ReadAllText(css));
 
