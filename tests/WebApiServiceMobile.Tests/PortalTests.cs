@@ -878,6 +878,25 @@ namespace WebApiServiceMobile.Tests
             Assert.Empty(Api.Json((await Api.Get("api/Utilidades?unidade=5440", Portal(5440))).Body)["arquivosUteis"]);
         }
 
+        [Fact]
+        public async Task J89_ThePortalLogoBecomesTheThreeIconsOfTheManifest()
+        {
+            var form = new MultipartFormDataContent { { new StringContent("logo5441"), "name" },
+                { new ByteArrayContent(File.ReadAllBytes(Path.Combine(Api.Root, "002_WebApiServiceMobile/AceiteDigital/assets/comprovante/favicon.png"))), "file", "logo5441.png" } };
+            var req = new HttpRequestMessage(HttpMethod.Post, "api/portal/image") { Content = form };
+            req.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", Servico);
+            var res = await Api.Http.SendAsync(req);
+            Assert.True(res.IsSuccessStatusCode, await res.Content.ReadAsStringAsync());
+
+            var icones = JObject.Parse(File.ReadAllText(Path.Combine(Api.RunDir, "www/PortalService/manifest.json")))["icons"];
+            foreach (int lado in new[] { 144, 192, 512 })
+            {
+                Assert.Contains(icones, i => (string)i["src"] == $"img//logo5441_{lado}x{lado}.png" && (string)i["sizes"] == $"{lado}x{lado}");
+                byte[] png = await Api.Http.GetByteArrayAsync($"PortalService/img/logo5441_{lado}x{lado}.png");
+                Assert.Equal(lado, System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)));     // the PNG's width
+            }
+        }
+
         // ------------------------------------------------------------------ J90 portal lead capture
 
         [Fact]

@@ -557,7 +557,7 @@ namespace WebApiServiceMobile.Models
 
         public static void ValidaPastaImg()
         {
-            var diretorio = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "portalservice", "img");
+            var diretorio = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PortalService", "img");
 
             // Check if the directory already exists
             if (!Directory.Exists(diretorio))
@@ -574,7 +574,7 @@ namespace WebApiServiceMobile.Models
         /// </summary>
         public static void TrocarImagemIcone()
         {
-            var caminhoManifest = AppDomain.CurrentDomain.BaseDirectory + "portalservice\\manifest.json";
+            var caminhoManifest = AppDomain.CurrentDomain.BaseDirectory + "PortalService\\manifest.json";
             var json = File.ReadAllText(caminhoManifest);
             // Json.Decode fills only the fields declared in ManifestPortal. Any other key in
             // manifest.json is dropped when the file is written back.
@@ -583,9 +583,9 @@ namespace WebApiServiceMobile.Models
 
             ValidaPastaImg();
 
-            // The newest file matching "logo" in portalservice/img is the source for all three
+            // The newest file matching "logo" in PortalService/img is the source for all three
             // icon sizes.
-            var ultimoArquivo = ArquivoPortal.ObterUltimoArquivo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "portalservice", "img"), "logo");
+            var ultimoArquivo = ArquivoPortal.ObterUltimoArquivo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PortalService", "img"), "logo");
 
             Image image = Image.FromFile(ultimoArquivo);
 
@@ -593,7 +593,7 @@ namespace WebApiServiceMobile.Models
             List<Icon> icons = new List<Icon>();
 
             var caminhoCriacao = @"PortalService\img\";
-            // The manifest src is relative to the portalservice folder, while the files are
+            // The manifest src is relative to the PortalService folder, while the files are
             // written under the application base directory.
             var caminhoManifestPath = @"img//";
 

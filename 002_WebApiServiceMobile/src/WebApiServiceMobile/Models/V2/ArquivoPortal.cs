@@ -659,7 +659,7 @@ namespace WebApiServiceMobile.Models.V2
                     graphics.DrawImage(originalImage, new Rectangle(0, 0, newSize.Width, newSize.Height));
 
                     // Salva a imagem redimensionada em um arquivo
-                    resizedImage.Save(outputPath, ImageFormat.Png);
+                    resizedImage.Save(outputPath.Replace('\\', Path.DirectorySeparatorChar), ImageFormat.Png);
                 }
             }
         }
