@@ -365,6 +365,23 @@ namespace WebApiServiceMobile.Tests
             Api.Sql("DELETE FROM EventosSigmaOcultaPortal;");
         }
 
+        [Fact]
+        public async Task TheServicePagesThePanelsSigmaEventsWithOrWithoutAClosingNote()
+        {
+            SigmaDesk();
+            Api.Sql("INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade) VALUES (6000, 6000);");
+            Api.Sql($@"INSERT OR REPLACE INTO dbCENTRAL (CD_CLIENTE, ID_CENTRAL, PARTICAO, ID_EMPRESA, RAZAO) VALUES (6104, '6104', '01', 6000, 'Central 6104');
+                       INSERT OR REPLACE INTO HISTORICO_FRASE_EVENTO VALUES (6001, 'Disparo de alarme'), (6003, 'Falha de comunicação');
+                       DELETE FROM HISTORICO_ALARME WHERE CD_CLIENTE = 6104; DELETE FROM HISTORICO WHERE CD_CLIENTE = 6104;
+                       INSERT INTO HISTORICO_ALARME (CD_CLIENTE, CD_EVENTO, NU_AUXILIAR, CD_FRASE_EVENTO, DT_RECEBIDO, TX_OBSERVACAO_FECHAMENTO) VALUES (6104, 'E130', '3', 6001, '{Data(DateTime.Today.AddHours(1))}', 'Falso alarme');
+                       INSERT INTO HISTORICO (CD_CLIENTE, CD_EVENTO, NU_AUXILIAR, CD_FRASE_EVENTO, DT_RECEBIDO) VALUES (6104, 'E350', NULL, 6003, '{Data(DateTime.Today.AddHours(2))}');", Sigma);
+
+            string dia = DateTime.Today.ToString("yyyy-MM-dd");
+            var (status, body) = await Api.Get($"api/EventosSigma?empresa=6000&cliente=6104&empresaSigma=6000&chave=6104&particao=01&dataIni={dia}&dataFinal={dia}&pagina=1", Api.Token("tec6000", "Service"));
+            Assert.Equal(200, status);
+            Assert.Equal(new[] { "E130|3|Falso alarme", "E350||" }, Api.Json(body).Select(e => $"{e["evento"]}|{e["aux"]}|{e["observacao"]}"));
+        }
+
         // ------------------------------------------------------------ J104-J107 Sigma Cloud (the platform's stand-in keeps what it gets)
 
         static readonly HttpClient Plataformas = new HttpClient();
@@ -765,17 +782,27 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task IntegraDocsGivesTheSlipOfTheLink()
+        public async Task IntegraDocsGivesEachSlipOfTheSheetItsOwnFile()
         {
             BoletoInside(6700, "https://contaderecebimento.com.br/boletos/6700.pdf");
-            string conteudo = "%PDF-1.4 boleto 6700 " + Guid.NewGuid();
-            await Plataformas.PutAsync("http://127.0.0.1:8089/_stubs/arquivos/contaderecebimento/boletos/6700.pdf", new StringContent(conteudo));
+            Api.Sql($@"INSERT INTO ContasReceber (CodInterno, ""Planílha"", Cliente, Empresa, ""Número"", Letra, FormaPagamento, ""DataEmissão"", Vencimento, VencimentoOriginal, Saldo, Pago, NossoNumero, LinkBoleto, BoletoLinhaDigitavel)
+                       SELECT CodInterno + n, ""Planílha"", Cliente, Empresa, ""Número"", 'B', FormaPagamento, ""DataEmissão"", Vencimento, VencimentoOriginal, Saldo, Pago, NossoNumero + n,
+                              'https://contaderecebimento.com.br/boletos/' || (CodInterno + n) || '.pdf', '00190.00009 0' || (CodInterno + n) || '.000000'
+                       FROM ContasReceber, (SELECT 2 AS n UNION SELECT 3) WHERE CodInterno = 6700;");
+            var conteudos = new List<string>();
+            foreach (var boleto in new[] { 6700, 6702, 6703 })
+            {
+                conteudos.Add($"%PDF-1.4 boleto {boleto} " + Guid.NewGuid());
+                await Plataformas.PutAsync($"http://127.0.0.1:8089/_stubs/arquivos/contaderecebimento/boletos/{boleto}.pdf", new StringContent(conteudos.Last()));
+            }
 
+            // All three are fetched within about a second: each has a file of its own.
             var (status, body) = await Api.Get("api/IntegraDocs?hash=" + Hash("001", 6700));
             Assert.Equal(200, status);
-            var documento = Api.Json(body).Single();
-            Assert.Equal("00190.00009 06700.000000", (string)documento["LinhaDigitavel"]);
-            Assert.Equal(conteudo, await Api.Http.GetStringAsync("TempRelatorios/" + (string)documento["Link"]));
+            var documentos = Api.Json(body).OrderBy(d => (string)d["LinhaDigitavel"]).ToList();
+            Assert.Equal(new[] { "00190.00009 06700.000000", "00190.00009 06702.000000", "00190.00009 06703.000000" }, documentos.Select(d => (string)d["LinhaDigitavel"]));
+            for (int i = 0; i < 3; i++)
+                Assert.Equal(conteudos[i], await Api.Http.GetStringAsync("TempRelatorios/" + (string)documentos[i]["Link"]));
         }
 
         [Fact]

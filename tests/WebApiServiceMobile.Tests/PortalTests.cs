@@ -103,11 +103,9 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("5021", (string)config["osEmpresaPadrao"]);
             Assert.Equal(Cripto("SEGREDO1"), Api.Sql("SELECT ConPor_Senha FROM ConfiguracoesPortal WHERE Uni_Codigo = 5020;"));
 
-            // A useful phone of the unit, and the portal's CSS variables (config.css of the portal in the web root).
+            // A useful phone of the unit, and the portal's CSS variables (config.css of the portal, shipped into the web root).
             Assert.Equal("true", (await Api.Send(HttpMethod.Post, "api/Portal?descricao=Central%205020&telefone=4130305020&unidade=5020&excluir=false", null, Servico)).Body);
             string css = Path.Combine(Api.RunDir, "www/PortalService/css/config.css");
-            Directory.CreateDirectory(Path.GetDirectoryName(css));
-            File.WriteAllText(css, ":root {\n\t--MAIN-COLOR: #5B2A8C;\n\t--MENU-ITEM-COLOR: #FFFFFF;\n\t--HEIGTH-LOGO: 30px;\n}\n");
             Assert.Equal("true", (await Api.Post("api/Portal?reset=false", new { mainColor = "#102030", menuColor = "#405060", heigthLogo = "42" }, Servico)).Body);
             Assert.Contains("--MAIN-COLOR: #102030;", File.ReadAllText(css));
 
@@ -594,6 +592,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("20300000008280)Tj", pdf);
             Assert.Contains("(Locação de equipamentos de segurança)Tj", pdf);
             Assert.Contains("(CLIENTE 5280)Tj", pdf);
+
+            // Printed again at once by either route: the file name holds only the second, so each print must leave its file closed.
+            foreach (var caminho in new[] { "api/RecibosLocacao", "api/portal/gerar-recibo-locacao", "api/RecibosLocacao" })
+                Assert.Equal(200, (await Api.Get($"{caminho}?codigoRecibo={recibo["nfNumeroNota"]}", caminho.Contains("portal") ? Portal(5280) : Servico)).Status);
         }
 
         // ------------------------------------------------------------------ J82 annual debt-discharge declaration
@@ -868,9 +870,31 @@ namespace WebApiServiceMobile.Tests
             var uteis = Api.Json((await Api.Get("api/Utilidades?unidade=5440", Portal(5440))).Body);
             Assert.Equal("regulamento5440.pdf", (string)Assert.Single(uteis["arquivosUteis"])["nome"]);
             Assert.Equal("08000005440", (string)Assert.Single(uteis["telefonesUteis"])["telefone"]);
+            var (status, body) = await Api.Get("api/Utilidades", Portal(5440));     // every unit's
+            Assert.Equal(200, status);
+            Assert.Equal("regulamento5440.pdf", (string)Api.Json(body).Single(u => (int)u["unidade"] == 5440)["arrArquivosUteisPortal"].Single()["nome"]);
 
             Assert.Equal("true", (await Api.Send(HttpMethod.Delete, "api/Utilidades?arquivo=regulamento5440.pdf&unidade=5440", null, Servico)).Body);
             Assert.Empty(Api.Json((await Api.Get("api/Utilidades?unidade=5440", Portal(5440))).Body)["arquivosUteis"]);
+        }
+
+        [Fact]
+        public async Task J89_ThePortalLogoBecomesTheThreeIconsOfTheManifest()
+        {
+            var form = new MultipartFormDataContent { { new StringContent("logo5441"), "name" },
+                { new ByteArrayContent(File.ReadAllBytes(Path.Combine(Api.Root, "002_WebApiServiceMobile/AceiteDigital/assets/comprovante/favicon.png"))), "file", "logo5441.png" } };
+            var req = new HttpRequestMessage(HttpMethod.Post, "api/portal/image") { Content = form };
+            req.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", Servico);
+            var res = await Api.Http.SendAsync(req);
+            Assert.True(res.IsSuccessStatusCode, await res.Content.ReadAsStringAsync());
+
+            var icones = JObject.Parse(File.ReadAllText(Path.Combine(Api.RunDir, "www/PortalService/manifest.json")))["icons"];
+            foreach (int lado in new[] { 144, 192, 512 })
+            {
+                Assert.Contains(icones, i => (string)i["src"] == $"img//logo5441_{lado}x{lado}.png" && (string)i["sizes"] == $"{lado}x{lado}");
+                byte[] png = await Api.Http.GetByteArrayAsync($"PortalService/img/logo5441_{lado}x{lado}.png");
+                Assert.Equal(lado, System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)));     // the PNG's width
+            }
         }
 
         // ------------------------------------------------------------------ J90 portal lead capture
