@@ -458,18 +458,22 @@ namespace WebApiServiceMobile.Models.V2
                 using (SqlConnection connection = new SqlConnection(Funcoes.ConnString()))
                 {
                     connection.Open();
-                    using (SqlCommand cmd = new SqlCommand(@"SELECT u.CodUnidade, u.Unidade, u.S3Ativo, u.EndereçoInternoIntegra, u.EndereçoExternoIntegra, u.UsaDescAlterOrc,
-                            ISNULL(u.OrcDll,'0') OrcDll, ISNULL(u.OSsOcultarProdEstZero, 0) OSsOcultarProdEstZero, ISNULL(u.OcultaDadosZeradosOrçamento, 0) OcultaProdutosPrecoZerados,
-                            (SELECT TOP 1 de.Codigo From DadosEntidades de WHERE de.CodEntidade = 215 AND de.Unidade = u.CodUnidade) UtilizaOrcamentoPersonalizado,
-                            (SELECT TOP 1 de.Codigo From DadosEntidades de WHERE de.CodEntidade = 149 AND de.Unidade = u.CodUnidade) OcultarRodapeOrcamento,
-                            (SELECT TOP 1 de.Codigo From DadosEntidades de WHERE de.CodEntidade = 174 AND de.Unidade = u.CodUnidade) ExibeDescontoOrcamento
-                        FROM Unidades u", connection))
+                    using (SqlCommand cmd = new SqlCommand("SELECT CodUnidade, Unidade, S3Ativo, EndereçoInternoIntegra, EndereçoExternoIntegra, UsaDescAlterOrc FROM Unidades", connection))
                     {
                         using (SqlDataReader dr = cmd.ExecuteReader())
                         {
                             while (dr.Read())
                             {
-                                unidades.Add(MapToModel(dr));
+                                // Only the columns selected here: MapToModel needs every column of the unit.
+                                unidades.Add(new UnidadeModel()
+                                {
+                                    CodUnidade = Convert.ToInt32(Funcoes.DbNull(dr, "CodUnidade")),
+                                    Nome = Convert.ToString(Funcoes.DbNull(dr, "Unidade")),
+                                    S3Ativo = Convert.ToBoolean(Funcoes.DbNull(dr, "S3Ativo")),
+                                    EnderecoInternoIntegra = Convert.ToString(Funcoes.DbNull(dr, "EndereçoInternoIntegra")),
+                                    EnderecoExternoIntegra = Convert.ToString(Funcoes.DbNull(dr, "EndereçoExternoIntegra")),
+                                    UsaDescAlternativaOrcamento = Convert.ToBoolean(Funcoes.DbNull(dr, "UsaDescAlterOrc"))
+                                });
                             }
                         }
                     }
