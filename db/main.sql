@@ -55,7 +55,9 @@ CREATE TABLE Senhas (
     MobileCtrlEstTec bit DEFAULT 0,
     MobileLibEstTec bit DEFAULT 0,
     "ExcluiOrçamento" bit DEFAULT 0,
-    "EmailCópias" nvarchar(500) COLLATE NOCASE
+    "EmailCópias" nvarchar(500) COLLATE NOCASE,
+    CriaEditaRelGerador bit DEFAULT 0,
+    ControlaAcessoGerador bit DEFAULT 0
 );
 
 -- Working hours of the users whose LimitaAcesso is set (Dia: 1 = Sunday, as DATEPART(WEEKDAY)).
@@ -103,6 +105,7 @@ CREATE TABLE ProspectsContatos (
     Fax nvarchar(20) COLLATE NOCASE,
     Email nvarchar(100) COLLATE NOCASE,
     Skype nvarchar(50) COLLATE NOCASE,
+    MSN nvarchar(50) COLLATE NOCASE,
     Outros nvarchar(100) COLLATE NOCASE,
     Nascimento datetime,
     Setor nvarchar(50) COLLATE NOCASE,
@@ -605,7 +608,17 @@ CREATE TABLE "SACReclamações" (
     Status nchar(1) COLLATE NOCASE,
     Tipo nchar(3) COLLATE NOCASE,
     Setor int,
-    Portal bit
+    Portal bit,
+    "PrazoAçãoImediata" datetime,
+    "AçãoImediata" ntext COLLATE NOCASE,
+    "ResponsávelAçãoImediata" nvarchar(50) COLLATE NOCASE,
+    "AçãoImediataRealizado" datetime,
+    "PrazoAçãoCorretiva" datetime,
+    "AçãoCorretiva" ntext COLLATE NOCASE,
+    "ResponsávelAçãoCorretiva" nvarchar(50) COLLATE NOCASE,
+    "AçãoCorretivaRealizado" datetime,
+    "PlanoAçãoPrevisto" datetime,
+    Procedente bit
 );
 
 -- Positions of the field staff (technicians, salesmen) sent by the mobile apps (Geolocalizacao.registraGeocoder,
@@ -1948,6 +1961,95 @@ CREATE TABLE "OrçamentoServiços" (
     "PreçoReal" money
 );
 
+-- Remoting classes of sales, CRM, dashboards and reports (issue 20: Widgets, ChatMensagem, MenusUsuarioGestor,
+-- UsuarioRelatorios, GeradorRelatorios, SituacaoPedidos, RequisicoesCompra, ProdutosAbaixo).
+-- The quotes with the monthly total of their additional services (Widgets.retornaVendasMes).
+CREATE VIEW "View_OrçamentosServAD" AS
+    SELECT CodInterno, "Planílha", Empresa, Vendedor, Status, Fechamento, "Liberação", TotalProdutos, "TotalServiços",
+           ValorCrea, ValorMonitoramento, ValorComodato,
+           IFNULL((SELECT SUM("ValorServiço") FROM "OrçamentosServiçosAdicionais" s WHERE s."Planílha" = "Orçamentos"."Planílha"), 0) AS TotalServAd
+    FROM "Orçamentos";
+
+-- Instant messages between back-office users (ChatMensagem): EnviadaEm when written, RecebidaEm when the other
+-- side's client took it, LidaEm when it was shown.
+CREATE TABLE "MensagensInstantâneas" (
+    CodInterno INTEGER PRIMARY KEY,
+    Origem nvarchar(50) COLLATE NOCASE,
+    Destino nvarchar(50) COLLATE NOCASE,
+    Mensagem ntext COLLATE NOCASE,
+    EnviadaEm datetime DEFAULT (strftime('%Y-%m-%d %H:%M:%f','now','localtime')),
+    RecebidaEm datetime,
+    LidaEm datetime
+);
+
+-- The menus of the manager's app that each user may open (MenusUsuarioGestor).
+CREATE TABLE MenusUsuarioGestor (
+    Usu_Usuario nvarchar(50) COLLATE NOCASE,
+    MenuLiberado nvarchar(100) COLLATE NOCASE
+);
+
+-- The report generator (GeradorRelatorios, GeradorRelatoriosDLL, UsuarioRelatorios): groups of reports, the saved
+-- reports (RelPer_Definicao: the JSON of the definition), the reports each user may open, and the links between
+-- the lookup tables of the filters.
+CREATE TABLE GrupoRelatorios (
+    GruRel_Codigo INTEGER PRIMARY KEY,
+    GruRel_Descricao nvarchar(100) COLLATE NOCASE
+);
+CREATE TABLE RelatoriosPersonalizados (
+    RelPer_Codigo INTEGER PRIMARY KEY,
+    RelPer_Descricao nvarchar(100) COLLATE NOCASE,
+    GruRel_Codigo int,
+    RelPer_Ativo bit DEFAULT 1,
+    RelPer_Definicao ntext COLLATE NOCASE,
+    Per_Codigo int
+);
+CREATE TABLE UsuarioRelatorios (
+    Usu_Usuario nvarchar(50) COLLATE NOCASE,
+    RelPer_Codigo int
+);
+CREATE TABLE VinculoFiltro (
+    Vin_TabelaPai nvarchar(128) COLLATE NOCASE,
+    Vin_CampoPai nvarchar(128) COLLATE NOCASE,
+    Vin_TabelaFilha nvarchar(128) COLLATE NOCASE,
+    Vin_CampoFilha nvarchar(128) COLLATE NOCASE
+);
+
+-- Purchase orders to suppliers (Fornecedor: a Clientes row) and their products (SituacaoPedidos, RequisicoesCompra,
+-- ProdutosAbaixo): Movimento the issue date, Chegada the expected arrival, Baixado/BaixadoEm when received.
+CREATE TABLE Pedidos (
+    CodPedido INTEGER PRIMARY KEY,
+    Pedido int,
+    Empresa int,
+    Fornecedor int,
+    Movimento datetime,
+    Chegada datetime,
+    Baixado bit DEFAULT 0,
+    BaixadoEm datetime
+);
+CREATE TABLE DadosPedidos (
+    CodInterno INTEGER PRIMARY KEY,
+    CodPedido int,
+    CodProduto int,
+    Quantidade float,
+    "ValorUnitário" money,
+    QuantidadeRecebida float DEFAULT 0
+);
+
+-- Purchase requisitions of products (RequisicoesCompra, ProdutosAbaixo): pending while not quoted (CodCotação),
+-- imported (DataImportação) or cancelled.
+CREATE TABLE "Requisições" (
+    CodInterno INTEGER PRIMARY KEY,
+    CodProduto int,
+    Quantidade float,
+    "DataRequisição" datetime,
+    "UsuárioRequisição" nvarchar(50) COLLATE NOCASE,
+    "Observações" ntext COLLATE NOCASE,
+    Unidade int,
+    "CodCotação" int,
+    "DataImportação" datetime,
+    Cancelada bit DEFAULT 0
+);
+
 -- The monthly additional services of a quote.
 CREATE TABLE "OrçamentosServiçosAdicionais" (
     CodInterno INTEGER PRIMARY KEY,
@@ -1978,7 +2080,10 @@ CREATE TABLE "OrçamentosProdutos" (
     QuantidadePontos float,
     "GrupoOrçamento" nvarchar(50) COLLATE NOCASE,
     "PreçoReal" money,
-    "LocalInstalação" nvarchar(200) COLLATE NOCASE
+    "LocalInstalação" nvarchar(200) COLLATE NOCASE,
+    "VlrInstalação" money,
+    VlrMensal money,
+    ImportadoPedido int
 );
 
 -- The payment plans offered in a quote.
