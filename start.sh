@@ -31,7 +31,7 @@ sed -i "s|key=\"EvbetorToken\" value=\"\"|key=\"EvbetorToken\" value=\"$(head -c
 rm -rf "$WWW/bin" && cp -r 002_WebApiServiceMobile/bin "$WWW/bin"
 [ -d 002_WebApiServiceMobile/Areas ] && cp -r 002_WebApiServiceMobile/Areas "$WWW/"
 [ -d 002_WebApiServiceMobile/AceiteDigital ] && cp -r 002_WebApiServiceMobile/AceiteDigital "$WWW/"   # images the acceptance PDFs stamp
-mkdir -p "$WWW/App_Data" "$WWW/TempRelatorios"
+mkdir -p "$WWW/App_Data" "$WWW/TempRelatorios" "$WWW/Arquivos"
 flock -u 9
 for f in db/*.sql; do
   [ -e "$f" ] || continue

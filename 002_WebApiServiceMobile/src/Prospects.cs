@@ -309,10 +309,10 @@ public class Prospects
 
              for (var y = 0; y < files.Count; y++)
              {
-                 if (files[y].ToString().IndexOf(codProspect) == 0)
+                 if (files[y].Name.IndexOf(codProspect) == 0)
                  {
                      Arquivos aq;
-                     aq.url = files[y].ToString();
+                     aq.url = files[y].Name;
                      retorno.Add(aq);
                  }
              }
@@ -337,11 +337,11 @@ public class Prospects
 
             for (var y = 0; y < files.Length; y++)
             {
-                if (files[y].ToString().IndexOf(codProspect) == 0 || files[y].ToString().IndexOf(codSupervisor) == 0)
+                if (files[y].Name.IndexOf(codProspect) == 0 || files[y].Name.IndexOf(codSupervisor) == 0)
                 {
                     Arquivos aq;
 
-                    aq.url = files[y].ToString();
+                    aq.url = files[y].Name;
 
                     retorno.Add(aq);
                 }
@@ -379,7 +379,7 @@ public class Prospects
      public List<Arquivos> moverUpLoad(string arquivo, string codProspect)
      {
          try {
-             var path = HttpContext.Current.Server.MapPath("~") + "\\Arquivos\\";
+             var path = Path.Combine(HttpContext.Current.Server.MapPath("~"), "Arquivos") + Path.DirectorySeparatorChar;
 
              //verifica se existe uma pasta, se não cria.
              if (!Directory.Exists(path))
