@@ -374,7 +374,7 @@ namespace System.Data.SqlClient
             bool texto = Tipo(nome, out _) == typeof(string);
             switch (Convert.ToInt32(parte, Inv))
             {
-                case 0: return nome;
+                case 0: return nome == "integer" ? "int" : nome;   // the identity column (INTEGER PRIMARY KEY) is an int
                 case 1: return !texto ? null : a == "max" || nome.EndsWith("text") ? -1L : a.Length > 0 ? (object)long.Parse(a, Inv) : 1L;
                 case 2: return nome == "decimal" || nome == "numeric" ? (a.Length > 0 ? long.Parse(a, Inv) : 18L) : nome == "int" || nome == "integer" ? 10L : nome == "bigint" ? 19L
                         : nome == "smallint" ? 5L : nome == "tinyint" ? 3L : nome == "money" ? 19L : nome == "float" ? 53L : nome == "real" ? 24L : (object)null;
