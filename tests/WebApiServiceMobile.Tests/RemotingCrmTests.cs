@@ -1,0 +1,176 @@
+using Newtonsoft.Json.Linq;
+
+namespace WebApiServiceMobile.Tests
+{
+    /// <summary>The remoting classes of sales, CRM, complaints, reports and purchasing (issue 20), called through
+    /// POST Gateway.aspx on rows each test puts in (unit 774, company 7741, ids 774xx).</summary>
+    public class RemotingCrmTests
+    {
+        static async Task<JToken> Gateway(string service, string method, params object[] args)
+        {
+            var (status, body) = await Api.Post("Gateway.aspx", new { service, method, args });
+            Assert.True(status == 200, body);
+            return Api.Json(body);
+        }
+
+        static readonly object[] Empresa7741 = { new { codEmpresa = 7741, selected = true } };
+
+        static void Empresa()
+        {
+            Api.Sql(@"INSERT OR REPLACE INTO Unidades (CodUnidade, Unidade) VALUES (774, 'Unidade 774');
+                      INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade) VALUES (7741, 774);");
+        }
+
+        [Fact]
+        public async Task TheMonthsSalesPerSellerComeFromTheQuotesAndTheirAdditionalServices()
+        {
+            // Widgets.retornaVendasMes (view View_OrçamentosServAD): this month's closed quote 1000+200 with a monthly
+            // 100 and an additional service of 15; a cancelled quote and last month's quote don't count.
+            Empresa();
+            var agora = DateTime.Now;
+            string data(DateTime d) => d.ToString("yyyy-MM-dd HH:mm:ss.fff");
+            Api.Sql($@"INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade, Tipo) VALUES (77401, 'Vendedor 774', 774, 'V');
+                       DELETE FROM ""Orçamentos"" WHERE Empresa = 7741;
+                       INSERT INTO ""Orçamentos"" (""Planílha"", Empresa, Vendedor, Status, Fechamento, TotalProdutos, ""TotalServiços"", ValorCrea, ValorMonitoramento, ValorComodato) VALUES
+                         (774001, 7741, 77401, 'F', '{data(agora)}', 1000, 200, 0, 100, 0),
+                         (774002, 7741, 77401, 'C', '{data(agora)}', 9999, 0, 0, 99, 0),
+                         (774003, 7741, 77401, 'F', '{data(agora.AddMonths(-1))}', 800, 0, 0, 50, 0);
+                       DELETE FROM ""OrçamentosServiçosAdicionais"" WHERE ""Planílha"" BETWEEN 774001 AND 774003;
+                       INSERT INTO ""OrçamentosServiçosAdicionais"" (""Planílha"", ""ValorServiço"") VALUES (774001, 15), (774003, 7);
+                       DELETE FROM ""PrevisãoVendas"" WHERE Vendedor = 77401;
+                       INSERT INTO ""PrevisãoVendas"" (Vendedor, ""Mês"", Ano, Vendas, Monitoramento) VALUES (77401, {agora.Month}, {agora.Year}, 4000, 500);");
+
+            var w = Assert.Single(await Gateway("Widgets", "retornaVendasMes", (object)Empresa7741));
+
+            Assert.Equal(77401, (int)w["widVendedor"]);
+            Assert.Equal("Vendedor 774", (string)w["widNome"]);
+            Assert.Equal(1200m, (decimal)w["widValor"]);
+            Assert.Equal(115m, (decimal)w["widValorMensal"]);
+            Assert.Equal(4000m, (decimal)w["widMetaVendas"]);
+            Assert.Equal(500m, (decimal)w["widMetaMonitoramento"]);
+        }
+
+        [Fact]
+        public async Task AProspectsContactIsSavedAndListedWithItsMessengerName()
+        {
+            // ProspectsContatos.gravarContatos / listarContatos (column MSN).
+            Api.Sql("DELETE FROM ProspectsContatos WHERE CodProspect = 77410;");
+
+            Assert.Equal("cadastrou", (string)await Gateway("ProspectsContatos", "gravarContatos", new
+            {
+                codContatoProspect = 0, codProspect = 77410, nome = " Ana Lima ", fone1 = "1133334444", fone2 = "", celular = "11999990000",
+                fax = "", email = "ana@loja.example", skype = "ana.skype", msn = " ana@msn.example ", outros = "", dataNascimento = new DateTime(1990, 5, 1),
+                setorEmpresa = "Compras", cargo = "Gerente", observacoes = ""
+            }));
+
+            var c = Assert.Single(await Gateway("ProspectsContatos", "listarContatos", 77410));
+            Assert.Equal("Ana Lima", (string)c["nome"]);
+            Assert.Equal("ana@msn.example", (string)c["msn"]);
+            Assert.Equal("Gerente", (string)c["cargo"]);
+        }
+
+        [Fact]
+        public async Task AnUploadedProspectPhotoIsFiledWithItsThumbnail()
+        {
+            // Prospects.moverUpLoad: the upload in the web root's Arquivos takes the prospect's code, is copied to the
+            // unit's folder (DadosEntidades 87) and gets a thumbnail; the answer lists the prospect's photos by name.
+            Empresa();
+            string arquivos = Path.Combine(Api.RunDir, "www/Arquivos"), pastaUnidade = Path.Combine(Api.RunDir, "arquivos774");
+            Directory.CreateDirectory(arquivos);
+            Directory.CreateDirectory(pastaUnidade);
+            foreach (var f in Directory.GetFiles(arquivos, "*77410-*")) File.Delete(f);
+            File.WriteAllBytes(Path.Combine(arquivos, "fachada.jpg"), Convert.FromBase64String(Jpeg2x2));
+            Api.Sql($@"INSERT OR REPLACE INTO Prospects (CodProspect, Nome, Unidade) VALUES (77410, 'Loja 774', 774);
+                       INSERT OR REPLACE INTO DadosEntidades (CodInterno, CodEntidade, Descreve, Unidade) VALUES (77487, 87, '{pastaUnidade}', 774);");
+
+            var foto = Assert.Single(await Gateway("Prospects", "moverUpLoad", "fachada.jpg", "77410"));
+
+            Assert.Equal("77410-fachada.jpg", (string)foto["url"]);
+            Assert.True(File.Exists(Path.Combine(arquivos, "Tumb77410-fachada.jpg")));
+            Assert.True(File.Exists(Path.Combine(pastaUnidade, "77410-fachada.jpg")));
+        }
+
+        const string Jpeg2x2 = "/9j/4AAQSkZJRgABAQAAAQABAAD/2wBDAAgGBgcGBQgHBwcJCQgKDBQNDAsLDBkSEw8UHRofHh0aHBwgJC4nICIsIxwcKDcpLDAxNDQ0Hyc5PTgyPC4zNDL/2wBDAQkJCQwLDBgNDRgyIRwhMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjL/wAARCAACAAIDASIAAhEBAxEB/8QAHwAAAQUBAQEBAQEAAAAAAAAAAAECAwQFBgcICQoL/8QAtRAAAgEDAwIEAwUFBAQAAAF9AQIDAAQRBRIhMUEGE1FhByJxFDKBkaEII0KxwRVS0fAkM2JyggkKFhcYGRolJicoKSo0NTY3ODk6Q0RFRkdISUpTVFVWV1hZWmNkZWZnaGlqc3R1dnd4eXqDhIWGh4iJipKTlJWWl5iZmqKjpKWmp6ipqrKztLW2t7i5usLDxMXGx8jJytLT1NXW19jZ2uHi4+Tl5ufo6erx8vP09fb3+Pn6/8QAHwEAAwEBAQEBAQEBAQAAAAAAAAECAwQFBgcICQoL/8QAtREAAgECBAQDBAcFBAQAAQJ3AAECAxEEBSExBhJBUQdhcRMiMoEIFEKRobHBCSMzUvAVYnLRChYkNOEl8RcYGRomJygpKjU2Nzg5OkNERUZHSElKU1RVVldYWVpjZGVmZ2hpanN0dXZ3eHl6goOEhYaHiImKkpOUlZaXmJmaoqOkpaanqKmqsrO0tba3uLm6wsPExcbHyMnK0tPU1dbX2Nna4uPk5ebn6Onq8vP09fb3+Pn6/9oADAMBAAIRAxEAPwDwBmZ2LMxZmOSSckmiiilHZGlX45erP//Z";
+
+        [Fact]
+        public async Task OpenComplaintsShowTheirStageAndDeadline()
+        {
+            // Reclamacoes.listaReclamacoes (SACReclamações' action columns): awaiting the immediate action past its
+            // deadline (Red); immediate action done, awaiting the action plan due in the future (Blue); a closed one.
+            Empresa();
+            string dia(int d) => DateTime.Today.AddDays(d).ToString("yyyy-MM-dd 00:00:00.000");
+            Api.Sql($@"INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade, Tipo) VALUES (77420, 'Cliente 774', 774, 'C');
+                       INSERT OR REPLACE INTO DadosEntidades (CodInterno, CodEntidade, Descreve, Unidade) VALUES (77421, 5, 'Comercial  ', 774);
+                       DELETE FROM ""SACReclamações"" WHERE Cliente = 77420;
+                       INSERT INTO ""SACReclamações"" (Data, Hora, Cliente, Contato, ""Reclamação"", Status, Tipo, Setor, ""PrazoAçãoImediata"", ""AçãoImediata"", ""PlanoAçãoPrevisto"") VALUES
+                         ('{dia(-3)}', '1899-12-30 09:15:00.000', 77420, 'Rui', 'Alarme dispara', 'A', 'R', 77421, '{dia(-1)}', NULL, NULL),
+                         ('{dia(-2)}', '1899-12-30 10:00:00.000', 77420, 'Rui', 'Cobrança', 'I', 'R', NULL, NULL, 'Ligou ao cliente', '{dia(5)}'),
+                         ('{dia(-2)}', '1899-12-30 11:00:00.000', 77420, 'Rui', 'Resolvida', 'F', 'R', NULL, NULL, NULL, NULL);");
+
+            var lista = await Gateway("Reclamacoes", "listaReclamacoes", (object)Empresa7741);
+
+            Assert.Equal(2, lista.Count());
+            Assert.Equal("Aguar.Imediata", (string)lista[0]["status"]);
+            Assert.Equal("Red", (string)lista[0]["imagem"]);
+            Assert.Equal("Comercial", (string)lista[0]["setor"]);
+            Assert.Equal(DateTime.Today.AddDays(-3).AddHours(9).AddMinutes(15), (DateTime)lista[0]["dataAbertura"]);
+            Assert.Equal("Aguar.Plano Ação", (string)lista[1]["status"]);
+            Assert.Equal("Blue", (string)lista[1]["imagem"]);
+            Assert.Equal("Ligou ao cliente", (string)lista[1]["acaoImediata"]);
+        }
+
+        [Fact]
+        public async Task AUsersReportsAreSavedAndListed()
+        {
+            // UsuarioRelatorios.salvaMenusUsuario / retornaUsuarioMenus (UsuarioRelatorios, RelatoriosPersonalizados,
+            // Senhas' report-generator flags).
+            Api.Sql(@"DELETE FROM Senhas WHERE ""Usuário"" = 'gwcrm774';
+                      INSERT INTO Senhas (""Usuário"", SenhaSis) VALUES ('gwcrm774', 'xyz');
+                      DELETE FROM RelatoriosPersonalizados WHERE RelPer_Codigo IN (77431, 77432);
+                      INSERT INTO RelatoriosPersonalizados (RelPer_Codigo, RelPer_Descricao, RelPer_Ativo) VALUES (77431, 'Vendas por vendedor', 1), (77432, 'Clientes por cidade', 1);");
+
+            Assert.True((bool)await Gateway("UsuarioRelatorios", "salvaMenusUsuario", new
+            {
+                usuUsuario = "gwcrm774", criaEditaRelGerador = true, controlaAcessoGerador = false,
+                vArrUsuarioRelatorios = new[] { new { relPerCodigo = 77432 } }
+            }));
+
+            var u = Assert.Single(await Gateway("UsuarioRelatorios", "retornaUsuarioMenus", "gwcrm774"));
+            Assert.True((bool)u["criaEditaRelGerador"]);
+            var r = Assert.Single(u["vArrUsuarioRelatorios"]);
+            Assert.Equal(77432, (int)r["relPerCodigo"]);
+            Assert.Equal("Clientes por cidade", (string)r["vRelPerDescricao"]);
+        }
+
+        [Fact]
+        public async Task AProductBelowItsMinimumStockShowsItsVirtualBalance()
+        {
+            // ProdutosAbaixo.listaProdutosAbaixo (Pedidos, DadosPedidos, Requisições): stock 3 against a minimum of
+            // 10, 4 reserved for sale and 2 for rent in the company's OSs, a pending requisition of 6 (an imported one
+            // doesn't count), no purchase order.
+            Empresa();
+            Api.Sql(@"INSERT OR REPLACE INTO Produtos (CodProduto, ""Descriçao"", CodUnidade) VALUES (77450, 'Sensor 774', 774);
+                      DELETE FROM LocalizaProdutos WHERE CodProduto = 77450;
+                      INSERT INTO LocalizaProdutos (CodProduto, CodEmpresa, TipoEstoque, Estoque, Minimo, Maximo) VALUES (77450, 7741, 1, 3, 10, 50);
+                      DELETE FROM OSs WHERE ""Planílha"" = 774500;
+                      INSERT INTO OSs (""Planílha"", Empresa) VALUES (774500, 7741);
+                      DELETE FROM OSProdutos WHERE ""Planílha"" = 774500;
+                      INSERT INTO OSProdutos (""Planílha"", CodProduto, Quantidade, Entregue, CobraCliente, Motivo) VALUES
+                        (774500, 77450, 5, 1, 1, 'Venda'), (774500, 77450, 2, 0, 0, 'Locação');
+                      DELETE FROM ""Requisições"" WHERE CodProduto = 77450;
+                      INSERT INTO ""Requisições"" (CodProduto, Quantidade, ""DataRequisição"", Unidade, ""DataImportação"") VALUES
+                        (77450, 6, '2026-01-10 00:00:00.000', 774, NULL), (77450, 8, '2026-01-05 00:00:00.000', 774, '2026-01-06 00:00:00.000');");
+
+            var p = Assert.Single(await Gateway("ProdutosAbaixo", "listaProdutosAbaixo", (object)Empresa7741));
+
+            Assert.Equal("SENSOR 774", (string)p["produto"]);
+            Assert.Equal(10d, (double)p["minimo"]);
+            Assert.Equal(3d, (double)p["estoque"]);
+            Assert.Equal(4d, (double)p["reservadoVenda"]);
+            Assert.Equal(2d, (double)p["reservadoLocado"]);
+            Assert.Equal(6d, (double)p["requisicoes"]);
+            Assert.Equal(-3d, (double)p["saldoVirtual"]);
+            Assert.Equal("Red", (string)p["icone"]);
+        }
+    }
+}
