@@ -14,10 +14,13 @@ import json
 import math
 import os
 import re
+import shutil
 import socketserver
 import sqlite3
 import ssl
+import subprocess
 import sys
+import tempfile
 import threading
 import unicodedata
 import uuid
@@ -43,10 +46,11 @@ HOSTS = {
     "api.allmanager.example": "allmanager", "portal.pingseguro.com.br": "seguro",
     "maps.googleapis.com": "geocoding", "viacep.com.br": "viacep", "onesignal.com": "onesignal",
     "api.beta.jalralix.app": "jalralix", "shortlink.example": "encurtador",
-    "contaderecebimento.com.br": "contaderecebimento",
+    "contaderecebimento.com.br": "contaderecebimento", "fileconverter.example": "conversor", "docconvert.example": "conversor",
 }
 
 trava = threading.RLock()
+trava_soffice = threading.Lock()   # one LibreOffice at a time on its profile
 estado = {}
 contador = [5000]
 
@@ -258,6 +262,32 @@ def encurtador(p):
     if p.metodo == "GET" and len(p.partes) == 1 and p.partes[0] in estado["encurtador"]:
         return 302, b"", "text/plain", {"Location": estado["encurtador"][p.partes[0]]}
     return NAO_ENCONTRADO
+
+
+def conversor(p):
+    # POST api/WordFiles (multipart "file"): an .odt comes back as .docx, anything else as .pdf, made by LibreOffice
+    # (soffice --headless --convert-to); the answer {"file": ".../Arquivos/<n>/<name>"} names it; GET Arquivos/... serves it.
+    if p.metodo == "GET" and p.partes[:1] == ["Arquivos"]:
+        return servir_arquivo("conversor", "/".join(p.partes[1:]), "application/octet-stream")
+    if p.metodo != "POST" or p.caminho.lower() != "api/wordfiles":
+        return NAO_ENCONTRADO
+    nome, dados = p.campos()[1].get("file", (None, None))
+    if not nome:
+        return js({"message": "file is required"}, 400)
+    nome = re.sub(r"[^A-Za-z0-9._-]", "_", os.path.basename(nome.replace("\\", "/")))
+    formato = "docx" if nome.lower().endswith(".odt") else "pdf"
+    pasta = os.path.join(SERV, "arquivos", "conversor", uuid.uuid4().hex)
+    os.makedirs(pasta)
+    with tempfile.TemporaryDirectory() as tmp, trava_soffice:
+        with open(os.path.join(tmp, nome), "wb") as f:
+            f.write(dados)
+        feito = subprocess.run(["soffice", "--headless", "-env:UserInstallation=file://" + os.path.join(SERV, "libreoffice"),
+                                "--convert-to", formato, "--outdir", pasta, os.path.join(tmp, nome)], capture_output=True, timeout=120)
+    saida = os.path.splitext(nome)[0] + "." + formato
+    if not os.path.isfile(os.path.join(pasta, saida)):
+        shutil.rmtree(pasta, ignore_errors=True)
+        return js({"message": "conversion failed: " + (feito.stderr or feito.stdout).decode("utf-8", "replace")}, 500)
+    return js({"file": f"http://{p.headers.get('Host') or '127.0.0.1'}/Arquivos/{os.path.basename(pasta)}/{saida}"})
 
 
 # ---------------------------------------------------------------- sign-in services
@@ -1028,7 +1058,7 @@ SERVICOS = {
     "google-oauth": google_oauth, "metricas": metricas, "sms-notifica": sms_notifica, "sms": sms, "pjbank": pjbank,
     "sigmacloud": sigmacloud, "remoty": remoty, "sentinela": sentinela, "evbetor": evbetor, "allmanager": allmanager,
     "seguro": seguro, "geocoding": geocoding, "viacep": viacep, "onesignal": onesignal, "jalralix": jalralix,
-    "encurtador": encurtador, "contaderecebimento": contaderecebimento,
+    "encurtador": encurtador, "contaderecebimento": contaderecebimento, "conversor": conversor,
     # reached through the database or Web.config: http://127.0.0.1:8089/<name>/...
     "moni": moni, "sowill": sowill, "mittu": mittu, "syvania": syvania, "serasa": serasa, "braspag": braspag,
     "fcm": fcm, "calendario": calendario, "_stubs": controle,
