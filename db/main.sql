@@ -440,7 +440,9 @@ CREATE TABLE Empresas (
     "NomenclaturaNotaCobrança" bit DEFAULT 0,
     AceiteDigitalComFoto bit DEFAULT 0,
     AceiteFotoOpcional bit DEFAULT 0,
-    CertificadoAceiteEnvolvidos bit DEFAULT 0
+    CertificadoAceiteEnvolvidos bit DEFAULT 0,
+    Gerente nvarchar(50) COLLATE NOCASE,
+    Email nvarchar(100) COLLATE NOCASE
 );
 
 -- Quotes (sales); Widgets sums them by month of Fechamento (or of Liberação). CodInterno is the identity;
@@ -1978,7 +1980,10 @@ CREATE TABLE "OrçamentosProdutos" (
     QuantidadePontos float,
     "GrupoOrçamento" nvarchar(50) COLLATE NOCASE,
     "PreçoReal" money,
-    "LocalInstalação" nvarchar(200) COLLATE NOCASE
+    "LocalInstalação" nvarchar(200) COLLATE NOCASE,
+    "VlrInstalação" money,
+    VlrMensal money,
+    ImportadoPedido int
 );
 
 -- The payment plans offered in a quote.
@@ -2143,6 +2148,7 @@ CREATE TABLE Produtos (
     ValorComodatoMensal money,
     DataCadastro datetime,
     "DescriçaoNF" nvarchar(200) COLLATE NOCASE,
+    NCM nvarchar(10) COLLATE NOCASE,
     CodGrupo int,
     "Preço" money,
     Cancelado bit DEFAULT 0,

@@ -355,6 +355,46 @@ namespace WebApiServiceMobile.Tests
                            Api.Sql(@"SELECT ""Descrição"" FROM ""ProspectsAçãoVendas"" WHERE CodProspect = 2020 AND ""Ação"" = 629"));
         }
 
+        // A .docx holding the given paragraphs (the unit's own quote template).
+        static void Docx(string caminho, params string[] paragrafos)
+        {
+            using var zip = new System.IO.Compression.ZipArchive(File.Create(caminho), System.IO.Compression.ZipArchiveMode.Create);
+            void Parte(string nome, string xml) { using var w = new StreamWriter(zip.CreateEntry(nome).Open()); w.Write(xml); }
+            Parte("[Content_Types].xml", @"<Types xmlns=""http://schemas.openxmlformats.org/package/2006/content-types""><Default Extension=""rels"" ContentType=""application/vnd.openxmlformats-package.relationships+xml""/><Default Extension=""xml"" ContentType=""application/xml""/><Override PartName=""/word/document.xml"" ContentType=""application/vnd.openxmlformats-officedocument.wordprocessingml.document.main+xml""/></Types>");
+            Parte("_rels/.rels", @"<Relationships xmlns=""http://schemas.openxmlformats.org/package/2006/relationships""><Relationship Id=""rId1"" Type=""http://schemas.openxmlformats.org/officeDocument/2006/relationships/officeDocument"" Target=""word/document.xml""/></Relationships>");
+            Parte("word/document.xml", @"<w:document xmlns:w=""http://schemas.openxmlformats.org/wordprocessingml/2006/main""><w:body>" +
+                  string.Concat(paragrafos.Select(p => $"<w:p><w:r><w:t>{p}</w:t></w:r></w:p>")) + "</w:body></w:document>");
+        }
+
+        [Fact]
+        public async Task J20_QuoteEMailWithTheUnitsDocxTemplateSendsThePdfTheConverterMade()
+        {
+            Unidade(2222);
+            string pasta = PastaArquivos(2222), modelo = Path.Combine(Api.RunDir, "modelo2222.docx");
+            Docx(modelo, "vNomeCliente", "vEquipamentosSemCodigo");
+            Produto(2223, 2222, "Sensor 2223", 120, 5);
+            Orcamento(2222, 2222);
+            Api.Sql($@"INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade) VALUES (215, '1', '{modelo}', 2222);
+                       INSERT INTO ""OrçamentosProdutos"" (""Planílha"", CodProduto, ""Descrição"", Quantidade, ""Unitário"", Total, ""Líquido"", ""TotalLíquido"", ""PreçoReal"", CustoGerencial)
+                       VALUES (2222, 2223, 'Sensor 2223', 3, 120, 360, 120, 360, 120, 60);
+                       INSERT INTO Prospects (CodProspect, Nome, Unidade, Vendedor, DataCadastro) VALUES (2222, 'Cliente 2222', 2222, 2522, '2026-01-05 10:00:00.000');
+                       INSERT INTO ProspectsContatos (CodContato, CodProspect, Nome, Email) VALUES (2222, 2222, 'Maria 2222', 'maria2222@exemplo.com.br');
+                       INSERT INTO Senhas (""IDUsuário"", ""Usuário"", Email) VALUES (2222, 'vendedor2222', 'vendedor2222@exemplo.com.br');");
+
+            var resposta = await Send(HttpMethod.Post, "api/Orcamento?exibeValores=true&assuntoEmail=Proposta", new
+            {
+                numOrcamento = 2222, codEmpresa = 2222, codContato = 2222, codProspect = 2222, email = "", usuario = "vendedor2222",
+                usuarioLogado = "vendedor2222", mensagemEmail = "Segue a proposta."
+            });
+            Assert.Equal("Email enviado com sucesso!", (string)resposta);
+            var email = (await Outbox("smtp")).Last(m => (string)m["para"] == "maria2222@exemplo.com.br");
+            Assert.Equal(new[] { "Orc2222.pdf" }, email["anexos"].Select(a => (string)a));
+            using var pdftotext = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("pdftotext", new[] { pasta + "Orc2222.pdf", "-" }) { RedirectStandardOutput = true });
+            string texto = pdftotext.StandardOutput.ReadToEnd();
+            Assert.Contains("Cliente 2222", texto);
+            Assert.Matches(@"Sensor 2223\s+3\s+R\$ 120,00\s+R\$ 360,00", texto);
+        }
+
         [Fact]
         public async Task J20_TemplateConfigCheckFindsTheOfficeSuiteAndReportsWhatIsWrong()
         {

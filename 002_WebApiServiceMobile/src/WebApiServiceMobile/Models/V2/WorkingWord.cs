@@ -341,7 +341,7 @@ namespace WebApiServiceMobile.Models.V2
 
                     var downloadFile = path + arquivo.Replace("docx", "pdf");
                     var clientDoc = new WebClient();
-                    var docpath = obj.Value.file as string;
+                    var docpath = obj.file.Value as string;
                     clientDoc.DownloadFile(SERVER_CONVERTER + (docpath.Substring(docpath.IndexOf("Arquivos"))), downloadFile);
 
                     if (unidade.S3Ativo)
