@@ -837,6 +837,23 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
+        public async Task J88_TheNotificationIsBroadcastToThePortalsLive()
+        {
+            UnidadeComPortal(5425);
+            Api.Sql(@"UPDATE Unidades SET ""EndereçoExternoIntegra"" = 'https://portal5425.exemplo.com.br' WHERE CodUnidade = 5425;");
+            Cliente(5425, 5425);
+            string pasta = Path.Combine(Api.RunDir, "outbox", "signalr");
+            var antes = Directory.Exists(pasta) ? Directory.GetFiles(pasta) : [];
+            await Api.Post("api/portal/enviar-notificacao-cliente",
+                new { codigoCliente = 5425, titulo = "Boleto 5425", descricao = "Seu boleto 5425 vence amanhã", tela = "financeiro" }, Portal(5425));
+
+            var mensagem = JObject.Parse(File.ReadAllText(Assert.Single(Directory.GetFiles(pasta).Except(antes))));
+            Assert.Equal("receiveMessage", (string)mensagem["metodo"]);
+            Assert.Equal("Seu boleto 5425 vence amanhã|https://portal5425.exemplo.com.br/portalservice/financeiro",
+                         $"{mensagem["argumentos"][0]["body"]}|{mensagem["argumentos"][0]["url"]}");
+        }
+
+        [Fact]
         public async Task J88_WithoutTheUnitsExternalAddressNothingIsSent()
         {
             UnidadeComPortal(5680);
