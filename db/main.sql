@@ -16,7 +16,8 @@
 --  * Defaults: DEFAULT 0, DEFAULT '', and for GETDATE(): DEFAULT (strftime('%Y-%m-%d %H:%M:%f','now','localtime')).
 --  * Values in INSERTs here: dates as 'yyyy-MM-dd HH:mm:ss.fff' (the stored form), bit as 0/1. Rows only for
 --    settings; tests put their own data in.
---  * Foreign keys are not enforced (SQLite's default), so a table may name one that is not here yet.
+--  * Foreign keys (col int REFERENCES Parent (Key)) are enforced by the stand-in as SQL Server enforces them, with its
+--    error text (547: table and column): declare the ones the code relies on, with the parent table here too.
 
 -- Users of the back office and the mobile apps (Usuario.ValidarUsuario, ValidarInativacao, ValidarExpediente*).
 CREATE TABLE Senhas (
@@ -129,7 +130,7 @@ CREATE TABLE "ProspectsAçãoVendas" (
     "Ação" int,
     Latitude decimal(18,8),
     Longitude decimal(18,8),
-    codAtividade int
+    codAtividade int REFERENCES Agenda (CodAtividade)
 );
 
 -- Where each unit's Sigma monitoring database is (Funcoes.connStringSigma, ConexaoSigma.cs): Servidor is the

@@ -86,7 +86,48 @@ namespace System.Data.SqlClient
                 }
                 catch { comando.Dispose(); throw; }
             }
-            catch (SqliteException e) { throw Erro(e, CommandText); }
+            catch (SqliteException e) { throw Erro(e, CommandText, e.Message.Contains("FOREIGN KEY constraint failed") ? Chave(lote) : null); }
+        }
+
+        // SQLite's "FOREIGN KEY constraint failed" names no key; SQL Server's error 547 names the table and the column (the code
+        // reads them): the batch runs again with the keys deferred, in a savepoint undone after it, and foreign_key_check gives
+        // the key that a row breaks then and did not before.
+        string Chave(Lote lote)
+        {
+            const string violacoes = "SELECT v.\"table\", v.rowid, v.parent, f.\"from\", f.\"to\" FROM pragma_foreign_key_check v JOIN pragma_foreign_key_list(v.\"table\") f ON f.id = v.fkid";
+            Func<List<string[]>> ler = () =>
+            {
+                var r = new List<string[]>();
+                using (var c = new SqliteCommand(violacoes, Connection.Sqlite))
+                using (var l = c.ExecuteReader())
+                    while (l.Read()) r.Add(Enumerable.Range(0, 5).Select(i => Convert.ToString(l.GetValue(i))).ToArray());
+                return r;
+            };
+            try
+            {
+                var antes = ler().Select(v => string.Join("|", v)).ToList();
+                using (var c = new SqliteCommand("SAVEPOINT tsql_chave; PRAGMA defer_foreign_keys = ON;", Connection.Sqlite)) c.ExecuteNonQuery();
+                string[] k;
+                try
+                {
+                    int afetados = 0;
+                    bool dml = false;
+                    var pendentes = new List<Instrucao>();
+                    Rodar(lote.Instrucoes, pendentes, ref afetados, ref dml);
+                    Descarregar(pendentes, ref afetados, ref dml);
+                    k = ler().FirstOrDefault(v => !antes.Contains(string.Join("|", v)));
+                }
+                finally
+                {
+                    using (var c = new SqliteCommand("ROLLBACK TO tsql_chave; RELEASE tsql_chave; PRAGMA defer_foreign_keys = OFF;", Connection.Sqlite)) c.ExecuteNonQuery();
+                }
+                if (k == null) return null;
+                string verbo = Regex.Match(CommandText, @"\b(INSERT|UPDATE|DELETE)\b", RegexOptions.IgnoreCase).Value.ToUpperInvariant();
+                return "The " + verbo + " statement conflicted with the " + (verbo == "DELETE" ? "REFERENCE" : "FOREIGN KEY") + " constraint \"FK_" + k[0] + "_" + k[2]
+                    + "\". The conflict occurred in database \"" + Connection.Database + "\", table \"dbo." + (verbo == "DELETE" ? k[0] + "\", column '" + k[3] : k[2] + "\", column '" + k[4])
+                    + "'.\r\nThe statement has been terminated.";
+            }
+            catch (SqliteException) { return null; }
         }
 
         // SQLite has no stored procedures: a procedure runs as the T-SQL body (Corpo) of its row in the database's
@@ -175,12 +216,13 @@ namespace System.Data.SqlClient
             return c;
         }
 
-        // SQLite's message; a missing column or table as SQL Server words it (the code reads Number 207 and the name).
-        internal static SqlException Erro(SqliteException e, string sql)
+        // SQLite's message; a missing column or table, or a key's conflict (chave), as SQL Server words it (the code reads Number 207 and the name).
+        internal static SqlException Erro(SqliteException e, string sql, string chave = null)
         {
             string msg = e.Message.Replace("SQLite error", "").Trim();
             sql = sql.Trim();
             Console.Error.WriteLine("[SqlClient stand-in] " + msg + "\n  T-SQL: " + (sql.Length > 1000 ? sql.Substring(0, 1000) + " ..." : sql));
+            if (chave != null) return new SqlException(chave, e, 547);
             var m = Regex.Match(msg, @"no such (column|table): (?:\w+\.)?(.+)$");
             if (!m.Success) return new SqlException(msg, e);
             bool coluna = m.Groups[1].Value == "column";

@@ -90,7 +90,7 @@ namespace System.Data.SqlClient
                 var sqlite = new SqliteConnection("Data Source=" + arquivo + ";Version=3;Journal Mode=WAL");
                 sqlite.Open();
                 TSqlFuncoes.Registrar(sqlite);
-                using (var c = new SqliteCommand("PRAGMA busy_timeout=30000;", sqlite)) c.ExecuteNonQuery();
+                using (var c = new SqliteCommand("PRAGMA busy_timeout=30000; PRAGMA foreign_keys=ON;", sqlite)) c.ExecuteNonQuery();   // keys enforced, as SQL Server does
                 fisica = new Fisica { Sqlite = sqlite, Arquivo = arquivo };
                 Grafias();
             }
@@ -237,7 +237,7 @@ namespace System.Data.SqlClient
     {
         internal SqlException(string message, Exception inner, int number = 0) : base(message, inner) { Number = number; }
 
-        /// <summary>207 invalid column, 208 invalid object; 0 for the other errors.</summary>
+        /// <summary>207 invalid column, 208 invalid object, 547 a foreign key's conflict; 0 for the other errors.</summary>
         public int Number { get; }
     }
 }
