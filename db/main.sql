@@ -10,7 +10,8 @@
 --    nvarchar(n), text, ntext, uniqueidentifier, varbinary(n). The stand-in gives the code the values in the
 --    CLR type SqlClient would (int -> Int32, bit -> Boolean, money/decimal(p,s) -> Decimal with that scale,
 --    datetime/date -> DateTime, time -> TimeSpan), from these declared names.
---  * The identity column: INTEGER PRIMARY KEY (SQLite numbers it; it reads back as Int32; SCOPE_IDENTITY() works).
+--  * The identity column: INTEGER PRIMARY KEY AUTOINCREMENT (SQLite numbers it and, as IDENTITY, never gives a deleted
+--    id again; it reads back as Int32; SCOPE_IDENTITY() works).
 --  * Every text column: COLLATE NOCASE, because SQL Server compares text without case (the stand-in makes
 --    NOCASE Unicode-aware and blind to trailing spaces, as SQL Server's default collation).
 --  * Defaults: DEFAULT 0, DEFAULT '', and for GETDATE(): DEFAULT (strftime('%Y-%m-%d %H:%M:%f','now','localtime')).
@@ -21,7 +22,7 @@
 
 -- Users of the back office and the mobile apps (Usuario.ValidarUsuario, ValidarInativacao, ValidarExpediente*).
 CREATE TABLE Senhas (
-    "IDUsuário" INTEGER PRIMARY KEY,
+    "IDUsuário" INTEGER PRIMARY KEY AUTOINCREMENT,
     "Usuário" nvarchar(50) COLLATE NOCASE,
     EmailCadastro nvarchar(100) COLLATE NOCASE,
     SenhaSis nvarchar(50) COLLATE NOCASE,
@@ -70,13 +71,13 @@ CREATE TABLE SenhasHorarios (
 );
 
 CREATE TABLE Feriados (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Data datetime
 );
 
 -- Appointments of users and prospects' contacts (Models/V2/Agenda.cs, AgendaController).
 CREATE TABLE Agenda (
-    CodAtividade INTEGER PRIMARY KEY,
+    CodAtividade INTEGER PRIMARY KEY AUTOINCREMENT,
     Atividade nvarchar(1) COLLATE NOCASE,
     Data datetime,
     Hora datetime,
@@ -95,7 +96,7 @@ CREATE TABLE Agenda (
 );
 
 CREATE TABLE ProspectsContatos (
-    CodContato INTEGER PRIMARY KEY,
+    CodContato INTEGER PRIMARY KEY AUTOINCREMENT,
     CodProspect int,
     Nome nvarchar(100) COLLATE NOCASE,
     Fone1 nvarchar(20) COLLATE NOCASE,
@@ -115,7 +116,7 @@ CREATE TABLE ProspectsContatos (
 );
 
 CREATE TABLE "ProspectsAçãoVendas" (
-    "CodAção" INTEGER PRIMARY KEY,
+    "CodAção" INTEGER PRIMARY KEY AUTOINCREMENT,
     Data datetime,
     Hora datetime,
     CodProspect int,
@@ -136,7 +137,7 @@ CREATE TABLE "ProspectsAçãoVendas" (
 -- Where each unit's Sigma monitoring database is (Funcoes.connStringSigma, ConexaoSigma.cs): Servidor is the
 -- "Data Source" of the Sigma connection, here the stand-in's second file.
 CREATE TABLE "ConexãoSigma" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Unidade int,
     IDSigma int,
     IDGrupoSigma int,
@@ -169,7 +170,7 @@ VALUES (1, 1, 0, 'App_Data/sigma.db', 'sigma', 'sa', 'senha', 1);
 -- Customers (Portal.ValidarClientesPortal: the portal's sign-in by code, e-mail or CPF/CNPJ; SenhaOnline is the
 -- portal password, stored as Funcoes.CriptografaSenha gives it).
 CREATE TABLE Clientes (
-    CodCliente INTEGER PRIMARY KEY,
+    CodCliente INTEGER PRIMARY KEY AUTOINCREMENT,
     Nome nvarchar(100) COLLATE NOCASE,
     Unidade int,
     CGCCPF nvarchar(20) COLLATE NOCASE,
@@ -274,7 +275,7 @@ CREATE TABLE Clientes (
 
 -- The customer portal's settings per unit (a unit without a row has no portal).
 CREATE TABLE ConfiguracoesPortal (
-    ConPor_Codigo INTEGER PRIMARY KEY,
+    ConPor_Codigo INTEGER PRIMARY KEY AUTOINCREMENT,
     CodInterno int,
     Uni_Codigo int,
     ConfigPortalBloqueiaInativos bit NOT NULL DEFAULT 0,
@@ -345,7 +346,7 @@ CREATE TABLE ConfiguracoesPortal (
 
 -- Units (branches). ModLib: the mask of the modules enabled for the unit (position 10 'A' = customer portal).
 CREATE TABLE Unidades (
-    CodUnidade INTEGER PRIMARY KEY,
+    CodUnidade INTEGER PRIMARY KEY AUTOINCREMENT,
     Unidade nvarchar(100) COLLATE NOCASE,
     ModLib nvarchar(50) COLLATE NOCASE,
     "EndereçoExternoIntegra" nvarchar(200) COLLATE NOCASE,
@@ -401,14 +402,14 @@ CREATE TABLE Unidades (
 
 -- The units each user may reach (Unidade.BuscarUnidades).
 CREATE TABLE SenhasUnidades (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Usuário" nvarchar(50) COLLATE NOCASE,
     Unidade int
 );
 
 -- Companies of the group, each in a unit (Widgets, Funcoes.retornaConciliadas).
 CREATE TABLE Empresas (
-    CodEmpresa INTEGER PRIMARY KEY,
+    CodEmpresa INTEGER PRIMARY KEY AUTOINCREMENT,
     Unidade int,
     Fantasia nvarchar(100) COLLATE NOCASE,
     CGC nvarchar(20) COLLATE NOCASE,
@@ -447,7 +448,7 @@ CREATE TABLE Empresas (
 -- Quotes (sales); Widgets sums them by month of Fechamento (or of Liberação). CodInterno is the identity;
 -- Planílha, the number that ties the quote to its items, comes from Funcoes.addPlanilha.
 CREATE TABLE "Orçamentos" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     Empresa int,
     Vendedor int,
@@ -574,7 +575,7 @@ CREATE TABLE "Orçamentos" (
 
 -- Sales targets per salesperson and month (Widgets: the "meta").
 CREATE TABLE "PrevisãoVendas" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Vendedor int,
     "Mês" int,
     Ano int,
@@ -584,7 +585,7 @@ CREATE TABLE "PrevisãoVendas" (
 
 -- Lists of codes kept per entity (CodEntidade; 117 = SAC ticket types, TiposAtendimentoSAC).
 CREATE TABLE DadosEntidades (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodEntidade int,
     Codigo nvarchar(10) COLLATE NOCASE,
     Descreve nvarchar(100) COLLATE NOCASE,
@@ -594,7 +595,7 @@ CREATE TABLE DadosEntidades (
 
 -- Customer service tickets (Reclamacoes.gravarReclamacao: AllManagerSAC, SAC).
 CREATE TABLE "SACReclamações" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Data datetime,
     Hora datetime,
     Cliente int,
@@ -612,7 +613,7 @@ CREATE TABLE "SACReclamações" (
 -- Positions of the field staff (technicians, salesmen) sent by the mobile apps (Geolocalizacao.registraGeocoder,
 -- VendasMobile.registraGeocoder); CodCliente is the person's code (a Clientes row). Evento: 'S' a plain position.
 CREATE TABLE "GeoLocalização" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     DataEvento datetime,
     Latitude float,
@@ -628,7 +629,7 @@ CREATE TABLE "GeoLocalização" (
 -- OSServiços, ...) point at; Ordem the number the customer sees. Status: A open, P pending, B closed, F billed,
 -- C cancelled. DataAgenda holds the day, HoraAgenda the time on 1899-12-30 (DataAgenda+HoraAgenda+2 = the moment).
 CREATE TABLE OSs (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     Ordem int,
     Empresa int,
@@ -697,7 +698,7 @@ CREATE TABLE OSs (
 -- The portal's social-media links: one row per unit, and the default row (Unidade null) that the
 -- table's creation (AtualizaBancoScripts.AdicionarTabelaLinksRedesSociaisPortal) seeds.
 CREATE TABLE ConfiguracoesPortalLinksRedesSociais (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     ConPorLinkFacebook nvarchar(200) COLLATE NOCASE,
     ConPorLinkWhatsapp nvarchar(200) COLLATE NOCASE,
     ConPorLinkInstagram nvarchar(200) COLLATE NOCASE,
@@ -715,7 +716,7 @@ INSERT INTO ConfiguracoesPortalLinksRedesSociais (ConPorLinkFacebook, ConPorLink
 -- Saldo is what is still owed (0 = paid); Debito what was paid. FormaPagamento points at FormasPagto and, with Empresa,
 -- at the bank account of BancosEmpresa that issues the slip.
 CREATE TABLE ContasReceber (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     Cliente int,
     Empresa int,
@@ -752,7 +753,7 @@ CREATE TABLE ContasReceber (
 
 -- Payment methods; Bloqueto is the bank code of the slip it issues (900/950: slips issued outside).
 CREATE TABLE FormasPagto (
-    CodFormaPagto INTEGER PRIMARY KEY,
+    CodFormaPagto INTEGER PRIMARY KEY AUTOINCREMENT,
     FormaPagto nvarchar(50) COLLATE NOCASE,
     Bloqueto nvarchar(3) COLLATE NOCASE,
     "CartãoCrédito" bit DEFAULT 0,
@@ -766,7 +767,7 @@ CREATE TABLE FormasPagto (
 
 -- The bank accounts of each company, per payment method: the slip's layout data.
 CREATE TABLE BancosEmpresa (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Empresa int,
     FormaPagamento int,
     CodBanco nvarchar(3) COLLATE NOCASE,
@@ -800,7 +801,7 @@ CREATE TABLE BancosEmpresa (
 
 -- Invoices issued (NFS-e/NF-e) and the temporary ones, by sheet (Planílha) of the receivable or the OS.
 CREATE TABLE "NotasFiscaisSaída" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     Empresa int,
     Cliente int,
@@ -833,7 +834,7 @@ CREATE TABLE "NotasFiscaisSaída" (
 );
 
 CREATE TABLE "NotasFiscaisSaídaTemp" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     Empresa int,
     Status nchar(1) COLLATE NOCASE,
@@ -847,7 +848,7 @@ CREATE TABLE "NotasFiscaisSaídaTemp" (
 
 -- Service invoices' RPS and the NFS-e number the city gave them.
 CREATE TABLE RPS (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodEmpresa int,
     NumeroRPS int,
     SerieRPS nvarchar(5) COLLATE NOCASE,
@@ -862,7 +863,7 @@ CREATE TABLE RPS (
 
 -- Deliveries of an OS (each billed with its own invoice sheet) and receivables grouped into one.
 CREATE TABLE OSEntregas (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "PlanílhaOS" int,
     "PlanílhaEntrega" int,
     Tipo nchar(1) COLLATE NOCASE,
@@ -876,7 +877,7 @@ CREATE TABLE OSEntregas (
 );
 
 CREATE TABLE ContasReceberAgrupadas (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     DuplAgrupada int,
     Empresa int,
@@ -921,7 +922,7 @@ CREATE TABLE PagamentoCartaoPortal (
 );
 
 CREATE TABLE CartaoCliente (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente numeric(18,0),
     Nome nvarchar(50) COLLATE NOCASE,
     Vencimento char(7) COLLATE NOCASE,
@@ -942,7 +943,7 @@ CREATE TABLE LogCartaoCreditoPortal (
 -- Satisfaction surveys: the questions (general ones have no unit) and the answers, one row per survey with a column
 -- P<ordem> per question (SACPesquisas.GravarPesquisaOs). Tipo: M maintenance/I installation OS, R complaint, P periodic.
 CREATE TABLE "SacQuestões" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Unidade int,
     "TipoAvaliação" nchar(1) COLLATE NOCASE,
     Ordem int,
@@ -951,7 +952,7 @@ CREATE TABLE "SacQuestões" (
 );
 
 CREATE TABLE SACPesquisas (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     Tipo nchar(1) COLLATE NOCASE,
     Data datetime,
@@ -1014,7 +1015,7 @@ CREATE TABLE ConfiguracoesPortalProspectUnidade (
 
 -- The customer's contract (portal "Meu contrato").
 CREATE TABLE ClientesContratos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     NumContrato nvarchar(30) COLLATE NOCASE,
     "TérminoContrato" datetime
@@ -1023,7 +1024,7 @@ CREATE TABLE ClientesContratos (
 -- The portal's contacts: people who sign in to the portal (e-mail and password) for one or more customers, with
 -- what each customer lets them see (PortalContatosLiberacao).
 CREATE TABLE PortalContatos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     NomeContato varchar(200) COLLATE NOCASE NOT NULL,
     ContatoCPF varchar(11) COLLATE NOCASE NOT NULL,
     Email varchar(200) COLLATE NOCASE NOT NULL,
@@ -1036,7 +1037,7 @@ CREATE TABLE PortalContatos (
 );
 
 CREATE TABLE PortalContatosLiberacao (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodContato int,
     CodCliente int,
     LiberaAceiteDigital bit,
@@ -1053,7 +1054,7 @@ CREATE TABLE PortalContatosLiberacao (
 
 -- Batches of RPS sent to the city (Status 'NFS-e Gerada' once the city issued the NFS-e).
 CREATE TABLE EnviosLoteRPS (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodEmpresa int,
     NumeroLote int,
     Status nvarchar(50) COLLATE NOCASE
@@ -1062,7 +1063,7 @@ CREATE TABLE EnviosLoteRPS (
 -- NFS-e settings per company: the city's provider, its authenticity-link template, the logo printed on the DANFE,
 -- and the company's DevExpress mirror layout (if any).
 CREATE TABLE ParametrosNFSe (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodEmpresa int,
     Prestadora nvarchar(100) COLLATE NOCASE,
     "URLAutenticidade" nvarchar(500) COLLATE NOCASE,
@@ -1073,7 +1074,7 @@ CREATE TABLE ParametrosNFSe (
 
 -- Bonuses granted to a customer (a month not charged); BonificaIntegral: the whole month.
 CREATE TABLE "ClientesBonificações" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     Data datetime,
     Cancelado bit DEFAULT 0,
@@ -1083,7 +1084,7 @@ CREATE TABLE "ClientesBonificações" (
 
 -- Calls the program made to outside APIs (Funcoes.gravaEventoAPI), with what was sent and answered.
 CREATE TABLE LogChamadasAPIs (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Usuário" nvarchar(50) COLLATE NOCASE,
     DataEvento datetime,
     Integrador nvarchar(50) COLLATE NOCASE,
@@ -1098,7 +1099,7 @@ CREATE TABLE LogChamadasAPIs (
 
 -- PJBank's webhook: the changes of the card transactions (chargebacks, cancellations), per company.
 CREATE TABLE WebHookTransacao (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     operacao varchar(50) COLLATE NOCASE,
     tipo varchar(50) COLLATE NOCASE,
     tid varchar(50) COLLATE NOCASE,
@@ -1123,7 +1124,7 @@ CREATE TABLE WebHookTransacao (
 
 -- The customers' insurance policies (ApoliceSeguradora: quotes made through the insurer, monthly value and status).
 CREATE TABLE ApoliceSeguradora (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCotacao int,
     CodCliente int,
     ValorApoliceServiceMensal float,
@@ -1134,7 +1135,7 @@ CREATE TABLE ApoliceSeguradora (
 
 -- Minimum and default price per vehicle type (DadosEntidades) and unit, for the vehicle-blocking service.
 CREATE TABLE "GRVeículosValorMínimo" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "TipoVeículo" int,
     Unidade int,
     "ValorMínimo" money,
@@ -1144,7 +1145,7 @@ CREATE TABLE "GRVeículosValorMínimo" (
 
 -- LGPD terms accepted by customers (CodCliente) or witnesses (CodTestemunha), per term and app ("termo-geral", "cookie-geral").
 CREATE TABLE TermosAceiteLGPD (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente numeric(18,0),
     CodTestemunha numeric(18,0),
     DataAceite datetime,
@@ -1154,7 +1155,7 @@ CREATE TABLE TermosAceiteLGPD (
 
 -- What the IVR (URA) sent: the customer's slips e-mailed on a phone request (S sent, E error), per option chosen.
 CREATE TABLE UraHistorico (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Cliente int,
     Telefone nvarchar(20) COLLATE NOCASE,
     Documento nvarchar(20) COLLATE NOCASE,
@@ -1170,7 +1171,7 @@ CREATE TABLE UraHistorico (
 -- What the technicians report from the mobile app about their day and each OS (OSEventosTecnico.gravaEvento):
 -- TipoNotificação "In", "Out", "Em Deslocamento", "No Local", "Em Pausa", "Encerrada", "Cancelamento", ...
 CREATE TABLE "OSNotificações" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Técnico" int,
     "TipoNotificação" nvarchar(30) COLLATE NOCASE,
     Data datetime,
@@ -1183,7 +1184,7 @@ CREATE TABLE "OSNotificações" (
 
 -- Installations sold through the Dorbevio start-up process, followed by the technician's events (OSEventosTecnico).
 CREATE TABLE DorbevioStartup (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "PlanílhaOS" int,
     Status nchar(1) COLLATE NOCASE,
     "StatusInstalação" nchar(1) COLLATE NOCASE,
@@ -1196,14 +1197,14 @@ CREATE TABLE DorbevioStartup (
 
 -- Calls of the MBX collection IVR: the customer each CallID came from (MBXController).
 CREATE TABLE "OpensLigações" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CallID nvarchar(100) COLLATE NOCASE,
     Cliente int
 );
 
 -- E-mails queued for the mail job (Status 'P' pending), e.g. the MBX slips (DuplicatasBoleto: the receivables).
 CREATE TABLE EmailsControle (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Para nvarchar(500) COLLATE NOCASE,
     Assunto nvarchar(200) COLLATE NOCASE,
     Mensagem ntext COLLATE NOCASE,
@@ -1218,7 +1219,7 @@ CREATE TABLE EmailsControle (
 
 -- Cheques received; Status 'D' returned, 'P' pending (the debt check of CriarOsIntegracao).
 CREATE TABLE ChequesRecebidos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Cliente int,
     ValorCheque money,
     Status nchar(1) COLLATE NOCASE
@@ -1226,7 +1227,7 @@ CREATE TABLE ChequesRecebidos (
 
 -- The customers' alarm panels (keys) at the monitoring company (EmpresaSigma), with their partition.
 CREATE TABLE Chaves (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     EmpresaSigma int,
     Chave nvarchar(20) COLLATE NOCASE,
@@ -1236,7 +1237,7 @@ CREATE TABLE Chaves (
 
 -- Other addresses of a customer (an OS may point at one with CodEndereço).
 CREATE TABLE "ClientesEndereços" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     "Endereço" nvarchar(100) COLLATE NOCASE,
     NumCasa nvarchar(10) COLLATE NOCASE,
@@ -1254,7 +1255,7 @@ CREATE TABLE "ClientesEndereços" (
 
 -- Visits of an OS (by Planílha); the times on 1899-12-30.
 CREATE TABLE OSAtendimentos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     Data datetime,
     HoraInicial datetime,
@@ -1269,7 +1270,7 @@ CREATE TABLE OSAtendimentos (
 
 -- Services, products used and products to take back of an OS (by Planílha).
 CREATE TABLE "OSServiços" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     "CodServiço" int,
     "Descrição" nvarchar(200) COLLATE NOCASE,
@@ -1285,7 +1286,7 @@ CREATE TABLE "OSServiços" (
     "CustoTécnicoTotal" money
 );
 CREATE TABLE OSProdutos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     CodProduto int,
     "Descrição" nvarchar(200) COLLATE NOCASE,
@@ -1300,7 +1301,7 @@ CREATE TABLE OSProdutos (
     Entregue real DEFAULT 0
 );
 CREATE TABLE OSProdutosRetirar (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     CodProduto int,
     "Descrição" nvarchar(200) COLLATE NOCASE,
@@ -1313,7 +1314,7 @@ CREATE TABLE OSProdutosRetirar (
 
 -- Sigma's own codes kept locally (Entidade 'D': defects), by their code in Sigma.
 CREATE TABLE EntidadesSigma (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Entidade nchar(1) COLLATE NOCASE,
     CodSigma int,
     DescricaoSigma nvarchar(200) COLLATE NOCASE,
@@ -1342,14 +1343,14 @@ INSERT INTO "StandIn.Procedimentos" (Nome, Corpo) VALUES ('fn_AddPlanilha',
 
 -- The technicians' trips to an OS (DeslocamentoMobile) and the positions sent along each trip (EventoDeslocamento).
 CREATE TABLE Deslocamento (
-    Codigo INTEGER PRIMARY KEY,
+    Codigo INTEGER PRIMARY KEY AUTOINCREMENT,
     PlanilhaOs int,
     CodTecnico int,
     DataInicio datetime,
     DataFinal datetime
 );
 CREATE TABLE EventoDeslocamento (
-    Codigo INTEGER PRIMARY KEY,
+    Codigo INTEGER PRIMARY KEY AUTOINCREMENT,
     CodigoDeslocamento int,
     Latitude float,
     Longitude float,
@@ -1362,7 +1363,7 @@ CREATE TABLE EventoDeslocamento (
 -- Requests for a manager's approval (Liberacoes, LiberacaoGerencial): pending while Ok = 0; approved when
 -- LiberadoPor is set, denied when BloqueadoPor is set.
 CREATE TABLE "Liberações" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Usuário" nvarchar(50) COLLATE NOCASE,
     Data datetime,
     Mensagem nvarchar(500) COLLATE NOCASE,
@@ -1377,7 +1378,7 @@ CREATE TABLE "Liberações" (
 
 -- Companies a user may not reach (Empresa.BuscarEmpresas).
 CREATE TABLE EmpresasRestritas (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Empresa int,
     "Usuário" nvarchar(50) COLLATE NOCASE,
     Unidade int
@@ -1385,7 +1386,7 @@ CREATE TABLE EmpresasRestritas (
 
 -- Payment plans of each method: the entry and the days of up to 12 instalments (FormaPagamento).
 CREATE TABLE "CondiçõesPagto" (
-    "CodCondição" INTEGER PRIMARY KEY,
+    "CodCondição" INTEGER PRIMARY KEY AUTOINCREMENT,
     CodFormaPagto int,
     Entrada nvarchar(10) COLLATE NOCASE,
     Data1 int,
@@ -1409,7 +1410,7 @@ CREATE TABLE "CondiçõesPagto" (
 -- The mobile apps' devices: one app (IDPacote) on one phone (GUID) of one user (Login.LoginUsuarioMobile,
 -- LogoffUsuarioMobile, ValidaUsuarioVersao: the highest VersãoApp of a package is the current one).
 CREATE TABLE DispositivosMobile (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "IDUsuário" int,
     GUID nvarchar(100) COLLATE NOCASE,
     IDFcm nvarchar(500) COLLATE NOCASE,
@@ -1423,7 +1424,7 @@ CREATE TABLE DispositivosMobile (
 -- Credit checks at Serasa (Serasa.efetuarPesquisa): each answer is kept, and one younger than the unit's validity
 -- (DadosEntidades 240, Descreve in days) is reused; the prospect's timeline lists those of its CodProspect.
 CREATE TABLE ConsultasSPC (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     CodProspect int,
     Consulta datetime,
@@ -1454,7 +1455,7 @@ CREATE TABLE ConsultasSPC (
 -- Prospects (sales leads) of the mobile seller app; Ficha: the registration sheet (FichaTecnica). Interesse, Atividade,
 -- Origem and inativoMotivo point at DadosEntidades (68, 6, 69, 245); CodCliente is the customer it became.
 CREATE TABLE Prospects (
-    CodProspect INTEGER PRIMARY KEY,
+    CodProspect INTEGER PRIMARY KEY AUTOINCREMENT,
     Ficha ntext COLLATE NOCASE,
     CodCliente int,
     Vendedor int,
@@ -1492,7 +1493,7 @@ CREATE TABLE Prospects (
 
 -- Tasks (Tarefa.gravaTarefa): Descrição as HTML, DescriçãoTXT as typed; Tempo a time on 1899-12-30.
 CREATE TABLE Tarefas (
-    CodTarefa INTEGER PRIMARY KEY,
+    CodTarefa INTEGER PRIMARY KEY AUTOINCREMENT,
     "Descrição" ntext COLLATE NOCASE,
     Status nvarchar(20) COLLATE NOCASE,
     "Responsável" nvarchar(50) COLLATE NOCASE,
@@ -1510,14 +1511,14 @@ CREATE TABLE Tarefas (
 
 -- Forms a user may not open (FormuláriosRestritos: e.g. 'HistóricoFinanceiro', Cliente.AcessaDadosFinanceirosCliente).
 CREATE TABLE "FormuláriosRestritos" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Usuário" nvarchar(50) COLLATE NOCASE,
     "Formulário" nvarchar(100) COLLATE NOCASE
 );
 
 -- Additional services (monthly extras) offered in quotes and contracted by customers.
 CREATE TABLE "ServiçosAdicionais" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Descrição" nvarchar(100) COLLATE NOCASE,
     CodPlanoSeguradora int,
     Inativo bit DEFAULT 0
@@ -1525,7 +1526,7 @@ CREATE TABLE "ServiçosAdicionais" (
 
 -- The additional services each customer contracted, with their monthly value (ServicoCliente).
 CREATE TABLE "ClientesServiçosAdicionais" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     "CodServiço" int,
     "ValorServiço" money,
@@ -1535,7 +1536,7 @@ CREATE TABLE "ClientesServiçosAdicionais" (
 
 -- Corrections of the rented equipment of a customer (Cliente.ConsultaCliente).
 CREATE TABLE CorrigeLocados (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     CodProduto int,
     Quantidade decimal(18,4),
@@ -1544,7 +1545,7 @@ CREATE TABLE CorrigeLocados (
 
 -- The products of each customer as last computed, per type ('Locado', 'Vendido'), with their cost.
 CREATE TABLE TempProdutosCliente (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Cliente int,
     CodProduto int,
     Custo money,
@@ -1554,7 +1555,7 @@ CREATE TABLE TempProdutosCliente (
 
 -- Vehicles of the tracking customers (Veiculo: after-sales, quotes' vehicles).
 CREATE TABLE "Veículos" (
-    "CodVeículo" INTEGER PRIMARY KEY,
+    "CodVeículo" INTEGER PRIMARY KEY AUTOINCREMENT,
     "Veículo" nvarchar(100) COLLATE NOCASE,
     Placa nvarchar(10) COLLATE NOCASE,
     Ativo bit DEFAULT 1,
@@ -1563,7 +1564,7 @@ CREATE TABLE "Veículos" (
 
 -- After-sales contacts with a customer (PosVenda): Data the day, Hora the time on 1899-12-30.
 CREATE TABLE "PósVenda" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     Data datetime,
     Hora datetime,
@@ -1577,7 +1578,7 @@ CREATE TABLE "PósVenda" (
 
 -- The vehicles of a tracking quote (Orcamento, Veiculo.listaVeiculosEmInstalacao).
 CREATE TABLE "OrçamentosVeículos" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     Placa nvarchar(10) COLLATE NOCASE,
     "Observações" nvarchar(500) COLLATE NOCASE,
@@ -1611,7 +1612,7 @@ CREATE TABLE "OrçamentosVeículos" (
 
 -- Cash movements and cash/bank accounts (EmpresaAllManager: balances per company).
 CREATE TABLE MovimentoCaixa (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Empresa int,
     Caixa int,
     Movimento datetime,
@@ -1623,7 +1624,7 @@ CREATE TABLE MovimentoCaixa (
 );
 
 CREATE TABLE ContasCaixa (
-    CodCaixa INTEGER PRIMARY KEY,
+    CodCaixa INTEGER PRIMARY KEY AUTOINCREMENT,
     Descreve nvarchar(50) COLLATE NOCASE,
     ContaCorrente int DEFAULT 0,
     "Aplicação" bit DEFAULT 0,
@@ -1632,7 +1633,7 @@ CREATE TABLE ContasCaixa (
 
 -- Payables (EmpresaAllManager: due buckets per company).
 CREATE TABLE ContasPagar (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Empresa int,
     Vencimento datetime,
     Saldo money
@@ -1640,7 +1641,7 @@ CREATE TABLE ContasPagar (
 
 -- Customers' cancellation requests (EmpresaAllManager: pending 'P' / in validation 'V').
 CREATE TABLE ClientesCancelamentos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     "DataComunicação" datetime,
     StatusCancelamento nchar(1) COLLATE NOCASE,
@@ -1649,7 +1650,7 @@ CREATE TABLE ClientesCancelamentos (
 
 -- Which OS a quote was turned into (EmpresaAllManager: sales by the OS's opening date).
 CREATE TABLE "OSImportação" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "PlanílhaOrçamento" int,
     "PlanílhaOS" int
 );
@@ -1657,14 +1658,14 @@ CREATE TABLE "OSImportação" (
 -- The portal app's devices (push tokens) per customer and the notifications sent to each customer
 -- (NotificacoesPortal; AtualizaBancoScripts creates them as here when they are missing).
 CREATE TABLE ClienteTokenNotificacaoPortal (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     TokenDispositivo nvarchar COLLATE NOCASE,
     CodCliente numeric(18,0),
     RecebeNotificacao bit,
     DataCadastro datetime
 );
 CREATE TABLE ClienteNotificacoesPortal (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Title nvarchar(50) COLLATE NOCASE,
     Body nvarchar COLLATE NOCASE,
     Screen nvarchar COLLATE NOCASE,
@@ -1674,14 +1675,14 @@ CREATE TABLE ClienteNotificacoesPortal (
 
 -- Technicians whose OSs another technician also sees in the mobile app (the pending OS list).
 CREATE TABLE "TécnicosVinculados" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Técnico" int,
     Vinculado int
 );
 
 -- The OSs of each route (RoteirizacaoOS): Status 'A' open, Ordenacao the visiting order.
 CREATE TABLE OSsRotas (
-    CodOSRota INTEGER PRIMARY KEY,
+    CodOSRota INTEGER PRIMARY KEY AUTOINCREMENT,
     CodRota int,
     CodOS int,
     Status nchar(1) COLLATE NOCASE,
@@ -1692,7 +1693,7 @@ CREATE TABLE OSsRotas (
 
 -- The services that are sold and done (catalogue per unit).
 CREATE TABLE "Serviços" (
-    "CodServiço" INTEGER PRIMARY KEY,
+    "CodServiço" INTEGER PRIMARY KEY AUTOINCREMENT,
     "Descrição" nvarchar(200) COLLATE NOCASE,
     "Unitário" money,
     Custo money,
@@ -1714,7 +1715,7 @@ INSERT INTO DadosEntidades (CodEntidade, Codigo) VALUES (16, '0');
 
 -- Technical reports of an OS (laudos): a product to be changed, with its quantity; Status 'A' active, 'X' removed.
 CREATE TABLE OSLaudos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     DataLaudo datetime,
     "UsuárioLaudo" nvarchar(50) COLLATE NOCASE,
@@ -1727,7 +1728,7 @@ CREATE TABLE OSLaudos (
 
 -- Problems found at an OS (Problema: a DadosEntidades row) and their pending action.
 CREATE TABLE "OSProblemas" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "PlanílhaOS" int,
     DataInicial datetime,
     DataFinal datetime,
@@ -1741,7 +1742,7 @@ CREATE TABLE "OSProblemas" (
 -- Vehicles of an OS (tracking installations) and the customers' tracked vehicles (GRVeículos), with the chips and
 -- trackers (GRChip, GRRastreador) in each; OSVeículosRetirar: the customer's vehicles an OS takes the equipment from.
 CREATE TABLE "OSVeículos" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodVei int,
     "Planílha" int,
     Placa nvarchar(10) COLLATE NOCASE,
@@ -1762,12 +1763,12 @@ CREATE TABLE "OSVeículos" (
     ReleInvertido bit DEFAULT 0
 );
 CREATE TABLE "OSVeículosRetirar" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     "CodVeículo" int
 );
 CREATE TABLE "GRVeículos" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Cliente int,
     Placa nvarchar(10) COLLATE NOCASE,
     ID nvarchar(30) COLLATE NOCASE,
@@ -1778,7 +1779,7 @@ CREATE TABLE "GRVeículos" (
     Cor nvarchar(20) COLLATE NOCASE
 );
 CREATE TABLE GRChip (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Serial nvarchar(30) COLLATE NOCASE,
     DDD int,
     Linha nvarchar(20) COLLATE NOCASE,
@@ -1786,7 +1787,7 @@ CREATE TABLE GRChip (
     Unidade int
 );
 CREATE TABLE GRRastreador (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     IdChip nvarchar(30) COLLATE NOCASE,
     "IdVersão" nvarchar(10) COLLATE NOCASE,
     Modelo nvarchar(50) COLLATE NOCASE,
@@ -1794,33 +1795,33 @@ CREATE TABLE GRRastreador (
     Unidade int
 );
 CREATE TABLE "GRVeículosChip" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "CodVeículo" int,
     CodChip int
 );
 CREATE TABLE "GRVeículosRastreador" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "CodVeículo" int,
     CodRastreador int
 );
 CREATE TABLE "OsVeículosChip" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "CodVeículo" int,
     CodChip int
 );
 CREATE TABLE "OsVeículosRastreador" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "CodVeículo" int,
     CodRastreador int
 );
 
 -- The vehicle questionnaire of tracking installations and the technicians' answers per OS and vehicle.
 CREATE TABLE OsCheckListsVeiculosPerguntas (
-    CodPergunta INTEGER PRIMARY KEY,
+    CodPergunta INTEGER PRIMARY KEY AUTOINCREMENT,
     Descricao nvarchar(200) COLLATE NOCASE
 );
 CREATE TABLE OsCheckListsVeiculosRespostas (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodTecnico int,
     CodVeiculo int,
     CodOS int,
@@ -1835,7 +1836,7 @@ CREATE TABLE OsCheckListsVeiculosRespostas (
 -- How new prospects are handed to sellers (Prospect.ValidDistribuicao): Tipo 1 = phone area code range, 2 = CEP
 -- prefix range, 3 = interest (ValorTipo), 4 = city/state, 0 = any; the seller longest without one comes first.
 CREATE TABLE ProspectsVendedoresRoteamento (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Vendedor int,
     Tipo int,
     ValorTipo nvarchar(20) COLLATE NOCASE,
@@ -1847,7 +1848,7 @@ CREATE TABLE ProspectsVendedoresRoteamento (
 );
 
 CREATE TABLE ProspectsVendedoresRoteamentoEventos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Vendedor int,
     DataHora datetime,
     Evento nvarchar(200) COLLATE NOCASE,
@@ -1858,7 +1859,7 @@ CREATE TABLE ProspectsVendedoresRoteamentoEventos (
 -- Digital acceptances of documents (quotes, addenda, cancellations) sent to customers: AceiteDigital,
 -- AceiteBravezaicoController. Ace_Status: A open, F closed (accepted), N refused, C cancelled.
 CREATE TABLE AceiteDigital (
-    Ace_Codigo INTEGER PRIMARY KEY,
+    Ace_Codigo INTEGER PRIMARY KEY AUTOINCREMENT,
     Ace_Tipo nvarchar(20) COLLATE NOCASE,
     Ace_Email nvarchar(500) COLLATE NOCASE,
     Ace_Status nchar(1) COLLATE NOCASE,
@@ -1915,7 +1916,7 @@ CREATE TABLE AceiteDigital (
 
 -- The history of each digital acceptance (AceiteDigital.GravarEvento).
 CREATE TABLE AceiteDigitalEventos (
-    AceEve_Codigo INTEGER PRIMARY KEY,
+    AceEve_Codigo INTEGER PRIMARY KEY AUTOINCREMENT,
     Ace_Codigo int,
     AceEve_Data datetime,
     AceEve_Descricao nvarchar(500) COLLATE NOCASE
@@ -1923,7 +1924,7 @@ CREATE TABLE AceiteDigitalEventos (
 
 -- The vehicles' additional services of a tracking quote.
 CREATE TABLE "OrçamentosVeículosServiçosAdicionais" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     "CodVeículoOrc" int,
     "CodServiço" int,
@@ -1932,7 +1933,7 @@ CREATE TABLE "OrçamentosVeículosServiçosAdicionais" (
 
 -- The one-off services of a quote.
 CREATE TABLE "OrçamentoServiços" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     "CodServiço" int,
     "Descrição" nvarchar(200) COLLATE NOCASE,
@@ -1951,7 +1952,7 @@ CREATE TABLE "OrçamentoServiços" (
 
 -- The monthly additional services of a quote.
 CREATE TABLE "OrçamentosServiçosAdicionais" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     "CodServiço" int,
     "ValorServiço" money,
@@ -1963,7 +1964,7 @@ CREATE TABLE "OrçamentosServiçosAdicionais" (
 
 -- The products of a quote.
 CREATE TABLE "OrçamentosProdutos" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     CodProduto int,
     "Descrição" nvarchar(200) COLLATE NOCASE,
@@ -1984,14 +1985,14 @@ CREATE TABLE "OrçamentosProdutos" (
 
 -- The payment plans offered in a quote.
 CREATE TABLE "OrçamentosCondições" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     "Condição" int
 );
 
 -- Quote values as saved each time (OrcamentoEventos.gravarValores).
 CREATE TABLE "OrçamentosValores" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Orçamento" int,
     Data datetime,
     ValorMonitoramento money,
@@ -2004,7 +2005,7 @@ CREATE TABLE "OrçamentosValores" (
 
 -- Stock types of each unit (Unidade 0: every unit).
 CREATE TABLE TiposEstoque (
-    CodEstoque INTEGER PRIMARY KEY,
+    CodEstoque INTEGER PRIMARY KEY AUTOINCREMENT,
     TipoEstoque nvarchar(50) COLLATE NOCASE,
     Unidade int DEFAULT 0,
     Inativo bit DEFAULT 0,
@@ -2013,7 +2014,7 @@ CREATE TABLE TiposEstoque (
 
 -- Price tables and their items (TipoItem P product, S service; TipoIndice P percent, else value).
 CREATE TABLE ProdutosTabelas (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Nome nvarchar(100) COLLATE NOCASE,
     UtilizaValoresProprios bit DEFAULT 0,
     UtilizaPrecoCusto bit DEFAULT 0,
@@ -2021,7 +2022,7 @@ CREATE TABLE ProdutosTabelas (
 );
 
 CREATE TABLE ProdutosTabelasItens (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodTabela int,
     CodProduto int,
     TipoItem nchar(1) COLLATE NOCASE,
@@ -2033,7 +2034,7 @@ CREATE TABLE ProdutosTabelasItens (
 
 -- The products that make up a kit.
 CREATE TABLE ProdutosKits (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodProdutoKit int,
     CodProdutoAgregado int,
     Quantidade decimal(18,4),
@@ -2042,26 +2043,26 @@ CREATE TABLE ProdutosKits (
 
 -- Stock movements and cost history (the "products without price update" block, Produto).
 CREATE TABLE EstoqueMovimento (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodProduto int,
     "Planílha" int,
     DataMovimento datetime
 );
 
 CREATE TABLE NotasFiscaisEntrada (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Planilha int
 );
 
 CREATE TABLE "HistóricoCustos" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodProduto int,
     "Atualização" datetime
 );
 
 -- The minimum monthly value of each additional service per unit.
 CREATE TABLE "ServiçosAdicionaisMínimo" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "CodServiço" int,
     Unidade int,
     "ValorMínimo" money
@@ -2069,7 +2070,7 @@ CREATE TABLE "ServiçosAdicionaisMínimo" (
 
 -- Insurance plans an additional service may carry (per unit).
 CREATE TABLE SeguradorasPlanos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Descrição" nvarchar(100) COLLATE NOCASE,
     Valor money,
     Seguradora int,
@@ -2083,14 +2084,14 @@ CREATE TABLE SeguradorasPlanos (
 
 -- Quote templates (pre-models) of each unit and their items.
 CREATE TABLE "PréOrçamento" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Descrição" nvarchar(100) COLLATE NOCASE,
     "Observações" ntext COLLATE NOCASE,
     Unidade int
 );
 
 CREATE TABLE "PréOrçamentoProdutos" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "CodPréOrçamento" int,
     CodProduto int,
     Quantidade real,
@@ -2098,7 +2099,7 @@ CREATE TABLE "PréOrçamentoProdutos" (
 );
 
 CREATE TABLE "PréOrçamentoServiços" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "CodPréOrçamento" int,
     "CodServiço" int,
     Quantidade real,
@@ -2106,7 +2107,7 @@ CREATE TABLE "PréOrçamentoServiços" (
 );
 
 CREATE TABLE "PréOrçamentoServiçosAdicionais" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "CodPréOrçamento" int,
     "CodServiçoAdicional" int,
     Quantidade real
@@ -2114,7 +2115,7 @@ CREATE TABLE "PréOrçamentoServiçosAdicionais" (
 
 -- Canned texts of each unit; Identifica tells their use ('Orc': quote observations).
 CREATE TABLE Texto (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Unidade int,
     Identifica nvarchar(10) COLLATE NOCASE,
     Texto ntext COLLATE NOCASE,
@@ -2124,7 +2125,7 @@ CREATE TABLE Texto (
 -- Products (catalogue per unit, CodUnidade 0 = every unit), and each product's stock, cost and price per company and
 -- stock type (LocalizaProdutos: TipoEstoque 1 the company's main stock, else a technician's stock, TiposEstoque).
 CREATE TABLE Produtos (
-    CodProduto INTEGER PRIMARY KEY,
+    CodProduto INTEGER PRIMARY KEY AUTOINCREMENT,
     "Descriçao" nvarchar(200) COLLATE NOCASE,
     DescrAlternativa nvarchar(200) COLLATE NOCASE,
     CodFabricante nvarchar(50) COLLATE NOCASE,
@@ -2151,7 +2152,7 @@ CREATE TABLE Produtos (
     "SemDevolução" bit DEFAULT 0
 );
 CREATE TABLE LocalizaProdutos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodProduto int,
     CodEmpresa int,
     TipoEstoque int DEFAULT 1,
@@ -2167,7 +2168,7 @@ CREATE TABLE LocalizaProdutos (
 
 -- Log of the changes to the products and services of an OS (LogOsProdutos).
 CREATE TABLE LogOSProdutos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     "Usuário" nvarchar(50) COLLATE NOCASE,
     DataHora datetime,
@@ -2177,7 +2178,7 @@ CREATE TABLE LogOSProdutos (
 -- Routes of OSs planned for a technician (Horus route planning, HorusRoteirizacao). Status: A open, F closed,
 -- M closed on the mobile app, C cancelled, D removed. Coords*: "lat, lon" with dot decimals.
 CREATE TABLE RoteirizacaoOS (
-    CodRota INTEGER PRIMARY KEY,
+    CodRota INTEGER PRIMARY KEY AUTOINCREMENT,
     CodTecnico int,
     Descricao nvarchar(100) COLLATE NOCASE,
     DataInicio datetime,
@@ -2196,7 +2197,7 @@ CREATE TABLE RoteirizacaoOS (
 
 -- Serial/trace codes of the products used (ProdutoARetirar 0) or taken back (1) at an OS (CodOrdem: OSs.CodInterno).
 CREATE TABLE ProdutosRastreioMobile (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodRastreio nvarchar(100) COLLATE NOCASE,
     CodOrdem int,
     CodProduto int,
@@ -2206,19 +2207,19 @@ CREATE TABLE ProdutosRastreioMobile (
 
 -- Areas and sub-areas that customers belong to (Clientes.Área, SubÁrea; Horus filters).
 CREATE TABLE "Áreas" (
-    "CodÁrea" INTEGER PRIMARY KEY,
+    "CodÁrea" INTEGER PRIMARY KEY AUTOINCREMENT,
     "DescrÁrea" nvarchar(50) COLLATE NOCASE
 );
 
 CREATE TABLE "SubÁreas" (
-    "CodSubÁrea" INTEGER PRIMARY KEY,
+    "CodSubÁrea" INTEGER PRIMARY KEY AUTOINCREMENT,
     "DescrSub" nvarchar(50) COLLATE NOCASE,
     "Área" int
 );
 
 -- Trace (serial) codes of the products in stock (CodRastreio) and the product each one is.
 CREATE TABLE ProdutosRastreio (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodRastreio int,
     CodProduto int
 );
@@ -2226,7 +2227,7 @@ CREATE TABLE ProdutosRastreio (
 -- OS checklists per unit (Unidade 0: every unit; OSSupervisor: the supervisor's checklist), their questions and the
 -- answers given at each OS (by Planílha).
 CREATE TABLE OSCheckLists (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Unidade int,
     "Operação" nvarchar(10) COLLATE NOCASE,
     "Título" nvarchar(100) COLLATE NOCASE,
@@ -2235,7 +2236,7 @@ CREATE TABLE OSCheckLists (
     "LogAlterações" ntext COLLATE NOCASE
 );
 CREATE TABLE OSCheckListsPerguntas (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCheckList int,
     Pergunta nvarchar(200) COLLATE NOCASE,
     ExigeFoto bit DEFAULT 0,
@@ -2243,7 +2244,7 @@ CREATE TABLE OSCheckListsPerguntas (
     NaoExigeDescrNegativa bit DEFAULT 0
 );
 CREATE TABLE OSCheckListsRespostas (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     CodPergunta int,
     Resposta bit,
@@ -2261,14 +2262,14 @@ CREATE VIEW ViewCHIPs AS
 
 -- Helper technicians of an OS besides its main one (Horus lists and maps).
 CREATE TABLE "OSsTécnicosAuxiliares" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     "Técnico" int
 );
 
 -- Supervision visits of an OS the seller is told of (NotificacaoAtendimentoSupervisor): the visit (OSAtendimentos).
 CREATE TABLE SupervisorAtendimentosNotificacao (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     Vendedor int,
     CodInternoAtendimento int
@@ -2276,7 +2277,7 @@ CREATE TABLE SupervisorAtendimentosNotificacao (
 
 -- Messages (SMS, or WhatsApp when Whats) queued for the unit's own sending server: Status 'A' waiting.
 CREATE TABLE SMSControle (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     Celular nvarchar(20) COLLATE NOCASE,
     Mensagem ntext COLLATE NOCASE,
@@ -2299,7 +2300,7 @@ CREATE TABLE SMSControle (
 -- The senders of the digital-acceptance messages per unit (and integration company): SMTP server and the texts of
 -- each document type (AceiteDigitalEmail). The program adds the *Distrato/*Outros columns itself when missing.
 CREATE TABLE RemetenteAceiteBravezaico (
-    Codigo INTEGER PRIMARY KEY,
+    Codigo INTEGER PRIMARY KEY AUTOINCREMENT,
     CodUnidade int,
     Empresa int,
     Email nvarchar(200) COLLATE NOCASE,
@@ -2337,7 +2338,7 @@ CREATE TABLE RemetenteAceiteBravezaico (
 -- The witnesses and second signers a unit registered (AceiteDigitalTestemunha), and each one's invitation to an
 -- acceptance with its link and answer (AceiteDigitalEnvioTestemunha). The program adds the signature columns itself.
 CREATE TABLE AceiteDigitalTestemunha (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Nome nvarchar(100) COLLATE NOCASE,
     Email nvarchar(200) COLLATE NOCASE,
     Cpf nvarchar(20) COLLATE NOCASE,
@@ -2347,7 +2348,7 @@ CREATE TABLE AceiteDigitalTestemunha (
 );
 
 CREATE TABLE AceiteDigitalEnvioTestemunha (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     AceiteCodigo int,
     CodInternoTestemunha int,
     Tipotestemunha int,
@@ -2367,7 +2368,7 @@ CREATE TABLE AceiteDigitalEnvioTestemunha (
 
 -- The files attached to a digital acceptance.
 CREATE TABLE AceiteAnexos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Ace_Codigo int,
     Anexo_Arquivo nvarchar(500) COLLATE NOCASE,
     Anexo_ArquivoBackup nvarchar(500) COLLATE NOCASE,
@@ -2381,12 +2382,12 @@ CREATE TABLE AceiteAnexos (
 
 -- The Syvania WhatsApp templates (official API) and how their variables map to the program's ([CLI.Nome], {vURLAceite}...).
 CREATE TABLE TemplateSyvania (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     NomeTemplate nvarchar(200) COLLATE NOCASE
 );
 
 CREATE TABLE TemplateSyvaniaVariavel (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodTemplate int,
     VariavelTemplate nvarchar(100) COLLATE NOCASE,
     VariavelService nvarchar(100) COLLATE NOCASE
