@@ -107,10 +107,11 @@ namespace System.Data.SqlClient
 
         static readonly Dictionary<string, long> versoes = new Dictionary<string, long>();
 
-        // Tells the rewriter how the database spells its names, again after each change of the schema.
+        // Tells the rewriter how the database spells its names, and its columns' types, again after each change of the schema.
         void Grafias()
         {
             var nomes = new List<string>();
+            var colunas = new List<(string, string, string)>();
             using (var c = new SqliteCommand("PRAGMA schema_version", fisica.Sqlite))
             {
                 long versao = Convert.ToInt64(c.ExecuteScalar());
@@ -122,12 +123,16 @@ namespace System.Data.SqlClient
             }
             try
             {
-                using (var c = new SqliteCommand("SELECT m.name, p.name FROM sqlite_master m LEFT JOIN pragma_table_info(m.name) p WHERE m.type IN ('table', 'view')", fisica.Sqlite))
+                using (var c = new SqliteCommand("SELECT m.name, p.name, p.type FROM sqlite_master m LEFT JOIN pragma_table_info(m.name) p WHERE m.type IN ('table', 'view')", fisica.Sqlite))
                 using (var r = c.ExecuteReader())
-                    while (r.Read()) { nomes.Add(r.GetString(0)); if (!r.IsDBNull(1)) nomes.Add(r.GetString(1)); }
+                    while (r.Read())
+                    {
+                        nomes.Add(r.GetString(0));
+                        if (!r.IsDBNull(1)) { nomes.Add(r.GetString(1)); colunas.Add((r.GetString(0), r.GetString(1), r.GetString(2))); }
+                    }
             }
             catch (SqliteException) { }                  // a view over a missing table
-            TSql.Grafias(nomes);
+            TSql.Grafias(nomes, colunas);
         }
 
         // BEGIN IMMEDIATE (takes the write lock now, waiting for the other writers), or a SAVEPOINT inside a shared one.

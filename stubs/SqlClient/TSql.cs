@@ -1,6 +1,6 @@
 // Stand-in for SQL Server's T-SQL dialect, used by the System.Data.SqlClient stand-in of this folder:
 // rewrites each batch of T-SQL that the code sends into SQLite SQL, statement by statement.
-// Handled: table hints, [brackets], dbo., N'..', ISNULL, LEFT/RIGHT, TOP n (also in subqueries and UNION
+// Handled: table hints, [brackets], dbo., N'..', ISNULL (of a date column: its type), LEFT/RIGHT, TOP n (also in subqueries and UNION
 // branches), + and - (TSQL_ADD/TSQL_SUB decide at run time: numbers, dates or text), CAST/CONVERT,
 // DATEADD/DATEDIFF/DATEPART units, SCOPE_IDENTITY()/@@IDENTITY, CURRENT_TIMESTAMP, COLLATE, 'true'/'false'
 // compared with bit columns, date literals (mdy and ISO) -> the stored ISO form, COL_LENGTH,
@@ -68,12 +68,38 @@ namespace System.Data.SqlClient
         /// of ASCII letters only (TÉCNICO is not Técnico), SQL Server of all letters.</summary>
         static readonly ConcurrentDictionary<string, string> grafias = new ConcurrentDictionary<string, string>();
 
-        public static void Grafias(IEnumerable<string> nomes)
+        /// <summary>The date columns' declared types, by TABELA.COLUNA, and by COLUNA where every table that has one so named
+        /// declares it with that type (ISNULL takes the type of its first argument).</summary>
+        static readonly ConcurrentDictionary<string, string> datas = new ConcurrentDictionary<string, string>();
+
+        public static void Grafias(IEnumerable<string> nomes, IEnumerable<(string Tabela, string Coluna, string Tipo)> colunas)
         {
             bool nova = false;
             foreach (var n in nomes.Where(n => n.Any(c => c > 127)))
                 if (!grafias.TryGetValue(n.ToUpperInvariant(), out var g) || g != n) { grafias[n.ToUpperInvariant()] = n; nova = true; }
+            foreach (var c in colunas.Where(c => TipoData.IsMatch(c.Tipo)))
+                nova |= Anotar((c.Tabela + "." + c.Coluna).ToUpperInvariant(), c.Tipo.ToLowerInvariant());
+            foreach (var c in colunas.GroupBy(c => c.Coluna.ToUpperInvariant()))
+                if (c.Select(x => x.Tipo.ToLowerInvariant()).Distinct().ToList() is var tipos && tipos.Count == 1 && TipoData.IsMatch(tipos[0]))
+                    nova |= Anotar(c.Key, tipos[0]);
             if (nova) cache.Clear();
+        }
+
+        static bool Anotar(string chave, string tipo)
+        {
+            if (datas.TryGetValue(chave, out var t) && t == tipo) return false;
+            datas[chave] = tipo;
+            return true;
+        }
+
+        static readonly Regex TipoData = new Regex("^(date|datetime|datetime2|smalldatetime)$", RegexOptions.IgnoreCase);
+
+        // The declared type of a date column named by a (Coluna or Tabela.Coluna), else null.
+        static string TipoDeData(List<Token> a)
+        {
+            if (a.Count == 1 && a[0].Nome) return datas.TryGetValue(a[0].Texto.ToUpperInvariant(), out var t) ? t : null;
+            if (a.Count != 3 || !a[0].Nome || !a[1].E(".") || !a[2].Nome) return null;
+            return datas.TryGetValue((a[0].Texto + "." + a[2].Texto).ToUpperInvariant(), out var u) || datas.TryGetValue(a[2].Texto.ToUpperInvariant(), out u) ? u : null;
         }
 
         public static Lote Traduzir(string tsql)
@@ -469,7 +495,20 @@ namespace System.Data.SqlClient
                         i--;
                         continue;
                     }
-                    if (f == "ISNULL") { t.Add(N("IFNULL")); continue; }
+                    if (f == "ISNULL")
+                    {
+                        // ISNULL gives the type of its first argument: ISNULL(<date column>, '') is 1900-01-01, so the second is cast to it
+                        int fim = Par(entrada, i + 1);
+                        var args = fim < 0 ? null : Virgulas(entrada.GetRange(i + 2, fim - i - 2));
+                        if (args?.Count == 2 && TipoDeData(args[0]) is string tipo)
+                        {
+                            entrada = new List<Token>(entrada);
+                            entrada.InsertRange(fim, new[] { N("AS"), N(tipo), S(")") });
+                            entrada.InsertRange(fim - args[1].Count, new[] { N("CAST"), S("(") });
+                        }
+                        t.Add(N("IFNULL"));
+                        continue;
+                    }
                     if (f == "LEFT" || f == "RIGHT") { t.Add(N("TSQL_" + f)); continue; }
                     if ((f == "DATEADD" || f == "DATEDIFF" || f == "DATEPART" || f == "DATENAME") && i + 2 < entrada.Count && entrada[i + 2].Tipo == TipoToken.Nome)
                     {

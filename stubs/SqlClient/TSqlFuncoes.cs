@@ -43,6 +43,7 @@ namespace System.Data.SqlClient
                 case long _: case int _: case double _: case decimal _: return Base.AddDays(Convert.ToDouble(v, Inv));
             }
             string s = Convert.ToString(v, Inv).Trim();
+            if (s.Length == 0) return Base;                 // '' converts to 1900-01-01
             if (FormaData.IsMatch(s)) return DateTime.ParseExact(s, "yyyy-MM-dd HH:mm:ss.fff", Inv);
             s = Regex.Replace(s, @"\s+", " ");
             // hh:mi:ss:mmm (style 114): after a colon the milliseconds are thousandths
