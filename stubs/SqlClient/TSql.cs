@@ -641,7 +641,10 @@ namespace System.Data.SqlClient
             }
         }
 
-        // CAST(x AS type) -> TSQL_CAST(x, 'type')
+        static readonly Regex TipoNumero = new Regex(@"^(decimal|numeric|money|smallmoney|float|real|(big|small|tiny)?int)\b");
+
+        // CAST(x AS type) -> TSQL_CAST(x, 'type'); to a number: CAST(TSQL_CAST(x, 'type') AS REAL or INTEGER), whose affinity makes
+        // SQLite compare it with text as a number, as SQL Server converts the text to the number's type
         static void Cast(List<Token> t)
         {
             for (int i = t.Count - 2; i >= 0; i--)
@@ -658,6 +661,9 @@ namespace System.Data.SqlClient
                 t.RemoveRange(como, f - como);
                 t.InsertRange(como, new[] { S(","), tipo });
                 t[i] = N("TSQL_CAST");
+                if (!TipoNumero.IsMatch(tipo.Texto)) continue;
+                t.InsertRange(como + 3, new[] { N("AS"), N(tipo.Texto.Contains("int") ? "INTEGER" : "REAL"), S(")") });
+                t.InsertRange(i, new[] { N("CAST"), S("(") });
             }
         }
 
