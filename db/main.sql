@@ -270,7 +270,25 @@ CREATE TABLE Clientes (
     FormaPagamento int,
     IncardTokenInside nvarchar(100) COLLATE NOCASE,
     "CodSituação" int,
-    "CodOcupação" int
+    "CodOcupação" int,
+    Contato1 nvarchar(50) COLLATE NOCASE,
+    "InscriçãoMunicipal" nvarchar(20) COLLATE NOCASE,
+    NotaPersonalizada bit DEFAULT 0,
+    textoNF1 nvarchar(200) COLLATE NOCASE,
+    textoNF2 nvarchar(200) COLLATE NOCASE,
+    textoNF3 nvarchar(200) COLLATE NOCASE,
+    textoNF4 nvarchar(200) COLLATE NOCASE,
+    textoNF5 nvarchar(200) COLLATE NOCASE,
+    textoNF6 nvarchar(200) COLLATE NOCASE,
+    textoNF7 nvarchar(200) COLLATE NOCASE,
+    textoNF8 nvarchar(200) COLLATE NOCASE,
+    textoNF9 nvarchar(200) COLLATE NOCASE,
+    textoNF10 nvarchar(200) COLLATE NOCASE,
+    TpISS nvarchar(2) COLLATE NOCASE,
+    "MunicípioISS" nvarchar(50) COLLATE NOCASE,
+    EstadoISS nvarchar(2) COLLATE NOCASE,
+    SemDescontoBoleto bit DEFAULT 0,
+    PercDescontoBoleto money
 );
 
 -- The customer portal's settings per unit (a unit without a row has no portal).
@@ -442,7 +460,9 @@ CREATE TABLE Empresas (
     "NomenclaturaNotaCobrança" bit DEFAULT 0,
     AceiteDigitalComFoto bit DEFAULT 0,
     AceiteFotoOpcional bit DEFAULT 0,
-    CertificadoAceiteEnvolvidos bit DEFAULT 0
+    CertificadoAceiteEnvolvidos bit DEFAULT 0,
+    Gerente nvarchar(50) COLLATE NOCASE,
+    Email nvarchar(100) COLLATE NOCASE
 );
 
 -- Quotes (sales); Widgets sums them by month of Fechamento (or of Liberação). CodInterno is the identity;
@@ -690,7 +710,8 @@ CREATE TABLE OSs (
     DataFaturamento datetime,
     "UsuárioFechamento" nvarchar(50) COLLATE NOCASE,
     "UsuárioReabertura" nvarchar(50) COLLATE NOCASE,
-    Etapa int
+    Etapa int,
+    MotivoReabertura nvarchar(500) COLLATE NOCASE
 );
 
 -- ---------------------------------------------------------------- Customer portal (jobs J68-J94)
@@ -748,7 +769,33 @@ CREATE TABLE ContasReceber (
     "Usuário" nvarchar(50) COLLATE NOCASE,
     Pago bit DEFAULT 0,
     EventosDuplicata ntext COLLATE NOCASE,
-    Protesto bit DEFAULT 0
+    Protesto bit DEFAULT 0,
+    CentroResultados int,
+    Remessa bit DEFAULT 0
+);
+
+-- Receivables taken out (cancelled or replaced), with the original's key (CodInternoOriginal); the Mittu slip update
+-- keeps the old number here before it moves the receivable to the new one.
+CREATE TABLE ContasReceberEliminadas (
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
+    "Planílha" int,
+    DataCancelamento datetime,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    MotivoCancelamento nvarchar(200) COLLATE NOCASE,
+    "Número" int,
+    Letra nvarchar(2) COLLATE NOCASE,
+    "Emissão" datetime,
+    Vencimento datetime,
+    Cliente int,
+    NomeCliente nvarchar(100) COLLATE NOCASE,
+    Empresa int,
+    ValorDuplicata money,
+    "NossoNúmero" nvarchar(30) COLLATE NOCASE,
+    EventosDuplicata ntext COLLATE NOCASE,
+    CodInternoOriginal int,
+    CentroResultados int,
+    Remessa bit DEFAULT 0,
+    FormaPagamento int
 );
 
 -- Payment methods; Bloqueto is the bank code of the slip it issues (900/950: slips issued outside).
@@ -796,7 +843,20 @@ CREATE TABLE BancosEmpresa (
     CorrespondenteSicoob bit DEFAULT 0,
     TempoExibirPortal int DEFAULT 0,
     Credencial nvarchar(100) COLLATE NOCASE,
-    Chave nvarchar(100) COLLATE NOCASE
+    Chave nvarchar(100) COLLATE NOCASE,
+    UsaMittu bit DEFAULT 0,
+    "MittuEndereço" nvarchar(200) COLLATE NOCASE,
+    MittuUser nvarchar(100) COLLATE NOCASE,
+    MittuPass nvarchar(100) COLLATE NOCASE,
+    MittuID nvarchar(100) COLLATE NOCASE,
+    MittuSecret nvarchar(200) COLLATE NOCASE,
+    MittuContrato int,
+    MittuIDProduto int,
+    MittuCDProduto int,
+    MittuCDEspecie int,
+    ProtestoAuto bit DEFAULT 0,
+    Protesto nvarchar(10) COLLATE NOCASE,
+    PercentualDesconto money
 );
 
 -- Invoices issued (NFS-e/NF-e) and the temporary ones, by sheet (Planílha) of the receivable or the OS.
@@ -830,7 +890,40 @@ CREATE TABLE "NotasFiscaisSaída" (
     Cidade nvarchar(50) COLLATE NOCASE,
     Estado nvarchar(2) COLLATE NOCASE,
     CEP nvarchar(10) COLLATE NOCASE,
-    Fone nvarchar(20) COLLATE NOCASE
+    Fone nvarchar(20) COLLATE NOCASE,
+    "Operação" nvarchar(100) COLLATE NOCASE,
+    "CodTipoServiço" nvarchar(10) COLLATE NOCASE,
+    BaseISS money,
+    ISS float,
+    VISS money,
+    DISS bit DEFAULT 0,
+    PIS float,
+    VPIS money,
+    DPIS bit DEFAULT 0,
+    COFINS float,
+    VCOFINS money,
+    DCOFINS bit DEFAULT 0,
+    CSLL float,
+    VCSLL money,
+    DCSLL bit DEFAULT 0,
+    INSS float,
+    VINSS money,
+    DINSS bit DEFAULT 0,
+    IRPF float,
+    VIRPF money,
+    DIRPF bit DEFAULT 0,
+    TotalAcrescimo money,
+    "MunicípioIncidênciaISS" nvarchar(50) COLLATE NOCASE,
+    "EstadoIncidênciaISS" nvarchar(2) COLLATE NOCASE,
+    TipoISS nvarchar(2) COLLATE NOCASE,
+    Observ1 nvarchar(200) COLLATE NOCASE,
+    Observ2 nvarchar(200) COLLATE NOCASE,
+    Observ3 nvarchar(200) COLLATE NOCASE,
+    Observ4 nvarchar(200) COLLATE NOCASE,
+    Observ5 nvarchar(200) COLLATE NOCASE,
+    BOUTROS money,
+    VOUTROS money,
+    OUTROS float
 );
 
 CREATE TABLE "NotasFiscaisSaídaTemp" (
@@ -858,7 +951,10 @@ CREATE TABLE RPS (
     DataEmissaoNFSe datetime,
     CodigoVerificacao nvarchar(50) COLLATE NOCASE,
     URLNFSe nvarchar(500) COLLATE NOCASE,
-    RPSProducao bit DEFAULT 0
+    RPSProducao bit DEFAULT 0,
+    XmlNfse ntext COLLATE NOCASE,
+    NFSeSubstituida nvarchar(20) COLLATE NOCASE,
+    CodEnvioLoteRPS int
 );
 
 -- Deliveries of an OS (each billed with its own invoice sheet) and receivables grouped into one.
@@ -1057,11 +1153,14 @@ CREATE TABLE EnviosLoteRPS (
     CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodEmpresa int,
     NumeroLote int,
-    Status nvarchar(50) COLLATE NOCASE
+    Status nvarchar(50) COLLATE NOCASE,
+    Protocolo nvarchar(50) COLLATE NOCASE,
+    CodEnvioLoteRPS int,
+    LoteProducao bit DEFAULT 0
 );
 
 -- NFS-e settings per company: the city's provider, its authenticity-link template, the logo printed on the DANFE,
--- and the company's DevExpress mirror layout (if any).
+-- the company's DevExpress mirror layout (if any), and the folder of its stored NFS-e mirror PDFs (DiretorioNotasPdf).
 CREATE TABLE ParametrosNFSe (
     CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodEmpresa int,
@@ -1069,7 +1168,35 @@ CREATE TABLE ParametrosNFSe (
     "URLAutenticidade" nvarchar(500) COLLATE NOCASE,
     UtilizarDevExpress bit DEFAULT 0,
     RelatorioDevExpressArray varbinary(8000),
-    LogoEmpresa varbinary(8000)
+    LogoEmpresa varbinary(8000),
+    DiretorioNotasPdf nvarchar(500) COLLATE NOCASE
+);
+
+-- The company's municipal tax codes per service-list item (the NFS-e mirror, EspelhoDadosEmpresa).
+CREATE TABLE EmpresasCodigosTributacao (
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
+    CodEmpresa int,
+    ItemListaServico nvarchar(10) COLLATE NOCASE,
+    CodigoTributacaoMunicipio nvarchar(20) COLLATE NOCASE,
+    Cnae nvarchar(20) COLLATE NOCASE,
+    Nbs nvarchar(20) COLLATE NOCASE,
+    ItemListaServicoPersonalizado nvarchar(20) COLLATE NOCASE
+);
+
+-- IBGE's municipalities and districts (UF and Munic: the state's and the municipality's codes).
+CREATE TABLE "MunicípiosIBGE" (
+    UF nvarchar(2) COLLATE NOCASE,
+    NomeUF nvarchar(50) COLLATE NOCASE,
+    Munic nvarchar(5) COLLATE NOCASE,
+    NomeMunic nvarchar(100) COLLATE NOCASE,
+    Distr nvarchar(9) COLLATE NOCASE,
+    NomeDistr nvarchar(100) COLLATE NOCASE
+);
+
+-- The service list (LC 116) items: Código as 11.02, and their description.
+CREATE TABLE "TipoServiços" (
+    "Código" decimal(5,2),
+    "Descrição" nvarchar(500) COLLATE NOCASE
 );
 
 -- Bonuses granted to a customer (a month not charged); BonificaIntegral: the whole month.
