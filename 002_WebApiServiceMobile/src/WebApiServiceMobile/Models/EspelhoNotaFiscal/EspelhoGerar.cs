@@ -38,7 +38,7 @@ namespace WebApiServiceMobile.Models.EspelhoNotaFiscal
                     { "DISCRIMINAÇÃO DOS SERVIÇOS", nota.DiscriminacaoServicos },
                     { "ITEM DA LISTA DE SERVIÇOS", nota.ItemListaServico + " " + nota.ItemListaServicoDescricao },
                     { "VALOR TOTAL DA NOTA", nota.ValorTotalNota.ToString("C2") },
-                    { "BASE DE CÁLCULO / ALÍQUOTA / VALOR DO ISS", nota.ValorBaseISS.ToString("C2") + " / " + nota.PercentualISS.ToString("N2") + "% / " + nota.ValorISS.ToString("C2") },
+                    { "BASE DE CÁLCULO / ALÍQUOTA / VALOR DO ISS", nota.ValorBaseISS.ToString("C2") + " / " + (nota.PercentualISS * 100).ToString("N2") + "% / " + nota.ValorISS.ToString("C2") },
                     { "PIS / COFINS / CSLL / INSS / IR", string.Join(" / ", nota.ValorPIS.ToString("C2"), nota.ValorCOFINS.ToString("C2"), nota.ValorCSLL.ToString("C2"), nota.ValorINSS.ToString("C2"), nota.ValorIRPF.ToString("C2")) },
                     { "VALOR LÍQUIDO", nota.ValorTotalLiquido.ToString("C2") },
                     { "VENCIMENTO", nota.VencimentoNota },
