@@ -793,6 +793,24 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("A\nA", Api.Sql("SELECT Status FROM OSsRotas WHERE CodRota = 3650 ORDER BY Ordenacao"));
         }
 
+        [Fact]
+        public async Task J49_TheRoutesByFilterListTheirOssWithContactAndReopening()
+        {
+            Base(3900);
+            Os(3900, 3900, @", DataReabertura, ""UsuárioReabertura"", MotivoReabertura", ", '2025-03-05 10:00:00.000', 'sup3900', 'Alarme disparou de novo'");
+            Os(3901, 3900);     // never reopened: ISNULL(DataReabertura, '') is 1900-01-01, as SQL Server gives it
+            Api.Sql($@"UPDATE Clientes SET Contato1 = 'Dona Rita' WHERE CodCliente = 3902;
+                       INSERT INTO RoteirizacaoOS (CodRota, CodTecnico, Status, Unidade, DataInicio) VALUES (3900, 3901, 'A', 3900, '2025-03-06 08:00:00.000');
+                       INSERT INTO OSsRotas (CodRota, CodOS, Status, Ordenacao) VALUES (3900, {CodInterno(3900)}, 'P', 1), (3900, {CodInterno(3901)}, 'P', 2);");
+
+            var (status, body) = await Api.Post("api/OSRoteirizacao", new { statusRota = "A", dataInicio = "", dataFim = "", tecnicoSelecionado = new { codCliente = 3901 }, unidade = 3900 }, Tecnico);
+            Assert.True(status == 200, body);
+            var oss = ((JArray)Api.Json(body)).Single()["ossRota"];
+            Assert.Equal("3900|Dona Rita|sup3900|Alarme disparou de novo", $"{oss[0]["numOs"]}|{oss[0]["contato"]}|{oss[0]["usuarioReabertura"]}|{oss[0]["motivoReabertura"]}");
+            Assert.Equal(new DateTime(2025, 3, 5, 10, 0, 0), (DateTime)oss[0]["dataReabertura"]);
+            Assert.Equal(new DateTime(1900, 1, 1), (DateTime)oss[1]["dataReabertura"]);
+        }
+
         // ------------------------------------------------------------------ J50 the supervisor's queue
 
         static readonly object SemFiltros = new { statusOs = new string[0], tecnicos = new int[0], tipoOs = new string[0] };

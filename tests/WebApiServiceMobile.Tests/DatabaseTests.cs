@@ -2,7 +2,8 @@ using Newtonsoft.Json.Linq;
 
 namespace WebApiServiceMobile.Tests
 {
-    /// <summary>The database (issue 13) through the program: a prospect's appointments (J9, AgendaController) written and read back.</summary>
+    /// <summary>The database (issues 13, 19) through the program: a prospect's appointments (J9, AgendaController) written and read back,
+    /// and the stand-in's SQL Server semantics (identities, CAST). Keys 7100-7499.</summary>
     public class DatabaseTests
     {
         static readonly string Token = Api.Token("VENDEDOR7101", "Service");
@@ -65,6 +66,35 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("X", (string)Assert.Single(Api.Json(body))["status"]);
             Assert.Equal("Retorno|1899-12-30 00:00:00.000|1899-12-30 00:45:00.000|60|7201",
                 Api.Sql("SELECT \"Descrição\", ProxContato, \"Duração\", Probabilidade, codAtividade FROM \"ProspectsAçãoVendas\" WHERE \"CodAção\" = 7201"));
+        }
+
+        [Fact]
+        public async Task ADeletedAppointmentsIdIsNotGivenAgain()
+        {
+            // As SQL Server's IDENTITY: the next appointment gets a new id, not the top one just deleted (a sales action may still name it).
+            Api.Sql(@"INSERT INTO Prospects (CodProspect, Nome, Unidade) VALUES (7301, 'Auto Peças Leste', 1);
+                      INSERT INTO ProspectsContatos (CodContato, CodProspect, Nome) VALUES (7301, 7301, 'Célia');");
+            var agenda = new
+            {
+                codAtividade = 0, atividade = "R", data = new DateTime(2030, 7, 1), hora = new DateTime(1899, 12, 30, 10, 0, 0), duracao = "00:30:00",
+                usuario = "VENDEDOR7101", status = "A", codContato = 7301, fim = new DateTime(1899, 12, 30, 10, 0, 0)
+            };
+            int primeiro = (int)Assert.Single(Api.Json((await Api.Post("api/Agenda?usuario=VENDEDOR7101&codProspect=7301", agenda, Token)).Body))["codAtividade"];
+            var (status, body) = await Api.Send(HttpMethod.Delete, "api/Agenda?usuario=VENDEDOR7101&codProspect=7301", "{\"codAtividade\": " + primeiro + "}", Token);
+            Assert.Equal((200, "[]"), (status, body));
+
+            int segundo = (int)Assert.Single(Api.Json((await Api.Post("api/Agenda?usuario=VENDEDOR7101&codProspect=7301", agenda, Token)).Body))["codAtividade"];
+            Assert.Equal(primeiro + 1, segundo);
+        }
+
+        [Fact]
+        public async Task ANumberCastComparesWithTextAsANumber()
+        {
+            // Funcoes.DCount through the gateway: CAST(Empresa AS DECIMAL) = '07401' is company 7401, as SQL Server converts the text.
+            Api.Sql(@"DELETE FROM ContasReceber WHERE Empresa IN (7401, 74010);
+                      INSERT INTO ContasReceber (CodInterno, Empresa, Cliente) VALUES (7401, 7401, 7401), (7402, 7401, 7402), (7403, 74010, 7403);");
+            var (status, body) = await Api.Post("Gateway.aspx", new { service = "Funcoes", method = "DCount", args = new[] { "CodInterno", "ContasReceber", "CAST(Empresa AS DECIMAL) = '07401'" } });
+            Assert.Equal((200, "2"), (status, body));
         }
     }
 }

@@ -414,6 +414,23 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("(23790.90006 00000.050001 12345.678902 3 38128600000150)Tj", await Pdf("TempRelatorios/Boleto00000005190.pdf"));
         }
 
+        [Fact]
+        public async Task J76_TheIvrEmailsAnOverdueSlipWithItsFine()
+        {
+            UnidadeComPortal(5170);
+            Cliente(5170, 5170);
+            Api.Sql("UPDATE Clientes SET CGCCPF = '517.051.705-17', Email = 'ura5170@exemplo.com.br' WHERE CodCliente = 5170;");
+            ContaBradesco(5170, 5170);
+            Api.Sql("UPDATE BancosEmpresa SET Mora = 0 WHERE Empresa = 5170;");      // the 2% fine only, whatever the days overdue
+            Duplicata(5170, 5170, 5170, 5170, "00000005170", 100m, "2025-01-10");
+
+            var (status, body) = await Api.Post("api/URA", new { documento = "51705170517", statusBoleto = 1, telefone = "41999995170" });
+            Assert.True(status == 200, body);
+            Assert.Equal("S", (string)Assert.Single(Api.Json(body))["status"]);
+            Assert.Equal(new[] { "Boleto00000005170.pdf" }, (await UltimoEmailPara("ura5170@exemplo.com.br"))["anexos"].Select(a => (string)a));
+            Assert.Contains("(102,00)Tj", await Pdf("TempRelatorios/Boleto00000005170.pdf"));
+        }
+
         // ------------------------------------------------------------------ J77 partner slip query/download (hash header)
 
         static async Task<(int Status, JToken Body)> ComHash(string caminho, string hash)
@@ -567,6 +584,51 @@ namespace WebApiServiceMobile.Tests
             (status, body) = await Api.Post("api/portal/gerar-danfe", new { cliCodigo = 5260, notaFiscal = nota }, Portal(5260));
             Assert.Equal(403, status);
             Assert.Equal("Nota fiscal não possui protocolo, campo NotasFiscaisSaída.ProcNfe", (string)Api.Json(body));
+        }
+
+        // An NFS-e of company u (unit u, customer u): invoice and RPS 7u (series 'A'), issued in the production lot.
+        static void Nfse(int u)
+        {
+            UnidadeComPortal(u);
+            Cliente(u, u);
+            Api.Sql($@"UPDATE Empresas SET ""InscriçãoMunicipal"" = '12345', ""Endereço"" = 'Rua A, 10', Bairro = 'Centro', ""Município"" = 'Curitiba', Uf = 'PR', CEP = '80000-000' WHERE CodEmpresa = {u};
+                       INSERT INTO ""NotasFiscaisSaída"" (""Planílha"", Empresa, Cliente, ""NúmeroNota"", ""Série"", Status, ""DataEmissão"", ValorNF, ValorNota, NomeCliente, CGCCPF,
+                           ""Endereço"", ""Número"", Bairro, Cidade, Estado, CEP, TextoNF1, TextoNF2, CodTipoServiço, BaseISS, ISS, VISS, PIS, VPIS, DPIS)
+                       VALUES ({u}, {u}, {u}, 7{u}, 'A', 'A', '2030-05-10 00:00:00.000', 500, 496.75, 'CLIENTE {u}', '123.456.789-09',
+                           'Rua B', '20', 'Batel', 'Curitiba', 'PR', '80420-000', 'Monitoramento de alarme', 'maio/2030', '11.02', 500, 5, 25, 0.65, 3.25, 1);
+                       INSERT INTO RPS (CodEmpresa, NumeroRPS, SerieRPS, StatusRPS, NumeroNFSe, NumeroLote, DataEmissaoNFSe, CodigoVerificacao, RPSProducao, CodEnvioLoteRPS)
+                       VALUES ({u}, 7{u}, 'A', 'A', '203000{u}', 9{u}, '2030-05-10 10:00:00.000', 'VER-{u}', 1, {u});
+                       INSERT INTO EnviosLoteRPS (CodEmpresa, NumeroLote, Status, Protocolo, CodEnvioLoteRPS, LoteProducao) VALUES ({u}, 9{u}, 'NFS-e Gerada', 'PROT-{u}', {u}, 1);
+                       INSERT INTO ParametrosNFSe (CodEmpresa, DiretorioNotasPdf) VALUES ({u}, '{Path.Combine(Api.RunDir, "nfse" + u)}');");
+        }
+
+        [Fact]
+        public async Task J80_TheNfseMirrorIsPrintedFromTheInvoicesData()
+        {
+            Nfse(5250);
+            var (status, body) = await Api.Get("api/EspelhoNotaFiscal?codEmpresa=5250&codUnidade=5250&numeroRPS=75250&serieRps=A&producao=true&jalralix=true", Portal(5250));
+            Assert.Equal("Espelho_5250_75250_A.pdf", (string)Api.Json(body));
+            string pdf = await Pdf("TempRelatorios/EspelhoNFSe/Espelho_5250_75250_A.pdf");
+            Assert.Contains("(2030005250 / 75250 - A)Tj", pdf);
+            Assert.Contains("(10/05/2030 / VER-5250)Tj", pdf);
+            Assert.Contains("(Segurança 5250 Ltda - CNPJ 11.222.333/0001-81 - IM 12345)Tj", pdf);
+            Assert.Contains("(CLIENTE 5250 - CNPJ/CPF 123.456.789-09 - IM", pdf);
+            Assert.Contains("(MONITORAMENTO DE ALARME MAIO/2030)Tj", pdf);
+            Assert.Contains("(R$ 500,00 / 5,00% / R$ 25,00)Tj", pdf);
+            Assert.Contains("(R$ 496,75)Tj", pdf);     // less the withheld PIS
+        }
+
+        [Fact]
+        public async Task J80_TheStoredNfseMirrorIsServed()
+        {
+            Nfse(5255);
+            Directory.CreateDirectory(Path.Combine(Api.RunDir, "nfse5255"));
+            byte[] guardado = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4\n% NFS-e 2030005255 CLIENTE 5255\n%%EOF\n");
+            File.WriteAllBytes(Path.Combine(Api.RunDir, "nfse5255", "Espelho_5255_75255_A.pdf"), guardado);
+
+            var (status, body) = await Api.Get("api/EspelhoNotaFiscal?codEmpresa=5255&codUnidade=5255&numeroRPS=75255&serieRps=A&producao=true&jalralix=false", Portal(5255));
+            Assert.Equal("Espelho_5255_75255_A.pdf", (string)Api.Json(body));
+            Assert.Equal(guardado, await Api.Http.GetByteArrayAsync("TempRelatorios/EspelhoNFSe/Espelho_5255_75255_A.pdf"));
         }
 
         // ------------------------------------------------------------------ J81 rental receipt PDF

@@ -2,8 +2,8 @@ using Newtonsoft.Json.Linq;
 
 namespace WebApiServiceMobile.Tests
 {
-    /// <summary>The mobile seller app (jobs J1, J3-J8, J10-J15): sign-in/logoff and version checks, product versions, the API's
-    /// help pages, prospects (list, search, map, create, edit, inactivate, delete, form lookups), their contacts, sales actions
+    /// <summary>The mobile seller app (jobs J1, J3-J15): sign-in/logoff and version checks, product versions, the API's
+    /// help pages, prospects (list, search, map, create, edit, inactivate, delete, form lookups), their contacts, the agenda, sales actions
     /// (with the agenda and Google Calendar), the prospect's timeline, the seller's dashboard and ranking, the installation
     /// follow-up and the Serasa credit check. The mobile sign-in stays behind the licence check (its refusal is tested); the
     /// other actions are called with the token that /token would issue. Keys 1000-1999, one block of 20 per test.</summary>
@@ -362,6 +362,22 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("O contato possui ações!", Erro(await excluir(1192)));
             Assert.Equal("true", await excluir(1193));
             Assert.Equal("1191,1192", Api.Sql("SELECT group_concat(CodContato) FROM ProspectsContatos WHERE CodProspect = 1190"));
+        }
+
+        // ------------------------------------------------------------------ J9 agenda
+
+        [Fact]
+        public async Task J9_AnAppointmentThatASalesActionPointsToIsNotDeleted()
+        {
+            Unidade(1900);
+            Prospect(1910, 1900, "Oficina Norte");
+            Api.Sql(@"INSERT INTO Agenda (CodAtividade, Atividade, Data, ""Usuário"", Status) VALUES (1911, 'A', '2030-06-01 00:00:00.000', 'vendedor', 'A');
+                      INSERT INTO ""ProspectsAçãoVendas"" (""CodAção"", CodProspect, codAtividade) VALUES (1911, 1910, 1911);");
+
+            var (status, body) = await Api.Send(HttpMethod.Delete, "api/Agenda?usuario=vendedor&codProspect=1910", "{\"codAtividade\": 1911}", Vendedor);
+            Assert.Equal(500, status);
+            Assert.Equal("Agendamento vinculado a uma ação de venda, exclua a ação de venda para remover este agendamento!", Erro(body));
+            Assert.Equal("1911", Api.Sql("SELECT codAtividade FROM Agenda JOIN \"ProspectsAçãoVendas\" USING (codAtividade) WHERE \"CodAção\" = 1911"));
         }
 
         // ------------------------------------------------------------------ J10 sales actions
