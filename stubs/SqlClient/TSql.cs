@@ -1,7 +1,8 @@
 // Stand-in for SQL Server's T-SQL dialect, used by the System.Data.SqlClient stand-in of this folder:
 // rewrites each batch of T-SQL that the code sends into SQLite SQL, statement by statement.
-// Handled: table hints, [brackets], dbo., N'..', ISNULL (of a date column: its type), LEFT/RIGHT, TOP n (also in subqueries and UNION
-// branches), + and - (TSQL_ADD/TSQL_SUB decide at run time: numbers, dates or text), CAST/CONVERT,
+// Handled: table hints, [brackets], dbo., N'..', ISNULL (of a date column: its type), LEFT/RIGHT, TOP n (also in subqueries
+// and UNION branches), + and - (TSQL_ADD/TSQL_SUB decide at run time: numbers, dates or text), CAST (to a number: with a
+// number's affinity)/CONVERT,
 // DATEADD/DATEDIFF/DATEPART units, SCOPE_IDENTITY()/@@IDENTITY, CURRENT_TIMESTAMP, COLLATE, 'true'/'false'
 // compared with bit columns, date literals (mdy and ISO) -> the stored ISO form, COL_LENGTH,
 // INFORMATION_SCHEMA/sys catalog views, OUTPUT INSERTED -> RETURNING (also INTO a table variable),
