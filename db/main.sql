@@ -10,17 +10,19 @@
 --    nvarchar(n), text, ntext, uniqueidentifier, varbinary(n). The stand-in gives the code the values in the
 --    CLR type SqlClient would (int -> Int32, bit -> Boolean, money/decimal(p,s) -> Decimal with that scale,
 --    datetime/date -> DateTime, time -> TimeSpan), from these declared names.
---  * The identity column: INTEGER PRIMARY KEY (SQLite numbers it; it reads back as Int32; SCOPE_IDENTITY() works).
+--  * The identity column: INTEGER PRIMARY KEY AUTOINCREMENT (SQLite numbers it and, as IDENTITY, never gives a deleted
+--    id again; it reads back as Int32; SCOPE_IDENTITY() works).
 --  * Every text column: COLLATE NOCASE, because SQL Server compares text without case (the stand-in makes
 --    NOCASE Unicode-aware and blind to trailing spaces, as SQL Server's default collation).
 --  * Defaults: DEFAULT 0, DEFAULT '', and for GETDATE(): DEFAULT (strftime('%Y-%m-%d %H:%M:%f','now','localtime')).
 --  * Values in INSERTs here: dates as 'yyyy-MM-dd HH:mm:ss.fff' (the stored form), bit as 0/1. Rows only for
 --    settings; tests put their own data in.
---  * Foreign keys are not enforced (SQLite's default), so a table may name one that is not here yet.
+--  * Foreign keys (col int REFERENCES Parent (Key)) are enforced by the stand-in as SQL Server enforces them, with its
+--    error text (547: table and column): declare the ones the code relies on, with the parent table here too.
 
 -- Users of the back office and the mobile apps (Usuario.ValidarUsuario, ValidarInativacao, ValidarExpediente*).
 CREATE TABLE Senhas (
-    "IDUsuário" INTEGER PRIMARY KEY,
+    "IDUsuário" INTEGER PRIMARY KEY AUTOINCREMENT,
     "Usuário" nvarchar(50) COLLATE NOCASE,
     EmailCadastro nvarchar(100) COLLATE NOCASE,
     SenhaSis nvarchar(50) COLLATE NOCASE,
@@ -71,13 +73,13 @@ CREATE TABLE SenhasHorarios (
 );
 
 CREATE TABLE Feriados (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Data datetime
 );
 
 -- Appointments of users and prospects' contacts (Models/V2/Agenda.cs, AgendaController).
 CREATE TABLE Agenda (
-    CodAtividade INTEGER PRIMARY KEY,
+    CodAtividade INTEGER PRIMARY KEY AUTOINCREMENT,
     Atividade nvarchar(1) COLLATE NOCASE,
     Data datetime,
     Hora datetime,
@@ -96,7 +98,7 @@ CREATE TABLE Agenda (
 );
 
 CREATE TABLE ProspectsContatos (
-    CodContato INTEGER PRIMARY KEY,
+    CodContato INTEGER PRIMARY KEY AUTOINCREMENT,
     CodProspect int,
     Nome nvarchar(100) COLLATE NOCASE,
     Fone1 nvarchar(20) COLLATE NOCASE,
@@ -117,7 +119,7 @@ CREATE TABLE ProspectsContatos (
 );
 
 CREATE TABLE "ProspectsAçãoVendas" (
-    "CodAção" INTEGER PRIMARY KEY,
+    "CodAção" INTEGER PRIMARY KEY AUTOINCREMENT,
     Data datetime,
     Hora datetime,
     CodProspect int,
@@ -132,13 +134,13 @@ CREATE TABLE "ProspectsAçãoVendas" (
     "Ação" int,
     Latitude decimal(18,8),
     Longitude decimal(18,8),
-    codAtividade int
+    codAtividade int REFERENCES Agenda (CodAtividade)
 );
 
 -- Where each unit's Sigma monitoring database is (Funcoes.connStringSigma, ConexaoSigma.cs): Servidor is the
 -- "Data Source" of the Sigma connection, here the stand-in's second file.
 CREATE TABLE "ConexãoSigma" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Unidade int,
     IDSigma int,
     IDGrupoSigma int,
@@ -171,7 +173,7 @@ VALUES (1, 1, 0, 'App_Data/sigma.db', 'sigma', 'sa', 'senha', 1);
 -- Customers (Portal.ValidarClientesPortal: the portal's sign-in by code, e-mail or CPF/CNPJ; SenhaOnline is the
 -- portal password, stored as Funcoes.CriptografaSenha gives it).
 CREATE TABLE Clientes (
-    CodCliente INTEGER PRIMARY KEY,
+    CodCliente INTEGER PRIMARY KEY AUTOINCREMENT,
     Nome nvarchar(100) COLLATE NOCASE,
     Unidade int,
     CGCCPF nvarchar(20) COLLATE NOCASE,
@@ -271,12 +273,30 @@ CREATE TABLE Clientes (
     FormaPagamento int,
     IncardTokenInside nvarchar(100) COLLATE NOCASE,
     "CodSituação" int,
-    "CodOcupação" int
+    "CodOcupação" int,
+    Contato1 nvarchar(50) COLLATE NOCASE,
+    "InscriçãoMunicipal" nvarchar(20) COLLATE NOCASE,
+    NotaPersonalizada bit DEFAULT 0,
+    textoNF1 nvarchar(200) COLLATE NOCASE,
+    textoNF2 nvarchar(200) COLLATE NOCASE,
+    textoNF3 nvarchar(200) COLLATE NOCASE,
+    textoNF4 nvarchar(200) COLLATE NOCASE,
+    textoNF5 nvarchar(200) COLLATE NOCASE,
+    textoNF6 nvarchar(200) COLLATE NOCASE,
+    textoNF7 nvarchar(200) COLLATE NOCASE,
+    textoNF8 nvarchar(200) COLLATE NOCASE,
+    textoNF9 nvarchar(200) COLLATE NOCASE,
+    textoNF10 nvarchar(200) COLLATE NOCASE,
+    TpISS nvarchar(2) COLLATE NOCASE,
+    "MunicípioISS" nvarchar(50) COLLATE NOCASE,
+    EstadoISS nvarchar(2) COLLATE NOCASE,
+    SemDescontoBoleto bit DEFAULT 0,
+    PercDescontoBoleto money
 );
 
 -- The customer portal's settings per unit (a unit without a row has no portal).
 CREATE TABLE ConfiguracoesPortal (
-    ConPor_Codigo INTEGER PRIMARY KEY,
+    ConPor_Codigo INTEGER PRIMARY KEY AUTOINCREMENT,
     CodInterno int,
     Uni_Codigo int,
     ConfigPortalBloqueiaInativos bit NOT NULL DEFAULT 0,
@@ -347,7 +367,7 @@ CREATE TABLE ConfiguracoesPortal (
 
 -- Units (branches). ModLib: the mask of the modules enabled for the unit (position 10 'A' = customer portal).
 CREATE TABLE Unidades (
-    CodUnidade INTEGER PRIMARY KEY,
+    CodUnidade INTEGER PRIMARY KEY AUTOINCREMENT,
     Unidade nvarchar(100) COLLATE NOCASE,
     ModLib nvarchar(50) COLLATE NOCASE,
     "EndereçoExternoIntegra" nvarchar(200) COLLATE NOCASE,
@@ -403,14 +423,14 @@ CREATE TABLE Unidades (
 
 -- The units each user may reach (Unidade.BuscarUnidades).
 CREATE TABLE SenhasUnidades (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Usuário" nvarchar(50) COLLATE NOCASE,
     Unidade int
 );
 
 -- Companies of the group, each in a unit (Widgets, Funcoes.retornaConciliadas).
 CREATE TABLE Empresas (
-    CodEmpresa INTEGER PRIMARY KEY,
+    CodEmpresa INTEGER PRIMARY KEY AUTOINCREMENT,
     Unidade int,
     Fantasia nvarchar(100) COLLATE NOCASE,
     CGC nvarchar(20) COLLATE NOCASE,
@@ -451,7 +471,7 @@ CREATE TABLE Empresas (
 -- Quotes (sales); Widgets sums them by month of Fechamento (or of Liberação). CodInterno is the identity;
 -- Planílha, the number that ties the quote to its items, comes from Funcoes.addPlanilha.
 CREATE TABLE "Orçamentos" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     Empresa int,
     Vendedor int,
@@ -578,7 +598,7 @@ CREATE TABLE "Orçamentos" (
 
 -- Sales targets per salesperson and month (Widgets: the "meta").
 CREATE TABLE "PrevisãoVendas" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Vendedor int,
     "Mês" int,
     Ano int,
@@ -588,7 +608,7 @@ CREATE TABLE "PrevisãoVendas" (
 
 -- Lists of codes kept per entity (CodEntidade; 117 = SAC ticket types, TiposAtendimentoSAC).
 CREATE TABLE DadosEntidades (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodEntidade int,
     Codigo nvarchar(10) COLLATE NOCASE,
     Descreve nvarchar(100) COLLATE NOCASE,
@@ -598,7 +618,7 @@ CREATE TABLE DadosEntidades (
 
 -- Customer service tickets (Reclamacoes.gravarReclamacao: AllManagerSAC, SAC).
 CREATE TABLE "SACReclamações" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Data datetime,
     Hora datetime,
     Cliente int,
@@ -626,7 +646,7 @@ CREATE TABLE "SACReclamações" (
 -- Positions of the field staff (technicians, salesmen) sent by the mobile apps (Geolocalizacao.registraGeocoder,
 -- VendasMobile.registraGeocoder); CodCliente is the person's code (a Clientes row). Evento: 'S' a plain position.
 CREATE TABLE "GeoLocalização" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     DataEvento datetime,
     Latitude float,
@@ -642,7 +662,7 @@ CREATE TABLE "GeoLocalização" (
 -- OSServiços, ...) point at; Ordem the number the customer sees. Status: A open, P pending, B closed, F billed,
 -- C cancelled. DataAgenda holds the day, HoraAgenda the time on 1899-12-30 (DataAgenda+HoraAgenda+2 = the moment).
 CREATE TABLE OSs (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     Ordem int,
     Empresa int,
@@ -703,7 +723,8 @@ CREATE TABLE OSs (
     DataFaturamento datetime,
     "UsuárioFechamento" nvarchar(50) COLLATE NOCASE,
     "UsuárioReabertura" nvarchar(50) COLLATE NOCASE,
-    Etapa int
+    Etapa int,
+    MotivoReabertura nvarchar(500) COLLATE NOCASE
 );
 
 -- ---------------------------------------------------------------- Remoting: field service (issue 20, OS/Sigma classes)
@@ -742,7 +763,7 @@ CREATE TABLE Chamados (
 -- The portal's social-media links: one row per unit, and the default row (Unidade null) that the
 -- table's creation (AtualizaBancoScripts.AdicionarTabelaLinksRedesSociaisPortal) seeds.
 CREATE TABLE ConfiguracoesPortalLinksRedesSociais (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     ConPorLinkFacebook nvarchar(200) COLLATE NOCASE,
     ConPorLinkWhatsapp nvarchar(200) COLLATE NOCASE,
     ConPorLinkInstagram nvarchar(200) COLLATE NOCASE,
@@ -760,7 +781,7 @@ INSERT INTO ConfiguracoesPortalLinksRedesSociais (ConPorLinkFacebook, ConPorLink
 -- Saldo is what is still owed (0 = paid); Debito what was paid. FormaPagamento points at FormasPagto and, with Empresa,
 -- at the bank account of BancosEmpresa that issues the slip.
 CREATE TABLE ContasReceber (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     Cliente int,
     Empresa int,
@@ -792,12 +813,38 @@ CREATE TABLE ContasReceber (
     "Usuário" nvarchar(50) COLLATE NOCASE,
     Pago bit DEFAULT 0,
     EventosDuplicata ntext COLLATE NOCASE,
-    Protesto bit DEFAULT 0
+    Protesto bit DEFAULT 0,
+    CentroResultados int,
+    Remessa bit DEFAULT 0
+);
+
+-- Receivables taken out (cancelled or replaced), with the original's key (CodInternoOriginal); the Mittu slip update
+-- keeps the old number here before it moves the receivable to the new one.
+CREATE TABLE ContasReceberEliminadas (
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
+    "Planílha" int,
+    DataCancelamento datetime,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    MotivoCancelamento nvarchar(200) COLLATE NOCASE,
+    "Número" int,
+    Letra nvarchar(2) COLLATE NOCASE,
+    "Emissão" datetime,
+    Vencimento datetime,
+    Cliente int,
+    NomeCliente nvarchar(100) COLLATE NOCASE,
+    Empresa int,
+    ValorDuplicata money,
+    "NossoNúmero" nvarchar(30) COLLATE NOCASE,
+    EventosDuplicata ntext COLLATE NOCASE,
+    CodInternoOriginal int,
+    CentroResultados int,
+    Remessa bit DEFAULT 0,
+    FormaPagamento int
 );
 
 -- Payment methods; Bloqueto is the bank code of the slip it issues (900/950: slips issued outside).
 CREATE TABLE FormasPagto (
-    CodFormaPagto INTEGER PRIMARY KEY,
+    CodFormaPagto INTEGER PRIMARY KEY AUTOINCREMENT,
     FormaPagto nvarchar(50) COLLATE NOCASE,
     Bloqueto nvarchar(3) COLLATE NOCASE,
     "CartãoCrédito" bit DEFAULT 0,
@@ -811,7 +858,7 @@ CREATE TABLE FormasPagto (
 
 -- The bank accounts of each company, per payment method: the slip's layout data.
 CREATE TABLE BancosEmpresa (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Empresa int,
     FormaPagamento int,
     CodBanco nvarchar(3) COLLATE NOCASE,
@@ -840,12 +887,25 @@ CREATE TABLE BancosEmpresa (
     CorrespondenteSicoob bit DEFAULT 0,
     TempoExibirPortal int DEFAULT 0,
     Credencial nvarchar(100) COLLATE NOCASE,
-    Chave nvarchar(100) COLLATE NOCASE
+    Chave nvarchar(100) COLLATE NOCASE,
+    UsaMittu bit DEFAULT 0,
+    "MittuEndereço" nvarchar(200) COLLATE NOCASE,
+    MittuUser nvarchar(100) COLLATE NOCASE,
+    MittuPass nvarchar(100) COLLATE NOCASE,
+    MittuID nvarchar(100) COLLATE NOCASE,
+    MittuSecret nvarchar(200) COLLATE NOCASE,
+    MittuContrato int,
+    MittuIDProduto int,
+    MittuCDProduto int,
+    MittuCDEspecie int,
+    ProtestoAuto bit DEFAULT 0,
+    Protesto nvarchar(10) COLLATE NOCASE,
+    PercentualDesconto money
 );
 
 -- Invoices issued (NFS-e/NF-e) and the temporary ones, by sheet (Planílha) of the receivable or the OS.
 CREATE TABLE "NotasFiscaisSaída" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     Empresa int,
     Cliente int,
@@ -874,11 +934,44 @@ CREATE TABLE "NotasFiscaisSaída" (
     Cidade nvarchar(50) COLLATE NOCASE,
     Estado nvarchar(2) COLLATE NOCASE,
     CEP nvarchar(10) COLLATE NOCASE,
-    Fone nvarchar(20) COLLATE NOCASE
+    Fone nvarchar(20) COLLATE NOCASE,
+    "Operação" nvarchar(100) COLLATE NOCASE,
+    "CodTipoServiço" nvarchar(10) COLLATE NOCASE,
+    BaseISS money,
+    ISS float,
+    VISS money,
+    DISS bit DEFAULT 0,
+    PIS float,
+    VPIS money,
+    DPIS bit DEFAULT 0,
+    COFINS float,
+    VCOFINS money,
+    DCOFINS bit DEFAULT 0,
+    CSLL float,
+    VCSLL money,
+    DCSLL bit DEFAULT 0,
+    INSS float,
+    VINSS money,
+    DINSS bit DEFAULT 0,
+    IRPF float,
+    VIRPF money,
+    DIRPF bit DEFAULT 0,
+    TotalAcrescimo money,
+    "MunicípioIncidênciaISS" nvarchar(50) COLLATE NOCASE,
+    "EstadoIncidênciaISS" nvarchar(2) COLLATE NOCASE,
+    TipoISS nvarchar(2) COLLATE NOCASE,
+    Observ1 nvarchar(200) COLLATE NOCASE,
+    Observ2 nvarchar(200) COLLATE NOCASE,
+    Observ3 nvarchar(200) COLLATE NOCASE,
+    Observ4 nvarchar(200) COLLATE NOCASE,
+    Observ5 nvarchar(200) COLLATE NOCASE,
+    BOUTROS money,
+    VOUTROS money,
+    OUTROS float
 );
 
 CREATE TABLE "NotasFiscaisSaídaTemp" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     Empresa int,
     Status nchar(1) COLLATE NOCASE,
@@ -892,7 +985,7 @@ CREATE TABLE "NotasFiscaisSaídaTemp" (
 
 -- Service invoices' RPS and the NFS-e number the city gave them.
 CREATE TABLE RPS (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodEmpresa int,
     NumeroRPS int,
     SerieRPS nvarchar(5) COLLATE NOCASE,
@@ -902,12 +995,15 @@ CREATE TABLE RPS (
     DataEmissaoNFSe datetime,
     CodigoVerificacao nvarchar(50) COLLATE NOCASE,
     URLNFSe nvarchar(500) COLLATE NOCASE,
-    RPSProducao bit DEFAULT 0
+    RPSProducao bit DEFAULT 0,
+    XmlNfse ntext COLLATE NOCASE,
+    NFSeSubstituida nvarchar(20) COLLATE NOCASE,
+    CodEnvioLoteRPS int
 );
 
 -- Deliveries of an OS (each billed with its own invoice sheet) and receivables grouped into one.
 CREATE TABLE OSEntregas (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "PlanílhaOS" int,
     "PlanílhaEntrega" int,
     Tipo nchar(1) COLLATE NOCASE,
@@ -921,7 +1017,7 @@ CREATE TABLE OSEntregas (
 );
 
 CREATE TABLE ContasReceberAgrupadas (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     DuplAgrupada int,
     Empresa int,
@@ -966,7 +1062,7 @@ CREATE TABLE PagamentoCartaoPortal (
 );
 
 CREATE TABLE CartaoCliente (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente numeric(18,0),
     Nome nvarchar(50) COLLATE NOCASE,
     Vencimento char(7) COLLATE NOCASE,
@@ -987,7 +1083,7 @@ CREATE TABLE LogCartaoCreditoPortal (
 -- Satisfaction surveys: the questions (general ones have no unit) and the answers, one row per survey with a column
 -- P<ordem> per question (SACPesquisas.GravarPesquisaOs). Tipo: M maintenance/I installation OS, R complaint, P periodic.
 CREATE TABLE "SacQuestões" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Unidade int,
     "TipoAvaliação" nchar(1) COLLATE NOCASE,
     Ordem int,
@@ -996,7 +1092,7 @@ CREATE TABLE "SacQuestões" (
 );
 
 CREATE TABLE SACPesquisas (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     Tipo nchar(1) COLLATE NOCASE,
     Data datetime,
@@ -1059,7 +1155,7 @@ CREATE TABLE ConfiguracoesPortalProspectUnidade (
 
 -- The customer's contract (portal "Meu contrato").
 CREATE TABLE ClientesContratos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     NumContrato nvarchar(30) COLLATE NOCASE,
     "TérminoContrato" datetime
@@ -1068,7 +1164,7 @@ CREATE TABLE ClientesContratos (
 -- The portal's contacts: people who sign in to the portal (e-mail and password) for one or more customers, with
 -- what each customer lets them see (PortalContatosLiberacao).
 CREATE TABLE PortalContatos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     NomeContato varchar(200) COLLATE NOCASE NOT NULL,
     ContatoCPF varchar(11) COLLATE NOCASE NOT NULL,
     Email varchar(200) COLLATE NOCASE NOT NULL,
@@ -1081,7 +1177,7 @@ CREATE TABLE PortalContatos (
 );
 
 CREATE TABLE PortalContatosLiberacao (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodContato int,
     CodCliente int,
     LiberaAceiteDigital bit,
@@ -1098,27 +1194,58 @@ CREATE TABLE PortalContatosLiberacao (
 
 -- Batches of RPS sent to the city (Status 'NFS-e Gerada' once the city issued the NFS-e).
 CREATE TABLE EnviosLoteRPS (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodEmpresa int,
     NumeroLote int,
-    Status nvarchar(50) COLLATE NOCASE
+    Status nvarchar(50) COLLATE NOCASE,
+    Protocolo nvarchar(50) COLLATE NOCASE,
+    CodEnvioLoteRPS int,
+    LoteProducao bit DEFAULT 0
 );
 
 -- NFS-e settings per company: the city's provider, its authenticity-link template, the logo printed on the DANFE,
--- and the company's DevExpress mirror layout (if any).
+-- the company's DevExpress mirror layout (if any), and the folder of its stored NFS-e mirror PDFs (DiretorioNotasPdf).
 CREATE TABLE ParametrosNFSe (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodEmpresa int,
     Prestadora nvarchar(100) COLLATE NOCASE,
     "URLAutenticidade" nvarchar(500) COLLATE NOCASE,
     UtilizarDevExpress bit DEFAULT 0,
     RelatorioDevExpressArray varbinary(8000),
-    LogoEmpresa varbinary(8000)
+    LogoEmpresa varbinary(8000),
+    DiretorioNotasPdf nvarchar(500) COLLATE NOCASE
+);
+
+-- The company's municipal tax codes per service-list item (the NFS-e mirror, EspelhoDadosEmpresa).
+CREATE TABLE EmpresasCodigosTributacao (
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
+    CodEmpresa int,
+    ItemListaServico nvarchar(10) COLLATE NOCASE,
+    CodigoTributacaoMunicipio nvarchar(20) COLLATE NOCASE,
+    Cnae nvarchar(20) COLLATE NOCASE,
+    Nbs nvarchar(20) COLLATE NOCASE,
+    ItemListaServicoPersonalizado nvarchar(20) COLLATE NOCASE
+);
+
+-- IBGE's municipalities and districts (UF and Munic: the state's and the municipality's codes).
+CREATE TABLE "MunicípiosIBGE" (
+    UF nvarchar(2) COLLATE NOCASE,
+    NomeUF nvarchar(50) COLLATE NOCASE,
+    Munic nvarchar(5) COLLATE NOCASE,
+    NomeMunic nvarchar(100) COLLATE NOCASE,
+    Distr nvarchar(9) COLLATE NOCASE,
+    NomeDistr nvarchar(100) COLLATE NOCASE
+);
+
+-- The service list (LC 116) items: Código as 11.02, and their description.
+CREATE TABLE "TipoServiços" (
+    "Código" decimal(5,2),
+    "Descrição" nvarchar(500) COLLATE NOCASE
 );
 
 -- Bonuses granted to a customer (a month not charged); BonificaIntegral: the whole month.
 CREATE TABLE "ClientesBonificações" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     Data datetime,
     Cancelado bit DEFAULT 0,
@@ -1128,7 +1255,7 @@ CREATE TABLE "ClientesBonificações" (
 
 -- Calls the program made to outside APIs (Funcoes.gravaEventoAPI), with what was sent and answered.
 CREATE TABLE LogChamadasAPIs (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Usuário" nvarchar(50) COLLATE NOCASE,
     DataEvento datetime,
     Integrador nvarchar(50) COLLATE NOCASE,
@@ -1143,7 +1270,7 @@ CREATE TABLE LogChamadasAPIs (
 
 -- PJBank's webhook: the changes of the card transactions (chargebacks, cancellations), per company.
 CREATE TABLE WebHookTransacao (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     operacao varchar(50) COLLATE NOCASE,
     tipo varchar(50) COLLATE NOCASE,
     tid varchar(50) COLLATE NOCASE,
@@ -1168,7 +1295,7 @@ CREATE TABLE WebHookTransacao (
 
 -- The customers' insurance policies (ApoliceSeguradora: quotes made through the insurer, monthly value and status).
 CREATE TABLE ApoliceSeguradora (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCotacao int,
     CodCliente int,
     ValorApoliceServiceMensal float,
@@ -1179,7 +1306,7 @@ CREATE TABLE ApoliceSeguradora (
 
 -- Minimum and default price per vehicle type (DadosEntidades) and unit, for the vehicle-blocking service.
 CREATE TABLE "GRVeículosValorMínimo" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "TipoVeículo" int,
     Unidade int,
     "ValorMínimo" money,
@@ -1189,7 +1316,7 @@ CREATE TABLE "GRVeículosValorMínimo" (
 
 -- LGPD terms accepted by customers (CodCliente) or witnesses (CodTestemunha), per term and app ("termo-geral", "cookie-geral").
 CREATE TABLE TermosAceiteLGPD (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente numeric(18,0),
     CodTestemunha numeric(18,0),
     DataAceite datetime,
@@ -1199,7 +1326,7 @@ CREATE TABLE TermosAceiteLGPD (
 
 -- What the IVR (URA) sent: the customer's slips e-mailed on a phone request (S sent, E error), per option chosen.
 CREATE TABLE UraHistorico (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Cliente int,
     Telefone nvarchar(20) COLLATE NOCASE,
     Documento nvarchar(20) COLLATE NOCASE,
@@ -1215,7 +1342,7 @@ CREATE TABLE UraHistorico (
 -- What the technicians report from the mobile app about their day and each OS (OSEventosTecnico.gravaEvento):
 -- TipoNotificação "In", "Out", "Em Deslocamento", "No Local", "Em Pausa", "Encerrada", "Cancelamento", ...
 CREATE TABLE "OSNotificações" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Técnico" int,
     "TipoNotificação" nvarchar(30) COLLATE NOCASE,
     Data datetime,
@@ -1228,7 +1355,7 @@ CREATE TABLE "OSNotificações" (
 
 -- Installations sold through the Dorbevio start-up process, followed by the technician's events (OSEventosTecnico).
 CREATE TABLE DorbevioStartup (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "PlanílhaOS" int,
     Status nchar(1) COLLATE NOCASE,
     "StatusInstalação" nchar(1) COLLATE NOCASE,
@@ -1241,14 +1368,14 @@ CREATE TABLE DorbevioStartup (
 
 -- Calls of the MBX collection IVR: the customer each CallID came from (MBXController).
 CREATE TABLE "OpensLigações" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CallID nvarchar(100) COLLATE NOCASE,
     Cliente int
 );
 
 -- E-mails queued for the mail job (Status 'P' pending), e.g. the MBX slips (DuplicatasBoleto: the receivables).
 CREATE TABLE EmailsControle (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Para nvarchar(500) COLLATE NOCASE,
     Assunto nvarchar(200) COLLATE NOCASE,
     Mensagem ntext COLLATE NOCASE,
@@ -1263,7 +1390,7 @@ CREATE TABLE EmailsControle (
 
 -- Cheques received; Status 'D' returned, 'P' pending (the debt check of CriarOsIntegracao).
 CREATE TABLE ChequesRecebidos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Cliente int,
     ValorCheque money,
     Status nchar(1) COLLATE NOCASE
@@ -1271,7 +1398,7 @@ CREATE TABLE ChequesRecebidos (
 
 -- The customers' alarm panels (keys) at the monitoring company (EmpresaSigma), with their partition.
 CREATE TABLE Chaves (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     EmpresaSigma int,
     Chave nvarchar(20) COLLATE NOCASE,
@@ -1281,7 +1408,7 @@ CREATE TABLE Chaves (
 
 -- Other addresses of a customer (an OS may point at one with CodEndereço).
 CREATE TABLE "ClientesEndereços" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     "Endereço" nvarchar(100) COLLATE NOCASE,
     NumCasa nvarchar(10) COLLATE NOCASE,
@@ -1299,7 +1426,7 @@ CREATE TABLE "ClientesEndereços" (
 
 -- Visits of an OS (by Planílha); the times on 1899-12-30.
 CREATE TABLE OSAtendimentos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     Data datetime,
     HoraInicial datetime,
@@ -1314,7 +1441,7 @@ CREATE TABLE OSAtendimentos (
 
 -- Services, products used and products to take back of an OS (by Planílha).
 CREATE TABLE "OSServiços" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     "CodServiço" int,
     "Descrição" nvarchar(200) COLLATE NOCASE,
@@ -1330,7 +1457,7 @@ CREATE TABLE "OSServiços" (
     "CustoTécnicoTotal" money
 );
 CREATE TABLE OSProdutos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     CodProduto int,
     "Descrição" nvarchar(200) COLLATE NOCASE,
@@ -1345,7 +1472,7 @@ CREATE TABLE OSProdutos (
     Entregue real DEFAULT 0
 );
 CREATE TABLE OSProdutosRetirar (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     CodProduto int,
     "Descrição" nvarchar(200) COLLATE NOCASE,
@@ -1358,7 +1485,7 @@ CREATE TABLE OSProdutosRetirar (
 
 -- Sigma's own codes kept locally (Entidade 'D': defects), by their code in Sigma.
 CREATE TABLE EntidadesSigma (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Entidade nchar(1) COLLATE NOCASE,
     CodSigma int,
     DescricaoSigma nvarchar(200) COLLATE NOCASE,
@@ -1387,14 +1514,14 @@ INSERT INTO "StandIn.Procedimentos" (Nome, Corpo) VALUES ('fn_AddPlanilha',
 
 -- The technicians' trips to an OS (DeslocamentoMobile) and the positions sent along each trip (EventoDeslocamento).
 CREATE TABLE Deslocamento (
-    Codigo INTEGER PRIMARY KEY,
+    Codigo INTEGER PRIMARY KEY AUTOINCREMENT,
     PlanilhaOs int,
     CodTecnico int,
     DataInicio datetime,
     DataFinal datetime
 );
 CREATE TABLE EventoDeslocamento (
-    Codigo INTEGER PRIMARY KEY,
+    Codigo INTEGER PRIMARY KEY AUTOINCREMENT,
     CodigoDeslocamento int,
     Latitude float,
     Longitude float,
@@ -1407,7 +1534,7 @@ CREATE TABLE EventoDeslocamento (
 -- Requests for a manager's approval (Liberacoes, LiberacaoGerencial): pending while Ok = 0; approved when
 -- LiberadoPor is set, denied when BloqueadoPor is set.
 CREATE TABLE "Liberações" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Usuário" nvarchar(50) COLLATE NOCASE,
     Data datetime,
     Mensagem nvarchar(500) COLLATE NOCASE,
@@ -1422,7 +1549,7 @@ CREATE TABLE "Liberações" (
 
 -- Companies a user may not reach (Empresa.BuscarEmpresas).
 CREATE TABLE EmpresasRestritas (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Empresa int,
     "Usuário" nvarchar(50) COLLATE NOCASE,
     Unidade int
@@ -1430,7 +1557,7 @@ CREATE TABLE EmpresasRestritas (
 
 -- Payment plans of each method: the entry and the days of up to 12 instalments (FormaPagamento).
 CREATE TABLE "CondiçõesPagto" (
-    "CodCondição" INTEGER PRIMARY KEY,
+    "CodCondição" INTEGER PRIMARY KEY AUTOINCREMENT,
     CodFormaPagto int,
     Entrada nvarchar(10) COLLATE NOCASE,
     Data1 int,
@@ -1454,7 +1581,7 @@ CREATE TABLE "CondiçõesPagto" (
 -- The mobile apps' devices: one app (IDPacote) on one phone (GUID) of one user (Login.LoginUsuarioMobile,
 -- LogoffUsuarioMobile, ValidaUsuarioVersao: the highest VersãoApp of a package is the current one).
 CREATE TABLE DispositivosMobile (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "IDUsuário" int,
     GUID nvarchar(100) COLLATE NOCASE,
     IDFcm nvarchar(500) COLLATE NOCASE,
@@ -1468,7 +1595,7 @@ CREATE TABLE DispositivosMobile (
 -- Credit checks at Serasa (Serasa.efetuarPesquisa): each answer is kept, and one younger than the unit's validity
 -- (DadosEntidades 240, Descreve in days) is reused; the prospect's timeline lists those of its CodProspect.
 CREATE TABLE ConsultasSPC (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     CodProspect int,
     Consulta datetime,
@@ -1499,7 +1626,7 @@ CREATE TABLE ConsultasSPC (
 -- Prospects (sales leads) of the mobile seller app; Ficha: the registration sheet (FichaTecnica). Interesse, Atividade,
 -- Origem and inativoMotivo point at DadosEntidades (68, 6, 69, 245); CodCliente is the customer it became.
 CREATE TABLE Prospects (
-    CodProspect INTEGER PRIMARY KEY,
+    CodProspect INTEGER PRIMARY KEY AUTOINCREMENT,
     Ficha ntext COLLATE NOCASE,
     CodCliente int,
     Vendedor int,
@@ -1537,7 +1664,7 @@ CREATE TABLE Prospects (
 
 -- Tasks (Tarefa.gravaTarefa): Descrição as HTML, DescriçãoTXT as typed; Tempo a time on 1899-12-30.
 CREATE TABLE Tarefas (
-    CodTarefa INTEGER PRIMARY KEY,
+    CodTarefa INTEGER PRIMARY KEY AUTOINCREMENT,
     "Descrição" ntext COLLATE NOCASE,
     Status nvarchar(20) COLLATE NOCASE,
     "Responsável" nvarchar(50) COLLATE NOCASE,
@@ -1555,14 +1682,14 @@ CREATE TABLE Tarefas (
 
 -- Forms a user may not open (FormuláriosRestritos: e.g. 'HistóricoFinanceiro', Cliente.AcessaDadosFinanceirosCliente).
 CREATE TABLE "FormuláriosRestritos" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Usuário" nvarchar(50) COLLATE NOCASE,
     "Formulário" nvarchar(100) COLLATE NOCASE
 );
 
 -- Additional services (monthly extras) offered in quotes and contracted by customers.
 CREATE TABLE "ServiçosAdicionais" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Descrição" nvarchar(100) COLLATE NOCASE,
     CodPlanoSeguradora int,
     Inativo bit DEFAULT 0
@@ -1570,7 +1697,7 @@ CREATE TABLE "ServiçosAdicionais" (
 
 -- The additional services each customer contracted, with their monthly value (ServicoCliente).
 CREATE TABLE "ClientesServiçosAdicionais" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     "CodServiço" int,
     "ValorServiço" money,
@@ -1580,7 +1707,7 @@ CREATE TABLE "ClientesServiçosAdicionais" (
 
 -- Corrections of the rented equipment of a customer (Cliente.ConsultaCliente).
 CREATE TABLE CorrigeLocados (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     CodProduto int,
     Quantidade decimal(18,4),
@@ -1589,7 +1716,7 @@ CREATE TABLE CorrigeLocados (
 
 -- The products of each customer as last computed, per type ('Locado', 'Vendido'), with their cost.
 CREATE TABLE TempProdutosCliente (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Cliente int,
     CodProduto int,
     Custo money,
@@ -1599,7 +1726,7 @@ CREATE TABLE TempProdutosCliente (
 
 -- Vehicles of the tracking customers (Veiculo: after-sales, quotes' vehicles).
 CREATE TABLE "Veículos" (
-    "CodVeículo" INTEGER PRIMARY KEY,
+    "CodVeículo" INTEGER PRIMARY KEY AUTOINCREMENT,
     "Veículo" nvarchar(100) COLLATE NOCASE,
     Placa nvarchar(10) COLLATE NOCASE,
     Ativo bit DEFAULT 1,
@@ -1608,7 +1735,7 @@ CREATE TABLE "Veículos" (
 
 -- After-sales contacts with a customer (PosVenda): Data the day, Hora the time on 1899-12-30.
 CREATE TABLE "PósVenda" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     Data datetime,
     Hora datetime,
@@ -1622,7 +1749,7 @@ CREATE TABLE "PósVenda" (
 
 -- The vehicles of a tracking quote (Orcamento, Veiculo.listaVeiculosEmInstalacao).
 CREATE TABLE "OrçamentosVeículos" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     Placa nvarchar(10) COLLATE NOCASE,
     "Observações" nvarchar(500) COLLATE NOCASE,
@@ -1656,7 +1783,7 @@ CREATE TABLE "OrçamentosVeículos" (
 
 -- Cash movements and cash/bank accounts (EmpresaAllManager: balances per company).
 CREATE TABLE MovimentoCaixa (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Empresa int,
     Caixa int,
     Movimento datetime,
@@ -1668,7 +1795,7 @@ CREATE TABLE MovimentoCaixa (
 );
 
 CREATE TABLE ContasCaixa (
-    CodCaixa INTEGER PRIMARY KEY,
+    CodCaixa INTEGER PRIMARY KEY AUTOINCREMENT,
     Descreve nvarchar(50) COLLATE NOCASE,
     ContaCorrente int DEFAULT 0,
     "Aplicação" bit DEFAULT 0,
@@ -1677,7 +1804,7 @@ CREATE TABLE ContasCaixa (
 
 -- Payables (EmpresaAllManager: due buckets per company).
 CREATE TABLE ContasPagar (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Empresa int,
     Vencimento datetime,
     Saldo money
@@ -1685,7 +1812,7 @@ CREATE TABLE ContasPagar (
 
 -- Customers' cancellation requests (EmpresaAllManager: pending 'P' / in validation 'V').
 CREATE TABLE ClientesCancelamentos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     "DataComunicação" datetime,
     StatusCancelamento nchar(1) COLLATE NOCASE,
@@ -1694,7 +1821,7 @@ CREATE TABLE ClientesCancelamentos (
 
 -- Which OS a quote was turned into (EmpresaAllManager: sales by the OS's opening date).
 CREATE TABLE "OSImportação" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "PlanílhaOrçamento" int,
     "PlanílhaOS" int
 );
@@ -1702,14 +1829,14 @@ CREATE TABLE "OSImportação" (
 -- The portal app's devices (push tokens) per customer and the notifications sent to each customer
 -- (NotificacoesPortal; AtualizaBancoScripts creates them as here when they are missing).
 CREATE TABLE ClienteTokenNotificacaoPortal (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     TokenDispositivo nvarchar COLLATE NOCASE,
     CodCliente numeric(18,0),
     RecebeNotificacao bit,
     DataCadastro datetime
 );
 CREATE TABLE ClienteNotificacoesPortal (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Title nvarchar(50) COLLATE NOCASE,
     Body nvarchar COLLATE NOCASE,
     Screen nvarchar COLLATE NOCASE,
@@ -1719,14 +1846,14 @@ CREATE TABLE ClienteNotificacoesPortal (
 
 -- Technicians whose OSs another technician also sees in the mobile app (the pending OS list).
 CREATE TABLE "TécnicosVinculados" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Técnico" int,
     Vinculado int
 );
 
 -- The OSs of each route (RoteirizacaoOS): Status 'A' open, Ordenacao the visiting order.
 CREATE TABLE OSsRotas (
-    CodOSRota INTEGER PRIMARY KEY,
+    CodOSRota INTEGER PRIMARY KEY AUTOINCREMENT,
     CodRota int,
     CodOS int,
     Status nchar(1) COLLATE NOCASE,
@@ -1737,7 +1864,7 @@ CREATE TABLE OSsRotas (
 
 -- The services that are sold and done (catalogue per unit).
 CREATE TABLE "Serviços" (
-    "CodServiço" INTEGER PRIMARY KEY,
+    "CodServiço" INTEGER PRIMARY KEY AUTOINCREMENT,
     "Descrição" nvarchar(200) COLLATE NOCASE,
     "Unitário" money,
     Custo money,
@@ -1759,7 +1886,7 @@ INSERT INTO DadosEntidades (CodEntidade, Codigo) VALUES (16, '0');
 
 -- Technical reports of an OS (laudos): a product to be changed, with its quantity; Status 'A' active, 'X' removed.
 CREATE TABLE OSLaudos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     DataLaudo datetime,
     "UsuárioLaudo" nvarchar(50) COLLATE NOCASE,
@@ -1772,7 +1899,7 @@ CREATE TABLE OSLaudos (
 
 -- Problems found at an OS (Problema: a DadosEntidades row) and their pending action.
 CREATE TABLE "OSProblemas" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "PlanílhaOS" int,
     DataInicial datetime,
     DataFinal datetime,
@@ -1786,7 +1913,7 @@ CREATE TABLE "OSProblemas" (
 -- Vehicles of an OS (tracking installations) and the customers' tracked vehicles (GRVeículos), with the chips and
 -- trackers (GRChip, GRRastreador) in each; OSVeículosRetirar: the customer's vehicles an OS takes the equipment from.
 CREATE TABLE "OSVeículos" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodVei int,
     "Planílha" int,
     Placa nvarchar(10) COLLATE NOCASE,
@@ -1807,12 +1934,12 @@ CREATE TABLE "OSVeículos" (
     ReleInvertido bit DEFAULT 0
 );
 CREATE TABLE "OSVeículosRetirar" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     "CodVeículo" int
 );
 CREATE TABLE "GRVeículos" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Cliente int,
     Placa nvarchar(10) COLLATE NOCASE,
     ID nvarchar(30) COLLATE NOCASE,
@@ -1823,7 +1950,7 @@ CREATE TABLE "GRVeículos" (
     Cor nvarchar(20) COLLATE NOCASE
 );
 CREATE TABLE GRChip (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Serial nvarchar(30) COLLATE NOCASE,
     DDD int,
     Linha nvarchar(20) COLLATE NOCASE,
@@ -1831,7 +1958,7 @@ CREATE TABLE GRChip (
     Unidade int
 );
 CREATE TABLE GRRastreador (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     IdChip nvarchar(30) COLLATE NOCASE,
     "IdVersão" nvarchar(10) COLLATE NOCASE,
     Modelo nvarchar(50) COLLATE NOCASE,
@@ -1839,33 +1966,33 @@ CREATE TABLE GRRastreador (
     Unidade int
 );
 CREATE TABLE "GRVeículosChip" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "CodVeículo" int,
     CodChip int
 );
 CREATE TABLE "GRVeículosRastreador" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "CodVeículo" int,
     CodRastreador int
 );
 CREATE TABLE "OsVeículosChip" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "CodVeículo" int,
     CodChip int
 );
 CREATE TABLE "OsVeículosRastreador" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "CodVeículo" int,
     CodRastreador int
 );
 
 -- The vehicle questionnaire of tracking installations and the technicians' answers per OS and vehicle.
 CREATE TABLE OsCheckListsVeiculosPerguntas (
-    CodPergunta INTEGER PRIMARY KEY,
+    CodPergunta INTEGER PRIMARY KEY AUTOINCREMENT,
     Descricao nvarchar(200) COLLATE NOCASE
 );
 CREATE TABLE OsCheckListsVeiculosRespostas (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodTecnico int,
     CodVeiculo int,
     CodOS int,
@@ -1880,7 +2007,7 @@ CREATE TABLE OsCheckListsVeiculosRespostas (
 -- How new prospects are handed to sellers (Prospect.ValidDistribuicao): Tipo 1 = phone area code range, 2 = CEP
 -- prefix range, 3 = interest (ValorTipo), 4 = city/state, 0 = any; the seller longest without one comes first.
 CREATE TABLE ProspectsVendedoresRoteamento (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Vendedor int,
     Tipo int,
     ValorTipo nvarchar(20) COLLATE NOCASE,
@@ -1892,7 +2019,7 @@ CREATE TABLE ProspectsVendedoresRoteamento (
 );
 
 CREATE TABLE ProspectsVendedoresRoteamentoEventos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Vendedor int,
     DataHora datetime,
     Evento nvarchar(200) COLLATE NOCASE,
@@ -1903,7 +2030,7 @@ CREATE TABLE ProspectsVendedoresRoteamentoEventos (
 -- Digital acceptances of documents (quotes, addenda, cancellations) sent to customers: AceiteDigital,
 -- AceiteBravezaicoController. Ace_Status: A open, F closed (accepted), N refused, C cancelled.
 CREATE TABLE AceiteDigital (
-    Ace_Codigo INTEGER PRIMARY KEY,
+    Ace_Codigo INTEGER PRIMARY KEY AUTOINCREMENT,
     Ace_Tipo nvarchar(20) COLLATE NOCASE,
     Ace_Email nvarchar(500) COLLATE NOCASE,
     Ace_Status nchar(1) COLLATE NOCASE,
@@ -1960,7 +2087,7 @@ CREATE TABLE AceiteDigital (
 
 -- The history of each digital acceptance (AceiteDigital.GravarEvento).
 CREATE TABLE AceiteDigitalEventos (
-    AceEve_Codigo INTEGER PRIMARY KEY,
+    AceEve_Codigo INTEGER PRIMARY KEY AUTOINCREMENT,
     Ace_Codigo int,
     AceEve_Data datetime,
     AceEve_Descricao nvarchar(500) COLLATE NOCASE
@@ -1968,7 +2095,7 @@ CREATE TABLE AceiteDigitalEventos (
 
 -- The vehicles' additional services of a tracking quote.
 CREATE TABLE "OrçamentosVeículosServiçosAdicionais" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     "CodVeículoOrc" int,
     "CodServiço" int,
@@ -1977,7 +2104,7 @@ CREATE TABLE "OrçamentosVeículosServiçosAdicionais" (
 
 -- The one-off services of a quote.
 CREATE TABLE "OrçamentoServiços" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     "CodServiço" int,
     "Descrição" nvarchar(200) COLLATE NOCASE,
@@ -2085,7 +2212,7 @@ CREATE TABLE "Requisições" (
 
 -- The monthly additional services of a quote.
 CREATE TABLE "OrçamentosServiçosAdicionais" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     "CodServiço" int,
     "ValorServiço" money,
@@ -2097,7 +2224,7 @@ CREATE TABLE "OrçamentosServiçosAdicionais" (
 
 -- The products of a quote.
 CREATE TABLE "OrçamentosProdutos" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     CodProduto int,
     "Descrição" nvarchar(200) COLLATE NOCASE,
@@ -2121,14 +2248,14 @@ CREATE TABLE "OrçamentosProdutos" (
 
 -- The payment plans offered in a quote.
 CREATE TABLE "OrçamentosCondições" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     "Condição" int
 );
 
 -- Quote values as saved each time (OrcamentoEventos.gravarValores).
 CREATE TABLE "OrçamentosValores" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Orçamento" int,
     Data datetime,
     ValorMonitoramento money,
@@ -2141,7 +2268,7 @@ CREATE TABLE "OrçamentosValores" (
 
 -- Stock types of each unit (Unidade 0: every unit).
 CREATE TABLE TiposEstoque (
-    CodEstoque INTEGER PRIMARY KEY,
+    CodEstoque INTEGER PRIMARY KEY AUTOINCREMENT,
     TipoEstoque nvarchar(50) COLLATE NOCASE,
     Unidade int DEFAULT 0,
     Inativo bit DEFAULT 0,
@@ -2150,7 +2277,7 @@ CREATE TABLE TiposEstoque (
 
 -- Price tables and their items (TipoItem P product, S service; TipoIndice P percent, else value).
 CREATE TABLE ProdutosTabelas (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Nome nvarchar(100) COLLATE NOCASE,
     UtilizaValoresProprios bit DEFAULT 0,
     UtilizaPrecoCusto bit DEFAULT 0,
@@ -2158,7 +2285,7 @@ CREATE TABLE ProdutosTabelas (
 );
 
 CREATE TABLE ProdutosTabelasItens (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodTabela int,
     CodProduto int,
     TipoItem nchar(1) COLLATE NOCASE,
@@ -2170,7 +2297,7 @@ CREATE TABLE ProdutosTabelasItens (
 
 -- The products that make up a kit.
 CREATE TABLE ProdutosKits (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodProdutoKit int,
     CodProdutoAgregado int,
     Quantidade decimal(18,4),
@@ -2179,26 +2306,26 @@ CREATE TABLE ProdutosKits (
 
 -- Stock movements and cost history (the "products without price update" block, Produto).
 CREATE TABLE EstoqueMovimento (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodProduto int,
     "Planílha" int,
     DataMovimento datetime
 );
 
 CREATE TABLE NotasFiscaisEntrada (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Planilha int
 );
 
 CREATE TABLE "HistóricoCustos" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodProduto int,
     "Atualização" datetime
 );
 
 -- The minimum monthly value of each additional service per unit.
 CREATE TABLE "ServiçosAdicionaisMínimo" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "CodServiço" int,
     Unidade int,
     "ValorMínimo" money
@@ -2206,7 +2333,7 @@ CREATE TABLE "ServiçosAdicionaisMínimo" (
 
 -- Insurance plans an additional service may carry (per unit).
 CREATE TABLE SeguradorasPlanos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Descrição" nvarchar(100) COLLATE NOCASE,
     Valor money,
     Seguradora int,
@@ -2220,14 +2347,14 @@ CREATE TABLE SeguradorasPlanos (
 
 -- Quote templates (pre-models) of each unit and their items.
 CREATE TABLE "PréOrçamento" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Descrição" nvarchar(100) COLLATE NOCASE,
     "Observações" ntext COLLATE NOCASE,
     Unidade int
 );
 
 CREATE TABLE "PréOrçamentoProdutos" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "CodPréOrçamento" int,
     CodProduto int,
     Quantidade real,
@@ -2235,7 +2362,7 @@ CREATE TABLE "PréOrçamentoProdutos" (
 );
 
 CREATE TABLE "PréOrçamentoServiços" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "CodPréOrçamento" int,
     "CodServiço" int,
     Quantidade real,
@@ -2243,7 +2370,7 @@ CREATE TABLE "PréOrçamentoServiços" (
 );
 
 CREATE TABLE "PréOrçamentoServiçosAdicionais" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "CodPréOrçamento" int,
     "CodServiçoAdicional" int,
     Quantidade real
@@ -2251,7 +2378,7 @@ CREATE TABLE "PréOrçamentoServiçosAdicionais" (
 
 -- Canned texts of each unit; Identifica tells their use ('Orc': quote observations).
 CREATE TABLE Texto (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Unidade int,
     Identifica nvarchar(10) COLLATE NOCASE,
     Texto ntext COLLATE NOCASE,
@@ -2261,7 +2388,7 @@ CREATE TABLE Texto (
 -- Products (catalogue per unit, CodUnidade 0 = every unit), and each product's stock, cost and price per company and
 -- stock type (LocalizaProdutos: TipoEstoque 1 the company's main stock, else a technician's stock, TiposEstoque).
 CREATE TABLE Produtos (
-    CodProduto INTEGER PRIMARY KEY,
+    CodProduto INTEGER PRIMARY KEY AUTOINCREMENT,
     "Descriçao" nvarchar(200) COLLATE NOCASE,
     DescrAlternativa nvarchar(200) COLLATE NOCASE,
     CodFabricante nvarchar(50) COLLATE NOCASE,
@@ -2289,7 +2416,7 @@ CREATE TABLE Produtos (
     "SemDevolução" bit DEFAULT 0
 );
 CREATE TABLE LocalizaProdutos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodProduto int,
     CodEmpresa int,
     TipoEstoque int DEFAULT 1,
@@ -2305,7 +2432,7 @@ CREATE TABLE LocalizaProdutos (
 
 -- Log of the changes to the products and services of an OS (LogOsProdutos).
 CREATE TABLE LogOSProdutos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     "Usuário" nvarchar(50) COLLATE NOCASE,
     DataHora datetime,
@@ -2315,7 +2442,7 @@ CREATE TABLE LogOSProdutos (
 -- Routes of OSs planned for a technician (Horus route planning, HorusRoteirizacao). Status: A open, F closed,
 -- M closed on the mobile app, C cancelled, D removed. Coords*: "lat, lon" with dot decimals.
 CREATE TABLE RoteirizacaoOS (
-    CodRota INTEGER PRIMARY KEY,
+    CodRota INTEGER PRIMARY KEY AUTOINCREMENT,
     CodTecnico int,
     Descricao nvarchar(100) COLLATE NOCASE,
     DataInicio datetime,
@@ -2334,7 +2461,7 @@ CREATE TABLE RoteirizacaoOS (
 
 -- Serial/trace codes of the products used (ProdutoARetirar 0) or taken back (1) at an OS (CodOrdem: OSs.CodInterno).
 CREATE TABLE ProdutosRastreioMobile (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodRastreio nvarchar(100) COLLATE NOCASE,
     CodOrdem int,
     CodProduto int,
@@ -2344,19 +2471,19 @@ CREATE TABLE ProdutosRastreioMobile (
 
 -- Areas and sub-areas that customers belong to (Clientes.Área, SubÁrea; Horus filters).
 CREATE TABLE "Áreas" (
-    "CodÁrea" INTEGER PRIMARY KEY,
+    "CodÁrea" INTEGER PRIMARY KEY AUTOINCREMENT,
     "DescrÁrea" nvarchar(50) COLLATE NOCASE
 );
 
 CREATE TABLE "SubÁreas" (
-    "CodSubÁrea" INTEGER PRIMARY KEY,
+    "CodSubÁrea" INTEGER PRIMARY KEY AUTOINCREMENT,
     "DescrSub" nvarchar(50) COLLATE NOCASE,
     "Área" int
 );
 
 -- Trace (serial) codes of the products in stock (CodRastreio) and the product each one is.
 CREATE TABLE ProdutosRastreio (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodRastreio int,
     CodProduto int
 );
@@ -2364,7 +2491,7 @@ CREATE TABLE ProdutosRastreio (
 -- OS checklists per unit (Unidade 0: every unit; OSSupervisor: the supervisor's checklist), their questions and the
 -- answers given at each OS (by Planílha).
 CREATE TABLE OSCheckLists (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Unidade int,
     "Operação" nvarchar(10) COLLATE NOCASE,
     "Título" nvarchar(100) COLLATE NOCASE,
@@ -2373,7 +2500,7 @@ CREATE TABLE OSCheckLists (
     "LogAlterações" ntext COLLATE NOCASE
 );
 CREATE TABLE OSCheckListsPerguntas (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCheckList int,
     Pergunta nvarchar(200) COLLATE NOCASE,
     ExigeFoto bit DEFAULT 0,
@@ -2381,7 +2508,7 @@ CREATE TABLE OSCheckListsPerguntas (
     NaoExigeDescrNegativa bit DEFAULT 0
 );
 CREATE TABLE OSCheckListsRespostas (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     CodPergunta int,
     Resposta bit,
@@ -2399,14 +2526,14 @@ CREATE VIEW ViewCHIPs AS
 
 -- Helper technicians of an OS besides its main one (Horus lists and maps).
 CREATE TABLE "OSsTécnicosAuxiliares" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     "Técnico" int
 );
 
 -- Supervision visits of an OS the seller is told of (NotificacaoAtendimentoSupervisor): the visit (OSAtendimentos).
 CREATE TABLE SupervisorAtendimentosNotificacao (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Planílha" int,
     Vendedor int,
     CodInternoAtendimento int
@@ -2414,7 +2541,7 @@ CREATE TABLE SupervisorAtendimentosNotificacao (
 
 -- Messages (SMS, or WhatsApp when Whats) queued for the unit's own sending server: Status 'A' waiting.
 CREATE TABLE SMSControle (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     Celular nvarchar(20) COLLATE NOCASE,
     Mensagem ntext COLLATE NOCASE,
@@ -2437,7 +2564,7 @@ CREATE TABLE SMSControle (
 -- The senders of the digital-acceptance messages per unit (and integration company): SMTP server and the texts of
 -- each document type (AceiteDigitalEmail). The program adds the *Distrato/*Outros columns itself when missing.
 CREATE TABLE RemetenteAceiteBravezaico (
-    Codigo INTEGER PRIMARY KEY,
+    Codigo INTEGER PRIMARY KEY AUTOINCREMENT,
     CodUnidade int,
     Empresa int,
     Email nvarchar(200) COLLATE NOCASE,
@@ -2475,7 +2602,7 @@ CREATE TABLE RemetenteAceiteBravezaico (
 -- The witnesses and second signers a unit registered (AceiteDigitalTestemunha), and each one's invitation to an
 -- acceptance with its link and answer (AceiteDigitalEnvioTestemunha). The program adds the signature columns itself.
 CREATE TABLE AceiteDigitalTestemunha (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Nome nvarchar(100) COLLATE NOCASE,
     Email nvarchar(200) COLLATE NOCASE,
     Cpf nvarchar(20) COLLATE NOCASE,
@@ -2485,7 +2612,7 @@ CREATE TABLE AceiteDigitalTestemunha (
 );
 
 CREATE TABLE AceiteDigitalEnvioTestemunha (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     AceiteCodigo int,
     CodInternoTestemunha int,
     Tipotestemunha int,
@@ -2505,7 +2632,7 @@ CREATE TABLE AceiteDigitalEnvioTestemunha (
 
 -- The files attached to a digital acceptance.
 CREATE TABLE AceiteAnexos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Ace_Codigo int,
     Anexo_Arquivo nvarchar(500) COLLATE NOCASE,
     Anexo_ArquivoBackup nvarchar(500) COLLATE NOCASE,
@@ -2519,12 +2646,12 @@ CREATE TABLE AceiteAnexos (
 
 -- The Syvania WhatsApp templates (official API) and how their variables map to the program's ([CLI.Nome], {vURLAceite}...).
 CREATE TABLE TemplateSyvania (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     NomeTemplate nvarchar(200) COLLATE NOCASE
 );
 
 CREATE TABLE TemplateSyvaniaVariavel (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodTemplate int,
     VariavelTemplate nvarchar(100) COLLATE NOCASE,
     VariavelService nvarchar(100) COLLATE NOCASE

@@ -90,7 +90,7 @@ namespace System.Data.SqlClient
                 var sqlite = new SqliteConnection("Data Source=" + arquivo + ";Version=3;Journal Mode=WAL");
                 sqlite.Open();
                 TSqlFuncoes.Registrar(sqlite);
-                using (var c = new SqliteCommand("PRAGMA busy_timeout=30000;", sqlite)) c.ExecuteNonQuery();
+                using (var c = new SqliteCommand("PRAGMA busy_timeout=30000; PRAGMA foreign_keys=ON;", sqlite)) c.ExecuteNonQuery();   // keys enforced, as SQL Server does
                 fisica = new Fisica { Sqlite = sqlite, Arquivo = arquivo };
                 Grafias();
             }
@@ -107,10 +107,11 @@ namespace System.Data.SqlClient
 
         static readonly Dictionary<string, long> versoes = new Dictionary<string, long>();
 
-        // Tells the rewriter how the database spells its names, again after each change of the schema.
+        // Tells the rewriter how the database spells its names, and its columns' types, again after each change of the schema.
         void Grafias()
         {
             var nomes = new List<string>();
+            var colunas = new List<(string, string, string)>();
             using (var c = new SqliteCommand("PRAGMA schema_version", fisica.Sqlite))
             {
                 long versao = Convert.ToInt64(c.ExecuteScalar());
@@ -122,12 +123,16 @@ namespace System.Data.SqlClient
             }
             try
             {
-                using (var c = new SqliteCommand("SELECT m.name, p.name FROM sqlite_master m LEFT JOIN pragma_table_info(m.name) p WHERE m.type IN ('table', 'view')", fisica.Sqlite))
+                using (var c = new SqliteCommand("SELECT m.name, p.name, p.type FROM sqlite_master m LEFT JOIN pragma_table_info(m.name) p WHERE m.type IN ('table', 'view')", fisica.Sqlite))
                 using (var r = c.ExecuteReader())
-                    while (r.Read()) { nomes.Add(r.GetString(0)); if (!r.IsDBNull(1)) nomes.Add(r.GetString(1)); }
+                    while (r.Read())
+                    {
+                        nomes.Add(r.GetString(0));
+                        if (!r.IsDBNull(1)) { nomes.Add(r.GetString(1)); colunas.Add((r.GetString(0), r.GetString(1), r.GetString(2))); }
+                    }
             }
             catch (SqliteException) { }                  // a view over a missing table
-            TSql.Grafias(nomes);
+            TSql.Grafias(nomes, colunas);
         }
 
         // BEGIN IMMEDIATE (takes the write lock now, waiting for the other writers), or a SAVEPOINT inside a shared one.
@@ -237,7 +242,7 @@ namespace System.Data.SqlClient
     {
         internal SqlException(string message, Exception inner, int number = 0) : base(message, inner) { Number = number; }
 
-        /// <summary>207 invalid column, 208 invalid object; 0 for the other errors.</summary>
+        /// <summary>207 invalid column, 208 invalid object, 547 a foreign key's conflict; 0 for the other errors.</summary>
         public int Number { get; }
     }
 }

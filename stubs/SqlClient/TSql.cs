@@ -1,7 +1,8 @@
 // Stand-in for SQL Server's T-SQL dialect, used by the System.Data.SqlClient stand-in of this folder:
 // rewrites each batch of T-SQL that the code sends into SQLite SQL, statement by statement.
-// Handled: table hints, [brackets], dbo., N'..', ISNULL, LEFT/RIGHT, TOP n (also in subqueries and UNION
-// branches), + and - (TSQL_ADD/TSQL_SUB decide at run time: numbers, dates or text), CAST/CONVERT,
+// Handled: table hints, [brackets], dbo., N'..', ISNULL (of a date column: its type), LEFT/RIGHT, TOP n (also in subqueries
+// and UNION branches), + and - (TSQL_ADD/TSQL_SUB decide at run time: numbers, dates or text), CAST (to a number: with a
+// number's affinity)/CONVERT,
 // DATEADD/DATEDIFF/DATEPART units, SCOPE_IDENTITY()/@@IDENTITY, CURRENT_TIMESTAMP, COLLATE, 'true'/'false'
 // compared with bit columns, date literals (mdy and ISO) -> the stored ISO form, COL_LENGTH,
 // INFORMATION_SCHEMA/sys catalog views, OUTPUT INSERTED -> RETURNING (also INTO a table variable),
@@ -68,12 +69,38 @@ namespace System.Data.SqlClient
         /// of ASCII letters only (TÉCNICO is not Técnico), SQL Server of all letters.</summary>
         static readonly ConcurrentDictionary<string, string> grafias = new ConcurrentDictionary<string, string>();
 
-        public static void Grafias(IEnumerable<string> nomes)
+        /// <summary>The date columns' declared types, by TABELA.COLUNA, and by COLUNA where every table that has one so named
+        /// declares it with that type (ISNULL takes the type of its first argument).</summary>
+        static readonly ConcurrentDictionary<string, string> datas = new ConcurrentDictionary<string, string>();
+
+        public static void Grafias(IEnumerable<string> nomes, IEnumerable<(string Tabela, string Coluna, string Tipo)> colunas)
         {
             bool nova = false;
             foreach (var n in nomes.Where(n => n.Any(c => c > 127)))
                 if (!grafias.TryGetValue(n.ToUpperInvariant(), out var g) || g != n) { grafias[n.ToUpperInvariant()] = n; nova = true; }
+            foreach (var c in colunas.Where(c => TipoData.IsMatch(c.Tipo)))
+                nova |= Anotar((c.Tabela + "." + c.Coluna).ToUpperInvariant(), c.Tipo.ToLowerInvariant());
+            foreach (var c in colunas.GroupBy(c => c.Coluna.ToUpperInvariant()))
+                if (c.Select(x => x.Tipo.ToLowerInvariant()).Distinct().ToList() is var tipos && tipos.Count == 1 && TipoData.IsMatch(tipos[0]))
+                    nova |= Anotar(c.Key, tipos[0]);
             if (nova) cache.Clear();
+        }
+
+        static bool Anotar(string chave, string tipo)
+        {
+            if (datas.TryGetValue(chave, out var t) && t == tipo) return false;
+            datas[chave] = tipo;
+            return true;
+        }
+
+        static readonly Regex TipoData = new Regex("^(date|datetime|datetime2|smalldatetime)$", RegexOptions.IgnoreCase);
+
+        // The declared type of a date column named by a (Coluna or Tabela.Coluna), else null.
+        static string TipoDeData(List<Token> a)
+        {
+            if (a.Count == 1 && a[0].Nome) return datas.TryGetValue(a[0].Texto.ToUpperInvariant(), out var t) ? t : null;
+            if (a.Count != 3 || !a[0].Nome || !a[1].E(".") || !a[2].Nome) return null;
+            return datas.TryGetValue((a[0].Texto + "." + a[2].Texto).ToUpperInvariant(), out var u) || datas.TryGetValue(a[2].Texto.ToUpperInvariant(), out u) ? u : null;
         }
 
         public static Lote Traduzir(string tsql)
@@ -469,7 +496,20 @@ namespace System.Data.SqlClient
                         i--;
                         continue;
                     }
-                    if (f == "ISNULL") { t.Add(N("IFNULL")); continue; }
+                    if (f == "ISNULL")
+                    {
+                        // ISNULL gives the type of its first argument: ISNULL(<date column>, '') is 1900-01-01, so the second is cast to it
+                        int fim = Par(entrada, i + 1);
+                        var args = fim < 0 ? null : Virgulas(entrada.GetRange(i + 2, fim - i - 2));
+                        if (args?.Count == 2 && TipoDeData(args[0]) is string tipo)
+                        {
+                            entrada = new List<Token>(entrada);
+                            entrada.InsertRange(fim, new[] { N("AS"), N(tipo), S(")") });
+                            entrada.InsertRange(fim - args[1].Count, new[] { N("CAST"), S("(") });
+                        }
+                        t.Add(N("IFNULL"));
+                        continue;
+                    }
                     if (f == "LEFT" || f == "RIGHT") { t.Add(N("TSQL_" + f)); continue; }
                     if ((f == "DATEADD" || f == "DATEDIFF" || f == "DATEPART" || f == "DATENAME") && i + 2 < entrada.Count && entrada[i + 2].Tipo == TipoToken.Nome)
                     {
@@ -602,7 +642,10 @@ namespace System.Data.SqlClient
             }
         }
 
-        // CAST(x AS type) -> TSQL_CAST(x, 'type')
+        static readonly Regex TipoNumero = new Regex(@"^(decimal|numeric|money|smallmoney|float|real|(big|small|tiny)?int)\b");
+
+        // CAST(x AS type) -> TSQL_CAST(x, 'type'); to a number: CAST(TSQL_CAST(x, 'type') AS REAL or INTEGER), whose affinity makes
+        // SQLite compare it with text as a number, as SQL Server converts the text to the number's type
         static void Cast(List<Token> t)
         {
             for (int i = t.Count - 2; i >= 0; i--)
@@ -619,6 +662,9 @@ namespace System.Data.SqlClient
                 t.RemoveRange(como, f - como);
                 t.InsertRange(como, new[] { S(","), tipo });
                 t[i] = N("TSQL_CAST");
+                if (!TipoNumero.IsMatch(tipo.Texto)) continue;
+                t.InsertRange(como + 3, new[] { N("AS"), N(tipo.Texto.Contains("int") ? "INTEGER" : "REAL"), S(")") });
+                t.InsertRange(i, new[] { N("CAST"), S("(") });
             }
         }
 
