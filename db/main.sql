@@ -732,7 +732,7 @@ CREATE TABLE OSs (
 -- Service requests offered to a technician (OSRequisicoes): he sees (Visto), accepts (Aceito) or refuses (Cancelado)
 -- one; once the office confirms it (OSConfirmada) the OS comes from its Vigzul start-up (CodStartup).
 CREATE TABLE "OSRequisições" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Técnico" int,
     Visto bit DEFAULT 0,
     Aceito bit DEFAULT 0,
@@ -743,13 +743,13 @@ CREATE TABLE "OSRequisições" (
 
 -- Installations of the Vigzul start-up process and the OS each one opened.
 CREATE TABLE VigzulStartup (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "PlanílhaOS" int
 );
 
 -- Calls (dispatches) per monitored key and day, brought from the monitoring centre (ParetoDeslocamento).
 CREATE TABLE Chamados (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Unidade int,
     EmpresaSigma int,
     Chave nvarchar(20) COLLATE NOCASE,
@@ -2133,7 +2133,7 @@ CREATE VIEW "View_OrçamentosServAD" AS
 -- Instant messages between back-office users (ChatMensagem): EnviadaEm when written, RecebidaEm when the other
 -- side's client took it, LidaEm when it was shown.
 CREATE TABLE "MensagensInstantâneas" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Origem nvarchar(50) COLLATE NOCASE,
     Destino nvarchar(50) COLLATE NOCASE,
     Mensagem ntext COLLATE NOCASE,
@@ -2152,11 +2152,11 @@ CREATE TABLE MenusUsuarioGestor (
 -- reports (RelPer_Definicao: the JSON of the definition), the reports each user may open, and the links between
 -- the lookup tables of the filters.
 CREATE TABLE GrupoRelatorios (
-    GruRel_Codigo INTEGER PRIMARY KEY,
+    GruRel_Codigo INTEGER PRIMARY KEY AUTOINCREMENT,
     GruRel_Descricao nvarchar(100) COLLATE NOCASE
 );
 CREATE TABLE RelatoriosPersonalizados (
-    RelPer_Codigo INTEGER PRIMARY KEY,
+    RelPer_Codigo INTEGER PRIMARY KEY AUTOINCREMENT,
     RelPer_Descricao nvarchar(100) COLLATE NOCASE,
     GruRel_Codigo int,
     RelPer_Ativo bit DEFAULT 1,
@@ -2177,7 +2177,7 @@ CREATE TABLE VinculoFiltro (
 -- Purchase orders to suppliers (Fornecedor: a Clientes row) and their products (SituacaoPedidos, RequisicoesCompra,
 -- ProdutosAbaixo): Movimento the issue date, Chegada the expected arrival, Baixado/BaixadoEm when received.
 CREATE TABLE Pedidos (
-    CodPedido INTEGER PRIMARY KEY,
+    CodPedido INTEGER PRIMARY KEY AUTOINCREMENT,
     Pedido int,
     Empresa int,
     Fornecedor int,
@@ -2187,7 +2187,7 @@ CREATE TABLE Pedidos (
     BaixadoEm datetime
 );
 CREATE TABLE DadosPedidos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodPedido int,
     CodProduto int,
     Quantidade float,
@@ -2198,7 +2198,7 @@ CREATE TABLE DadosPedidos (
 -- Purchase requisitions of products (RequisicoesCompra, ProdutosAbaixo): pending while not quoted (CodCotação),
 -- imported (DataImportação) or cancelled.
 CREATE TABLE "Requisições" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodProduto int,
     Quantidade float,
     "DataRequisição" datetime,
