@@ -1,63 +1,104 @@
 // Stand-in for FluorineFx's remoting gateway (the AMF endpoint that the web application hosted for its Flex
-// client): a plain IHttpHandler, joined in Web.config (system.web/httpHandlers, path Gateway.aspx). No AMF.
+// client): a plain HTTP handler, joined in Web.config (system.web/httpHandlers, path Gateway.aspx). No AMF.
 // POST JSON {"service":"Widgets","method":"retornaValorPercentual","args":["instalacao",[{...}]]}: the class is
 // found among the application's types by its [RemotingService] attribute (simple or full name), the public method
-// by name and number of arguments; it runs on a new instance (or statically), each argument bound from JSON to the
-// parameter's type (an ASObject from a JSON object). The answer is the method's result as JSON; a class without
-// the attribute or an unknown method is 404, an exception of the method 500 {"error": message}.
+// by name among the overloads whose parameters take the arguments (as FluorineFx did): each argument bound from
+// JSON to the parameter's type (an ASObject from a JSON object), omitted optional parameters taking their
+// defaults. It runs on a new instance (or statically); an async method is awaited. The answer is the method's
+// result as JSON; a class without the attribute or an unknown method is 404, a request that is not JSON or
+// arguments that no overload takes 400 {"error": message}, an exception of the method 500 {"error": message}.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace FluorineFx
 {
-    public class Gateway : IHttpHandler
+    public class Gateway : HttpTaskAsyncHandler
     {
-        public bool IsReusable { get { return true; } }
+        public override bool IsReusable { get { return true; } }
 
-        public void ProcessRequest(HttpContext context)
+        public override async Task ProcessRequestAsync(HttpContext context)
         {
-            JObject pedido;
-            using (var leitor = new StreamReader(context.Request.InputStream))
-            {
-                pedido = JObject.Parse(leitor.ReadToEnd());
-            }
-            string servico = (string)pedido["service"], metodo = (string)pedido["method"];
-            JArray args = pedido["args"] as JArray ?? new JArray();
-
-            Type tipo = AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
-                .FirstOrDefault(t => (t.Name == servico || t.FullName == servico) && t.IsDefined(typeof(RemotingServiceAttribute), false));
-            MethodInfo metodoInfo = tipo?.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
-                .FirstOrDefault(m => m.Name == metodo && m.GetParameters().Length == args.Count);
-            if (metodoInfo == null)
-            {
-                Responder(context, 404, new { error = "Serviço ou método de remoting não encontrado: " + servico + "." + metodo });
-                return;
-            }
-
-            object[] valores = metodoInfo.GetParameters().Select((p, i) => args[i].ToObject(p.ParameterType)).ToArray();
             try
             {
+                JObject pedido;
+                using (var leitor = new StreamReader(context.Request.InputStream))
+                {
+                    pedido = JObject.Parse(leitor.ReadToEnd());
+                }
+                string servico = (string)pedido["service"], metodo = (string)pedido["method"];
+                JArray args = pedido["args"] as JArray ?? new JArray();
+
+                Type tipo = AppDomain.CurrentDomain.GetAssemblies()
+                    .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                    .FirstOrDefault(t => (t.Name == servico || t.FullName == servico) && t.IsDefined(typeof(RemotingServiceAttribute), false));
+                List<MethodInfo> candidatos = (tipo?.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ?? new MethodInfo[0])
+                    .Where(m => m.Name == metodo && m.GetParameters().Length >= args.Count && m.GetParameters().Skip(args.Count).All(p => p.IsOptional))
+                    .OrderBy(m => m.GetParameters().Length).ToList();
+                if (candidatos.Count == 0)
+                {
+                    Responder(context, 404, new { error = "Serviço ou método de remoting não encontrado: " + servico + "." + metodo });
+                    return;
+                }
+
+                MethodInfo metodoInfo = null;
+                object[] valores = null;
+                string erro = null;
+                foreach (MethodInfo candidato in candidatos)
+                {
+                    try
+                    {
+                        valores = candidato.GetParameters().Select((p, i) => i < args.Count ? args[i].ToObject(p.ParameterType) : p.DefaultValue).ToArray();
+                        metodoInfo = candidato;
+                        break;
+                    }
+                    catch (Exception e)
+                    {
+                        erro = erro ?? e.Message;
+                    }
+                }
+                if (metodoInfo == null)
+                {
+                    Responder(context, 400, new { error = "Argumentos inválidos para " + servico + "." + metodo + ": " + erro });
+                    return;
+                }
+
                 object alvo = metodoInfo.IsStatic ? null : Activator.CreateInstance(tipo);
-                Responder(context, 200, metodoInfo.Invoke(alvo, valores));
+                object resultado = metodoInfo.Invoke(alvo, valores);
+                if (resultado is Task tarefa)
+                {
+                    await tarefa;
+                    resultado = metodoInfo.ReturnType.IsGenericType ? tarefa.GetType().GetProperty("Result").GetValue(tarefa) : null;
+                }
+                Responder(context, 200, resultado);
+            }
+            catch (JsonReaderException e)
+            {
+                Responder(context, 400, new { error = e.Message });
             }
             catch (TargetInvocationException e)
             {
                 Responder(context, 500, new { error = e.InnerException?.Message });
             }
+            catch (Exception e)
+            {
+                Responder(context, 500, new { error = e.Message });
+            }
         }
 
         private static void Responder(HttpContext context, int status, object corpo)
         {
+            string json = JsonConvert.SerializeObject(corpo);
             context.Response.StatusCode = status;
             context.Response.ContentType = "application/json";
             context.Response.ContentEncoding = System.Text.Encoding.UTF8;
-            context.Response.Write(JsonConvert.SerializeObject(corpo));
+            context.Response.Write(json);
         }
     }
 }

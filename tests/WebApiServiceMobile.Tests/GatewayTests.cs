@@ -42,5 +42,26 @@ namespace WebApiServiceMobile.Tests
             var (status, _) = await Api.Post("Gateway.aspx", new { service = "System.IO.File", method = "ReadAllText", args = new[] { "/etc/passwd" } });
             Assert.Equal(404, status);
         }
+
+        [Fact]
+        public async Task TheOverloadWhoseParameterTypesTakeTheArgumentsIsPicked()
+        {
+            // Funcoes.Pesquisa(string, string, string filtro, bool), not Pesquisa(string, string, SqlParameter[], bool).
+            Api.Sql("INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade, Fantasia) VALUES (9201, 920, 'Gateway 9201');");
+
+            var (status, body) = await Api.Post("Gateway.aspx", new { service = "Funcoes", method = "Pesquisa", args = new object[] { "Fantasia", "Empresas", "CodEmpresa = 9201", false } });
+
+            Assert.Equal(200, status);
+            Assert.Equal("Gateway 9201", (string)Api.Json(body));
+        }
+
+        [Fact]
+        public async Task AnArgumentOfTheWrongTypeIsAJsonError()
+        {
+            var (status, body) = await Api.Post("Gateway.aspx", new { service = "Boleto", method = "RetornaLinkBoletoAsync", args = new object[] { "123", 1, "banco" } });
+
+            Assert.Equal(400, status);
+            Assert.Contains("RetornaLinkBoletoAsync", (string)Api.Json(body)["error"]);
+        }
     }
 }
