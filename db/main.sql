@@ -194,6 +194,8 @@ CREATE TABLE Clientes (
     Tipo nchar(1) COLLATE NOCASE,
     Cep nvarchar(10) COLLATE NOCASE,
     FaturaLote bit DEFAULT 0,
+    SigmaBloqueado bit DEFAULT 0,
+    SigmaBloqueioData datetime,
     ValorME money,
     "EndereçoCobrança" nvarchar(100) COLLATE NOCASE,
     "NumCasaCobrança" nvarchar(10) COLLATE NOCASE,
@@ -210,6 +212,8 @@ CREATE TABLE Clientes (
     DiaVencimento int,
     ValorComodato money,
     PrimeiroFaturamento datetime,
+    TipoFaturamento int,
+    ClienteMestre int,
     Cancelamento datetime,
     Modalidade nvarchar(1) COLLATE NOCASE,
     DataCadastro datetime,
@@ -716,6 +720,8 @@ INSERT INTO ConfiguracoesPortalLinksRedesSociais (ConPorLinkFacebook, ConPorLink
 CREATE TABLE ContasReceber (
     CodInterno INTEGER PRIMARY KEY,
     "Planílha" int,
+    CentroResultados int,
+    Remessa bit DEFAULT 0,
     Cliente int,
     Empresa int,
     "Número" int,
@@ -747,6 +753,110 @@ CREATE TABLE ContasReceber (
     Pago bit DEFAULT 0,
     EventosDuplicata ntext COLLATE NOCASE,
     Protesto bit DEFAULT 0
+);
+
+-- Finance: the chart of accounts (CentroResultados: R revenue / D expense, grouped by Tipo; SubContas are the
+-- accounts that payables, receivables and cash movements name in their CentroResultados column) and its monthly
+-- budget; cheques issued; the cash entries of receivables and payables (ContasMovimento); receivables replaced by
+-- a new slip (ContasReceberEliminadas); collection contacts (Cobrança). Read by the remoting dashboards
+-- (ContasPagar, PlanoContas, AnaliseOrcamentaria, DisponibilidadesFinanceiras, Cobranca) and Mittu.
+CREATE TABLE CentroResultados (
+    CodInterno INTEGER PRIMARY KEY,
+    "Descrição" nvarchar(100) COLLATE NOCASE,
+    ReceitaDespesa nchar(1) COLLATE NOCASE,
+    Tipo nvarchar(50) COLLATE NOCASE,
+    Ordem int DEFAULT 0,
+    Rateia bit DEFAULT 0,
+    TpRateio int DEFAULT 0
+);
+
+CREATE TABLE SubContas (
+    CodInterno INTEGER PRIMARY KEY,
+    CentroResultados int,
+    "Descrição" nvarchar(100) COLLATE NOCASE
+);
+
+CREATE TABLE "CentroResultadosPrevisõesMensais" (
+    CodInterno INTEGER PRIMARY KEY,
+    CentroResultados int,
+    Empresa int,
+    "Mês" int,
+    Ano int,
+    Previsto money
+);
+
+CREATE TABLE ChequesEmitidos (
+    CodInterno INTEGER PRIMARY KEY,
+    Empresa int,
+    ContaCaixa int,
+    ValorCheque money,
+    Emitido datetime,
+    CompensaEm datetime,
+    Status nchar(1) COLLATE NOCASE
+);
+
+CREATE TABLE ContasMovimento (
+    CodInterno INTEGER PRIMARY KEY,
+    Duplicata int,
+    RecPag nchar(1) COLLATE NOCASE,
+    Juros money DEFAULT 0,
+    "PlanílhaCaixa" int
+);
+
+CREATE TABLE ContasReceberEliminadas (
+    CodInterno INTEGER PRIMARY KEY,
+    "Planílha" int,
+    DataCancelamento datetime,
+    "Usuário" nvarchar(50) COLLATE NOCASE,
+    MotivoCancelamento nvarchar(200) COLLATE NOCASE,
+    "Número" int,
+    Letra nvarchar(2) COLLATE NOCASE,
+    "Emissão" datetime,
+    Vencimento datetime,
+    Cliente int,
+    NomeCliente nvarchar(100) COLLATE NOCASE,
+    Empresa int,
+    ValorDuplicata money,
+    "NossoNúmero" nvarchar(30) COLLATE NOCASE,
+    EventosDuplicata ntext COLLATE NOCASE,
+    CodInternoOriginal int,
+    CentroResultados int,
+    Remessa bit DEFAULT 0,
+    FormaPagamento int
+);
+
+CREATE TABLE "Cobrança" (
+    CodInterno INTEGER PRIMARY KEY,
+    Cliente int,
+    "Cobrança" datetime
+);
+
+-- Customers' billing: the billing types (Clientes.TipoFaturamento), billing stopped for a customer (Motivo 'I':
+-- default; Reativação set when it resumes) and the contract addenda (TipoAditivo V/S/R/E/T/A), read by the
+-- remoting lists ClientesIniciarFaturamento, ClientesSemFaturamento, ClientesSemContrato and ClientesStress.
+CREATE TABLE TiposFaturamento (
+    CodTipoFaturamento INTEGER PRIMARY KEY,
+    TipoFaturamento nvarchar(50) COLLATE NOCASE
+);
+
+CREATE TABLE "FaturamentoDesativação" (
+    CodInterno INTEGER PRIMARY KEY,
+    Cliente int,
+    Motivo nchar(1) COLLATE NOCASE,
+    "Reativação" datetime
+);
+
+CREATE TABLE ClientesAditivos (
+    CodInterno INTEGER PRIMARY KEY,
+    CodCliente int,
+    "PlaOrçamento" int,
+    TipoAditivo nchar(1) COLLATE NOCASE,
+    DataAditivo datetime,
+    "DataImpressão" datetime,
+    DataAssinatura datetime,
+    Impresso bit DEFAULT 0,
+    Assinado bit DEFAULT 0,
+    Cancelado bit DEFAULT 0
 );
 
 -- Payment methods; Bloqueto is the bank code of the slip it issues (900/950: slips issued outside).
@@ -879,6 +989,8 @@ CREATE TABLE ContasReceberAgrupadas (
     "Planílha" int,
     DuplAgrupada int,
     Empresa int,
+    "DataEmissão" datetime,
+    ValorDuplicata money,
     Cliente int,
     VencimentoOriginal datetime,
     "Número" int,
@@ -1016,6 +1128,11 @@ CREATE TABLE ClientesContratos (
     CodInterno INTEGER PRIMARY KEY,
     CodCliente int,
     NumContrato nvarchar(30) COLLATE NOCASE,
+    "Impressão" datetime,
+    Assinatura datetime,
+    Assinado bit DEFAULT 0,
+    DiaVcto int,
+    Liberado bit DEFAULT 0,
     "TérminoContrato" datetime
 );
 
@@ -1064,6 +1181,7 @@ CREATE TABLE ParametrosNFSe (
     CodInterno INTEGER PRIMARY KEY,
     CodEmpresa int,
     Prestadora nvarchar(100) COLLATE NOCASE,
+    DiretorioNotasPdf nvarchar(500) COLLATE NOCASE,
     "URLAutenticidade" nvarchar(500) COLLATE NOCASE,
     UtilizarDevExpress bit DEFAULT 0,
     RelatorioDevExpressArray varbinary(8000),
@@ -1219,6 +1337,9 @@ CREATE TABLE EmailsControle (
 CREATE TABLE ChequesRecebidos (
     CodInterno INTEGER PRIMARY KEY,
     Cliente int,
+    Empresa int,
+    Recebido datetime,
+    CompensaEm datetime,
     ValorCheque money,
     Status nchar(1) COLLATE NOCASE
 );
@@ -1613,6 +1734,8 @@ CREATE TABLE MovimentoCaixa (
     CodInterno INTEGER PRIMARY KEY,
     Empresa int,
     Caixa int,
+    "Planílha" int,
+    CentroResultados int,
     Movimento datetime,
     Origem nvarchar(2) COLLATE NOCASE,
     Entrada money DEFAULT 0,
@@ -1624,6 +1747,7 @@ CREATE TABLE MovimentoCaixa (
 CREATE TABLE ContasCaixa (
     CodCaixa INTEGER PRIMARY KEY,
     Descreve nvarchar(50) COLLATE NOCASE,
+    Unidade int DEFAULT 0,
     ContaCorrente int DEFAULT 0,
     "Aplicação" bit DEFAULT 0,
     Inativo bit DEFAULT 0
@@ -1633,6 +1757,10 @@ CREATE TABLE ContasCaixa (
 CREATE TABLE ContasPagar (
     CodInterno INTEGER PRIMARY KEY,
     Empresa int,
+    "DataEmissão" datetime,
+    ValorDuplicata money,
+    DataPagamento datetime,
+    CentroResultados int,
     Vencimento datetime,
     Saldo money
 );

@@ -132,10 +132,12 @@ namespace System.Data.SqlClient
                     r.Add(new Token(c == '@' ? TipoToken.Parametro : TipoToken.Nome, s.Substring(ini, i - ini)));
                     continue;
                 }
-                string dois = i + 1 < n ? s.Substring(i, 2) : "";
+                int k = i + 1;   // T-SQL also takes a compound comparison with blanks inside ("> =")
+                if (c == '<' || c == '>' || c == '!') while (k < n && char.IsWhiteSpace(s[k])) k++;
+                string dois = k < n ? c.ToString() + s[k] : "";
                 bool duplo = dois == "<=" || dois == ">=" || dois == "<>" || dois == "!=" || dois == "!<" || dois == "!>" || dois == "||";
                 r.Add(new Token(TipoToken.Simbolo, duplo ? dois : c.ToString()));
-                i += duplo ? 2 : 1;
+                i = duplo ? k + 1 : i + 1;
             }
             return r;
         }
