@@ -1,0 +1,115 @@
+using Newtonsoft.Json.Linq;
+
+namespace WebApiServiceMobile.Tests
+{
+    /// <summary>The finance, billing and bank [RemotingService] classes (issue 20), called through POST Gateway.aspx.</summary>
+    public class RemotingFinanceiroTests
+    {
+        static async Task<JToken> Chamar(string servico, string metodo, params object[] args)
+        {
+            var (status, body) = await Api.Post("Gateway.aspx", new { service = servico, method = metodo, args });
+            Assert.True(status == 200, body);
+            return Api.Json(body);
+        }
+
+        [Fact]
+        public async Task FinancialReportsSumTheCompanysAccounts()
+        {
+            // Company 9711: expense account 9711 (budget 300 this month) and revenue account 9712; payables of 400 and 100 due
+            // this month on the expense account; cash: 250 out on the expense account, 900 in on the revenue account.
+            var mes = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+            string dia(int d) => mes.AddDays(d).ToString("yyyy-MM-dd HH:mm:ss.fff");
+            Api.Sql($@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade) VALUES (9711, 971);
+                       INSERT OR REPLACE INTO CentroResultados (CodInterno, ""Descrição"", ReceitaDespesa, Tipo, Ordem) VALUES
+                         (9711, 'Aluguel 9711', 'D', 'Despesas 9711', 1), (9712, 'Mensalidades 9712', 'R', 'Receitas 9712', 2);
+                       INSERT OR REPLACE INTO SubContas (CodInterno, CentroResultados) VALUES (9711, 9711), (9712, 9712);
+                       DELETE FROM ContasPagar WHERE Empresa = 9711;
+                       INSERT INTO ContasPagar (Empresa, Vencimento, ValorDuplicata, Saldo, CentroResultados) VALUES
+                         (9711, '{dia(4)}', 400, 0, 9711), (9711, '{dia(19)}', 100, 100, 9711);
+                       DELETE FROM MovimentoCaixa WHERE Empresa = 9711;
+                       INSERT INTO MovimentoCaixa (Empresa, Movimento, Origem, Entrada, ""Saída"", Eliminado, CentroResultados) VALUES
+                         (9711, '{dia(1)}', 'CX', 0, 250, 0, 9711), (9711, '{dia(2)}', 'CX', 900, 0, 0, 9712);
+                       DELETE FROM ""CentroResultadosPrevisõesMensais"" WHERE Empresa = 9711;
+                       INSERT INTO ""CentroResultadosPrevisõesMensais"" (CentroResultados, Empresa, ""Mês"", Ano, Previsto) VALUES (9711, 9711, {mes.Month}, {mes.Year}, 300);");
+            var empresas = new[] { new { codEmpresa = 9711, selected = true } };
+
+            var grupo = Assert.Single(await Chamar("ContasPagar", "contasGrupo", empresas, true));
+            Assert.Equal("Despesas 9711", (string)grupo["indicador"]);
+            Assert.Equal(500m, (decimal)grupo["valor"]);
+
+            var plano = await Chamar("PlanoContas", "retornaDadosPlanoConta", new[] { 9711, 9712 }, mes.Month <= 6 ? 1 : 2, mes.Year, empresas);
+            Assert.Equal(900m, (decimal)plano["arrPlanoContaTipo"].Single(t => (string)t["tipo"] == "Receita")["valor"]);
+            Assert.Equal(250m, (decimal)plano["arrPlanoContaTipo"].Single(t => (string)t["tipo"] == "Despesa")["valor"]);
+
+            // Over budget: 250 paid out plus 500 of payables against 300 foreseen.
+            var aluguel = Assert.Single(await Chamar("AnaliseOrcamentaria", "retornaAnalise", empresas, DateTime.Today), a => (string)a["indicador"] == "Aluguel 9711");
+            Assert.Equal(300m, (decimal)aluguel["quantidade"]);
+            Assert.Equal(750m, (decimal)aluguel["valor"]);
+        }
+
+        [Fact]
+        public async Task ASlipIsReadFormattedForItsBankAndLinked()
+        {
+            // Customer 97201's receivable 97201 (balance 180) on company 9721's Bradesco account, its slip hosted outside.
+            Api.Sql(@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade, ""RazãoSocial"") VALUES (9721, 972, 'Alarmes 9721');
+                      INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade, Empresa, CGCCPF) VALUES (97201, 'Cliente 97201', 972, 9721, '123.456.789-09');
+                      DELETE FROM BancosEmpresa WHERE Empresa = 9721;
+                      INSERT INTO BancosEmpresa (Empresa, FormaPagamento, CodBanco, ""DígitoGeral"", ""Agência"", ""DígitoAgência"", Conta, ""DígitoConta"", ""TipoCobrança"")
+                        VALUES (9721, 9721, '237', '2', '1234', '5', '12345', '6', '9');
+                      INSERT OR REPLACE INTO ContasReceber (CodInterno, ""Planílha"", Cliente, Empresa, ""Número"", Letra, ""DataEmissão"", Vencimento, VencimentoOriginal,
+                                                            ValorDuplicata, Saldo, FormaPagamento, NossoNumero, BoletoCodigoBarras, LinkBoleto)
+                        VALUES (97201, 97201, 97201, 9721, 97201, 'A', '2030-01-02 00:00:00.000', '2030-02-10 00:00:00.000', '2030-02-10 00:00:00.000',
+                                180, 180, 9721, '00000972011', '23793381286000000500109000000050001234567890', '/boleto/97201');");
+
+            var boleto = await Chamar("Boleto", "ListaDadosBoleto", "00000972011", 97201, 237);
+            Assert.Equal(180m, (decimal)boleto["bolValor"]);
+            Assert.Equal("ALARMES 9721", (string)boleto["cedNome"]);
+
+            var bradesco = await Chamar("Bradesco", "GerarBoletoBradesco", boleto);
+            Assert.Equal("09/0000097201-1", (string)bradesco["bolNossoNumero"]);
+            Assert.Equal("1234-5/0012345-6", (string)bradesco["bolAgenciaCodigoCedente"]);
+
+            Assert.Equal("https://contaderecebimento.com.br/boleto/97201&nunca_atualizar_boleto=1",
+                         (string)await Chamar("Boleto", "RetornaLinkBoletoAsync", "00000972011", 97201, 237));
+        }
+
+        [Fact]
+        public async Task CustomersBillingListsComeFromTheirContractsAndReceivables()
+        {
+            // Company 9731: Ana is billed monthly but had nothing billed in March 2025 and her contract isn't printed; Bruno
+            // has a printed and signed contract and no first billing yet; Carla was billed in March and has an unprinted
+            // addendum of values; Davi's billing is stopped.
+            Api.Sql(@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade) VALUES (9731, 973);
+                      INSERT OR REPLACE INTO TiposFaturamento (CodTipoFaturamento, TipoFaturamento) VALUES (9731, 'Mensal 9731');
+                      DELETE FROM Clientes WHERE Empresa = 9731;
+                      INSERT INTO Clientes (CodCliente, Nome, Empresa, FaturaLote, ValorNF, DiaVencimento, PrimeiroFaturamento, TipoFaturamento, DataCadastro) VALUES
+                        (97301, 'Ana 9731', 9731, 1, 150, 10, '2024-01-10 00:00:00.000', 9731, '2023-12-01 00:00:00.000'),
+                        (97302, 'Bruno 9731', 9731, 1, 220, 0, NULL, 9731, '2025-02-01 00:00:00.000'),
+                        (97303, 'Carla 9731', 9731, 1, 310, 5, '2024-02-05 00:00:00.000', 9731, '2024-01-20 00:00:00.000'),
+                        (97304, 'Davi 9731', 9731, 1, 90, 10, '2024-01-10 00:00:00.000', 9731, '2023-12-01 00:00:00.000');
+                      DELETE FROM ContasReceber WHERE Empresa = 9731;
+                      INSERT INTO ContasReceber (Empresa, Cliente, ""DataEmissão"", VencimentoOriginal, ValorDuplicata, Saldo, ""Operação"") VALUES
+                        (9731, 97303, '2025-03-01 00:00:00.000', '2025-03-05 00:00:00.000', 310, 0, 'Faturamento');
+                      DELETE FROM ClientesContratos WHERE CodCliente BETWEEN 97301 AND 97304;
+                      INSERT INTO ClientesContratos (CodCliente, ""Impressão"", Assinatura, DiaVcto, Liberado) VALUES
+                        (97301, NULL, NULL, 10, 1), (97302, '2025-02-10 00:00:00.000', '2025-02-12 00:00:00.000', 15, 1);
+                      DELETE FROM ClientesAditivos WHERE CodCliente BETWEEN 97301 AND 97304;
+                      INSERT INTO ClientesAditivos (CodCliente, TipoAditivo, DataAditivo, Impresso, Cancelado) VALUES (97303, 'V', '2025-03-10 00:00:00.000', 0, 0);
+                      DELETE FROM ""FaturamentoDesativação"" WHERE Cliente BETWEEN 97301 AND 97304;
+                      INSERT INTO ""FaturamentoDesativação"" (Cliente, Motivo) VALUES (97304, 'I');");
+            var empresas = new[] { new { codEmpresa = 9731, selected = true } };
+
+            var semFaturamento = Assert.Single(await Chamar("ClientesSemFaturamento", "listaClientes", empresas, "2025-03-01", "2025-03-31"));
+            Assert.Equal(97301, (int)semFaturamento["codCliente"]);
+            Assert.Equal("9731 - Mensal 9731", (string)semFaturamento["tipoFaturamento"]);
+
+            var iniciar = Assert.Single(await Chamar("ClientesIniciarFaturamento", "listaClientes", (object)empresas));
+            Assert.Equal(97302, (int)iniciar["codCliente"]);
+            Assert.Equal(new DateTime(2025, 2, 12), (DateTime)iniciar["contratoAssinado"]);
+
+            var semContrato = await Chamar("ClientesSemContrato", "listaClientes", empresas, true);
+            Assert.Equal(new[] { "Ana 9731|Contrato de Prestação de Serviço", "Carla 9731|Aditivo Alteração de Valores Mensais" },
+                         semContrato.Select(c => (string)c["cliente"] + "|" + (string)c["modeloContrato"]));
+        }
+    }
+}
