@@ -2,9 +2,10 @@
 // client): a plain HTTP handler, joined in Web.config (system.web/httpHandlers, path Gateway.aspx). No AMF.
 // POST JSON {"service":"Widgets","method":"retornaValorPercentual","args":["instalacao",[{...}]]}: the class is
 // found among the application's types by its [RemotingService] attribute (simple or full name), the public method
-// by name among the overloads whose parameters take the arguments (as FluorineFx did): each argument bound from
-// JSON to the parameter's type (an ASObject from a JSON object), omitted optional parameters taking their
-// defaults. It runs on a new instance (or statically); an async method is awaited. The answer is the method's
+// by name among the overloads whose parameters take the arguments, as FluorineFx did (those whose parameter types are
+// of the JSON values' kinds first, then those that convert them): each argument bound from JSON to the parameter's
+// type (an ASObject from a JSON object), omitted optional parameters taking their defaults. It runs on a new
+// instance (or statically); an async method is awaited. The answer is the method's
 // result as JSON; a class without the attribute or an unknown method is 404, a request that is not JSON or
 // arguments that no overload takes 400 {"error": message}, an exception of the method 500 {"error": message}.
 using System;
@@ -40,7 +41,8 @@ namespace FluorineFx
                     .FirstOrDefault(t => (t.Name == servico || t.FullName == servico) && t.IsDefined(typeof(RemotingServiceAttribute), false));
                 List<MethodInfo> candidatos = (tipo?.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ?? new MethodInfo[0])
                     .Where(m => m.Name == metodo && m.GetParameters().Length >= args.Count && m.GetParameters().Skip(args.Count).All(p => p.IsOptional))
-                    .OrderBy(m => m.GetParameters().Length).ToList();
+                    .OrderBy(m => m.GetParameters().Zip(args, (p, a) => Combina(a, p.ParameterType)).All(c => c) ? 0 : 1)
+                    .ThenBy(m => m.GetParameters().Length).ToList();
                 if (candidatos.Count == 0)
                 {
                     Responder(context, 404, new { error = "Serviço ou método de remoting não encontrado: " + servico + "." + metodo });
@@ -89,6 +91,21 @@ namespace FluorineFx
             catch (Exception e)
             {
                 Responder(context, 500, new { error = e.Message });
+            }
+        }
+
+        // The JSON value is of the parameter's kind (a number for a number, text for text or a date, an object or array for
+        // an object): such overloads are tried first, as FluorineFx matched the AMF types; then those that only convert.
+        private static bool Combina(JToken valor, Type tipo)
+        {
+            TypeCode codigo = Type.GetTypeCode(Nullable.GetUnderlyingType(tipo) ?? tipo);
+            switch (valor.Type)
+            {
+                case JTokenType.Integer: case JTokenType.Float: return (codigo >= TypeCode.Char && codigo <= TypeCode.Decimal) || tipo == typeof(object);
+                case JTokenType.Boolean: return codigo == TypeCode.Boolean || tipo == typeof(object);
+                case JTokenType.String: case JTokenType.Date: return codigo == TypeCode.String || codigo == TypeCode.DateTime || codigo == TypeCode.Char || codigo == TypeCode.Object;
+                case JTokenType.Object: case JTokenType.Array: return codigo == TypeCode.Object;
+                default: return true;
             }
         }
 
