@@ -819,9 +819,7 @@ CREATE TABLE ContasReceber (
     "Usuário" nvarchar(50) COLLATE NOCASE,
     Pago bit DEFAULT 0,
     EventosDuplicata ntext COLLATE NOCASE,
-    Protesto bit DEFAULT 0,
-    CentroResultados int,
-    Remessa bit DEFAULT 0
+    Protesto bit DEFAULT 0
 );
 
 -- Receivables taken out (cancelled or replaced), with the original's key (CodInternoOriginal); the Mittu slip update
@@ -854,7 +852,7 @@ CREATE TABLE ContasReceberEliminadas (
 -- a new slip (ContasReceberEliminadas); collection contacts (Cobrança). Read by the remoting dashboards
 -- (ContasPagar, PlanoContas, AnaliseOrcamentaria, DisponibilidadesFinanceiras, Cobranca) and Mittu.
 CREATE TABLE CentroResultados (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     "Descrição" nvarchar(100) COLLATE NOCASE,
     ReceitaDespesa nchar(1) COLLATE NOCASE,
     Tipo nvarchar(50) COLLATE NOCASE,
@@ -864,13 +862,13 @@ CREATE TABLE CentroResultados (
 );
 
 CREATE TABLE SubContas (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CentroResultados int,
     "Descrição" nvarchar(100) COLLATE NOCASE
 );
 
 CREATE TABLE "CentroResultadosPrevisõesMensais" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CentroResultados int,
     Empresa int,
     "Mês" int,
@@ -879,7 +877,7 @@ CREATE TABLE "CentroResultadosPrevisõesMensais" (
 );
 
 CREATE TABLE ChequesEmitidos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Empresa int,
     ContaCaixa int,
     ValorCheque money,
@@ -889,37 +887,15 @@ CREATE TABLE ChequesEmitidos (
 );
 
 CREATE TABLE ContasMovimento (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Duplicata int,
     RecPag nchar(1) COLLATE NOCASE,
     Juros money DEFAULT 0,
     "PlanílhaCaixa" int
 );
 
-CREATE TABLE ContasReceberEliminadas (
-    CodInterno INTEGER PRIMARY KEY,
-    "Planílha" int,
-    DataCancelamento datetime,
-    "Usuário" nvarchar(50) COLLATE NOCASE,
-    MotivoCancelamento nvarchar(200) COLLATE NOCASE,
-    "Número" int,
-    Letra nvarchar(2) COLLATE NOCASE,
-    "Emissão" datetime,
-    Vencimento datetime,
-    Cliente int,
-    NomeCliente nvarchar(100) COLLATE NOCASE,
-    Empresa int,
-    ValorDuplicata money,
-    "NossoNúmero" nvarchar(30) COLLATE NOCASE,
-    EventosDuplicata ntext COLLATE NOCASE,
-    CodInternoOriginal int,
-    CentroResultados int,
-    Remessa bit DEFAULT 0,
-    FormaPagamento int
-);
-
 CREATE TABLE "Cobrança" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Cliente int,
     "Cobrança" datetime
 );
@@ -928,19 +904,19 @@ CREATE TABLE "Cobrança" (
 -- default; Reativação set when it resumes) and the contract addenda (TipoAditivo V/S/R/E/T/A), read by the
 -- remoting lists ClientesIniciarFaturamento, ClientesSemFaturamento, ClientesSemContrato and ClientesStress.
 CREATE TABLE TiposFaturamento (
-    CodTipoFaturamento INTEGER PRIMARY KEY,
+    CodTipoFaturamento INTEGER PRIMARY KEY AUTOINCREMENT,
     TipoFaturamento nvarchar(50) COLLATE NOCASE
 );
 
 CREATE TABLE "FaturamentoDesativação" (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     Cliente int,
     Motivo nchar(1) COLLATE NOCASE,
     "Reativação" datetime
 );
 
 CREATE TABLE ClientesAditivos (
-    CodInterno INTEGER PRIMARY KEY,
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
     CodCliente int,
     "PlaOrçamento" int,
     TipoAditivo nchar(1) COLLATE NOCASE,
@@ -1330,8 +1306,7 @@ CREATE TABLE ParametrosNFSe (
     "URLAutenticidade" nvarchar(500) COLLATE NOCASE,
     UtilizarDevExpress bit DEFAULT 0,
     RelatorioDevExpressArray varbinary(8000),
-    LogoEmpresa varbinary(8000),
-    DiretorioNotasPdf nvarchar(500) COLLATE NOCASE
+    LogoEmpresa varbinary(8000)
 );
 
 -- The company's municipal tax codes per service-list item (the NFS-e mirror, EspelhoDadosEmpresa).
