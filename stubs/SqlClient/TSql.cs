@@ -506,6 +506,13 @@ namespace System.Data.SqlClient
                         if (args?.Count == 2 && TipoDeData(args[0]) is string tipo)
                         {
                             entrada = new List<Token>(entrada);
+                            // a number compared with it converts to the date too: ISNULL(Reativação, 0) = 0 holds for a NULL
+                            if (fim + 2 < entrada.Count && Operadores.Contains(entrada[fim + 1].Texto) && entrada[fim + 2].Tipo == TipoToken.Numero)
+                            {
+                                var numero = entrada[fim + 2];
+                                entrada.RemoveAt(fim + 2);
+                                entrada.InsertRange(fim + 2, new[] { N("CAST"), S("("), numero, N("AS"), N(tipo), S(")") });
+                            }
                             entrada.InsertRange(fim, new[] { N("AS"), N(tipo), S(")") });
                             entrada.InsertRange(fim - args[1].Count, new[] { N("CAST"), S("(") });
                         }
