@@ -1913,6 +1913,15 @@ CREATE TABLE ContasPagar (
     Saldo money
 );
 
+-- Payables foreseen, not yet entered (AllManager.dadosFinanceiros: due buckets of those not Efetivado).
+CREATE TABLE "ContasPagarPrevisão" (
+    CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,
+    Empresa int,
+    Vencimento datetime,
+    ValorPrevisto money,
+    Efetivado bit DEFAULT 0
+);
+
 -- Customers' cancellation requests (EmpresaAllManager: pending 'P' / in validation 'V').
 CREATE TABLE ClientesCancelamentos (
     CodInterno INTEGER PRIMARY KEY AUTOINCREMENT,

@@ -1,7 +1,8 @@
 namespace WebApiServiceMobile.Tests
 {
     /// <summary>The remoting classes of field service and monitoring (issue 20), called through the gateway (POST
-    /// Gateway.aspx): the technician's service requests and the patrol cars' trips from the Sigma history. Keys 97000-97999.</summary>
+    /// Gateway.aspx): the technician's service requests, the trips' Pareto and the manager's finances, and the patrol cars'
+    /// trips from the Sigma history. Keys 97000-97999.</summary>
     public class RemotingOSTests
     {
         static readonly string Sigma = Path.Combine(Api.RunDir, "www/App_Data/sigma.db");
@@ -28,6 +29,42 @@ namespace WebApiServiceMobile.Tests
             var (status, body) = await Gateway("OSRequisicoes", "aceitar", 97403);
             Assert.Equal(500, status);
             Assert.StartsWith("A requisição já expirou!", (string)Api.Json(body)["error"]);
+        }
+
+        [Fact]
+        public async Task TheTripsParetoAndTheManagersFinanceComeFromTheUnitsAccounts()
+        {
+            // Unit 976 (company 9761): 300 of fuel (account 97601, shared out over the trips) in March 2024, when Ana had
+            // 3 call-outs and Bia 1; due today a receivable of 80 (account 97602), a payable of 20 and a foreseen payable of 500.
+            string hoje = DateTime.Today.ToString("yyyy-MM-dd HH:mm:ss.fff");
+            Api.Sql($@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade) VALUES (9761, 976);
+                       INSERT OR REPLACE INTO CentroResultados (CodInterno, ReceitaDespesa, Tipo, TpRateio) VALUES (97601, 'D', 'Frota 976', 2), (97602, 'R', 'Receitas 976', 0);
+                       INSERT OR REPLACE INTO SubContas (CodInterno, CentroResultados, ""Descrição"") VALUES (97601, 97601, 'Gasolina 976'), (97602, 97602, 'Mensalidades 976');
+                       INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade) VALUES (97601, 'Ana 976', 976), (97602, 'Bia 976', 976);
+                       DELETE FROM Chaves WHERE CodCliente IN (97601, 97602);
+                       INSERT INTO Chaves (CodCliente, EmpresaSigma, Chave, ""Partição"") VALUES (97601, 9761, '97601', '001'), (97602, 9761, '97602', '001');
+                       DELETE FROM Chamados WHERE Unidade = 976;
+                       INSERT INTO Chamados (Unidade, EmpresaSigma, Chave, ""Partição"", Data, Quantidade) VALUES
+                         (976, 9761, '97601', '001', '2024-03-05 00:00:00.000', 3), (976, 9761, '97602', '001', '2024-03-06 00:00:00.000', 1);
+                       DELETE FROM MovimentoCaixa WHERE Empresa = 9761; DELETE FROM ContasReceber WHERE Empresa = 9761;
+                       DELETE FROM ContasPagar WHERE Empresa = 9761; DELETE FROM ""ContasPagarPrevisão"" WHERE Empresa = 9761;
+                       INSERT INTO MovimentoCaixa (Empresa, Movimento, Origem, ""Saída"", Eliminado, CentroResultados) VALUES (9761, '2024-03-10 00:00:00.000', 'CX', 300, 0, 97601);
+                       INSERT INTO ContasReceber (Empresa, Vencimento, ValorDuplicata, Saldo, CentroResultados) VALUES (9761, '{hoje}', 80, 80, 97602);
+                       INSERT INTO ContasPagar (Empresa, Vencimento, ValorDuplicata, Saldo, CentroResultados) VALUES (9761, '{hoje}', 20, 20, 97601);
+                       INSERT INTO ""ContasPagarPrevisão"" (Empresa, Vencimento, ValorPrevisto, Efetivado) VALUES (9761, '{hoje}', 500, 0);");
+
+            var (status, body) = await Gateway("ParetoDeslocamento", "retornaAnaliticoParetoDeslocamentos",
+                new[] { new { codEmpresa = 9761, selected = true } }, "2024-03-01", "2024-03-31");
+            Assert.True(status == 200, body);
+            Assert.Equal(75m, (decimal)Api.Json(body)["parDesValorCombustivel"]);
+            Assert.Equal(new[] { "Ana 976|3|225", "Bia 976|1|75" },
+                Api.Json(body)["parDesClientes"].Select(c => $"{c["cliNome"]}|{c["cliQuantidade"]}|{(int)c["cliTotalDeslocamentos"]}"));
+
+            (status, body) = await Gateway("AllManager", "dadosFinanceiros", 976);
+            Assert.True(status == 200, body);
+            var dados = Api.Json(body);
+            Assert.Equal("80|20|500", $"{(int)dados["crHoje"]}|{(int)dados["cpHoje"]}|{(int)dados["pvHoje"]}");
+            Assert.Equal("Mensalidades 976|80 Frota 976|20", $"{dados["crGrafico"][0]["indicador"]}|{(int)dados["crGrafico"][0]["valor"]} {dados["cpGrafico"][0]["indicador"]}|{(int)dados["cpGrafico"][0]["valor"]}");
         }
 
         [Fact]
