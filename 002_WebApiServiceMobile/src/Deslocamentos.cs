@@ -375,6 +375,18 @@ public class Deslocamentos
                                 }
                                 parcial++;
                             }
+                            switch (sequenciaFiltradas + 1)
+                            {
+                                case 1:
+                                    item2.quantidadeA = parcial;
+                                    break;
+                                case 2:
+                                    item2.quantidadeB = parcial;
+                                    break;
+                                case 3:
+                                    item2.quantidadeC = parcial;
+                                    break;
+                            }
                             myLocalReader.Close();
                         }
                     }

@@ -70,7 +70,8 @@ namespace WebApiServiceMobile.Tests
         [Fact]
         public async Task ThePatrolTripsOfTheMonthComeFromTheSigmaHistory()
         {
-            // Company 9721 (unit 972) monitors with Sigma company 9721: shop 97201 had two trips in March, house 97202 one.
+            // Company 9721 (unit 972) monitors with Sigma company 9721: shop 97201 had two trips in March, house 97202 one;
+            // in the three months before, shop 97201 had one, two and three alarms, each with a trip.
             Api.Sql(@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade) VALUES (9721, 972);
                       DELETE FROM ""ConexãoSigma"" WHERE Unidade = 972;
                       INSERT INTO ""ConexãoSigma"" (Unidade, IDSigma, ""TipoConexão"", Servidor, Banco, ""Usuário"", Senha, ""ConexãoPadrão"")
@@ -83,19 +84,23 @@ namespace WebApiServiceMobile.Tests
                         (97201, 'E130', 97201, '2024-03-01 22:10:00.000', '2024-03-01 22:30:00.000', 'Alarme falso'),
                         (97201, 'E130', 97201, '2024-03-05 01:00:00.000', '2024-03-05 01:20:00.000', 'Porta aberta'),
                         (97202, 'E130', 97201, '2024-03-06 01:00:00.000', '2024-03-06 01:25:00.000', 'Vento'),
-                        (97202, 'E130', 97201, '2024-04-02 01:00:00.000', '2024-04-02 01:25:00.000', 'Abril');", Sigma);
+                        (97202, 'E130', 97201, '2024-04-02 01:00:00.000', '2024-04-02 01:25:00.000', 'Abril');
+                      INSERT INTO HISTORICO_ALARME (CD_CLIENTE, DT_RECEBIDO, DT_ESPERA, DT_VIATURA_NO_LOCAL) SELECT 97201, column1, column1, column1 FROM (VALUES
+                        ('2023-12-10 01:00:00.000'), ('2024-01-10 01:00:00.000'), ('2024-01-11 01:00:00.000'),
+                        ('2024-02-10 01:00:00.000'), ('2024-02-11 01:00:00.000'), ('2024-02-12 01:00:00.000'));", Sigma);
 
             var (status, body) = await Gateway("Deslocamentos", "listaDeslocamentos",
                 new[] { new { codEmpresa = 9721, selected = true } }, "2024-03-01", "2024-03-31");
             Assert.Equal(200, status);
-            Assert.Equal(new[] { "Loja 97201|2|66.67", "Casa 97202|1|33.33" },
-                Api.Json(body).Select(d => $"{d["razao"]}|{d["quantidade"]}|{(string)d["media"]}"));
+            Assert.Equal(new[] { "Loja 97201|2|66.67|1 2 3", "Casa 97202|1|33.33|0 0 0" },
+                Api.Json(body).Select(d => $"{d["razao"]}|{d["quantidade"]}|{(string)d["media"]}|{d["quantidadeA"]} {d["quantidadeB"]} {d["quantidadeC"]}"));
 
             (status, body) = await Gateway("Deslocamentos", "listaDeslocamentosSigma", 9721, "2024-03-01", "2024-03-31");
             Assert.Equal(200, status);
             var loja = Api.Json(body)[0];
             Assert.Equal("9721|2", $"{loja["idCentral"]}|{loja["quantidade"]}");
             Assert.Equal(new[] { "Alarme falso", "Porta aberta" }, loja["deslocamentos"].Select(d => (string)d["textoFechamento"]));
+
         }
     }
 }
