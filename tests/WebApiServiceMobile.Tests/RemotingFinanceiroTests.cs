@@ -31,7 +31,7 @@ namespace WebApiServiceMobile.Tests
                          (9711, '{dia(1)}', 'CX', 0, 250, 0, 9711), (9711, '{dia(2)}', 'CX', 900, 0, 0, 9712);
                        DELETE FROM ""CentroResultadosPrevisõesMensais"" WHERE Empresa = 9711;
                        INSERT INTO ""CentroResultadosPrevisõesMensais"" (CentroResultados, Empresa, ""Mês"", Ano, Previsto) VALUES (9711, 9711, {mes.Month}, {mes.Year}, 300);");
-            var empresas = new[] { new { codEmpresa = 9711, selected = true } };
+            var empresas = new[] { new { codEmpresa = 9711, unidade = 971, selected = true } };
 
             var grupo = Assert.Single(await Chamar("ContasPagar", "contasGrupo", empresas, true));
             Assert.Equal("Despesas 9711", (string)grupo["indicador"]);
@@ -45,6 +45,10 @@ namespace WebApiServiceMobile.Tests
             var aluguel = Assert.Single(await Chamar("AnaliseOrcamentaria", "retornaAnalise", empresas, DateTime.Today), a => (string)a["indicador"] == "Aluguel 9711");
             Assert.Equal(300m, (decimal)aluguel["quantidade"]);
             Assert.Equal(750m, (decimal)aluguel["valor"]);
+
+            // The cash forecast's expenses: 300 foreseen, 500 of payables due, 250 paid out.
+            var despesas = (await Chamar("DisponibilidadesFinanceiras", "listaContasCaixa", empresas, DateTime.Today))["listaPrevisao"].Single(p => (string)p["indicador"] == "Despesas");
+            Assert.Equal("300|500|250", $"{(int)despesas["quantidade"]}|{(int)despesas["valorExtra"]}|{(int)despesas["valor"]}");
         }
 
         [Fact]

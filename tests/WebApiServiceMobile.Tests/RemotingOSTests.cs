@@ -71,7 +71,8 @@ namespace WebApiServiceMobile.Tests
         public async Task ThePatrolTripsOfTheMonthComeFromTheSigmaHistory()
         {
             // Company 9721 (unit 972) monitors with Sigma company 9721: shop 97201 had two trips in March, house 97202 one;
-            // in the three months before, shop 97201 had one, two and three alarms, each with a trip.
+            // in the three months before, shop 97201 had one, two and three alarms, each with a trip. Customer 97203, in
+            // debt, has shop 97201's panel.
             Api.Sql(@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade) VALUES (9721, 972);
                       DELETE FROM ""ConexãoSigma"" WHERE Unidade = 972;
                       INSERT INTO ""ConexãoSigma"" (Unidade, IDSigma, ""TipoConexão"", Servidor, Banco, ""Usuário"", Senha, ""ConexãoPadrão"")
@@ -101,6 +102,13 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("9721|2", $"{loja["idCentral"]}|{loja["quantidade"]}");
             Assert.Equal(new[] { "Alarme falso", "Porta aberta" }, loja["deslocamentos"].Select(d => (string)d["textoFechamento"]));
 
+            Api.Sql(@"INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Empresa, FaturaLote) VALUES (97203, 'Cliente 97203', 9721, 1);
+                      DELETE FROM ContasReceber WHERE Cliente = 97203; DELETE FROM Chaves WHERE CodCliente = 97203;
+                      INSERT INTO ContasReceber (Cliente, Empresa, Vencimento, Saldo) VALUES (97203, 9721, '2024-03-10 00:00:00.000', 50);
+                      INSERT INTO Chaves (CodCliente, EmpresaSigma, Chave, ""Partição"") VALUES (97203, 9721, '9721', '001');");
+            (status, body) = await Gateway("ClientesStress", "listaClientesStress", new[] { new { codEmpresa = 9721, selected = true } }, 36500, 0);
+            var cliente = Api.Json(body).Single(c => (int)c["codCliente"] == 97203);
+            Assert.Equal("6|8", $"{cliente["disparos"]}|{cliente["deslocamentos"]}");
         }
     }
 }
