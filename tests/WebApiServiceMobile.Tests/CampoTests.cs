@@ -56,11 +56,10 @@ namespace WebApiServiceMobile.Tests
 
         static string CodInterno(int planilha) => Api.Sql($@"SELECT CodInterno FROM OSs WHERE ""Planílha"" = {planilha}");
 
-        // The SMS gateway's account (entity 104, provider 6 = the SMS gateway of SmsInsideService), once.
+        // The SMS gateway's account (entity 104, provider 6 = the SMS gateway of SmsInsideService), whatever rows of it were there.
         static void ContaSms() =>
-            Api.Sql(@"INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve)
-                      SELECT 104, c, d FROM (SELECT '0001account' c, 'sms@campo.example' d UNION ALL SELECT '0001code', 'segredo' UNION ALL SELECT '0001empresa', '6')
-                      WHERE NOT EXISTS (SELECT 1 FROM DadosEntidades WHERE CodEntidade = 104);");
+            Api.Sql(@"DELETE FROM DadosEntidades WHERE CodEntidade = 104 AND Codigo IN ('0001account', '0001code', '0001empresa');
+                      INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve) VALUES (104, '0001account', 'sms@campo.example'), (104, '0001code', 'segredo'), (104, '0001empresa', '6');");
 
         // The portal's Firebase service account (appSettings firebasePortal*, as Funcoes.DescriptografarUtilitarios reads them),
         // with a key made here; the program reads them from its Web.config at each push.

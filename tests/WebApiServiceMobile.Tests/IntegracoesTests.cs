@@ -121,7 +121,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         static void ProvedorSms(string empresa) =>
-            Api.Sql($@"DELETE FROM DadosEntidades WHERE CodEntidade = 104;
+            Api.Sql($@"DELETE FROM DadosEntidades WHERE CodEntidade = 104 AND Codigo IN ('0001account', '0001code', '0001empresa');
                        INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve) VALUES (104, '0001account', 'sms@empresa.example'), (104, '0001code', 'segredo'), (104, '0001empresa', '{empresa}');");
 
         [Fact]
