@@ -21,8 +21,8 @@ namespace WebApiServiceMobile.Tests
         static string Horus(string usuario) => Api.Token(usuario, "Horus");
 
         // OS modalities (DadosEntidades 52): Descreve starts with the 4-digit code (Unidade.BuscarModalidadesOS).
-        static void Modalidades() => Api.Sql(@"INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve)
-            SELECT 52, 'M', '0001 Corretiva' WHERE NOT EXISTS (SELECT 1 FROM DadosEntidades WHERE CodEntidade = 52 AND Codigo = 'M');");
+        static void Modalidades() => Api.Sql(@"DELETE FROM DadosEntidades WHERE CodEntidade = 52 AND Codigo = 'M';
+            INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve) VALUES (52, 'M', '0001 Corretiva');");
 
         static async Task<JArray> Estado(string servico) => JArray.Parse(await Stubs.GetStringAsync("_stubs/estado/" + servico));
         static async Task<JArray> Outbox(string servico) => JArray.Parse(await Stubs.GetStringAsync("_stubs/outbox/" + servico));
@@ -208,8 +208,8 @@ namespace WebApiServiceMobile.Tests
             Directory.CreateDirectory(pasta);
             string foto = Path.Combine(pasta, "4410.png");
             File.WriteAllBytes(foto, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAADCAIAAAA7ljmRAAAAEElEQVR4nGP4z8AARww4OQD1MQv1NXv7ggAAAABJRU5ErkJggg=="));
-            Api.Sql($@"INSERT INTO DadosEntidades (CodEntidade, Descreve) SELECT 172, '/fotos/padrao.png'
-                         WHERE NOT EXISTS (SELECT 1 FROM DadosEntidades WHERE CodEntidade = 172);
+            Api.Sql($@"DELETE FROM DadosEntidades WHERE CodEntidade = 172;
+                       INSERT INTO DadosEntidades (CodEntidade, Descreve) VALUES (172, '/fotos/padrao.png');
                        INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Tipo, Unidade, Foto) VALUES
                          (4410, 'Ana 4410', 'Z', 4400, '{foto}'),
                          (4411, 'Bruno 4411', 'Z', 4400, '{Path.Combine(pasta, "4411-nao-existe.png")}'),
@@ -570,8 +570,8 @@ namespace WebApiServiceMobile.Tests
         [Fact]
         public async Task SacTicketTypesAndANewTicket()
         {
-            Api.Sql(@"INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve) SELECT 117, 'H3', 'Reclamação 4930'
-                      WHERE NOT EXISTS (SELECT 1 FROM DadosEntidades WHERE CodEntidade = 117 AND Codigo = 'H3');");
+            Api.Sql(@"DELETE FROM DadosEntidades WHERE CodEntidade = 117 AND Codigo = 'H3';
+                      INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve) VALUES (117, 'H3', 'Reclamação 4930');");
 
             var (status, body) = await Api.Get("api/v3/AllManagerSAC/tipos");
             Assert.Equal(200, status);
