@@ -45,7 +45,7 @@ namespace WebApiServiceMobile.Tests
                        VALUES ({u}, 'Cliente {u}', {u}, {u}, '123.456.789-09', 'cliente{u}@exemplo.com.br', 'Rua A, 1', 'São Paulo', 'SP', '01310-100', '(11) 3000-0000');
                        INSERT INTO Clientes (CodCliente, Nome, Unidade, Consumidor) VALUES ({u + 600}, 'Consumidor {u}', {u}, 1);
                        INSERT INTO Clientes (CodCliente, Nome, Unidade, Tipo, Email, Celular) VALUES ({u + 300}, 'Vendedor {u}', {u}, 'V', 'vendedor{u}@exemplo.com.br', '(11) 99999-{u}');
-                       INSERT OR IGNORE INTO ""Orçamentos"" (CodInterno, Status) VALUES (2999, 'X');");
+                       INSERT OR REPLACE INTO ""Orçamentos"" (CodInterno, Status) VALUES (2999, 'X');");
         }
 
         // A product of the catalogue with its brand (a DadosEntidades row) and its price and stock at company 'empresa'.
@@ -124,7 +124,7 @@ namespace WebApiServiceMobile.Tests
             Unidade(2017);
             Produto(2017, 2017, "Central 2017", 800, 5);
             Produto(2018, 2017, "Sensor 2017", 90, 30);
-            Api.Sql(@"INSERT OR IGNORE INTO TiposEstoque (CodEstoque, TipoEstoque, Unidade) VALUES (1, 'Principal', 0);
+            Api.Sql(@"INSERT OR REPLACE INTO TiposEstoque (CodEstoque, TipoEstoque, Unidade) VALUES (1, 'Principal', 0);
                       INSERT INTO ""Serviços"" (""CodServiço"", ""Descrição"", ""Unitário"", Custo, Unidade, ""GrupoOrçamento"") VALUES (2019, 'Instalação 2017', 150, 50, 2017, 'Instalação');
                       INSERT INTO ""ServiçosAdicionais"" (CodInterno, ""Descrição"") VALUES (2017, 'Monitoramento 2017');
                       INSERT INTO ""ServiçosAdicionaisMínimo"" (""CodServiço"", Unidade, ""ValorMínimo"") VALUES (2017, 2017, 99.9);
@@ -152,7 +152,7 @@ namespace WebApiServiceMobile.Tests
             Unidade(2117);
             Produto(2117, 2117, "Central 2117", 800, 5);
             Produto(2118, 2117, "Camera 2117", 300, 5);
-            Api.Sql(@"INSERT OR IGNORE INTO TiposEstoque (CodEstoque, TipoEstoque, Unidade) VALUES (1, 'Principal', 0);
+            Api.Sql(@"INSERT OR REPLACE INTO TiposEstoque (CodEstoque, TipoEstoque, Unidade) VALUES (1, 'Principal', 0);
                       UPDATE Produtos SET CodGrupo = 71 WHERE CodProduto = 2118;
                       INSERT INTO Senhas (""IDUsuário"", ""Usuário"", ""Funcionário"", GruposProdBloqueados) VALUES (2617, 'vendedor2617', 2617, '70,71');");
 
