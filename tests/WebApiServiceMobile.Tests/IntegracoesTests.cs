@@ -105,12 +105,13 @@ namespace WebApiServiceMobile.Tests
         public async Task EmailGoesToEachAddressOfTheList()
         {
             int antes = (await Outbox("smtp")).Count;
+            string assunto = "Aviso 6004 " + Guid.NewGuid().ToString("N")[..6];     // this run's (other runs share the outbox)
             var (status, body) = await Api.Post("api/Email", new { destinatario = "a6004@destino.example;b6004@destino.example", remetente = "avisos@empresa.example",
-                assunto = "Aviso 6004", mensagem = "Sua OS foi agendada.", nomeRemetente = "Empresa" }, Api.Token("tecnico", "Service"));
+                assunto, mensagem = "Sua OS foi agendada.", nomeRemetente = "Empresa" }, Api.Token("tecnico", "Service"));
 
             Assert.Equal(200, status);
             Assert.True((bool)Api.Json(body));
-            var msg = (await Outbox("smtp", antes)).Single(m => (string)m["assunto"] == "Aviso 6004");
+            var msg = (await Outbox("smtp", antes)).Single(m => (string)m["assunto"] == assunto);
             Assert.Equal("avisos@empresa.example", (string)msg["de"]);
             Assert.Equal("a6004@destino.example, b6004@destino.example", (string)msg["para"]);
             Assert.StartsWith("Sua OS foi agendada.", (string)msg["mensagem"]);
@@ -129,12 +130,13 @@ namespace WebApiServiceMobile.Tests
         {
             int antes = (await Outbox("sms-notifica")).Count;
             ProvedorSms("6");
-            var (status, body) = await Enviar(HttpMethod.Post, "api/v1/sms/enviar-sms", "{\"Telefone\":\"(11)99999-6005\",\"Mensagem\":\"Técnico a caminho\"}", ("accessToken", "X-Sms-Token"));
+            string texto = "Técnico a caminho " + Guid.NewGuid().ToString("N")[..6];     // this run's (other runs share the outbox)
+            var (status, body) = await Enviar(HttpMethod.Post, "api/v1/sms/enviar-sms", "{\"Telefone\":\"(11)99999-6005\",\"Mensagem\":\"" + texto + "\"}", ("accessToken", "X-Sms-Token"));
 
             Assert.Equal(200, status);
             Assert.Equal("Message Sent", (string)Api.Json(body));
-            var sms = (await Outbox("sms-notifica", antes)).Single(m => (string)m["para"] == "11999996005");
-            Assert.Equal("Técnico a caminho", (string)sms["mensagem"]);
+            var sms = (await Outbox("sms-notifica", antes)).Single(m => (string)m["mensagem"] == texto);
+            Assert.Equal("11999996005", (string)sms["para"]);
             Assert.Equal("Notifica", (string)sms["de"]);
         }
 

@@ -522,10 +522,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("/AceiteDigital/#/testemunha/", (string)emails.Last(m => (string)m["para"] == "testemunha2023@exemplo.com.br")["mensagem"]);
 
             int codigo = int.Parse(Api.Sql($"SELECT Ace_Codigo FROM AceiteDigital WHERE Ace_Link = '{link}'"));
-            int enviados = (await Outbox("smtp")).Count(m => (string)m["para"] == "testemunha2023@exemplo.com.br");
-            var (status, body) = await Api.Post("api/aceite/reenviar-email-testemunhas", new { CodigoAceite = codigo, Assunto = "Lembrete", Anexos = new string[0], TextoCabecalho = "Falta sua assinatura", Usuario = "vendedor2023" });
+            string lembrete = "Lembrete " + Guid.NewGuid().ToString("N")[..6];     // this run's (other runs share the outbox)
+            var (status, body) = await Api.Post("api/aceite/reenviar-email-testemunhas", new { CodigoAceite = codigo, Assunto = lembrete, Anexos = new string[0], TextoCabecalho = "Falta sua assinatura", Usuario = "vendedor2023" });
             Assert.True(status == 200, body);
-            Assert.Equal(enviados + 1, (await Outbox("smtp")).Count(m => (string)m["para"] == "testemunha2023@exemplo.com.br"));
+            Assert.Single(await Outbox("smtp"), m => (string)m["para"] == "testemunha2023@exemplo.com.br" && (string)m["assunto"] == lembrete);
         }
 
         [Fact]
