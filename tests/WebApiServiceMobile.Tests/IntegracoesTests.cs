@@ -447,7 +447,7 @@ namespace WebApiServiceMobile.Tests
         public async Task SigmaCloudZonesRefuseARepeatedZoneCode()
         {
             await SigmaCloud();
-            string token = Api.Token("tec6000", "Service"), codigo = Random.Shared.Next(100, 999).ToString();
+            string token = Api.Token("tec6000", "Service"), codigo = Random.Shared.Next(100, 999999).ToString();     // the stand-in keeps earlier runs' zones
 
             var (status, body) = await Api.Post("api/SigmaCloudZona?codCentral=6200&empresaSigma=6200&unidade=6000&tecnico=tec6000",
                 new { cdEvento = 0, cdCliente = 6200, idEvento = codigo, cdProduto = 2, descProduto = "Sensor magnético", descricao = "Porta", obs = "fundos" }, token);
@@ -531,7 +531,7 @@ namespace WebApiServiceMobile.Tests
         [Fact]
         public async Task RemotyPutsThePanelInMaintenanceForTheOsAndListsItsEvents()
         {
-            int eq = 6300 + Random.Shared.Next(1, 300) * 2;
+            int eq = 6300 + Random.Shared.Next(1, 100000) * 2;     // the stand-in keeps earlier runs' equipment
             await Remoty(eq);
             await Plataforma("remoty", "events", new[] {
                 new { idEquipment = eq, dtEventFormatted = DateTime.Today.AddHours(10).ToString("dd/MM/yyyy HH:mm:ss"), @event = new { idEvent = 1, codEvent = "E130", nmEvent = "Disparo" }, nmCodUser = "1", nrPartition = 1, nmPanelUser = "ZONA 1" },
@@ -563,7 +563,7 @@ namespace WebApiServiceMobile.Tests
         [Fact]
         public async Task RemotyContactsZonesAndUsersAreChangedOnThePlatform()
         {
-            int eq = 6301 + Random.Shared.Next(1, 300) * 2;
+            int eq = 6301 + Random.Shared.Next(1, 100000) * 2;
             await Remoty(eq);
             await Plataforma("remoty", "zones", new[] { new { idEquipmentZone = eq * 10, codZone = 1, nmZone = "SALA", flActive = true, idEquipment = eq }, new { idEquipmentZone = eq * 10 + 1, codZone = 2, nmZone = "COZINHA", flActive = true, idEquipment = eq } });
             await Plataforma("remoty", "users", new { idPassword = eq * 10, codPassword = 1, nmUserPassword = "USUARIO 1", idEquipment = eq });
