@@ -105,12 +105,13 @@ namespace WebApiServiceMobile.Tests
         public async Task EmailGoesToEachAddressOfTheList()
         {
             int antes = (await Outbox("smtp")).Count;
+            string assunto = "Aviso 6004 " + Guid.NewGuid().ToString("N")[..6];     // this run's (other runs share the outbox)
             var (status, body) = await Api.Post("api/Email", new { destinatario = "a6004@destino.example;b6004@destino.example", remetente = "avisos@empresa.example",
-                assunto = "Aviso 6004", mensagem = "Sua OS foi agendada.", nomeRemetente = "Empresa" }, Api.Token("tecnico", "Service"));
+                assunto, mensagem = "Sua OS foi agendada.", nomeRemetente = "Empresa" }, Api.Token("tecnico", "Service"));
 
             Assert.Equal(200, status);
             Assert.True((bool)Api.Json(body));
-            var msg = (await Outbox("smtp", antes)).Single(m => (string)m["assunto"] == "Aviso 6004");
+            var msg = (await Outbox("smtp", antes)).Single(m => (string)m["assunto"] == assunto);
             Assert.Equal("avisos@empresa.example", (string)msg["de"]);
             Assert.Equal("a6004@destino.example, b6004@destino.example", (string)msg["para"]);
             Assert.StartsWith("Sua OS foi agendada.", (string)msg["mensagem"]);
@@ -121,7 +122,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         static void ProvedorSms(string empresa) =>
-            Api.Sql($@"DELETE FROM DadosEntidades WHERE CodEntidade = 104;
+            Api.Sql($@"DELETE FROM DadosEntidades WHERE CodEntidade = 104 AND Codigo IN ('0001account', '0001code', '0001empresa');
                        INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve) VALUES (104, '0001account', 'sms@empresa.example'), (104, '0001code', 'segredo'), (104, '0001empresa', '{empresa}');");
 
         [Fact]
@@ -129,12 +130,13 @@ namespace WebApiServiceMobile.Tests
         {
             int antes = (await Outbox("sms-notifica")).Count;
             ProvedorSms("6");
-            var (status, body) = await Enviar(HttpMethod.Post, "api/v1/sms/enviar-sms", "{\"Telefone\":\"(11)99999-6005\",\"Mensagem\":\"Técnico a caminho\"}", ("accessToken", "X-Sms-Token"));
+            string texto = "Técnico a caminho " + Guid.NewGuid().ToString("N")[..6];     // this run's (other runs share the outbox)
+            var (status, body) = await Enviar(HttpMethod.Post, "api/v1/sms/enviar-sms", "{\"Telefone\":\"(11)99999-6005\",\"Mensagem\":\"" + texto + "\"}", ("accessToken", "X-Sms-Token"));
 
             Assert.Equal(200, status);
             Assert.Equal("Message Sent", (string)Api.Json(body));
-            var sms = (await Outbox("sms-notifica", antes)).Single(m => (string)m["para"] == "11999996005");
-            Assert.Equal("Técnico a caminho", (string)sms["mensagem"]);
+            var sms = (await Outbox("sms-notifica", antes)).Single(m => (string)m["mensagem"] == texto);
+            Assert.Equal("11999996005", (string)sms["para"]);
             Assert.Equal("Notifica", (string)sms["de"]);
         }
 
@@ -462,7 +464,7 @@ namespace WebApiServiceMobile.Tests
         public async Task SigmaCloudZonesRefuseARepeatedZoneCode()
         {
             await SigmaCloud();
-            string token = Api.Token("tec6000", "Service"), codigo = Random.Shared.Next(100, 999).ToString();
+            string token = Api.Token("tec6000", "Service"), codigo = Random.Shared.Next(100, 999999).ToString();     // the stand-in keeps earlier runs' zones
 
             var (status, body) = await Api.Post("api/SigmaCloudZona?codCentral=6200&empresaSigma=6200&unidade=6000&tecnico=tec6000",
                 new { cdEvento = 0, cdCliente = 6200, idEvento = codigo, cdProduto = 2, descProduto = "Sensor magnético", descricao = "Porta", obs = "fundos" }, token);
@@ -546,7 +548,7 @@ namespace WebApiServiceMobile.Tests
         [Fact]
         public async Task RemotyPutsThePanelInMaintenanceForTheOsAndListsItsEvents()
         {
-            int eq = 6300 + Random.Shared.Next(1, 300) * 2;
+            int eq = 6300 + Random.Shared.Next(1, 100000) * 2;     // the stand-in keeps earlier runs' equipment
             await Remoty(eq);
             await Plataforma("remoty", "events", new[] {
                 new { idEquipment = eq, dtEventFormatted = DateTime.Today.AddHours(10).ToString("dd/MM/yyyy HH:mm:ss"), @event = new { idEvent = 1, codEvent = "E130", nmEvent = "Disparo" }, nmCodUser = "1", nrPartition = 1, nmPanelUser = "ZONA 1" },
@@ -578,7 +580,7 @@ namespace WebApiServiceMobile.Tests
         [Fact]
         public async Task RemotyContactsZonesAndUsersAreChangedOnThePlatform()
         {
-            int eq = 6301 + Random.Shared.Next(1, 300) * 2;
+            int eq = 6301 + Random.Shared.Next(1, 100000) * 2;
             await Remoty(eq);
             await Plataforma("remoty", "zones", new[] { new { idEquipmentZone = eq * 10, codZone = 1, nmZone = "SALA", flActive = true, idEquipment = eq }, new { idEquipmentZone = eq * 10 + 1, codZone = 2, nmZone = "COZINHA", flActive = true, idEquipment = eq } });
             await Plataforma("remoty", "users", new { idPassword = eq * 10, codPassword = 1, nmUserPassword = "USUARIO 1", idEquipment = eq });
