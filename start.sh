@@ -20,10 +20,10 @@ if [ "${1:-}" != "--no-build" ]; then
   dotnet build WebApiServiceMobile.slnx -nologo -v q -clp:ErrorsOnly
 fi
 
-# The web root: Web.config (the app rewrites it at run time), Global.asax, bin/ and the data folders.
+# The web root: Web.config (the app rewrites it at run time), Global.asax, bin/ with its version file (IntegraServiceWebApiVersion.txt) and the data folders.
 WWW=$RUN/www
 mkdir -p "$WWW" "$RUN/log" "$RUN/nginx"
-cp -f 002_WebApiServiceMobile/Web.config 002_WebApiServiceMobile/UraIntegracao.config 002_WebApiServiceMobile/Global.asax 002_WebApiServiceMobile/Gateway.aspx "$WWW/"
+cp -f 002_WebApiServiceMobile/Web.config 002_WebApiServiceMobile/UraIntegracao.config 002_WebApiServiceMobile/Global.asax 002_WebApiServiceMobile/Gateway.aspx 002_WebApiServiceMobile/IntegraServiceWebApiVersion.txt "$WWW/"
 # A fresh random key signs the bearer tokens of this run (appSetting chaveToken; none is committed), and
 # a fresh token is the one the Evbetor partner must send (appSetting EvbetorToken).
 sed -i "s|key=\"chaveToken\" value=\"\"|key=\"chaveToken\" value=\"$(head -c 32 /dev/urandom | base64 | tr -d '\n/+=')\"|" "$WWW/Web.config"

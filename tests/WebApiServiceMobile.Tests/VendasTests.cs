@@ -113,15 +113,15 @@ namespace WebApiServiceMobile.Tests
         [Fact]
         public async Task J3_VersionsComeFromTheInstalledFileAndTheUpdateServer()
         {
-            // The installed version of this API is the file the installer leaves in the web root.
-            File.WriteAllText(Path.Combine(Api.RunDir, "www/IntegraServiceWebApiVersion.txt"), "2.4.1\n");
+            // The installed version of this API is the file shipped with it, which start.sh puts into the web root.
+            string local = File.ReadAllText(Path.Combine(Api.Root, "002_WebApiServiceMobile/IntegraServiceWebApiVersion.txt")).Trim();
             string atualizacoes = Path.Combine(Api.Root, "stubs/services/dados/arquivos/atualizacoes/file/ftp-projetos-vendor");
             string versao(string arquivo) => File.ReadAllText(Path.Combine(atualizacoes, arquivo)).Trim();
 
             var (status, body) = await Api.Get("api/versoes");
             Assert.Equal(200, status);
             var v = Api.Json(body);
-            Assert.Equal("2.4.1", (string)v["versaoIntegraLocal"]);
+            Assert.Equal(local, (string)v["versaoIntegraLocal"]);
             Assert.Equal(versao("atualizador/integra-service-web-api/latest/IntegraServiceWebApiVersion.txt"), (string)v["versaoIntegraAtual"]);
             Assert.Equal(versao("Projetos/PortalServiceNewVersion.txt"), (string)v["versaoPortal"]);
             Assert.Equal(versao("atualizador/on-premises/latest/OnPremisesVersion.txt"), (string)v["versaoOnPremisesAtual"]);
@@ -129,7 +129,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("0.0.0", (string)v["versaoOnPremises"]);
 
             var integra = Api.Json((await Api.Get("api/versao-integra")).Body);
-            Assert.Equal("2.4.1", (string)integra["versaoLocal"]);
+            Assert.Equal(local, (string)integra["versaoLocal"]);
             Assert.Equal((string)v["versaoIntegraAtual"], (string)integra["versaoAtual"]);
         }
 
