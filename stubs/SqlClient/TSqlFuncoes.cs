@@ -97,6 +97,7 @@ namespace System.Data.SqlClient
                         throw new SqlTypes.SqlTypeException("SqlDateTime overflow. Must be between 1/1/1753 12:00:00 AM and 12/31/9999 11:59:59 PM.");
                     return Texto(tipo == SqlDbType.Date ? d.Date : d);
                 case DateTimeOffset o: return Texto(o.DateTime);
+                case SqlTypes.SqlDateTime sd: return sd.IsNull ? DBNull.Value : ParaSqlite(sd.Value, tipo);
                 case TimeSpan t: return Texto(t);
                 case bool b: return b ? 1L : 0L;
                 case string _: case byte[] _: return v;

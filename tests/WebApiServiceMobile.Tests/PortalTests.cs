@@ -235,11 +235,14 @@ namespace WebApiServiceMobile.Tests
                 codCliente = 5100, nomeCliente = "Cliente 5100", unidade = 5100, textoEmail = "Endereço novo: Rua das Flores, 100",
                 email = "novo5100@exemplo.com.br", rg = "1234567", dataEmissaoRg = "2010-05-04", orgaoEmissor = "SSP", estadoNaturalidade = "PR",
                 naturalidade = "Curitiba", pai = "", mae = "", genero = "F", celular = "41988887777", telefone1 = "", telefone2 = "",
+                nascimento = "1985-02-03T00:00:00", representante = new { dataNascimento = "1960-11-04T00:00:00" },
                 enderecoGeral = endereco, enderecoCobranca = endereco, enderecoNota = endereco,
                 contatos = new[] { new { nome = "Carlos", telefone = "4133334444", email = "carlos5100@exemplo.com.br", codProspect = 0 } }
             }, Portal(5100));
             Assert.Equal("true", body);
             Assert.Equal("Rua das Flores|100|novo5100@exemplo.com.br|41988887777", Api.Sql(@"SELECT ""Endereço"", NumCasa, Email, Celular FROM Clientes WHERE CodCliente = 5100;"));
+            // The birth dates go as SqlDateTime: 3 February stays 3 February (not 2 March).
+            Assert.Equal("1985-02-03|1960-11-04", Api.Sql("SELECT date(Nascimento), date(RepresentanteDataNascimento) FROM Clientes WHERE CodCliente = 5100;"));
             Assert.Equal("Carlos|carlos5100@exemplo.com.br", Api.Sql("SELECT Nome, Email FROM ProspectsContatos WHERE CodCliente = 5100;"));
             var msg = await UltimoEmailPara("cadastro5100@exemplo.com.br");
             Assert.Equal("Realizada alteração de cadastro 005100-Cliente 5100 (PORTAL DO CLIENTE)", (string)msg["assunto"]);
