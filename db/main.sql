@@ -148,6 +148,7 @@ CREATE TABLE "ConexãoSigma" (
     "TipoConexão" int DEFAULT 0,
     Servidor nvarchar(100) COLLATE NOCASE,
     Banco nvarchar(100) COLLATE NOCASE,
+    BancoCorporativo nvarchar(100) COLLATE NOCASE,
     "Usuário" nvarchar(50) COLLATE NOCASE,
     Senha nvarchar(50) COLLATE NOCASE,
     ServidorIris nvarchar(100) COLLATE NOCASE,

@@ -110,5 +110,16 @@ namespace WebApiServiceMobile.Tests
             var cliente = Api.Json(body).Single(c => (int)c["codCliente"] == 97203);
             Assert.Equal("6|8", $"{cliente["disparos"]}|{cliente["deslocamentos"]}");
         }
+
+        [Fact]
+        public async Task TheUnitsSigmaCorporateConnectionNamesItsCorporateDatabase()
+        {
+            // Unit 97810's Sigma server keeps its corporate database apart from the monitoring one (Banco).
+            Api.Sql(@"DELETE FROM ""ConexãoSigma"" WHERE Unidade = 97810;
+                      INSERT INTO ""ConexãoSigma"" (Unidade, IDSigma, Servidor, Banco, BancoCorporativo, ""Usuário"", Senha)
+                        VALUES (97810, 97810, 'sigma97810', 'sigma', 'corporativo97810', 'sa', 'senha');");
+            Assert.Equal((200, "\"Data Source=sigma97810;Initial Catalog=corporativo97810;Integrated Security=False;User ID=sa;Password=senha\""),
+                await Gateway("Funcoes", "connStringSigmaBancoCorporativo", 97810));
+        }
     }
 }
