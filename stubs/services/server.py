@@ -366,6 +366,8 @@ def pjbank(p):
         if pj["tokens"].get(p.partes[3]) not in pj["aprovados"]:
             return js(recusa, 400)
         return js({"status": 200, "msg": "Cartão válido.", "token_cartao": p.partes[3]})
+    if partes[2] == "transacoes" and len(partes) == 3 and p.metodo == "POST" and not corpo.get("token_cartao") and not corpo.get("numero_cartao"):
+        return js(pjbank_boleto(p.partes[1], corpo), 201)
     if partes[2] == "transacoes" and len(partes) == 3 and p.metodo == "POST":
         token = corpo.get("token_cartao")
         cartao = pj["tokens"].get(token) if token else digitos(corpo.get("numero_cartao"))
@@ -400,6 +402,48 @@ def pjbank(p):
             salvar_estado()
         return js({"status": "200", "msg": "Transação cancelada."})
     return NAO_ENCONTRADO
+
+
+def pjbank_boleto(credencial, corpo):
+    """Issues a slip (a POST to transacoes with no card): bank 033, its number as the free field, the due factor and value
+    of the request in the line; the PDF is kept where the contaderecebimento stand-in serves it."""
+    numero, id_unico = proximo(), uuid.uuid4().hex
+    vencimento = datetime.strptime(str(corpo.get("vencimento")), "%m/%d/%Y")
+    fator = ((vencimento - datetime(1997, 10, 7)).days - 1000) % 9000 + 1000
+    valor, livre = f"{round(float(corpo.get('valor') or 0) * 100):010d}", f"{numero:025d}"
+    resto = sum(int(d) * (2 + i % 8) for i, d in enumerate(reversed(f"0339{fator}{valor}{livre}"))) % 11
+    dv = str(11 - resto if 1 < resto else 1)
+
+    def mod10(t):
+        soma = sum(sum(divmod(int(d) * (2 - i % 2), 10)) for i, d in enumerate(reversed(t)))
+        return t + str(-soma % 10)
+    campos = [mod10("0339" + livre[:5]), mod10(livre[5:15]), mod10(livre[15:])]
+    linha = " ".join(f"{c[:5]}.{c[5:]}" for c in campos) + f" {dv} {fator}{valor}"
+    boleto = {"status": "201", "msg": "Sucesso.", "nossonumero": str(numero), "id_unico": id_unico, "banco_numero": "033",
+              "linkBoleto": f"https://contaderecebimento.com.br/boletos/{id_unico}.pdf", "linhaDigitavel": linha}
+    pdf = pdf_texto(["PJBank - boleto " + str(numero), "Pagador: " + str(corpo.get("nome_cliente") or ""),
+                     f"Vencimento: {vencimento:%d/%m/%Y}  Valor: {int(valor) / 100:.2f}", linha])
+    os.makedirs(os.path.join(SERV, "arquivos", "contaderecebimento", "boletos"), exist_ok=True)
+    with open(os.path.join(SERV, "arquivos", "contaderecebimento", "boletos", id_unico + ".pdf"), "wb") as f:
+        f.write(pdf)
+    with trava:
+        estado["pjbank"].setdefault("boletos", []).append(dict(corpo, credencial=credencial, **boleto))
+        salvar_estado()
+    return boleto
+
+
+def pdf_texto(linhas):
+    """A one-page PDF with the lines in Helvetica (cp1252: one byte a character, so offsets are string lengths)."""
+    texto = "BT /F1 12 Tf 50 790 Td 18 TL " + " ".join("(%s) '" % re.sub(r"([()\\])", r"\\\1", l) for l in linhas) + " ET"
+    objetos = ["<</Type/Catalog/Pages 2 0 R>>", "<</Type/Pages/Kids[3 0 R]/Count 1>>",
+               "<</Type/Page/Parent 2 0 R/MediaBox[0 0 595 842]/Resources<</Font<</F1 4 0 R>>>>/Contents 5 0 R>>",
+               "<</Type/Font/Subtype/Type1/BaseFont/Helvetica/Encoding/WinAnsiEncoding>>", f"<</Length {len(texto)}>>stream\n{texto}\nendstream"]
+    pdf, posicoes = "%PDF-1.4\n", []
+    for n, objeto in enumerate(objetos, 1):
+        posicoes.append(len(pdf))
+        pdf += f"{n} 0 obj\n{objeto}\nendobj\n"
+    pdf += "xref\n0 6\n0000000000 65535 f \n" + "".join(f"{x:010d} 00000 n \n" for x in posicoes)
+    return (pdf + f"trailer\n<</Size 6/Root 1 0 R>>\nstartxref\n{pdf.rindex('xref')}\n%%EOF\n").encode("cp1252", "replace")
 
 
 def mittu(p):

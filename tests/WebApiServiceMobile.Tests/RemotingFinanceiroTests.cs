@@ -78,6 +78,40 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
+        public async Task AnOverdueInsideSlipIsReissuedAtPJBankAndStoredOnItsReceivable()
+        {
+            // Customer 97411's receivable 97411 (balance 200) on company 9741's PJBank account (bank 900: 2% fine, 0.1% a day),
+            // due ten days ago.
+            string venceu = DateTime.Today.AddDays(-10).ToString("yyyy-MM-dd 00:00:00.000");
+            Api.Sql($@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade, ""RazãoSocial"") VALUES (9741, 974, 'Alarmes 9741');
+                       INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade, Empresa, CGCCPF) VALUES (97411, 'Cliente 97411', 974, 9741, '123.456.789-09');
+                       DELETE FROM BancosEmpresa WHERE Empresa = 9741;
+                       INSERT INTO BancosEmpresa (Empresa, FormaPagamento, CodBanco, ""DígitoGeral"", Multa, Mora, Credencial, Chave)
+                         VALUES (9741, 9741, '900', '0', 2, 0.1, 'cred-9741', 'chave-9741');
+                       INSERT OR REPLACE INTO ContasReceber (CodInterno, ""Planílha"", Cliente, Empresa, ""Número"", Letra, ""DataEmissão"", Vencimento, VencimentoOriginal,
+                                                             ValorDuplicata, Saldo, FormaPagamento, NossoNumero, LinkBoleto, EventosDuplicata)
+                         VALUES (97411, 97411, 97411, 9741, 97411, 'A', '{venceu}', '{venceu}', '{venceu}', 200, 200, 9741, '97411', '/boletos/97411.pdf', NULL);");
+
+            var boleto = await Chamar("Boleto", "RetornaDadosDoBoletoBanco", await Chamar("Boleto", "ListaDadosBoleto", "97411", 97411, 900));
+            decimal juros = (decimal)boleto["vValorJurosBoleto"];
+            Assert.True(juros > 4, boleto.ToString());
+
+            var novo = await Chamar("Boleto", "AtualizaInboleto", 97411, boleto);
+            Assert.True((bool)novo["success"], novo.ToString());
+            string numero = (string)novo["nossoNumero"];
+            Assert.Equal($"{novo["linkBoleto"]}|{numero}|{novo["linhaDigitavel"]}|{juros:0.00}",
+                         Api.Sql("SELECT LinkBoleto, NossoNumero, BoletoLinhaDigitavel, printf('%.2f', JurosBoleto) FROM ContasReceber WHERE CodInterno = 97411"));
+            Assert.StartsWith("/boletos/", (string)novo["linkBoleto"]);
+            Assert.EndsWith(((decimal)boleto["bolValor"] * 100).ToString("0").PadLeft(10, '0'), (string)novo["linhaDigitavel"]);
+            Assert.Contains($"Boleto Inside atualizado pelo portal do cliente: Vencimento - {(DateTime)boleto["bolDataVencimento"]:dd/MM/yyyy}",
+                            Api.Sql("SELECT EventosDuplicata FROM ContasReceber WHERE CodInterno = 97411"));
+            Assert.EndsWith($" - Nosso Número {numero} - Pedido Número 97411", Api.Sql("SELECT EventosDuplicata FROM ContasReceber WHERE CodInterno = 97411"));
+
+            // The new slip is served at its link.
+            Assert.StartsWith("%PDF", await Api.Http.GetStringAsync("http://127.0.0.1:8089/contaderecebimento" + novo["linkBoleto"]));
+        }
+
+        [Fact]
         public async Task CustomersBillingListsComeFromTheirContractsAndReceivables()
         {
             // Company 9731: Ana is billed monthly but had nothing billed in March 2025 and her contract isn't printed; Bruno
