@@ -484,7 +484,7 @@ def braspag(p):
 
 def sigmacloud(p):
     """REST store: /v{n}/{type}/{id}/{type}/... Items keep the path's parents; lists filter by them
-    and by the query fields the items have; start/pause/close act on the item before them."""
+    and by the query fields the items have (events by the days from startDate to endDate); start/pause/close act on the item before them."""
     if not p.headers.get("Authorization"):
         return js({"status": 401, "messageKey": "unauthorized", "message": "Token inválido."}, 401)
     segmentos = p.partes[1:] if p.partes and re.fullmatch(r"v\d+", p.partes[0]) else p.partes
@@ -564,9 +564,12 @@ def sigmacloud(p):
                 item = achar(tipo, ident)
                 return js(saida(item, tipo)) if item else erro(404, chave(tipo) + "_not_found", "Registro não encontrado.")
             lista = []
+            # events: startDate..endDate of the query is a range of days, held against each event's startDate
+            de, ate = (p.query.pop(k, "")[:10] for k in ("startDate", "endDate")) if tipo == "events" else ("", "")
             for item in loja.get(tipo, []):
                 chaves = {k.lower(): k for k in item}
-                if pertence(item, pais) and all(igual(item[chaves[k.lower()]], v) for k, v in p.query.items() if k.lower() in chaves):
+                if (pertence(item, pais) and (tipo != "events" or de <= str(item.get("startDate"))[:10] <= (ate or "9999"))
+                        and all(igual(item[chaves[k.lower()]], v) for k, v in p.query.items() if k.lower() in chaves)):
                     lista.append(saida(item))
             return js(lista)
         if p.metodo == "POST" and ident is None:

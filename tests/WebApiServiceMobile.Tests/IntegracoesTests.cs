@@ -535,6 +535,27 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("Portão azul", (string)chave["dadosCentral"]["placeObservation"]);
         }
 
+        [Fact]
+        public async Task ThePortalListsTheSigmaCloudEventsOfThePeriod()
+        {
+            // Customer 6202 of company 6200 (unit 6200, on Sigma Cloud) has panel 6200-001; the platform holds an event of the
+            // period's last day at 08:00 and one of the day after.
+            await SigmaCloud();
+            Api.Sql(@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade) VALUES (6200, 6200);
+                      INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade, Empresa) VALUES (6202, 'Cliente 6202', 6200, 6200);
+                      DELETE FROM Chaves WHERE CodCliente = 6202;
+                      INSERT INTO Chaves (CodCliente, EmpresaSigma, Chave, ""Partição"") VALUES (6202, 6200, '6200', '001');");
+            string marca = Guid.NewGuid().ToString("N");
+            await Plataforma("sigmacloud", "events", new[] {
+                new { accountId = 6200, companyId = 6200, cuc = "E130", auxiliary = marca, description = "Disparo", startDate = "2026-12-12T08:00:00", accountOffset = 0 },
+                new { accountId = 6200, companyId = 6200, cuc = "R401", auxiliary = marca, description = "Arme", startDate = "2026-12-13T08:00:00", accountOffset = 0 } });
+
+            var (status, body) = await Api.Get("api/EventosSigma?empresa=6200&cliente=6202&dataIni=2026-12-11&dataFinal=2026-12-12&filtro=rbTodos", Api.Token("6202", "Portal"));
+            Assert.Equal(200, status);
+            Assert.Equal(new[] { "E130|Disparo|2026-12-12 08:00" },
+                         Api.Json(body).Where(e => (string)e["aux"] == marca).Select(e => $"{e["evento"]}|{e["descricao"]}|{(DateTimeOffset)e["dataEvento"]:yyyy-MM-dd HH:mm}"));
+        }
+
         // ------------------------------------------------------------ J108-J109 Remoty
 
         static async Task Remoty(int equipamento)
