@@ -242,7 +242,8 @@ def seguro(p):
 
 
 def contaderecebimento(p):
-    return servir_arquivo("contaderecebimento", p.caminho, "application/pdf")
+    # the portal appends "&nunca_atualizar_boleto=1" to a slip's link (Boleto.cs, ConsultarBoletosQuery): a query, not the path
+    return servir_arquivo("contaderecebimento", p.caminho.split("&")[0], "application/pdf")
 
 
 def encurtador(p):
