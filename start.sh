@@ -37,7 +37,9 @@ flock -u 9
 for f in db/*.sql; do
   [ -e "$f" ] || continue
   db="$WWW/App_Data/$(basename "$f" .sql).db"
-  [ -f "$db" ] || sqlite3 "$db" < "$f"
+  # decimal/numeric/money columns declared "real money", "real decimal(p,s)": SQLite's REAL affinity keeps a whole 40 as
+  # 40.0, so that 40 / 100 is 0.4 and AVG tells them from int columns, as on SQL Server (NUMERIC affinity stores it as 40)
+  [ -f "$db" ] || sed -E 's/([[:space:]])(money|smallmoney|decimal|numeric)\b/\1real \2/I' "$f" | sqlite3 "$db"
 done
 
 : > "$RUN/pids"

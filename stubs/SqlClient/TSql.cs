@@ -404,8 +404,10 @@ namespace System.Data.SqlClient
         }
 
         static readonly Regex TipoTexto = new Regex("^(n?(var)?char|n?text|sysname|xml)$", RegexOptions.IgnoreCase);
+        static readonly Regex TipoDecimal = new Regex("^(decimal|numeric|money|smallmoney)$", RegexOptions.IgnoreCase);
 
-        // One column definition: IDENTITY -> INTEGER PRIMARY KEY AUTOINCREMENT, (MAX) dropped, text columns COLLATE NOCASE.
+        // One column definition: IDENTITY -> INTEGER PRIMARY KEY AUTOINCREMENT, (MAX) dropped, text columns COLLATE NOCASE,
+        // decimal/numeric/money "real money" (REAL affinity: a whole 40 stays 40.0, so 40 / 100 is 0.4; start.sh does so for db/*.sql).
         static List<Token> Coluna(List<Token> d)
         {
             var r = new List<Token> { d[0] };
@@ -425,6 +427,7 @@ namespace System.Data.SqlClient
             if (i < d.Count)
             {
                 var tipo = d[i++];
+                if (TipoDecimal.IsMatch(tipo.Texto)) r.Add(N("real"));
                 r.Add(tipo);
                 if (i < d.Count && d[i].E("("))
                 {

@@ -2,7 +2,7 @@
 // stand-in of this folder: T-SQL functions registered on each SQLite connection (Mono.Data.Sqlite), the
 // conversion of parameter values into what SQLite stores, and of stored values into the CLR types that
 // SqlClient would return for the column's declared SQL Server type.
-// Stored forms: datetime/date 'yyyy-MM-dd HH:mm:ss.fff', time 'HH:mm:ss.fffffff', bit 0/1, money/decimal REAL.
+// Stored forms: datetime/date 'yyyy-MM-dd HH:mm:ss.fff', time 'HH:mm:ss.fffffff', bit 0/1, money/decimal REAL (declared "real money").
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Linq;
@@ -114,7 +114,7 @@ namespace System.Data.SqlClient
         {
             escala = 0;
             if (string.IsNullOrWhiteSpace(declarado)) return null;
-            var m = Regex.Match(declarado.Trim().ToLowerInvariant(), @"^(\w+)\s*(\(\s*\d+\s*(,\s*(\d+)\s*)?\))?");
+            var m = Regex.Match(declarado.Trim().ToLowerInvariant(), @"^(?:real\s+)?(\w+)\s*(\(\s*\d+\s*(,\s*(\d+)\s*)?\))?");   // "real money": see TSql.Coluna
             if (m.Groups[4].Success) escala = int.Parse(m.Groups[4].Value, Inv);
             switch (m.Groups[1].Value)
             {
@@ -370,7 +370,7 @@ namespace System.Data.SqlClient
         /// <summary>Information on a declared type for the INFORMATION_SCHEMA views: 0 DATA_TYPE, 1 length, 2 precision, 3 scale.</summary>
         public static object InfoTipo(object declarado, object parte)
         {
-            var m = Regex.Match(Str(declarado).Trim().ToLowerInvariant(), @"^(\w+)\s*(\(\s*(\w+)\s*(,\s*(\d+)\s*)?\))?");
+            var m = Regex.Match(Str(declarado).Trim().ToLowerInvariant(), @"^(?:real\s+)?(\w+)\s*(\(\s*(\w+)\s*(,\s*(\d+)\s*)?\))?");
             string nome = m.Groups[1].Value, a = m.Groups[3].Value;
             bool texto = Tipo(nome, out _) == typeof(string);
             switch (Convert.ToInt32(parte, Inv))

@@ -392,7 +392,7 @@ namespace WebApiServiceMobile.Tests
             (status, body) = await Api.Send(HttpMethod.Delete, "api/OsServicos", Newtonsoft.Json.JsonConvert.SerializeObject(new { codInterno = (int)servicos[1]["codInterno"], planilha = 3300, quantidade = 35, usuario = "tec3300" }), Tecnico);
             Assert.True(status == 200, body);
             Assert.Equal("3300", Api.Sql(@"SELECT group_concat(""CodServiço"") FROM ""OSServiços"" WHERE ""Planílha"" = 3300"));
-            Assert.Equal("240", Api.Sql(@"SELECT ""TotalServiços"" FROM OSs WHERE ""Planílha"" = 3300"));
+            Assert.Equal("240.0", Api.Sql(@"SELECT ""TotalServiços"" FROM OSs WHERE ""Planílha"" = 3300"));
             Assert.Contains("[Mobile] Serviço 3301-Deslocamento por km  incluído com quantidade de 35 itens", Api.Sql(@"SELECT EventosOS FROM OSs WHERE ""Planílha"" = 3300"));
         }
 
@@ -418,14 +418,14 @@ namespace WebApiServiceMobile.Tests
 
             (status, body) = await Api.Post("api/OsProdutos", new { planilha = 3330, codProduto = 3330, descricao = "Bateria 12V 3330", quantidade = 2, unitario = 89.9, total = 179.8, custo = 40, cobraCliente = true, motivo = "", usuario = "tec3330" }, Tecnico);
             Assert.True(status == 200, body);
-            Assert.Equal("179.8|179.8|0", Api.Sql(@"SELECT TotalLiquido, (SELECT TotalProdutos FROM OSs WHERE ""Planílha"" = 3330), (SELECT Desconto FROM OSs WHERE ""Planílha"" = 3330) FROM OSProdutos WHERE ""Planílha"" = 3330"));
+            Assert.Equal("179.8|179.8|0.0", Api.Sql(@"SELECT TotalLiquido, (SELECT TotalProdutos FROM OSs WHERE ""Planílha"" = 3330), (SELECT Desconto FROM OSs WHERE ""Planílha"" = 3330) FROM OSProdutos WHERE ""Planílha"" = 3330"));
             (status, body) = await Api.Get("api/OsProdutos?planilha=3330&codTecnico=3331&empresa=3330", Tecnico);
             var produto = ((JArray)Api.Json(body)).Single();
             Assert.Equal("3330|2.0|true", $"{produto["codProduto"]}|{J(produto["quantidade"])}|{J(produto["controlaRastreabilidade"])}");
 
             (status, body) = await Api.Send(HttpMethod.Delete, "api/OsProdutos", Newtonsoft.Json.JsonConvert.SerializeObject(new { codInterno = (int)produto["codInterno"], planilha = 3330, codProduto = 3330, quantidade = 2, usuario = "tec3330" }), Tecnico);
             Assert.True(status == 200, body);
-            Assert.Equal("0|0", Api.Sql(@"SELECT (SELECT COUNT(*) FROM OSProdutos WHERE ""Planílha"" = 3330), TotalProdutos FROM OSs WHERE ""Planílha"" = 3330"));
+            Assert.Equal("0|0.0", Api.Sql(@"SELECT (SELECT COUNT(*) FROM OSProdutos WHERE ""Planílha"" = 3330), TotalProdutos FROM OSs WHERE ""Planílha"" = 3330"));
         }
 
         [Fact]
@@ -445,7 +445,7 @@ namespace WebApiServiceMobile.Tests
             // Without charge as guarantee it goes in, with no value.
             (status, body) = await Api.Post("api/OsProdutos", new { planilha = 3840, codProduto = 3840, descricao = "Bateria", quantidade = 1, unitario = 89.9, total = 89.9, cobraCliente = false, motivo = "Garantia", usuario = "t" }, Tecnico);
             Assert.True(status == 200, body);
-            Assert.Equal("Garantia|0|0", Api.Sql(@"SELECT Motivo, Liquido, TotalLiquido FROM OSProdutos WHERE ""Planílha"" = 3840"));
+            Assert.Equal("Garantia|0.0|0.0", Api.Sql(@"SELECT Motivo, Liquido, TotalLiquido FROM OSProdutos WHERE ""Planílha"" = 3840"));
         }
 
         // ------------------------------------------------------------------ J40 products to take back and traceability
@@ -468,7 +468,7 @@ namespace WebApiServiceMobile.Tests
             long primeiro = (long)lista[0]["codInterno"];
             (status, body) = await Api.Send(HttpMethod.Put, "api/OsProdutosRetirar", $"{{\"codInterno\":{primeiro},\"planilha\":3380,\"quantidade\":1,\"entregue\":1,\"motivo\":\"Retirado\"}}", Tecnico);
             Assert.True(status == 200, body);
-            Assert.Equal("1|Retirado", Api.Sql($"SELECT Entregue, Motivo FROM OSProdutosRetirar WHERE CodInterno = {primeiro}"));
+            Assert.Equal("1.0|Retirado", Api.Sql($"SELECT Entregue, Motivo FROM OSProdutosRetirar WHERE CodInterno = {primeiro}"));
             (status, body) = await Api.Send(HttpMethod.Delete, "api/OsProdutosRetirar", $"{{\"codInterno\":{(long)lista[1]["codInterno"]},\"planilha\":3380}}", Tecnico);
             Assert.Single(JArray.Parse((string)Api.Json(body)));
 
@@ -532,7 +532,7 @@ namespace WebApiServiceMobile.Tests
             object direta(int produto, int quantidade) => new { planilha = 3850, usuarioLaudo = "tec3850", laudo = "venda", codProduto = produto, produto = "Produto " + produto, quantidade, motivo = "DIRETA" };
             await Api.Post("api/OsLaudos", direta(3851, 1), Tecnico);
             await Api.Post("api/OsLaudos", direta(3851, 2), Tecnico);
-            Assert.Equal("3|150|450|0|Direta", Api.Sql(@"SELECT Quantidade, ""Unitário"", Total, CobraCliente, Motivo FROM OSProdutos WHERE ""Planílha"" = 3850"));
+            Assert.Equal("3.0|150.0|450.0|0|Direta", Api.Sql(@"SELECT Quantidade, ""Unitário"", Total, CobraCliente, Motivo FROM OSProdutos WHERE ""Planílha"" = 3850"));
             Assert.Equal("0", Api.Sql(@"SELECT COUNT(*) FROM OSLaudos WHERE ""Planílha"" = 3850"));
 
             Api.Sql(@"INSERT INTO OSProdutos (""Planílha"", CodProduto, ""Descrição"", Quantidade, Motivo) VALUES (3850, 3850, 'Bateria', 1, '');");
@@ -896,7 +896,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("3732|3731|3733|A|M|L|1|2030-04-01 00:00:00.000|1899-12-30 09:00:00.000|1899-12-30 02:30:00.000|1899-12-30 11:30:00.000|2030-04-01 11:30:00.000|Verificar central",
                 Api.Sql($@"SELECT Cliente, ""Técnico"", Getec, Status, Tipo, Modalidade, Agendada, DataAgenda, HoraAgenda, ""DuraçãoAgenda"", FimAgenda, DataEntrega, ""Observações"" FROM OSs WHERE ""Planílha"" = {planilha}"));
             Assert.Equal("37301", Api.Sql("SELECT Codigo FROM DadosEntidades WHERE CodEntidade = 51 AND Unidade = 3730"));
-            Assert.Equal("3730|1", Api.Sql($@"SELECT ""CodServiço"", Quantidade FROM ""OSServiços"" WHERE ""Planílha"" = {planilha}"));
+            Assert.Equal("3730|1.0", Api.Sql($@"SELECT ""CodServiço"", Quantidade FROM ""OSServiços"" WHERE ""Planílha"" = {planilha}"));
             var push = await OneSignal("player-3731");
             Assert.Equal("Nova OS número 37301 foi aberta agendada para 01/04/2030 às 09:00:00  com data prevista até 01/04/2030 , revise as informações e faça o atendimento!", (string)push["notificacao"]["contents"]["pt"]);
         }

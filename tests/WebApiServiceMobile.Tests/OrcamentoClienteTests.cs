@@ -189,9 +189,9 @@ namespace WebApiServiceMobile.Tests
             var salvo = await Send(HttpMethod.Put, "api/Orcamento?codUnidade=2018&empresa=2018", NovoOrcamento(2018, 2018));
             int numero = (int)salvo["numOrcamento"], codInterno = (int)salvo["codInterno"];
             Assert.Equal(2501, numero);                                                       // the unit's counter was 2500
-            Assert.Equal("2019|2.0|800|1600", Api.Sql($@"SELECT CodProduto, Quantidade, ""Unitário"", Total FROM ""OrçamentosProdutos""
+            Assert.Equal("2019|2.0|800.0|1600.0", Api.Sql($@"SELECT CodProduto, Quantidade, ""Unitário"", Total FROM ""OrçamentosProdutos""
                                                           WHERE ""Planílha"" = {(int)salvo["planilha"]}"));
-            Assert.Equal("A|1600|70", Api.Sql($@"SELECT Status, TotalProdutos, ValorMonitoramento FROM ""Orçamentos"" WHERE CodInterno = {codInterno}"));
+            Assert.Equal("A|1600.0|70.0", Api.Sql($@"SELECT Status, TotalProdutos, ValorMonitoramento FROM ""Orçamentos"" WHERE CodInterno = {codInterno}"));
 
             var copia = await Send(HttpMethod.Post, "api/Orcamento?enviaEmail=false&vencido=false", new
             {

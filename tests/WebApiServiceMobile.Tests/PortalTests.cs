@@ -750,7 +750,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("Pagamento Realizado com Sucesso!", (string)Api.Json(body));
             string tid = Api.Sql("SELECT Tid FROM PagamentoCartaoPortal WHERE CodDuplicata = 5340;");
             Assert.Equal("80.00", (string)Api.Json(await Api.Http.GetStringAsync("http://127.0.0.1:8089/_stubs/estado/pjbank"))["transacoes"][tid]["valor"]);
-            Assert.Equal("5340|80|1", Api.Sql("SELECT CodCliente, Valor, Autorizada FROM PagamentoCartaoPortal WHERE CodDuplicata = 5340;"));
+            Assert.Equal("5340.0|80.0|1", Api.Sql("SELECT CodCliente, Valor, Autorizada FROM PagamentoCartaoPortal WHERE CodDuplicata = 5340;"));
             Assert.Equal("Recebemos R$ 80,00 de CLIENTE 5340, cartão final 5340.", ((string)(await UltimoEmailPara("cliente5340@exemplo.com.br"))["mensagem"]).Trim());
             var sms = (await Outbox("sms")).Last(m => (string)m["para"] == "5541999995340");
             Assert.Equal("sms-5340", (string)sms["usuario"]);
@@ -1052,7 +1052,7 @@ namespace WebApiServiceMobile.Tests
 
             var (status, body) = await Api.Post("api/lgpd/cliente", new { IdTermo = 1, CodCliente = 5540, Aplicativo = "termo-geral", DataAceite = "2030-03-01T10:00:00-03:00" }, Servico);
             Assert.Equal(201, status);
-            Assert.Equal("5540|1|termo-geral", Api.Sql("SELECT CodCliente, IdTermo, Aplicativo FROM TermosAceiteLGPD WHERE CodCliente = 5540;"));
+            Assert.Equal("5540.0|1|termo-geral", Api.Sql("SELECT CodCliente, IdTermo, Aplicativo FROM TermosAceiteLGPD WHERE CodCliente = 5540;"));
             Assert.True((bool)Api.Json((await Api.Get("api/lgpd/cliente?idTermo=1&codCliente=5540", Servico)).Body)["TermoAceito"]);
             Assert.False((bool)Api.Json((await Api.Get("api/lgpd/cliente?idTermo=2&codCliente=5540", Servico)).Body)["TermoAceito"]);
             termos = Api.Json((await Api.Get("api/lgpd?usuario=5540", Servico)).Body);

@@ -172,5 +172,23 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(-3d, (double)p["saldoVirtual"]);
             Assert.Equal("Red", (string)p["icone"]);
         }
+
+        [Fact]
+        public async Task AKitsPartIsPricedAtItsPercentageOfThePartsPrice()
+        {
+            // OrcamentosProdutos.RetornaProdutos: kit 77460 holds two of sensor 77461 (89.90 at company 7741) at 40 % of its price.
+            Empresa();
+            Api.Sql(@"INSERT OR REPLACE INTO Produtos (CodProduto, ""Descriçao"", CodUnidade, ProdutoKit) VALUES (77460, 'Kit 774', 0, 1), (77461, 'Sensor 77461', 0, 0);
+                      DELETE FROM LocalizaProdutos WHERE CodProduto IN (77460, 77461);
+                      INSERT INTO LocalizaProdutos (CodProduto, CodEmpresa, TipoEstoque, Estoque, ""Preço"") VALUES (77460, 7741, 1, 1, 200), (77461, 7741, 1, 5, 89.9);
+                      DELETE FROM ProdutosKits WHERE CodProdutoKit = 77460;
+                      INSERT INTO ProdutosKits (CodProdutoKit, CodProdutoAgregado, Quantidade, Percentual) VALUES (77460, 77461, 2, 40);");
+
+            var kit = Assert.Single(await Gateway("OrcamentosProdutos", "RetornaProdutos", "Produtos.CodProduto = 77460", 0, false, 774, 7741));
+
+            var parte = Assert.Single(kit["produtosKit"]);
+            Assert.Equal(77461, (int)parte["codProduto"]);
+            Assert.Equal(35.96m, (decimal)parte["preco"]);
+        }
     }
 }
