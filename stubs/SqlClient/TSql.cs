@@ -9,7 +9,7 @@
 // DECLARE @t TABLE, IF [NOT] EXISTS ... [BEGIN ... END] [ELSE ...], several statements per batch,
 // SET NOCOUNT etc., DELETE without FROM and DELETE alias FROM ... JOIN, UPDATE ... FROM, INSERT ... (SELECT ...),
 // OUTER/CROSS APPLY (SELECT [TOP 1] ...), (SELECT ... FOR XML PATH('')[, TYPE]).value(...), the database's own
-// scalar functions (FuncoesDoBanco), 'true'/'false' in VALUES, identifiers spelled with other accented capitals
+// scalar functions (FuncoesDoBanco), AVG (SUM / COUNT), 'true'/'false' in VALUES, identifiers spelled with other accented capitals
 // than the database's (Grafias), CREATE TABLE / ALTER TABLE ADD (IDENTITY, (MAX), COLLATE NOCASE on text columns),
 // TRUNCATE TABLE -> DELETE FROM, comparisons of datetime with text as datetimes (COLLATE TSQL).
 // The SQL functions live in TSqlFuncoes.cs.
@@ -520,6 +520,17 @@ namespace System.Data.SqlClient
                             entrada.InsertRange(fim - args[1].Count, new[] { N("CAST"), S("(") });
                         }
                         t.Add(N("IFNULL"));
+                        continue;
+                    }
+                    if (f == "AVG")
+                    {
+                        // AVG(x) -> (SUM(x) / COUNT(x)): of whole numbers (int) it truncates, as SQL Server's AVG of an int does
+                        int fim = Par(entrada, i + 1);
+                        var arg = entrada.GetRange(i + 1, fim - i);
+                        entrada = new List<Token>(entrada);
+                        entrada.RemoveRange(i, fim - i + 1);
+                        entrada.InsertRange(i, new[] { S("("), N("SUM") }.Concat(arg).Concat(new[] { S("/"), N("COUNT") }).Concat(arg).Concat(new[] { S(")") }));
+                        i--;
                         continue;
                     }
                     if (f == "LEFT" || f == "RIGHT") { t.Add(N("TSQL_" + f)); continue; }

@@ -115,5 +115,20 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(new[] { "Ana 9731|Contrato de Prestação de Serviço", "Carla 9731|Aditivo Alteração de Valores Mensais" },
                          semContrato.Select(c => (string)c["cliente"] + "|" + (string)c["modeloContrato"]));
         }
+
+        [Fact]
+        public async Task TheAverageSalesTermTruncatesAsAnIntAverageDoes()
+        {
+            // Company 9741: three receivables issued ten days ago, due 10, 10 and 9 days after: 29 / 3 days, 9 as an int.
+            string dia(int d) => DateTime.Today.AddDays(d).ToString("yyyy-MM-dd HH:mm:ss.fff");
+            Api.Sql($@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade) VALUES (9741, 974);
+                       DELETE FROM ContasReceber WHERE Empresa = 9741;
+                       INSERT INTO ContasReceber (Empresa, ""DataEmissão"", VencimentoOriginal, ValorDuplicata, Saldo) VALUES
+                         (9741, '{dia(-10)}', '{dia(0)}', 10, 10), (9741, '{dia(-10)}', '{dia(0)}', 10, 10), (9741, '{dia(-10)}', '{dia(-1)}', 10, 10);");
+
+            var disponibilidades = await Chamar("DisponibilidadesFinanceiras", "listaContasCaixa", new[] { new { codEmpresa = 9741, unidade = 974, selected = true } }, DateTime.Today);
+
+            Assert.Equal(9, (int)disponibilidades["prazoVenda"]);
+        }
     }
 }
