@@ -338,6 +338,22 @@ public class Deslocamentos
                 int parcial = 0;
                 int mesControle = 0;
                 int sequenciaFiltradas = 0;
+                // the count of the month in sequence 1, 2 or 3
+                void Guardar(int sequencia)
+                {
+                    switch (sequencia)
+                    {
+                        case 1:
+                            item2.quantidadeA = parcial;
+                            break;
+                        case 2:
+                            item2.quantidadeB = parcial;
+                            break;
+                        case 3:
+                            item2.quantidadeC = parcial;
+                            break;
+                    }
+                }
                 item2.media = Math.Round(100 * Convert.ToDecimal(item2.quantidade) / Convert.ToDecimal(quantidade), 2);
                 using (SqlConnection myLocalCon = new SqlConnection(builder.ConnectionString))
                 {
@@ -358,35 +374,13 @@ public class Deslocamentos
                                 if (mesControle != Convert.ToDateTime(Funcoes.DbNull(myLocalReader, "DT_Viatura_No_Local")).Month)
                                 {
                                     sequenciaFiltradas++;
-                                    switch (sequenciaFiltradas)
-                                    {
-                                        case 1:
-                                            item2.quantidadeA = parcial;
-                                            break;
-                                        case 2:
-                                            item2.quantidadeB = parcial;
-                                            break;
-                                        case 3:
-                                            item2.quantidadeC = parcial;
-                                            break;
-                                    }
+                                    Guardar(sequenciaFiltradas);
                                     mesControle = Convert.ToDateTime(Funcoes.DbNull(myLocalReader, "DT_Viatura_No_Local")).Month;
                                     parcial = 0;
                                 }
                                 parcial++;
                             }
-                            switch (sequenciaFiltradas + 1)
-                            {
-                                case 1:
-                                    item2.quantidadeA = parcial;
-                                    break;
-                                case 2:
-                                    item2.quantidadeB = parcial;
-                                    break;
-                                case 3:
-                                    item2.quantidadeC = parcial;
-                                    break;
-                            }
+                            Guardar(sequenciaFiltradas + 1);   // the last month's count
                             myLocalReader.Close();
                         }
                     }
