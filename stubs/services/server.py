@@ -225,6 +225,18 @@ def arquivo_guardado(servico, caminho):
     return None
 
 
+def guardar_arquivo(servico, caminho, dados):
+    """Keeps a file where arquivo_guardado finds it (RUN/services/arquivos/<service>/<path>); None for a path outside it."""
+    pasta = os.path.join(SERV, "arquivos", servico)
+    alvo = os.path.normpath(os.path.join(pasta, caminho))
+    if not alvo.startswith(pasta + os.sep):
+        return None
+    os.makedirs(os.path.dirname(alvo), exist_ok=True)
+    with open(alvo, "wb") as f:
+        f.write(dados)
+    return alvo
+
+
 def servir_arquivo(servico, caminho, tipo):
     dados = arquivo_guardado(servico, caminho)
     return NAO_ENCONTRADO if dados is None else (200, dados, tipo, {})
@@ -424,9 +436,7 @@ def pjbank_boleto(credencial, corpo):
               "linkBoleto": f"https://contaderecebimento.com.br/boletos/{id_unico}.pdf", "linhaDigitavel": linha}
     pdf = pdf_texto(["PJBank - boleto " + str(numero), "Pagador: " + str(corpo.get("nome_cliente") or ""),
                      f"Vencimento: {vencimento:%d/%m/%Y}  Valor: {int(valor) / 100:.2f}", linha])
-    os.makedirs(os.path.join(SERV, "arquivos", "contaderecebimento", "boletos"), exist_ok=True)
-    with open(os.path.join(SERV, "arquivos", "contaderecebimento", "boletos", id_unico + ".pdf"), "wb") as f:
-        f.write(pdf)
+    guardar_arquivo("contaderecebimento", "boletos/" + id_unico + ".pdf", pdf)
     with trava:
         estado["pjbank"].setdefault("boletos", []).append(dict(corpo, credencial=credencial, **boleto))
         salvar_estado()
@@ -1079,14 +1089,8 @@ def controle(p):
             salvar_estado()
             return js(estado["braspag"]["aprovados"])
         if partes[:1] == ["arquivos"] and p.metodo == "PUT" and len(partes) > 2:
-            pasta = os.path.join(SERV, "arquivos", partes[1])
-            alvo = os.path.normpath(os.path.join(pasta, *partes[2:]))
-            if not alvo.startswith(pasta + os.sep):
-                return texto("caminho inválido", 400)
-            os.makedirs(os.path.dirname(alvo), exist_ok=True)
-            with open(alvo, "wb") as f:
-                f.write(p.corpo)
-            return js({"guardado": os.path.relpath(alvo, SERV)}, 201)
+            alvo = guardar_arquivo(partes[1], os.path.join(*partes[2:]), p.corpo)
+            return js({"guardado": os.path.relpath(alvo, SERV)}, 201) if alvo else texto("caminho inválido", 400)
         if partes[:1] == ["outbox"] and len(partes) == 2 and p.metodo == "GET":
             pasta = os.path.join(OUTBOX, partes[1])
             nomes = sorted(n for n in os.listdir(pasta) if n.endswith((".json", ".eml"))) if os.path.isdir(pasta) else []
