@@ -53,9 +53,10 @@ public class AcessoSigma
                                 AcessoSigma obj = new AcessoSigma();
                                 obj.cdAcesso = Convert.ToInt32(DbNull(dr, "CD_Acesso"));
                                 obj.cdCliente = Convert.ToInt32(DbNull(dr, "CD_Cliente"));
-                                // Convert.ToInt32 fails on a non-numeric ID_Acesso, although the
-                                // ORDER BY above tolerates such values.
-                                obj.idAcesso = Convert.ToInt32(DbNull(dr, "ID_Acesso"));
+                                // A non-numeric ID_Acesso is read as 0, as the ORDER BY above
+                                // treats such values.
+                                int idAcessoLido;
+                                obj.idAcesso = int.TryParse(Convert.ToString(DbNull(dr, "ID_Acesso")), out idAcessoLido) ? idAcessoLido : 0;
                                 obj.idFuncao = Convert.ToInt32(DbNull(dr, "ID_Funcao"));
                                 obj.descFuncao = Convert.ToString(DbNull(dr, "NM_Funcao")).Trim();
                                 obj.nome = Convert.ToString(DbNull(dr, "Nome")).Trim();
@@ -132,9 +133,9 @@ public class AcessoSigma
                         // SQL Server parameter names are case-insensitive, so @IDFuncao matches
                         // @IdFuncao in the statement.
                         command.Parameters.Add("@IDFuncao", System.Data.SqlDbType.Int).Value = acesso.idFuncao;
-                        command.Parameters.Add("@Nome", System.Data.SqlDbType.VarChar).Value = acesso.nome;
+                        command.Parameters.Add("@Nome", System.Data.SqlDbType.VarChar).Value = acesso.nome == null ? "" : acesso.nome;
                         command.Parameters.Add("@Obs", System.Data.SqlDbType.VarChar).Value = acesso.obs == null ? "" : acesso.obs;
-                        command.Parameters.Add("@Telefone", System.Data.SqlDbType.VarChar).Value = acesso.fone;
+                        command.Parameters.Add("@Telefone", System.Data.SqlDbType.VarChar).Value = acesso.fone == null ? "" : acesso.fone;
                         command.ExecuteNonQuery();
                     }
                 }
@@ -254,7 +255,8 @@ public class AcessoSigma
                                 AcessoSigma obj = new AcessoSigma();
                                 obj.cdAcesso = Convert.ToInt32(DbNull(dr, "CD_Acesso"));
                                 obj.cdCliente = Convert.ToInt32(DbNull(dr, "CD_Cliente"));
-                                obj.idAcesso = Convert.ToInt32(DbNull(dr, "ID_Acesso"));
+                                int idAcessoLido;
+                                obj.idAcesso = int.TryParse(Convert.ToString(DbNull(dr, "ID_Acesso")), out idAcessoLido) ? idAcessoLido : 0;
                                 obj.idFuncao = Convert.ToInt32(DbNull(dr, "ID_Funcao"));
                                 obj.descFuncao = Convert.ToString(DbNull(dr, "NM_Funcao")).Trim();
                                 obj.nome = Convert.ToString(DbNull(dr, "Nome")).Trim();
@@ -318,9 +320,9 @@ public class AcessoSigma
                         command.Parameters.Add("@CdCliente", System.Data.SqlDbType.Int).Value = acesso.cdCliente;
                         command.Parameters.Add("@IdAcesso", System.Data.SqlDbType.Int).Value = acesso.idAcesso;
                         command.Parameters.Add("@IDFuncao", System.Data.SqlDbType.Int).Value = acesso.idFuncao;
-                        command.Parameters.Add("@Nome", System.Data.SqlDbType.VarChar).Value = acesso.nome;
+                        command.Parameters.Add("@Nome", System.Data.SqlDbType.VarChar).Value = acesso.nome == null ? "" : acesso.nome;
                         command.Parameters.Add("@Obs", System.Data.SqlDbType.VarChar).Value = acesso.obs == null ? "" : acesso.obs;
-                        command.Parameters.Add("@Telefone", System.Data.SqlDbType.VarChar).Value = acesso.fone;
+                        command.Parameters.Add("@Telefone", System.Data.SqlDbType.VarChar).Value = acesso.fone == null ? "" : acesso.fone;
                         command.ExecuteNonQuery();
                     }
                 }
