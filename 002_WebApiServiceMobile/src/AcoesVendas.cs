@@ -71,8 +71,7 @@ public class AcoesVendas
 		//Verifica se o gerente está selecionado
 		if (gerente != 0)
 		{
-			// This manager filter matches on GeCom, while retornaIndicadores filters the same
-			// parameter on Vendedor.
+			// This manager filter matches on GeCom, as does the one in retornaIndicadores.
 			filtroGerente = " AND av.Vendedor IN (SELECT CodCliente FROM Clientes WHERE GeCom = " + gerente + " AND UPPER(Tipo) = 'V' AND Inativo <> 'true') ";
 		}
 
@@ -173,7 +172,7 @@ public class AcoesVendas
 		//Verifica se o gerente está selecionado
 		if (gerente != 0)
 		{
-			filtroGerente = " AND av.Vendedor IN (SELECT CodCliente FROM Clientes WHERE Vendedor = " + gerente + " AND UPPER(Tipo) = 'V' AND Inativo <> 'true') ";
+			filtroGerente = " AND av.Vendedor IN (SELECT CodCliente FROM Clientes WHERE GeCom = " + gerente + " AND UPPER(Tipo) = 'V' AND Inativo <> 'true') ";
 		}
 
 		using (SqlConnection conn = new SqlConnection(ConnString(false)))
