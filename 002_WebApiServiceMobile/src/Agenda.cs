@@ -151,14 +151,14 @@ public class Agenda
 						command.Parameters.Add("@Fim", System.Data.SqlDbType.DateTime).Value = dtFim;
 					}
 											
-					command.Parameters.Add("@Empresa", System.Data.SqlDbType.NVarChar).Value = agenda.empresa;
-					command.Parameters.Add("@Contato", System.Data.SqlDbType.NVarChar).Value = agenda.contato;
-					command.Parameters.Add("@Telefone", System.Data.SqlDbType.NVarChar).Value = agenda.telefone;
-					command.Parameters.Add("@Status", System.Data.SqlDbType.NVarChar).Value = agenda.status;
-					command.Parameters.Add("@Detalhes", System.Data.SqlDbType.NVarChar).Value = agenda.detalhes;
+					command.Parameters.Add("@Empresa", System.Data.SqlDbType.NVarChar).Value = (object)agenda.empresa ?? DBNull.Value;
+					command.Parameters.Add("@Contato", System.Data.SqlDbType.NVarChar).Value = (object)agenda.contato ?? DBNull.Value;
+					command.Parameters.Add("@Telefone", System.Data.SqlDbType.NVarChar).Value = (object)agenda.telefone ?? DBNull.Value;
+					command.Parameters.Add("@Status", System.Data.SqlDbType.NVarChar).Value = (object)agenda.status ?? DBNull.Value;
+					command.Parameters.Add("@Detalhes", System.Data.SqlDbType.NVarChar).Value = (object)agenda.detalhes ?? DBNull.Value;
 					command.Parameters.Add("@CodContato", System.Data.SqlDbType.Int).Value = agenda.codContato;
-					command.Parameters.Add("@Usuario", System.Data.SqlDbType.NVarChar).Value = agenda.usuario;
-					command.Parameters.Add("@Local", System.Data.SqlDbType.NVarChar).Value = agenda.local;
+					command.Parameters.Add("@Usuario", System.Data.SqlDbType.NVarChar).Value = (object)agenda.usuario ?? DBNull.Value;
+					command.Parameters.Add("@Local", System.Data.SqlDbType.NVarChar).Value = (object)agenda.local ?? DBNull.Value;
 
 					command.ExecuteNonQuery();
 				}
