@@ -93,7 +93,13 @@ public class BancoDoNordeste
             try
             {
                 TimeSpan timeSpan = Convert.ToDateTime(string.Format("{0:yyyy/MM/dd 00:00:00}", dataVencimento)) - Convert.ToDateTime(string.Format("{0:1997/10/07 00:00:00}", default(DateTime)));
-                return Convert.ToString(timeSpan.TotalDays);
+                int dias = (int)timeSpan.TotalDays;
+                if (dias > 9999)
+                {
+                    dias = (dias - 1000) % 9000 + 1000;
+                }
+
+                return Convert.ToString(dias);
             }
             catch (Exception ex)
             {
