@@ -27,11 +27,11 @@ public class Bradesco
 
             if (objBoleto.bolNossoNumero.Length > 11)
             {
-                objBoleto.bolNossoNumero.Substring(0, objBoleto.bolNossoNumero.Length - 1);
+                objBoleto.bolNossoNumero = objBoleto.bolNossoNumero.Substring(0, objBoleto.bolNossoNumero.Length - 1);
             }
             else
             {
-                objBoleto.bolNossoNumero.PadLeft(11, '0');
+                objBoleto.bolNossoNumero = objBoleto.bolNossoNumero.PadLeft(11, '0');
 
             }
 
@@ -88,7 +88,7 @@ public class Bradesco
         try
         {
             TimeSpan timeSpan = Convert.ToDateTime(data) - Convert.ToDateTime("07/10/1997");
-            return Convert.ToString(timeSpan.TotalDays);
+            return Convert.ToString(timeSpan.TotalDays > 9999 ? (timeSpan.TotalDays - 1000) % 9000 + 1000 : timeSpan.TotalDays);
         }
         catch (Exception ex)
         {
