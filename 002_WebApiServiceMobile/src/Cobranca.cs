@@ -182,7 +182,7 @@ public class Cobranca
         for (int i = 0; i < lista.Count; i++)
         {
             indicador = lista[i];
-            indicador.quantidade = (Math.Round(indicador.valorExtra / indicador.valor, 2)) * 100;
+            indicador.quantidade = indicador.valor == 0 ? 0 : (Math.Round(indicador.valorExtra / indicador.valor, 2)) * 100;
             lista[i] = indicador;
         }
         return lista;
