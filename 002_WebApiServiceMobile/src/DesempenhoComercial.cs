@@ -57,8 +57,8 @@ public class DesempenhoComercial {
                 if (whereGerente != "") {
                     whereGerente += " OR ";
                 }                            
-                whereGerente = "CodCliente IN (SELECT CodCliente FROM Clientes WHERE GeCom = " + gerente + ") OR (CodCliente IN" +
-                    " (SELECT Vendedor FROM Orçamentos WHERE GeCom = 55458 AND Orçamentos.Empresa In " + codConciliadoras + "And(Select DataAbertura From OSs Where Planílha = Orçamentos.Planílha) BETWEEN '" + di + " 00:00:00' And '" + df + " 23:59:59'))";
+                whereGerente += "CodCliente IN (SELECT CodCliente FROM Clientes WHERE GeCom = " + gerente + ") OR (CodCliente IN" +
+                    " (SELECT Vendedor FROM Orçamentos WHERE GeCom = " + gerente + " AND Orçamentos.Empresa In " + codConciliadoras + "And(Select DataAbertura From OSs Where Planílha = Orçamentos.Planílha) BETWEEN '" + di + " 00:00:00' And '" + df + " 23:59:59'))";
                 whereGerenteOrcamento = " AND Orçamentos.GeCom = " + gerente + " ";
             }                  
             whereGerente = " AND (" + whereGerente + ") ";
