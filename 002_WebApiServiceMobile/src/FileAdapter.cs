@@ -26,6 +26,9 @@ public static class FileAdapter
         // segment, so a folder sharing that text is renamed too.
         string newFile = fileFrom.Replace(fileFrom.Substring(fileFrom.LastIndexOf('\\') + 1), name);
 
+        if (string.Equals(newFile, fileFrom, StringComparison.Ordinal))
+            return;
+
         // File.Move throws if the target exists, so an earlier file with the same name is deleted
         // first.
         if (System.IO.File.Exists(newFile))
