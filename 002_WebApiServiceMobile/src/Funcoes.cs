@@ -2574,6 +2574,10 @@ public class Funcoes
                                 return false;
                             }
                         }
+                        else
+                        {
+                            return false;
+                        }
                     }
                 }
 
@@ -2593,7 +2597,7 @@ public class Funcoes
         {
             using (var client = new WebClient())
             {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 client.DownloadFile(url, Path.Combine(pastaDestino, nomeArquivo));
             }
 
@@ -2625,11 +2629,11 @@ public class Funcoes
                     cmd.Parameters.AddWithValue("@Integrador", integrador);
                     cmd.Parameters.AddWithValue("@Metodo", metodo);
                     cmd.Parameters.AddWithValue("@Url", url);
-                    cmd.Parameters.AddWithValue("@Body", body);
-                    cmd.Parameters.AddWithValue("@Headers", headers);
-                    cmd.Parameters.AddWithValue("@Erro", erro);
+                    cmd.Parameters.AddWithValue("@Body", (object)body ?? DBNull.Value);
+                    cmd.Parameters.AddWithValue("@Headers", (object)headers ?? DBNull.Value);
+                    cmd.Parameters.AddWithValue("@Erro", (object)erro ?? DBNull.Value);
                     cmd.Parameters.AddWithValue("@RetornoStatus", retornoStatus);
-                    cmd.Parameters.AddWithValue("@response", response);
+                    cmd.Parameters.AddWithValue("@response", (object)response ?? DBNull.Value);
                     cmd.ExecuteNonQuery();
                 }
             }
