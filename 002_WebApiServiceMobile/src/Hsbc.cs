@@ -29,7 +29,7 @@ public class Hsbc
             }
             else
             {
-                boleto.bolNossoNumero.PadLeft(11, '0');
+                boleto.bolNossoNumero = boleto.bolNossoNumero.PadLeft(11, '0');
             }
 
             boleto.cedDigitoBanco = "9";
@@ -60,6 +60,11 @@ public class Hsbc
                 }
 
                 num %= 11;
+                if (num == 10)
+                {
+                    num = 0;
+                }
+
                 text = codigoSacado + Convert.ToString(num) + "4";
                 string text2 = Convert.ToString(dataVencimento.Day).PadLeft(2, '0');
                 text2 += Convert.ToString(dataVencimento.Month).PadLeft(2, '0');
