@@ -236,9 +236,9 @@ public class Itau
        // longer is treated as digits plus check digit.
        if (value.Length == 8)
        {
-           // Portfolio 112 computes the digit over portfolio and number alone; every other
-           // portfolio also includes branch and account.
-           if (carteira != "112")
+           // Portfolios 126, 131, 146, 150 and 168 compute the digit over portfolio and number
+           // alone; every other portfolio also includes branch and account.
+           if (!(carteira == "126" || carteira == "131" || carteira == "146" || carteira == "150" || carteira == "168"))
            {
                objBoleto.bolNossoNumero = string.Format("{0}/{1}-{2}", carteira, value, objBoleto.Modulo10(agencia + conta + carteira + value.PadLeft(8, '0')));
            }
