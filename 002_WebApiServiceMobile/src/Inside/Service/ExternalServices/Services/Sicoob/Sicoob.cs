@@ -20,7 +20,7 @@ public static string fatorarVencimento(string dataVencimento)
         // Both dates are parsed with the current culture. Subtracting this date and adding 1000
         // gives a factor of 1000 on that date.
         TimeSpan tsFator = Convert.ToDateTime(dataVencimento) - Convert.ToDateTime("03/07/2000");
-        return Convert.ToString(tsFator.TotalDays + 1000);
+        return Convert.ToString((tsFator.TotalDays % 9000) + 1000);
     }
     catch (Exception ex)
     {
