@@ -71,7 +71,7 @@ public class MenusUsuarioGestor
                         {
                             cmd.CommandText = "INSERT INTO MenusUsuarioGestor (Usu_Usuario,MenuLiberado) VALUES (@Usu_Usuario,@MenuLiberado)";
                             cmd.Parameters.Clear();
-                            cmd.Parameters.Add("@Usu_Usuario", SqlDbType.NVarChar).Value = menu.usuUsuario;
+                            cmd.Parameters.Add("@Usu_Usuario", SqlDbType.NVarChar).Value = (object)usuario ?? string.Empty;
                             cmd.Parameters.Add("@MenuLiberado", SqlDbType.NVarChar).Value = menu.menuLiberado;
                             cmd.ExecuteNonQuery();
                         }
