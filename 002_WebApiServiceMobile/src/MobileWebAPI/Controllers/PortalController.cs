@@ -329,6 +329,7 @@ namespace MobileWebAPI.Controllers
             }
         }
 
+        [Authorize(Roles = "Service, Portal")]
         [HttpPost]
         [Route("api/Portal/LinksRedesSociais")]
         public Models.Portal.LinksRedesSociais RedesSociais([FromBody] Models.Portal.LinksRedesSociais linksRedesSociais)
