@@ -334,7 +334,7 @@ public class NotaFiscal
 
                 if (xmlFNotasFiscal.Count > 0)
                 {
-                    strNum = xmlFNotasFiscal.Item(0)["NFe"]["infNFe"].GetAttribute("Id") + ".xml";
+                    strNum = Path.GetFileName(xmlFNotasFiscal.Item(0)["NFe"]["infNFe"].GetAttribute("Id")) + ".xml";
                 }
                 else
                 {
@@ -440,7 +440,7 @@ public class NotaFiscal
     private static string GerarNomeArquivoDanfe(NotaFiscal notaFiscal, int codCliente)
     {
         string dataHora = DateTime.Now.ToString("ddMMyyyyHHmmss");
-        return $"Danfe{dataHora}_NFe{notaFiscal.nfNumeroNota}{notaFiscal.nfSerieNota}_User-{codCliente}.pdf";
+        return $"Danfe{dataHora}_NFe{Path.GetFileName(notaFiscal.nfNumeroNota)}{Path.GetFileName(notaFiscal.nfSerieNota)}_User-{codCliente}.pdf";
     }
 
     private static string ObterLogoEmpresa(int codCliente)
