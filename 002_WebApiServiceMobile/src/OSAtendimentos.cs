@@ -206,8 +206,8 @@ public class OSAtendimentos
         DateTime time2 = new DateTime(1899, 12, 30, atendimento.hrFim.Hour, atendimento.hrFim.Minute, atendimento.hrFim.Second);
         cmd.Parameters.Add("@HoraFinal", System.Data.SqlDbType.DateTime).Value = time2;
         cmd.Parameters.Add("@Tecnico", System.Data.SqlDbType.Int).Value = atendimento.codTecnico;
-        cmd.Parameters.Add("@Observacoes", System.Data.SqlDbType.NText).Value = atendimento.observacoes;
-        cmd.Parameters.Add("@Responsavel", System.Data.SqlDbType.NVarChar).Value = atendimento.responsavel;
+        cmd.Parameters.Add("@Observacoes", System.Data.SqlDbType.NText).Value = (object)atendimento.observacoes ?? DBNull.Value;
+        cmd.Parameters.Add("@Responsavel", System.Data.SqlDbType.NVarChar).Value = (object)atendimento.responsavel ?? DBNull.Value;
 
         return cmd.ExecuteNonQuery() > 0;
     }
