@@ -102,9 +102,9 @@ public class OSEventosTecnico
                 int codSigmaEmp = Convert.ToInt32(Funcoes.Pesquisa("EmpresaSigma", "OSs", "Planílha=" + planilhaOS, conn, trans));
                 int codEmp = Convert.ToInt32(Funcoes.Pesquisa("Empresa", "OSs", "Planílha=" + planilhaOS, conn, trans));
                 int codEmpSigma = Convert.ToInt32(Funcoes.Pesquisa("Unidade", "Empresas", "CodEmpresa=" + codEmp, conn, trans));
-                // This is true unless the company's type-0 connection row holds the value 1. Only
+                // This is true unless the company's connection row holds TipoConexão 1. Only
                 // when it is true is the order updated in the external system.
-                bool tipoConexao = Convert.ToInt32(Funcoes.Pesquisa("TipoConexão", "ConexãoSigma", string.Format("IDSigma={0} AND TipoConexão = 0", codSigmaEmp), conn, trans)) != 1;
+                bool tipoConexao = Convert.ToInt32(Funcoes.Pesquisa("TipoConexão", "ConexãoSigma", string.Format("IDSigma={0}", codSigmaEmp), conn, trans)) != 1;
 
                 // @NomeTecnico stays on the command alongside the insert parameters, because the
                 // log updates below reuse the same command.
