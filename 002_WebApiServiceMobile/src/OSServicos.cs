@@ -437,12 +437,12 @@ public class OSServicos
             {
                 if (desconto > 0)
                 {
-                    // When a discount applies, the discount is taken as a percentage of the
-                    // current unitario and subtracted from bruto, then rounded to 2 places. For
+                    // When a discount applies, the discount is taken as a percentage of
+                    // bruto and subtracted from bruto, then rounded to 2 places. For
                     // example, with bruto 100, unitario 100 and desconto 10, this gives 100 - 10 =
-                    // 90. When unitario already differs from bruto, the result depends on both
-                    // values.
-                    unitario = Math.Round(bruto - (unitario * desconto / 100), 2);
+                    // 90. A unitario that already differs from bruto does not change the
+                    // result.
+                    unitario = Math.Round(bruto - (bruto * desconto / 100), 2);
                     total = unitario * quantidade;
                 }
                 else
@@ -508,7 +508,7 @@ public class OSServicos
                                   TotalBruto = @TotalBruto, 
                                   CustoTécnico = @CustoTecnico, 
                                   CustoTécnicoTotal = @CustoTecnicoTotal 
-                              WHERE CodServiço = @CodServico
+                              WHERE CodInterno = " + codInterno + @"
                                 AND Planílha = @Planilha";
 
                         // An update always produces one log entry per listed field, whether or not
