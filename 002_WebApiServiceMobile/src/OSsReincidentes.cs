@@ -37,8 +37,8 @@ public class OSsReincidentes
     {
         var oss = new List<OSsReincidentes>();
         var conciliadorasOS = Funcoes.retornaConciliadas(conciliadoras);
-        var dataIni = String.Format("{0:MM/dd/yyyy}", dataInicial);
-        var dataFim = String.Format("{0:MM/dd/yyyy}", dataFinal);
+        var dataIni = String.Format("{0:yyyyMMdd}", dataInicial);
+        var dataFim = String.Format("{0:yyyyMMdd}", dataFinal);
         var os = new OSsReincidentes();
 
         string filtroTipoOs = "";
