@@ -96,7 +96,7 @@ public class OrdemServico
             {
                 sqlCon.Open();
                 int codPlanilha = Funcoes.addPlanilha();
-                SqlTransaction transaction = sqlCon.BeginTransaction(IsolationLevel.ReadUncommitted);
+                SqlTransaction transaction = sqlCon.BeginTransaction(IsolationLevel.ReadCommitted);
                 using (SqlCommand cmd = new SqlCommand("", sqlCon, transaction))
                 {
                     if (!OrigemAllmanager)
@@ -121,6 +121,8 @@ public class OrdemServico
                     unidadeOs = Funcoes.RetornaCodUnidade(objPortalOrdemServico.empresa);
 
                     int codigoOs;
+                    cmd.CommandText = "UPDATE DadosEntidades SET Codigo=Codigo WHERE CodEntidade=51 AND Unidade=" + unidadeOs;
+                    cmd.ExecuteNonQuery();
                     var proxCodigoOs = Funcoes.Pesquisa("Codigo", "DadosEntidades", $"CodEntidade=51 AND Unidade={unidadeOs}", sqlCon, transaction);
                     codigoOs = Convert.ToInt32(Funcoes.Nz(proxCodigoOs, "0")) + 1;
                     objPortalOrdemServico.ordem = codigoOs;
