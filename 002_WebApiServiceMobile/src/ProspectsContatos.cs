@@ -126,9 +126,9 @@ public class ProspectsContatos
                     cmd.Parameters.Add("@Skype", SqlDbType.NVarChar).Value = contato.skype.Trim();
                     cmd.Parameters.Add("@MSN", SqlDbType.NVarChar).Value = contato.msn.Trim();
                     cmd.Parameters.Add("@Outros", SqlDbType.NVarChar).Value = contato.outros.Trim();
-                    // The birth date is written unchanged, with no local-time conversion and no
-                    // empty-date substitute, unlike the action dates.
-                    cmd.Parameters.Add("@DataNascimento", SqlDbType.DateTime).Value = contato.dataNascimento;
+                    // The birth date is written with no local-time conversion, unlike the action
+                    // dates; a date below the column's range is stored as NULL.
+                    cmd.Parameters.Add("@DataNascimento", SqlDbType.DateTime).Value = contato.dataNascimento < System.Data.SqlTypes.SqlDateTime.MinValue.Value ? (object)DBNull.Value : contato.dataNascimento;
                     cmd.Parameters.Add("@SetorEmpresa", SqlDbType.NVarChar).Value = contato.setorEmpresa.Trim();
                     cmd.Parameters.Add("@Cargo", SqlDbType.NVarChar).Value = contato.cargo.Trim();
                     cmd.Parameters.Add("@Observacoes", SqlDbType.NText).Value = contato.observacoes.Trim();
