@@ -111,7 +111,7 @@ public class ProspectsProximos
         {
             condGerente = " AND Vendedor IN (SELECT CodCliente "
                                             + "FROM Clientes "
-                                            + "WHERE Vendedor = " + gerente
+                                            + "WHERE Gecom = " + gerente
                                             + " AND UPPER(Tipo) = 'V' "
                                             + "AND Inativo <> 'true') ";
         }
@@ -141,7 +141,7 @@ public class ProspectsProximos
             indGraf.valor = 0;
             using (var cmd = new SqlCommand()) 
             {
-                cmd.CommandText = "Select Count(CodProspect) As Qtdade From Prospects Where Status<>'C' And Status<>'X' And Unidade in(" + empresas + ") And (Select P1.Probabilidade From ProspectsAçãoVendas As P1 Where P1.CodAção=(Select Top 1 CodAção From ProspectsAçãoVendas Where CodProspect=Prospects.CodProspect Order By Data Desc, Hora Desc))=0 "+condVendedor+condGerente;
+                cmd.CommandText = "Select Count(CodProspect) As Qtdade From Prospects Where Status<>'C' And " + (inativo ? "" : "isnull(inativo, 0) = 0 And") + " Status<>'X' And Unidade in(" + empresas + ") And (Select P1.Probabilidade From ProspectsAçãoVendas As P1 Where P1.CodAção=(Select Top 1 CodAção From ProspectsAçãoVendas Where CodProspect=Prospects.CodProspect Order By Data Desc, Hora Desc))=0 "+condVendedor+condGerente;
                 cmd.Connection = conn;
                 using (SqlDataReader rd = cmd.ExecuteReader())
                 {
@@ -158,7 +158,7 @@ public class ProspectsProximos
             indGraf.valor = 0;
             using (var cmd = new SqlCommand()) 
             {
-                cmd.CommandText = "Select Count(CodProspect) As Qtdade From Prospects Where Status<>'C' And Status<>'X' And Unidade in (" + empresas + ") And Isnull((Select P1.Probabilidade From ProspectsAçãoVendas As P1 Where P1.CodAção=(Select Top 1 CodAção From ProspectsAçãoVendas Where CodProspect=Prospects.CodProspect Order By Data Desc, Hora Desc)),0) Between 1 And 80 " + condVendedor + condGerente;
+                cmd.CommandText = "Select Count(CodProspect) As Qtdade From Prospects Where Status<>'C' And " + (inativo ? "" : "isnull(inativo, 0) = 0 And") + " Status<>'X' And Unidade in (" + empresas + ") And Isnull((Select P1.Probabilidade From ProspectsAçãoVendas As P1 Where P1.CodAção=(Select Top 1 CodAção From ProspectsAçãoVendas Where CodProspect=Prospects.CodProspect Order By Data Desc, Hora Desc)),0) Between 1 And 80 " + condVendedor + condGerente;
                 cmd.Connection = conn;
                 using (SqlDataReader rd = cmd.ExecuteReader())
                 {
@@ -175,7 +175,7 @@ public class ProspectsProximos
             indGraf.valor = 0;
             using (var cmd = new SqlCommand()) 
             {
-                cmd.CommandText = "Select Count(CodProspect) As Qtdade From Prospects Where Status<>'C' And Status<>'X' And Unidade in(" + empresas + ") And Isnull((Select P1.Probabilidade From ProspectsAçãoVendas As P1 Where P1.CodAção=(Select Top 1 CodAção From ProspectsAçãoVendas Where CodProspect=Prospects.CodProspect Order By Data Desc, Hora Desc)),0) Between 81 And 1000 " + condVendedor + condGerente;
+                cmd.CommandText = "Select Count(CodProspect) As Qtdade From Prospects Where Status<>'C' And " + (inativo ? "" : "isnull(inativo, 0) = 0 And") + " Status<>'X' And Unidade in(" + empresas + ") And Isnull((Select P1.Probabilidade From ProspectsAçãoVendas As P1 Where P1.CodAção=(Select Top 1 CodAção From ProspectsAçãoVendas Where CodProspect=Prospects.CodProspect Order By Data Desc, Hora Desc)),0) Between 81 And 99 " + condVendedor + condGerente;
                 cmd.Connection = conn;
                 using (SqlDataReader rd = cmd.ExecuteReader())
                 {
@@ -192,7 +192,7 @@ public class ProspectsProximos
             indGraf.valor = 0;
             using (var cmd = new SqlCommand()) 
             {
-                cmd.CommandText = "Select Count(CodProspect) As Qtdade From Prospects Where Status<>'C' And Unidade in(" + empresas + ") And (Isnull((Select P1.Probabilidade From ProspectsAçãoVendas As P1 Where P1.CodAção=(Select Top 1 CodAção From ProspectsAçãoVendas Where CodProspect=Prospects.CodProspect Order By Data Desc, Hora Desc)),0)>=100 Or Status='X') " + condVendedor + condGerente;
+                cmd.CommandText = "Select Count(CodProspect) As Qtdade From Prospects Where Status<>'C' And " + (inativo ? "" : "isnull(inativo, 0) = 0 And") + " Unidade in(" + empresas + ") And (Isnull((Select P1.Probabilidade From ProspectsAçãoVendas As P1 Where P1.CodAção=(Select Top 1 CodAção From ProspectsAçãoVendas Where CodProspect=Prospects.CodProspect Order By Data Desc, Hora Desc)),0)>=100 Or Status='X') " + condVendedor + condGerente;
                 cmd.Connection = conn;
                 using (SqlDataReader rd = cmd.ExecuteReader())
                 {
