@@ -120,9 +120,11 @@ public class RequisicoesCompra
             List<IndicadoresGraficos> indi = new List<IndicadoresGraficos>();
 
             string cods = Funcoes.retornaConciliadas(conciliadoras);
-            string locais = string.Empty;
+            string locais = "0";
             foreach (ASObject conciliadora in conciliadoras)
             {
+                if (!Convert.ToBoolean(conciliadora["selected"]))
+                    continue;
                 long codEmpresaSelecionada;
                 long.TryParse(Convert.ToString(conciliadora["codEmpresa"]), out codEmpresaSelecionada);
                 long codEmpresa = Convert.ToInt32(Funcoes.Pesquisa("Unidade", "Empresas", "CodEmpresa=" + codEmpresaSelecionada, false));
