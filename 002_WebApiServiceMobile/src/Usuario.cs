@@ -252,6 +252,7 @@ public class Usuario
         try
         {
             Funcoes.geraEstruturaPastas();
+            ValidarInativacao(user);
             var ValidarFeriado = ValidarExpedienteFeriado(user);
             if (!ValidarFeriado.Equals(Usuario.LOGIN_OK)) { return ValidarFeriado; }
 
