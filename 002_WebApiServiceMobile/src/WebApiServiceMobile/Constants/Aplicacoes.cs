@@ -56,10 +56,12 @@ namespace WebApiServiceMobile.Constants
             switch (pacote)
             {
                 case Aplicacoes.ServiceProspectMobile.ID_PACOTE:
+                case Aplicacoes.ServiceProspectMobile.ID_PACOTE_IOS:
                     return Aplicacoes.ServiceProspectMobile.VERSION_TEXT;
                 case Aplicacoes.ServiceOsSupervisor.ID_PACOTE:
                     return Aplicacoes.ServiceOsSupervisor.VERSION_TEXT;
                 case Aplicacoes.ServiceOSMobile.ID_PACOTE:
+                case Aplicacoes.ServiceOSMobile.ID_PACOTE_IOS:
                     return Aplicacoes.ServiceOSMobile.VERSION_TEXT;
                 default:
                     return "";
