@@ -112,9 +112,9 @@ namespace WebApiServiceMobile
                             }
                         }
                         var C = new ContatoSigma();
-                        // Calls the two-argument overload, which builds its connection string from
-                        // unidade alone, ignores empresaSigma, and sorts by name only.
-                        return C.listaContatosCentral(unidade, idCentral);
+                        // Calls the overload that takes empresaSigma, so the contacts come from the
+                        // same company database and are sorted by priority.
+                        return C.listaContatosCentral(unidade, idCentral, empresaSigma);
                     }
                 }
                 catch (Exception ex) { throw new Exception(ex.Message); }
