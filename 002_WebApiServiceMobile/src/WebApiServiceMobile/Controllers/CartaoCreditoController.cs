@@ -18,6 +18,8 @@ namespace WebApiServiceMobile.Controllers
         [Authorize(Roles = "Portal")]
         public HttpResponseMessage RetornaDadosCartao(int codCliente)
         {
+            if(User.Identity.Name != codCliente.ToString()) return Request.CreateResponse(HttpStatusCode.Unauthorized, "Usuário não autorizado.");
+
             var _cartaoCredito = Clientes.BuscarDadosCartao(codCliente);
             if (_cartaoCredito == null)
             {
@@ -61,6 +63,10 @@ namespace WebApiServiceMobile.Controllers
                 {
                     return Request.CreateResponse(HttpStatusCode.Forbidden, "Todos os dados do cartão devem ser informados");
                 }
+                if (User.Identity.Name != cartao.CodCliente.ToString())
+                {
+                    return Request.CreateResponse(HttpStatusCode.Unauthorized, "Usuário não autorizado.");
+                }
                 if (PortalProspectConfig.PortalCartao.ValidarCartaoCreditoPortal(cartao.Unidade))
                 {
                     token = PortalProspectConfig.PortalCartao.TokenizarCartao(cartao);
@@ -100,6 +106,10 @@ namespace WebApiServiceMobile.Controllers
                 if (!PortalProspectConfig.PortalCartao.ValidarDadosGravacao(cartao))
                 {
                     return Request.CreateResponse(HttpStatusCode.Forbidden, "Todos os dados do cartão devem ser informados");
+                }
+                if (User.Identity.Name != cartao.CodCliente.ToString())
+                {
+                    return Request.CreateResponse(HttpStatusCode.Unauthorized, "Usuário não autorizado.");
                 }
                 if (PortalProspectConfig.PortalCartao.ValidarCartaoCreditoPortal(cartao.Unidade))
                 {
