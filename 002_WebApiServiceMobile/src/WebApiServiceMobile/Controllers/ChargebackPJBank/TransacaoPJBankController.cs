@@ -20,7 +20,7 @@ namespace WebApiServiceMobile.Controllers.ChargebackPJBank
             catch (Exception ex)
             {
                 LogHandler.WriteErrorLog(MethodBase.GetCurrentMethod().Name, $" TransaçãoPJBank - Empresa: {empresa} - {ex.Message} ", MethodBase.GetCurrentMethod().DeclaringType.Name);
-                return Request.CreateResponse(HttpStatusCode.OK, ex.Message);
+                return Request.CreateResponse(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -34,7 +34,7 @@ namespace WebApiServiceMobile.Controllers.ChargebackPJBank
             catch (Exception ex)
             {
                 LogHandler.WriteErrorLog(MethodBase.GetCurrentMethod().Name, $" TransaçãoPJBank - CancelarTransação - {ex.Message} ", MethodBase.GetCurrentMethod().DeclaringType.Name);
-                return Request.CreateResponse(HttpStatusCode.OK, ex.Message);
+                return Request.CreateResponse(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
     }
