@@ -37,6 +37,10 @@ namespace WebApiServiceMobile.Controllers
 
                 return Request.CreateResponse(HttpStatusCode.InternalServerError, _validaConexao);
             }
+            finally
+            {
+                con.Dispose();
+            }
 
         }
 
