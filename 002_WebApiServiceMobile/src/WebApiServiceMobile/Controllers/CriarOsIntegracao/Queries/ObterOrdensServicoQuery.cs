@@ -45,8 +45,8 @@ namespace WebApiServiceMobile.Controllers.CriarOsIntegracao.Queries
             if (query.CodEmpresa <= 0)
                 throw new ArgumentException("O código da empresa é obrigatório e deve ser maior que zero.");
 
-            // Confirms the customer exists for this company. The query below filters only on
-            // Cliente.
+            // Confirms the customer exists for this company. The query below filters on
+            // Cliente and Empresa.
             await ValidarCriacaoOs.ValidarClienteExistenteAsync(query.CodCliente, query.CodEmpresa);
 
             // Column names with accents are aliased to the plain DTO property names, because
@@ -59,12 +59,13 @@ namespace WebApiServiceMobile.Controllers.CriarOsIntegracao.Queries
                             DataFechamento, 
                             Observações as Observacoes 
                         FROM OSs 
-                        WHERE Cliente = @CodCliente";
+                        WHERE Cliente = @CodCliente AND Empresa = @CodEmpresa";
 
             // Each optional bound adds its own AND clause and its matching parameter, so the SQL
             // and the parameter list always stay in step.
             var parameters = new DynamicParameters();
             parameters.Add("@CodCliente", query.CodCliente);
+            parameters.Add("@CodEmpresa", query.CodEmpresa);
 
             // Both bounds are inclusive. For example, Inicio 01/03 and Fim 31/03 keep rows where
             // 01/03 <= DataAbertura <= 31/03.
