@@ -37,6 +37,7 @@ namespace WebApiServiceMobile.Controllers
         }
 
         [System.Web.Http.HttpGet]
+        [Authorize(Roles = "Service")]
         [Route("api/TestaEmail")]
         public HttpResponseMessage TestaEmail(Int32 codUsuario, string destinatario)
         {
@@ -51,7 +52,7 @@ namespace WebApiServiceMobile.Controllers
             {
                 Handlers.LogHandler.WriteErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name,
                     erro.Message, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name);
-                return Request.CreateResponse(HttpStatusCode.BadRequest, erro);
+                return Request.CreateResponse(HttpStatusCode.BadRequest, erro.Message);
             }
         }
     }
