@@ -13,6 +13,7 @@ namespace WebApiServiceMobile.Controllers
         /// </summary>
         /// <param name="filtro">Filtro {codigo,cpf_cnpj,nome,nomepropriedade,(codigo=123;cpf_cnpj=454)}</param>
         /// <returns></returns>
+        [Authorize]
         public List<VendasMobile.Entidade> GetEntidades(string filtro)
         {
             WriteAlertLog($"GetListaDadosEntidades({filtro})", "AceiteBravezaico");
