@@ -11,6 +11,10 @@ namespace WebApiServiceMobile.Controllers
         public string RetornaEspelhoNotaFiscal(int codEmpresa, int codUnidade, int numeroRPS, string serieRps, bool producao, bool jalralix)
         {
             string stFileNameDevex = $"Espelho_{codEmpresa}_{numeroRPS}_{serieRps}.pdf";
+            if (stFileNameDevex != Path.GetFileName(stFileNameDevex))
+            {
+                return null;
+            }
 
             string path = Path.Combine(
                 Funcoes.RetornaPastaPDFEspelhoNotasFiscais(codEmpresa),
