@@ -39,6 +39,7 @@ namespace WebApiServiceMobile.Controllers
             }
         }
 
+        [Authorize]
         [HttpDelete]
         public async Task<IHttpActionResult> Delete(string fileName, int unidade)
         {
