@@ -229,6 +229,7 @@ namespace WebApiServiceMobile.Controllers
             return new ArquivoMobile().ExcluirArquivo(imagem, 0);
         }
 
+        [Authorize]
         [HttpPost]
         [Obsolete] //deprecated
         public List<ArquivoModel> GerarImagemDownload([FromBody] dynamic data)
@@ -242,6 +243,12 @@ namespace WebApiServiceMobile.Controllers
 
             string nomeArquivo = data["nome"];
             string arquivoSelecionado = data["arquivo"];
+
+            if (string.IsNullOrWhiteSpace(nomeArquivo) || string.IsNullOrWhiteSpace(arquivoSelecionado)
+                || Path.GetFileName(nomeArquivo) != nomeArquivo || Path.GetFileName(arquivoSelecionado) != arquivoSelecionado)
+            {
+                throw new HttpResponseException(new HttpResponseMessage(HttpStatusCode.BadRequest));
+            }
 
             return new ArquivoMobile().MoverUploadProspectMobile(arquivoSelecionado, nomeArquivo);
         }
