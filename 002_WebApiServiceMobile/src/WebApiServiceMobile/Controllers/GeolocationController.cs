@@ -18,15 +18,13 @@ namespace WebApiServiceMobile.Controllers
         {
             int ret = 0;
 
-            // Only the first element is recorded; any further positions in the batch are ignored,
-            // and fromBackgroundGeolocation plays no part. An empty list records nothing and
-            // returns 0.
-            if (geoArray.Count > 0)
+            // Every element in the batch is recorded, and fromBackgroundGeolocation plays no part.
+            // An empty list records nothing and returns 0.
+            foreach (WebApiServiceMobile.Models.V2.Geolocalizacao obj in geoArray)
             {
-                WebApiServiceMobile.Models.V2.Geolocalizacao obj = geoArray[0];
-                // This batch overload passes an empty string as the event date, whereas the
-                // single-position overload passes dataEvento.
-                ret = VendasMobile.registraGeocoder(obj.codCliente, obj.latitude.ToString(), obj.longitude.ToString(), Convert.ToInt32(obj.atividade), obj.precisao.ToString(), "");
+                // This batch overload passes dataEvento as the event date, as the
+                // single-position overload does.
+                ret = VendasMobile.registraGeocoder(obj.codCliente, obj.latitude.ToString(), obj.longitude.ToString(), Convert.ToInt32(obj.atividade), obj.precisao.ToString(), obj.dataEvento);
             }
             return ret;
         }
