@@ -154,6 +154,7 @@ namespace WebApiServiceMobile.Controllers
             }
         }
 
+        [Authorize(Roles = "Horus")]
         [HttpPost]
         public HttpResponseMessage AtualizaStatusRota(bool update, bool isEncerradaHorus, string usuario, [FromBody] Rota objRota)
         {
