@@ -230,7 +230,7 @@ namespace WebApiServiceMobile.Controllers
             }
         }
 
-        [HttpGet, Route("api/OS/get-chip-rastreador")]
+        [HttpGet, Authorize, Route("api/OS/get-chip-rastreador")]
         public async Task<HttpResponseMessage> GetChipRastreadorAsync(long codRastreador)
         {
             try
