@@ -9,6 +9,7 @@ namespace WebApiServiceMobile.Controllers
 {
     public class OsAtendimentosController : ApiController 
     {
+        [Authorize]
         public List<OSAtendimentos.OsAtendimentoPortal> GetAtendimentosOs(int codigoOs)
         {
             try
