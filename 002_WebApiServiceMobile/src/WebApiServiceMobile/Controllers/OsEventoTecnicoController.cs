@@ -7,6 +7,7 @@ namespace WebApiServiceMobile.Controllers
     public class OsEventoTecnicoController : ApiController
     {
         [HttpPost]
+        [Authorize]
         public bool PostGravarEventoDeslocamentoTecnico([FromBody] OSEventosTecnico evento)
         {
             return evento.gravaEvento(null, null);
