@@ -30,7 +30,7 @@ namespace WebApiServiceMobile.Controllers
         {
             try
             {
-                var pagtoExiste = _registroPagamento.Exists(pagto => pagto.CodInternoDuplicata == param.duplicata.codInterno && DateTime.Now.Subtract(pagto.DataRegistroPagamento).TotalMinutes <= 0 );
+                var pagtoExiste = _registroPagamento.Exists(pagto => pagto.CodInternoDuplicata == param.duplicata.codInterno && DateTime.Now.Subtract(pagto.DataRegistroPagamento).TotalMinutes >= 0 );
                 if (pagtoExiste)
                 {
                     return Request.CreateResponse(HttpStatusCode.NotAcceptable, "Já existe um registro de pagamento para essa duplicata, verifique!");
