@@ -17,7 +17,7 @@ namespace WebApiServiceMobile.Controllers
             return PortalProspect.BuscarConfiguracoes();
         }
 
-        [Authorize]
+        [Authorize(Roles = "PortalProspect, Portal")]
         [HttpPost]
         public bool save([FromBody] PortalProspect config)
         {
