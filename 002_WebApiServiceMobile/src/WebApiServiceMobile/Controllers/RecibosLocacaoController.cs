@@ -31,7 +31,7 @@ namespace WebApiServiceMobile.Controllers
         {
             try
             {
-                string nomeArquivo = "Recibo" + DateTime.Now.ToString("ddMMyyyyhhmmss") + ".pdf";
+                string nomeArquivo = "Recibo" + DateTime.Now.ToString("ddMMyyyyHHmmss") + "_" + Guid.NewGuid().ToString("N") + ".pdf";
                 Font fFont = FontFactory.GetFont("Arial", 7, Font.NORMAL, BaseColor.BLACK);
 
                 string caminhoRelatorios = Funcoes.RetornaPastaPDF();
@@ -248,7 +248,7 @@ namespace WebApiServiceMobile.Controllers
         {
             try
             {
-                string nomeArquivo = "Recibo" + DateTime.Now.ToString("ddMMyyyyhhmmss") + ".pdf";
+                string nomeArquivo = "Recibo" + DateTime.Now.ToString("ddMMyyyyHHmmss") + "_" + Guid.NewGuid().ToString("N") + ".pdf";
                 Font fFont = FontFactory.GetFont("Arial", 7, Font.NORMAL, BaseColor.BLACK);
 
                 string caminhoRelatorios = Funcoes.RetornaPastaPDF();
