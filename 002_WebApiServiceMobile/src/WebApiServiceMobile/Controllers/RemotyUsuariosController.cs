@@ -42,7 +42,7 @@ namespace WebApiServiceMobile.Controllers
             }
         }
 
-        [Authorize]
+        [Authorize(Roles = "Service, Portal")]
         [HttpPut]
         [Route("api/remoty/atualizaUsuario")]
         public bool AtualizaUsuarioCentral(string usuario, int idUsuario, int empresaMonitoramento)
