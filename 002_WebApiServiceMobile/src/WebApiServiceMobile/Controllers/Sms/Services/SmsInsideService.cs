@@ -130,7 +130,11 @@ namespace WebApiServiceMobile.Controllers.Sms.Services
                     };
                 }
 
-                return result;
+                return result ?? new EnviarSmsCommandResult
+                {
+                    StatusCode = response.StatusCode,
+                    Result = "Ocorreu uma falha ao enviar o sms"
+                };
             }
             catch (Exception ex)
             {
