@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Net;
 using System.Web.Http;
 using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models.V2;
@@ -29,9 +30,12 @@ namespace WebApiServiceMobile.Controllers
         }
 
 
+        [Authorize]
         [HttpPost]
         public string listaVeiculosEmInstalacao([FromBody] Orcamento orcamento)
         {
+            if (orcamento == null)
+                throw new HttpResponseException(HttpStatusCode.BadRequest);
             LogHandler.WriteAlertLog($"listaVeiculosEmInstalacao(cod orcamento: {orcamento.codInterno})", "Veiculo");
             return new Veiculo().listaVeiculosEmInstalacao(orcamento);
         }
