@@ -228,7 +228,8 @@ namespace WebApiServiceMobile.EditarAgendamento
             command.Connection = connection;
             command.CommandText = @"INSERT INTO Liberações
                                         (Usuário, Data, Mensagem, Nível, Ok, Unidade)
-                                        VALUES (@Usuario, @Data, @Mensagem, @Nivel, @Ok, @Unidade)";
+                                        VALUES (@Usuario, @Data, @Mensagem, @Nivel, @Ok, @Unidade);
+                                        SELECT CAST(SCOPE_IDENTITY() AS INT);";
             command.Parameters.AddWithValue("@Usuario", usuario);
             command.Parameters.AddWithValue("@Data", dataAtual);
             command.Parameters.AddWithValue("@Mensagem", mensagem);
@@ -236,9 +237,6 @@ namespace WebApiServiceMobile.EditarAgendamento
             command.Parameters.AddWithValue("@Ok", 0);
             command.Parameters.AddWithValue("@Unidade", unidade);
 
-            await command.ExecuteNonQueryAsync();
-
-            command.CommandText = "SELECT MAX(CodInterno) FROM Liberações";
             return Convert.ToInt32(await command.ExecuteScalarAsync());
           }
         }
