@@ -15,14 +15,14 @@ namespace WebApiServiceMobile.Handlers
     {
       try
       {
-        ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
+        ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
         var client = new RestClient($"{_urlBase}{_path}");
 
         var request = new RestRequest(Method.POST);
         request.AddHeader("Content-Type", "application/json");
         request.AddJsonBody(new
         {
-          dataHora = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ"),
+          dataHora = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"),
           email = registerParams.email,
           unidade = registerParams.unidade,
           usuario = registerParams.usuario,
@@ -46,14 +46,14 @@ namespace WebApiServiceMobile.Handlers
     {
       try
       {
-        ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
+        ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
         var client = new RestClient($"{_urlBase}{_path}");
 
         var request = new RestRequest(Method.POST);
         request.AddHeader("Content-Type", "application/json");
         request.AddJsonBody(new
         {
-          dataHora = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ"),
+          dataHora = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"),
           email = registerParams.email,
           unidade = registerParams.unidade,
           usuario = registerParams.usuario,
