@@ -221,7 +221,7 @@ namespace WebApiServiceMobile.Models
 
             Unidade.UnidadeModel unidade = Unidade.BuscarUnidadePorCliente(adCommand.cliCodigo);
 
-            var diretorioArquivoS3 = Path.Combine(Unidade.BuscarDiretorioContratos(unidade.CodUnidade), Path.GetFileName(adCommand.pdf));
+            var diretorioArquivoS3 = Path.Combine(Unidade.BuscarDiretorioContratos(unidade.CodUnidade), Path.GetFileName(adCommand.pdf ?? string.Empty));
 
 
             AceiteDigital aceiteDigital = new AceiteDigital
@@ -723,7 +723,7 @@ namespace WebApiServiceMobile.Models
                             cmd.Parameters.Add("@precisao_latitude", SqlDbType.NVarChar).Value = (aceite.precisao_latitude ?? "").Length <= 10 ? aceite.precisao_latitude ?? "" : aceite.precisao_latitude.Remove(10);
                             cmd.Parameters.Add("@precisao_longitude", SqlDbType.NVarChar).Value = (aceite.precisao_longitude ?? "").Length <= 10 ? aceite.precisao_longitude ?? "" : aceite.precisao_longitude.Remove(10);
                             cmd.Parameters.Add("@codigoDistrato", SqlDbType.Int).Value = aceite.codigoDistrato;
-                            cmd.Parameters.Add("@Ace_AssinaturaAceite", SqlDbType.NVarChar).Value = aceite.AssinaturaAceite;
+                            cmd.Parameters.Add("@Ace_AssinaturaAceite", SqlDbType.NVarChar).Value = (object)aceite.AssinaturaAceite ?? DBNull.Value;
 
                             if (aceite.status == "N")
                                 cmd.Parameters.Add("@motivo", SqlDbType.NText).Value = aceite.motivoRecusa;
@@ -1250,6 +1250,7 @@ namespace WebApiServiceMobile.Models
         public static bool CancelarAceite(AceiteDigital aceiteDigital, string usuarioService, String motivoCancelamento, SqlConnection conn = null, SqlTransaction trans = null)
         {
             bool commitar = false;
+            bool fecharConexao = conn == null;
             if (conn == null)
             {
                 conn = new SqlConnection(Funcoes.ConnString(false));
@@ -1337,6 +1338,13 @@ namespace WebApiServiceMobile.Models
                 LogHandler.WriteErrorLog(MethodBase.GetCurrentMethod().Name, e.Message, MethodBase.GetCurrentMethod().DeclaringType.Name);
                 throw new Exception("Erro ao cancelar aceite digital." + "\n" +
                                     "Error: " + e.Message);
+            }
+            finally
+            {
+                if (fecharConexao)
+                {
+                    conn.Dispose();
+                }
             }
         }
 
