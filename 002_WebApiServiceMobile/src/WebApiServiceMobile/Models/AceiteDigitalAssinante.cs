@@ -87,9 +87,11 @@ namespace WebApiServiceMobile.Models
                     WHERE adet.AceiteCodigo = {codigoAceite}
                       AND adet.CodInternoTestemunha = {codAssinante}");
 
-            // Reads index 3 before the length check, so an empty result fails here rather than at
-            // the guard. A date that cannot be parsed leaves DateTime.MinValue.
-            DateTime.TryParse(dados.GetValue(3).ToString(), out DateTime dataHoraAceite);
+            // Index 3 is read only when a row was returned. A date that cannot be parsed leaves
+            // DateTime.MinValue.
+            DateTime dataHoraAceite = DateTime.MinValue;
+            if (dados.Length > 0)
+                DateTime.TryParse(dados.GetValue(3).ToString(), out dataHoraAceite);
 
             if (dados.Length > 0)
             {
