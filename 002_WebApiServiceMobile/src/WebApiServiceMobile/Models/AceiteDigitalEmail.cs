@@ -236,9 +236,12 @@ namespace WebApiServiceMobile.Models
 
                 string endereçoExternoIntegraLink = $"{endereçoExternoIntegra}AceiteDigital/#/aceite/{aceite.link}";
 
-                // The body is built from textoEmail and textoCabecalho before the variable
-                // replacement below. So placeholders in the body's text are sent unreplaced; only
-                // the subject uses the replaced values.
+                // The subject, text and header get the variable replacement before the body is
+                // built, so both the direct and the queued message carry the replaced values.
+                emailAssunto = ReplaceVariaveisTextoEmail(emailAssunto, aceite, con, trans);
+                textoEmail = ReplaceVariaveisTextoEmail(textoEmail, aceite, con, trans);
+                textoCabecalho = ReplaceVariaveisTextoEmail(textoCabecalho, aceite, con, trans);
+
                 string corpoEmail = CriarEmailLink(endereçoExternoIntegraLink,
                                                 urlLogo,
                                                 textoEmail,
@@ -251,9 +254,6 @@ namespace WebApiServiceMobile.Models
                 // returns false when the unit has no queue either.
                 if (!string.IsNullOrEmpty(emailSMTP) && !usaServerEmailsAceite)
                 {
-                    emailAssunto = ReplaceVariaveisTextoEmail(emailAssunto, aceite, con, trans);
-                    textoEmail = ReplaceVariaveisTextoEmail(textoEmail, aceite, con, trans);
-                    textoCabecalho = ReplaceVariaveisTextoEmail(textoCabecalho, aceite, con, trans);
 
                     MimeMessage message = new MimeMessage();
 
@@ -370,9 +370,9 @@ namespace WebApiServiceMobile.Models
                         {
                             string accessToken = null;
 
-                            // With no calling user, the token is requested for "ADMIN". In every
-                            // case, RetornaTokenMicrosoft refreshes from the ADMIN row's refresh
-                            // token.
+                            // With no calling user, the token is requested for "ADMIN".
+                            // RetornaTokenMicrosoft refreshes from that user's row, or from the
+                            // ADMIN row when the user has no refresh token.
                             if (usuario.IsNullOrWhiteSpace())
                             {
                                 accessToken = await RetornaTokenMicrosoft("ADMIN", emailUsuario, false);
@@ -426,9 +426,9 @@ namespace WebApiServiceMobile.Models
         }
 
         /// <summary>
-        /// Always refreshes using the ADMIN refresh token, whatever usuario is. The new tokens are
-        /// saved on the row for usuario. If that row does not exist, the UPDATE touches nothing but
-        /// the token is still returned. The email and forca arguments are not used.
+        /// Refreshes using the refresh token on the row for usuario, or the ADMIN row when usuario
+        /// has none. The new tokens are saved on the row whose refresh token was used. The email
+        /// and forca arguments are not used.
         /// </summary>
         public static async Task<string> RetornaTokenMicrosoft(string usuario, string email, bool forca)
         {
@@ -437,7 +437,14 @@ namespace WebApiServiceMobile.Models
             string refreshToken = "";
             Inside.Service.Commons.OAuth.OAuthResult retornoOAuth = null;
 
-            refreshToken = await ObterTokenAuthAsync();
+            string usuarioToken = usuario;
+            refreshToken = await ObterTokenAuthUsuarioAsync(usuario);
+
+            if (String.IsNullOrEmpty(refreshToken))
+            {
+                usuarioToken = "ADMIN";
+                refreshToken = await ObterTokenAuthAsync();
+            }
 
             if (!String.IsNullOrEmpty(refreshToken))
             {
@@ -479,7 +486,7 @@ namespace WebApiServiceMobile.Models
                             cmd.Parameters.Add("@refreshToken", SqlDbType.NVarChar).Value = retornoOAuth.RefreshToken;
                             cmd.Parameters.Add("@expireIn", SqlDbType.NVarChar).Value = retornoOAuth.ExpireIn;
                             cmd.Parameters.Add("@dataAtualizacaoToken", SqlDbType.DateTime).Value = DateTime.Now;
-                            cmd.Parameters.Add("@usuario", SqlDbType.NVarChar).Value = usuario;
+                            cmd.Parameters.Add("@usuario", SqlDbType.NVarChar).Value = usuarioToken;
 
                             cmd.ExecuteNonQuery();
 
@@ -499,6 +506,32 @@ namespace WebApiServiceMobile.Models
             {
                 Funcoes.Excluir("SenhasEmailOAuth", "Usuario = '" + usuario?.Replace("'", "''") + "'");
                 return "";
+            }
+        }
+
+        /// <summary>
+        /// Obtém o refresh token do usuário informado, ou vazio quando não houver.
+        /// </summary>
+        private static async Task<string> ObterTokenAuthUsuarioAsync(string usuario)
+        {
+            if (String.IsNullOrWhiteSpace(usuario))
+            {
+                return String.Empty;
+            }
+
+            using (SqlConnection connection = new SqlConnection(Funcoes.ConnString(false)))
+            {
+                await connection.OpenAsync();
+
+                using (SqlCommand command = new SqlCommand(
+                           @"SELECT TOP 1 RefreshTokenUser 
+                           FROM SenhasEmailOAuth 
+                           WHERE Usuario = @usuario", connection))
+                {
+                    command.Parameters.Add("@usuario", SqlDbType.NVarChar).Value = usuario;
+                    object valor = await command.ExecuteScalarAsync();
+                    return valor == null || valor == DBNull.Value ? String.Empty : valor.ToString();
+                }
             }
         }
 
@@ -649,6 +682,10 @@ namespace WebApiServiceMobile.Models
         /// <returns>string</returns>
         private static string ReplaceVariaveisTextoEmail(string textoEmail, AceiteDigital aceite, SqlConnection con, SqlTransaction trans)
         {
+            if (string.IsNullOrEmpty(textoEmail))
+            {
+                return textoEmail;
+            }
             textoEmail = textoEmail.Replace("[nomeCliente]", Convert.ToString(Funcoes.Pesquisa("Nome", "Clientes", $"CodCliente = {aceite.cliCodigo}", false)));
 
             if (aceite.tipo == "O")
@@ -1195,8 +1232,7 @@ namespace WebApiServiceMobile.Models
             try
             {
                 int empresa = Funcoes.Pesquisa("Ace_EmpresaIntegracao", "AceiteDigital", $"Ace_Codigo = {codigoAceite}", false).DefaultInt();
-                // This value is not used. The link uses the address from the query join, with no
-                // fallback to entity 308 and no check for a trailing slash.
+                // This value is not used. The link uses the address from the query join.
                 string endereçoExternoIntegra = Funcoes.Pesquisa("ISNULL(EndereçoExternoIntegra,'')", "Unidades", $"CodUnidade = {unidade}", false).ToString();
 
                 using (SqlCommand cmd = new SqlCommand("", con, trans))
@@ -1249,9 +1285,19 @@ namespace WebApiServiceMobile.Models
                             // EnvioEmail get the same value.
                             EnvioEmail envioEmail = new EnvioEmail(remetente, emailSMTP, emailSSL, emailAutenticado, emailUsuario, emailSenha, emailServidorAutentica, portaSMTP, confirmaLeitura, dr["ConfirmaLeitura"].DefaultBoolean(), displayName, autenticaOAuth, dr["TextoAceiteNegrito"].DefaultBoolean());
 
-                            // Appends "/AceiteDigital/..." directly to the address. A base that
-                            // already ends in "/" produces "//".
-                            string linkTestemunha = $"{dr["EndereçoExternoIntegra"].DefaultString()}" +
+                            // An empty unit address falls back to entity 308. Trailing slashes
+                            // are removed before "/AceiteDigital/..." is appended.
+                            string enderecoTestemunha = dr["EndereçoExternoIntegra"].DefaultString();
+                            if (string.IsNullOrEmpty(enderecoTestemunha))
+                            {
+                                enderecoTestemunha = Funcoes.Pesquisa("ISNULL(Descreve,'')", "DadosEntidades", "CodEntidade = 308", false).ToString();
+                            }
+                            if (string.IsNullOrEmpty(enderecoTestemunha))
+                            {
+                                throw new Exception("URL externa da API do Integra Service não configurada.\n" +
+                                    "Por favor, verifique a configuração nas parametrizações do sistema, aba 'Geral'.");
+                            }
+                            string linkTestemunha = $"{enderecoTestemunha.TrimEnd('/')}" +
                                                      "/AceiteDigital/#/testemunha/" + testemunha.link;
 
                             string mensagemEmailLink = CriarEmailLink(linkTestemunha,
