@@ -307,7 +307,7 @@ namespace WebApiServiceMobile.Models
                             }
                             cmd.Parameters.Add("@codigoAceite", SqlDbType.Int).Value = aceite.codigo;
                             cmd.Parameters.Add("@testemunha", SqlDbType.Int).Value = aceite.testemunha;
-                            cmd.Parameters.Add("@Ace_AssinaturaAceite", SqlDbType.NVarChar).Value = aceite.AssinaturaAceite;
+                            cmd.Parameters.Add("@Ace_AssinaturaAceite", SqlDbType.NVarChar).Value = (object)aceite.AssinaturaAceite ?? DBNull.Value;
                             await cmd.ExecuteNonQueryAsync();
                             // The event is written on the same connection and transaction, so it
                             // commits or rolls back together with the answer.
