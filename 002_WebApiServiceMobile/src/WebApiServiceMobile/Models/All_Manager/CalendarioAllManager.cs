@@ -63,9 +63,9 @@ namespace WebApiServiceMobile.Models.All_Manager
 	                                                            Status = 'A'
                                                             ORDER BY Hora ASC", conn))
                     {
-                        // The date string is sent typed as DateTime and then compared against the
+                        // The date string is sent as text and then compared against the
                         // varchar conversion of Data.
-                        cmd.Parameters.Add("@Data", System.Data.SqlDbType.DateTime).Value = DateTime.Now.ToString("yyyy-MM-dd");
+                        cmd.Parameters.Add("@Data", System.Data.SqlDbType.VarChar).Value = DateTime.Now.ToString("yyyy-MM-dd");
                         cmd.Parameters.Add("@Usuario", System.Data.SqlDbType.VarChar).Value = usuario;
 
                         using (var rd = cmd.ExecuteReader())
