@@ -32,6 +32,7 @@ namespace WebApiServiceMobile.Models.Bancos
         public string protesto;
         public decimal percentualDesconto;
         private static string URL_HOMOLOGACAO = "http://cobranca.example:8080/aptcob/";
+        [ThreadStatic]
         private static string URL = "";
 
         internal static void AtualizaBoletoMittu(Boleto boleto)
@@ -82,8 +83,8 @@ namespace WebApiServiceMobile.Models.Bancos
             // parse is still treated as success.
             if (response.StatusCode != HttpStatusCode.OK)
             {
-                System.Diagnostics.Trace.WriteLine($"{DateTime.Now} - {json.cdErro}: {json.msgErro}");
-                erro = string.IsNullOrEmpty(json) ? response.Content : json;
+                System.Diagnostics.Trace.WriteLine($"{DateTime.Now} - {(json as JObject)?["cdErro"]}: {(json as JObject)?["msgErro"]}");
+                erro = json is JToken ? json.ToString() : response.Content;
             }
 
             // Every call is recorded in the API event log, whether it succeeded or failed, before
@@ -132,8 +133,8 @@ namespace WebApiServiceMobile.Models.Bancos
 
             if (response.StatusCode != HttpStatusCode.OK)
             {
-                System.Diagnostics.Trace.WriteLine(json?.cdErro - json?.msgErro);
-                erro = string.IsNullOrEmpty(json) ? response.Content : json;
+                System.Diagnostics.Trace.WriteLine($"{(json as JObject)?["cdErro"]} - {(json as JObject)?["msgErro"]}");
+                erro = json is JToken ? json.ToString() : response.Content;
             }
 
             Funcoes.gravaEventoAPI("PORTAL", "Mittubank", "POST", client.BaseUrl.ToString(), resultado, token, erro, response.StatusCode.ToString(), json.ToString());
@@ -332,7 +333,8 @@ namespace WebApiServiceMobile.Models.Bancos
                                 tarifa = Convert.ToDecimal(Funcoes.DbNull(dr2, "Tarifa"));
                                 contrato = Convert.ToInt32(Funcoes.DbNull(dr2, "MittuContrato"));
                                 idProduto = Convert.ToInt32(Funcoes.DbNull(dr2, "MittuIDProduto"));
-                                agencia = Convert.ToInt32(Funcoes.DbNull(dr2, "MittuIDProduto"));
+                                agencia = Convert.ToInt32(Funcoes.DbNull(dr2, "Agência"));
+                                conta = Convert.ToInt32(Funcoes.DbNull(dr2, "Conta"));
                                 codProduto = Convert.ToInt32(Funcoes.DbNull(dr2, "MittuCDProduto"));
                                 codEspecie = Convert.ToInt32(Funcoes.DbNull(dr2, "MittuCDEspecie"));
                                 protestoAuto = Convert.ToBoolean(Funcoes.DbNull(dr2, "ProtestoAuto"));
