@@ -231,7 +231,8 @@ namespace WebApiServiceMobile.Models
                 }
                 catch (Exception ex)
                 {
-                    trans.Rollback();
+                    if (trans.Connection != null)
+                        trans.Rollback();
                     throw new Exception(ex.Message + " - " + ex.Source);
                 }
             } 
@@ -1705,7 +1706,7 @@ namespace WebApiServiceMobile.Models
                 // Filtro principal: email OU código/doc
                 if (isEmail)
                 {
-                    sql += @" AND C.Email LIKE '%' + @usuario + '%'";
+                    sql += @" AND CHARINDEX(';' + @usuario + ';', ';' + REPLACE(C.Email, ' ', '') + ';') > 0";
                 }
                 else
                 {
