@@ -447,7 +447,7 @@ namespace WebApiServiceMobile.Models.EspelhoNotaFiscal
                                 espelhoNotaDados.Locacao = Convert.ToDecimal(Models.Funcoes.Nz(Models.Funcoes.DbNull(dr, "Locação"), "0"));
                                 espelhoNotaDados.TextoReciboLocação = Convert.ToString(Models.Funcoes.Nz(Models.Funcoes.DbNull(dr, "TextoReciboLocação"), string.Empty));
                                 espelhoNotaDados.NumeroReciboLocacao = Convert.ToString(Models.Funcoes.Nz(Models.Funcoes.DbNull(dr, "NúmeroReciboLocação"), string.Empty));
-                                espelhoNotaDados.DeduzISS = Convert.ToBoolean(Models.Funcoes.Nz(Models.Funcoes.DbNull(dr, "DISS"), "0"));
+                                espelhoNotaDados.DeduzISS = Convert.ToBoolean(Models.Funcoes.Nz(Models.Funcoes.DbNull(dr, "DISS"), "False"));
                                 // Rates are stored as percentages and kept here as fractions, for
                                 // example 5 becomes 0.05.
                                 espelhoNotaDados.PercentualISS = Convert.ToDecimal(Models.Funcoes.Nz(Models.Funcoes.DbNull(dr, "ISS"), "0")) / 100;
@@ -958,7 +958,7 @@ namespace WebApiServiceMobile.Models.EspelhoNotaFiscal
 
                     using (SqlCommand cmd = new SqlCommand(sql, conn))
                     {
-                        cmd.Parameters.Add("@unidade", SqlDbType.Text).Value = unidade;
+                        cmd.Parameters.Add("@unidade", SqlDbType.Int).Value = unidade;
 
                         using (SqlDataReader dr = cmd.ExecuteReader())
                         {
