@@ -50,11 +50,9 @@ namespace WebApiServiceMobile.Models
                     cmd.Parameters.Add("@dtGravacao", SqlDbType.DateTime).Value = DateTime.Now;
                     cmd.Parameters.Add("@checkin", SqlDbType.Bit).Value = evento.checkin;
 
-                    cmd.ExecuteNonQuery();
-
-                    // MAX(Codigo) is not scoped to this insert, so an insert committed at the same
-                    // time can return the wrong id.
-                    cmd.CommandText = "SELECT MAX(Codigo) FROM EventoDeslocamento";
+                    // SCOPE_IDENTITY() runs in the same batch as the insert, so it returns the id
+                    // of the row inserted here.
+                    cmd.CommandText += "; SELECT SCOPE_IDENTITY()";
                     evento.codigoService = Convert.ToInt32(cmd.ExecuteScalar());
 
                     return evento;
