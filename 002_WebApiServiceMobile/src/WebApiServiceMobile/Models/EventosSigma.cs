@@ -65,7 +65,7 @@ namespace WebApiServiceMobile.Models
                     // returned list can hold events from the day before dtInicial.
                     dtInicial = dtInicial.AddDays(-1);
 
-                    var client = new RestClient(string.Format("http://historico.example:8084/ApiSentinela/historicos/eventos/{0}/{1}/{2}", chaves[0].chave, dtInicial.ToString("yyyy-MM-dd hh:mm:ss"), dtFinal.ToString("yyyy-MM-dd hh:mm:ss")));
+                    var client = new RestClient(string.Format("http://historico.example:8084/ApiSentinela/historicos/eventos/{0}/{1}/{2}", chaves[0].chave, dtInicial.ToString("yyyy-MM-dd HH:mm:ss"), dtFinal.ToString("yyyy-MM-dd HH:mm:ss")));
                     var request = new RestRequest(Method.GET);
 
                     IRestResponse response = client.Execute(request);
@@ -268,9 +268,9 @@ namespace WebApiServiceMobile.Models
                             break;
                         case "rbSControle":
                             comandoSQL = string.Format(@"select CD_EVENTO,NU_AUXILIAR, NM_FRASE_EVENTO, DT_RECEBIDO, TX_OBSERVACAO_FECHAMENTO, 
-                                (SELECT ID_EMPRESA FROM dbCENTRAL WHERE dbCENTRAL.CD_CLIENTE = HR.CD_CLIENTE) AS EMPRESASIGMA
-                                from HISTORICO_RONDA AS HR 
-                                inner join HISTORICO_FRASE_EVENTO AS HSE on HSE.CD_FRASE_EVENTO=HR.CD_FRASE_EVENTO 
+                                (SELECT ID_EMPRESA FROM dbCENTRAL WHERE dbCENTRAL.CD_CLIENTE = HSC.CD_CLIENTE) AS EMPRESASIGMA
+                                from HISTORICO_SEM_CONTROLE AS HSC 
+                                inner join HISTORICO_FRASE_EVENTO AS HSE on HSE.CD_FRASE_EVENTO=HSC.CD_FRASE_EVENTO 
                                 where CD_CLIENTE in (select CD_CLIENTE FROM dbCENTRAL WHERE {0}) 
                                 and DT_RECEBIDO BETWEEN @dtInicial and @dtFinal{1}", chavesClientes, filtroEventosOcultar);
                             break;
@@ -970,7 +970,7 @@ namespace WebApiServiceMobile.Models
                 // As in the other overload, the history API query starts one day early.
                 dtInicial = dtInicial.AddDays(-1);
 
-                var client = new RestClient(string.Format("http://historico.example:8084/ApiSentinela/historicos/eventos/{0}/{1}/{2}", chaves[0].chave, dtInicial.ToString("yyyy-MM-dd hh:mm:ss"), dtFinal.ToString("yyyy-MM-dd hh:mm:ss")));
+                var client = new RestClient(string.Format("http://historico.example:8084/ApiSentinela/historicos/eventos/{0}/{1}/{2}", chaves[0].chave, dtInicial.ToString("yyyy-MM-dd HH:mm:ss"), dtFinal.ToString("yyyy-MM-dd HH:mm:ss")));
                 var request = new RestRequest(Method.GET);
 
                 IRestResponse response = client.Execute(request);
