@@ -189,7 +189,7 @@ namespace WebApiServiceMobile.Models
                         else
                         {
                             cmd.Parameters.Add("@PlanilhaOS", SqlDbType.Int).Value = prob.planilha;
-                            cmd.Parameters.Add("@Usuario", SqlDbType.NVarChar).Value = prob.usuario;
+                            cmd.Parameters.Add("@Usuario", SqlDbType.NVarChar).Value = (object)prob.usuario ?? DBNull.Value;
 
                         }
                         DateTime dtStrTemp = new DateTime(prob.dataInicial.Year, prob.dataInicial.Month, prob.dataInicial.Day);
@@ -200,8 +200,8 @@ namespace WebApiServiceMobile.Models
                             cmd.Parameters.Add("@DataFinal", SqlDbType.DateTime).Value = dtstrTemp1;
                         }
                         cmd.Parameters.Add("@Problema", SqlDbType.Int).Value = prob.problema;
-                        cmd.Parameters.Add("@Pendencia", SqlDbType.NText).Value = prob.pendencia;
-                        cmd.Parameters.Add("@Origem", SqlDbType.NVarChar).Value = prob.origem;
+                        cmd.Parameters.Add("@Pendencia", SqlDbType.NText).Value = (object)prob.pendencia ?? DBNull.Value;
+                        cmd.Parameters.Add("@Origem", SqlDbType.NVarChar).Value = (object)prob.origem ?? DBNull.Value;
 
                         cmd.ExecuteNonQuery();
 
