@@ -18,9 +18,8 @@ namespace WebApiServiceMobile.Models.Pdf
 
         protected AceiteDigitalPdf(int codAceite)
         {
-            // Not awaited. The constructor returns before AceiteDigital is loaded, so it may still
-            // be null when first used.
-            InitializeAsync(codAceite);
+            // Waits for the load so AceiteDigital is set before the constructor returns.
+            AceiteDigital = Task.Run(() => AceiteDigital.RetornaDadosAceite("", false, codAceite, true)).GetAwaiter().GetResult();
         }
 
         private async void InitializeAsync(int codAceite)
