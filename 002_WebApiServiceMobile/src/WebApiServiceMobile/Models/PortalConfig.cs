@@ -957,6 +957,7 @@ namespace WebApiServiceMobile.Models
                                         ComPor_PagamentoCartaoAtivo,
                                         ConPor_ExibeMensagemAberturaOS, ConPor_MensagemAberturaOS, ConPor_MensagemSMSConfirmacaoPgto, ConPor_AssuntoEmailConfirmacaoPgto, ConPor_MensagemEmailConfirmacaoPgto,
                                         ConfigPortalListaChave, ConfigPortalValidaCartaoCredito, ConfigPortalVisualizaFaturaCartaoVencida, 
+                                        ConfigPortalOS, ConfigPortalSAC, ConfigPortalNFE, ConfigPortalBoleto, ConfigPortalViagem, ConfigPortalEventos, ConfigPortalRastreamento, ConfigPortalDadosConta, ConfigPortalCartaoCredito, ConfigPortalFoneUtil,
                                         VisualizaDetalhesContrato, LimiteDiasVisualizaCritica, ConfigPortalAceite, ConfigPortalBloqueiaInativos, LimiteDataRetroativa, ConfigBoletosAssessoria
                                     )
                                    VALUES 
@@ -970,6 +971,7 @@ namespace WebApiServiceMobile.Models
                                         @ComPor_PagamentoCartaoAtivo,
                                         @ConPor_ExibeMensagemAberturaOS, @ConPor_MensagemAberturaOS, @ConPor_MensagemSMSConfirmacaoPgto, @ConPor_AssuntoEmailConfirmacaoPgto, @ConPor_MensagemEmailConfirmacaoPgto,
                                         @ConfigPortalListaChave, @ConfigPortalValidaCartaoCredito, @ConfigPortalVisualizaFaturaCartaoVencida, 
+                                        @ConfigPortalOS, @ConfigPortalSAC, @ConfigPortalNFE, @ConfigPortalBoleto, @ConfigPortalViagem, @ConfigPortalEventos, @ConfigPortalRastreamento, @ConfigPortalDadosConta, @ConfigPortalCartaoCredito, @ConfigPortalFoneUtil,
                                         @VisualizaDetalhesContrato, @LimiteDiasVisualizaCritica, @ConfigPortalAceite, @ConfigPortalBloqueiaInativos, @LimiteDataRetroativa, @ConfigBoletosAssessoria
                                    )";
                     }
