@@ -101,9 +101,16 @@ namespace WebApiServiceMobile.Models.PortalDoCliente
                     }
                     catch (Exception ex)
                     {
-                        // This retry is outside any handler here, so if it also throws, the outer
-                        // catch returns ERRO even though the gateway already approved the charge.
-                        gravarDadosPagamento(responseData, duplicata.codInterno, duplicata.cliente, chave, credencial, true);
+                        // If this retry also throws, the failure is logged and the approved status
+                        // is still returned, since the gateway already charged the card.
+                        try
+                        {
+                            gravarDadosPagamento(responseData, duplicata.codInterno, duplicata.cliente, chave, credencial, true);
+                        }
+                        catch (Exception exRetry)
+                        {
+                            LogHandler.WriteErrorLog(MethodBase.GetCurrentMethod().Name, exRetry.Message, MethodBase.GetCurrentMethod().DeclaringType.Name);
+                        }
                     }
 
                     EnvioMensagemPgtoCartao dadosMsgCartao = RetornaDadosMsgPgtoCartao(cartao, duplicata);
@@ -473,15 +480,14 @@ namespace WebApiServiceMobile.Models.PortalDoCliente
                 MatchEvaluator evaluator = m => m.Groups[1].Value + new string('•', 6) + m.Groups[2].Value;
                                 
                 // A 16-character number keeps its first 6 and last 4 characters; any other length
-                // keeps the first 5 and last 4. Both patterns are anchored, so a number of any
-                // length other than 16 or 15 fails to match and is logged unmasked.
+                // keeps the first 5 and last 4, with every character between them masked.
                 if (body.numero_cartao.Value.Length == 16)
                 {
                     body.numero_cartao.Value = Regex.Replace(body.numero_cartao.Value, @"^(.{6}).{6}(.{4})$", evaluator);
                 }
                 else
                 {
-                    body.numero_cartao.Value = Regex.Replace(body.numero_cartao.Value, @"^(.{5}).{6}(.{4})$", evaluator);
+                    body.numero_cartao.Value = Regex.Replace(body.numero_cartao.Value, @"^(.{5}).+(.{4})$", evaluator);
                 }
             } catch (Exception e)
             {
