@@ -576,10 +576,10 @@ namespace WebApiServiceMobile.Models
                             cmd.Parameters.AddWithValue("@codEmpresa", DBNull.Value);
                         }
 
-                        if (dataIni != null && dataFim != null && buscarTodos == false)
+                        if (buscarTodos == false)
                         {
-                            cmd.Parameters.AddWithValue("@dataIni", dataIni.Value);
-                            cmd.Parameters.AddWithValue("@dataFim", dataFim.Value);
+                            cmd.Parameters.Add("@dataIni", SqlDbType.DateTime).Value = (object)dataIni ?? DBNull.Value;
+                            cmd.Parameters.Add("@dataFim", SqlDbType.DateTime).Value = (object)dataFim ?? DBNull.Value;
                         }
 
                         using (SqlDataReader reader = cmd.ExecuteReader())
@@ -804,12 +804,32 @@ namespace WebApiServiceMobile.Models
                             ))
                             .ToList()
                     );
+            var indiceMensagem = 0;
             foreach (var (codInterno, mensagem) in identities.CodInterno.Zip(identities.Mensagens, (codInterno, mensagem) => (codInterno, mensagem)))
             {      
                 if (mensagem.Contains("*Referente ao Endereço:*")) 
                 {               
                     CriarPastaArquivo(codInterno,boletos,mensagem);
                 }                    
+                else if (!boletos.Any() && !string.IsNullOrEmpty(mensagens[indiceMensagem].CaminhoMidia))
+                {
+                    CopiarArquivoMessageHub(codInterno, mensagens[indiceMensagem].CaminhoMidia);
+                }
+                indiceMensagem++;
+            }
+        }
+
+        private static void CopiarArquivoMessageHub(int codInterno, string caminhoArquivo)
+        {
+            var defaultDir = Funcoes.Pesquisa("Descreve", "DadosEntidades", "CodEntidade = 252", false).ToString();
+            var dir = System.IO.Path.Combine(defaultDir, "Whats" + codInterno.ToString().PadLeft(10, '0'));
+            if (!System.IO.Directory.Exists(dir))
+            {
+                System.IO.Directory.CreateDirectory(dir);
+            }
+            if (File.Exists(caminhoArquivo))
+            {
+                File.Copy(caminhoArquivo, System.IO.Path.Combine(dir, System.IO.Path.GetFileName(caminhoArquivo)), true);
             }
         }
 
@@ -1087,7 +1107,8 @@ namespace WebApiServiceMobile.Models
                             AND (
                                     @codEmpresa IS NULL OR @codEmpresa = 0 OR cr.Empresa = @codEmpresa
                                 )
-                          AND CR.Vencimento BETWEEN @dataIni AND @dataFim
+                          AND (@dataIni IS NULL OR CR.Vencimento >= @dataIni)
+                          AND (@dataFim IS NULL OR CR.Vencimento <= @dataFim)
                         ORDER BY cr.Vencimento ASC";
             }
             else
