@@ -503,7 +503,7 @@ namespace WebApiServiceMobile.Models
                                 unidade.SyvaniaVersion = Convert.ToInt32(Funcoes.DbNull(dr, "SyvaniaVersion"));
                                 unidade.SyvaniaLogin = dr["SyvaniaLogin"].ToString().Trim();
                                 unidade.SyvaniaPass = dr["SyvaniaPass"].ToString().Trim();
-                                unidade.SyvaniaCloseSession = Convert.ToDecimal(dr["SyvaniaCloseSession"]);
+                                unidade.SyvaniaCloseSession = Convert.ToDecimal(Funcoes.DbNull(dr, "SyvaniaCloseSession"));
                                 unidade.SyvaniaAgent = Funcoes.Pesquisa("TOP 1 SyvaniaAgent", "Empresas", string.Format(" Unidade = {0} AND ISNULL(SyvaniaAgent, '') <> ''", unidade.CodigoUnidade), false).ToString();
                                 unidade.SyvaniaEnviaTemplate = Convert.ToBoolean(dr["SyvaniaEnviaTemplate"]);
                                 unidade.SyvaniaChannel = dr["SyvaniaChannel"].ToString().Trim();
@@ -568,7 +568,7 @@ namespace WebApiServiceMobile.Models
                                     SyvaniaCloseSession = Convert.ToInt32(Funcoes.DbNull(reader, "SyvaniaCloseSession")),
                                     SyvaniaVersion = Convert.ToInt32(Funcoes.DbNull(reader, "SyvaniaVersion")),
                                     SyvaniaChannelReturn = reader["SyvaniaChannelReturn"].ToString().Trim(),
-                                    SyvaniaEnviaTemplate = Convert.ToBoolean(reader["SyvaniaEnviaTemplate"]),
+                                    SyvaniaEnviaTemplate = reader["SyvaniaEnviaTemplate"] != DBNull.Value && Convert.ToBoolean(reader["SyvaniaEnviaTemplate"]),
                                     SyvaniaAgent = reader["SyvaniaAgent"].ToString().Trim(),
                                     SyvaniaChannel = reader["SyvaniaChannel"].ToString().Trim(),
                                 }
