@@ -375,8 +375,8 @@ namespace WebApiServiceMobile.Models.Util
 		{
 			try
 			{
-				AtualizaTabelaDB(cmd, "RemetenteAceiteBravezaico", "AssuntoDistrato", "nVarchar");
-				AtualizaTabelaDB(cmd, "RemetenteAceiteBravezaico", "TextoEmailDistrato", "nVarchar");
+				AtualizaTabelaDB(cmd, "RemetenteAceiteBravezaico", "AssuntoDistrato", "nVarchar(MAX)");
+				AtualizaTabelaDB(cmd, "RemetenteAceiteBravezaico", "TextoEmailDistrato", "nVarchar(MAX)");
 
 				return true;
 			}
