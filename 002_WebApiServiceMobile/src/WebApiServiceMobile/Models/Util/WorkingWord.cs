@@ -41,7 +41,7 @@ namespace WebApiServiceMobile.Models.Util
                     {
                         if (paragraph.InnerText.Contains(chave))
                         {
-                            for (int i2 = 2; i2 < paragraph.Descendants<Text>().Count(); i2++)
+                            for (int i2 = 2; i2 <= paragraph.Descendants<Text>().Count(); i2++)
                             {
                                 if (i2 > MAX_LETRAS)
                                 {
@@ -53,6 +53,10 @@ namespace WebApiServiceMobile.Models.Util
                                     int j = 0;
                                     for (; j < i2; j++)
                                     {
+                                        if ((i + j) == paragraph.Descendants<Text>().Count())
+                                        {
+                                            break;
+                                        }
                                         novoTexto += (paragraph.Descendants<Text>().ElementAt(i + j) as Text).Text;
                                     }
                                     if (novoTexto.Contains(chave))
@@ -182,7 +186,7 @@ namespace WebApiServiceMobile.Models.Util
                         {
                             if (i == 0)
                             {
-                                text.Text = Funcoes.removeAcentos(text.Text).ToUpper().Replace(Funcoes.removeAcentos(chave).ToUpper(), txts[i]);
+                                text.Text = text.Text.Replace(text.Text.Substring(Funcoes.removeAcentos(text.Text).ToUpper().IndexOf(Funcoes.removeAcentos(chave).ToUpper()), chave.Length), txts[i]);
                             }
                             else
                             {
@@ -200,7 +204,8 @@ namespace WebApiServiceMobile.Models.Util
                         }
                         else
                         {
-                            text.Text = Funcoes.removeAcentos(text.Text).ToUpper().Replace(Funcoes.removeAcentos(chave).ToUpper(), valor);
+                            string toReplace = text.Text.Substring(Funcoes.removeAcentos(text.Text).ToUpper().IndexOf(Funcoes.removeAcentos(chave).ToUpper()), chave.Length);
+                            text.Text = text.Text.Replace(toReplace, valor);
                         }
                     }
                 }
@@ -224,7 +229,7 @@ namespace WebApiServiceMobile.Models.Util
                                 }
                             }
                             paragraph.RemoveAllChildren<Run>();
-                            paragraph.AppendChild(newParagraph);
+                            paragraph.Append(newParagraph.ChildElements.Select(c => c.CloneNode(true)));
                         }
                         else
                         {
@@ -280,7 +285,7 @@ namespace WebApiServiceMobile.Models.Util
                                             }
                                         }
                                     }
-                                    if (novoTexto.Trim().Equals(chave))
+                                    else if (novoTexto.Trim().Equals(chave))
                                     {
                                         (paragraph.Descendants<Text>().ElementAt(i) as Text).Text = valor;
                                     }
@@ -430,7 +435,14 @@ namespace WebApiServiceMobile.Models.Util
                     if (Funcoes.removeAcentos(text.Text).ToLower().Contains(chave))
                     {
                         encontrou = true;
-                        text.RemoveAllChildren();
+                        if (elemento.GetType() != new Table().GetType())
+                        {
+                            text.Text = text.Text.Remove(Funcoes.removeAcentos(text.Text).ToLower().IndexOf(chave), chave.Length);
+                        }
+                        else
+                        {
+                            text.RemoveAllChildren();
+                        }
                         text.Parent.Contains(text);
                         text.Parent.Append(elemento);
                         break;
