@@ -91,7 +91,8 @@ namespace WebApiServiceMobile.Models.V2
 
                         query += @"
                             ) AS xx
-                            WHERE r_n_n >= (@paginacao + 1)";
+                            WHERE r_n_n >= (@paginacao + 1)
+                            ORDER BY r_n_n";
 
                         cmd.CommandText = query;
                         cmd.Connection = oConn;
