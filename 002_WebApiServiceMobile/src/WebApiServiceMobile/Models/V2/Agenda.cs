@@ -118,9 +118,9 @@ namespace WebApiServiceMobile.Models.V2
                     conn.Open();
                     using (SqlCommand cmd = new SqlCommand(sql, conn))
                     {
-                        if (usuario != null && usuario.Length > 0 && codProspect == 0)
+                        if (listaVencido == true || (usuario != null && usuario.Length > 0 && codProspect == 0))
                         {
-                            cmd.Parameters.Add("@usuario", System.Data.SqlDbType.VarChar).Value = usuario;
+                            cmd.Parameters.Add("@usuario", System.Data.SqlDbType.VarChar).Value = usuario ?? "";
                         }
                         else
                         {
@@ -228,6 +228,7 @@ namespace WebApiServiceMobile.Models.V2
         {
             try
             {
+                int idCadastro = agenda.codAtividade;
                 using (SqlConnection conn = new SqlConnection(Funcoes.ConnString(false)))
                 {
                     conn.Open();
@@ -237,7 +238,7 @@ namespace WebApiServiceMobile.Models.V2
 
                         if (agenda.codAtividade == 0)
                         {
-                            cmd.CommandText = "Insert Into Agenda (Atividade, Data, Hora, Duração, Usuário, Empresa, Contato, Telefone, Status, Detalhes, CodContato, Fim, Local) Values (@Atividade, @Data, @Hora, @Duracao, @Usuario, @Empresa, @Contato, @Telefone, @Status, @Detalhes, @CodContato, @Fim, @Local)";
+                            cmd.CommandText = "Insert Into Agenda (Atividade, Data, Hora, Duração, Usuário, Empresa, Contato, Telefone, Status, Detalhes, CodContato, Fim, Local) Values (@Atividade, @Data, @Hora, @Duracao, @Usuario, @Empresa, @Contato, @Telefone, @Status, @Detalhes, @CodContato, @Fim, @Local); SELECT CAST(SCOPE_IDENTITY() AS INT)";
                         }
                         else
                         {
@@ -262,7 +263,11 @@ namespace WebApiServiceMobile.Models.V2
                         cmd.Parameters.Add("@Usuario", System.Data.SqlDbType.NVarChar).Value = agenda.usuario;
                         cmd.Parameters.Add("@Local", System.Data.SqlDbType.NVarChar).Value = agenda.local == null ? "" : agenda.local;
 
-                        cmd.ExecuteNonQuery();
+                        object retornoId = cmd.ExecuteScalar();
+                        if (agenda.codAtividade == 0)
+                        {
+                            idCadastro = Convert.ToInt32(retornoId);
+                        }
                     }
                 }
 
@@ -313,7 +318,7 @@ namespace WebApiServiceMobile.Models.V2
 
                 if (retornaIdCadastro)
                 {
-                    agenda.codAtividade = Convert.ToInt32(Funcoes.Pesquisa("MAX(CodAtividade)", "Agenda", "CodContato=" + agenda.codContato, false));
+                    agenda.codAtividade = idCadastro;
                     return new List<Agenda> { agenda };
                 }
                 else
