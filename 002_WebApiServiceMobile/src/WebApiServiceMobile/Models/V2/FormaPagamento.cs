@@ -250,9 +250,9 @@ namespace WebApiServiceMobile.Models.V2
                                 // Padding with spaces, and four spaces per empty date below, keeps
                                 // the date columns aligned in the plain-text description.
                                 forma = rdr["Entrada"].ToString().Trim().ToUpper() + "   ";
-                                // Only Data1 to Data10 are read here, while
-                                // listaCondicoesPagamento reads up to Data12.
-                                for (int i = 1; i <= 10; i++)
+                                // Data1 to Data12 are read here, as in
+                                // listaCondicoesPagamento.
+                                for (int i = 1; i <= 12; i++)
                                 {
 
                                     if (Convert.ToString(Funcoes.DbNull(rdr, "Data" + i)) != "")
