@@ -563,7 +563,7 @@ namespace WebApiServiceMobile.Models.V2
                                 oss.prioridade = oss.prioridade == "A" ? "Alta" : (oss.prioridade == "N" ? "Normal" : "Baixa");
                                 oss.endereco = Funcoes.FormataEndereco(reader2);
 
-                                if (oss.status == "")
+                                if (oss.status == "" || oss.status == "A")
                                 {
                                     if (oss.agendada != 0)
                                     {
@@ -636,7 +636,7 @@ namespace WebApiServiceMobile.Models.V2
                                 else
                                 {
                                     var agenda = new DateTime(oss.dataAgenda.Year, oss.dataAgenda.Month, oss.dataAgenda.Day, oss.fimAgenda.Hour, oss.fimAgenda.Minute, oss.fimAgenda.Second);
-                                    if (agenda.Date < DateTime.Now)
+                                    if (agenda < DateTime.Now)
                                     {
                                         if (existeTecnico)
                                         {
