@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Reflection;
@@ -59,12 +60,11 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
                             // point at 0,0.
                             if (jsonBody.status == "OK")
                             {
-                                // Swapping '.' for ',' means this parse only succeeds under a
-                                // culture with ',' as the decimal separator; under a '.'-decimal
-                                // culture it throws or yields a scaled number. Only the first
+                                // Coordinates are converted with the invariant culture, so the
+                                // result does not depend on the server's decimal separator. Only the first
                                 // result is used; ambiguous addresses take Google's top match.
-                                geolocalizacao.latitude = double.Parse((jsonBody.results[0].geometry.location.lat).ToString().Replace(".", ","));
-                                geolocalizacao.longitude = double.Parse((jsonBody.results[0].geometry.location.lng).ToString().Replace(".", ","));
+                                geolocalizacao.latitude = Convert.ToDouble(jsonBody.results[0].geometry.location.lat, CultureInfo.InvariantCulture);
+                                geolocalizacao.longitude = Convert.ToDouble(jsonBody.results[0].geometry.location.lng, CultureInfo.InvariantCulture);
                             }
                             webReqStream.Close();
                         }
