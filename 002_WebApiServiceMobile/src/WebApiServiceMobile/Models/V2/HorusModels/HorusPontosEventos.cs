@@ -147,6 +147,7 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
                             scm.Parameters.Add("@Data2", System.Data.SqlDbType.DateTime).Value = data2;
 
                             int i = 0;
+                            List<HorusPontosEventos> notificacoes = new List<HorusPontosEventos>();
                             using (var dr = scm.ExecuteReader())
                             {
                                 while (dr.Read())
@@ -159,25 +160,25 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
                                     pontosEventos.atividade = Convert.ToInt32(dr["PlanílhaOS"]);
                                     pontosEventos.evento = Convert.ToString(dr["TipoNotificação"]);
                                     pontosEventos.infoBateria = Convert.ToString(dr["InfoBateria"]);
-                                    pontosEventos.precisao = Convert.ToDecimal(dr["Precisão"]);
+                                    pontosEventos.precisao = dr["Precisão"] == DBNull.Value ? 0m : Convert.ToDecimal(dr["Precisão"]);
                                     pontosEventos.observacao = "Agente: " + Convert.ToString(dr["NomeCliente"]);
 
                                     if (pontosEventos.atividade != 0)
                                     {
                                         string os = Convert.ToString(Funcoes.Pesquisa("Ordem", "OSs", "Planílha=" + pontosEventos.atividade, false));
                                         pontosEventos.observacao = pontosEventos.observacao + "\nOS: " + os;
-                                        // Throws if the order number is not numeric or the lookup
-                                        // finds nothing; the catch then rethrows with only message
-                                        // and source.
-                                        pontosEventos.os = Convert.ToInt32(os);
+                                        // Leaves os at 0 if the order number is not numeric or the
+                                        // lookup finds nothing.
+                                        int.TryParse(os, out pontosEventos.os);
                                     }
 
                                     // For notifications, both filters at 0 keep every row. A
                                     // single non-zero filter still requires both tests, with the
                                     // other threshold at 0.
-                                    if (pontosEventos.verificaInclusao(i, tempoFiltro, distanciaFiltro, listaPontos) || (tempoFiltro == 0 && distanciaFiltro == 0))
+                                    if (pontosEventos.verificaInclusao(i, tempoFiltro, distanciaFiltro, notificacoes) || (tempoFiltro == 0 && distanciaFiltro == 0))
                                     {
                                         i += 1;
+                                        notificacoes.Add(pontosEventos);
                                         listaPontos.Add(pontosEventos);
                                     }
                                 }
@@ -236,8 +237,7 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
                 return true;
 
             // pontos[contador - 1] is the last kept point only while the list holds this pass
-            // alone. In the notification pass, contador restarts at 0 while the list already holds
-            // positions, so the comparison is made against a position point.
+            // alone. The notification pass therefore passes its own list of kept notifications.
             if (pontos[contador - 1].dataHora.AddMinutes(intervaloMinutos) < this.dataHora && System.Convert.ToDouble(WebApiServiceMobile.Models.Util.GeolocalizacaoUtil.calcularDistancia(this.latitude, this.longitude, pontos[contador - 1].latitude, pontos[contador - 1].longitude, WebApiServiceMobile.Enums.UnidadeMedidaEnum.METRO)) > distanciaFiltro)
                 return true;
 
