@@ -593,7 +593,7 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
                                         AND ISNULL(Inativo, 0) = 0 
                                         AND Unidade IN ({0}) 
                                 ),
-                                notificacoes AS (SELECT TOP 1 Data, PlanílhaOS FROM OSNotificações ORDER BY Data DESC),
+                                notificacoes AS (SELECT MAX(Data) AS Data, PlanílhaOS FROM OSNotificações GROUP BY PlanílhaOS),
                                 enderecos as (
 	                                Select 0 CodInterno, CodCliente, Bairro  From Clientes Union All
 	                                Select CodInterno, CodCliente, Bairro From ClientesEndereços
