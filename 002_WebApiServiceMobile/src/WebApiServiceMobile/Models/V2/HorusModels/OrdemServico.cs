@@ -179,7 +179,8 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
         /// <summary>
         /// Builds the WHERE body for route searches. Only status 'A' orders qualify. An order is
         /// also left out while it has a row in OSsRotas with an empty status on a route whose
-        /// RoteirizacaoOS status is 'A', meaning it is still pending on an active route.
+        /// RoteirizacaoOS status is 'A', meaning it is still pending on an active route. When
+        /// codigoRota is above zero, rows on that route do not count.
         /// </summary>
         public static string CriarCondicaoBuscaOSsRota(BuscarOSsRotaParams buscarOSsRotaParams)
         {
@@ -225,7 +226,8 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
                        (SELECT COUNT(1) 
                         FROM OSsRotas ORR 
                         INNER JOIN RoteirizacaoOS RO ON RO.CodRota = ORR.CodRota And ISNULL(RO.STATUS, '') = 'A'
-                        WHERE ORR.CodOS = OSs.CodInterno AND ISNULL(ORR.Status, '') = '')
+                        WHERE ORR.CodOS = OSs.CodInterno AND ISNULL(ORR.Status, '') = ''
+                        {(buscarOSsRotaParams.codigoRota > 0 ? $" AND ORR.CodRota <> {buscarOSsRotaParams.codigoRota}" : string.Empty)})
                     , 0) = 0
                     ";
             }
@@ -852,7 +854,6 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
 	                        FROM OSNotificações osn
                             WHERE 
                                 osn.Técnico = @CodigoTecnico
-                                AND ISNULL(osn.tipoNotificação, '') Not In ('Cancelameno', 'Cancelou Atendimento')
                                 AND CAST(osn.Data As DATE) = CAST(GETDATE() As DATE)
                                 AND ISNULL(osn.PlanílhaOs, 0) <> 0
                             ORDER BY osn.CodInterno Desc
@@ -1106,7 +1107,7 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
                                 Celular,
                                 Fone1 as Telefone
                             FROM Clientes
-                            WHERE Unidade = @CodigoUnidade AND Tipo = @TipoCadastro AND Inativo <> 1
+                            WHERE Unidade = @CodigoUnidade AND Tipo = @TipoCadastro AND ISNULL(Inativo, 0) <> 1
                             ORDER BY Nome
                         ";
                         command.CommandText = query;
