@@ -292,6 +292,7 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
                                         CASE 
                                             WHEN (SELECT COUNT(em.DataMovimento) 
                                                     FROM EstoqueMovimento em 
+                                                    INNER JOIN NotasFiscaisEntrada nfe ON em.Planílha = nfe.Planilha
                                                     WHERE em.CodProduto = Produtos.CodProduto) = 0
                                                 THEN Produtos.DataCadastro
                                             ELSE (SELECT MAX(em.DataMovimento) 
