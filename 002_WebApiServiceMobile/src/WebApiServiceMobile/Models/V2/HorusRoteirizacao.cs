@@ -537,8 +537,8 @@ namespace WebApiServiceMobile.Models.V2
                     conn.Open();
                     using (SqlCommand cmd = new SqlCommand())
                     {
-                        // ROW_NUMBER is ordered by STATUS only, so the order within one status is
-                        // not fixed between calls.
+                        // ROW_NUMBER is ordered by STATUS, then CodRota, so the order within one
+                        // status is fixed between calls.
                         var query =
                             $@"{(!numeroPagina.Equals(-1) ? $"SELECT TOP {quantidadeItems} * FROM (" : string.Empty)}
                                        SELECT 
@@ -554,11 +554,11 @@ namespace WebApiServiceMobile.Models.V2
                                            EnderecoInicio,
                                            EnderecoFim,
                                            ISNULL(RoteirizacaoOS.unidade, 0) as unidade,
-	                                    ROW_NUMBER() OVER (ORDER BY STATUS) AS r_n_n
+	                                    ROW_NUMBER() OVER (ORDER BY STATUS, CodRota) AS r_n_n
                                         FROM RoteirizacaoOS 
                                         INNER JOIN Clientes tec ON (tec.codCliente = codTecnico)
                                         {ObterWhereListagemRotas(filtroRota)} 
-                                        {(!numeroPagina.Equals(-1) ? ") AS xx WHERE r_n_n >= (@numeroPagina + 1)" : string.Empty)}";
+                                        {(!numeroPagina.Equals(-1) ? ") AS xx WHERE r_n_n >= (@numeroPagina + 1) ORDER BY r_n_n" : string.Empty)}";
 
                         cmd.CommandText = query;
 
@@ -1137,9 +1137,9 @@ namespace WebApiServiceMobile.Models.V2
                 conn.Open();
                 using (SqlCommand cmd = new SqlCommand())
                 {
-                    // The CTE takes the single newest notification of all technicians, so at most
-                    // one technician gets ultNotifica fields. The others get "" and 0.
-                    cmd.CommandText = @"WITH notificacao AS (Select TOP 1 * From OSNotificações Order By Data Desc)
+                    // The CTE takes the newest notification of each technician. Technicians with
+                    // no notification get "" and 0.
+                    cmd.CommandText = @"WITH notificacao AS (SELECT * FROM (Select *, ROW_NUMBER() OVER (PARTITION BY Técnico ORDER BY Data DESC) AS rn_not From OSNotificações) n WHERE n.rn_not = 1)
                                             SELECT geo.CodCliente, Clientes.Nome, Clientes.Tipo, geo.DataEvento, geo.Latitude, geo.Longitude, geo.Atividade, ISNULL(Clientes.AceitandoOS,0) AS AceitandoOS,
                                             osnot.Data AS ultNotificaDt, osnot.TipoNotificação AS ultNotificaTipo, ISNULL(OSs.Ordem,0) AS ultNotificaOS
                                             FROM Geolocalização geo
@@ -2256,9 +2256,21 @@ namespace WebApiServiceMobile.Models.V2
                     }
 
                     // The OSs are linked after commit on a separate connection. If linking fails,
-                    // the route remains with no OSs, and the retry below inserts a second route.
+                    // the route just inserted is deleted before the error is passed on.
                     transaction.Commit();
-                    GravarOSRota(codigoNovaRota, criarRotaParams.descricaoRota, criarRotaParams.usuario, criarRotaParams.oss);
+                    try
+                    {
+                        GravarOSRota(codigoNovaRota, criarRotaParams.descricaoRota, criarRotaParams.usuario, criarRotaParams.oss);
+                    }
+                    catch
+                    {
+                        using (SqlCommand cmdRemove = new SqlCommand("DELETE FROM RoteirizacaoOS WHERE CodRota = @CodRota", conn))
+                        {
+                            cmdRemove.Parameters.AddWithValue("@CodRota", codigoNovaRota);
+                            cmdRemove.ExecuteNonQuery();
+                        }
+                        throw;
+                    }
                 }
 
 
@@ -2485,21 +2497,14 @@ namespace WebApiServiceMobile.Models.V2
 
             var codigosOSsAlteracao = alterarOsRotaParams.oss.Select(osRoute => osRoute.codigoOs);
 
-            // OSs already started or attended, not in the new list, with a link code of 0.
+            // OSs already started or attended.
             IEnumerable<int> codigosOSsAtendidas = rotaAtual.oss
                 .Where(osRoute => !osRoute.os.status.Equals("A") || osRoute.atendida)
-                .Where(osRoute => !codigosOSsAlteracao.Contains(osRoute.os.codigo) && osRoute.codigo == 0)
                 .Select(osRoute => osRoute.os.codigo);
 
             IEnumerable<int> codigosOsReordenada = alterarOsRotaParams.oss
                 .Where(osRoute => osRoute.reordenada)
                 .Select(osRoute => osRoute.codigoOs);
-
-            // OSs still open and not attended that the new list leaves out.
-            IEnumerable<int> codigosOSsNaoAtendidas = rotaAtual.oss
-                .Where(osRoute => !codigosOSsAlteracao.Contains(osRoute.os.codigo))
-                .Where(osRoute => osRoute.os.status.Equals("A") && !osRoute.atendida)
-                .Select(osRoute => osRoute.os.codigo);
 
 
             foreach (var codigoOsAtendida in codigosOSsAtendidas)
@@ -2510,7 +2515,7 @@ namespace WebApiServiceMobile.Models.V2
                     throw new InvalidRuleException($"A OS {osRota.os.numero} iniciou atendimento, o trajeto deve ser calculado novamente!");
                 }
 
-                if (codigosOSsNaoAtendidas.Contains(codigoOsAtendida))
+                if (!codigosOSsAlteracao.Contains(codigoOsAtendida))
                 {
                     OSRota osRota = rotaAtual.oss.Find(os => os.os.codigo.Equals(codigoOsAtendida));
                     throw new InvalidRuleException($"A OS {osRota.os.numero} iniciou atendimento e não pode ser removida, o trajeto deve ser calculado novamente!");
