@@ -143,14 +143,14 @@ namespace WebApiServiceMobile.Models.V2
                 // Encoding to Base64 and decoding back yields the same bytes read from the file.
                 string strBase64 = Convert.ToBase64String(File.ReadAllBytes(caminhoImagem));
                 byte[] imageBytes = Convert.FromBase64String(strBase64);
-                MemoryStream ms = new MemoryStream(imageBytes);
-                Image imagem = Image.FromStream(ms);
+                using (MemoryStream ms = new MemoryStream(imageBytes))
+                using (Image original = Image.FromStream(ms))
                 // Stretches to the exact size without keeping the aspect ratio, e.g. 300x400
                 // becomes 42x42.
-                imagem = new Bitmap(imagem, tamanho);
-                return ConvertToBase64FromImage(imagem);
+                using (Image imagem = new Bitmap(original, tamanho))
+                    return ConvertToBase64FromImage(imagem);
             }
-            catch (FileNotFoundException)
+            catch (Exception e) when (e is FileNotFoundException || e is DirectoryNotFoundException)
             {
                 LogHandler.WriteErrorLog(MethodBase.GetCurrentMethod().Name, "FileNotFoundException", MethodBase.GetCurrentMethod().DeclaringType.Name);
                 Trace.WriteLine($"Não foi possível acessar o caminho {caminhoImagem} para obtenção da imagem do usuário {codCliente}");
