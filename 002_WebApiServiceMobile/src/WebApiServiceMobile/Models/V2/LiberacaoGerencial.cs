@@ -50,11 +50,11 @@ namespace WebApiServiceMobile.Models.V2
 	                                                  AND Data >= @dataLiberacao";
 
                             command.Parameters.Add("@codUnidade", SqlDbType.Int).Value = unidade;
-                            // The cutoff is today's midnight in server local time, sent as text
-                            // such as "2024-03-05 00:00:00", so only requests made since the start
+                            // The cutoff is today's midnight in server local time, sent as a
+                            // typed date parameter, so only requests made since the start
                             // of today are listed. A pending request from yesterday is never
                             // returned.
-                            command.Parameters.Add("@dataLiberacao", SqlDbType.VarChar).Value = DateTime.Now.Date.ToString("yyyy-MM-dd 00:00:00");
+                            command.Parameters.Add("@dataLiberacao", SqlDbType.DateTime).Value = DateTime.Now.Date;
 
                             using (SqlDataReader reader = command.ExecuteReader())
                             {
