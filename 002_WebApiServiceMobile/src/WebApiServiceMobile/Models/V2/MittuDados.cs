@@ -54,13 +54,13 @@ namespace WebApiServiceMobile.Models.V2
         public DateTime dataLimiteDesconto1;
 
         /// <summary>
-        /// The discount is filled only when the client's SemDescontoBoleto value converts to true.
+        /// The discount is filled only when the client's SemDescontoBoleto value converts to false.
         /// Otherwise the fields keep their previous values. Returns this, so the call can be
         /// chained.
         /// </summary>
         internal WebApiServiceMobile.Models.V2.MittuDados retornaDescontos(Boleto boleto, decimal percentualDesconto)
         {
-            if (Convert.ToBoolean(Funcoes.Pesquisa("SemDescontoBoleto", "Clientes", $"CodCliente={boleto.cedCodigoDoCliente}", false)))
+            if (!Convert.ToBoolean(Funcoes.Pesquisa("SemDescontoBoleto", "Clientes", $"CodCliente={boleto.cedCodigoDoCliente}", false)))
             {
                 var numero = Convert.ToDecimal(Funcoes.Pesquisa("PercDescontoBoleto", "Clientes", $"CodCliente={boleto.cedCodigoDoCliente}", false));
                 // The client's PercDescontoBoleto takes precedence. The argument is used only when
