@@ -218,7 +218,7 @@ namespace WebApiServiceMobile.Models.V2
                 WorkingWord.ReplaceText(document, "vTotalDescontos", (orc.desconto + orc.descontoServ).ToString("C2"));
                 // The denominator rebuilds the gross amount by adding the discounts back. The
                 // guard avoids division by zero, and the empty case prints "0,00%".
-                WorkingWord.ReplaceText(document, "vPercTotalDescontos", ((orc.totalProdutos + orc.totalServicos + orc.desconto + orc.descontoServ) > 0 ? ((orc.totalProdutos + orc.descontoServ) / (orc.totalProdutos + orc.totalServicos + orc.desconto + orc.descontoServ)).ToString("C2") : "0,00%"));
+                WorkingWord.ReplaceText(document, "vPercTotalDescontos", ((orc.totalProdutos + orc.totalServicos + orc.desconto + orc.descontoServ) > 0 ? ((orc.desconto + orc.descontoServ) / (orc.totalProdutos + orc.totalServicos + orc.desconto + orc.descontoServ)).ToString("P2") : "0,00%"));
                 WorkingWord.ReplaceText(document, "vTotalBruto", orc.totalOrcamentos.ToString("C2"));
                 WorkingWord.ReplaceText(document, "vTotalMensal", orc.totalRecorrentes.ToString("C2"));
                 // This line reads orc.cliente, so a null client here throws and ends the
@@ -1343,10 +1343,9 @@ namespace WebApiServiceMobile.Models.V2
                 List<string> listaComodatoProporcional = new List<string>();
                 List<string> listaProdutosTotais = new List<string>();
                 decimal totalLiq = default(decimal);
-                // Funcoes.Pesquisa returns a single field value for the filter, so this is one
-                // row's TotalLíquido among the non-charged (comodato) items, not a sum. It is the
+                // This is the sum of TotalLíquido over the non-charged (comodato) items. It is the
                 // denominator of the proportional split below.
-                decimal totalGeral = System.Convert.ToDecimal(Funcoes.Pesquisa("TotalLíquido", "OrçamentosProdutos", "Isnull(CobraLocado,0)=0 And Planílha=" + planilha, false));
+                decimal totalGeral = System.Convert.ToDecimal(Funcoes.dSUM("TotalLíquido", "OrçamentosProdutos", "Isnull(CobraLocado,0)=0 And Planílha=" + planilha));
                 var meses = Convert.ToInt32(Funcoes.Pesquisa("MesesRetornoLocação", "Orçamentos", "Planílha=" + planilha, false));
                 // Convert.ToInt32 drops the cents of the comodato value before it is stored as
                 // decimal. For example, 299.90 becomes 299, so the proportional shares are
@@ -1468,10 +1467,9 @@ namespace WebApiServiceMobile.Models.V2
                                                System.Convert.ToString(Funcoes.Pesquisa("Descreve", "DadosEntidades", "CodInterno=" + System.Convert.ToInt32(Funcoes.Pesquisa("CodMarca", "Produtos", "CodProduto=" + produto.codProduto, false)), false)) + "\t" +
                                                produto.quantidade + "\t" + "Locado");
 
-                        // This is a reference assignment, not a copy. From here on
-                        // listaProdutosMarcaBruto and listaProdutosMarca are the same list, so
-                        // later Add calls on either show up under both keys.
-                        listaProdutosMarcaBruto = listaProdutosMarca;
+                        listaProdutosMarcaBruto.Add(produto.codProduto.ToString().PadLeft(6, '0') + "\t" + produto.descricao + "\t" +
+                                               System.Convert.ToString(Funcoes.Pesquisa("Descreve", "DadosEntidades", "CodInterno=" + System.Convert.ToInt32(Funcoes.Pesquisa("CodMarca", "Produtos", "CodProduto=" + produto.codProduto, false)), false)) + "\t" +
+                                               produto.quantidade + "\t" + "Locado");
 
                         listaProdutosBruto.Add(produto.codProduto.ToString().PadLeft(6, '0') + "\t" +
                                             produto.descricao + "\t" +
@@ -1598,10 +1596,9 @@ namespace WebApiServiceMobile.Models.V2
                         listaProdutosServis.Add("\t Total de " + grupo.grupoOrcamento + "\t\t\t " + (grupo.totalLiquido).ToString("C2") + "\t\n");
                     }
 
-                    // Each net total is truncated to a whole number before it is added, so 12.90
-                    // and 7.50 give 19, not 20.40. The result is the "Total Geral" row appended
-                    // after the loop.
-                    totalLiq += (decimal)System.Convert.ToInt32(Funcoes.Nz(produto.totalLiquido, "0"));
+                    // Each net total is added with its cents. The result is the "Total Geral" row
+                    // appended after the loop.
+                    totalLiq += System.Convert.ToDecimal(Funcoes.Nz(produto.totalLiquido, "0"));
                 }
                 listaProdutosTotais.Add("\t Total Geral \t" + totalLiq.ToString("C2"));
                 listaTabulacao.Add(new TabProdutos("listaProdutos", listaProdutos));
