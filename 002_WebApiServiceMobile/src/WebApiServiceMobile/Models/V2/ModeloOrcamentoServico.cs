@@ -106,10 +106,12 @@ namespace WebApiServiceMobile.Models.V2
         public string key { get; internal set; }
         public Table table { get; internal set; }
         /// <summary>
-        /// Static tables are shared by every call, so two overlapping calls can write rows into the
-        /// same table.
+        /// Static tables are kept per thread, so overlapping calls on different threads each write
+        /// rows into their own tables.
         /// </summary>
+        [ThreadStatic]
         static Table listaServCompleto = new Table();
+        [ThreadStatic]
         static Table listaServAD = new Table();
         private ModeloOrcamentoServicoAdicional(string key, Table table)
         {
@@ -123,7 +125,7 @@ namespace WebApiServiceMobile.Models.V2
         /// </summary>
         public static List<ModeloOrcamentoServicoAdicional> criarTabelasServicosAdicionais(int planilha) 
         {
-            // Resets the shared tables so rows from an earlier call do not carry over.
+            // Resets this thread's tables so rows from an earlier call do not carry over.
             listaServCompleto = new Table();
             listaServAD = new Table();
 
