@@ -289,7 +289,7 @@ namespace WebApiServiceMobile.Models.V2
                 // the service order, instead of using moni.codCliente. Only moni.empresaMoni and
                 // the connection come from moni.
                 string codCliente = Funcoes.Pesquisa("CentralSIGMA", "OSs", new[] { new SqlParameter("@Ordem", moni.ordemServico) }, false).DefaultString();
-                string particao = Funcoes.Pesquisa("Partição", "OSs", new[] { new SqlParameter("@Ordem", moni.ordemServico) }, false).DefaultString();
+                string particao = Funcoes.Pesquisa("Partição", "OSs", new[] { new SqlParameter("@Ordem", moni.ordemServico) }, false).DefaultString().Substring(1, 2);
 
                 var client = new RestClient(conexao.url + "LerDados");
                 RestRequest request = new RestRequest(Method.POST);
@@ -302,7 +302,7 @@ namespace WebApiServiceMobile.Models.V2
                                  LEFT JOIN Equipamentos E ON (E.CODIGO = CS.EQUIPAMENTO)
                                  WHERE C.SegundoCodigo = '{codCliente}'
                                    AND C.Empresa = {moni.empresaMoni}
-                                   AND C.Particao = {particao}" });
+                                   AND C.Particao = '{TextoSql(particao)}'" });
 
                 var response = client.Execute(request);
                 if (response.StatusCode != HttpStatusCode.OK)
@@ -614,8 +614,8 @@ namespace WebApiServiceMobile.Models.V2
                 var registroAtualizado = JsonConvert.DeserializeObject<dynamic>(response.Content).Registros;
 
                 // Registros and Mensagem are JValue objects, so .Value extracts the raw value.
-                // Equals(0) is true only if the value's own type compares equal to the Int32 0.
-                if (registroAtualizado.Value.Equals(0))
+                // The raw value is compared numerically with 0.
+                if (registroAtualizado.Value == 0)
                     throw new Exception(JsonConvert.DeserializeObject<dynamic>(response.Content).Mensagem.Value);
 
                 new EnvioEmailMonitoramento(moni.unidade).enviaEmailUsuarioMoni(tecnico, moni, usuario, EnvioEmailMonitoramento.Operacao.UPDATE);
