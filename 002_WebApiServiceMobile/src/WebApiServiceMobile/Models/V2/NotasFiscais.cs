@@ -126,10 +126,9 @@ namespace WebApiServiceMobile.Models.V2
                                 {
                                     NotasFiscais nfs = new NotasFiscais();
                                     // Unidade comes through a LEFT JOIN. A company with no
-                                    // Empresas row yields an empty string here, Convert.ToInt32
-                                    // throws a FormatException, and the whole call fails through
-                                    // the catch below.
-                                    nfs.unidade = Convert.ToInt32(oRsConsulta2["Unidade"].ToString());
+                                    // Empresas row, or a null unit, yields DBNull here, and
+                                    // unidade is left at 0.
+                                    nfs.unidade = oRsConsulta2["Unidade"] == DBNull.Value ? 0 : Convert.ToInt32(oRsConsulta2["Unidade"].ToString());
                                     nfs.empresa = Convert.ToInt32(oRsConsulta2["CodEmpresa"].ToString());
                                     nfs.notaNumero = oRsConsulta2["NúmeroNota"].ToString();
                                     nfs.notaSerie = oRsConsulta2["Série"].ToString();
@@ -308,7 +307,7 @@ namespace WebApiServiceMobile.Models.V2
                                     // Only this overload reads Cliente, because the search key
                                     // here is the document and several client codes can share it.
                                     nfs.codCliente = Convert.ToInt32(oRsConsulta2["Cliente"].ToString());
-                                    nfs.unidade = Convert.ToInt32(oRsConsulta2["Unidade"].ToString());
+                                    nfs.unidade = oRsConsulta2["Unidade"] == DBNull.Value ? 0 : Convert.ToInt32(oRsConsulta2["Unidade"].ToString());
                                     nfs.empresa = Convert.ToInt32(oRsConsulta2["CodEmpresa"].ToString());
                                     nfs.notaNumero = oRsConsulta2["NúmeroNota"].ToString();
                                     nfs.notaSerie = oRsConsulta2["Série"].ToString();
