@@ -139,7 +139,7 @@ namespace WebApiServiceMobile.Models.V2
 		                                                        {0}
 		                                                        WHERE SAN.Vendedor = @codVendedor AND OSs.Status {1}
 		                                                    ) AS xx
-                                                            WHERE r_n_n >= (@paginacao + 1)"
+                                                            WHERE r_n_n >= (@paginacao + 1) ORDER BY r_n_n"
                                                 , sqlConsulta, filtro.Equals("P") ? " = 'A'" : " <> 'A'"), conn))
                     {
                         comm.Parameters.Add("@paginacao", System.Data.SqlDbType.Int).Value = paginacao;
