@@ -258,20 +258,19 @@ namespace WebApiServiceMobile.Models.V2
                     throw new Exception("Não é possível incluir produtos com cobrança após gerar o contas a receber ou NF de antecipação!");
                 }
 
-                // Pesquisa by product and order reads one row, so with several lines of the same
-                // product these checks use one arbitrary line. The checks apply only to edits,
-                // because codInterno is greater than 0.
-                int jaEntregue = Convert.ToInt32(Funcoes.Pesquisa("Entregue", "OSProdutos", "CodProduto=" + produto.codProduto + " And Planílha=" + produto.planilha, false));
+                // Pesquisa by line and order reads the edited line. The checks apply only to
+                // edits, because codInterno is greater than 0.
+                int jaEntregue = Convert.ToInt32(Funcoes.Pesquisa("Entregue", "OSProdutos", "CodInterno=" + produto.codInterno + " And Planílha=" + produto.planilha, false));
                 if (jaEntregue > 0 && produto.codInterno > 0)
                 {
-                    bool cobraClienteOld = Convert.ToBoolean(Funcoes.Pesquisa("CobraCliente", "OSProdutos", "CodProduto=" + produto.codProduto + " And Planílha=" + produto.planilha, false));
+                    bool cobraClienteOld = Convert.ToBoolean(Funcoes.Pesquisa("CobraCliente", "OSProdutos", "CodInterno=" + produto.codInterno + " And Planílha=" + produto.planilha, false));
                     if (produto.cobraCliente != cobraClienteOld)
                     {
                         throw new Exception("Existem produtos entregues, devolva os produtos antes de mudar a situação de cobrança!");
                     }
                     else if (!produto.cobraCliente)
                     {
-                        if (Convert.ToString(Funcoes.Pesquisa("Motivo", "OSProdutos", "CodProduto=" + produto.codProduto + " And Planílha=" + produto.planilha, false)) != produto.motivo)
+                        if (Convert.ToString(Funcoes.Pesquisa("Motivo", "OSProdutos", "CodInterno=" + produto.codInterno + " And Planílha=" + produto.planilha, false)) != produto.motivo)
                         {
                             throw new Exception("Existem produtos entregues, devolva os produtos antes de mudar o motivo de não cobrança!");
                         }
@@ -344,8 +343,8 @@ namespace WebApiServiceMobile.Models.V2
                         }
                         else
                         {
-                            // The WHERE clause also matches CodProduto, so changing a line's
-                            // product matches no row and updates nothing.
+                            // The WHERE clause matches the line by order and CodInterno, so a
+                            // line's product can be changed.
                             comm.CommandText = @"UPDATE OSProdutos
                                               SET CodProduto = @CodProduto,
                                                   Descrição = @Descricao,
@@ -357,8 +356,7 @@ namespace WebApiServiceMobile.Models.V2
                                                   Unitário = @Unitario,
                                                   Total = @Total,
                                                   Motivo = @Motivo
-                                              WHERE CodProduto = @CodProduto
-                                                AND Planílha = @Planilha
+                                              WHERE Planílha = @Planilha
                                                 AND codInterno = @codInterno ";
 
                             logOsProducts.Add(LogOsProdutos.GeraLogOsProdutos(osProdServ, LogOsProdutos.TipoEvento.Update, LogOsProdutos.TipoLog.Produto, LogOsProdutos.TipoCampo.Quantidade));
@@ -760,7 +758,7 @@ namespace WebApiServiceMobile.Models.V2
                                 osprod.preco = Convert.ToDecimal(Funcoes.DbNull(dr, "PreçoVenda"));
 
                                 // A zero sale price falls back to the stock-type-1 price at the
-                                // company. Convert.ToInt32 drops the cents of that fallback.
+                                // company, keeping its cents.
                                 if (osprod.preco == 0)
                                 {
                                     SqlParameter[] parameters = 
@@ -770,7 +768,7 @@ namespace WebApiServiceMobile.Models.V2
                                         new SqlParameter("@TipoEstoque", 1)
                                     };
 
-                                    osprod.preco = Convert.ToInt32(Funcoes.Pesquisa("Preço", "LocalizaProdutos", parameters, false));
+                                    osprod.preco = Convert.ToDecimal(Funcoes.Pesquisa("Preço", "LocalizaProdutos", parameters, false));
                                 }
 
                                 osprod.quantidade = Convert.ToDecimal(Funcoes.DbNull(dr, "Quantidade"));
@@ -847,9 +845,8 @@ namespace WebApiServiceMobile.Models.V2
                 produtoARetirar = produtoAretirar
             };
 
-            // When whereRastreio is empty, the NOT IN filter and the ProdutoARetirar filter are
-            // both left out. Any row for the order and product can then match, whatever its
-            // ProdutoARetirar value.
+            // When whereRastreio is empty, the NOT IN filter is left out. The ProdutoARetirar
+            // filter always applies.
             List<SqlParameter> parametrosRastreio = string.IsNullOrEmpty(whereRastreio) ? new List<SqlParameter>() : ParametrosRastreio(whereRastreio);
             string listaRastreio = string.Join(", ", parametrosRastreio.Select(p => p.ParameterName));
 
@@ -861,10 +858,10 @@ namespace WebApiServiceMobile.Models.V2
 	                                                                CodInterno, CodRastreio
                                                                 FROM
 	                                                                ProdutosRastreioMobile
-                                                                WHERE CodOrdem = @CodOrdem AND CodProduto = @CodProduto {(string.IsNullOrEmpty(whereRastreio) ? string.Empty : $"AND CodRastreio NOT IN ({listaRastreio}) AND ProdutoARetirar = @ProdutoARetirar")} ", conn))
+                                                                WHERE CodOrdem = @CodOrdem AND CodProduto = @CodProduto AND ProdutoARetirar = @ProdutoARetirar {(string.IsNullOrEmpty(whereRastreio) ? string.Empty : $"AND CodRastreio NOT IN ({listaRastreio})")} ", conn))
                 {
                     // The list parameters are added before the fixed ones. @ProdutoARetirar is
-                    // always added, even when the query text does not use it.
+                    // always added.
                     comm.Parameters.AddRange(parametrosRastreio.ToArray());
                     comm.Parameters.Add("@CodOrdem", SqlDbType.Int).Value = produto.codOrdem;
                     comm.Parameters.Add("@CodProduto", SqlDbType.Int).Value = produto.codProduto;
