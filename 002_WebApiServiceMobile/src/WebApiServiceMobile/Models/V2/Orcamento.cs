@@ -379,9 +379,8 @@ namespace WebApiServiceMobile.Models.V2
             if(orcamentoDuplicado.modalidade == 'R' && orcamentoDuplicado.totalRecorrentes != orcamentoGeral.totalRecorrente)
             {
                 // For recurring quotes ('R') whose stored recurring total differs from the
-                // caller's, the field is set to the difference between the two, not to the
-                // caller's value; for example, 150 stored and 200 given leaves 50.
-                orcamentoDuplicado.totalRecorrentes = (orcamentoGeral.totalRecorrente - orcamentoDuplicado.totalRecorrentes);
+                // caller's, the field is set to the caller's value.
+                orcamentoDuplicado.totalRecorrentes = orcamentoGeral.totalRecorrente;
             }
 
             // Prices are only recalculated for expired quotes: with a price table, they are taken
