@@ -70,7 +70,7 @@ namespace WebApiServiceMobile.Models.V2
                         // writing it back. The read and the update run on separate connections
                         // with no transaction, so two saves of the same quote at once can lose one
                         // of the entries.
-                        comando.Parameters.Add("@evento", SqlDbType.NVarChar).Value = obtemEventoOrcamento(numOrcamento, codEmpresa) + Environment.NewLine + geraEventoLiberacao(codigoLiberacao);
+                        comando.Parameters.Add("@evento", SqlDbType.NVarChar).Value = obtemEventoOrcamento(numOrcamento, codEmpresa) + Environment.NewLine + (codigoLiberacao == 0 ? geraEventoGravacao(numOrcamento, codEmpresa) : geraEventoLiberacao(codigoLiberacao));
                         comando.ExecuteNonQuery();
                     }
                 }
