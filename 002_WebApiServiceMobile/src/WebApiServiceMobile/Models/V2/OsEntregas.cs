@@ -149,9 +149,8 @@ namespace WebApiServiceMobile.Models.V2
                     using (SqlCommand com = new SqlCommand())
                     {
                         com.Connection = con;
-                        // Only types E and R are accepted here. A type D delivery therefore
-                        // returns the empty object, even though the list query and BuscaOsEntregas
-                        // include D.
+                        // Types E, R and D are accepted here, as in the list query and
+                        // BuscaOsEntregas.
                         com.CommandText = @"
                             SELECT DISTINCT
                                 os.codInterno, os.Ordem, os.Tipo,
@@ -160,7 +159,7 @@ namespace WebApiServiceMobile.Models.V2
                             INNER JOIN OSs AS os ON (os.Planílha = ose.PlanílhaOS)
                             INNER JOIN Clientes AS c ON os.Cliente = c.CodCliente
                             WHERE ose.AssinaMobile IS NOT NULL
-                              AND ose.Tipo IN ('E', 'R')
+                              AND ose.Tipo IN ('E', 'R', 'D')
 	                          AND ose.PlanílhaEntrega = @PlanilhaEntrega
                               AND os.CodInterno = @CodInterno";
 
@@ -294,8 +293,8 @@ namespace WebApiServiceMobile.Models.V2
                             com.Parameters.Add("@PlanilhaEntrega", SqlDbType.Int).Value = OsEntregasAutorizado.planilhaEntrega;
                             com.Parameters.Add("@AutorizadoApp", SqlDbType.Bit).Value = OsEntregasAutorizado.autorizadoApp;
                             // An approval always stores an empty reason, whatever the app sent. A
-                            // refusal stores the text as given.
-                            com.Parameters.Add("@MotivoNaoAutoriza", SqlDbType.NVarChar).Value = OsEntregasAutorizado.autorizadoApp ? string.Empty : OsEntregasAutorizado.motivoNaoAutoriza;
+                            // refusal stores the text as given, or an empty one when none is sent.
+                            com.Parameters.Add("@MotivoNaoAutoriza", SqlDbType.NVarChar).Value = OsEntregasAutorizado.autorizadoApp ? string.Empty : (OsEntregasAutorizado.motivoNaoAutoriza ?? string.Empty);
 
                             com.ExecuteNonQuery();
                         }
