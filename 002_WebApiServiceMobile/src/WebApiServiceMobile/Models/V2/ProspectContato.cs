@@ -163,19 +163,19 @@ namespace WebApiServiceMobile.Models.V2
 
                         // Nome, email, skype, outros, setorEmpresa, cargo and observacoes are
                         // trimmed and must not be null, or Trim throws; the phone and fax fields
-                        // are passed as they are.
+                        // are passed as they are, with null written as a database NULL.
                         cmd.Parameters.Add("@Nome", System.Data.SqlDbType.NVarChar).Value = contato.nome.Trim();
-                        cmd.Parameters.Add("@Fone1", SqlDbType.NVarChar).Value = contato.fone1;
-                        cmd.Parameters.Add("@Fone2", SqlDbType.NVarChar).Value = contato.fone2;
-                        cmd.Parameters.Add("@Celular", SqlDbType.NVarChar).Value = contato.celular;
-                        cmd.Parameters.Add("@Fax", SqlDbType.NVarChar).Value = contato.fax;
+                        cmd.Parameters.Add("@Fone1", SqlDbType.NVarChar).Value = (object)contato.fone1 ?? DBNull.Value;
+                        cmd.Parameters.Add("@Fone2", SqlDbType.NVarChar).Value = (object)contato.fone2 ?? DBNull.Value;
+                        cmd.Parameters.Add("@Celular", SqlDbType.NVarChar).Value = (object)contato.celular ?? DBNull.Value;
+                        cmd.Parameters.Add("@Fax", SqlDbType.NVarChar).Value = (object)contato.fax ?? DBNull.Value;
                         cmd.Parameters.Add("@Email", SqlDbType.NVarChar).Value = contato.email.Trim();
                         cmd.Parameters.Add("@Skype", SqlDbType.NVarChar).Value = contato.skype.Trim();
                         cmd.Parameters.Add("@Outros", SqlDbType.NVarChar).Value = contato.outros.Trim();
                         // dataNascimento is always written; an unset DateTime is
-                        // DateTime.MinValue, which lies outside the SQL DateTime range and makes
-                        // the command fail.
-                        cmd.Parameters.Add("@DataNascimento", SqlDbType.DateTime).Value = contato.dataNascimento;
+                        // DateTime.MinValue, which lies outside the SQL DateTime range and is
+                        // therefore written as NULL.
+                        cmd.Parameters.Add("@DataNascimento", SqlDbType.DateTime).Value = contato.dataNascimento == DateTime.MinValue ? (object)DBNull.Value : contato.dataNascimento;
                         cmd.Parameters.Add("@SetorEmpresa", SqlDbType.NVarChar).Value = contato.setorEmpresa.Trim();
                         cmd.Parameters.Add("@Cargo", SqlDbType.NVarChar).Value = contato.cargo.Trim();
                         cmd.Parameters.Add("@Observacoes", SqlDbType.NText).Value = contato.observacoes.Trim();
