@@ -87,9 +87,13 @@ namespace WebApiServiceMobile.Models.V2
                 request.AddParameter("multipart/form-data; boundary=----WebKitFormBoundary7MA4YWxkTrZu0gW",
                                      "------WebKitFormBoundary7MA4YWxkTrZu0gW\r\nContent-Disposition: form-data; name=\"status\"\r\n\r\n" + status + "\r\n------WebKitFormBoundary7MA4YWxkTrZu0gW--",
                                      ParameterType.RequestBody);
-                // Execute returns the response even on HTTP error status, so callers get the raw
-                // body whether the update succeeded or not.
+                // Execute returns the response even on HTTP error status, so a transport error or
+                // a non-success status is raised as an exception here.
                 IRestResponse iRestResponse = client.Execute(request);
+                if (iRestResponse.ResponseStatus != ResponseStatus.Completed || (int)iRestResponse.StatusCode < 200 || (int)iRestResponse.StatusCode > 299)
+                {
+                    throw new Exception(iRestResponse.ErrorMessage ?? ("HTTP " + (int)iRestResponse.StatusCode + " " + iRestResponse.StatusDescription));
+                }
 
                 return iRestResponse.Content;
             }
