@@ -46,14 +46,16 @@ namespace WebApiServiceMobile.Models.V2
                     throw new Exception("Cliente Sigma Cloud não configurado no Service.");
 
                 // The details lookup resolves the platform id of the order from the local order
-                // number, but the later requests are built with codOs directly in the path.
+                // number. The comment, close and status requests are built with that id in the
+                // path; RefreshActivity resolves it from codOs itself.
                 var detalhesOs = DetalhesOSSigma(sigmaCloudClientHash, codOs);
+                int idOsSigma = Convert.ToInt32(detalhesOs.id);
                 RestClient client;
                 RestRequest request;
 
                 // Only the first activity is updated, commented and closed; if the order has no
-                // activities, indexing the array throws before the null check is reached.
-                dynamic atividade = detalhesOs.activities[0];
+                // activities, the activity steps are skipped.
+                dynamic atividade = detalhesOs.activities.Count > 0 ? detalhesOs.activities[0] : null;
                 if (atividade != null)
                 {
                     var activity = new SigmaCloudActivity
@@ -87,7 +89,7 @@ namespace WebApiServiceMobile.Models.V2
 
                     //Fechando a atividade da OS
                     var obsSigma = new { serviceOrderNumber = codOs, activityId = activity.id, comment = "OS Fechada por " + os.usuario + ". Observações: " + os.observacoes };
-                    client = new RestClient($"{URL}v1/serviceOrders/{codOs}/activities/{activity.id}/comments");
+                    client = new RestClient($"{URL}v1/serviceOrders/{idOsSigma}/activities/{activity.id}/comments");
                     request = new RestRequest(Method.POST);
                     request.AddHeader("Authorization", sigmaCloudClientHash);
                     request.AddHeader("Content-Type", "application/json");
@@ -101,7 +103,7 @@ namespace WebApiServiceMobile.Models.V2
                         throw new Exception("O servidor SigmaCloud retornou o erro: " + error.status + " - " + error.message);
                     }
 
-                    client = new RestClient($"{URL}v1/serviceOrders/{codOs}/activities/{activity.id}/close");
+                    client = new RestClient($"{URL}v1/serviceOrders/{idOsSigma}/activities/{activity.id}/close");
                     request = new RestRequest(Method.POST);
                     request.AddHeader("Authorization", sigmaCloudClientHash);
                     var response4 = client.Execute(request);
@@ -122,7 +124,7 @@ namespace WebApiServiceMobile.Models.V2
                     }
                 }
 
-                client = new RestClient(URL + $"v1/serviceOrders/{codOs}");
+                client = new RestClient(URL + $"v1/serviceOrders/{idOsSigma}");
                 request = new RestRequest(Method.GET);
                 request.AddHeader("Authorization", sigmaCloudClientHash);
                 IRestResponse response5 = client.Execute(request);
@@ -136,7 +138,7 @@ namespace WebApiServiceMobile.Models.V2
                 // request.
                 if (results6.status != "CLOSED")
                 {
-                    client = new RestClient($"{URL}v1/serviceOrders/{codOs}/close");
+                    client = new RestClient($"{URL}v1/serviceOrders/{idOsSigma}/close");
                     request = new RestRequest(Method.POST);
                     request.AddHeader("Authorization", sigmaCloudClientHash);
                     IRestResponse response3 = client.Execute(request);
