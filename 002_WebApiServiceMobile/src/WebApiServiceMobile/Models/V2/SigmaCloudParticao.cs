@@ -50,9 +50,9 @@ namespace WebApiServiceMobile.Models.V2
             }
             catch (Exception ex)
             {
-                // This rewraps every failure with the message only, so the inner exception holding
-                // the service's message is lost.
-                throw new Exception(ex.Message);
+                // This rewraps every failure with its message, keeping the original exception
+                // (and the service's message it holds) as the inner exception.
+                throw new Exception(ex.Message, ex);
             }
 
         }
