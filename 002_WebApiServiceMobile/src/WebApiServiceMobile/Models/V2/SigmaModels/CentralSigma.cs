@@ -68,7 +68,7 @@ namespace WebApiServiceMobile.Models.V2.SigmaModels
 				}
 				dynamic param = new
 				{
-					arrivalDate = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ"),
+					arrivalDate = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"),
 					technicianId = idTecnico
 				};
 				// The technician and arrival time are sent to the activity before it is started.
@@ -209,7 +209,7 @@ namespace WebApiServiceMobile.Models.V2.SigmaModels
                 RestClient RC = new RestClient(SigmaCloud.URL + "v4/accounts?companyId=" + empresa + "&accountCode=" + chave.PadLeft(4, '0') + "&partition=" + particao);
                 RestRequest RR = new RestRequest(Method.GET);
                 RR.AddHeader("Authorization", contaSigma_Authorization);
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 IRestResponse RSC = RC.Execute(RR);
 
                 if (RSC.StatusCode != HttpStatusCode.OK)
