@@ -231,11 +231,11 @@ namespace WebApiServiceMobile.Models.V2
                         DateTime ultimoDiaMes;
 
                         // Week start is today minus the weekday number plus the culture's
-                        // FirstDayOfWeek. For a Wednesday under a Monday-first culture that is
+                        // FirstDayOfWeek, taken modulo 7. For a Wednesday under a Monday-first culture that is
                         // today - 3 + 1, the Monday before. Under a Sunday-first culture it is
                         // today - 3 + 0, the Sunday before. On a Sunday under a Monday-first
-                        // culture it gives tomorrow.
-                        dataInicial = filtro == Filtros.DIARIO ? DateTime.Today : filtro == Filtros.SEMANAL ? dataAtual.AddDays(-((int)DateTime.Today.DayOfWeek) + (int)culture.DateTimeFormat.FirstDayOfWeek).Date : primeiroDiaMes;
+                        // culture it gives the Monday six days before.
+                        dataInicial = filtro == Filtros.DIARIO ? DateTime.Today : filtro == Filtros.SEMANAL ? dataAtual.AddDays(-(((int)DateTime.Today.DayOfWeek - (int)culture.DateTimeFormat.FirstDayOfWeek + 7) % 7)).Date : primeiroDiaMes;
 
                         // Week end ignores the culture and always lands on the end of Saturday:
                         // today minus the weekday number plus 6, plus one day, minus one tick.
@@ -249,14 +249,14 @@ namespace WebApiServiceMobile.Models.V2
                         {
                             filtroTecnicos += " AND c.CodCliente IN(";
 
+                            int posicao = 0;
                             foreach (int tecnico in tecnicos)
                             {
                                 filtroTecnicos += tecnico;
 
-                                // FindIndex returns the first occurrence, so a duplicated code
-                                // that also ends the list closes the parenthesis early. The later
-                                // copy then appends a second item after the ")".
-                                var index = tecnicos.FindIndex(0, x => x.Equals(tecnico)) + 1;
+                                // The position in the loop decides whether this item closes the
+                                // list, so duplicated codes are simply repeated inside it.
+                                var index = ++posicao;
 
                                 if (index == tecnicos.Count)
                                 {
