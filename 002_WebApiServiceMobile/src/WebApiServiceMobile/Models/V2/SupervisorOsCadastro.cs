@@ -276,7 +276,7 @@ namespace WebApiServiceMobile.Models.V2 {
 
                                 //verifica o número de instalação no período
                                 using (var com = new SqlCommand("", conn)) {
-                                    // Ordered ascending with TOP 1, so this is the earliest closed
+                                    // Ordered descending with TOP 1, so this is the latest closed
                                     // installation or expansion order of the client.
                                     com.CommandText = @"SELECT TOP 1 tec.nome, os.Técnico, os.DataFechamento
                                                     FROM OSs os
@@ -284,7 +284,7 @@ namespace WebApiServiceMobile.Models.V2 {
                                                     WHERE os.Cliente = @codCliente AND 
 	                                                    (os.Tipo = 'V' OR os.Tipo = 'A') AND 
 	                                                    os.Status = 'F' 
-                                                    ORDER BY DataFechamento";
+                                                    ORDER BY DataFechamento DESC";
                                     com.Parameters.Clear();
                                     com.Parameters.AddWithValue("@codCliente", cliente.codigo);
 
@@ -633,7 +633,7 @@ namespace WebApiServiceMobile.Models.V2 {
                         command.Parameters.AddWithValue("@empresa", ordemServico.empresa);
                         command.Parameters.AddWithValue("@tipo", ordemServico.operacao.codigo);
                         command.Parameters.AddWithValue("@codCheckList", ordemServico.checklist.codInterno);
-                        command.Parameters.AddWithValue("@prioridade", ordemServico.prioridade.ToUpper());
+                        command.Parameters.AddWithValue("@prioridade", (object)ordemServico.prioridade?.ToUpper() ?? DBNull.Value);
                         command.Parameters.AddWithValue("@ordem", ordemServico.numOS);
                         command.Parameters.AddWithValue("@cliente", ordemServico.cliente.codigo);
 
