@@ -458,7 +458,13 @@ namespace WebApiServiceMobile.Models.V2
                 using (SqlConnection connection = new SqlConnection(Funcoes.ConnString()))
                 {
                     connection.Open();
-                    using (SqlCommand cmd = new SqlCommand("SELECT CodUnidade, Unidade, S3Ativo, EndereçoInternoIntegra, EndereçoExternoIntegra, UsaDescAlterOrc FROM Unidades", connection))
+                    using (SqlCommand cmd = new SqlCommand(@"
+                        SELECT u.CodUnidade, u.Unidade, u.S3Ativo, u.EndereçoInternoIntegra, u.EndereçoExternoIntegra, u.UsaDescAlterOrc,
+                            ISNULL(u.OrcDll,'0') OrcDll, ISNULL(u.OSsOcultarProdEstZero, 0) OSsOcultarProdEstZero, ISNULL(u.OcultaDadosZeradosOrçamento, 0) OcultaProdutosPrecoZerados,
+                            ISNULL((SELECT TOP 1 de.Codigo From DadosEntidades de WHERE de.CodEntidade = 215 AND de.Unidade = u.CodUnidade), 0) UtilizaOrcamentoPersonalizado,
+                            ISNULL((SELECT TOP 1 de.Codigo From DadosEntidades de WHERE de.CodEntidade = 149 AND de.Unidade = u.CodUnidade), 0) OcultarRodapeOrcamento,
+                            ISNULL((SELECT TOP 1 de.Codigo From DadosEntidades de WHERE de.CodEntidade = 174 AND de.Unidade = u.CodUnidade), 0) ExibeDescontoOrcamento
+                        FROM Unidades u", connection))
                     {
                         using (SqlDataReader dr = cmd.ExecuteReader())
                         {
