@@ -117,9 +117,8 @@ namespace WebApiServiceMobile.Models.V2
         }
 
 
-        public Veiculo(int codInterno, int codVeiculo, int planilha, string id, string placa, string modelo)
+        public Veiculo(int codInterno, int codVeiculo, int planilha, string id, string placa, string modelo) : this()
         {
-            new Veiculo();
             this.codInterno = codInterno;
             this.codVeiculo = codVeiculo;
             this.planilha = planilha;
@@ -129,9 +128,8 @@ namespace WebApiServiceMobile.Models.V2
         }
 
 
-        public Veiculo(int codInterno, int codVeiculo, int planilha, string placa, string modelo, List<OsVeiculo.GrChip> grChips, List<OsVeiculo.Rastreador> rastreadores)
+        public Veiculo(int codInterno, int codVeiculo, int planilha, string placa, string modelo, List<OsVeiculo.GrChip> grChips, List<OsVeiculo.Rastreador> rastreadores) : this()
         {
-            new Veiculo();
             this.codInterno = codInterno;
             this.codVeiculo = codVeiculo;
             this.planilha = planilha;
@@ -146,9 +144,8 @@ namespace WebApiServiceMobile.Models.V2
                         string placa, string modelo, string combustivel, string ano, string cor, 
                         string chassis, string renavam, string bloqueioDescreve, string voltagem, 
                         string observacao, string localModulo, string localSirene, string localBotao,
-                        List<OsVeiculo.GrChip> grChips, List<OsVeiculo.Rastreador> rastreadores, bool rele)
+                        List<OsVeiculo.GrChip> grChips, List<OsVeiculo.Rastreador> rastreadores, bool rele) : this()
         {
-            new Veiculo();
             this.codInterno = codInterno;
             this.codVeiculo = codVeiculo;
             this.planilha = planilha;
@@ -175,18 +172,16 @@ namespace WebApiServiceMobile.Models.V2
         }
 
 
-        public Veiculo(int codInterno, string id, string placa)
+        public Veiculo(int codInterno, string id, string placa) : this()
         {
-            new Veiculo();
             this.codInterno = codInterno;
             this.id = id;
             this.placa = placa;
         }
 
 
-        public Veiculo(string id, string cor, string ano, string placa, string modelo, string combustivel)
+        public Veiculo(string id, string cor, string ano, string placa, string modelo, string combustivel) : this()
         {
-            new Veiculo();
             this.id = id;
             this.cor = cor;
             this.ano = ano;
