@@ -37,9 +37,12 @@ namespace Inside.Service.Cobranca
             using (var stream = new MemoryStream(dadosImagem))
             {
                 stream.Position = 0;
-                // Returns a Bitmap whose stream has already been disposed when the using block
-                // ends.
-                return new Bitmap(stream);
+                // Returns a copy, so the Bitmap does not depend on the stream disposed when the
+                // using block ends.
+                using (var imagem = new Bitmap(stream))
+                {
+                    return new Bitmap(imagem);
+                }
             }
         }
 
