@@ -17,7 +17,7 @@ namespace Inside.Service.RalteZo.Services
     internal class RalteZoService
     {
         private const string MESSAGE_ENDPOINT = "messages";
-        private const string MESSAGE_INSTANTLY_ENDPOINT = "messages/instantly ";
+        private const string MESSAGE_INSTANTLY_ENDPOINT = "messages/instantly";
         public static List<CanalWhatsAppDto> ConsultarCanal(string uri, string token)
         {
             var client = new RestClient(uri);
