@@ -1299,7 +1299,7 @@ namespace WebApiServiceMobile.Models
             try
             {
                 var difData = (this.bolDataVencimento - Convert.ToDateTime("07/10/1997"));
-                vFatorVencimento = Convert.ToString(difData.TotalDays);
+                vFatorVencimento = Convert.ToString(difData.TotalDays > 9999 ? (difData.TotalDays - 1000) % 9000 + 1000 : difData.TotalDays);
             }
             catch (Exception ex)
             {
