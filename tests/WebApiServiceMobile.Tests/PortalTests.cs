@@ -745,12 +745,16 @@ namespace WebApiServiceMobile.Tests
             Cliente(5340, 5340);
             await Aprovar("4111111111115340");
 
-            var (status, body) = await Api.Post("api/PagamentoCartao", new
+            var pagamento = new
             {
                 duplicata = new { codInterno = 5340, cliente = 5340, empresa = "5340", valorAtualizado = 80.00m, nossoNumero = "" },
                 cartao = new { numero = "4111111111115340", nome = "CLIENTE 5340", expiracao = "12/2030", ccv = "123", email = "cliente5340@exemplo.com.br", telefone = "41999995340" }
-            }, Portal(5340));
+            };
+            var (status, body) = await Api.Post("api/PagamentoCartao", pagamento, Portal(5340));
             Assert.Equal("Pagamento Realizado com Sucesso!", (string)Api.Json(body));
+            // Paid again at once: refused, the card is not charged twice.
+            Assert.Equal(406, (await Api.Post("api/PagamentoCartao", pagamento, Portal(5340))).Status);
+            Assert.Equal("1", Api.Sql("SELECT COUNT(1) FROM PagamentoCartaoPortal WHERE CodDuplicata = 5340;"));
             string tid = Api.Sql("SELECT Tid FROM PagamentoCartaoPortal WHERE CodDuplicata = 5340;");
             Assert.Equal("80.00", (string)Api.Json(await Api.Http.GetStringAsync("http://127.0.0.1:8089/_stubs/estado/pjbank"))["transacoes"][tid]["valor"]);
             Assert.Equal("5340.0|80.0|1", Api.Sql("SELECT CodCliente, Valor, Autorizada FROM PagamentoCartaoPortal WHERE CodDuplicata = 5340;"));
