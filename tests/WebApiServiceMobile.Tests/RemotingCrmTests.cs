@@ -70,6 +70,30 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
+        public async Task TheProspectIndicatorsOfAManagerCountEachActiveProspectOnce()
+        {
+            // ProspectsProximos.retornaIndicadores with manager 77409 and inactive ones left out: seller 77401 is his (GeCom),
+            // 77402 is not; a sold prospect (100 %) counts once, an inactive one not at all.
+            Empresa();
+            Api.Sql(@"INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade, Tipo, GeCom, Inativo) VALUES
+                        (77401, 'Vendedor 774', 774, 'V', 77409, 0), (77402, 'Outro 774', 774, 'V', 0, 0);
+                      DELETE FROM Prospects WHERE CodProspect BETWEEN 77420 AND 77423;
+                      INSERT INTO Prospects (CodProspect, Nome, Unidade, Vendedor, Status, Inativo) VALUES
+                        (77420, 'Vendido', 774, 77401, 'A', 0), (77421, 'Quase', 774, 77401, 'A', 0),
+                        (77422, 'Inativo', 774, 77401, 'A', 1), (77423, 'De outro', 774, 77402, 'A', 0);
+                      DELETE FROM ""ProspectsAçãoVendas"" WHERE CodProspect BETWEEN 77420 AND 77423;
+                      INSERT INTO ""ProspectsAçãoVendas"" (""CodAção"", Data, Hora, CodProspect, Probabilidade) VALUES
+                        (77420, '2026-01-05 00:00:00.000', '1899-12-30 10:00:00.000', 77420, 100),
+                        (77421, '2026-01-05 00:00:00.000', '1899-12-30 10:00:00.000', 77421, 90),
+                        (77422, '2026-01-05 00:00:00.000', '1899-12-30 10:00:00.000', 77422, 50),
+                        (77423, '2026-01-05 00:00:00.000', '1899-12-30 10:00:00.000', 77423, 50);");
+
+            var indicadores = await Gateway("ProspectsProximos", "retornaIndicadores", Empresa7741, false, 0, 77409);
+
+            Assert.Equal("0|0|0|1|1", string.Join("|", indicadores.Select(i => (int)i["valor"])));
+        }
+
+        [Fact]
         public async Task AnUploadedProspectPhotoIsFiledWithItsThumbnail()
         {
             // Prospects.moverUpLoad: the upload in the web root's Arquivos takes the prospect's code, is copied to the
