@@ -394,6 +394,15 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("3300", Api.Sql(@"SELECT group_concat(""CodServiço"") FROM ""OSServiços"" WHERE ""Planílha"" = 3300"));
             Assert.Equal("240.0", Api.Sql(@"SELECT ""TotalServiços"" FROM OSs WHERE ""Planílha"" = 3300"));
             Assert.Contains("[Mobile] Serviço 3301-Deslocamento por km  incluído com quantidade de 35 itens", Api.Sql(@"SELECT EventosOS FROM OSs WHERE ""Planílha"" = 3300"));
+
+            // With a 10 % discount the line is saved again with the price it came back with, then with another service.
+            Api.Sql(@"UPDATE OSs SET ""PDescontoServiços"" = 10 WHERE ""Planílha"" = 3300");
+            foreach (var (codServico, unitario) in new[] { (3300, 120), (3300, 108), (3301, 108) })
+            {
+                (status, body) = await Api.Post("api/OsServicos", new { codInterno = (int)servicos[0]["codInterno"], planilha = 3300, codServico, descricao = "Visita técnica", quantidade = 2, unitario, bruto = 120, totalBruto = 240, cobraCliente = true, custo = 40, custoTotal = 80, usuario = "tec3300" }, Tecnico);
+                Assert.True(status == 200, body);
+            }
+            Assert.Equal("3301|108.0|216.0", Api.Sql(@"SELECT ""CodServiço"", ""Unitário"", Total FROM ""OSServiços"" WHERE ""Planílha"" = 3300"));
         }
 
         // ------------------------------------------------------------------ J39 OS products used and the product search
