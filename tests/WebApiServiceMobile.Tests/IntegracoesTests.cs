@@ -195,6 +195,10 @@ namespace WebApiServiceMobile.Tests
             (status, body) = await Api.Post("api/AcessoSigma?" + Central, new { cdAcesso = (int)acesso["cdAcesso"], cdCliente = 6100, idAcesso = 8, idFuncao = 6001, nome = "JOÃO SILVA", fone = "11999990001" }, token);
             Assert.Equal(8, (int)Api.Json(body).Single()["idAcesso"]);
             Assert.Equal("7|JOÃO|1", Api.Sql($"SELECT l.ID_ACESSO, l.NOME, g.Log_Operation FROM dbAcesso_Log l JOIN Log g ON g.ID = l.Log_ID WHERE l.CD_ACESSO = {(int)acesso["cdAcesso"]};", Sigma));
+            // An access user with a non-numeric id (the panel's own) is listed with id 0, first.
+            Api.Sql("INSERT INTO dbAcesso (CD_CLIENTE, ID_ACESSO, ID_FUNCAO, NOME) VALUES (6100, 'M', 6001, 'MESTRE');", Sigma);
+            (status, body) = await Api.Get("api/AcessoSigma?unidade=6000&idCentral=6100&empresaSigma=6000", token);
+            Assert.Equal("0|MESTRE,8|JOÃO SILVA", string.Join(",", Api.Json(body).Select(a => $"{a["idAcesso"]}|{a["nome"]}")));
 
             (status, body) = await Api.Post("api/ContatoSigma?" + Central, new { cdProvidencia = 0, cdCliente = 6100, idFuncao = 6002, nome = "Maria", fone1 = "1133330000", violacao = true, prioridade = 2 }, token);
             var contato = Api.Json(body).Single();
