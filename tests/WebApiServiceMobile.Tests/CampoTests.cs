@@ -614,6 +614,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("0|0|Produto errado", Api.Sql(@"SELECT AutorizadoApp, AssinaMobile, ""MotivoNãoAutoriza"" FROM OSEntregas WHERE ""PlanílhaOS"" = 3480"));
             Assert.Contains("<tec3480 ", Api.Sql(@"SELECT ObservacoesInternas FROM OSs WHERE ""Planílha"" = 3480"));
             Assert.Contains("> [Mobile] Processo de almoxarifado recusado. Motivo: Produto errado!", Api.Sql(@"SELECT ObservacoesInternas FROM OSs WHERE ""Planílha"" = 3480"));
+            // A refusal without a reason is stored too.
+            (status, body) = await Api.Post("api/OsEntregasAutorizacao", new { planilhaOs = 3480, codInternoOs = int.Parse(codInterno), planilhaEntrega = 3499, usuario = "tec3480", autorizadoApp = false }, Tecnico);
+            Assert.Equal("true", body);
+            Assert.Equal("0|0|", Api.Sql(@"SELECT AutorizadoApp, AssinaMobile, ""MotivoNãoAutoriza"" FROM OSEntregas WHERE ""PlanílhaOS"" = 3480"));
         }
 
         // ------------------------------------------------------------------ J45 vehicles, chips and trackers
