@@ -217,6 +217,7 @@ namespace WebApiServiceMobile.Models.V2
                                         CASE 
                                             WHEN (SELECT COUNT(em.DataMovimento) 
                                                   FROM EstoqueMovimento em 
+                                                  INNER JOIN NotasFiscaisEntrada nfe ON em.Planílha = nfe.Planilha
                                                   WHERE em.CodProduto = Produtos.CodProduto) = 0
                                                 THEN Produtos.DataCadastro
                                             ELSE (SELECT MAX (em.DataMovimento) 
