@@ -196,7 +196,7 @@ namespace WebApiServiceMobile.Models.V2
                         {
                             if (i == 0)
                             {
-                                t.Text = Funcoes.removeAcentos(t.Text).ToUpper().Replace(Funcoes.removeAcentos(chave).ToUpper(), linhas[i]);
+                                t.Text = t.Text.Replace(t.Text.Substring(Funcoes.removeAcentos(t.Text).ToUpper().IndexOf(Funcoes.removeAcentos(chave).ToUpper()), chave.Length), linhas[i]);
                             }
                             else
                             {
@@ -212,7 +212,7 @@ namespace WebApiServiceMobile.Models.V2
                     }
                     else
                     {
-                        t.Text = Funcoes.removeAcentos(t.Text).ToUpper().Replace(Funcoes.removeAcentos(chave).ToUpper(), valor);
+                        t.Text = t.Text.Replace(t.Text.Substring(Funcoes.removeAcentos(t.Text).ToUpper().IndexOf(Funcoes.removeAcentos(chave).ToUpper()), chave.Length), valor);
                     }
                 }
             }
