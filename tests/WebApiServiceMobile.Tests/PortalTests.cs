@@ -93,6 +93,7 @@ namespace WebApiServiceMobile.Tests
             config["senha"] = "SEGREDO1";
             config["empresaPadraoOS"] = true;
             config["osEmpresaPadrao"] = "5021";
+            config["liberacoesPortal"] = JObject.FromObject(new { os = true, boleto = true });
             var (status, body) = await Api.Send(HttpMethod.Put, "api/portal/config", config.ToString(), Servico);
             Assert.Equal(200, status);
 
@@ -101,6 +102,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("portal5020@exemplo.com.br", (string)config["email"]);
             Assert.Equal("SEGREDO1", (string)config["senha"]);     // stored encrypted, read back in clear
             Assert.Equal("5021", (string)config["osEmpresaPadrao"]);
+            Assert.Equal("True|True|False", $"{config["liberacoesPortal"]["os"]}|{config["liberacoesPortal"]["boleto"]}|{config["liberacoesPortal"]["sac"]}");
             Assert.Equal(Cripto("SEGREDO1"), Api.Sql("SELECT ConPor_Senha FROM ConfiguracoesPortal WHERE Uni_Codigo = 5020;"));
 
             // A useful phone of the unit, and the portal's CSS variables (config.css of the portal, shipped into the web root).
