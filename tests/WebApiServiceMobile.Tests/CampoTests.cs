@@ -512,6 +512,9 @@ namespace WebApiServiceMobile.Tests
             (status, body) = await Api.Send(HttpMethod.Delete, "api/OsProblemas", $"{{\"codInterno\":{(int)problema["codInterno"]},\"planilha\":3400}}", Tecnico);
             Assert.True(status == 200, body);
             Assert.Equal("[]", (await Api.Get("api/OsProblemas?planilha=3400", Tecnico)).Body);
+            // The pending note and the origin are optional.
+            (status, body) = await Api.Post("api/OsProblemas", new { planilha = 3400, dataInicial = "2025-03-10T15:20:00", problema = 3400, usuario = "tec3400" }, Tecnico);
+            Assert.True(status == 200, body);
         }
 
         // ------------------------------------------------------------------ J42 technical reports
