@@ -271,12 +271,12 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(77, (int)r["eventos"][1]["codigoService"]);
             Assert.Equal($"1|2025-03-10 11:10:00.000|1", Api.Sql($"SELECT COUNT(*), MAX(DataMobile), MAX(Checkin) FROM EventoDeslocamento WHERE CodigoDeslocamento = {viagem}"));
 
-            // The technician's events of the OS (anonymous): "In" makes him available, "Em Deslocamento" moves the start-up and
+            // The technician's events of the OS: "In" makes him available, "Em Deslocamento" moves the start-up and
             // makes him busy.
             Api.Sql("INSERT INTO DorbevioStartup (\"PlanílhaOS\", LogProcesso) VALUES (3180, 'Venda');");
             foreach (var evento in new[] { "In", "Em Deslocamento" })
             {
-                (status, body) = await Api.Post("api/OsEventoTecnico", new { tecnico = 3181, evento, planilhaOS = 3180, latitude = -23.5, longitude = -46.6, informacaoBateria = "70%" });
+                (status, body) = await Api.Post("api/OsEventoTecnico", new { tecnico = 3181, evento, planilhaOS = 3180, latitude = -23.5, longitude = -46.6, informacaoBateria = "70%" }, Tecnico);
                 Assert.Equal("true", body);
             }
             Assert.Equal("In|70%\nEm Deslocamento|70%", Api.Sql(@"SELECT ""TipoNotificação"", InfoBateria FROM ""OSNotificações"" WHERE ""Técnico"" = 3181 ORDER BY CodInterno"));
@@ -342,8 +342,8 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("1|Concluído|7|8", Api.Sql(@"SELECT MobileEncerrada, ""ObservaçõesFechamento"", CodCausa, ""CodSolução"" FROM OSs WHERE ""Planílha"" = 3250"));
             Assert.Contains("> [Mobile] OS encerrada pelo técnico.", Api.Sql(@"SELECT ObservacoesInternas FROM OSs WHERE ""Planílha"" = 3250"));
 
-            // The portal's list of the visits (anonymous, by the OS's CodInterno): the day joined with each time.
-            (status, body) = await Api.Get("api/OsAtendimentos?codigoOs=" + CodInterno(3250));
+            // The portal's list of the visits (by the OS's CodInterno): the day joined with each time.
+            (status, body) = await Api.Get("api/OsAtendimentos?codigoOs=" + CodInterno(3250), Api.Token("3250", "Portal"));
             var visitas = (JArray)Api.Json(body);
             Assert.Equal(new[] { "2025-03-10T14:30:00|2025-03-10T15:45:00|Troca de bateria", "2025-03-11T16:00:00|2025-03-11T16:30:00|Concluído" },
                 visitas.Select(v => $"{J(v["dataInicio"])}|{J(v["dataTermino"])}|{v["observacoes"]}"));
@@ -658,8 +658,8 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("true", body);
             Assert.Equal("0|1|1|tec3500", Api.Sql("SELECT AntesInstalacao, DepoisInstalacao, NaoTem, \"Usuário\" FROM OsCheckListsVeiculosRespostas WHERE CodOS = 3500"));
 
-            // The tracker with its chip (anonymous).
-            (status, body) = await Api.Get("api/OS/get-chip-rastreador?codRastreador=3500");
+            // The tracker with its chip.
+            (status, body) = await Api.Get("api/OS/get-chip-rastreador?codRastreador=3500", Tecnico);
             Assert.Equal("TRK3500|GT06|X89553500|14|988883500", $"{Api.Json(body)["IdRastreador"]}|{Api.Json(body)["ModeloRastreador"]}|{Api.Json(body)["Serial"]}|{Api.Json(body)["Ddd"]}|{Api.Json(body)["Linha"]}");
 
             // The customer's installed vehicles, and the ones the OS takes the equipment from.

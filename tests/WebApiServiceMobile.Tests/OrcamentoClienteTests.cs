@@ -271,7 +271,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("", (string)validacao["produtosSemEstoque"]);
             Assert.True((bool)await Get("api/OrcamentoFechamento?codProspect=2019"));
             Assert.False((bool)await Get("api/OrcamentoFechamento?codProspect=2119"));
-            Assert.Equal("Liberado", (string)Api.Json((await Api.Post("api/Veiculo", orcamento)).Body));
+            Assert.Equal("Liberado", (string)Api.Json((await Api.Post("api/Veiculo", orcamento, Servico)).Body));
 
             orcamento["CGCCPF"] = "98765432100";
             orcamento["cep"] = "01310100";
@@ -309,7 +309,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("00002121 - Produto 2121", (string)validacao["produtoCancelado"]);
             Assert.Equal("", (string)validacao["produtosSemEstoque"]);
 
-            Assert.Equal("Existem veículos com placas que já estão em instalação!", (string)Api.Json((await Api.Post("api/Veiculo", Orc())).Body));
+            Assert.Equal("Existem veículos com placas que já estão em instalação!", (string)Api.Json((await Api.Post("api/Veiculo", Orc(), Servico)).Body));
         }
 
         // ------------------------------------------------------------------ J20 PDF, e-mail, template configuration
@@ -858,7 +858,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(new[] { 2130 }, (await Get("api/Empresa?usuario=vendedor2030")).Select(e => (int)e["codEmpresa"]));
 
             Assert.Equal(new[] { "ALFA", "ZETA" }, (await Get("api/Entidade?codEntidade=2030&codUnidade=2030")).Select(e => (string)e["descreve"]));
-            var (status, body) = await Api.Get("api/Entidade?filtro=(nome=Cliente%202030;cpf_cnpj=123.456.789-09)");
+            var (status, body) = await Api.Get("api/Entidade?filtro=(nome=Cliente%202030;cpf_cnpj=123.456.789-09)", Servico);
             Assert.Equal(200, status);
             Assert.Equal(new[] { 2030 }, Api.Json(body).Select(e => (int)e["codigo"]));
 

@@ -158,7 +158,7 @@ namespace WebApiServiceMobile.Tests
                 Assert.Equal("#112233", (string)tema["mainColor"]);
                 Assert.Equal("bancodados", (string)tema["fonte"]);
 
-                Assert.Equal(200, (await Api.Post("api/Portal/LinksRedesSociais", new { codUnidade = 5040, instagram = "https://instagram.com/u5040", phone = "4130305040" })).Status);
+                Assert.Equal(200, (await Api.Post("api/Portal/LinksRedesSociais", new { codUnidade = 5040, instagram = "https://instagram.com/u5040", phone = "4130305040" }, Servico)).Status);
                 var links = Api.Json((await Api.Get("api/Portal/LinksRedesSociais")).Body);
                 Assert.Equal(5040, (int)links["codUnidade"]);
                 Assert.Equal("https://instagram.com/u5040", (string)links["instagram"]);
@@ -208,7 +208,7 @@ namespace WebApiServiceMobile.Tests
 
             // The back office's test: from the user's own address.
             Api.Sql(@"INSERT INTO Senhas (""IDUsuário"", ""Usuário"", Email, ""Funcionário"") VALUES (5080, 'atendente5080', 'atendente5080@exemplo.com.br', 5080);");
-            Assert.Equal("\"sucesso\"", (await Api.Get("api/TestaEmail?codUsuario=5080&destinatario=destino5080@exemplo.com.br")).Body);
+            Assert.Equal("\"sucesso\"", (await Api.Get("api/TestaEmail?codUsuario=5080&destinatario=destino5080@exemplo.com.br", Servico)).Body);
             Assert.Equal("atendente5080@exemplo.com.br", (string)(await UltimoEmailPara("destino5080@exemplo.com.br"))["de"]);
         }
 
@@ -218,7 +218,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("false", (await Api.Post("api/portal/testaemail", new { email = "", nome = "Portal 5610", copia = false }, Servico)).Body);
 
             Api.Sql(@"INSERT INTO Senhas (""IDUsuário"", ""Usuário"", Email, ""Funcionário"") VALUES (5611, 'semmail5611', '', 5611);");
-            var (status, body) = await Api.Get("api/TestaEmail?codUsuario=5611&destinatario=destino5611@exemplo.com.br");
+            var (status, body) = await Api.Get("api/TestaEmail?codUsuario=5611&destinatario=destino5611@exemplo.com.br", Servico);
             Assert.Equal(400, status);
             Assert.Contains("Remetente de e-mail inválido", body);
             Assert.Null(await UltimoEmailPara("destino5611@exemplo.com.br"));
