@@ -598,8 +598,9 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(300, status);
         }
 
-        // A sender that signs in with OAuth: the program refreshes the Microsoft token from the ADMIN row, keeps it on the
-        // sending user's row and signs in to SMTP with XOAUTH2 (the SMTP stand-in takes only tokens the Microsoft one issued).
+        // A sender that signs in with OAuth: the program refreshes the Microsoft token from the sending user's row (the ADMIN
+        // row when it has none), keeps it on that row and signs in to SMTP with XOAUTH2 (the SMTP stand-in takes only tokens
+        // the Microsoft one issued).
         // Keys 75xx (unit 7523; the unit helper also writes customers 7823 and 8123).
         [Fact]
         public async Task J23_AnOAuthSenderRefreshesTheMicrosoftTokenAndSignsInToSmtpWithIt()
