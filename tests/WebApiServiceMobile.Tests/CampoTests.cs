@@ -103,6 +103,10 @@ namespace WebApiServiceMobile.Tests
             var (status, body) = await Api.Post("api/Geolocation", new { codCliente = 3001, latitude = -23.5, longitude = -46.625, precisao = 5, atividade = 7, dataEvento = "2025-03-10 08:30:00" }, Tecnico);
             Assert.True(status == 200, body);
             Assert.Equal("1", body);
+            // The queued positions of the background tracking: each one with its own date.
+            (status, body) = await Api.Post("api/Geolocation?fromBackgroundGeolocation=true", new[] { 5, 10 }.Select(m =>
+                new { codCliente = 3004, latitude = -23.5, longitude = -46.6, precisao = 5, atividade = 1, dataEvento = $"2025-03-10 09:{m:00}:00" }), Tecnico);
+            Assert.Equal("2025-03-10 09:05:00.000\n2025-03-10 09:10:00.000", Api.Sql(@"SELECT DataEvento FROM ""GeoLocalização"" WHERE CodCliente = 3004 ORDER BY DataEvento;"));
             (status, body) = await Api.Send(HttpMethod.Put, "api/Geolocation?codFuncionario=3002&latitude=-22,9&longitude=-43,25&atividade=0&precisao=12&evento=E&codRota=3003&informacaoBateria=81%25", "", Tecnico);
             Assert.Equal("true", body);
             Assert.Equal("3001|2025-03-10 08:30:00.000|-23.5|-46.625|real|7|5.0\n3002|-22.9|-43.25|real|0|12.0|E|3003|81%",
