@@ -882,6 +882,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("6201|6000|A|M|A|Central sem sinal|INTEGRACAO", Api.Sql("SELECT Ordem, Empresa, Status, Tipo, Prioridade, \"Observações\", \"Usuário\" FROM OSs WHERE \"Planílha\" = 6101 AND Cliente = 6114;"));
             Assert.Equal("6101|6201", Api.Sql("SELECT (SELECT Codigo FROM DadosEntidades WHERE CodEntidade = 16), (SELECT Codigo FROM DadosEntidades WHERE CodEntidade = 51 AND Unidade = 6000);"));
 
+            Api.Sql(@"INSERT INTO OSs (""Planílha"", Ordem, Cliente, Empresa) VALUES (6199, 6299, 6114, 6999);");   // another company's OS
             (status, body) = await Enviar(HttpMethod.Get, "api/CriarOsIntegracao/obter-ordens-servico?codCliente=6114&codEmpresa=6000", null, hash);
             Assert.Equal(6201, (int)Api.Json(body)["items"].Single()["Ordem"]);
             (status, body) = await Enviar(HttpMethod.Get, "api/CriarOsIntegracao/detalhar-ordem-servico?planilha=6101", null, hash);
