@@ -654,6 +654,7 @@ namespace WebApiServiceMobile.Tests
             string link = await NovoAceite(new { cliCodigo = 2124, tipo = "O", orcCodigo = 2124, formatoEnvio = "E", usuario = "vendedor2124", textoCabecalho = "Proposta", pdf });
             var aceite = await Assinado(link, "Cliente 2124", "123.456.789-09");
             aceite["motivoRecusa"] = "Preço alto";
+            aceite["AssinaturaAceite"] = null;
             Assert.Equal("true", (await Api.Post("api/AceiteBravezaico?aprovado=false", aceite)).Body);
             Assert.Equal("N|Preço alto", Api.Sql($"SELECT Ace_Status, Ace_MotivoRecusa FROM AceiteDigital WHERE Ace_Link = '{link}'"));
             Assert.Contains("Aceite Digital Recusado  por: Cliente 2124", Api.Sql(@"SELECT ""EventosOrçamento"" FROM ""Orçamentos"" WHERE CodInterno = 2124"));
