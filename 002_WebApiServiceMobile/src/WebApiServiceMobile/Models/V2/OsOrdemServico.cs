@@ -1496,7 +1496,7 @@ namespace WebApiServiceMobile.Models.V2
                         cmd.Parameters.Add("@HoraFinal", System.Data.SqlDbType.DateTime).Value = dtHrFim;
                         cmd.Parameters.Add("@Tecnico", System.Data.SqlDbType.Int).Value = atendimento.codTecnico;
                         cmd.Parameters.Add("@Observacoes", System.Data.SqlDbType.NText).Value = !string.IsNullOrEmpty(atendimento.observacoes) ? atendimento.observacoes : (object)DBNull.Value;
-                        cmd.Parameters.Add("@Responsavel", System.Data.SqlDbType.NVarChar).Value = atendimento.responsavel;
+                        cmd.Parameters.Add("@Responsavel", System.Data.SqlDbType.NVarChar).Value = (object)atendimento.responsavel ?? DBNull.Value;
                         cmd.Parameters.Add("@TipoAtendimento", System.Data.SqlDbType.NVarChar).Value = atendimento.tipoAtendimento;
                         cmd.Parameters.Add("@Parecer", System.Data.SqlDbType.NVarChar).Value = atendimento.parecer;
                         cmd.Parameters.Add("@CodParecer", System.Data.SqlDbType.Int).Value = atendimento.codParecer;
