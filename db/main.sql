@@ -732,7 +732,7 @@ CREATE TABLE OSs (
     MotivoReabertura nvarchar(500) COLLATE NOCASE
 );
 
--- ---------------------------------------------------------------- Remoting: field service (issue 20, OS/Sigma classes)
+-- ---------------------------------------------------------------- Remoting: field service (OS/Sigma classes)
 
 -- Service requests offered to a technician (OSRequisicoes): he sees (Visto), accepts (Aceito) or refuses (Cancelado)
 -- one; once the office confirms it (OSConfirmada) the OS comes from its Vigzul start-up (CodStartup).
@@ -763,7 +763,7 @@ CREATE TABLE Chamados (
     Quantidade int
 );
 
--- ---------------------------------------------------------------- Customer portal (jobs J68-J94)
+-- ---------------------------------------------------------------- Customer portal
 
 -- The portal's social-media links: one row per unit, and the default row (Unidade null) that the
 -- table's creation (AtualizaBancoScripts.AdicionarTabelaLinksRedesSociaisPortal) seeds.
@@ -1458,7 +1458,7 @@ CREATE TABLE DorbevioStartup (
     "UsuárioFinalizaçãoTécnico" nvarchar(50) COLLATE NOCASE
 );
 
--- ---------------------------------------------------------------- Integrations (jobs J95-J115)
+-- ---------------------------------------------------------------- Integrations
 
 -- Calls of the MBX collection IVR: the customer each CallID came from (MBXController).
 CREATE TABLE "OpensLigações" (
@@ -1673,7 +1673,7 @@ CREATE TABLE "CondiçõesPagto" (
     CondInativa bit DEFAULT 0
 );
 
--- ---------------------------------------------------------------- Sales app (jobs J1, J3, J5-J15)
+-- ---------------------------------------------------------------- Sales app
 
 -- The mobile apps' devices: one app (IDPacote) on one phone (GUID) of one user (Login.LoginUsuarioMobile,
 -- LogoffUsuarioMobile, ValidaUsuarioVersao: the highest VersãoApp of a package is the current one).
@@ -2234,7 +2234,7 @@ CREATE TABLE "OrçamentoServiços" (
     "PreçoReal" money
 );
 
--- Remoting classes of sales, CRM, dashboards and reports (issue 20: Widgets, ChatMensagem, MenusUsuarioGestor,
+-- Remoting classes of sales, CRM, dashboards and reports (Widgets, ChatMensagem, MenusUsuarioGestor,
 -- UsuarioRelatorios, GeradorRelatorios, SituacaoPedidos, RequisicoesCompra, ProdutosAbaixo).
 -- The quotes with the monthly total of their additional services (Widgets.retornaVendasMes).
 CREATE VIEW "View_OrçamentosServAD" AS

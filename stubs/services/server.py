@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-# Stand-ins of the outside services that the program calls (issue 15), in one process: an HTTP server
+# Stand-ins of the outside services that the program calls, in one process: an HTTP server
 # on 127.0.0.1 ports 80, 443 (TLS) and 8084 that answers the code's hard-coded hosts by Host header
 # (stubs/services/start.sh maps those names to 127.0.0.1 in /etc/hosts), the same services under
 # http://127.0.0.1:8089/<service>/... for the hosts that the database or Web.config name, control

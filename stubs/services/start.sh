@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts the stand-ins of the outside services (issue 15) for the program's start command, in the
+# Starts the stand-ins of the outside services for the program's start command, in the
 # background, and prints the id of each process it starts, one a line:
 #   - server.py: the HTTP(S) stand-ins and the SMTP server (see its header and the README);
 #   - s3rver (npm, installed into stubs/services/node_modules when missing): the S3 storage.
