@@ -14,17 +14,17 @@ public class Banrisul
         {
             try
             {
-                string text = dadosBoleto.bolNossoNumero;
-                text = dadosBoleto.bolNossoNumero.PadLeft(10, '0');
-                text = text.Substring(0, 8) + "." + text.Substring(8);
-                dadosBoleto.bolNossoNumero = text;
+                string nossoNumero = dadosBoleto.bolNossoNumero;
+                nossoNumero = dadosBoleto.bolNossoNumero.PadLeft(10, '0');
+                nossoNumero = nossoNumero.Substring(0, 8) + "." + nossoNumero.Substring(8);
+                dadosBoleto.bolNossoNumero = nossoNumero;
                 dadosBoleto.cedDigitoBanco = "8";
-                string text2 = dadosBoleto.cedConta.PadLeft(9, '0');
-                dadosBoleto.bolAgenciaCodigoCedente = dadosBoleto.cedAgencia.PadLeft(4, '0') + "." + text2.Substring(0, 6) + "." + text2.Substring(6, 1) + "." + text2.Substring(7);
-                string text3 = string.Format("{0:N2}", Convert.ToDecimal(dadosBoleto.bolValor)).Replace(",", "").Replace(".", "").Trim();
-                if (text3.Length <= 10)
+                string conta = dadosBoleto.cedConta.PadLeft(9, '0');
+                dadosBoleto.bolAgenciaCodigoCedente = dadosBoleto.cedAgencia.PadLeft(4, '0') + "." + conta.Substring(0, 6) + "." + conta.Substring(6, 1) + "." + conta.Substring(7);
+                string valor = string.Format("{0:N2}", Convert.ToDecimal(dadosBoleto.bolValor)).Replace(",", "").Replace(".", "").Trim();
+                if (valor.Length <= 10)
                 {
-                    text3 = text3.PadLeft(10, '0');
+                    valor = valor.PadLeft(10, '0');
                 }
 
                 if (dadosBoleto.cedCarteira == null)
@@ -65,20 +65,20 @@ public class Banrisul
         {
             try
             {
-                int num = modulo10Banrisul(sequencial);
-                int num2 = modulo11Banrisul(sequencial + num);
-                if (num2 == 1)
+                int dvModulo10 = modulo10Banrisul(sequencial);
+                int dvModulo11 = modulo11Banrisul(sequencial + dvModulo10);
+                if (dvModulo11 == 1)
                 {
-                    num++;
-                    if (num == 10)
+                    dvModulo10++;
+                    if (dvModulo10 == 10)
                     {
-                        num = 0;
+                        dvModulo10 = 0;
                     }
 
-                    num2 = modulo11Banrisul(sequencial + num);
+                    dvModulo11 = modulo11Banrisul(sequencial + dvModulo10);
                 }
 
-                return sequencial + "." + num + num2;
+                return sequencial + "." + dvModulo10 + dvModulo11;
             }
             catch (Exception ex)
             {
@@ -90,49 +90,49 @@ public class Banrisul
         {
             try
             {
-                int num = 0;
-                int num2 = 2;
-                int num3 = 0;
-                int num4 = 0;
-                int num5 = 0;
-                for (int num6 = sequencial.Length - 1; num6 >= 0; num6--)
+                int produto = 0;
+                int peso = 2;
+                int soma = 0;
+                int resto = 0;
+                int digito = 0;
+                for (int i = sequencial.Length - 1; i >= 0; i--)
                 {
-                    num = Convert.ToInt32(sequencial.Substring(num6, 1)) * num2;
-                    if (num > 9)
+                    produto = Convert.ToInt32(sequencial.Substring(i, 1)) * peso;
+                    if (produto > 9)
                     {
-                        num -= 9;
+                        produto -= 9;
                     }
 
-                    num3 += num;
-                    if (num2 == 2)
+                    soma += produto;
+                    if (peso == 2)
                     {
-                        num2 = 1;
+                        peso = 1;
                     }
                     else
                     {
-                        num2 = 2;
+                        peso = 2;
                     }
                 }
 
-                if (num3 > 10)
+                if (soma > 10)
                 {
-                    num4 = num3 % 10;
+                    resto = soma % 10;
                 }
                 else
                 {
-                    num4 = num3;
+                    resto = soma;
                 }
 
-                if (num4 > 0)
+                if (resto > 0)
                 {
-                    num5 = 10 - num4;
+                    digito = 10 - resto;
                 }
                 else
                 {
-                    num5 = 0;
+                    digito = 0;
                 }
 
-                return num5;
+                return digito;
             }
             catch (Exception ex)
             {
@@ -144,26 +144,26 @@ public class Banrisul
         {
             try
             {
-                int num = 0;
-                int num2 = 2;
+                int soma = 0;
+                int peso = 2;
                 int result = 0;
-                for (int num3 = sequencia.Length - 1; num3 >= 0; num3--)
+                for (int i = sequencia.Length - 1; i >= 0; i--)
                 {
-                    num += Convert.ToInt32(sequencia.Substring(num3, 1)) * num2;
-                    num2++;
-                    if (num2 > 7)
+                    soma += Convert.ToInt32(sequencia.Substring(i, 1)) * peso;
+                    peso++;
+                    if (peso > 7)
                     {
-                        num2 = 2;
+                        peso = 2;
                     }
                 }
 
-                if (num < 11)
+                if (soma < 11)
                 {
-                    result = num;
+                    result = soma;
                 }
                 else
                 {
-                    result = num % 11;
+                    result = soma % 11;
                 }
 
                 if (result != 0 && result != 1)
