@@ -9,31 +9,31 @@ public class BancoDoBrasil
         public static Boleto GerarBoletoBancoDoBrasil(Boleto boleto)
         {
             boleto.cedAgencia = boleto.cedAgencia.PadLeft(4, '0');
-            string empty = "";
+            string nossoNumero = "";
             if (!boleto.bolCrediCacoal)
             {
                 if (boleto.bolNossoNumero.Length == 17)
                 {
-                    empty = boleto.bolNossoNumero.PadLeft(17, '0');
+                    nossoNumero = boleto.bolNossoNumero.PadLeft(17, '0');
                 }
                 else
                 {
-                    empty = boleto.bolNossoNumero.Substring(0, 11) + "-" + boleto.bolNossoNumero.Substring(11);
+                    nossoNumero = boleto.bolNossoNumero.Substring(0, 11) + "-" + boleto.bolNossoNumero.Substring(11);
                 }
             }
             else
             {
                 if (boleto.cedConvenio != boleto.bolNossoNumero.Substring(0, 7))
                 {
-                    empty = boleto.cedConvenio + boleto.bolNossoNumero.Substring(1, 4) + boleto.bolNossoNumero.Substring(5, 6);
+                    nossoNumero = boleto.cedConvenio + boleto.bolNossoNumero.Substring(1, 4) + boleto.bolNossoNumero.Substring(5, 6);
                 }
                 else
                 {
-                    empty = boleto.bolNossoNumero.PadLeft(17, '0');
+                    nossoNumero = boleto.bolNossoNumero.PadLeft(17, '0');
                 }
             }
 
-            boleto.bolNossoNumero = empty;
+            boleto.bolNossoNumero = nossoNumero;
             boleto.cedDigitoBanco = "9";
             boleto.cedAgencia = boleto.cedAgencia + "-" + boleto.cedAgenciaDigito;
             if (!boleto.bolCorrespondenteSicoob)
@@ -53,26 +53,26 @@ public class BancoDoBrasil
         {
             try
             {
-                int num = 9;
-                int num2 = 0;
-                for (int num3 = campoNossoNumero.Length - 1; num3 >= 0; num3--)
+                int peso = 9;
+                int soma = 0;
+                for (int i = campoNossoNumero.Length - 1; i >= 0; i--)
                 {
-                    if (num == 1)
+                    if (peso == 1)
                     {
-                        num = 9;
+                        peso = 9;
                     }
 
-                    num2 += Convert.ToInt32(campoNossoNumero.Substring(num3, 1)) * num;
-                    num--;
+                    soma += Convert.ToInt32(campoNossoNumero.Substring(i, 1)) * peso;
+                    peso--;
                 }
 
-                int num4 = num2 % 11;
-                if (num4 == 10)
+                int resto = soma % 11;
+                if (resto == 10)
                 {
                     return "X";
                 }
 
-                return num4.ToString();
+                return resto.ToString();
             }
             catch (Exception ex)
             {
@@ -84,30 +84,30 @@ public class BancoDoBrasil
         {
             try
             {
-                int num = 2;
-                int num2 = 0;
-                for (int num3 = 42; num3 >= 0; num3--)
+                int peso = 2;
+                int soma = 0;
+                for (int i = 42; i >= 0; i--)
                 {
-                    if (num > 9)
+                    if (peso > 9)
                     {
-                        num = 2;
+                        peso = 2;
                     }
 
-                    num2 += Convert.ToInt32(codigoDeBarras.Substring(num3, 1)) * num;
-                    num++;
+                    soma += Convert.ToInt32(codigoDeBarras.Substring(i, 1)) * peso;
+                    peso++;
                 }
 
-                int num4 = 11 - num2 % 11;
-                switch (num4)
+                int digito = 11 - soma % 11;
+                switch (digito)
                 {
                     case 0:
                     case 10:
                     case 11:
-                        num4 = 1;
+                        digito = 1;
                         break;
                 }
 
-                return num4.ToString();
+                return digito.ToString();
             }
             catch (Exception ex)
             {
@@ -132,27 +132,27 @@ public class BancoDoBrasil
         {
             try
             {
-                int num = 2;
-                int num2 = 0;
-                for (int num3 = campo.Length - 1; num3 >= 0; num3--)
+                int peso = 2;
+                int soma = 0;
+                for (int i = campo.Length - 1; i >= 0; i--)
                 {
-                    int num4 = Convert.ToInt32(campo.Substring(num3, 1)) * num;
-                    num = ((num != 2) ? 2 : 1);
-                    if (num4 > 9)
+                    int produto = Convert.ToInt32(campo.Substring(i, 1)) * peso;
+                    peso = (peso != 2) ? 2 : 1;
+                    if (produto > 9)
                     {
-                        int num5 = Convert.ToInt32(num4.ToString().Substring(0, 1));
-                        int num6 = Convert.ToInt32(num4.ToString().Substring(1, 1));
-                        num2 += num5 + num6;
+                        int dezena = Convert.ToInt32(produto.ToString().Substring(0, 1));
+                        int unidade = Convert.ToInt32(produto.ToString().Substring(1, 1));
+                        soma += dezena + unidade;
                     }
                     else
                     {
-                        num2 += num4;
+                        soma += produto;
                     }
                 }
 
-                int num7 = (Convert.ToInt32(Convert.ToString(num2).Substring(0, 1)) + 1) * 10 - num2;
-                num7 = ((num7 != 10) ? num7 : 0);
-                return num7;
+                int digito = (Convert.ToInt32(Convert.ToString(soma).Substring(0, 1)) + 1) * 10 - soma;
+                digito = (digito != 10) ? digito : 0;
+                return digito;
             }
             catch (Exception ex)
             {
