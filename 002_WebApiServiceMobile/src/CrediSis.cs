@@ -52,38 +52,38 @@ public class CrediSis
         {
             try
             {
-                int num = 2;
-                int num2 = 0;
-                int num3 = 0;
-                for (int num4 = codigo.Length - 1; num4 >= 0; num4--)
+                int peso = 2;
+                int digito = 0;
+                int soma = 0;
+                for (int i = codigo.Length - 1; i >= 0; i--)
                 {
-                    num2 = Convert.ToInt32(codigo[num4].ToString()) * num;
-                    if (num2 > 9)
+                    digito = Convert.ToInt32(codigo[i].ToString()) * peso;
+                    if (digito > 9)
                     {
-                        num2 = Convert.ToInt32(num2.ToString()[0].ToString()) + Convert.ToInt32(num2.ToString()[1].ToString());
+                        digito = Convert.ToInt32(digito.ToString()[0].ToString()) + Convert.ToInt32(digito.ToString()[1].ToString());
                     }
 
-                    num3 += num2;
-                    if (num == 2)
+                    soma += digito;
+                    if (peso == 2)
                     {
-                        num = 1;
+                        peso = 1;
                     }
                     else
                     {
-                        num = 2;
+                        peso = 2;
                     }
                 }
 
-                if (num3 % 10 != 0)
+                if (soma % 10 != 0)
                 {
-                    num2 = num3 + 10 - (num3 + 10) % 10 - num3;
+                    digito = soma + 10 - (soma + 10) % 10 - soma;
                 }
                 else
                 {
-                    num2 = 0;
+                    digito = 0;
                 }
 
-                return num2;
+                return digito;
             }
             catch (Exception ex)
             {
@@ -95,26 +95,26 @@ public class CrediSis
         {
             try
             {
-                int num = 2;
-                int num2 = 0;
-                for (int num3 = codigoDeBarras.Length - 1; num3 >= 0; num3--)
+                int peso = 2;
+                int soma = 0;
+                for (int i = codigoDeBarras.Length - 1; i >= 0; i--)
                 {
-                    if (num > 9)
+                    if (peso > 9)
                     {
-                        num = 2;
+                        peso = 2;
                     }
 
-                    num2 += Convert.ToInt32(codigoDeBarras.Substring(num3, 1)) * num;
-                    num++;
+                    soma += Convert.ToInt32(codigoDeBarras.Substring(i, 1)) * peso;
+                    peso++;
                 }
 
-                int num4 = 11 - num2 % 11;
-                if (num4 == 10 || num4 == 11)
+                int digito = 11 - soma % 11;
+                if (digito == 10 || digito == 11)
                 {
-                    num4 = 1;
+                    digito = 1;
                 }
 
-                return num4.ToString();
+                return digito.ToString();
             }
             catch (Exception ex)
             {
