@@ -8,12 +8,12 @@ public class BancoDaAmazonia
     {
         public static Boleto GerarBoletoBancoDaAmazonia(Boleto boleto)
         {
-            string posterior = Boleto.AcertoDG(boleto.bolNossoNumero.PadLeft(16, '0'), "0", 0, 16, false);
+            string nossoNumero = Boleto.AcertoDG(boleto.bolNossoNumero.PadLeft(16, '0'), "0", 0, 16, false);
             boleto.cedDigitoBanco = "5";
             boleto.cedAgencia = boleto.cedAgencia + "-" + boleto.cedAgenciaDigito;
             boleto.cedConta = boleto.cedConta + "-" + boleto.cedContaDigito;
             boleto.bolAgenciaCodigoCedente = boleto.cedAgencia + "/" + boleto.cedConta;
-            boleto.bolNossoNumero = posterior;
+            boleto.bolNossoNumero = nossoNumero;
             boleto.bolNumeroDocumento.Trim().PadLeft(10, '0');
             boleto.cedCarteira = "CNR";
             return boleto;
@@ -23,21 +23,21 @@ public class BancoDaAmazonia
         {
             try
             {
-                int num = 2;
-                int num2 = 0;
-                for (int num3 = 42; num3 >= 0; num3--)
+                int peso = 2;
+                int soma = 0;
+                for (int i = 42; i >= 0; i--)
                 {
-                    num2 += Convert.ToInt32(codigoDeBarras43.Substring(num3, 1)) * num;
-                    num++;
-                    if (num > 9)
+                    soma += Convert.ToInt32(codigoDeBarras43.Substring(i, 1)) * peso;
+                    peso++;
+                    if (peso > 9)
                     {
-                        num = 2;
+                        peso = 2;
                     }
                 }
 
-                int num4 = 11 - num2 % 11;
+                int digito = 11 - soma % 11;
 
-                switch (num4)
+                switch (digito)
                 {
                     case 0:
                     case 10:
@@ -45,7 +45,7 @@ public class BancoDaAmazonia
                         return "1";
                 }
 
-                return num4.ToString();
+                return digito.ToString();
             }
             catch (Exception ex)
             {
@@ -70,26 +70,26 @@ public class BancoDaAmazonia
         {
             try
             {
-                int num = 2;
-                int num2 = 0;
-                for (int num3 = campo.Length - 1; num3 >= 0; num3--)
+                int peso = 2;
+                int soma = 0;
+                for (int i = campo.Length - 1; i >= 0; i--)
                 {
-                    int num4 = Convert.ToInt32(campo.Substring(num3, 1)) * num;
-                    num = ((num != 2) ? 2 : 1);
-                    if (num4.ToString().Length == 2)
+                    int produto = Convert.ToInt32(campo.Substring(i, 1)) * peso;
+                    peso = (peso != 2) ? 2 : 1;
+                    if (produto.ToString().Length == 2)
                     {
-                        int num5 = Convert.ToInt32(num4.ToString().Substring(0, 1));
-                        int num6 = Convert.ToInt32(num4.ToString().Substring(1, 1));
-                        num2 += num5 + num6;
+                        int dezena = Convert.ToInt32(produto.ToString().Substring(0, 1));
+                        int unidade = Convert.ToInt32(produto.ToString().Substring(1, 1));
+                        soma += dezena + unidade;
                     }
                     else
                     {
-                        num2 += num4;
+                        soma += produto;
                     }
                 }
 
-                int num7 = 10 - num2 % 10;
-                return num7.ToString();
+                int digito = 10 - soma % 10;
+                return digito.ToString();
             }
             catch (Exception ex)
             {
