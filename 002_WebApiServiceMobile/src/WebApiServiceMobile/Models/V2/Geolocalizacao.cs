@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Http;
 using System.Web;
 using System.Web.Http;
+using WebApiServiceMobile.Constants;
 using WebApiServiceMobile.Models.Util;
 
 namespace WebApiServiceMobile.Models.V2
@@ -227,7 +228,7 @@ namespace WebApiServiceMobile.Models.V2
                     {
                         // A connection type of 1 for the order's Sigma company turns off the Sigma
                         // push for this customer, while the local update still runs.
-                        tipoUtilizadoPadrao = (Convert.ToInt32(Funcoes.Pesquisa("TipoConexão", "ConexãoSigma", "IDSigma=" + empresaSigma, false)) == 1) ? false : true;
+                        tipoUtilizadoPadrao = (Convert.ToInt32(Funcoes.Pesquisa("TipoConexão", "ConexãoSigma", "IDSigma=" + empresaSigma, false)) == Aplicacoes.TipoMonitoramento.MONI) ? false : true;
                     }
 
                     using (SqlCommand cmd = new SqlCommand())
@@ -259,7 +260,7 @@ namespace WebApiServiceMobile.Models.V2
                                 // value goes straight to the Sigma database.
                                 var tipoConexao = Funcoes.Pesquisa("TipoConexão", "ConexãoSigma", "Isnull(ConexãoPadrão,0)<>0 AND Unidade=" + unidade, false);
 
-                                if (Convert.ToInt32(tipoConexao) == 2)
+                                if (Convert.ToInt32(tipoConexao) == Aplicacoes.TipoMonitoramento.SIGMA_CLOUD)
                                 {
                                     atualizaCoordenadasClienteSigmaCloud(latitude, longitude, chaveSigma, unidade);
                                 }
