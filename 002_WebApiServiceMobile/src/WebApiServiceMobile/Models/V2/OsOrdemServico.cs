@@ -8,6 +8,7 @@ using System.Data.SqlClient;
 using System.Dynamic;
 using System.Linq;
 using System.Text.Json;
+using WebApiServiceMobile.Constants;
 using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models.V2.SigmaModels;
 
@@ -554,7 +555,7 @@ namespace WebApiServiceMobile.Models.V2
                                 // branch covers only a blank value.
                                 if (item.unidade == 890)
                                 {
-                                    item.tipoConexao = 890;
+                                    item.tipoConexao = Aplicacoes.TipoMonitoramento.SENTINELA;
                                 }
                                 else if(Convert.ToString(rdr["TipoConexão"]).Trim() != "")
                                 {
@@ -1650,7 +1651,7 @@ namespace WebApiServiceMobile.Models.V2
                         // Pesquisa se a empresa é nova versão do sigma.
                         int tipoConexao = Convert.ToInt32(Funcoes.Pesquisa("TipoConexão", "ConexãoSigma", "Isnull(ConexãoPadrão,0)<>0 AND Unidade=" + unidade, conn));
 
-                        if (tipoConexao == 0)
+                        if (tipoConexao == Aplicacoes.TipoMonitoramento.SIGMA)
                         {
                             string connectionString = Funcoes.connStringSigma(unidade, empresaMonitoramento);
 
@@ -1685,7 +1686,7 @@ namespace WebApiServiceMobile.Models.V2
                                 }
                             }
                         }
-                        else if (tipoConexao == 2)
+                        else if (tipoConexao == Aplicacoes.TipoMonitoramento.SIGMA_CLOUD)
                         {
                             SigmaCloud sigmaCloud = new SigmaCloud();
                             string connectionString = SigmaCloud.ConexaoSigma(empresaMonitoramento);
