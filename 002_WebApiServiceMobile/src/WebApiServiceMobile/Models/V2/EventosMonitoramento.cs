@@ -3,6 +3,7 @@ using iTextSharp.text.pdf;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using WebApiServiceMobile.Constants;
 using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models;
 
@@ -40,7 +41,7 @@ namespace WebApiServiceMobile.Models.V2
         /// Writes the PDF into the folder from RetornaPastaPDF and returns only the file name.
         /// tipoConexao selects both the title and the column layout.
         /// </summary>
-        public static string gerarPDF(List<EventoMonitoramento> listaEventos, int tipoConexao = 0)
+        public static string gerarPDF(List<EventoMonitoramento> listaEventos, int tipoConexao = Aplicacoes.TipoMonitoramento.SIGMA)
         {
             try
             {
@@ -101,13 +102,13 @@ namespace WebApiServiceMobile.Models.V2
         {
             switch (tipoConexao)
             {
-                case 0:
+                case Aplicacoes.TipoMonitoramento.SIGMA:
                     return "Sigma";
-                case 1:
+                case Aplicacoes.TipoMonitoramento.MONI:
                     return "Moni";
-                case 2:
+                case Aplicacoes.TipoMonitoramento.SIGMA_CLOUD:
                     return "Sigma";
-                case 3:
+                case Aplicacoes.TipoMonitoramento.REMOTY:
                     return "Remoty";
                 default:
                     return string.Empty;
@@ -122,7 +123,7 @@ namespace WebApiServiceMobile.Models.V2
         /// </summary>
         private static string[] gerarLinhaTabela(Int32 tipoMonitoramento, EventoMonitoramento item)
         {
-            if(tipoMonitoramento.Equals(1)) // Moni
+            if(tipoMonitoramento.Equals(Aplicacoes.TipoMonitoramento.MONI)) // Moni
             {
                 return new string[] { item.evento, item.dataEvento.Substring(0, item.dataEvento.Length - 3), item.descricao };
             }
@@ -137,7 +138,7 @@ namespace WebApiServiceMobile.Models.V2
         /// </summary>
         private static EstruturaRelatorio gerarEstrutura(Int32 tipoMonitoramento)
         {
-            if (tipoMonitoramento.Equals(1)) // Moni
+            if (tipoMonitoramento.Equals(Aplicacoes.TipoMonitoramento.MONI)) // Moni
             {
                 return new EstruturaRelatorio(new string[] { "Evento", "Data/Hora", "Descrição" }, new float[] { 10f, 20f, 70f }, new Int32[] { 1, 1, 0 });
             }
