@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 
 namespace WebApiServiceMobile.Tests
 {
-    /// <summary>The technician's and the supervisor's mobile apps (jobs J33-J52): positions, customer coordinates, trips and
+    /// <summary>The technician's and the supervisor's mobile apps: positions, customer coordinates, trips and
     /// the customer's notice, the technician's OS list and agenda, attendances and closing, services, products (used, to take
     /// back, traceability), problems, reports, checklists, deliveries, vehicles, photos, internal notes, the seller's notices,
     /// routes, the supervisor's queue, OS creation and scheduling, and the technicians' status. The actions are called with the

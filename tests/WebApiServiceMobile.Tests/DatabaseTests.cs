@@ -2,7 +2,7 @@ using Newtonsoft.Json.Linq;
 
 namespace WebApiServiceMobile.Tests
 {
-    /// <summary>The database (issues 13, 19) through the program: a prospect's appointments (J9, AgendaController) written and read back,
+    /// <summary>The database through the program: a prospect's appointments (AgendaController) written and read back,
     /// and the stand-in's SQL Server semantics (identities, CAST). Keys 7100-7499.</summary>
     public class DatabaseTests
     {

@@ -1,6 +1,6 @@
 namespace WebApiServiceMobile.Tests
 {
-    /// <summary>The remoting gateway (issue 16): POST Gateway.aspx calls a [RemotingService] class's method by name.</summary>
+    /// <summary>The remoting gateway: POST Gateway.aspx calls a [RemotingService] class's method by name.</summary>
     public class GatewayTests
     {
         [Fact]

@@ -2,8 +2,9 @@ using Newtonsoft.Json.Linq;
 
 namespace WebApiServiceMobile.Tests
 {
-    /// <summary>The Horus dispatch console (role Horus, jobs J53-J59) and the AllManager manager app (api/v3, J60-J67).
-    /// Keys 4000-4999: J53 40xx, J54 41xx, J55 42xx, J56 44xx, J57 45xx, J58 46xx, J60 47xx, J59 48xx, J61-J67 49xx.</summary>
+    /// <summary>The Horus dispatch console (role Horus) and the AllManager manager app (api/v3).
+    /// Keys 4000-4999: login 40xx, filters 41xx, map 42xx, photos 44xx, timeline 45xx, OS search 46xx, AllManager unit 47xx,
+    /// route planning 48xx, the rest of AllManager 49xx.</summary>
     public class HorusAllManagerTests
     {
         static readonly HttpClient Stubs = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:8089/") };

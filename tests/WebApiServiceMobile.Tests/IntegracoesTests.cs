@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 
 namespace WebApiServiceMobile.Tests
 {
-    /// <summary>Integrations (jobs J95-J115): documents and messaging, the alarm monitoring platforms (Sigma Desk's
+    /// <summary>Integrations: documents and messaging, the alarm monitoring platforms (Sigma Desk's
     /// database, Sigma Cloud, Remoty, Moni, SoWill, Sentinela) and the partners' OS integrations. Keys 6000-6999.</summary>
     public class IntegracoesTests
     {

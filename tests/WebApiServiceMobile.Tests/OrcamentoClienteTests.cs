@@ -2,11 +2,11 @@ using Newtonsoft.Json.Linq;
 
 namespace WebApiServiceMobile.Tests
 {
-    /// <summary>The seller's and technician's mobile app around quotes and customers (jobs J16-J32): quotes (list, catalogue,
+    /// <summary>The seller's and technician's mobile app around quotes and customers: quotes (list, catalogue,
     /// save, closing, PDF and e-mail), approvals, digital acceptance, customers, referrals, after-sales, tasks, reference
     /// data, the technical sheet and address lookups. The mobile sign-in stays behind the licence check for the module
     /// (SignInTests), so the actions are called with the token that /token issues (Api.Token(user, "Service")).
-    /// Keys 2000-2999: each test has its own unit (2016 for J16, ...; 21xx for the fault tests), company and customer.</summary>
+    /// Keys 2000-2999: each test has its own unit (20xx, or 21xx for the fault tests), company and customer.</summary>
     public class OrcamentoClienteTests
     {
         static readonly string Servico = Api.Token("vendedor2000", "Service");
@@ -491,7 +491,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("1|gerente2022||", Api.Sql(@"SELECT Ok, LiberadoPor, BloqueadoPor, MensagemL FROM ""Liberações"" WHERE CodInterno = 2022"));
             Assert.Equal("1||gerente2022|Margem baixa", Api.Sql(@"SELECT Ok, LiberadoPor, BloqueadoPor, MensagemL FROM ""Liberações"" WHERE CodInterno = 2023"));
 
-            // What the seller's app then reads (J21): approved, denied.
+            // What the seller's app then reads: approved, denied.
             Assert.Equal("\"1\"", (await Api.Get("api/Liberacoes?codigoLiberacao=2022")).Body);
             Assert.Equal("\"2\"", (await Api.Get("api/Liberacoes?codigoLiberacao=2023")).Body);
             Assert.Empty(Api.Json((await Api.Get("api/v3/LiberacaoGerencial?unidade=2022")).Body));
@@ -500,7 +500,7 @@ namespace WebApiServiceMobile.Tests
         // ------------------------------------------------------------------ J23-J25 digital acceptance
 
         // A unit ready for digital acceptances of its quotes: the API's external address, the sender (SMTP stand-in), the
-        // contracts and files folders, and quote u with its PDF made by the program (J20). Returns the PDF's path.
+        // contracts and files folders, and quote u with its PDF made by the program. Returns the PDF's path.
         static async Task<string> AceiteUnidade(int u)
         {
             Unidade(u);

@@ -2,7 +2,7 @@ using Newtonsoft.Json.Linq;
 
 namespace WebApiServiceMobile.Tests
 {
-    /// <summary>The customer portal (jobs J68-J94): its admin settings, what the portal shows the customer, receivables and
+    /// <summary>The customer portal: its admin settings, what the portal shows the customer, receivables and
     /// their documents, card payments, OSs, SAC, notifications, files, leads, insurance, tracking, surveys and LGPD.
     /// The portal's sign-in stays behind the licence check (SignInTests): its actions are called with the token that
     /// /token would issue (Api.Token(customer code, "Portal")); the admin's actions with a "Service" token.

@@ -2,7 +2,7 @@ using Newtonsoft.Json.Linq;
 
 namespace WebApiServiceMobile.Tests
 {
-    /// <summary>The remoting classes of sales, CRM, complaints, reports and purchasing (issue 20), called through
+    /// <summary>The remoting classes of sales, CRM, complaints, reports and purchasing, called through
     /// POST Gateway.aspx on rows each test puts in (unit 774, company 7741, ids 774xx).</summary>
     public class RemotingCrmTests
     {

@@ -2,7 +2,7 @@ using Newtonsoft.Json.Linq;
 
 namespace WebApiServiceMobile.Tests
 {
-    /// <summary>The finance, billing and bank [RemotingService] classes (issue 20), called through POST Gateway.aspx.</summary>
+    /// <summary>The finance, billing and bank [RemotingService] classes, called through POST Gateway.aspx.</summary>
     public class RemotingFinanceiroTests
     {
         static async Task<JToken> Chamar(string servico, string metodo, params object[] args)

@@ -1,6 +1,6 @@
 namespace WebApiServiceMobile.Tests
 {
-    /// <summary>The remoting classes of field service and monitoring (issue 20), called through the gateway (POST
+    /// <summary>The remoting classes of field service and monitoring, called through the gateway (POST
     /// Gateway.aspx): the technician's service requests, the trips' Pareto and the manager's finances, and the patrol cars'
     /// trips from the Sigma history. Keys 97000-97999.</summary>
     public class RemotingOSTests

@@ -1,6 +1,6 @@
 namespace WebApiServiceMobile.Tests
 {
-    /// <summary>POST /token (issue 14): the sign-in of each role and the bearer token that [Authorize] reads.</summary>
+    /// <summary>POST /token: the sign-in of each role and the bearer token that [Authorize] reads.</summary>
     public class SignInTests
     {
         // The password as the product stores it (Senhas.SenhaSis, Clientes.SenhaOnline): Funcoes.CriptografaSenha

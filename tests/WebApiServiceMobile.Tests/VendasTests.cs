@@ -2,7 +2,7 @@ using Newtonsoft.Json.Linq;
 
 namespace WebApiServiceMobile.Tests
 {
-    /// <summary>The mobile seller app (jobs J1, J3-J15): sign-in/logoff and version checks, product versions, the API's
+    /// <summary>The mobile seller app: sign-in/logoff and version checks, product versions, the API's
     /// help pages, prospects (list, search, map, create, edit, inactivate, delete, form lookups), their contacts, the agenda, sales actions
     /// (with the agenda and Google Calendar), the prospect's timeline, the seller's dashboard and ranking, the installation
     /// follow-up and the Serasa credit check. The mobile sign-in stays behind the licence check (its refusal is tested); the
