@@ -93,10 +93,10 @@ namespace WebApiServiceMobile.Tests
 
         static string B64(string s) => Convert.ToBase64String(Encoding.ASCII.GetBytes(s));
 
-        // ------------------------------------------------------------------ J33 positions of the field staff
+        // ------------------------------------------------------------------ positions of the field staff
 
         [Fact]
-        public async Task J33_PositionsAreRecordedWithTheirNumbersEventRouteAndBatteryAndTheDistanceLogIsWritten()
+        public async Task PositionsAreRecordedWithTheirNumbersEventRouteAndBatteryAndTheDistanceLogIsWritten()
         {
             // The single position of the sales app (numbers), the technician's position with event, route and battery (query, in the
             // pt-BR form the other callers of registraGeocoder pass), and the distance log (free body).
@@ -120,10 +120,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("User: tec3000 Unidade: 3000 lat: -21,2 lon: -49,2 precisão: 9 Distância calculada: 1234", log);
         }
 
-        // ------------------------------------------------------------------ J34 customer coordinates from an OS
+        // ------------------------------------------------------------------ customer coordinates from an OS
 
         [Fact]
-        public async Task J34_TheCustomersCoordinatesAreUpdatedFromTheOsAndSentToSigmaCloud()
+        public async Task TheCustomersCoordinatesAreUpdatedFromTheOsAndSentToSigmaCloud()
         {
             Base(3050);
             Os(3050, 3050, ", EmpresaSigma", ", 3050");
@@ -142,7 +142,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J34_AnOsAddressGetsTheCoordinatesTheSigmaDatabaseGetsThemAsNumbersAndAnUnsetCloudOnlyWarns()
+        public async Task AnOsAddressGetsTheCoordinatesTheSigmaDatabaseGetsThemAsNumbersAndAnUnsetCloudOnlyWarns()
         {
             // Unit 3800: the Sigma database (TipoConexão 0) of company 3800; the coordinates come as the app sends them (dots).
             Base(3800);
@@ -174,10 +174,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("-20.5|-48.5", Api.Sql("SELECT Latitude, Longitude FROM Clientes WHERE CodCliente = 3812"));
         }
 
-        // ------------------------------------------------------------------ J35 trips and the customer's notice
+        // ------------------------------------------------------------------ trips and the customer's notice
 
         [Fact]
-        public async Task J35_StartingATripRecordsItPushesTheCustomersDevicesAndTheNoticeGoesBySms()
+        public async Task StartingATripRecordsItPushesTheCustomersDevicesAndTheNoticeGoesBySms()
         {
             await ContaFirebase();
             ContaSms();
@@ -212,7 +212,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J35_TheNoticeFallsBackToSmsGoesByWhatsAppQueuesForTheUnitsServerAndFailsWithoutAPhone()
+        public async Task TheNoticeFallsBackToSmsGoesByWhatsAppQueuesForTheUnitsServerAndFailsWithoutAPhone()
         {
             ContaSms();
             // TipoEnvioWhats 0 (WhatsApp by Syvania) without Syvania set up: the SMS goes instead.
@@ -255,7 +255,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J35_TheOfflineSyncSavesTripsFirstAndLinksTheirEventsAndTheTechniciansEventsMoveTheOs()
+        public async Task TheOfflineSyncSavesTripsFirstAndLinksTheirEventsAndTheTechniciansEventsMoveTheOs()
         {
             Base(3180);
             Os(3180, 3180);
@@ -288,10 +288,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("Técnico Técnico 3180 indo ao local", Api.Sql(@"SELECT LogProcesso FROM DorbevioStartup WHERE ""PlanílhaOS"" = 3180"));
         }
 
-        // ------------------------------------------------------------------ J36 the technician's OS list, count and agenda
+        // ------------------------------------------------------------------ the technician's OS list, count and agenda
 
         [Fact]
-        public async Task J36_TheTechnicianSeesHisAndHisLinkedTechniciansOpenOssWithEverythingAndHisAgenda()
+        public async Task TheTechnicianSeesHisAndHisLinkedTechniciansOpenOssWithEverythingAndHisAgenda()
         {
             Base(3200);
             Os(3200, 3200, ", Agendada, DataAgenda, HoraAgenda, \"Observações\"", ", 1, '2030-03-18 00:00:00.000', '1899-12-30 14:30:00.000', 'Trocar bateria'");
@@ -330,10 +330,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("Rua das Flores,100, Centro - Lins-SP", (string)agenda.Single()["endereco"]);
         }
 
-        // ------------------------------------------------------------------ J37 attendances and closing
+        // ------------------------------------------------------------------ attendances and closing
 
         [Fact]
-        public async Task J37_TheTechnicianRecordsAVisitAndClosesTheOsWithCauseSolutionAndLog()
+        public async Task TheTechnicianRecordsAVisitAndClosesTheOsWithCauseSolutionAndLog()
         {
             Base(3250);
             Os(3250, 3250);
@@ -354,7 +354,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J37_ClosingWithoutAttendanceWritesNoVisitAndTheBatchSavesTripsWithoutClosing()
+        public async Task ClosingWithoutAttendanceWritesNoVisitAndTheBatchSavesTripsWithoutClosing()
         {
             Base(3820);
             Os(3820, 3820);
@@ -375,10 +375,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("0", Api.Sql(@"SELECT MobileEncerrada FROM OSs WHERE ""Planílha"" = 3821"));
         }
 
-        // ------------------------------------------------------------------ J38 OS services
+        // ------------------------------------------------------------------ OS services
 
         [Fact]
-        public async Task J38_ServicesAreAddedByPriceAndByKmTotalledLoggedAndRemoved()
+        public async Task ServicesAreAddedByPriceAndByKmTotalledLoggedAndRemoved()
         {
             Base(3300);
             Os(3300, 3300);
@@ -409,7 +409,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("3301|108.0|216.0", Api.Sql(@"SELECT ""CodServiço"", ""Unitário"", Total FROM ""OSServiços"" WHERE ""Planílha"" = 3300"));
         }
 
-        // ------------------------------------------------------------------ J39 OS products used and the product search
+        // ------------------------------------------------------------------ OS products used and the product search
 
         static void Produtos(int u)
         {
@@ -418,7 +418,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J39_TheTechnicianFindsAProductAddsItTotalledAndRemovesIt()
+        public async Task TheTechnicianFindsAProductAddsItTotalledAndRemovesIt()
         {
             Base(3330);
             Os(3330, 3330);
@@ -442,7 +442,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J39_TheUnitsRulesRefuseASaleOnTheOsAndARentalProductWithoutCharge()
+        public async Task TheUnitsRulesRefuseASaleOnTheOsAndARentalProductWithoutCharge()
         {
             // Unit 3840 does not sell on the OS (entity 131 on, 214 off): a charged product is refused.
             Base(3840);
@@ -461,10 +461,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("Garantia|0.0|0.0", Api.Sql(@"SELECT Motivo, Liquido, TotalLiquido FROM OSProdutos WHERE ""Planílha"" = 3840"));
         }
 
-        // ------------------------------------------------------------------ J40 products to take back and traceability
+        // ------------------------------------------------------------------ products to take back and traceability
 
         [Fact]
-        public async Task J40_ProductsToTakeBackAreSavedTogetherUpdatedRemovedAndTheirTraceCodesKept()
+        public async Task ProductsToTakeBackAreSavedTogetherUpdatedRemovedAndTheirTraceCodesKept()
         {
             Base(3380);
             Os(3380, 3380);
@@ -499,10 +499,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("Sensor IVP 3380", (string)((JArray)Api.Json(body)).Single()["descricao"]);
         }
 
-        // ------------------------------------------------------------------ J41 OS problems
+        // ------------------------------------------------------------------ OS problems
 
         [Fact]
-        public async Task J41_AProblemIsRecordedWithItsDescriptionListedAndRemoved()
+        public async Task AProblemIsRecordedWithItsDescriptionListedAndRemoved()
         {
             Base(3400);
             Os(3400, 3400);
@@ -521,10 +521,10 @@ namespace WebApiServiceMobile.Tests
             Assert.True(status == 200, body);
         }
 
-        // ------------------------------------------------------------------ J42 technical reports
+        // ------------------------------------------------------------------ technical reports
 
         [Fact]
-        public async Task J42_AReportIsDatedTodayListedWithItsProductAndRemoved()
+        public async Task AReportIsDatedTodayListedWithItsProductAndRemoved()
         {
             Base(3420);
             Os(3420, 3420);
@@ -540,7 +540,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J42_ADirectSaleAddsToTheSameProductLineAndIsRefusedForAProductAlreadySold()
+        public async Task ADirectSaleAddsToTheSameProductLineAndIsRefusedForAProductAlreadySold()
         {
             Base(3850);
             Os(3850, 3850);
@@ -557,10 +557,10 @@ namespace WebApiServiceMobile.Tests
             Assert.StartsWith("O produto já consta como venda na OS, não aceitará venda direta!", (string)Api.Json(body));
         }
 
-        // ------------------------------------------------------------------ J43 checklists
+        // ------------------------------------------------------------------ checklists
 
         [Fact]
-        public async Task J43_TheOsChecklistComesWithItsQuestionsAndTheAnswersGiven()
+        public async Task TheOsChecklistComesWithItsQuestionsAndTheAnswersGiven()
         {
             Base(3450);
             Os(3450, 3450, ", CodCheckList", ", 3450");
@@ -581,7 +581,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J43_TheSupervisorsAnswersReplaceOnlyHisAndTheTechniciansReplaceAll()
+        public async Task TheSupervisorsAnswersReplaceOnlyHisAndTheTechniciansReplaceAll()
         {
             Base(3860);
             Os(3860, 3860);
@@ -599,10 +599,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("Supervisor", (string)((JArray)Api.Json(body)).Single()["titulo"]);
         }
 
-        // ------------------------------------------------------------------ J44 deliveries
+        // ------------------------------------------------------------------ deliveries
 
         [Fact]
-        public async Task J44_TheTechnicianSeesTheDeliveryToSignAndRefusesItWithAReason()
+        public async Task TheTechnicianSeesTheDeliveryToSignAndRefusesItWithAReason()
         {
             Base(3480);
             Os(3480, 3480);
@@ -627,10 +627,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("0|0|", Api.Sql(@"SELECT AutorizadoApp, AssinaMobile, ""MotivoNãoAutoriza"" FROM OSEntregas WHERE ""PlanílhaOS"" = 3480"));
         }
 
-        // ------------------------------------------------------------------ J45 vehicles, chips and trackers
+        // ------------------------------------------------------------------ vehicles, chips and trackers
 
         [Fact]
-        public async Task J45_TheVehicleOfTheOsGetsItsDataChipsTrackerAndQuestionnaireAndTheTrackerShowsItsChip()
+        public async Task TheVehicleOfTheOsGetsItsDataChipsTrackerAndQuestionnaireAndTheTrackerShowsItsChip()
         {
             Base(3500);
             Os(3500, 3500);
@@ -673,7 +673,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("3500", Api.Sql(@"SELECT ""CodVeículo"" FROM ""OSVeículosRetirar"" WHERE ""Planílha"" = 3500"));
         }
 
-        // ------------------------------------------------------------------ J46 photos and files of the OS
+        // ------------------------------------------------------------------ photos and files of the OS
 
         static async Task<int> Enviar(int unidade, int planilha, string nome, byte[] conteudo)
         {
@@ -692,7 +692,7 @@ namespace WebApiServiceMobile.Tests
         static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEUlEQVR4nGP4z8AARGDiPwMAHfAD/aAzCYkAAAAASUVORK5CYII=");
 
         [Fact]
-        public async Task J46_APhotoOfTheOsIsUploadedToTheUnitsFolderListedAndDeleted()
+        public async Task APhotoOfTheOsIsUploadedToTheUnitsFolderListedAndDeleted()
         {
             Base(3550);
             Os(3550, 3550);
@@ -715,7 +715,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J46_OnS3ThePhotoGoesToTheBucketAndIsListedBackAndDeleted()
+        public async Task OnS3ThePhotoGoesToTheBucketAndIsListedBackAndDeleted()
         {
             Base(3870);
             Os(3870, 3870);
@@ -739,10 +739,10 @@ namespace WebApiServiceMobile.Tests
             Assert.DoesNotContain("<Key>", await Api.Http.GetStringAsync("http://127.0.0.1:4568/arquivos?prefix=IntegraService/ArquivosMobile/OS0000003870"));
         }
 
-        // ------------------------------------------------------------------ J47 internal notes and canned texts
+        // ------------------------------------------------------------------ internal notes and canned texts
 
         [Fact]
-        public async Task J47_TheNotesOfSeveralOssAreSavedEachToItsOsAndTheUnitsTextsAreListed()
+        public async Task TheNotesOfSeveralOssAreSavedEachToItsOsAndTheUnitsTextsAreListed()
         {
             Base(3600);
             Os(3600, 3600);
@@ -763,10 +763,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("[{\"titulo\":\"Alarme\",\"texto\":\"Alarme testado.\"},{\"titulo\":\"Bateria\",\"texto\":\"Bateria substituída.\"}]", body);
         }
 
-        // ------------------------------------------------------------------ J48 the seller's notices and the customer's last OSs
+        // ------------------------------------------------------------------ the seller's notices and the customer's last OSs
 
         [Fact]
-        public async Task J48_ASupervisionVisitNotifiesTheSellerWhoListsItAndTheCustomersLastOssShowTheirVisits()
+        public async Task ASupervisionVisitNotifiesTheSellerWhoListsItAndTheCustomersLastOssShowTheirVisits()
         {
             Base(3620);
             Os(3620, 3620);
@@ -790,10 +790,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("Supervisão feita", (string)ultima["listaAtendimentos"][0]["observacoes"]);
         }
 
-        // ------------------------------------------------------------------ J49 the technician's route
+        // ------------------------------------------------------------------ the technician's route
 
         [Fact]
-        public async Task J49_TheRouteListsItsOpenOssAndTheTechnicianMarksThemAttended()
+        public async Task TheRouteListsItsOpenOssAndTheTechnicianMarksThemAttended()
         {
             Base(3650);
             Os(3650, 3650);
@@ -814,7 +814,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J49_TheRoutesByFilterListTheirOssWithContactAndReopening()
+        public async Task TheRoutesByFilterListTheirOssWithContactAndReopening()
         {
             Base(3900);
             Os(3900, 3900, @", DataReabertura, ""UsuárioReabertura"", MotivoReabertura", ", '2025-03-05 10:00:00.000', 'sup3900', 'Alarme disparou de novo'");
@@ -831,12 +831,12 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(new DateTime(1900, 1, 1), (DateTime)oss[1]["dataReabertura"]);
         }
 
-        // ------------------------------------------------------------------ J50 the supervisor's queue
+        // ------------------------------------------------------------------ the supervisor's queue
 
         static readonly object SemFiltros = new { statusOs = new string[0], tecnicos = new int[0], tipoOs = new string[0] };
 
         [Fact]
-        public async Task J50_TheSupervisorSeesHisPendingOssDistributesThemListsThemAndRecordsAVisitWithASurvey()
+        public async Task TheSupervisorSeesHisPendingOssDistributesThemListsThemAndRecordsAVisitWithASurvey()
         {
             Base(3680);
             Api.Sql("UPDATE Unidades SET OSSupervisorOSM = 1 WHERE CodUnidade = 3680;");
@@ -872,7 +872,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J50_ReassigningAnOsOfSigmaNamesTheNewTechnicianAsTheInstallerThere()
+        public async Task ReassigningAnOsOfSigmaNamesTheNewTechnicianAsTheInstallerThere()
         {
             Base(3880);
             Os(3880, 3880, ", OSSigma, EmpresaSigma", ", 38800, 3880");
@@ -885,7 +885,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("3885", Api.Sql("SELECT ID_INSTALADOR FROM dbOrdem WHERE ID_ORDEM = 38800", SigmaDb));
         }
 
-        // ------------------------------------------------------------------ J51 the supervisor opens and reschedules OSs
+        // ------------------------------------------------------------------ the supervisor opens and reschedules OSs
 
         static object NovaOs(int u, string inicio, string fim) => new
         {
@@ -906,7 +906,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J51_TheSupervisorOpensAScheduledOsWithItsDefaultServiceAndTheTechnicianIsNotified()
+        public async Task TheSupervisorOpensAScheduledOsWithItsDefaultServiceAndTheTechnicianIsNotified()
         {
             UnidadeOs(3730);
             var (status, body) = await Api.Send(HttpMethod.Put, "api/SupervisorOsCadastro?abreOSMonitoramento=false", Newtonsoft.Json.JsonConvert.SerializeObject(NovaOs(3730, "2030-04-01T09:00:00", "2030-04-01T11:30:00")), Tecnico);
@@ -922,7 +922,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J51_AClashingScheduleIsRefusedAndPostponingNeedsAnApprovalFirst()
+        public async Task AClashingScheduleIsRefusedAndPostponingNeedsAnApprovalFirst()
         {
             UnidadeOs(3890);
             Api.Sql("UPDATE Unidades SET OSSolicitaMotivoAgenda = 1 WHERE CodUnidade = 3890;");
@@ -953,10 +953,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("> Agendamento alterado conforme o motivo: Cliente pediu", Api.Sql($@"SELECT EventosOS FROM OSs WHERE ""Planílha"" = {planilha}"));
         }
 
-        // ------------------------------------------------------------------ J52 the technicians' status and last positions
+        // ------------------------------------------------------------------ the technicians' status and last positions
 
         [Fact]
-        public async Task J52_TheSupervisorSeesHisTechniciansLastPositionsAndTheirOpenOssByDeadline()
+        public async Task TheSupervisorSeesHisTechniciansLastPositionsAndTheirOpenOssByDeadline()
         {
             Base(3780);
             Api.Sql(@"INSERT INTO ""GeoLocalização"" (CodCliente, DataEvento, Latitude, Longitude, Atividade) VALUES

@@ -28,7 +28,7 @@ namespace WebApiServiceMobile.Tests
         static async Task<JArray> Estado(string servico) => JArray.Parse(await Stubs.GetStringAsync("_stubs/estado/" + servico));
         static async Task<JArray> Outbox(string servico) => JArray.Parse(await Stubs.GetStringAsync("_stubs/outbox/" + servico));
 
-        // ---------------------------------------------------------------- J53 Horus login, user config, units
+        // ---------------------------------------------------------------- Horus login, user config, units
 
         [Fact]
         public async Task HorusSignInAndUserCheckStayBehindTheLicence()
@@ -78,7 +78,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(401, (await Api.Post("api/horus/validar-usuario", new { usuario = "horus4014@exemplo.com.br" })).Status);
         }
 
-        // ---------------------------------------------------------------- J54 filters and staff lists
+        // ---------------------------------------------------------------- filters and staff lists
 
         static void EquipeUnidade4100()
         {
@@ -140,7 +140,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(403, (await Api.Post("api/horus/dados-filtros", new { usuario = "HORUS4101" }, token)).Status);
         }
 
-        // ---------------------------------------------------------------- J55 live map and position trails
+        // ---------------------------------------------------------------- live map and position trails
 
         static void PosicoesUnidade4200()
         {
@@ -199,7 +199,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(403, (await Api.Post("api/horus/lista-tecnicos-mapa", new { unidades = new int[0] }, Horus("horus4201"))).Status);
         }
 
-        // ---------------------------------------------------------------- J56 employee photos
+        // ---------------------------------------------------------------- employee photos
 
         [Fact]
         public async Task EmployeePhotosComeAsThumbnailsAndMissingFilesAreLeftOut()
@@ -230,7 +230,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(42, BitConverter.ToInt32(bmp, 22));
         }
 
-        // ---------------------------------------------------------------- J57 technician timeline
+        // ---------------------------------------------------------------- technician timeline
 
         [Fact]
         public async Task TheTechnicianTimelineDescribesTheDaysNotifications()
@@ -255,7 +255,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(0, (int)eventos[1]["codOs"]);    // the OS is another technician's
         }
 
-        // ---------------------------------------------------------------- J58 OS search, details, timeline, map
+        // ---------------------------------------------------------------- OS search, details, timeline, map
 
         static void OSsUnidade4600()
         {
@@ -336,7 +336,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(new[] { 4650, 4651 }, Api.Json(body).Select(o => (int)o["codigo"]).OrderBy(c => c));
         }
 
-        // ---------------------------------------------------------------- J59 route planning
+        // ---------------------------------------------------------------- route planning
 
         static void RotaUnidade4800()
         {
@@ -450,7 +450,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("Deve ser informado um ponto final para rota", (string)Api.Json(body));
         }
 
-        // ---------------------------------------------------------------- J60 AllManager unit data, Firebase document id
+        // ---------------------------------------------------------------- AllManager unit data, Firebase document id
 
         [Fact]
         public async Task UnitDataAddsUpCashDuesSalesAndOSsPerCompanyAndKeepsTheFirebaseDocumentId()
@@ -513,7 +513,7 @@ namespace WebApiServiceMobile.Tests
             Assert.False((bool)Api.Json(body));
         }
 
-        // ---------------------------------------------------------------- J61 AllManager customer list
+        // ---------------------------------------------------------------- AllManager customer list
 
         [Fact]
         public async Task CustomersAreFoundByCodeNameOrDocumentInTheUnit()
@@ -547,7 +547,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("É necessário informar pelos menos 3 caracteres.", (string)Api.Json(body));
         }
 
-        // ---------------------------------------------------------------- J62 AllManager login/logout audit
+        // ---------------------------------------------------------------- AllManager login/logout audit
 
         [Fact]
         public async Task LoginAndLogoutOfTheManagerAppReachTheMetricsService()
@@ -566,7 +566,7 @@ namespace WebApiServiceMobile.Tests
             Assert.All(registros, r => Assert.Equal("ger4920@exemplo.com.br", (string)r["email"]));
         }
 
-        // ---------------------------------------------------------------- J63 AllManager SAC
+        // ---------------------------------------------------------------- AllManager SAC
 
         [Fact]
         public async Task SacTicketTypesAndANewTicket()
@@ -598,7 +598,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("1|Joana Silva 4931|Texto corrigido|H3", Api.Sql($@"SELECT COUNT(*) OVER (), Contato, ""Reclamação"", Tipo FROM ""SACReclamações"" WHERE Cliente = 4931"));
         }
 
-        // ---------------------------------------------------------------- J64 AllManager calendar
+        // ---------------------------------------------------------------- AllManager calendar
 
         [Fact]
         public async Task TheCalendarListsTheUsersActiveEventsOfToday()
@@ -620,7 +620,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("01:00:00", (string)eventos[1]["Duracao"]);
         }
 
-        // ---------------------------------------------------------------- J65 AllManager OS creation and lookups
+        // ---------------------------------------------------------------- AllManager OS creation and lookups
 
         [Fact]
         public async Task AnOsFromTheManagerAppTakesTheUnitsNextNumberAndTheTechniciansManager()
@@ -666,7 +666,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("N|||48", Api.Sql(@"SELECT Prioridade, ""Técnico"", Getec, CAST(ROUND((julianday(DataEntrega) - julianday(DataAbertura)) * 24) AS int) FROM OSs WHERE Cliente = 4957"));
         }
 
-        // ---------------------------------------------------------------- J66 AllManager prospect creation
+        // ---------------------------------------------------------------- AllManager prospect creation
 
         static object Prospect(string nome, string fone, string endereco) => new
         {
@@ -719,7 +719,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("2", Api.Sql("SELECT COUNT(*) FROM Prospects WHERE Unidade = 4964"));
         }
 
-        // ---------------------------------------------------------------- J67 AllManager user sync
+        // ---------------------------------------------------------------- AllManager user sync
 
         static void GerenteGer4970() => Api.Sql($@"INSERT OR REPLACE INTO Unidades (CodUnidade, Unidade, DocumentIDFirebase) VALUES (4970, 'Unidade 4970', 'fb-4970'), (4971, 'Unidade 4971', NULL);
             INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade, Fantasia) VALUES (4970, 4970, 'Empresa 4970'), (4971, 4970, 'Empresa 4971 restrita'), (4972, 4971, 'Empresa 4972');

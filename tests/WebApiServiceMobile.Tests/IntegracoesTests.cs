@@ -26,7 +26,7 @@ namespace WebApiServiceMobile.Tests
             return Api.Http.SendAsync(req).ContinueWith(t => ((int)t.Result.StatusCode, t.Result.Content.ReadAsStringAsync().Result));
         }
 
-        // ------------------------------------------------------------ J96 MBX, J97 URA: the customer's open receivables
+        // ------------------------------------------------------------ MBX, URA: the customer's open receivables
 
         static void ClienteComDuplicatas(int cliente, string documento)
         {
@@ -99,7 +99,7 @@ namespace WebApiServiceMobile.Tests
             Assert.False((bool)Api.Json(body)["valido"]);
         }
 
-        // ------------------------------------------------------------ J98 e-mail, J99 SMS
+        // ------------------------------------------------------------ e-mail, SMS
 
         [Fact]
         public async Task EmailGoesToEachAddressOfTheList()
@@ -158,7 +158,7 @@ namespace WebApiServiceMobile.Tests
             Assert.DoesNotContain(await Outbox("sms-notifica", antes), m => (string)m["para"] == "11999996006");
         }
 
-        // ------------------------------------------------------------ J100-J103 Sigma Desk (the monitoring centre's own database)
+        // ------------------------------------------------------------ Sigma Desk (the monitoring centre's own database)
 
         static readonly string Sigma = Path.Combine(Api.RunDir, "www/App_Data/sigma.db");
         const string Central = "unidade=6000&empresaSigma=6000&chave=6100&particao=01&usuario=web&usuarioService=tec6000";
@@ -388,7 +388,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(new[] { "E130|3|Falso alarme", "E350||" }, Api.Json(body).Select(e => $"{e["evento"]}|{e["aux"]}|{e["observacao"]}"));
         }
 
-        // ------------------------------------------------------------ J104-J107 Sigma Cloud (the platform's stand-in keeps what it gets)
+        // ------------------------------------------------------------ Sigma Cloud (the platform's stand-in keeps what it gets)
 
         static readonly HttpClient Plataformas = new HttpClient();
 
@@ -560,7 +560,7 @@ namespace WebApiServiceMobile.Tests
                          Api.Json(body).Where(e => (string)e["aux"] == marca).Select(e => $"{e["evento"]}|{e["descricao"]}|{(DateTimeOffset)e["dataEvento"]:yyyy-MM-dd HH:mm}"));
         }
 
-        // ------------------------------------------------------------ J108-J109 Remoty
+        // ------------------------------------------------------------ Remoty
 
         static async Task Remoty(int equipamento)
         {
@@ -634,7 +634,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Empty(Api.Json(body));
         }
 
-        // ------------------------------------------------------------ J110 Moni (the monitoring server runs the SQL it gets)
+        // ------------------------------------------------------------ Moni (the monitoring server runs the SQL it gets)
 
         static async Task<JToken> MoniSql(string acao, string comando)
         {
@@ -685,7 +685,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("Não foi possível obter a partição do cliente no Service.", body);
         }
 
-        // ------------------------------------------------------------ J111-J112 SoWill (key 6501 of company 6500)
+        // ------------------------------------------------------------ SoWill (key 6501 of company 6500)
 
         static async Task SoWill()
         {
@@ -747,7 +747,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("002|A", Api.Json(body).Where(z => (string)z["descricao"] == zona).Select(z => $"{z["auxiliar"]}|{z["situacao"]}").Single());
         }
 
-        // ------------------------------------------------------------ J113 Sentinela
+        // ------------------------------------------------------------ Sentinela
 
         [Fact]
         public async Task SentinelaListsTheAccountsSetsMaintenanceAndReadsTheHistory()
@@ -782,7 +782,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("Cliente não possui conta no Sentinela", body);
         }
 
-        // ------------------------------------------------------------ J95 IntegraDocs (a document by the hash of its link)
+        // ------------------------------------------------------------ IntegraDocs (a document by the hash of its link)
 
         /// <summary>The link's hash: HashBase64 (Inside.Cryptography) of the 3-character document type and the identifier.</summary>
         static string Hash(string tipo, int identificador)
@@ -850,7 +850,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("Não existem documentos com os parâmetros informados.", (string)Api.Json(body));
         }
 
-        // ------------------------------------------------------------ J114 partner OS integration ("hash" header)
+        // ------------------------------------------------------------ partner OS integration ("hash" header)
 
         static void EmpresaParceira() =>
             Api.Sql(@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade, Fantasia, CGC, ChaveBearerSecreJalralix) VALUES (6000, 6000, 'Empresa 6000', '12.345.678/0001-90', 'hash-6000');");
@@ -924,7 +924,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("6300", Api.Sql("SELECT Codigo FROM DadosEntidades WHERE CodEntidade = 16;"));
         }
 
-        // ------------------------------------------------------------ J115 Evbetor OS integration (token EvbetorToken)
+        // ------------------------------------------------------------ Evbetor OS integration (token EvbetorToken)
 
         /// <summary>The partner's token: the appSetting EvbetorToken of the run's www/Web.config (start.sh makes it).</summary>
         static (string, string) Evbetor() => ("Authorization", "Bearer " + XDocument.Load(Path.Combine(Api.RunDir, "www/Web.config")).Descendants("add")

@@ -67,10 +67,10 @@ namespace WebApiServiceMobile.Tests
                                'V', 'VENDEDOR{u}', 800, 150, 90, 0, 'cliente{u}@exemplo.com.br', '123.456.789-09', 'Alarme {codigo}', '');");
         }
 
-        // ------------------------------------------------------------------ J16 quote list, read, templates, observations
+        // ------------------------------------------------------------------ quote list, read, templates, observations
 
         [Fact]
-        public async Task J16_SellerListsAndReadsAQuoteAndGetsTheTemplatesAndObservations()
+        public async Task SellerListsAndReadsAQuoteAndGetsTheTemplatesAndObservations()
         {
             Unidade(2016);
             Produto(2016, 2016, "Central de alarme 2016", 800, 5);
@@ -99,7 +99,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J16_ListKeepsToTheChosenStatusesAndHidesQuotesPastTheUnitsExtraValidity()
+        public async Task ListKeepsToTheChosenStatusesAndHidesQuotesPastTheUnitsExtraValidity()
         {
             Unidade(2116);
             Api.Sql("INSERT INTO DadosEntidades (CodEntidade, Codigo, Unidade) VALUES (42, '5', 2116);");   // 5 days beyond Validade
@@ -116,10 +116,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(new[] { 2117 }, (await Get(Lista(false, true))).Select(o => (int)o["numOrcamento"]));
         }
 
-        // ------------------------------------------------------------------ J17 item catalogue and price lookup
+        // ------------------------------------------------------------------ item catalogue and price lookup
 
         [Fact]
-        public async Task J17_SellerSearchesProductsServicesAndExtrasWithThePriceTable()
+        public async Task SellerSearchesProductsServicesAndExtrasWithThePriceTable()
         {
             Unidade(2017);
             Produto(2017, 2017, "Central 2017", 800, 5);
@@ -147,7 +147,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J17_ProductGroupsBlockedForTheSellerAreLeftOut()
+        public async Task ProductGroupsBlockedForTheSellerAreLeftOut()
         {
             Unidade(2117);
             Produto(2117, 2117, "Central 2117", 800, 5);
@@ -162,7 +162,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(new[] { 2117 }, bloqueado.Select(p => (int)p["codProduto"]));
         }
 
-        // ------------------------------------------------------------------ J18 save, update, duplicate, reopen, deactivate, log
+        // ------------------------------------------------------------------ save, update, duplicate, reopen, deactivate, log
 
         // What the app sends to save a new quote from a template: the quote and the seller's settings.
         static object NovoOrcamento(int u, int modelo) => new
@@ -179,7 +179,7 @@ namespace WebApiServiceMobile.Tests
         };
 
         [Fact]
-        public async Task J18_SellerSavesAQuoteFromATemplateDuplicatesReopensAndLogsIt()
+        public async Task SellerSavesAQuoteFromATemplateDuplicatesReopensAndLogsIt()
         {
             Unidade(2018);
             Produto(2019, 2018, "Central 2018", 800, 5);
@@ -208,7 +208,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J18_OnlyAUserAllowedToDeleteQuotesDeactivatesOne()
+        public async Task OnlyAUserAllowedToDeleteQuotesDeactivatesOne()
         {
             Unidade(2118);
             Orcamento(2122, 2118);
@@ -224,7 +224,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J18_DuplicatingAnExpiredQuoteTakesTodaysPrices()
+        public async Task DuplicatingAnExpiredQuoteTakesTodaysPrices()
         {
             Unidade(2218);
             Produto(2218, 2218, "Central 2218", 800, 5);
@@ -238,7 +238,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(950m, (decimal)(await Send(HttpMethod.Post, "api/Orcamento?enviaEmail=false&vencido=true", Copia()))["produtos"][0]["precoVenda"]);
         }
 
-        // ------------------------------------------------------------------ J19 closing and its validations
+        // ------------------------------------------------------------------ closing and its validations
 
         // The quote as the app sends it to be closed: read back, with the customer's data completed on the device.
         static async Task<JObject> ParaFechar(int numero, int empresa)
@@ -254,7 +254,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J19_SellerValidatesAndClosesAQuote()
+        public async Task SellerValidatesAndClosesAQuote()
         {
             Unidade(2019);
             Produto(2020, 2019, "Central 2019", 800, 5);
@@ -283,7 +283,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J19_ClosingChecksStopAtACancelledProductListEveryShortageAndFindPlatesInOtherInstallations()
+        public async Task ClosingChecksStopAtACancelledProductListEveryShortageAndFindPlatesInOtherInstallations()
         {
             Unidade(2119);
             Produto(2120, 2119, "Central 2119", 800, 1);
@@ -312,7 +312,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("Existem veículos com placas que já estão em instalação!", (string)Api.Json((await Api.Post("api/Veiculo", Orc(), Servico)).Body));
         }
 
-        // ------------------------------------------------------------------ J20 PDF, e-mail, template configuration
+        // ------------------------------------------------------------------ PDF, e-mail, template configuration
 
         // The unit's files folder (DadosEntidades 87), where the quote PDF is written.
         static string PastaArquivos(int u)
@@ -324,7 +324,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J20_QuotePdfIsMadeAndEMailedToTheContact()
+        public async Task QuotePdfIsMadeAndEMailedToTheContact()
         {
             Unidade(2020);
             string pasta = PastaArquivos(2020);
@@ -367,7 +367,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J20_QuoteEMailWithTheUnitsDocxTemplateSendsThePdfTheConverterMade()
+        public async Task QuoteEMailWithTheUnitsDocxTemplateSendsThePdfTheConverterMade()
         {
             Unidade(2222);
             string pasta = PastaArquivos(2222), modelo = Path.Combine(Api.RunDir, "modelo2222.docx");
@@ -396,7 +396,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J20_TemplateConfigCheckFindsTheOfficeSuiteAndReportsWhatIsWrong()
+        public async Task TemplateConfigCheckFindsTheOfficeSuiteAndReportsWhatIsWrong()
         {
             Unidade(2120);
             Unidade(2220);
@@ -426,14 +426,14 @@ namespace WebApiServiceMobile.Tests
             Assert.StartsWith("Ocorreu um erro na geração do documento", (string)Api.Json(body));
         }
 
-        // ------------------------------------------------------------------ J21 approvals asked from the mobile app
+        // ------------------------------------------------------------------ approvals asked from the mobile app
 
         // A manager of unit u: user gerente{u}, password "GER{u}", approval level 'nivel'.
         static void Gerente(int u, int nivel) =>
             Api.Sql($@"INSERT INTO Senhas (""IDUsuário"", ""Usuário"", SenhaSis, ""NívelLiberação"") VALUES ({u}, 'gerente{u}', '{Cripto($"GER{u}")}', {nivel});");
 
         [Fact]
-        public async Task J21_SellerAsksForAnApprovalAndAManagerGrantsItOnTheDevice()
+        public async Task SellerAsksForAnApprovalAndAManagerGrantsItOnTheDevice()
         {
             Unidade(2021);
             Orcamento(2021, 2021);
@@ -455,7 +455,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J21_AWrongPasswordOrATooLowLevelDoesNotApprove()
+        public async Task AWrongPasswordOrATooLowLevelDoesNotApprove()
         {
             Unidade(2121);
             Gerente(2121, 1);
@@ -470,10 +470,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("true", await Liberar("GER2121"));
         }
 
-        // ------------------------------------------------------------------ J22 management approval requests (api/v3)
+        // ------------------------------------------------------------------ management approval requests (api/v3)
 
         [Fact]
-        public async Task J22_ManagerAppListsTodaysPendingRequestsAndApprovesOrDenies()
+        public async Task ManagerAppListsTodaysPendingRequestsAndApprovesOrDenies()
         {
             string hoje = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
             Api.Sql($@"INSERT INTO ""Liberações"" (CodInterno, ""Usuário"", Data, Mensagem, ""Nível"", Ok, Unidade) VALUES
@@ -497,7 +497,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Empty(Api.Json((await Api.Get("api/v3/LiberacaoGerencial?unidade=2022")).Body));
         }
 
-        // ------------------------------------------------------------------ J23-J25 digital acceptance
+        // ------------------------------------------------------------------ digital acceptance
 
         // A unit ready for digital acceptances of its quotes: the API's external address, the sender (SMTP stand-in), the
         // contracts and files folders, and quote u with its PDF made by the program. Returns the PDF's path.
@@ -542,7 +542,7 @@ namespace WebApiServiceMobile.Tests
         static readonly byte[] Png = File.ReadAllBytes(Path.Combine(Api.Root, "002_WebApiServiceMobile/AceiteDigital/assets/comprovante/favicon.png"));
 
         [Fact]
-        public async Task J23_AcceptanceOfAQuoteIsSentByEMailToTheCustomerAndItsWitness()
+        public async Task AcceptanceOfAQuoteIsSentByEMailToTheCustomerAndItsWitness()
         {
             string pdf = await AceiteUnidade(2023);
             Api.Sql("INSERT INTO AceiteDigitalTestemunha (CodInterno, Nome, Email, Cpf, Unidade) VALUES (2023, 'Testemunha 2023', 'testemunha2023@exemplo.com.br', '111.111.111-11', 2023);");
@@ -569,7 +569,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J23_WhatsAppAcceptanceGoesThroughSyvaniaWithAShortLinkAndAPendingOneBlocksANewOne()
+        public async Task WhatsAppAcceptanceGoesThroughSyvaniaWithAShortLinkAndAPendingOneBlocksANewOne()
         {
             string pdf = await AceiteUnidade(2123);
             Api.Sql($@"UPDATE Unidades SET SyvaniaApi = 'http://127.0.0.1:8089/syvania/', SyvaniaLogin = 'seg2123', SyvaniaPass = '{Cripto("SENHA1")}',
@@ -603,7 +603,7 @@ namespace WebApiServiceMobile.Tests
         // the Microsoft one issued).
         // Keys 75xx (unit 7523; the unit helper also writes customers 7823 and 8123).
         [Fact]
-        public async Task J23_AnOAuthSenderRefreshesTheMicrosoftTokenAndSignsInToSmtpWithIt()
+        public async Task AnOAuthSenderRefreshesTheMicrosoftTokenAndSignsInToSmtpWithIt()
         {
             string pdf = await AceiteUnidade(7523);
             Api.Sql(@"UPDATE RemetenteAceiteBravezaico SET AutenticaOAuth = 1, Usuario = 'aceite7523@exemplo.com.br', Senha = NULL WHERE CodUnidade = 7523;
@@ -617,7 +617,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J24_CustomerAndWitnessSignAndBothGetTheCertificate()
+        public async Task CustomerAndWitnessSignAndBothGetTheCertificate()
         {
             string pdf = await AceiteUnidade(2024);
             Api.Sql("INSERT INTO AceiteDigitalTestemunha (CodInterno, Nome, Email, Cpf, Unidade) VALUES (2024, 'Testemunha 2024', 'testemunha2024@exemplo.com.br', '111.111.111-11', 2024);");
@@ -646,7 +646,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J24_RefusalInvalidSignatureRequiredPhotoAndCancellation()
+        public async Task RefusalInvalidSignatureRequiredPhotoAndCancellation()
         {
             string pdf = await AceiteUnidade(2124);
 
@@ -689,7 +689,7 @@ namespace WebApiServiceMobile.Tests
         static (int, string) Resposta((int Status, string Body) r) => (r.Status, (string)Api.Json(r.Body));
 
         [Fact]
-        public async Task J25_PortalListsTheCustomersAcceptancesAndDownloadsTheDocument()
+        public async Task PortalListsTheCustomersAcceptancesAndDownloadsTheDocument()
         {
             string pdf = await AceiteUnidade(2025);
             string portal = Api.Token("2025", "Portal");
@@ -711,10 +711,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(documento, 0, 4));
         }
 
-        // ------------------------------------------------------------------ J26 customer lookup for seller and technician
+        // ------------------------------------------------------------------ customer lookup for seller and technician
 
         [Fact]
-        public async Task J26_SellerLooksUpACustomersContractReceivablesAndInstalledEquipment()
+        public async Task SellerLooksUpACustomersContractReceivablesAndInstalledEquipment()
         {
             Unidade(2026);
             Api.Sql(@"UPDATE Clientes SET ValorNF = 300, ValorComodato = 50, ValorME = 300, Modalidade = 'L', DiaVencimento = 10, DataCadastro = '2025-03-01 00:00:00.000'
@@ -752,17 +752,17 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J26_FinancialHistoryIsClosedToAUserWithTheFormRestricted()
+        public async Task FinancialHistoryIsClosedToAUserWithTheFormRestricted()
         {
             Api.Sql(@"INSERT INTO ""FormuláriosRestritos"" (""Usuário"", ""Formulário"") VALUES ('tecnico2126', 'HistóricoFinanceiro'), ('tecnico2127', 'Orçamentos');");
             Assert.False((bool)await Get("api/Cliente?usuario=tecnico2126"));
             Assert.True((bool)await Get("api/Cliente?usuario=tecnico2127"));
         }
 
-        // ------------------------------------------------------------------ J27 customer referrals
+        // ------------------------------------------------------------------ customer referrals
 
         [Fact]
-        public async Task J27_ReferralsListActiveCustomersWhenTheUnitUsesThem()
+        public async Task ReferralsListActiveCustomersWhenTheUnitUsesThem()
         {
             Unidade(2027);
             Unidade(2127);
@@ -778,10 +778,10 @@ namespace WebApiServiceMobile.Tests
             Assert.DoesNotContain(2228, codigos);
         }
 
-        // ------------------------------------------------------------------ J28 after-sales records and candidates
+        // ------------------------------------------------------------------ after-sales records and candidates
 
         [Fact]
-        public async Task J28_AfterSalesContactIsRecordedEditedAndDeleted()
+        public async Task AfterSalesContactIsRecordedEditedAndDeleted()
         {
             Unidade(2028);
             Api.Sql(@"INSERT INTO ""Veículos"" (""CodVeículo"", ""Veículo"", Placa, Ativo, Unidade) VALUES (2028, 'Gol 2028', 'GOL2028', 1, 2028), (2029, 'Uno 2028', 'UNO2028', 0, 2028);
@@ -811,10 +811,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Empty(await Send(HttpMethod.Delete, "api/PosVenda", new { codInterno = codigo, codCliente = 2028 }));
         }
 
-        // ------------------------------------------------------------------ J29 tasks
+        // ------------------------------------------------------------------ tasks
 
         [Fact]
-        public async Task J29_SellerAssignsATaskToAUserForACustomer()
+        public async Task SellerAssignsATaskToAUserForACustomer()
         {
             Unidade(2029);
             Api.Sql(@"INSERT INTO Senhas (""IDUsuário"", ""Usuário"") VALUES (2029, 'ana2029');
@@ -837,10 +837,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("Cliente Vinculado: <b>2029 - Cliente 2029</b>", Api.Sql(@"SELECT ""LogAlterações"" FROM Tarefas WHERE ClienteVinculado = 2029"));
         }
 
-        // ------------------------------------------------------------------ J30 reference data
+        // ------------------------------------------------------------------ reference data
 
         [Fact]
-        public async Task J30_CompaniesEntitiesAndPaymentMethodsOfTheUser()
+        public async Task CompaniesEntitiesAndPaymentMethodsOfTheUser()
         {
             Unidade(2030);
             Unidade(2130);
@@ -870,20 +870,20 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(new[] { 2030, 2031 }, (await Get("api/FormaPagamento?codEmpresa=2130")).Select(f => (int)f["codFormaPagamento"]).Where(c => c >= 2030 && c < 2040));
         }
 
-        // ------------------------------------------------------------------ J31 technical sheet
+        // ------------------------------------------------------------------ technical sheet
 
         [Fact]
-        public async Task J31_TechnicalSheetOfAProspectIsSaved()
+        public async Task TechnicalSheetOfAProspectIsSaved()
         {
             Api.Sql("INSERT INTO Prospects (CodProspect, Nome) VALUES (2031, 'Prospect 2031');");
             Assert.True((bool)await Send(HttpMethod.Post, "api/FichaTecnica?codProspect=2031&fichaCadastral=" + Uri.EscapeDataString("{\"area\":120,\"pavimentos\":2}")));
             Assert.Equal("{\"area\":120,\"pavimentos\":2}", Api.Sql("SELECT Ficha FROM Prospects WHERE CodProspect = 2031"));
         }
 
-        // ------------------------------------------------------------------ J32 address lookup (geocoding and ViaCEP stand-ins)
+        // ------------------------------------------------------------------ address lookup (geocoding and ViaCEP stand-ins)
 
         [Fact]
-        public async Task J32_AddressFromCoordinatesAndFromACep()
+        public async Task AddressFromCoordinatesAndFromACep()
         {
             var endereco = await Get("api/Endereco?latitude=-23.5649&longitude=-46.652");
             Assert.Equal("Avenida Paulista|1000|São Paulo|SP|01310-100",
@@ -895,7 +895,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J32_AnUnknownCepIsRetriedAsTheCitysGeneralCepAndThenRefused()
+        public async Task AnUnknownCepIsRetriedAsTheCitysGeneralCepAndThenRefused()
         {
             var endereco = await Get("api/Endereco?cep=95701-123&isCep=false");     // 95701 is retried as 95700-000
             Assert.Equal("Bento Gonçalves|95700-000", $"{endereco["cidade"]}|{endereco["cep"]}");

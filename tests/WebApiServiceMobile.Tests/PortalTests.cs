@@ -76,10 +76,10 @@ namespace WebApiServiceMobile.Tests
                        VALUES ({empresa}, {formaPagamento}, '237', '2', '1234', '5', '0012345', '6', '09', 'Pagável em qualquer banco', 'N', 2, 1, 0);");
         }
 
-        // ------------------------------------------------------------------ J68 portal admin configuration
+        // ------------------------------------------------------------------ portal admin configuration
 
         [Fact]
-        public async Task J68_AdminSavesTheUnitsPortalSettingsPhoneAndCss()
+        public async Task AdminSavesTheUnitsPortalSettingsPhoneAndCss()
         {
             Api.Sql(@"INSERT INTO Unidades (CodUnidade, Unidade) VALUES (5020, 'Unidade 5020');
                       INSERT INTO Empresas (CodEmpresa, Unidade) VALUES (5021, 5020);");
@@ -119,7 +119,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J68_DefaultCompanyForOssMustBelongToTheUnit()
+        public async Task DefaultCompanyForOssMustBelongToTheUnit()
         {
             Api.Sql(@"INSERT INTO Unidades (CodUnidade, Unidade) VALUES (5600, 'Unidade 5600'), (5601, 'Unidade 5601');
                       INSERT INTO Empresas (CodEmpresa, Unidade) VALUES (5602, 5601);");
@@ -140,10 +140,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(401, (await Api.Post("api/Portal", new[] { config }, Portal(5600))).Status);
         }
 
-        // ------------------------------------------------------------------ J69 public theme, units, social links
+        // ------------------------------------------------------------------ public theme, units, social links
 
         [Fact]
-        public async Task J69_ThemeAndSocialLinksOfTheUnitThePortalIsServedFrom()
+        public async Task ThemeAndSocialLinksOfTheUnitThePortalIsServedFrom()
         {
             string endereco = new Uri(Api.BaseUrl).GetLeftPart(UriPartial.Authority);
             Api.Sql($@"INSERT INTO Unidades (CodUnidade, Unidade, ""EndereçoExternoIntegra"") VALUES (5040, 'Unidade 5040', '{endereco}');
@@ -174,10 +174,10 @@ namespace WebApiServiceMobile.Tests
             }
         }
 
-        // ------------------------------------------------------------------ J70 access logs
+        // ------------------------------------------------------------------ access logs
 
         [Fact]
-        public async Task J70_AccessesOfAPeriodAndPerCustomer()
+        public async Task AccessesOfAPeriodAndPerCustomer()
         {
             Api.Sql(@"INSERT INTO Clientes (CodCliente, Nome, Unidade) VALUES (5060, 'Ana Acessos 5060', 5060), (5061, 'Bruno Acessos 5061', 5060);
                       INSERT INTO LogAcessoPortal (Cliente, DataLogin) VALUES (5060, '2031-03-10 10:00:00.000'), (5060, '2031-03-12 09:00:00.000'),
@@ -195,10 +195,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(400, (await Api.Get("api/Portal?dataIni=ontem&dataFim=2031-03-01", Servico)).Status);
         }
 
-        // ------------------------------------------------------------------ J71 e-mail configuration test
+        // ------------------------------------------------------------------ e-mail configuration test
 
         [Fact]
-        public async Task J71_TestMessageGoesFromTheConfiguredSender()
+        public async Task TestMessageGoesFromTheConfiguredSender()
         {
             var (status, body) = await Api.Post("api/portal/testaemail", new { email = "remetente5080@exemplo.com.br", nome = "Portal 5080 ", copia = false }, Servico);
             Assert.Equal("true", body);
@@ -213,7 +213,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J71_NoSenderAddressNoMessage()
+        public async Task NoSenderAddressNoMessage()
         {
             Assert.Equal("false", (await Api.Post("api/portal/testaemail", new { email = "", nome = "Portal 5610", copia = false }, Servico)).Body);
 
@@ -224,10 +224,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Null(await UltimoEmailPara("destino5611@exemplo.com.br"));
         }
 
-        // ------------------------------------------------------------------ J72 profile, easy access, data-change request
+        // ------------------------------------------------------------------ profile, easy access, data-change request
 
         [Fact]
-        public async Task J72_CustomerUpdatesTheProfileAndTheUnitIsNotified()
+        public async Task CustomerUpdatesTheProfileAndTheUnitIsNotified()
         {
             UnidadeComPortal(5100);
             Cliente(5100, 5100);
@@ -262,7 +262,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J72_TheFullProfileStaysBehindThePortalLicence()
+        public async Task TheFullProfileStaysBehindThePortalLicence()
         {
             // The unit's module mask doesn't enable the portal and the licence stand-in refuses: the profile isn't served.
             UnidadeComPortal(5620);
@@ -272,10 +272,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("O Portal do Cliente não está liberado para esta unidade", body);
         }
 
-        // ------------------------------------------------------------------ J73 password change
+        // ------------------------------------------------------------------ password change
 
         [Fact]
-        public async Task J73_CustomerChangesTheDefaultPasswordThenItsPassword()
+        public async Task CustomerChangesTheDefaultPasswordThenItsPassword()
         {
             UnidadeComPortal(5120);
             Cliente(5120, 5120, senha: "0123");
@@ -290,7 +290,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J73_WeakOrWrongPasswordsChangeNothing()
+        public async Task WeakOrWrongPasswordsChangeNothing()
         {
             UnidadeComPortal(5630);
             Cliente(5630, 5630, senha: "0123");
@@ -304,10 +304,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(Cripto("0123"), Api.Sql("SELECT SenhaOnline FROM Clientes WHERE CodCliente = 5630;"));
         }
 
-        // ------------------------------------------------------------------ J74 contacts, permissions, contract data
+        // ------------------------------------------------------------------ contacts, permissions, contract data
 
         [Fact]
-        public async Task J74_ContractServicesAndWhatAPortalContactMaySee()
+        public async Task ContractServicesAndWhatAPortalContactMaySee()
         {
             UnidadeComPortal(5140);
             Cliente(5140, 5140, extraColunas: ", Modalidade, DiaVencimento, ValorME, ValorComodato, PrimeiroFaturamento", extraValores: ", 'M', 10, 200, 30, '2030-01-05 00:00:00.000'");
@@ -339,10 +339,10 @@ namespace WebApiServiceMobile.Tests
             Assert.All(permissoes.Children<JProperty>(), p => Assert.False((bool)p.Value));
         }
 
-        // ------------------------------------------------------------------ J75 receivables: slips, PIX
+        // ------------------------------------------------------------------ receivables: slips, PIX
 
         [Fact]
-        public async Task J75_TheCustomersSlipsAndThePixOfAnInsideSlip()
+        public async Task TheCustomersSlipsAndThePixOfAnInsideSlip()
         {
             UnidadeComPortal(5160);
             Cliente(5160, 5160);
@@ -371,10 +371,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("Banco não homologado para geração do pix", (string)Api.Json(body));
         }
 
-        // ------------------------------------------------------------------ J76 slip PDF (bank layout)
+        // ------------------------------------------------------------------ slip PDF (bank layout)
 
         [Fact]
-        public async Task J76_TheSlipIsPrintedInTheBanksLayoutAndLoggedOnTheReceivable()
+        public async Task TheSlipIsPrintedInTheBanksLayoutAndLoggedOnTheReceivable()
         {
             UnidadeComPortal(5180);
             Cliente(5180, 5180);
@@ -396,7 +396,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J76_TheIvrEmailsTheCustomersUpcomingSlipsAsPdf()
+        public async Task TheIvrEmailsTheCustomersUpcomingSlipsAsPdf()
         {
             UnidadeComPortal(5190);
             Cliente(5190, 5190);
@@ -418,7 +418,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J76_TheIvrEmailsAnOverdueSlipWithItsFine()
+        public async Task TheIvrEmailsAnOverdueSlipWithItsFine()
         {
             UnidadeComPortal(5170);
             Cliente(5170, 5170);
@@ -434,7 +434,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("(102,00)Tj", await Pdf("TempRelatorios/Boleto00000005170.pdf"));
         }
 
-        // ------------------------------------------------------------------ J77 partner slip query/download (hash header)
+        // ------------------------------------------------------------------ partner slip query/download (hash header)
 
         static async Task<(int Status, JToken Body)> ComHash(string caminho, string hash)
         {
@@ -445,7 +445,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J77_APartnerWithTheCompanysHashListsAndDownloadsSlips()
+        public async Task APartnerWithTheCompanysHashListsAndDownloadsSlips()
         {
             UnidadeComPortal(5200);
             Api.Sql("UPDATE Empresas SET ChaveBearerSecreJalralix = 'hash-5200' WHERE CodEmpresa = 5200;");
@@ -471,10 +471,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(400, (await ComHash("api/consultarBoletos/download?nossoNumero=00000005200&codCliente=5200&codBanco=237", " ")).Status);
         }
 
-        // ------------------------------------------------------------------ J78 chatbot 2nd-copy slip (Syvania)
+        // ------------------------------------------------------------------ chatbot 2nd-copy slip (Syvania)
 
         [Fact]
-        public async Task J78_TheChatbotSendsTheSlipsDataAndItsPdfOnWhatsapp()
+        public async Task TheChatbotSendsTheSlipsDataAndItsPdfOnWhatsapp()
         {
             UnidadeComPortal(5220);
             Api.Sql(@"UPDATE Unidades SET SyvaniaApi = 'http://127.0.0.1:8089/syvania/', SyvaniaApiKey = 'chave-5220', SyvaniaVersion = 3,
@@ -501,7 +501,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J78_NoOpenSlipTellsTheCustomerOnTheReturnChannel()
+        public async Task NoOpenSlipTellsTheCustomerOnTheReturnChannel()
         {
             UnidadeComPortal(5640);
             Api.Sql(@"UPDATE Unidades SET SyvaniaApi = 'http://127.0.0.1:8089/syvania/', SyvaniaApiKey = 'chave-5640', SyvaniaVersion = 3,
@@ -522,10 +522,10 @@ namespace WebApiServiceMobile.Tests
             Assert.False((bool)Api.Json(body)["Success"]);
         }
 
-        // ------------------------------------------------------------------ J79 WhatsApp-bot 2nd-copy invoice (RalteZo)
+        // ------------------------------------------------------------------ WhatsApp-bot 2nd-copy invoice (RalteZo)
 
         [Fact]
-        public async Task J79_TheBotGetsTheIssuedNfseOfTheCustomersDocumentOrPhone()
+        public async Task TheBotGetsTheIssuedNfseOfTheCustomersDocumentOrPhone()
         {
             Api.Sql(@"INSERT INTO Empresas (CodEmpresa, Unidade, ChaveConSecreJalralix) VALUES (5240, 5240, 'canal-5240'), (5241, 5240, 'canal-5241');
                       INSERT INTO Clientes (CodCliente, Nome, Unidade, Empresa, CGCCPF, Celular) VALUES (5240, 'Cliente 5240', 5240, 5240, '524.052.405-24', '(41) 95240-5240');
@@ -550,10 +550,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(404, (await Api.Get(rota.Replace("tipoNota=1", "tipoNota=0") + "&telefone=&documento=52405240524")).Status);
         }
 
-        // ------------------------------------------------------------------ J80 invoices list, DANFE
+        // ------------------------------------------------------------------ invoices list, DANFE
 
         [Fact]
-        public async Task J80_TheCustomersNfeAndItsDanfe()
+        public async Task TheCustomersNfeAndItsDanfe()
         {
             UnidadeComPortal(5260);
             Cliente(5260, 5260);
@@ -606,7 +606,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J80_TheNfseMirrorIsPrintedFromTheInvoicesData()
+        public async Task TheNfseMirrorIsPrintedFromTheInvoicesData()
         {
             Nfse(5250);
             var (status, body) = await Api.Get("api/EspelhoNotaFiscal?codEmpresa=5250&codUnidade=5250&numeroRPS=75250&serieRps=A&producao=true&jalralix=true", Portal(5250));
@@ -622,7 +622,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J80_TheStoredNfseMirrorIsServed()
+        public async Task TheStoredNfseMirrorIsServed()
         {
             Nfse(5255);
             Directory.CreateDirectory(Path.Combine(Api.RunDir, "nfse5255"));
@@ -634,10 +634,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(guardado, await Api.Http.GetByteArrayAsync("TempRelatorios/EspelhoNFSe/Espelho_5255_75255_A.pdf"));
         }
 
-        // ------------------------------------------------------------------ J81 rental receipt PDF
+        // ------------------------------------------------------------------ rental receipt PDF
 
         [Fact]
-        public async Task J81_TheRentalReceiptOfTheCustomersListIsPrinted()
+        public async Task TheRentalReceiptOfTheCustomersListIsPrinted()
         {
             UnidadeComPortal(5280);
             Api.Sql(@"UPDATE Empresas SET ""Endereço"" = 'Rua A, 10', Bairro = 'Centro', ""Município"" = 'Curitiba', Uf = 'PR', CEP = '80000-000',
@@ -665,10 +665,10 @@ namespace WebApiServiceMobile.Tests
                 Assert.Equal(200, (await Api.Get($"{caminho}?codigoRecibo={recibo["nfNumeroNota"]}", caminho.Contains("portal") ? Portal(5280) : Servico)).Status);
         }
 
-        // ------------------------------------------------------------------ J82 annual debt-discharge declaration
+        // ------------------------------------------------------------------ annual debt-discharge declaration
 
         [Fact]
-        public async Task J82_TheDeclarationListsTheYearsPaidInvoices()
+        public async Task TheDeclarationListsTheYearsPaidInvoices()
         {
             UnidadeComPortal(5300);
             Api.Sql(@"UPDATE Empresas SET ""Endereço"" = 'Rua A, 10', Bairro = 'Centro', ""Município"" = 'Curitiba', Uf = 'PR', CEP = '80000-000', Conciliadora = 5300 WHERE CodEmpresa = 5300;");
@@ -693,13 +693,13 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("\"\"", (await Api.Send(HttpMethod.Put, "api/Portal?codCliente=5300&ano=2030", null, Portal(5300))).Body);
         }
 
-        // ------------------------------------------------------------------ J83 stored credit card (PJBank)
+        // ------------------------------------------------------------------ stored credit card (PJBank)
 
         static Task Aprovar(string cartao) =>
             Api.Http.PostAsync("http://127.0.0.1:8089/_stubs/pjbank/aprovar", new StringContent("{\"cartao\":\"" + cartao + "\"}"));
 
         [Fact]
-        public async Task J83_AnApprovedCardIsStoredAndShownMasked()
+        public async Task AnApprovedCardIsStoredAndShownMasked()
         {
             UnidadeComPortal(5320);
             Api.Sql("UPDATE ConfiguracoesPortal SET ConPor_ExibeAlteracaoCartao = 1, ConPor_EmailAlteracaoCartao = 'financeiro5320@exemplo.com.br' WHERE Uni_Codigo = 5320;");
@@ -718,7 +718,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J83_ADeclinedOrIncompleteCardIsNotStoredAndOthersCardsAreNotShown()
+        public async Task ADeclinedOrIncompleteCardIsNotStoredAndOthersCardsAreNotShown()
         {
             UnidadeComPortal(5650);
             Cliente(5650, 5650);
@@ -732,10 +732,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(401, (await Api.Get("api/portal/buscar-cartao-credito?codCliente=5650", Portal(5651))).Status);
         }
 
-        // ------------------------------------------------------------------ J84 card payment of a receivable
+        // ------------------------------------------------------------------ card payment of a receivable
 
         [Fact]
-        public async Task J84_AReceivableIsPaidByCardAndTheCustomerIsToldBySmsAndEmail()
+        public async Task AReceivableIsPaidByCardAndTheCustomerIsToldBySmsAndEmail()
         {
             UnidadeComPortal(5340);
             Api.Sql(@"UPDATE ConfiguracoesPortal SET ComPor_PagamentoCartaoAtivo = 1, ConPor_AssuntoEmailConfirmacaoPgto = 'Pagamento recebido',
@@ -767,7 +767,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J84_ADeclinedCardPaysNothing()
+        public async Task ADeclinedCardPaysNothing()
         {
             UnidadeComPortal(5660);
             Api.Sql(@"INSERT INTO FormasPagto (CodFormaPagto, FormaPagto, Bloqueto) VALUES (5660, 'Cartão Inside', '901');
@@ -784,10 +784,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Null(await UltimoEmailPara("cliente5660@exemplo.com.br"));
         }
 
-        // ------------------------------------------------------------------ J85 PJBank transaction change/cancel
+        // ------------------------------------------------------------------ PJBank transaction change/cancel
 
         [Fact]
-        public async Task J85_PjbanksChangeIsRecordedAndATransactionCancelled()
+        public async Task PjbanksChangeIsRecordedAndATransactionCancelled()
         {
             Api.Sql(@"INSERT INTO FormasPagto (CodFormaPagto, FormaPagto, Bloqueto) VALUES (5360, 'Cartão Inside', '901');
                       INSERT INTO BancosEmpresa (Empresa, FormaPagamento, CodBanco, Credencial, Chave) VALUES (5360, 5360, '900', 'cred-5360', 'chave-5360');");
@@ -809,10 +809,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("\"Transação não encontrada.\"", (await Api.Send(HttpMethod.Delete, "api/TransacaoPJBank", cancelar)).Body);
         }
 
-        // ------------------------------------------------------------------ J86 portal OS: open, list, details by token
+        // ------------------------------------------------------------------ portal OS: open, list, details by token
 
         [Fact]
-        public async Task J86_TheCustomerOpensAnOsSeesItListedAndItsDetailsByToken()
+        public async Task TheCustomerOpensAnOsSeesItListedAndItsDetailsByToken()
         {
             UnidadeComPortal(5380);
             Api.Sql(@"UPDATE ConfiguracoesPortal SET ComPor_OSEmpresaPadrao = '5380', ComPor_EmpresaPadraoOS = 1, ConPor_AbrirOsSemFaturamento = 1,
@@ -846,7 +846,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J86_ACustomerOverdueBeyondTheLimitCantOpenAnOs()
+        public async Task ACustomerOverdueBeyondTheLimitCantOpenAnOs()
         {
             UnidadeComPortal(5670);
             Api.Sql($@"UPDATE ConfiguracoesPortal SET ComPor_OSEmpresaPadrao = '5670', ComPor_EmpresaPadraoOS = 1, ConPor_AbrirOsSemFaturamento = 1 WHERE Uni_Codigo = 5670;
@@ -864,10 +864,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("101", (await Api.Post("api/OS", os, Portal(5670))).Body);
         }
 
-        // ------------------------------------------------------------------ J87 portal SAC
+        // ------------------------------------------------------------------ portal SAC
 
         [Fact]
-        public async Task J87_TheCustomersComplaintIsRecordedListedAndSentToTheSac()
+        public async Task TheCustomersComplaintIsRecordedListedAndSentToTheSac()
         {
             UnidadeComPortal(5400);
             Cliente(5400, 5400);
@@ -892,10 +892,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains(sacs["listaTipoAtendimento"], t => (string)t["codigo"] == "SG1");
         }
 
-        // ------------------------------------------------------------------ J88 portal notifications
+        // ------------------------------------------------------------------ portal notifications
 
         [Fact]
-        public async Task J88_ANotificationIsSavedForTheCustomerAndListed()
+        public async Task ANotificationIsSavedForTheCustomerAndListed()
         {
             UnidadeComPortal(5420);
             Api.Sql(@"UPDATE Unidades SET ""EndereçoExternoIntegra"" = 'https://portal5420.exemplo.com.br' WHERE CodUnidade = 5420;");
@@ -910,7 +910,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J88_TheNotificationIsBroadcastToThePortalsLive()
+        public async Task TheNotificationIsBroadcastToThePortalsLive()
         {
             UnidadeComPortal(5425);
             Api.Sql(@"UPDATE Unidades SET ""EndereçoExternoIntegra"" = 'https://portal5425.exemplo.com.br' WHERE CodUnidade = 5425;");
@@ -927,7 +927,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J88_WithoutTheUnitsExternalAddressNothingIsSent()
+        public async Task WithoutTheUnitsExternalAddressNothingIsSent()
         {
             UnidadeComPortal(5680);
             Cliente(5680, 5680);
@@ -939,10 +939,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(403, (await Api.Get("api/portal/buscar-notificacoes-cliente?codigo=0", Portal(5680))).Status);
         }
 
-        // ------------------------------------------------------------------ J89 useful documents and phones
+        // ------------------------------------------------------------------ useful documents and phones
 
         [Fact]
-        public async Task J89_TheUnitsUsefulDocumentsAndPhones()
+        public async Task TheUnitsUsefulDocumentsAndPhones()
         {
             Api.Sql(@"INSERT INTO Unidades (CodUnidade, Unidade) VALUES (5440, 'Unidade 5440');
                       INSERT INTO TelefonesUteisPortal (Descricao, Telefone, Unidade) VALUES ('Central 24h', '08000005440', 5440);");
@@ -967,7 +967,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J89_ThePortalLogoBecomesTheThreeIconsOfTheManifest()
+        public async Task ThePortalLogoBecomesTheThreeIconsOfTheManifest()
         {
             var form = new MultipartFormDataContent { { new StringContent("logo5441"), "name" },
                 { new ByteArrayContent(File.ReadAllBytes(Path.Combine(Api.Root, "002_WebApiServiceMobile/AceiteDigital/assets/comprovante/favicon.png"))), "file", "logo5441.png" } };
@@ -985,10 +985,10 @@ namespace WebApiServiceMobile.Tests
             }
         }
 
-        // ------------------------------------------------------------------ J90 portal lead capture
+        // ------------------------------------------------------------------ portal lead capture
 
         [Fact]
-        public async Task J90_ALeadFromThePortalIsRoutedToASalespersonWhoIsEmailed()
+        public async Task ALeadFromThePortalIsRoutedToASalespersonWhoIsEmailed()
         {
             UnidadeComPortal(5460);
             Api.Sql(@"INSERT INTO Clientes (CodCliente, Nome, Unidade, Tipo) VALUES (5461, 'Vendedor 5461', 5460, 'V');
@@ -1015,10 +1015,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("0", Api.Sql("SELECT COUNT(1) FROM Prospects WHERE Nome = 'Outra';"));
         }
 
-        // ------------------------------------------------------------------ J91 insurance policies
+        // ------------------------------------------------------------------ insurance policies
 
         [Fact]
-        public async Task J91_PoliciesAreListedAndTheCertificateDownloaded()
+        public async Task PoliciesAreListedAndTheCertificateDownloaded()
         {
             Api.Sql("INSERT INTO ApoliceSeguradora (CodCotacao, CodCliente, ValorApoliceServiceMensal, DataCriacao, StatusApolice) VALUES (9480, 5480, 29.9, '2030-01-05 00:00:00.000', 1);");
             byte[] certificado = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4\n% certificado do cliente 5480\n");
@@ -1033,10 +1033,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(certificado, await Api.Http.GetByteArrayAsync("TempRelatorios/" + arquivo));
         }
 
-        // ------------------------------------------------------------------ J92 vehicle tracking and blocking
+        // ------------------------------------------------------------------ vehicle tracking and blocking
 
         [Fact]
-        public async Task J92_TheCustomersTrackedVehiclesAndTheBlockingPrices()
+        public async Task TheCustomersTrackedVehiclesAndTheBlockingPrices()
         {
             Api.Sql(@"INSERT INTO ""GRVeículos"" (CodInterno, Cliente, Placa, ID, Modelo, Ativo, ""Combustível"", Ano, Cor) VALUES
                         (5500, 5500, 'ABC1D23', 'TRK5500', 'Onix', 1, 'Flex', '2029', 'Prata'), (5501, 5500, 'XYZ9K87', 'TRK5501', 'HB20', 0, 'Flex', '2028', 'Preto');
@@ -1051,10 +1051,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(new[] { "Carro:59.9", "Moto:0" }, tipos.Select(t => $"{t["descreve"]}:{(decimal)t["valorPadrao"]:0.#}"));
         }
 
-        // ------------------------------------------------------------------ J94 LGPD terms
+        // ------------------------------------------------------------------ LGPD terms
 
         [Fact]
-        public async Task J94_TheCustomersAcceptanceOfATermIsRecorded()
+        public async Task TheCustomersAcceptanceOfATermIsRecorded()
         {
             var termos = Api.Json((await Api.Get("api/lgpd?usuario=5540", Servico)).Body);
             Assert.False((bool)termos["termoGeral"]);
@@ -1072,10 +1072,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(404, (await Api.Get("api/lgpd?usuario=ninguem5540", Servico)).Status);
         }
 
-        // ------------------------------------------------------------------ J93 satisfaction survey (public link)
+        // ------------------------------------------------------------------ satisfaction survey (public link)
 
         [Fact]
-        public async Task J93_CustomerAnswersTheSurveyOfAnOsOnce()
+        public async Task CustomerAnswersTheSurveyOfAnOsOnce()
         {
             UnidadeComPortal(5520);
             Cliente(5520, 5520);

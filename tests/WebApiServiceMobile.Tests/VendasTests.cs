@@ -52,10 +52,10 @@ namespace WebApiServiceMobile.Tests
             latitudeVendedor = -21.6m, longitudeVendedor = -49.7m, precisaoVendedor = 5m
         };
 
-        // ------------------------------------------------------------------ J1 mobile sign-in, logoff, version and active user
+        // ------------------------------------------------------------------ mobile sign-in, logoff, version and active user
 
         [Fact]
-        public async Task J1_TheMobileSignInIsRefusedByTheLicenceAndTheLogoffLogsTheDeviceOut()
+        public async Task TheMobileSignInIsRefusedByTheLicenceAndTheLogoffLogsTheDeviceOut()
         {
             string usuario = "vend1000." + Guid.NewGuid().ToString("N")[..8];
             Api.Sql($@"INSERT INTO Unidades (CodUnidade, Unidade) VALUES (1000, 'Unidade 1000');
@@ -86,7 +86,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J1_AnOlderAppVersionIsAskedToUpdateAndAnInactiveUserIsTold()
+        public async Task AnOlderAppVersionIsAskedToUpdateAndAnInactiveUserIsTold()
         {
             string amanha = D(DateTime.Now.AddDays(1));
             Api.Sql($@"INSERT INTO Senhas (""IDUsuário"", ""Usuário"", ""UsuárioInativo"", ""DataDesativação"") VALUES
@@ -108,10 +108,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("1", Api.Sql(@"SELECT FeedbackUsuario FROM Senhas WHERE ""IDUsuário"" = 1020"));
         }
 
-        // ------------------------------------------------------------------ J3 product versions
+        // ------------------------------------------------------------------ product versions
 
         [Fact]
-        public async Task J3_VersionsComeFromTheInstalledFileAndTheUpdateServer()
+        public async Task VersionsComeFromTheInstalledFileAndTheUpdateServer()
         {
             // The installed version of this API is the file shipped with it, which start.sh puts into the web root.
             string local = File.ReadAllText(Path.Combine(Api.Root, "002_WebApiServiceMobile/IntegraServiceWebApiVersion.txt")).Trim();
@@ -133,10 +133,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal((string)v["versaoIntegraAtual"], (string)integra["versaoAtual"]);
         }
 
-        // ------------------------------------------------------------------ J4 help pages
+        // ------------------------------------------------------------------ help pages
 
         [Fact]
-        public async Task J4_HelpListsTheApiAndRendersOneAction()
+        public async Task HelpListsTheApiAndRendersOneAction()
         {
             var (status, body) = await Api.Get("Help");
             Assert.Equal(200, status);
@@ -150,10 +150,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("Int32", body);
         }
 
-        // ------------------------------------------------------------------ J5 prospect list, search and map
+        // ------------------------------------------------------------------ prospect list, search and map
 
         [Fact]
-        public async Task J5_TheSellerListsSearchesAndMapsHisProspects()
+        public async Task TheSellerListsSearchesAndMapsHisProspects()
         {
             Unidade(1040);
             Api.Sql("INSERT INTO Clientes (CodCliente, Nome, Unidade, Tipo) VALUES (1050, 'Outro vendedor', 1040, 'V');");
@@ -185,7 +185,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J5_TheSearchIgnoresAccentsANumberSearchesTheKeysAndTheFiltersAndPagesApply()
+        public async Task TheSearchIgnoresAccentsANumberSearchesTheKeysAndTheFiltersAndPagesApply()
         {
             Unidade(1060);
             Api.Sql("INSERT INTO Clientes (CodCliente, Nome, Unidade, ListaChaves) VALUES (1070, 'Cliente com central', 1060, '0457, 0458');");
@@ -206,10 +206,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(new[] { "Inativo", "Padaria São João" }, await nomes(lista("", pagina: 1)));   // skips the rows shown
         }
 
-        // ------------------------------------------------------------------ J6 prospect create, edit, duplicate, inactivate, delete
+        // ------------------------------------------------------------------ prospect create, edit, duplicate, inactivate, delete
 
         [Fact]
-        public async Task J6_TheSellerCreatesEditsAndInactivatesAProspectAndItsOpenQuotesFollow()
+        public async Task TheSellerCreatesEditsAndInactivatesAProspectAndItsOpenQuotesFollow()
         {
             Unidade(1080);
             var (status, body) = await Api.Post("api/Prospect?origemSistema=M", NovoProspect(1080, " Mercearia Boa Vista "), Vendedor);
@@ -243,7 +243,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J6_AProspectActiveInTheLast90DaysCantBeRegisteredAgainUnlessDuplicated()
+        public async Task AProspectActiveInTheLast90DaysCantBeRegisteredAgainUnlessDuplicated()
         {
             Unidade(1100);
             Prospect(1110, 1100, "Loja Áurea", "Rua das Flores", "100");
@@ -267,7 +267,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J6_AProspectIsDeletedOnlyWithoutActionsOrQuotesAndWithTheManagersApproval()
+        public async Task AProspectIsDeletedOnlyWithoutActionsOrQuotesAndWithTheManagersApproval()
         {
             Unidade(1120);
             Prospect(1130, 1120, "Com ação");
@@ -288,10 +288,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("0", Api.Sql("SELECT COUNT(*) FROM Prospects WHERE CodProspect = 1132"));
         }
 
-        // ------------------------------------------------------------------ J7 form lookups
+        // ------------------------------------------------------------------ form lookups
 
         [Fact]
-        public async Task J7_TheFormListsTheUnitsActiveOptionsAndTheInactivationReasons()
+        public async Task TheFormListsTheUnitsActiveOptionsAndTheInactivationReasons()
         {
             Unidade(1140);
             Api.Sql(@"INSERT INTO DadosEntidades (CodInterno, CodEntidade, Codigo, Descreve, Unidade, Inativa) VALUES
@@ -314,10 +314,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(1140, (int)motivo["unidade"]);
         }
 
-        // ------------------------------------------------------------------ J8 prospect contacts
+        // ------------------------------------------------------------------ prospect contacts
 
         [Fact]
-        public async Task J8_TheSellerAddsEditsListsAndDeletesAProspectsContacts()
+        public async Task TheSellerAddsEditsListsAndDeletesAProspectsContacts()
         {
             Unidade(1160);
             Prospect(1170, 1160, "Padaria Central");
@@ -345,7 +345,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J8_TheOtherContactRoutePagesAndAContactInUseIsKept()
+        public async Task TheOtherContactRoutePagesAndAContactInUseIsKept()
         {
             Unidade(1180);
             Prospect(1190, 1180, "Mercado Sol");
@@ -364,10 +364,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("1191,1192", Api.Sql("SELECT group_concat(CodContato) FROM ProspectsContatos WHERE CodProspect = 1190"));
         }
 
-        // ------------------------------------------------------------------ J9 agenda
+        // ------------------------------------------------------------------ agenda
 
         [Fact]
-        public async Task J9_AnAppointmentThatASalesActionPointsToIsNotDeleted()
+        public async Task AnAppointmentThatASalesActionPointsToIsNotDeleted()
         {
             Unidade(1900);
             Prospect(1910, 1900, "Oficina Norte");
@@ -380,10 +380,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("1911", Api.Sql("SELECT codAtividade FROM Agenda JOIN \"ProspectsAçãoVendas\" USING (codAtividade) WHERE \"CodAção\" = 1911"));
         }
 
-        // ------------------------------------------------------------------ J10 sales actions
+        // ------------------------------------------------------------------ sales actions
 
         [Fact]
-        public async Task J10_ASalesActionWithANextContactBooksTheAgendaAndDeletingItFreesIt()
+        public async Task ASalesActionWithANextContactBooksTheAgendaAndDeletingItFreesIt()
         {
             Unidade(1200);
             Prospect(1210, 1200, "Padaria Central");
@@ -419,7 +419,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("0|0", Api.Sql($@"SELECT COUNT(*) FROM ""ProspectsAçãoVendas"" WHERE ""CodAção"" = {cod}; SELECT COUNT(*) FROM Agenda WHERE CodAtividade = {agenda}").Replace("\n", "|"));
         }
 
-        // ------------------------------------------------------------------ J11 prospect timeline (and Google Calendar)
+        // ------------------------------------------------------------------ prospect timeline (and Google Calendar)
 
         static object AcaoRemoting(int codAcao, int prospect, int u, string proximo, string hora) => new
         {
@@ -429,7 +429,7 @@ namespace WebApiServiceMobile.Tests
         };
 
         [Fact]
-        public async Task J11_TheTimelineShowsActionsQuotesValueChangesAndCreditChecks()
+        public async Task TheTimelineShowsActionsQuotesValueChangesAndCreditChecks()
         {
             Unidade(1220);
             Prospect(1230, 1220, "Padaria Central");
@@ -482,7 +482,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J11_SavingTheActionAgainMovesItsCalendarEventAndDeletingItRemovesIt()
+        public async Task SavingTheActionAgainMovesItsCalendarEventAndDeletingItRemovesIt()
         {
             Unidade(1240);
             Prospect(1250, 1240, "Mercado Sol");
@@ -502,10 +502,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("0", Api.Sql($@"SELECT COUNT(*) FROM ""ProspectsAçãoVendas"" WHERE ""CodAção"" = {cod}"));
         }
 
-        // ------------------------------------------------------------------ J12 seller dashboard
+        // ------------------------------------------------------------------ seller dashboard
 
         [Fact]
-        public async Task J12_TheDashboardHasTheSellersActionsProspectsAndQuotesOfThePeriod()
+        public async Task TheDashboardHasTheSellersActionsProspectsAndQuotesOfThePeriod()
         {
             Unidade(1260);
             Prospect(1270, 1260, "Em novembro", cadastro: "2026-11-05 10:00:00.000");
@@ -535,10 +535,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(3, painel["orcamentos"].Count());
         }
 
-        // ------------------------------------------------------------------ J13 seller ranking
+        // ------------------------------------------------------------------ seller ranking
 
         [Fact]
-        public async Task J13_TheRankingSumsEachSellersMonthAndDay()
+        public async Task TheRankingSumsEachSellersMonthAndDay()
         {
             Unidade(1280);
             string hoje = D(DateTime.Today);
@@ -570,10 +570,10 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(0m, (decimal)ranking.Single(r => (int)r["codVendedor"] == 1290)["fechamentos"]["mensal"]);
         }
 
-        // ------------------------------------------------------------------ J14 installation follow-up
+        // ------------------------------------------------------------------ installation follow-up
 
         [Fact]
-        public async Task J14_TheSellerFollowsTheInstallationOfHisSoldQuotes()
+        public async Task TheSellerFollowsTheInstallationOfHisSoldQuotes()
         {
             Unidade(1300);
             Api.Sql(@"INSERT INTO Clientes (CodCliente, Nome, Unidade, Tipo) VALUES (1310, 'Técnico Dois', 1300, 'T'), (1311, ' Cliente Final', 1300, 'C');
@@ -601,7 +601,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J14_APageStartsAfterTheOrdersAlreadyShown()
+        public async Task APageStartsAfterTheOrdersAlreadyShown()
         {
             Unidade(1320);
             Api.Sql(@"INSERT INTO Clientes (CodCliente, Nome, Unidade, Tipo) VALUES (1330, 'Técnico', 1320, 'T');
@@ -615,7 +615,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Empty(await ordens(3));
         }
 
-        // ------------------------------------------------------------------ J15 Serasa credit check
+        // ------------------------------------------------------------------ Serasa credit check
 
         static void EmpresaComSerasa(int u, int validadeDias)
         {
@@ -625,7 +625,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J15_ACreditCheckAsksSerasaOnceAndIsReusedWhileValid()
+        public async Task ACreditCheckAsksSerasaOnceAndIsReusedWhileValid()
         {
             EmpresaComSerasa(1340, 30);
 
@@ -651,7 +651,7 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
-        public async Task J15_AnExpiredOrRefusedHistoryAsksAgainAndErrorsReachTheSeller()
+        public async Task AnExpiredOrRefusedHistoryAsksAgainAndErrorsReachTheSeller()
         {
             EmpresaComSerasa(1360, 30);
             Api.Sql($@"INSERT INTO ConsultasSPC (CodInterno, Consulta, Documento, ""Usuário"", Unidade) VALUES (1360, '{D(DateTime.Now.AddDays(-40))}', '123.456.789-09', 'antigo', 1360);");
