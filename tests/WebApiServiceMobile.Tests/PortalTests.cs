@@ -660,7 +660,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("(Locação de equipamentos de segurança)Tj", pdf);
             Assert.Contains("(CLIENTE 5280)Tj", pdf);
 
-            // Printed again at once by either route: the file name holds only the second, so each print must leave its file closed.
+            // Printed again at once by either route: each print writes a file of its own (the second and a GUID in its name) and leaves it closed.
             foreach (var caminho in new[] { "api/RecibosLocacao", "api/portal/gerar-recibo-locacao", "api/RecibosLocacao" })
                 Assert.Equal(200, (await Api.Get($"{caminho}?codigoRecibo={recibo["nfNumeroNota"]}", caminho.Contains("portal") ? Portal(5280) : Servico)).Status);
         }
