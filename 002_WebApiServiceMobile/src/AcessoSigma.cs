@@ -105,8 +105,8 @@ public class AcessoSigma
                             // seconds after the epoch is stored as 1500.
                             DateTime initialDate = new DateTime(1970, 1, 1);
                             command.CommandText = "Insert Into Log (entity_name, log_timestamp, user_id, permission_group_id, central_id, entity_string, Log_Operation, entity_id, user_name, central_name) Values ('br.com.segware.pojo.PessoaAcesso', " + Convert.ToInt64(DateTime.UtcNow.Subtract(initialDate).TotalSeconds * 1000) + ", 9999, 0, " + acesso.cdCliente + ", @LogNome, 1, 0, @LogUsuario, @LogNome)";
-                            command.Parameters.AddWithValue("@LogNome", (object)acesso.nome ?? "");
-                            command.Parameters.AddWithValue("@LogUsuario", (object)usuario ?? "");
+                            command.Parameters.AddWithValue("@LogNome", acesso.nome ?? "");
+                            command.Parameters.AddWithValue("@LogUsuario", usuario ?? "");
                             // The Log row must exist before dbAcesso_Log so the snapshot can carry
                             // its ID.
                             command.ExecuteNonQuery();
@@ -187,8 +187,8 @@ public class AcessoSigma
 
                         DateTime initialDate = new DateTime(1970, 1, 1);
                         command.CommandText = "Insert Into Log (entity_name, log_timestamp, user_id, permission_group_id, central_id, entity_string, Log_Operation, entity_id, user_name, central_name) Values ('br.com.segware.pojo.PessoaAcesso', " + Convert.ToInt64(DateTime.UtcNow.Subtract(initialDate).TotalSeconds * 1000) + ", 9999, 0, " + acesso.cdCliente + ", @LogNome, 2, 0, @LogUsuario, @LogNome)";
-                        command.Parameters.AddWithValue("@LogNome", (object)acesso.nome ?? "");
-                        command.Parameters.AddWithValue("@LogUsuario", (object)usuario ?? "");
+                        command.Parameters.AddWithValue("@LogNome", acesso.nome ?? "");
+                        command.Parameters.AddWithValue("@LogUsuario", usuario ?? "");
                         command.ExecuteNonQuery();
                         command.Parameters.Clear();
 
@@ -303,8 +303,8 @@ public class AcessoSigma
                         {
                             DateTime initialDate = new DateTime(1970, 1, 1);
                             command.CommandText = "Insert Into Log (entity_name, log_timestamp, user_id, permission_group_id, central_id, entity_string, Log_Operation, entity_id, user_name, central_name) Values ('br.com.segware.pojo.PessoaAcesso', " + Convert.ToInt64(DateTime.UtcNow.Subtract(initialDate).TotalSeconds * 1000) + ", 9999, 0, " + acesso.cdCliente + ", @LogNome, 1, 0, @LogUsuario, @LogNome)";
-                            command.Parameters.AddWithValue("@LogNome", (object)acesso.nome ?? "");
-                            command.Parameters.AddWithValue("@LogUsuario", (object)usuario ?? "");
+                            command.Parameters.AddWithValue("@LogNome", acesso.nome ?? "");
+                            command.Parameters.AddWithValue("@LogUsuario", usuario ?? "");
                             command.ExecuteNonQuery();
                             command.Parameters.Clear();
 
@@ -359,8 +359,8 @@ public class AcessoSigma
 
                         DateTime initialDate = new DateTime(1970, 1, 1);
                         command.CommandText = "Insert Into Log (entity_name, log_timestamp, user_id, permission_group_id, central_id, entity_string, Log_Operation, entity_id, user_name, central_name) Values ('br.com.segware.pojo.PessoaAcesso', " + Convert.ToInt64(DateTime.UtcNow.Subtract(initialDate).TotalSeconds * 1000) + ", 9999, 0, " + acesso.cdCliente + ", @LogNome, 2, 0, @LogUsuario, @LogNome)";
-                        command.Parameters.AddWithValue("@LogNome", (object)acesso.nome ?? "");
-                        command.Parameters.AddWithValue("@LogUsuario", (object)usuario ?? "");
+                        command.Parameters.AddWithValue("@LogNome", acesso.nome ?? "");
+                        command.Parameters.AddWithValue("@LogUsuario", usuario ?? "");
                         command.ExecuteNonQuery();
                         command.Parameters.Clear();
 
