@@ -130,8 +130,8 @@ namespace WebApiServiceMobile.Models
                         chavesClientes += "(ID_CENTRAL = @chave" + indice + " AND PARTICAO = @particao" + indice + " AND ID_EMPRESA = @empresaSigma" + indice + ") OR ";
                         // A null key or partition is sent as an empty string, which matches no
                         // central. A null company id is sent as SQL NULL.
-                        parametros.Add(new KeyValuePair<string, object>("@chave" + indice, (object)item.chave ?? ""));
-                        parametros.Add(new KeyValuePair<string, object>("@particao" + indice, (object)item.particao ?? ""));
+                        parametros.Add(new KeyValuePair<string, object>("@chave" + indice, item.chave ?? ""));
+                        parametros.Add(new KeyValuePair<string, object>("@particao" + indice, item.particao ?? ""));
                         parametros.Add(new KeyValuePair<string, object>("@empresaSigma" + indice, (object)item.empresaSigma ?? DBNull.Value));
                         indice++;
                     }
@@ -1107,8 +1107,8 @@ namespace WebApiServiceMobile.Models
                             comando.Parameters.Add("@PageNumber", System.Data.SqlDbType.Int).Value = pagina;
                             // A null key or partition is bound as an empty string, which matches
                             // no central.
-                            comando.Parameters.AddWithValue("@chave", (object)chave ?? "");
-                            comando.Parameters.AddWithValue("@particao", (object)particao ?? "");
+                            comando.Parameters.AddWithValue("@chave", chave ?? "");
+                            comando.Parameters.AddWithValue("@particao", particao ?? "");
                             comando.Parameters.AddWithValue("@empresaSigma", empresaSigma);
 
                             using (SqlDataReader dr = comando.ExecuteReader())
