@@ -31,7 +31,7 @@ public class MenusUsuarioGestor
                 con.Open();
                 using (SqlCommand cmd = new SqlCommand(strSql, con))
                 {
-                    cmd.Parameters.Add("@Usu_Usuario", SqlDbType.NVarChar).Value = (object)usuario ?? string.Empty;
+                    cmd.Parameters.Add("@Usu_Usuario", SqlDbType.NVarChar).Value = usuario ?? string.Empty;
                     using (SqlDataReader dr = cmd.ExecuteReader())
                         while (dr.Read())
                         {
@@ -65,13 +65,13 @@ public class MenusUsuarioGestor
                 {
                     using (SqlCommand cmd = new SqlCommand(sql, con, trans))
                     {
-                        cmd.Parameters.Add("@Usu_Usuario", SqlDbType.NVarChar).Value = (object)usuario ?? string.Empty;
+                        cmd.Parameters.Add("@Usu_Usuario", SqlDbType.NVarChar).Value = usuario ?? string.Empty;
                         cmd.ExecuteNonQuery();
                         foreach (MenusUsuarioGestor menu in arrMenus)
                         {
                             cmd.CommandText = "INSERT INTO MenusUsuarioGestor (Usu_Usuario,MenuLiberado) VALUES (@Usu_Usuario,@MenuLiberado)";
                             cmd.Parameters.Clear();
-                            cmd.Parameters.Add("@Usu_Usuario", SqlDbType.NVarChar).Value = (object)usuario ?? string.Empty;
+                            cmd.Parameters.Add("@Usu_Usuario", SqlDbType.NVarChar).Value = usuario ?? string.Empty;
                             cmd.Parameters.Add("@MenuLiberado", SqlDbType.NVarChar).Value = menu.menuLiberado;
                             cmd.ExecuteNonQuery();
                         }
