@@ -22,7 +22,7 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
             {
                 var nome = string.Format("@{0}{1}", prefixo, index);
                 parametros.Add(nome);
-                cmd.Parameters.AddWithValue(nome, (object)valores[index] ?? string.Empty);
+                cmd.Parameters.AddWithValue(nome, valores[index] ?? string.Empty);
             }
 
             return string.Join(",", parametros);
