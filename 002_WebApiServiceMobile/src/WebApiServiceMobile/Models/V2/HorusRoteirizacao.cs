@@ -284,17 +284,17 @@ namespace WebApiServiceMobile.Models.V2
                         // AdicionaFiltros. The same applies to the city and district loops.
                         for (int i = 0; i < filtroOSs.modalidade.Count; i++)
                         {
-                            cmd.Parameters.Add("@modalidade" + i, SqlDbType.NVarChar).Value = (object)filtroOSs.modalidade[i] ?? string.Empty;
+                            cmd.Parameters.Add("@modalidade" + i, SqlDbType.NVarChar).Value = filtroOSs.modalidade[i] ?? string.Empty;
                         }
 
                         for (int i = 0; i < filtroOSs.cidades.Count; i++)
                         {
-                            cmd.Parameters.Add("@cidade" + i, SqlDbType.NVarChar).Value = (object)filtroOSs.cidades[i] ?? string.Empty;
+                            cmd.Parameters.Add("@cidade" + i, SqlDbType.NVarChar).Value = filtroOSs.cidades[i] ?? string.Empty;
                         }
 
                         for (int i = 0; i < filtroOSs.bairros.Count; i++)
                         {
-                            cmd.Parameters.Add("@bairro" + i, SqlDbType.NVarChar).Value = (object)filtroOSs.bairros[i] ?? string.Empty;
+                            cmd.Parameters.Add("@bairro" + i, SqlDbType.NVarChar).Value = filtroOSs.bairros[i] ?? string.Empty;
                         }
 
                         cmd.Connection = conn;
@@ -1800,10 +1800,10 @@ namespace WebApiServiceMobile.Models.V2
             dadosRoteirizacao.bairros = ListaBairros();
 
             // When the company has no street, only the CEP is used for the geocoding lookup.
-            var enderecoEmpresa = Convert.ToString(Funcoes.Pesquisa(@"CASE WHEN ISNULL(Endereço, '') = '' THEN CEP ELSE (Endereço + ',' + Município + '-' + Uf) END", "Empresas", new SqlParameter[] { new SqlParameter("@CodEmpresa", (object)codEmpresa ?? string.Empty) }, false));
+            var enderecoEmpresa = Convert.ToString(Funcoes.Pesquisa(@"CASE WHEN ISNULL(Endereço, '') = '' THEN CEP ELSE (Endereço + ',' + Município + '-' + Uf) END", "Empresas", new SqlParameter[] { new SqlParameter("@CodEmpresa", codEmpresa ?? string.Empty) }, false));
             Endereco endereco = new Endereco().buscaEnderecoCEP(enderecoEmpresa, true, true, null);
 
-            var enderecoEmpRazao = Convert.ToString(Funcoes.Pesquisa(@"(Endereço + ', ' + Município + ' - '+ uf) ", "Empresas", new SqlParameter[] { new SqlParameter("@CodEmpresa", (object)codEmpresa ?? string.Empty) }, false));
+            var enderecoEmpRazao = Convert.ToString(Funcoes.Pesquisa(@"(Endereço + ', ' + Município + ' - '+ uf) ", "Empresas", new SqlParameter[] { new SqlParameter("@CodEmpresa", codEmpresa ?? string.Empty) }, false));
             dadosRoteirizacao.objRota.enderecoEmpresa = enderecoEmpRazao;
             dadosRoteirizacao.objRota.latitudeEmpresa = endereco.geoLatitude;
             dadosRoteirizacao.objRota.longitudeEmpresa = endereco.geoLongitude;
