@@ -50,7 +50,7 @@ namespace WebApiServiceMobile.Models.V2
                             LEFT JOIN Unidades U ON U.CodUnidade = E.Unidade
 	                    WHERE {0} = @usuario", usuario.Contains('@') ? "S.EmailCadastro" : "Usuário"), conn))
                     {
-                        cmd.Parameters.Add("@usuario", SqlDbType.VarChar).Value = (object)usuario;
+                        cmd.Parameters.Add("@usuario", SqlDbType.VarChar).Value = usuario;
                         cmd.Connection = conn;
                         using (SqlDataReader reader = cmd.ExecuteReader())
                         {
@@ -405,7 +405,7 @@ namespace WebApiServiceMobile.Models.V2
                                                 (Select Max(DataEvento) From GeoLocalização Where CodCliente=Clientes.CodCliente) As UltimaPosicao 
                                             FROM Clientes 
                                             WHERE Tipo='V' AND Unidade= @codUnidade AND Isnull(Inativo,0)=0 ORDER BY Nome";
-                        cmd.Parameters.Add("@codUnidade", SqlDbType.Int).Value = (object)codUnidade;
+                        cmd.Parameters.Add("@codUnidade", SqlDbType.Int).Value = codUnidade;
                         cmd.Connection = conn;
                         using (DataTable dataTable = new DataTable())
                         {
@@ -462,7 +462,7 @@ namespace WebApiServiceMobile.Models.V2
                                             LEFT JOIN Clientes c ON (c.CodCLiente = OSs.CLiente) 
                                             WHERE t.Tipo='Z' AND t.Unidade= @codUnidade AND Isnull(t.Inativo,0)=0 
                                             ORDER BY t.Nome";
-                        cmd.Parameters.Add("@codUnidade", SqlDbType.Int).Value = (object)codUnidade;
+                        cmd.Parameters.Add("@codUnidade", SqlDbType.Int).Value = codUnidade;
                         cmd.Connection = conn;
                         using (DataTable dataTable = new DataTable())
                         {
@@ -472,7 +472,7 @@ namespace WebApiServiceMobile.Models.V2
                             {
                                 paramenter = "@codTecnico" + i;
 
-                                cmd.Parameters.Add(paramenter, SqlDbType.Int).Value = (object)reader["CodCliente"].DefaultInt();
+                                cmd.Parameters.Add(paramenter, SqlDbType.Int).Value = reader["CodCliente"].DefaultInt();
 
                                 paramenters += dataTable.Rows.Count > i ? paramenter + ", " : paramenter;
                                 i++;
@@ -1406,7 +1406,7 @@ namespace WebApiServiceMobile.Models.V2
                                     WHERE Unidade= @unidade AND Tipo='V'
                                     ORDER BY Nome ASC",conn))
                     {
-                        cmd.Parameters.Add("@unidade", SqlDbType.Int).Value = (object)unidade;
+                        cmd.Parameters.Add("@unidade", SqlDbType.Int).Value = unidade;
                         using (SqlDataReader reader = cmd.ExecuteReader())
                         {
                             while (reader.Read())
