@@ -7,6 +7,7 @@ using System.Data.SqlClient;
 using System.Data;
 using System.Web;
 using WebApiServiceMobile;
+using WebApiServiceMobile.Constants;
 using WebApiServiceMobile.Handlers;
 using System.Configuration;
 using System.Reflection;
@@ -2540,7 +2541,7 @@ public class Funcoes
     public static bool usaSigmacloud(int unidade)
     {
         int tipoConexao = Convert.ToInt32(Pesquisa("TipoConexão", "ConexãoSigma", $"Isnull(ConexãoPadrão,0)<>0 AND Unidade={unidade}"));
-        return tipoConexao == 2;
+        return tipoConexao == Aplicacoes.TipoMonitoramento.SIGMA_CLOUD;
     }
 
     public static bool utilizaEnvioCriticaOSWhataspp(int unidade, out DadosSyvania dadosFotics)
