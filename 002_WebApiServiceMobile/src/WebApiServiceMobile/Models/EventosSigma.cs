@@ -12,6 +12,7 @@ using iTextSharp.text;
 using WebApiServiceMobile.Models.V2.SigmaModels;
 using System.Data.SqlClient;
 using WebApiServiceMobile.Models.V2.SigmaModels.Cloud;
+using WebApiServiceMobile.Constants;
 using WebApiServiceMobile.Handlers;
 
 namespace WebApiServiceMobile.Models
@@ -491,13 +492,13 @@ namespace WebApiServiceMobile.Models
         {
             switch (tipoConexao)
             {
-                case 0:
+                case Aplicacoes.TipoMonitoramento.SIGMA:
                     return "Sigma";
-                case 1:
+                case Aplicacoes.TipoMonitoramento.MONI:
                     return "Moni";
-                case 2:
+                case Aplicacoes.TipoMonitoramento.SIGMA_CLOUD:
                     return "Sigma";
-                case 3:
+                case Aplicacoes.TipoMonitoramento.REMOTY:
                     return "Remoty";
                 default:
                     return string.Empty;
