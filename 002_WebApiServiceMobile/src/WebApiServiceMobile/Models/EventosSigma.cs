@@ -444,7 +444,7 @@ namespace WebApiServiceMobile.Models
         /// Writes the event list to a new PDF in the report folder and returns only the file name,
         /// not the full path. tipoConexao chooses the title and the column layout.
         /// </summary>
-        public static string imprimirEventosSigma(List<EventosSigma> listaEventos, int tipoConexao = 0)
+        public static string imprimirEventosSigma(List<EventosSigma> listaEventos, int tipoConexao = Aplicacoes.TipoMonitoramento.SIGMA)
         {
             try
             {
@@ -529,7 +529,7 @@ namespace WebApiServiceMobile.Models
         /// </summary>
         private static string[] gerarLinhaTabela(int tipoMonitoramento, EventosSigma item)
         {
-            if (tipoMonitoramento.Equals(1))
+            if (tipoMonitoramento.Equals(Aplicacoes.TipoMonitoramento.MONI))
                 return new string[] { item.evento, item.dataEvento.ToString("dd/MM/yyyy HH:mm"), item.descricao };
             else
                 return new string[] { item.evento, Funcoes.PadLeft(item.empresaSigma, 6), item.aux, item.dataEvento.ToString("dd/MM/yyyy HH:mm"), item.descricao };
@@ -542,7 +542,7 @@ namespace WebApiServiceMobile.Models
         /// </summary>
         private static EstruturaRelatorio gerarEstrutura(int tipoMonitoramento)
         {
-            if (tipoMonitoramento.Equals(1))
+            if (tipoMonitoramento.Equals(Aplicacoes.TipoMonitoramento.MONI))
                 return new EstruturaRelatorio(new string[] { "Evento", "Data/Hora", "Descrição" }, new float[] { 10, 20, 70 }, new int[] { 1, 1, 0 });
             else
                 return new EstruturaRelatorio(new string[] { "Evento", "Empresa", "AUX", "Data/Hora", "Descrição" }, new float[] { 8, 8, 6, 15, 63 }, new int[] { 1, 1, 1, 1, 0 });
