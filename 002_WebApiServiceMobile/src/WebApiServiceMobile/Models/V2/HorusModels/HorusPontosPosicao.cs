@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using WebApiServiceMobile.Constants;
 using WebApiServiceMobile.Handlers;
 using System.Reflection;
 using WebApiServiceMobile.Models.Util;
@@ -39,15 +40,15 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
             // put at the front of the DispositivosMobile join condition.
             var idPacoteVendaIn = consultaVendedor
                         ? string.Format("dm.IDPacote IN ('{0}', '{1}', '{2}', '{3}' , '{4}' ) AND",
-                            "air.com.inside.mobvendas",
-                            "com.inside.mobvendas",
-                            "air.com.inside.mobossuper",
-                            "air.com.inside.mobos",
-                            "br.com.inside.mobos")
+                            Aplicacoes.ServiceProspectMobile.ID_PACOTE,
+                            Aplicacoes.ServiceProspectMobile.ID_PACOTE_IOS,
+                            Aplicacoes.ServiceOsSupervisor.ID_PACOTE,
+                            Aplicacoes.ServiceOSMobile.ID_PACOTE,
+                            Aplicacoes.ServiceOSMobile.ID_PACOTE_IOS)
                         : string.Format("dm.IDPacote IN ('{0}', '{1}' , '{2}' ) AND",
-                            "air.com.inside.mobossuper",
-                            "air.com.inside.mobos",
-                            "br.com.inside.mobos"
+                            Aplicacoes.ServiceOsSupervisor.ID_PACOTE,
+                            Aplicacoes.ServiceOSMobile.ID_PACOTE,
+                            Aplicacoes.ServiceOSMobile.ID_PACOTE_IOS
                         );
 
             var script = string.Format(@"SELECT DISTINCT geo.CodCliente,
@@ -149,9 +150,9 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
                             WHERE DataEvento >= DATEADD(DAY, -30, GETDATE())
                             GROUP BY Geolocalização.CodCliente
                         )",
-                "air.com.inside.mobossuper",
-                "air.com.inside.mobos",
-                "br.com.inside.mobos",
+                Aplicacoes.ServiceOsSupervisor.ID_PACOTE,
+                Aplicacoes.ServiceOSMobile.ID_PACOTE,
+                Aplicacoes.ServiceOSMobile.ID_PACOTE_IOS,
                 tipo,
                 string.Join(",", unidades));
 
@@ -214,8 +215,8 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
                             WHERE CAST(DataEvento As DATE) = CAST(GETDATE() As DATE)
                             GROUP BY Geolocalização.CodCliente
                         )",
-                "air.com.inside.mobvendas",
-                "com.inside.mobvendas",
+                Aplicacoes.ServiceProspectMobile.ID_PACOTE,
+                Aplicacoes.ServiceProspectMobile.ID_PACOTE_IOS,
                 parametrosString);
 
             return script;
