@@ -769,12 +769,12 @@ namespace WebApiServiceMobile.Models.V2.HorusModels
                                     if (os.latitude != 0 && os.longitude != 0)
                                     {
                                         OSsTecnicos osTecnico = listaRetorno.Find(x => x.codInterno == os.codInterno);
-                                        // Find returns null when no earlier row has this
-                                        // codInterno, so the codInterno check needs an entry to be
-                                        // present. When it matches, the earlier row's auxiliary
-                                        // technicians are merged into this one, so an order joined
-                                        // to several auxiliaries ends up as one entry listing all
-                                        // of them.
+                                        // OSsTecnicos is a struct, so when no earlier row has this
+                                        // codInterno Find returns a default entry whose codInterno is
+                                        // 0, and the order is added as new. When it matches, the
+                                        // earlier row's auxiliary technicians are merged into this
+                                        // one, so an order joined to several auxiliaries ends up as
+                                        // one entry listing all of them.
                                         if (osTecnico.codInterno == 0)
                                         {
                                             listaRetorno.Add(os);
