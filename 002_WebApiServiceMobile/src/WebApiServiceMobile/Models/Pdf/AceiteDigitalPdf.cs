@@ -22,11 +22,6 @@ namespace WebApiServiceMobile.Models.Pdf
             AceiteDigital = Task.Run(() => AceiteDigital.RetornaDadosAceite("", false, codAceite, true)).GetAwaiter().GetResult();
         }
 
-        private async void InitializeAsync(int codAceite)
-        {
-            AceiteDigital = await AceiteDigital.RetornaDadosAceite("", false, codAceite, true);
-        }
-
         protected AceiteDigitalPdf(AceiteDigital aceiteDigital)
         {
             AceiteDigital = aceiteDigital;
