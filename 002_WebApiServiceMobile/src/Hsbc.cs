@@ -40,55 +40,55 @@ public class Hsbc
         {
             try
             {
-                string text;
-                int num = 0;
-                int num2 = 0;
-                int num3 = 9;
-                for (int num4 = codigoSacado.Length - 1; num4 >= 0; num4--)
+                string nossoNumero;
+                int digitoSacado = 0;
+                int digitoComposto = 0;
+                int peso = 9;
+                for (int i = codigoSacado.Length - 1; i >= 0; i--)
                 {
-                    num += Convert.ToInt32(codigoSacado.Substring(num4, 1)) * num3;
-                    if (num == 10)
+                    digitoSacado += Convert.ToInt32(codigoSacado.Substring(i, 1)) * peso;
+                    if (digitoSacado == 10)
                     {
-                        num = 0;
+                        digitoSacado = 0;
                     }
 
-                    num3--;
-                    if (num3 == 1)
+                    peso--;
+                    if (peso == 1)
                     {
-                        num3 = 9;
+                        peso = 9;
                     }
                 }
 
-                num %= 11;
-                if (num == 10)
+                digitoSacado %= 11;
+                if (digitoSacado == 10)
                 {
-                    num = 0;
+                    digitoSacado = 0;
                 }
 
-                text = codigoSacado + Convert.ToString(num) + "4";
-                string text2 = Convert.ToString(dataVencimento.Day).PadLeft(2, '0');
-                text2 += Convert.ToString(dataVencimento.Month).PadLeft(2, '0');
-                text2 += Convert.ToString(dataVencimento.Year).Substring(2, 2);
-                string text3 = Convert.ToString((Convert.ToInt64(text) + Convert.ToInt32(codigoCedente)) + Convert.ToInt32(text2));
-                num3 = 9;
-                for (int i = Convert.ToString(text3).Length - 1; i >= 0; i--)
+                nossoNumero = codigoSacado + Convert.ToString(digitoSacado) + "4";
+                string vencimento = Convert.ToString(dataVencimento.Day).PadLeft(2, '0');
+                vencimento += Convert.ToString(dataVencimento.Month).PadLeft(2, '0');
+                vencimento += Convert.ToString(dataVencimento.Year).Substring(2, 2);
+                string composto = Convert.ToString(Convert.ToInt64(nossoNumero) + Convert.ToInt32(codigoCedente) + Convert.ToInt32(vencimento));
+                peso = 9;
+                for (int i = composto.Length - 1; i >= 0; i--)
                 {
-                    num2 += Convert.ToInt32(text3.Substring(i, 1)) * num3;
-                    if (num2 == 10)
+                    digitoComposto += Convert.ToInt32(composto.Substring(i, 1)) * peso;
+                    if (digitoComposto == 10)
                     {
-                        num2 = 0;
+                        digitoComposto = 0;
                     }
 
-                    num3--;
-                    if (num3 == 1)
+                    peso--;
+                    if (peso == 1)
                     {
-                        num3 = 9;
+                        peso = 9;
                     }
                 }
 
-                num2 %= 11;
-                text += num2;
-                return text;
+                digitoComposto %= 11;
+                nossoNumero += digitoComposto;
+                return nossoNumero;
             }
             catch (Exception ex)
             {
@@ -100,52 +100,52 @@ public class Hsbc
         {
             try
             {
-                string text;
-                int num = 0;
-                int num2 = 0;
-                int num3 = 9;
-                for (int num4 = codigoSacado.Length - 1; num4 >= 0; num4--)
+                string nossoNumero;
+                int digitoSacado = 0;
+                int digitoComposto = 0;
+                int peso = 9;
+                for (int i = codigoSacado.Length - 1; i >= 0; i--)
                 {
-                    num += Convert.ToInt32(codigoSacado.Substring(num4, 1)) * num3;
-                    if (num == 10)
+                    digitoSacado += Convert.ToInt32(codigoSacado.Substring(i, 1)) * peso;
+                    if (digitoSacado == 10)
                     {
-                        num = 0;
+                        digitoSacado = 0;
                     }
 
-                    num3--;
-                    if (num3 == 1)
+                    peso--;
+                    if (peso == 1)
                     {
-                        num3 = 9;
+                        peso = 9;
                     }
                 }
 
-                num %= 11;
-                if (num == 10)
+                digitoSacado %= 11;
+                if (digitoSacado == 10)
                 {
-                    num = 0;
+                    digitoSacado = 0;
                 }
 
-                text = codigoSacado + Convert.ToString(num) + "5";
-                string text2 = Convert.ToString(Convert.ToInt64(text) + Convert.ToInt32(codigoCedente));
-                num3 = 9;
-                for (int i = Convert.ToString(text2).Length - 1; i >= 0; i--)
+                nossoNumero = codigoSacado + Convert.ToString(digitoSacado) + "5";
+                string composto = Convert.ToString(Convert.ToInt64(nossoNumero) + Convert.ToInt32(codigoCedente));
+                peso = 9;
+                for (int i = composto.Length - 1; i >= 0; i--)
                 {
-                    num2 += Convert.ToInt32(text2.Substring(i, 1)) * num3;
-                    if (num2 == 10)
+                    digitoComposto += Convert.ToInt32(composto.Substring(i, 1)) * peso;
+                    if (digitoComposto == 10)
                     {
-                        num2 = 0;
+                        digitoComposto = 0;
                     }
 
-                    num3--;
-                    if (num3 == 1)
+                    peso--;
+                    if (peso == 1)
                     {
-                        num3 = 9;
+                        peso = 9;
                     }
                 }
 
-                num2 %= 11;
-                text += num2;
-                return text;
+                digitoComposto %= 11;
+                nossoNumero += digitoComposto;
+                return nossoNumero;
             }
             catch (Exception ex)
             {
@@ -183,41 +183,41 @@ public class Hsbc
         {
             try
             {
-                int num = 2;
-                int num2 = 0;
-                for (int num3 = campo.Length - 1; num3 >= 0; num3--)
+                int peso = 2;
+                int soma = 0;
+                for (int i = campo.Length - 1; i >= 0; i--)
                 {
-                    int num4 = Convert.ToInt32(campo.Substring(num3, 1)) * num;
-                    if (num4 > 9)
+                    int produto = Convert.ToInt32(campo.Substring(i, 1)) * peso;
+                    if (produto > 9)
                     {
-                        num4 = Convert.ToInt32(Convert.ToString(num4).Substring(0, 1)) + Convert.ToInt32(Convert.ToString(num4).Substring(1, 1));
+                        produto = Convert.ToInt32(Convert.ToString(produto).Substring(0, 1)) + Convert.ToInt32(Convert.ToString(produto).Substring(1, 1));
                     }
 
-                    num2 += num4;
-                    if (num == 2)
+                    soma += produto;
+                    if (peso == 2)
                     {
-                        num = 1;
+                        peso = 1;
                     }
                     else
                     {
-                        num = 2;
+                        peso = 2;
                     }
                 }
 
-                if (num2 < 10)
+                if (soma < 10)
                 {
-                    num2 = 10 - num2;
+                    soma = 10 - soma;
                 }
                 else
                 {
-                    num2 %= 10;
-                    if (num2 > 0)
+                    soma %= 10;
+                    if (soma > 0)
                     {
-                        num2 = 10 - num2;
+                        soma = 10 - soma;
                     }
                 }
 
-                return num2;
+                return soma;
             }
             catch (Exception ex)
             {
