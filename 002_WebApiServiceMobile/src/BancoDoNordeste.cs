@@ -34,26 +34,26 @@ public class BancoDoNordeste
         {
             try
             {
-                int num = 2;
-                int num2 = 0;
-                for (int num3 = campo.Length - 1; num3 > -1; num3--)
+                int peso = 2;
+                int soma = 0;
+                for (int i = campo.Length - 1; i > -1; i--)
                 {
-                    if (num > 9)
+                    if (peso > 9)
                     {
-                        num = 2;
+                        peso = 2;
                     }
 
-                    num2 += Convert.ToInt32(campo.Substring(num3, 1)) * num;
-                    num++;
+                    soma += Convert.ToInt32(campo.Substring(i, 1)) * peso;
+                    peso++;
                 }
 
-                int num4 = 11 - num2 % 11;
-                if (num4 == 0 || num4 > 9)
+                int digito = 11 - soma % 11;
+                if (digito == 0 || digito > 9)
                 {
-                    num4 = 1;
+                    digito = 1;
                 }
 
-                return num4.ToString();
+                return digito.ToString();
             }
             catch (Exception ex)
             {
@@ -65,22 +65,22 @@ public class BancoDoNordeste
         {
             try
             {
-                int num = 2;
-                int num2 = 0;
-                for (int num3 = campo.Length - 1; num3 >= 0; num3--)
+                int peso = 2;
+                int soma = 0;
+                for (int i = campo.Length - 1; i >= 0; i--)
                 {
-                    int num4 = Convert.ToInt32(campo.Substring(num3, 1)) * num;
-                    num = ((num != 2) ? 2 : 1);
-                    num2 += ((num4 <= 9) ? num4 : (num4 - 9));
+                    int produto = Convert.ToInt32(campo.Substring(i, 1)) * peso;
+                    peso = (peso != 2) ? 2 : 1;
+                    soma += (produto <= 9) ? produto : (produto - 9);
                 }
 
-                int num5 = num2 % 10;
-                if (num5 > 0)
+                int digito = soma % 10;
+                if (digito > 0)
                 {
-                    num5 = 10 - num5;
+                    digito = 10 - digito;
                 }
 
-                return num5.ToString();
+                return digito.ToString();
             }
             catch (Exception ex)
             {
