@@ -223,10 +223,10 @@ public class Itau
        // afterwards.
        string carteira = objBoleto.cedCarteira.PadLeft(3, '0');
        objBoleto.cedCarteira = carteira;
-       string num = objBoleto.bolNumeroDocumento;
+       string numeroDocumento = objBoleto.bolNumeroDocumento;
        // The branch/account check digit is taken from the 4-digit and 5-digit forms, so trimming
        // must happen first.
-       string str = geraAgenciaContaDV(agencia, conta);
+       string agenciaContaDigito = geraAgenciaContaDV(agencia, conta);
        // PadLeft never shortens, so a number longer than 8 digits stays long and takes the else
        // branch below.
        string nossoNumero = objBoleto.bolNossoNumero.PadLeft(8, '0');
@@ -250,8 +250,8 @@ public class Itau
        else
            objBoleto.bolNossoNumero = string.Format("{0}/{1}-{2}", carteira, value.Substring(0, 8), value.Substring(8));
        // Gives "branch/account-digit", for example "0123/04567-8".
-       objBoleto.bolAgenciaCodigoCedente = agencia + "/" + conta + "-" + str;
-       objBoleto.bolNumeroDocumento = num.PadLeft(10, '0');
+       objBoleto.bolAgenciaCodigoCedente = agencia + "/" + conta + "-" + agenciaContaDigito;
+       objBoleto.bolNumeroDocumento = numeroDocumento.PadLeft(10, '0');
        // The bank check digit shown on the slip is fixed here regardless of input.
        objBoleto.cedDigitoBanco = "7";
        return objBoleto;
@@ -273,29 +273,29 @@ public class Itau
    {
        try
        {
-           string str = "";
+           string composto = "";
            int soma = 0;
            int peso = 2;
            // For these portfolios only portfolio and number feed the digit; all others also prefix
            // branch and account.
-           if (carteira == "126" || carteira == "131" || carteira == "146" || (carteira == "150" || carteira == "168"))
-               str = carteira + nossoNumero;
+           if (carteira == "126" || carteira == "131" || carteira == "146" || carteira == "150" || carteira == "168")
+               composto = carteira + nossoNumero;
            else
-               str = agencia + conta + carteira + nossoNumero;
+               composto = agencia + conta + carteira + nossoNumero;
            // Mod-10 with weights 2,1,2,… from the rightmost digit; two-digit products add their
            // digits, so 7*2=14 counts as 5.
-           for (int index = str.Length - 1; index >= 0; --index)
+           for (int i = composto.Length - 1; i >= 0; --i)
            {
-               int num = Convert.ToInt32(str.Substring(index, 1)) * peso;
+               int produto = Convert.ToInt32(composto.Substring(i, 1)) * peso;
                peso = peso == 2 ? 1 : 2;
-               if (num.ToString().Length == 2)
+               if (produto.ToString().Length == 2)
                {
-                   int int32_1 = Convert.ToInt32(num.ToString().Substring(0, 1));
-                   int int32_2 = Convert.ToInt32(num.ToString().Substring(1, 1));
-                   soma += int32_1 + int32_2;
+                   int dezena = Convert.ToInt32(produto.ToString().Substring(0, 1));
+                   int unidade = Convert.ToInt32(produto.ToString().Substring(1, 1));
+                   soma += dezena + unidade;
                }
                else
-                   soma += num;
+                   soma += produto;
            }
            // A sum divisible by 10 gives "10" here, because no case folds it to 0.
            return (10 - soma % 10).ToString();
@@ -317,29 +317,29 @@ public class Itau
    {
        try
        {
-           string str = agencia + conta;
-           int num1 = 2;
-           int num2 = 0;
+           string agenciaConta = agencia + conta;
+           int peso = 2;
+           int soma = 0;
            // Same mod-10 rule: weights alternate 2,1 from the right, and two-digit products are
            // digit-summed.
-           for (int index = str.Length - 1; index >= 0; --index)
+           for (int i = agenciaConta.Length - 1; i >= 0; --i)
            {
-               int num3 = Convert.ToInt32(str.Substring(index, 1)) * num1;
-               num1 = num1 == 2 ? 1 : 2;
-               if (num3.ToString().Length == 2)
+               int produto = Convert.ToInt32(agenciaConta.Substring(i, 1)) * peso;
+               peso = peso == 2 ? 1 : 2;
+               if (produto.ToString().Length == 2)
                {
-                   int int32_1 = Convert.ToInt32(num3.ToString().Substring(0, 1));
-                   int int32_2 = Convert.ToInt32(num3.ToString().Substring(1, 1));
-                   num2 += int32_1 + int32_2;
+                   int dezena = Convert.ToInt32(produto.ToString().Substring(0, 1));
+                   int unidade = Convert.ToInt32(produto.ToString().Substring(1, 1));
+                   soma += dezena + unidade;
                }
                else
-                   num2 += num3;
+                   soma += produto;
            }
            // A sum of 23 gives 10-3=7; a multiple of 10 gives 10, which is folded to 0.
-           int num4 = 10 - num2 % 10;
-           if (num4 == 10)
-               num4 = 0;
-           return num4.ToString();
+           int digito = 10 - soma % 10;
+           if (digito == 10)
+               digito = 0;
+           return digito.ToString();
        }
        catch (Exception ex)
        {
@@ -356,28 +356,28 @@ public class Itau
    {
        try
        {
-           int num1 = 2;
-           int num2 = 0;
+           int peso = 2;
+           int soma = 0;
            // Mod-10 over the whole string, weights 2,1 alternating from the right, products above
            // 9 digit-summed.
-           for (int index = aux.Length - 1; index >= 0; --index)
+           for (int i = aux.Length - 1; i >= 0; --i)
            {
-               int num3 = Convert.ToInt32(aux.Substring(index, 1)) * num1;
-               num1 = num1 == 2 ? 1 : 2;
-               if (num3.ToString().Length == 2)
+               int produto = Convert.ToInt32(aux.Substring(i, 1)) * peso;
+               peso = peso == 2 ? 1 : 2;
+               if (produto.ToString().Length == 2)
                {
-                   int int32_1 = Convert.ToInt32(num3.ToString().Substring(0, 1));
-                   int int32_2 = Convert.ToInt32(num3.ToString().Substring(1, 1));
-                   num2 += int32_1 + int32_2;
+                   int dezena = Convert.ToInt32(produto.ToString().Substring(0, 1));
+                   int unidade = Convert.ToInt32(produto.ToString().Substring(1, 1));
+                   soma += dezena + unidade;
                }
                else
-                   num2 += num3;
+                   soma += produto;
            }
            // The result is always a single digit 0–9, since 10 is folded to 0.
-           int num4 = 10 - num2 % 10;
-           if (num4 == 10)
-               num4 = 0;
-           return num4.ToString();
+           int digito = 10 - soma % 10;
+           if (digito == 10)
+               digito = 0;
+           return digito.ToString();
        }
        catch (Exception ex)
        {
@@ -394,29 +394,29 @@ public class Itau
    {
        try
        {
-           int num1 = 2;
-           int num2 = 0;
+           int peso = 2;
+           int soma = 0;
            // Only positions 0–42 are read, so the input needs at least 43 digits, or Substring
            // throws.
-           for (int index = 42; index >= 0; --index)
+           for (int i = 42; i >= 0; --i)
            {
                // Weights cycle 2..9 from the right end and restart at 2 after 9.
-               num2 += Convert.ToInt32(codigoDeBarras.Substring(index, 1)) * num1;
-               ++num1;
-               if (num1 > 9)
-                   num1 = 2;
+               soma += Convert.ToInt32(codigoDeBarras.Substring(i, 1)) * peso;
+               ++peso;
+               if (peso > 9)
+                   peso = 2;
            }
            // A remainder of 0 gives 11 and a remainder of 1 gives 10; both, and 0, are mapped to
            // "1".
-           int num3 = 11 - num2 % 11;
-           switch (num3)
+           int digito = 11 - soma % 11;
+           switch (digito)
            {
                case 0:
                case 10:
                case 11:
                    return "1";
                default:
-                   return num3.ToString();
+                   return digito.ToString();
            }
        }
        catch (Exception ex)
