@@ -586,24 +586,24 @@ namespace WebApiServiceMobile.Models
                         {
                             while (reader.Read())
                             {
-                                BoletoRalteZo bleato = new BoletoRalteZo();
+                                BoletoRalteZo boleto = new BoletoRalteZo();
 
-                                bleato.CodigoDuplicata = Convert.ToInt32(Funcoes.DbNull(reader, "CodInterno"));
-                                bleato.DataVencimento = Convert.ToDateTime(reader["Vencimento"]).ToString("dd/MM/yyyy");
-                                bleato.DataEmissao = Convert.ToDateTime(reader["DataEmissão"]).ToString("dd/MM/yyyy");
-                                bleato.NumeroDuplicata = reader["Número"].ToString().Trim();
-                                bleato.LetraDuplicata = reader["Letra"].ToString().Trim();
-                                bleato.NossoNumero = reader["NossoNumero"].ToString().Trim();
-                                bleato.LinhaDigitavel = reader["BoletoLinhaDigitavel"].ToString().Replace(".", "").Replace(" ", "").Trim();
-                                bleato.Saldo = Math.Round(Convert.ToDecimal(Funcoes.DbNull(reader, "Saldo")), 2);
-                                bleato.Banco = reader["Bloqueto"].ToString().Trim();
-                                bleato.Referencia = reader["Referencia"].ToString().Trim();
-                                bleato.PixUrl = Funcoes.DbNull(reader, "PixURL").DefaultString(Funcoes.DbNull(reader, "PixEmv").DefaultString(string.Empty));
-                                bleato.LogoEmpresa = (byte[])Funcoes.DbNull(reader, "Logo");
-                                bleato.CodigoCliente = Convert.ToInt32(Funcoes.DbNull(reader, "Cliente"));
-                                bleato.DocumentoCliente = reader["CGCCPF"].ToString();
+                                boleto.CodigoDuplicata = Convert.ToInt32(Funcoes.DbNull(reader, "CodInterno"));
+                                boleto.DataVencimento = Convert.ToDateTime(reader["Vencimento"]).ToString("dd/MM/yyyy");
+                                boleto.DataEmissao = Convert.ToDateTime(reader["DataEmissão"]).ToString("dd/MM/yyyy");
+                                boleto.NumeroDuplicata = reader["Número"].ToString().Trim();
+                                boleto.LetraDuplicata = reader["Letra"].ToString().Trim();
+                                boleto.NossoNumero = reader["NossoNumero"].ToString().Trim();
+                                boleto.LinhaDigitavel = reader["BoletoLinhaDigitavel"].ToString().Replace(".", "").Replace(" ", "").Trim();
+                                boleto.Saldo = Math.Round(Convert.ToDecimal(Funcoes.DbNull(reader, "Saldo")), 2);
+                                boleto.Banco = reader["Bloqueto"].ToString().Trim();
+                                boleto.Referencia = reader["Referencia"].ToString().Trim();
+                                boleto.PixUrl = Funcoes.DbNull(reader, "PixURL").DefaultString(Funcoes.DbNull(reader, "PixEmv").DefaultString(string.Empty));
+                                boleto.LogoEmpresa = (byte[])Funcoes.DbNull(reader, "Logo");
+                                boleto.CodigoCliente = Convert.ToInt32(Funcoes.DbNull(reader, "Cliente"));
+                                boleto.DocumentoCliente = reader["CGCCPF"].ToString();
 
-                                boletos.Add(bleato);
+                                boletos.Add(boleto);
                             }
                         }
                     }
