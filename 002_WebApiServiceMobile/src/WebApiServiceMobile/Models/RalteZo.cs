@@ -227,12 +227,12 @@ namespace WebApiServiceMobile.Models
             List<NotasFiscais> notasServicoList,
             List<NotaFiscal> notasProdutoList)
         {
-            var taksConsultas = new List<Task>();
+            var tasksConsultas = new List<Task>();
 
             switch (tipoNota)
             {
                 case 1:
-                    taksConsultas.Add(Task.Run(() =>
+                    tasksConsultas.Add(Task.Run(() =>
                     {
                         var notasServicos = NotasFiscais.listarNFServicos(documento, dataInicial, dataFinal);
                         lock (notasServicoList)
@@ -243,7 +243,7 @@ namespace WebApiServiceMobile.Models
                     break;
 
                 case 2:
-                    taksConsultas.Add(Task.Run(() =>
+                    tasksConsultas.Add(Task.Run(() =>
                     {
                         var notasProdutos = NotaFiscal.ListarNFProduto(documento, dataInicial, dataFinal);
                         lock (notasProdutoList)
@@ -255,7 +255,7 @@ namespace WebApiServiceMobile.Models
 
                 case 3:
 
-                    taksConsultas.Add(Task.Run(() =>
+                    tasksConsultas.Add(Task.Run(() =>
                     {
                         var notasServicos = NotasFiscais.listarNFServicos(documento, dataInicial, dataFinal);
                         lock (notasServicoList)
@@ -264,7 +264,7 @@ namespace WebApiServiceMobile.Models
                         }
                     }));
 
-                    taksConsultas.Add(Task.Run(() =>
+                    tasksConsultas.Add(Task.Run(() =>
                     {
                         var notasProdutos = NotaFiscal.ListarNFProduto(documento, dataInicial, dataFinal);
                         lock (notasProdutoList)
@@ -278,7 +278,7 @@ namespace WebApiServiceMobile.Models
                 default:
                     throw new Exception("Tipo inválido de nota.");
             }
-            await Task.WhenAll(taksConsultas);
+            await Task.WhenAll(tasksConsultas);
         }
 
         private static async Task<List<string>> ProcessarPdfsAsync(
