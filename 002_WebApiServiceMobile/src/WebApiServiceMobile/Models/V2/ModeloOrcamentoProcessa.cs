@@ -1082,8 +1082,8 @@ namespace WebApiServiceMobile.Models.V2
                 var listaServicosOcultaValor = listaTabulacaoServicos.Find(x => x.key == "listaServicosSemValor2").item;
                 WorkingWord.ReplaceTabText(document, "vServiçosSemValor2", listaServicosOcultaValor.ToList());
 
-                var listaServicosFentera = listaTabulacaoServicos.Find(x => x.key == "listaServicosSemValor").item;
-                WorkingWord.ReplaceTabText(document, "vServiçosSemValor", listaServicosFentera.ToList());
+                var listaServicosSemValor = listaTabulacaoServicos.Find(x => x.key == "listaServicosSemValor").item;
+                WorkingWord.ReplaceTabText(document, "vServiçosSemValor", listaServicosSemValor.ToList());
 
                 var listaServicosBruto2 = listaTabulacaoServicos.Find(x => x.key == "listaServicosBruto2").item;
                 WorkingWord.ReplaceTabText(document, "vServiçosBruto2", listaServicosBruto2.ToList());
