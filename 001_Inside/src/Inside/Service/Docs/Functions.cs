@@ -16,7 +16,7 @@ namespace Inside.Service.Docs
 
         public static void GeraLogExcecao(string text)
         {
-            File.AppendAllText(LogArquivo, Conversions.ToString(DateTime.Now.ToString() + ": ") + (text + Microsoft.VisualBasic.Constants.vbCrLf));
+            File.AppendAllText(LogArquivo, DateTime.Now.ToString() + ": " + (text + Microsoft.VisualBasic.Constants.vbCrLf));
         }
 
         public static string Decryp(string texto)
