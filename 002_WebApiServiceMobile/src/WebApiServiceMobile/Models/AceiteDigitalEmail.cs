@@ -438,12 +438,12 @@ namespace WebApiServiceMobile.Models
             Inside.Service.Commons.OAuth.OAuthResult retornoOAuth = null;
 
             string usuarioToken = usuario;
-            refreshToken = await ObterTokenAuthUsuarioAsync(usuario);
+            refreshToken = await ObterTokenAuthAsync(usuario);
 
             if (String.IsNullOrEmpty(refreshToken))
             {
                 usuarioToken = "ADMIN";
-                refreshToken = await ObterTokenAuthAsync();
+                refreshToken = await ObterTokenAuthAsync(usuarioToken);
             }
 
             if (!String.IsNullOrEmpty(refreshToken))
@@ -510,37 +510,16 @@ namespace WebApiServiceMobile.Models
         }
 
         /// <summary>
-        /// Obtém o refresh token do usuário informado, ou vazio quando não houver.
+        /// Obtém o token de autenticação do usuário informado, ou vazio quando não houver.
         /// </summary>
-        private static async Task<string> ObterTokenAuthUsuarioAsync(string usuario)
+        /// <returns>Token de autenticação.</returns>
+        private static async Task<string> ObterTokenAuthAsync(string usuario)
         {
             if (String.IsNullOrWhiteSpace(usuario))
             {
                 return String.Empty;
             }
 
-            using (SqlConnection connection = new SqlConnection(Funcoes.ConnString(false)))
-            {
-                await connection.OpenAsync();
-
-                using (SqlCommand command = new SqlCommand(
-                           @"SELECT TOP 1 RefreshTokenUser 
-                           FROM SenhasEmailOAuth 
-                           WHERE Usuario = @usuario", connection))
-                {
-                    command.Parameters.Add("@usuario", SqlDbType.NVarChar).Value = usuario;
-                    object valor = await command.ExecuteScalarAsync();
-                    return valor == null || valor == DBNull.Value ? String.Empty : valor.ToString();
-                }
-            }
-        }
-
-        /// <summary>
-        /// Obtém o token de autenticação do usuário ADMIN.
-        /// </summary>
-        /// <returns>Token de autenticação.</returns>
-        private static async Task<string> ObterTokenAuthAsync()
-        {
             try
             {
                 using (SqlConnection connection = new SqlConnection(Funcoes.ConnString(false)))
@@ -550,11 +529,12 @@ namespace WebApiServiceMobile.Models
                     using (SqlCommand command = new SqlCommand(
                                    @"SELECT TOP 1 RefreshTokenUser 
                                    FROM SenhasEmailOAuth 
-                                   WHERE Usuario = 'ADMIN'", connection))
+                                   WHERE Usuario = @usuario", connection))
                     {
+                        command.Parameters.Add("@usuario", SqlDbType.NVarChar).Value = usuario;
                         using (SqlDataReader reader = await command.ExecuteReaderAsync())
                         {
-                            // Returns an empty string when there is no ADMIN row. DBNull becomes
+                            // Returns an empty string when the user has no row. DBNull becomes
                             // "" through ToString.
                             if (reader.HasRows)
                             {
