@@ -839,25 +839,7 @@ namespace WebApiServiceMobile.Models
             {
                 if (mensagem.Contains(boleto.NossoNumero) && !mensagem.Contains("*Linha Digitável:*"))
                 {
-                    StringBuilder sb = new StringBuilder();
-                    sb.Append("Whats");
-                    string codInternoformatado = codInterno.ToString().PadLeft(10, '0');
-                    sb.Append(codInternoformatado);
-
-                    var defaultDir = Funcoes.Pesquisa("Descreve", "DadosEntidades", "CodEntidade = 252", false).ToString();
-                    
-                    var dir = System.IO.Path.Combine(defaultDir, sb.ToString());
-                    if (!System.IO.Directory.Exists(dir))
-                    {
-                        System.IO.Directory.CreateDirectory(dir);
-                    }
-                    var arquivoOrigem = System.IO.Path.Combine(Funcoes.RetornaPastaPDF(), boleto.NomeArquivo);
-                    var arquivoDestino = System.IO.Path.Combine(dir, boleto.NomeArquivo);
-                    if (File.Exists(arquivoOrigem))
-                    {
-                        File.Copy(arquivoOrigem, arquivoDestino, true);
-                    }
-                    
+                    CopiarArquivoMessageHub(codInterno, System.IO.Path.Combine(Funcoes.RetornaPastaPDF(), boleto.NomeArquivo));
                 }
             }
         }
