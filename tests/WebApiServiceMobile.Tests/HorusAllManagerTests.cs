@@ -768,5 +768,26 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal((401, "E-mail inválido ou não configurado, entre em contato com o suporte Orbisul!"), await Envia("outro@exemplo.com.br", "senha49", 4970));
             Assert.Equal((401, "Usuário sem acesso a Unidade, verifique!"), await Envia("ger4970@exemplo.com.br", "senha49", 4999));
         }
+
+        // admin=true skips the password and e-mail checks: only for a signed-in ERP service.
+        [Fact]
+        public async Task OnlyASignedInServiceSendsAUserAsAdmin()
+        {
+            GerenteGer4970();
+            string nome = "Gerente " + Guid.NewGuid().ToString("N")[..6];     // this run's (other runs share the stand-in)
+            object usuario = new { DisplayName = nome, Email = "outro@exemplo.com.br", UsuarioIntegracao = "GER4970", SenhaIntegracao = "errada", Unidade = 4970 };
+
+            var (status, body) = await Api.Post("api/v3/UsuariosAllManager?admin=true", usuario);
+            Assert.Equal((401, "Usuário ou Senha inválidos!"), (status, (string)Api.Json(body)));
+
+            (status, body) = await Api.Post("api/v3/UsuariosAllManager?admin=true", usuario, Api.Token("GER4970", "Service"));
+            Assert.Equal(200, status);
+            Assert.Equal(3, (int)Api.Json(body)["NivelGerencial"]);
+            JToken enviado = null;
+            for (int i = 0; i < 50 && enviado == null; i++, await Task.Delay(100))
+                enviado = (await Estado("allmanager")).LastOrDefault(r => (string)r["user"]["DisplayName"] == nome);
+            Assert.NotNull(enviado);
+            Assert.Single(await Estado("allmanager"), r => (string)r["user"]["DisplayName"] == nome);
+        }
     }
 }

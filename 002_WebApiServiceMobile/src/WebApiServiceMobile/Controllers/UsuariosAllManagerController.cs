@@ -26,7 +26,8 @@ namespace WebApiServiceMobile.Controllers
             {
 
 
-                if (!admin)
+                // admin skips the credential checks: only for a signed-in ERP service (role Service)
+                if (!admin || !User.IsInRole("Service"))
                     if (!usuario.Exists(toUpdate))
                     {
                         return Request.CreateResponse(HttpStatusCode.Unauthorized,
