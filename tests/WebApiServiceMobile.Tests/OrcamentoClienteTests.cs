@@ -563,7 +563,11 @@ namespace WebApiServiceMobile.Tests
 
             int codigo = int.Parse(Api.Sql($"SELECT Ace_Codigo FROM AceiteDigital WHERE Ace_Link = '{link}'"));
             string lembrete = "Lembrete " + Guid.NewGuid().ToString("N")[..6];     // this run's (other runs share the outbox)
-            var (status, body) = await Api.Post("api/aceite/reenviar-email-testemunhas", new { CodigoAceite = codigo, Assunto = lembrete, Anexos = new string[0], TextoCabecalho = "Falta sua assinatura", Usuario = "vendedor2023" });
+            object reenvio = new { CodigoAceite = codigo, Assunto = lembrete, Anexos = new string[0], TextoCabecalho = "Falta sua assinatura", Usuario = "vendedor2023" };
+            var (status, body) = await Api.Post("api/aceite/reenviar-email-testemunhas", reenvio);     // a resend needs the portal's token
+            Assert.Equal(401, status);
+            Assert.DoesNotContain(await Outbox("smtp"), m => (string)m["assunto"] == lembrete);
+            (status, body) = await Api.Post("api/aceite/reenviar-email-testemunhas", reenvio, Api.Token("2023", "Portal"));
             Assert.True(status == 200, body);
             Assert.Single(await Outbox("smtp"), m => (string)m["para"] == "testemunha2023@exemplo.com.br" && (string)m["assunto"] == lembrete);
         }

@@ -32,6 +32,7 @@ namespace WebApiServiceMobile.Controllers
         }
         
         [HttpPost]
+        [Authorize(Roles = "Portal")]
         [Route("api/aceite/reenviar-email-testemunhas")]
         public async Task<HttpResponseMessage> ReenviarEmailsAsync([FromBody] AceiteDigital.ReenviarEmailTestemunhaCommand command)
         {
