@@ -570,6 +570,7 @@ namespace WebApiServiceMobile.Tests
             (status, body) = await Api.Post("api/aceite/reenviar-email-testemunhas", reenvio, Api.Token("2023", "Portal"));
             Assert.True(status == 200, body);
             Assert.Single(await Outbox("smtp"), m => (string)m["para"] == "testemunha2023@exemplo.com.br" && (string)m["assunto"] == lembrete);
+            Assert.Equal("2", Api.Sql($"SELECT COUNT(*) FROM AceiteDigitalEventos WHERE Ace_Codigo = {codigo} AND AceEve_Descricao = 'Efetuado envio do link de aceite digital para e-mail cliente2023@exemplo.com.br'"));   // the send and the resend
         }
 
         [Fact]

@@ -3029,6 +3029,8 @@ namespace WebApiServiceMobile.Models
                     await AceiteDigitalEmail.EnviarEmailTestemunha(testemunha, testemunha.Unidade, con, trans, assuntoEmail, anexos, textoCabecalho, Convert.ToInt32(testemunha.codigoAceiteDigital), false);
                     dados.Add(new DadosEmailTestemunhaResult{Email = testemunha.email, NumeroDocumento = testemunha.codigoAceiteDigital.ToString()});
                 }
+
+                trans.Commit();
             }
 
             return new ReenviarEmailTestemunhaResult
