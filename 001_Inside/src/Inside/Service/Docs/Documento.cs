@@ -119,7 +119,7 @@ namespace Inside.Service.Docs
                     int codEmpresaParam = checked((int)codEmpresa);
                     int planilhaOsParam = checked((int)Math.Round(planilhaOs));
                     short opcaoParam = 0;
-                    arquivoGerado = objStyleDLL.GeraOS(ref conn, ref codUnidadeParam, ref codEmpresaParam, ref planilhaOsParam, ref pathLayout, ref gerarPDF, ref opcaoParam);
+                    arquivoGerado = objStyleDLL.GeraOSOpen(ref conn, ref codUnidadeParam, ref codEmpresaParam, ref planilhaOsParam, ref pathLayout, ref gerarPDF, ref opcaoParam);
                     planilhaOs = planilhaOsParam;
                     codEmpresa = codEmpresaParam;
                     codUnidade = codUnidadeParam;
