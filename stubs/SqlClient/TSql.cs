@@ -12,6 +12,7 @@
 // scalar functions (FuncoesDoBanco), AVG (SUM / COUNT), 'true'/'false' in VALUES, identifiers spelled with other accented capitals
 // than the database's (Grafias), CREATE TABLE / ALTER TABLE ADD (IDENTITY, (MAX), COLLATE NOCASE on text columns),
 // TRUNCATE TABLE -> DELETE FROM, comparisons of datetime with text as datetimes (COLLATE TSQL).
+// Refused as SQL Server refuses it: an empty IN () list.
 // The SQL functions live in TSqlFuncoes.cs.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -109,7 +110,11 @@ namespace System.Data.SqlClient
             return cache.GetOrAdd(tsql ?? "", s =>
             {
                 var lote = new Lote();
-                var instrucoes = Separar(Tokenizar(s));
+                var tokens = Tokenizar(s);
+                // an empty IN () list: SQLite takes it as false, SQL Server refuses the batch
+                for (int j = 2; j < tokens.Count; j++)
+                    if (tokens[j].E(")") && tokens[j - 1].E("(") && tokens[j - 2].E("IN")) throw new SqlException("Incorrect syntax near ')'.", null, 102);
+                var instrucoes = Separar(tokens);
                 int i = 0;
                 lote.Instrucoes = Bloco(instrucoes, ref i, false, lote, new HashSet<string>(StringComparer.OrdinalIgnoreCase));
                 return lote;
