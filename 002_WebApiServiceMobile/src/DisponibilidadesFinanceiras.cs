@@ -38,7 +38,7 @@ using FluorineFx;
         List<ContasCaixa> listaContas = new List<ContasCaixa>();
         List<IndicadoresGraficos> listaEvolucao = new List<IndicadoresGraficos>();
         string conciliadas = Funcoes.retornaConciliadas(conciliadoras);
-        string unidadesSelecionadas = string.Empty;
+        string unidadesSelecionadas = "0";
 
         foreach (ASObject unidadeCT in conciliadoras)
         {

@@ -164,5 +164,18 @@ namespace WebApiServiceMobile.Tests
 
             Assert.Equal(9, (int)disponibilidades["prazoVenda"]);
         }
+
+        [Fact]
+        public async Task WithNoUnitSelectedTheCashAccountsAreTheSharedOnes()
+        {
+            // Account 9751 is shared by every unit (Unidade 0), account 9752 belongs to unit 975, which the client left unselected.
+            Api.Sql(@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade) VALUES (9751, 975);
+                      INSERT OR REPLACE INTO ContasCaixa (CodCaixa, Descreve, Unidade) VALUES (9751, 'Caixa 9751', 0), (9752, 'Banco 9752', 975);");
+
+            var contas = (await Chamar("DisponibilidadesFinanceiras", "listaContasCaixa", new[] { new { codEmpresa = 9751, unidade = 975, selected = false } }, DateTime.Today))["listaContas"];
+
+            Assert.Contains(contas, c => (int)c["codCaixa"] == 9751);
+            Assert.DoesNotContain(contas, c => (int)c["codCaixa"] == 9752);
+        }
     }
 }
