@@ -59,7 +59,7 @@ public class Reclamacoes
                 String strSql = "";
                 if (objReclamacoes.codReclamacao == 0)
                 {
-                    strSql = "INSERT INTO SACReclamações (Data, Hora, Cliente, Contato, Usuário, Reclamação, Origem, Ação, Status, Tipo, Portal) Values (@Data, @Hora, @Cliente, @Contato, @Usuário, @Reclamação, @Origem, @Ação, @Status, @Tipo, @Portal)";
+                    strSql = "INSERT INTO SACReclamações (Data, Hora, Cliente, Contato, Usuário, Reclamação, Origem, Ação, Status, Tipo, Portal) Values (@Data, @Hora, @Cliente, @Contato, @Usuário, @Reclamação, @Origem, @Ação, @Status, @Tipo, @Portal); SELECT SCOPE_IDENTITY()";
                 }
                 else
                 {
@@ -88,10 +88,10 @@ public class Reclamacoes
                     {
                         cmd.Parameters.Add("@CodInterno", SqlDbType.Int).Value = objReclamacoes.codReclamacao;
                     }
-                    cmd.ExecuteNonQuery();
+                    object codInserido = cmd.ExecuteScalar();
                     if (objReclamacoes.codReclamacao == 0)
                     {
-                        objReclamacoes.codReclamacao = Convert.ToInt32(Funcoes.dMax("CodInterno", "SACReclamações", ""));
+                        objReclamacoes.codReclamacao = Convert.ToInt32(codInserido);
                     }
                     return objReclamacoes.codReclamacao;
                 }
@@ -113,7 +113,7 @@ public class Reclamacoes
 
                 using (SqlCommand cmd = new SqlCommand(@"
                     INSERT INTO SACReclamações (Data, Hora, Cliente, Contato, Usuário, Reclamação, Origem, Ação, Status, Tipo, Portal) 
-                    VALUES (@Data, @Hora, @Cliente, @Contato, @Usuário, @Reclamação, @Origem, @Ação, @Status, @Tipo, @Portal)
+                    VALUES (@Data, @Hora, @Cliente, @Contato, @Usuário, @Reclamação, @Origem, @Ação, @Status, @Tipo, @Portal); SELECT SCOPE_IDENTITY()
                 ", conectar))
                 {
                     DateTime horaAgora = new DateTime(1899, 12, 30, System.DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
@@ -130,9 +130,9 @@ public class Reclamacoes
                     cmd.Parameters.Add("@Cliente", SqlDbType.Int).Value = objReclamacoes.codCliente;
                     cmd.Parameters.Add("@Portal", SqlDbType.Bit).Value = 1;
 
-                    cmd.ExecuteNonQuery();
+                    object codInserido = cmd.ExecuteScalar();
 
-                    objReclamacoes.codReclamacao = Convert.ToInt32(Funcoes.dMax("CodInterno", "SACReclamações", string.Empty));
+                    objReclamacoes.codReclamacao = Convert.ToInt32(codInserido);
 
                     return objReclamacoes.codReclamacao;
                 }
