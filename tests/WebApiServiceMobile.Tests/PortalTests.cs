@@ -304,6 +304,17 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(Cripto("0123"), Api.Sql("SELECT SenhaOnline FROM Clientes WHERE CodCliente = 5630;"));
         }
 
+        [Fact]
+        public async Task TheRemotingLookupGivesThePortalPasswordAsTheCustomerSignsInWithIt()
+        {
+            // Clientes.ConsultarCliente through the gateway: the portal's sign-in compares the password with its case.
+            UnidadeComPortal(5690);
+            Cliente(5690, 5690, senha: "Abc@123");
+            var (status, body) = await Api.Post("Gateway.aspx", new { service = "Clientes", method = "ConsultarCliente", args = new object[] { 5690 } });
+            Assert.True(status == 200, body);
+            Assert.Equal("Abc@123", (string)Api.Json(body)["senhaOnline"]);
+        }
+
         // ------------------------------------------------------------------ contacts, permissions, contract data
 
         [Fact]

@@ -254,7 +254,7 @@ namespace WebApiServiceMobile.Models
                             {
                                 dr.Read();
                                 cli.codCliente = Convert.ToInt32(Funcoes.DbNull(dr, "CODCLIENTE"));
-                                cli.senhaOnline = Funcoes.DescriptografaSenha(dr["SENHAONLINE"].ToString()).ToUpper();
+                                cli.senhaOnline = Funcoes.DescriptografaSenha(dr["SENHAONLINE"].ToString());
                                 cli.modalidade = dr["MODALIDADE"].ToString().Trim();
                                 cli.nomeCliente = dr["NOME"].ToString().Trim();
                                 cli.unidade = Convert.ToInt32(Funcoes.DbNull(dr, "unidade"));
