@@ -13,7 +13,7 @@ namespace WebApiServiceMobile.Models.V2
 {
     public class Remoty
     {
-        public static string URL = "http://api.remoty.com.br/RemotyApi/api/manager/v1/";
+        public static string URL = "https://api.remoty.com.br/RemotyApi/api/manager/v1/";
         public static int STATUS_ABERTA = 1;
         public static int STATUS_EM_ATENDIMENTO = 2;
         public static int STATUS_CANCELADA = 3;
