@@ -101,7 +101,7 @@ namespace WebApiServiceMobile.Models
                                 new SqlParameter("@CodCliente", boleto.CodigoCliente)
                             };
 
-                        var senhaPdf = Funcoes.DescriptografaSenha(Convert.ToString(Funcoes.Pesquisa("SenhaOnline", "Clientes", parameters, false))).ToUpper();
+                        var senhaPdf = Funcoes.DescriptografaSenha(Convert.ToString(Funcoes.Pesquisa("SenhaOnline", "Clientes", parameters, false)));
 
                         if (string.IsNullOrWhiteSpace(senhaPdf))
                         {
