@@ -360,6 +360,7 @@ public class Prospects
      {
          try
          {
+             arquivo = Path.GetFileName(arquivo);
              var path = HttpContext.Current.Server.MapPath("~") + "\\Arquivos\\";
 
              if (File.Exists(path + arquivo))
@@ -379,6 +380,8 @@ public class Prospects
      public List<Arquivos> moverUpLoad(string arquivo, string codProspect)
      {
          try {
+             arquivo = Path.GetFileName(arquivo);
+             codProspect = Path.GetFileName(codProspect);
              var path = Path.Combine(HttpContext.Current.Server.MapPath("~"), "Arquivos") + Path.DirectorySeparatorChar;
 
              //verifica se existe uma pasta, se não cria.

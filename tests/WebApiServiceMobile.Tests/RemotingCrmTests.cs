@@ -114,6 +114,49 @@ namespace WebApiServiceMobile.Tests
             Assert.True(File.Exists(Path.Combine(pastaUnidade, "77410-fachada.jpg")));
         }
 
+        [Fact]
+        public async Task APhotoUploadedUnderACodeWithAFolderInFrontStaysInArquivos()
+        {
+            // Prospects.moverUpLoad with an OS key: only the key's name counts, so the photo is filed in Arquivos and
+            // the unit's folder under "OS00774510-", not in the folders above them.
+            Empresa();
+            string www = Path.Combine(Api.RunDir, "www"), arquivos = Path.Combine(www, "Arquivos"), pastaUnidade = Path.Combine(Api.RunDir, "arquivos774");
+            Directory.CreateDirectory(arquivos);
+            Directory.CreateDirectory(pastaUnidade);
+            foreach (var f in Directory.GetFiles(arquivos, "*OS00774510-*")) File.Delete(f);
+            File.Delete(Path.Combine(www, "OS00774510-porta.jpg"));
+            File.WriteAllBytes(Path.Combine(arquivos, "porta.jpg"), Convert.FromBase64String(Jpeg2x2));
+            Api.Sql($@"DELETE FROM OSs WHERE ""Planílha"" = 774510;
+                       INSERT INTO OSs (""Planílha"", Empresa) VALUES (774510, 7741);
+                       INSERT OR REPLACE INTO DadosEntidades (CodInterno, CodEntidade, Descreve, Unidade) VALUES (77487, 87, '{pastaUnidade}', 774);");
+
+            var foto = Assert.Single(await Gateway("Prospects", "moverUpLoad", "porta.jpg", "../OS00774510"));
+
+            Assert.Equal("OS00774510-porta.jpg", (string)foto["url"]);
+            Assert.True(File.Exists(Path.Combine(arquivos, "TumbOS00774510-porta.jpg")));
+            Assert.True(File.Exists(Path.Combine(pastaUnidade, "OS00774510-porta.jpg")));
+            Assert.False(File.Exists(Path.Combine(www, "OS00774510-porta.jpg")));
+        }
+
+        [Fact]
+        public async Task ADeletedProspectPhotoTakesItsThumbnailButNothingOutsideArquivos()
+        {
+            // Prospects.excluiArquivo: the photo and its thumbnail leave the web root's Arquivos; a name leading out of
+            // that folder deletes nothing outside it.
+            string www = Path.Combine(Api.RunDir, "www"), arquivos = Path.Combine(www, "Arquivos");
+            Directory.CreateDirectory(arquivos);
+            File.WriteAllText(Path.Combine(arquivos, "77410-foto 1.jpg"), "x");
+            File.WriteAllText(Path.Combine(arquivos, "Tumb77410-foto 1.jpg"), "x");
+            File.WriteAllText(Path.Combine(www, "77410-fora.jpg"), "x");
+
+            Assert.True((bool)await Gateway("Prospects", "excluiArquivo", "77410-foto 1.jpg"));
+            Assert.True((bool)await Gateway("Prospects", "excluiArquivo", "../77410-fora.jpg"));
+
+            Assert.False(File.Exists(Path.Combine(arquivos, "77410-foto 1.jpg")));
+            Assert.False(File.Exists(Path.Combine(arquivos, "Tumb77410-foto 1.jpg")));
+            Assert.True(File.Exists(Path.Combine(www, "77410-fora.jpg")));
+        }
+
         const string Jpeg2x2 = "/9j/4AAQSkZJRgABAQAAAQABAAD/2wBDAAgGBgcGBQgHBwcJCQgKDBQNDAsLDBkSEw8UHRofHh0aHBwgJC4nICIsIxwcKDcpLDAxNDQ0Hyc5PTgyPC4zNDL/2wBDAQkJCQwLDBgNDRgyIRwhMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjL/wAARCAACAAIDASIAAhEBAxEB/8QAHwAAAQUBAQEBAQEAAAAAAAAAAAECAwQFBgcICQoL/8QAtRAAAgEDAwIEAwUFBAQAAAF9AQIDAAQRBRIhMUEGE1FhByJxFDKBkaEII0KxwRVS0fAkM2JyggkKFhcYGRolJicoKSo0NTY3ODk6Q0RFRkdISUpTVFVWV1hZWmNkZWZnaGlqc3R1dnd4eXqDhIWGh4iJipKTlJWWl5iZmqKjpKWmp6ipqrKztLW2t7i5usLDxMXGx8jJytLT1NXW19jZ2uHi4+Tl5ufo6erx8vP09fb3+Pn6/8QAHwEAAwEBAQEBAQEBAQAAAAAAAAECAwQFBgcICQoL/8QAtREAAgECBAQDBAcFBAQAAQJ3AAECAxEEBSExBhJBUQdhcRMiMoEIFEKRobHBCSMzUvAVYnLRChYkNOEl8RcYGRomJygpKjU2Nzg5OkNERUZHSElKU1RVVldYWVpjZGVmZ2hpanN0dXZ3eHl6goOEhYaHiImKkpOUlZaXmJmaoqOkpaanqKmqsrO0tba3uLm6wsPExcbHyMnK0tPU1dbX2Nna4uPk5ebn6Onq8vP09fb3+Pn6/9oADAMBAAIRAxEAPwDwBmZ2LMxZmOSSckmiiilHZGlX45erP//Z";
 
         [Fact]
