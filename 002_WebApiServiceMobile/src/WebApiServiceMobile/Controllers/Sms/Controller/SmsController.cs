@@ -1,3 +1,4 @@
+using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -14,7 +15,7 @@ namespace WebApiServiceMobile.Controllers.Sms.Controller
         {
             var accessToken = Request.Headers.GetValues("accessToken").First();
 
-            if (!accessToken.Equals("X-Sms-Token"))
+            if (!accessToken.Equals(ConfigurationManager.AppSettings["SmsToken"]))
             {
                 return Request.CreateResponse(HttpStatusCode.Unauthorized, "accessToken inválido");
             }
