@@ -309,7 +309,7 @@ public class Prospects
 
              for (var y = 0; y < files.Count; y++)
              {
-                 if (files[y].Name.IndexOf(codProspect) == 0)
+                 if (files[y].Name.IndexOf(codProspect + "-") == 0)
                  {
                      Arquivos aq;
                      aq.url = files[y].Name;
@@ -337,7 +337,7 @@ public class Prospects
 
             for (var y = 0; y < files.Length; y++)
             {
-                if (files[y].Name.IndexOf(codProspect) == 0 || files[y].Name.IndexOf(codSupervisor) == 0)
+                if (files[y].Name.IndexOf(codProspect + "-") == 0 || files[y].Name.IndexOf(codSupervisor) == 0)
                 {
                     Arquivos aq;
 

@@ -115,6 +115,22 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
+        public async Task AProspectsPhotoListLeavesOutThePhotosOfACodeThatStartsWithItsOwn()
+        {
+            // Prospects.listaArquivos: prospect 7741 lists "7741-..." but not prospect 77410's "77410-...".
+            string arquivos = Path.Combine(Api.RunDir, "www/Arquivos");
+            Directory.CreateDirectory(arquivos);
+            foreach (var f in Directory.GetFiles(arquivos, "7741-*")) File.Delete(f);
+            File.WriteAllText(Path.Combine(arquivos, "7741-vitrine.jpg"), "x");
+            File.WriteAllText(Path.Combine(arquivos, "77410-balcao.jpg"), "x");
+
+            var foto = Assert.Single(await Gateway("Prospects", "listaArquivos", "7741"));
+            Assert.Equal("7741-vitrine.jpg", (string)foto["url"]);
+            foto = Assert.Single(await Gateway("Prospects", "listaArquivos", "7741", "77499"));
+            Assert.Equal("7741-vitrine.jpg", (string)foto["url"]);
+        }
+
+        [Fact]
         public async Task APhotoUploadedUnderACodeWithAFolderInFrontStaysInArquivos()
         {
             // Prospects.moverUpLoad with an OS key: only the key's name counts, so the photo is filed in Arquivos and
