@@ -64,19 +64,13 @@ namespace WebApiServiceMobile.Models
                 {
                     using (SqlCommand cmd = new SqlCommand(@"INSERT INTO Deslocamento 
                             (planilhaOs, codTecnico, dataInicio) VALUES 
-                            (@planilha, @tecnico, @datainicial)", con, trans))
+                            (@planilha, @tecnico, @datainicial); SELECT SCOPE_IDENTITY()", con, trans))
                     {
                        
                         cmd.Parameters.Add("@planilha", SqlDbType.Int).Value = deslocamento.planilhaOs;
                         cmd.Parameters.Add("@tecnico", SqlDbType.Int).Value = deslocamento.codTecnico;
                         cmd.Parameters.Add("@datainicial", SqlDbType.DateTime).Value = deslocamento.dataInicio;
 
-                        cmd.ExecuteNonQuery();
-
-                        cmd.CommandText = "SELECT MAX(Codigo) FROM Deslocamento";
-                        // MAX(Codigo) reads the highest id in the table, not necessarily the one
-                        // just inserted. If another insert commits at the same time, this can
-                        // return that other trip's id.
                         deslocamento.codigoService = Convert.ToInt32(cmd.ExecuteScalar());
 
                         return deslocamento;
