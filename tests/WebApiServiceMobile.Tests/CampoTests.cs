@@ -265,7 +265,9 @@ namespace WebApiServiceMobile.Tests
                 eventos = new object[]
                 {
                     new { codigo = 51, codigoService = 0, codigoDeslocamento = 41, codigoDeslocamentoService = 0, latitude = -23.51, longitude = -46.61, precisao = 8, dataMobile = "2025-03-10T11:10:00", checkin = true },
-                    new { codigo = 52, codigoService = 77, codigoDeslocamento = 41, codigoDeslocamentoService = 0 }
+                    new { codigo = 52, codigoService = 77, codigoDeslocamento = 41, codigoDeslocamentoService = 0 },
+                    // An event of a trip that is not in this sync waits, unsaved, for a later one.
+                    new { codigo = 53, codigoService = 0, codigoDeslocamento = 42, codigoDeslocamentoService = 0, latitude = -23.52, longitude = -46.62, precisao = 8, dataMobile = "2025-03-10T11:20:00", checkin = false }
                 }
             }, Tecnico);
             Assert.True(status == 200, body);
@@ -273,6 +275,7 @@ namespace WebApiServiceMobile.Tests
             int viagem = (int)r["deslocamentos"][0]["codigoService"];
             Assert.Equal(viagem, (int)r["eventos"][0]["codigoDeslocamentoService"]);
             Assert.Equal(77, (int)r["eventos"][1]["codigoService"]);
+            Assert.Equal("0|0", $"{r["eventos"][2]["codigoService"]}|{r["eventos"][2]["codigoDeslocamentoService"]}");
             Assert.Equal($"1|2025-03-10 11:10:00.000|1", Api.Sql($"SELECT COUNT(*), MAX(DataMobile), MAX(Checkin) FROM EventoDeslocamento WHERE CodigoDeslocamento = {viagem}"));
 
             // The technician's events of the OS: "In" makes him available, "Em Deslocamento" moves the start-up and

@@ -136,9 +136,9 @@ namespace WebApiServiceMobile.Models
                     // Carrega o deslocamento OFFLINE caso esse esteja mapeado na lista enviada
                     if(e.codigoDeslocamentoService == 0)
                     {
-                        // Takes the first trip whose device id matches. Indexing [0] throws when
-                        // there is no match, which aborts the whole sync.
-                        e.codigoDeslocamentoService = deslocamentos.Where(d => d.codigo == e.codigoDeslocamento).ToList()[0].codigoService;
+                        // Takes the first trip whose device id matches; with no match it stays 0 and
+                        // the event is left for a later sync.
+                        e.codigoDeslocamentoService = deslocamentos.Where(d => d.codigo == e.codigoDeslocamento).Select(d => d.codigoService).FirstOrDefault();
                     }
 
                    // Caso tenha carregado o deslocamento então envia o evento
