@@ -244,7 +244,7 @@ public class Deslocamentos
         string banco = "";
         string usuario = "";
         string senha = "";
-        long idSigma = 0;
+        string idSigma = "";
 
         SqlConnection myCon = new SqlConnection();
         SqlCommand myCommand = new SqlCommand();
@@ -253,7 +253,7 @@ public class Deslocamentos
             myCon.Open();
             using (SqlCommand cmd = new SqlCommand())
             {
-                cmd.CommandText = "Select TOP 1 * From ConexãoSigma Where Unidade in(" + emps + ") AND ConexãoPadrão = 1";
+                cmd.CommandText = "Select * From ConexãoSigma Where Unidade in(" + emps + ") AND ConexãoPadrão = 1";
                 cmd.Connection = myCon;
                 using (SqlDataReader myReader = cmd.ExecuteReader())
                 {
@@ -263,7 +263,7 @@ public class Deslocamentos
                         banco = Convert.ToString(Funcoes.DbNull(myReader, "Banco"));
                         usuario = Convert.ToString(Funcoes.DbNull(myReader, "Usuário"));
                         senha = Convert.ToString(Funcoes.DbNull(myReader, "Senha"));
-                        idSigma = Convert.ToInt32(Funcoes.DbNull(myReader, "idSigma"));
+                        idSigma += (idSigma.Equals(string.Empty) ? "" : ", ") + Convert.ToInt32(Funcoes.DbNull(myReader, "idSigma"));
                     }
                     myReader.Close();
                 }

@@ -109,6 +109,21 @@ namespace WebApiServiceMobile.Tests
             (status, body) = await Gateway("ClientesStress", "listaClientesStress", new[] { new { codEmpresa = 9721, selected = true } }, 36500, 0);
             var cliente = Api.Json(body).Single(c => (int)c["codCliente"] == 97203);
             Assert.Equal("6|8", $"{cliente["disparos"]}|{cliente["deslocamentos"]}");
+
+            // Company 9771 (unit 977, its own connection, Sigma company 9771) selected too: its room 97701 had a trip in
+            // March and one this month, as house 97202 had; the lists count both companies.
+            string hoje = DateTime.Today.AddHours(3).ToString("yyyy-MM-dd HH:mm:ss.fff");
+            Api.Sql(@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade) VALUES (9771, 977);
+                      DELETE FROM ""ConexãoSigma"" WHERE Unidade = 977;
+                      INSERT INTO ""ConexãoSigma"" (Unidade, IDSigma, ""TipoConexão"", Servidor, Banco, ""Usuário"", Senha, ""ConexãoPadrão"")
+                        VALUES (977, 9771, 0, 'App_Data/sigma.db', 'sigma', 'sa', 'senha', 1);");
+            Api.Sql($@"INSERT OR REPLACE INTO dbCENTRAL (CD_CLIENTE, ID_CENTRAL, PARTICAO, ID_EMPRESA, RAZAO) VALUES (97701, '9771', '001', 9771, 'Sala 97701');
+                       DELETE FROM HISTORICO_ALARME WHERE CD_CLIENTE = 97701;
+                       INSERT INTO HISTORICO_ALARME (CD_CLIENTE, DT_RECEBIDO, DT_VIATURA_NO_LOCAL, TX_OBSERVACAO_FECHAMENTO) VALUES
+                         (97701, '2024-03-07 01:00:00.000', '2024-03-07 01:30:00.000', 'Janela'), (97701, '{hoje}', '{hoje}', 'Hoje'), (97202, '{hoje}', '{hoje}', 'Hoje');", Sigma);
+            var ambas = new[] { new { codEmpresa = 9721, selected = true }, new { codEmpresa = 9771, selected = true } };
+            (status, body) = await Gateway("Deslocamentos", "listaDeslocamentos", ambas, "2024-03-01", "2024-03-31");
+            Assert.Equal(new[] { "Casa 97202|1", "Loja 97201|2", "Sala 97701|1" }, Api.Json(body).Select(d => $"{d["razao"]}|{d["quantidade"]}").OrderBy(d => d));
         }
 
         [Fact]
