@@ -131,7 +131,7 @@ public class Deslocamentos
         string banco = "";
         string usuario = "";
         string senha = "";
-        long idSigma = 0;
+        string idSigma = "";
 
         string dataInicial = Funcoes.truncarData(new DateTime(DateTime.Now.Year - 1, DateTime.Now.Month, 1), true);
 
@@ -163,7 +163,7 @@ public class Deslocamentos
             using (SqlCommand cmd = new SqlCommand())
             {
 
-                cmd.CommandText = "Select TOP 1 * From ConexãoSigma Where Unidade in(" + emps + ") AND ConexãoPadrão = 1";
+                cmd.CommandText = "Select * From ConexãoSigma Where Unidade in(" + emps + ") AND ConexãoPadrão = 1";
                 cmd.Connection = myCon;
                 using (SqlDataReader myReader = cmd.ExecuteReader())
                 {
@@ -173,7 +173,7 @@ public class Deslocamentos
                         banco = Convert.ToString(Funcoes.DbNull(myReader, "Banco"));
                         usuario = Convert.ToString(Funcoes.DbNull(myReader, "Usuário"));
                         senha = Convert.ToString(Funcoes.DbNull(myReader, "Senha"));
-                        idSigma = Convert.ToInt32(Funcoes.DbNull(myReader, "idSigma"));
+                        idSigma += (idSigma.Equals(string.Empty) ? "" : ", ") + Convert.ToInt32(Funcoes.DbNull(myReader, "idSigma"));
                     }
                     myReader.Close();
                 }

@@ -111,7 +111,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("6|8", $"{cliente["disparos"]}|{cliente["deslocamentos"]}");
 
             // Company 9771 (unit 977, its own connection, Sigma company 9771) selected too: its room 97701 had a trip in
-            // March and one this month, as house 97202 had; the lists count both companies.
+            // March and one this month, as house 97202 had; the lists and the monthly chart count both companies.
             string hoje = DateTime.Today.AddHours(3).ToString("yyyy-MM-dd HH:mm:ss.fff");
             Api.Sql(@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade) VALUES (9771, 977);
                       DELETE FROM ""ConexãoSigma"" WHERE Unidade = 977;
@@ -124,6 +124,9 @@ namespace WebApiServiceMobile.Tests
             var ambas = new[] { new { codEmpresa = 9721, selected = true }, new { codEmpresa = 9771, selected = true } };
             (status, body) = await Gateway("Deslocamentos", "listaDeslocamentos", ambas, "2024-03-01", "2024-03-31");
             Assert.Equal(new[] { "Casa 97202|1", "Loja 97201|2", "Sala 97701|1" }, Api.Json(body).Select(d => $"{d["razao"]}|{d["quantidade"]}").OrderBy(d => d));
+            (status, body) = await Gateway("Deslocamentos", "retornaIndices", (object)ambas);
+            Assert.True(status == 200, body);
+            Assert.Equal(2, (int)Api.Json(body).Last()["quantidade"]);
         }
 
         [Fact]
