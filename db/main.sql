@@ -1374,6 +1374,8 @@ CREATE TABLE WebHookTransacao (
     autorizada varchar(5) COLLATE NOCASE,
     cancelada varchar(5) COLLATE NOCASE,
     parcelas varchar(5) COLLATE NOCASE,
+    parcela varchar(5) COLLATE NOCASE,
+    tarifa varchar(20) COLLATE NOCASE,
     data_transacao varchar(30) COLLATE NOCASE,
     data_cancelamento varchar(30) COLLATE NOCASE,
     motivo_cancelamento varchar(200) COLLATE NOCASE,

@@ -803,9 +803,11 @@ namespace WebApiServiceMobile.Tests
             Api.Sql(@"INSERT INTO FormasPagto (CodFormaPagto, FormaPagto, Bloqueto) VALUES (5360, 'Cartão Inside', '901');
                       INSERT INTO BancosEmpresa (Empresa, FormaPagamento, CodBanco, Credencial, Chave) VALUES (5360, 5360, '900', 'cred-5360', 'chave-5360');");
             var (status, body) = await Api.Send(HttpMethod.Put, "api/TransacaoPJBank?empresa=5360",
-                "{\"operacao\":\"chargeback\",\"tid\":\"536001\",\"valor\":\"80.00\",\"cancelada\":\"1\",\"motivo_cancelamento\":\"Contestação\",\"credencial\":\"cred-5360\",\"chave\":\"chave-5360\"}");
+                "{\"operacao\":\"chargeback\",\"tid\":\"536001\",\"valor\":\"80.00\",\"cancelada\":\"1\",\"motivo_cancelamento\":\"Contestação\",\"parcela\":\"2\",\"parcelas\":\"3\",\"tarifa\":\"1.99\",\"credencial\":\"cred-5360\",\"chave\":\"chave-5360\"}");
             Assert.Equal("true", body);
             Assert.Equal("chargeback|Contestação|5360", Api.Sql("SELECT operacao, motivo_cancelamento, empresa FROM WebHookTransacao WHERE tid = '536001';"));
+            // The installment of the notice and the fee are kept with it.
+            Assert.Equal("2|3|1.99", Api.Sql("SELECT parcela, parcelas, tarifa FROM WebHookTransacao WHERE tid = '536001';"));
             // With another key the change isn't recorded.
             Assert.Equal("\"Chave inválida ou não cadastrada.\"", (await Api.Send(HttpMethod.Put, "api/TransacaoPJBank?empresa=5360", "{\"tid\":\"536002\",\"chave\":\"outra\"}")).Body);
             Assert.Equal("0", Api.Sql("SELECT COUNT(1) FROM WebHookTransacao WHERE tid = '536002';"));
