@@ -429,6 +429,11 @@ namespace WebApiServiceMobile.Tests
             (status, body) = await Api.Get("api/portal/sigmacloud/lista-contatos?codCentral=6200&empresaSigma=6200", Api.Token("6201", "Portal"));
             Assert.Contains(Api.Json(body)["usuarios"], u => (string)u["nome"] == nome && (string)u["fone1"] == "11999996200");
             Assert.Contains(await Outbox("smtp", antes), m => (string)m["assunto"] == "Alteração nos Contatos da Central 6200/6200" && ((string)m["mensagem"]).Contains(nome));
+            // The technician's app asks by the panel's key and partition and its unit: unit 6201's monitoring company is 6200.
+            Api.Sql(@"INSERT INTO ""ConexãoSigma"" (Unidade, IDSigma, ""TipoConexão"", TokenSigmaCloud, ""ConexãoPadrão"") VALUES (6201, 6200, 2, 'tok-6200', 1);");
+            (status, body) = await Api.Get("api/SigmaCloudContato?chave=6200&particao=001&unidade=6201", token);
+            Assert.Equal(200, status);
+            Assert.Contains(Api.Json(body), u => (string)u["nome"] == nome);
 
             (status, body) = await Api.Send(HttpMethod.Delete, $"api/SigmaCloudContato?codContato={(int)contato["id"]}&empresaSigma=6200&unidade=6000&codCentral=6200&tecnico=tec6000",
                 Newtonsoft.Json.JsonConvert.SerializeObject(new { cdProvidencia = (int)contato["id"], nome }), token);

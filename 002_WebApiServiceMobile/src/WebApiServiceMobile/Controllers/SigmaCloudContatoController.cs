@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Web;
@@ -63,11 +64,12 @@ namespace WebApiServiceMobile.Controllers
         [HttpGet]
         public List<SigmaCloudUsuario.Usuario> SigmaCloudContato(int chave, string particao, int unidade)
         {
+            // The unit's default monitoring connection gives the platform company (IDSigma).
+            int empresaSigma = new ConexaoSigma().listaConexaoSigma(unidade, true).Select(c => c.IDSigma).FirstOrDefault();
             // chave arrives as an int and is converted to text for the lookup. The cloud id
             // returned is then converted back to an int.
-            var idSigma = CentralSigma.RetornaDadosCentralCloud(unidade, chave.ToString(), particao);
-            // unidade is passed where the other overload passes empresaSigma.
-            return Models.V2.SigmaCloudContato.ListaContatosCentral(Convert.ToInt32(idSigma.id), unidade).usuarios;
+            var idSigma = CentralSigma.RetornaDadosCentralCloud(empresaSigma, chave.ToString(), particao);
+            return Models.V2.SigmaCloudContato.ListaContatosCentral(Convert.ToInt32(idSigma.id), empresaSigma).usuarios;
         }
 
         [Authorize]
