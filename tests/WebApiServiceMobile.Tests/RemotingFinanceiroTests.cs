@@ -73,6 +73,29 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("09/0000097201-1", (string)bradesco["bolNossoNumero"]);
             Assert.Equal("1234-5/0012345-6", (string)bradesco["bolAgenciaCodigoCedente"]);
 
+            // Receivable 97202 is OS 97202's (its service invoice: RPS 9720 A, NFS-e 97220). The OS's delivery 97203 was billed
+            // with invoice 9723 B, rental receipt 97230, while another OS's delivery 97204 was billed later. Company 9722 uses
+            // the rental counter, so the slip refers to the receipt of its own OS's delivery.
+            Api.Sql(@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade, ""RazãoSocial"", ""LocaçãoUsaContador"") VALUES (9722, 972, 'Alarmes 9722', 1);
+                      DELETE FROM BancosEmpresa WHERE Empresa = 9722;
+                      INSERT INTO BancosEmpresa (Empresa, FormaPagamento, CodBanco, ""DígitoGeral"", ""Agência"", ""DígitoAgência"", Conta, ""DígitoConta"", ""TipoCobrança"")
+                        VALUES (9722, 9721, '237', '2', '1234', '5', '12345', '6', '9');
+                      INSERT OR REPLACE INTO ContasReceber (CodInterno, ""Planílha"", Cliente, Empresa, ""Número"", Letra, ""DataEmissão"", Vencimento, VencimentoOriginal,
+                                                            ValorDuplicata, Saldo, FormaPagamento, NossoNumero, BoletoCodigoBarras)
+                        VALUES (97202, 97202, 97201, 9722, 97202, 'A', '2030-01-02 00:00:00.000', '2030-02-10 00:00:00.000', '2030-02-10 00:00:00.000',
+                                90, 90, 9721, '00000972021', '23793381286000000500109000000050001234567890');
+                      DELETE FROM OSs WHERE ""Planílha"" IN (97202, 97205);
+                      INSERT INTO OSs (""Planílha"", Empresa, Cliente, PlaService) VALUES (97202, 9722, 97201, 97206), (97205, 9722, 97201, 97207);
+                      DELETE FROM ""NotasFiscaisSaída"" WHERE ""Planílha"" IN (97203, 97204, 97206);
+                      INSERT INTO ""NotasFiscaisSaída"" (""Planílha"", Empresa, ""NúmeroNota"", ""Série"", Status, ""NúmeroReciboLocação"") VALUES
+                        (97206, 9722, 9720, 'A', 'A', 0), (97203, 9722, 9723, 'B', 'A', 97230), (97204, 9722, 9724, 'B', 'A', 97240);
+                      DELETE FROM RPS WHERE CodEmpresa = 9722;
+                      INSERT INTO RPS (CodEmpresa, NumeroRPS, SerieRPS, StatusRPS, NumeroNFSe) VALUES (9722, 9720, 'A', 'A', '97220');
+                      DELETE FROM OSEntregas WHERE ""PlanílhaOS"" IN (97202, 97205);
+                      INSERT INTO OSEntregas (""PlanílhaOS"", ""PlanílhaEntrega"") VALUES (97202, 97203), (97205, 97204);");
+            boleto = await Chamar("Boleto", "ListaDadosBoleto", "00000972021", 97201, 237);
+            Assert.Equal("9723|97230|Rec Loc ", $"{boleto["numeroNota"]}|{boleto["codNFE"]}|{boleto["tituloNFSe"]}");
+
             Assert.Equal("https://contaderecebimento.com.br/boleto/97201&nunca_atualizar_boleto=1",
                          (string)await Chamar("Boleto", "RetornaLinkBoletoAsync", "00000972011", 97201, 237));
         }

@@ -436,7 +436,9 @@ namespace WebApiServiceMobile.Models
 
             if (!string.IsNullOrEmpty(this.codNFE))
             {
-                this.tituloNFSe = "Nota Bravezaica: ";
+                // A rental receipt keeps the title ValidacaoReciboLocacao gave it.
+                if (!this.tituloNFSe.Contains("Rec Loc"))
+                    this.tituloNFSe = "Nota Bravezaica: ";
                 // With an electronic invoice number the series is cleared, so the slip shows only
                 // the NFS-e number.
                 this.serieNFE = string.Empty;
@@ -461,7 +463,7 @@ namespace WebApiServiceMobile.Models
                                     FROM OSs 
 	                                    INNER JOIN NotasFiscaisSaída NFS ON NFS.Planílha = OSs.PlaService AND NFS.Status = 'A'
 	                                    INNER JOIN RPS ON RPS.NumeroRPS = NFS.NúmeroNota AND RPS.SerieRPS = NFS.Série AND RPS.CodEmpresa = NFS.Empresa AND RPS.StatusRps = 'A'
-	                                    LEFT JOIN (
+	                                    OUTER APPLY (
 			                                    SELECT
 				                                    TOP 1
 				                                    Série,
@@ -470,8 +472,9 @@ namespace WebApiServiceMobile.Models
                                                     NúmeroNota
 			                                    FROM OSEntregas
 				                                    INNER JOIN NotasFiscaisSaída ON OSEntregas.PlanílhaEntrega = NotasFiscaisSaída.Planílha
+				                                    WHERE OSEntregas.PlanílhaOS = OSs.Planílha AND NotasFiscaisSaída.Status = 'A'
 				                                    ORDER BY PlanílhaEntrega DESC
-		                                    ) AS OSsE ON OSsE.PlanílhaOS = OSs.Planílha AND OSsE.Status = 'A'
+		                                    ) AS OSsE
                                     WHERE OSs.Planílha = @Planilha";
 
                 // The caller's command is reused, so old parameters must be cleared before the new
