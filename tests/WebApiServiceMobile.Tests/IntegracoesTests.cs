@@ -455,12 +455,13 @@ namespace WebApiServiceMobile.Tests
 
             // all partitions, with one code for them all
             (status, body) = await Api.Send(HttpMethod.Put, "api/SigmaCloudUsuario?empresaSigma=6200&centralId=6200&unidade=6000&tecnico=tec6000",
-                Newtonsoft.Json.JsonConvert.SerializeObject(new { id, nome, lista = 0, prioridade = 2, particao = new { isTodasParticoes = true, codigoTodasParticoes = "4321", particoes = new object[0] }, idFuncao = 1, fone1 = "11933336200" }), token);
+                Newtonsoft.Json.JsonConvert.SerializeObject(new { id, nome, lista = 0, prioridade = 2, particao = new { isTodasParticoes = true, codigoTodasParticoes = "4321", particoes = new object[0] }, idFuncao = 1, descFuncao = "Proprietário", fone1 = "11933336200" }), token);
             Assert.Equal(200, status);
 
             (_, body) = await Api.Get("api/SigmaCloudUsuario?codCentral=6200&empresaSigma=6200", token);
             var usuario = Api.Json(body)["usuarios"].Single(u => (int)u["id"] == id);
             Assert.Equal("11933336200", (string)usuario["fone1"]);
+            Assert.Equal("1|Proprietário", $"{usuario["idFuncao"]}|{usuario["descFuncao"]}");
             Assert.True((bool)usuario["particao"]["isTodasParticoes"]);
             Assert.Equal("4321", (string)usuario["particao"]["codigoTodasParticoes"]);
             Assert.False((bool)usuario["IsContato"]);

@@ -278,7 +278,7 @@ namespace WebApiServiceMobile.Models.V2
             // Null phones are sent as empty strings rather than omitted.
             body.phone01 = usuario.fone1 ?? "";
             body.phone02 = usuario.fone2 ?? "";
-            body.function = new { description = usuario.descFuncao, id = usuario.idFuncao };
+            body.function = new { name = usuario.descFuncao, id = usuario.idFuncao };
 
             // Contacts carry no partitions, so the block is sent only for users.
             if (!contato)
