@@ -492,6 +492,11 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("Porta da cozinha|Sensor infravermelho", Api.Json(body).Where(z => (string)z["idEvento"] == codigo).Select(z => $"{z["descricao"]}|{z["descProduto"]}").Single());
             (_, body) = await Api.Get("api/SigmaCloudZona?empresaSigma=6200", token);
             Assert.Contains(Api.Json(body), p => (string)p["descricao"] == "Sensor infravermelho");
+            // The technician's app asks by the panel's key and partition and its unit: unit 6201's monitoring company is 6200.
+            Api.Sql(@"DELETE FROM ""ConexãoSigma"" WHERE Unidade = 6201; INSERT INTO ""ConexãoSigma"" (Unidade, IDSigma, ""TipoConexão"", TokenSigmaCloud, ""ConexãoPadrão"") VALUES (6201, 6200, 2, 'tok-6200', 1);");
+            (status, body) = await Api.Get("api/SigmaCloudZona?chave=6200&particao=001&unidade=6201", token);
+            Assert.Equal(200, status);
+            Assert.Contains(Api.Json(body), z => (string)z["idEvento"] == codigo);
         }
 
         [Fact]

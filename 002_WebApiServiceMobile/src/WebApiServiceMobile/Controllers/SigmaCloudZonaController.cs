@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Web.Http;
 using WebApiServiceMobile.Handlers;
 using WebApiServiceMobile.Models.V2;
@@ -18,8 +19,10 @@ namespace WebApiServiceMobile.Controllers
         [HttpGet]
         public List<SetorSigma> listaSigmaCloudZona(int chave, string particao, int unidade)
         {
-            var infoCentral = Models.V2.SigmaModels.CentralSigma.RetornaDadosCentralCloud(unidade, chave.ToString(), particao);
-            return new SigmaCloudZona().listaZonasCentral(System.Convert.ToInt32(infoCentral.id), unidade);
+            // The unit's default monitoring connection gives the platform company (IDSigma).
+            int empresaSigma = new ConexaoSigma().listaConexaoSigma(unidade, true).Select(c => c.IDSigma).FirstOrDefault();
+            var infoCentral = Models.V2.SigmaModels.CentralSigma.RetornaDadosCentralCloud(empresaSigma, chave.ToString(), particao);
+            return new SigmaCloudZona().listaZonasCentral(System.Convert.ToInt32(infoCentral.id), empresaSigma);
         }
 
         [Authorize]
