@@ -205,6 +205,11 @@ namespace WebApiServiceMobile.Tests
             Assert.True((bool)await Send(HttpMethod.Post, "api/Orcamento?mensagemEvento=Cliente%20pediu%20desconto", new { codInterno, usuario = "vendedor2018" }));
             Assert.Matches(@"^<vendedor2018 \d\d/\d\d/\d{4} \d\d:\d\d:\d\d> Cliente pediu desconto$",
                            Api.Sql($@"SELECT ""EventosOrçamento"" FROM ""Orçamentos"" WHERE CodInterno = {codInterno}"));
+
+            // Quotes saved at the same time each take a number and a worksheet of their own.
+            var novos = await Task.WhenAll(Enumerable.Range(0, 6).Select(_ => Send(HttpMethod.Put, "api/Orcamento?codUnidade=2018&empresa=2018", NovoOrcamento(2018, 2018))));
+            Assert.Equal(6, novos.Select(o => (int)o["numOrcamento"]).Distinct().Count());
+            Assert.Equal(6, novos.Select(o => (int)o["planilha"]).Distinct().Count());
         }
 
         [Fact]

@@ -3600,6 +3600,10 @@ namespace WebApiServiceMobile.Models.V2
             }
         }
 
+        // One lock for every save of a new quote: the worksheet and the quote number are each read
+        // from a counter row and written back, so two saves at once must not take the same one.
+        private static readonly Object travaNumeracao = new Object();
+
         public async Task<Orcamento> GravaOrcamento(Orcamento orcamento, bool enviaOrcamento, int codUnidade)
         {
             try
@@ -3659,10 +3663,9 @@ namespace WebApiServiceMobile.Models.V2
 
                         if (orcamento.codInterno == 0)
                         {
-                            orcamento.planilha = Funcoes.addPlanilha();
-
-                            lock (new Object())
+                            lock (travaNumeracao)
                             {
+                                orcamento.planilha = Funcoes.addPlanilha();
                                 orcamento.numOrcamento = Funcoes.addNumOrcamento(orcamento.codEmpresa);
                             }
 
