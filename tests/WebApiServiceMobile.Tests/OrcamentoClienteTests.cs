@@ -78,7 +78,10 @@ namespace WebApiServiceMobile.Tests
             Api.Sql(@"INSERT INTO ""OrçamentosProdutos"" (""Planílha"", CodProduto, ""Descrição"", Quantidade, ""Unitário"", Total, ""PreçoReal"", CustoGerencial)
                       VALUES (2016, 2016, 'Central de alarme 2016', 1, 800, 800, 800, 400);
                       INSERT INTO ""PréOrçamento"" (CodInterno, ""Descrição"", Unidade) VALUES (2016, 'Kit residencial 2016', 2016);
-                      INSERT INTO Texto (Unidade, Identifica, Texto) VALUES (2016, 'Orc', 'Instalação em até 10 dias úteis.');");
+                      INSERT INTO Texto (Unidade, Identifica, Texto) VALUES (2016, 'Orc', 'Instalação em até 10 dias úteis.');
+                      INSERT INTO ""Serviços"" (""CodServiço"", ""Descrição"", ""Unitário"", Unidade) VALUES (2016, 'Instalação 2016', 150, 2016);
+                      INSERT INTO ""OrçamentoServiços"" (""Planílha"", ""CodServiço"", ""Descrição"", Quantidade, ""Unitário"", Total, Bruto, TotalBruto, ""PreçoReal"")
+                      VALUES (2016, 2016, 'Instalação 2016', 2, 135, 270, 150, 300, 150);");
 
             var lista = await Get("api/Orcamento?paginacao=0&filtro=2016&usuario=0&ordenacao=E&abertos=true&cancelados=false&encerrados=false" +
                                   "&fechados=false&liberados=false&pendenteLiberacao=false&codEmpresa=2016");
@@ -92,6 +95,9 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal(2016, (int)orcamento["planilha"]);
             Assert.Equal("Marca 2016", (string)orcamento["produtos"][0]["marca"]);
             Assert.Equal(90m, (decimal)orcamento["totalRecorrentes"]);
+            // Services: 2 x 150 gross, sold at 135 (a unit discount of 15 each), so 270 net.
+            Assert.Equal(300m, (decimal)orcamento["totalServicos"]);
+            Assert.Equal(270m, (decimal)orcamento["totalLiquidoServicos"]);
 
             var modelos = await Get("api/Orcamento?codUnidade=2016");
             Assert.Equal(new[] { "EM BRANCO", "KIT RESIDENCIAL 2016" }, modelos.Select(m => (string)m["descreve"]));

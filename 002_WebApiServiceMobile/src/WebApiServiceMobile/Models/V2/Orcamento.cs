@@ -1478,7 +1478,8 @@ namespace WebApiServiceMobile.Models.V2
                 else
                     return 0;
             });
-            totalLiquidoServicos = totalServicos - (totalServicos * ((decimal)pDescontoServ / 100));
+            totalLiquidoServicos = (totalServicos - descontoUnit);
+            totalLiquidoServicos = totalLiquidoServicos - (totalLiquidoServicos * ((decimal)pDescontoServ / 100));
         }
 
         private void PopularServicoOrcamento()
