@@ -340,10 +340,18 @@ namespace WebApiServiceMobile.Tests
             Unidade(2020);
             string pasta = PastaArquivos(2020);
             Produto(2021, 2020, "Central 2020", 800, 5);
+            Produto(2022, 2020, "Teclado 2020", 100, 5);
             Orcamento(2020, 2020);
+            // The unit shows the discounts; the teclado is sold at 90 (10 off), the installation at 135 (15 off); the quote's
+            // payment is cash (a condition with no days).
             Api.Sql(@"INSERT INTO ""OrçamentosProdutos"" (""Planílha"", CodProduto, ""Descrição"", Quantidade, ""Unitário"", Total, ""PreçoReal"", CustoGerencial, ""GrupoOrçamento"")
-                      VALUES (2020, 2021, 'Central 2020', 1, 800, 800, 800, 400, 'Centrais');
-                      UPDATE ""Orçamentos"" SET Prospect = 2020, CodContato = 2020 WHERE CodInterno = 2020;
+                      VALUES (2020, 2021, 'Central 2020', 1, 800, 800, 800, 400, 'Centrais'), (2020, 2022, 'Teclado 2020', 1, 90, 90, 100, 50, 'Centrais');
+                      INSERT INTO ""Serviços"" (""CodServiço"", ""Descrição"", ""Unitário"", Unidade) VALUES (2020, 'Instalação 2020', 150, 2020);
+                      INSERT INTO ""OrçamentoServiços"" (""Planílha"", ""CodServiço"", ""Descrição"", Quantidade, ""Unitário"", Total, Bruto, TotalBruto, ""PreçoReal"", ""GrupoOrçamento"")
+                      VALUES (2020, 2020, 'Instalação 2020', 1, 135, 135, 150, 150, 150, 'Instalação');
+                      INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade) VALUES (174, '1', 'Exibe descontos', 2020);
+                      INSERT INTO ""CondiçõesPagto"" (""CodCondição"", CodFormaPagto, Entrada, ""JuroDiário"") VALUES (2020, 2020, 'S', 0);
+                      UPDATE ""Orçamentos"" SET Prospect = 2020, CodContato = 2020, FormaPagto = 2020, ""CondiçãoPagto"" = 2020 WHERE CodInterno = 2020;
                       INSERT INTO Prospects (CodProspect, Nome, Unidade, Vendedor, DataCadastro) VALUES (2020, 'Cliente 2020', 2020, 2320, '2026-01-05 10:00:00.000');
                       INSERT INTO ProspectsContatos (CodContato, CodProspect, Nome, Email) VALUES (2020, 2020, 'Maria 2020', 'maria2020@exemplo.com.br');
                       INSERT INTO Senhas (""IDUsuário"", ""Usuário"", Email) VALUES (2020, 'vendedor2020', 'vendedor2020@exemplo.com.br');");
@@ -351,6 +359,13 @@ namespace WebApiServiceMobile.Tests
             string caminho = (string)await Send(HttpMethod.Post, "api/Orcamento?numOrcamento=2020&codEmpresa=2020");
             Assert.EndsWith("Orc2020.pdf", caminho);
             Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(pasta + "Orc2020.pdf"), 0, 4));
+            using (var pdftotext = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("pdftotext", new[] { "-layout", pasta + "Orc2020.pdf", "-" }) { RedirectStandardOutput = true }))
+            {
+                string texto = pdftotext.StandardOutput.ReadToEnd();
+                // The general total is both net totals; cash is one payment of it.
+                Assert.Matches(@"Total Geral: +R\$ 1\.025,00\n", texto);
+                Assert.Matches(@"S +DIAS +R\$ 1\.025,00 +R\$ 1\.025,00\n", texto);
+            }
 
             var resposta = await Send(HttpMethod.Post, "api/Orcamento?exibeValores=true&assuntoEmail=Proposta", new
             {

@@ -3192,19 +3192,21 @@ namespace WebApiServiceMobile.Models.V2
                                         // present value so that the payment comes out positive.
                                         // The instalment count is the number of filled Data
                                         // columns, the rate is the monthly rate, and payments fall
-                                        // at the end of each period.
-                                        iVlrParc = Convert.ToDecimal(Financial.Pmt(Convert.ToDouble(iTaxaMes), Convert.ToDouble(ii), Convert.ToDouble(iParc * -1), 0, DueDate.EndOfPeriod));
+                                        // at the end of each period. With no Data column the rest
+                                        // is one payment, as Pmt refuses zero periods.
+                                        iVlrParc = ii == 0 ? iParc : Convert.ToDecimal(Financial.Pmt(Convert.ToDouble(iTaxaMes), Convert.ToDouble(ii), Convert.ToDouble(iParc * -1), 0, DueDate.EndOfPeriod));
                                         // The final value is the instalments plus the entry, so
                                         // any interest from a non-zero rate shows up as the
                                         // difference from value.
-                                        iTotal = (iVlrParc * ii) + iEnt;
+                                        iTotal = (iVlrParc * Math.Max(ii, 1)) + iEnt;
                                     }
                                     else
                                     {
                                         // Without an entry, the whole general total is financed
-                                        // over the filled Data columns.
-                                        iVlrParc = Convert.ToDecimal(Financial.Pmt(Convert.ToDouble(iTaxaMes), Convert.ToDouble(ii), Convert.ToDouble(value * -1), 0, DueDate.EndOfPeriod));
-                                        iTotal = iVlrParc * ii;
+                                        // over the filled Data columns; with none (cash) it is one
+                                        // payment of the whole total.
+                                        iVlrParc = ii == 0 ? value : Convert.ToDecimal(Financial.Pmt(Convert.ToDouble(iTaxaMes), Convert.ToDouble(ii), Convert.ToDouble(value * -1), 0, DueDate.EndOfPeriod));
+                                        iTotal = iVlrParc * Math.Max(ii, 1);
                                     }
 
                                     cell = new PdfPCell(new Phrase(objSQLDataReader["Entrada"].ToString(), fontDadosNormal))
