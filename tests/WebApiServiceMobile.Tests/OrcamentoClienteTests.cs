@@ -362,6 +362,9 @@ namespace WebApiServiceMobile.Tests
             using (var pdftotext = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("pdftotext", new[] { "-layout", pasta + "Orc2020.pdf", "-" }) { RedirectStandardOutput = true }))
             {
                 string texto = pdftotext.StandardOutput.ReadToEnd();
+                // The groups' totals: the products' gross, discount and net; the services' gross and discount, and no more.
+                Assert.Matches(@"Total de Centrais +R\$ 900,00 +R\$ 10,00 +R\$ 890,00\n", texto);
+                Assert.Matches(@"Total de Instalação +R\$ 150,00 +R\$ 15,00\n +Total Bruto de Serviços:", texto);
                 // The general total is both net totals; cash is one payment of it.
                 Assert.Matches(@"Total Geral: +R\$ 1\.025,00\n", texto);
                 Assert.Matches(@"S +DIAS +R\$ 1\.025,00 +R\$ 1\.025,00\n", texto);

@@ -1931,15 +1931,18 @@ namespace WebApiServiceMobile.Models.V2
                 });
             }
             var celula2 = new PdfPCell(new Phrase("R$ " + String.Format("{0:0,0.00}", totalSemDesconto), fontDadosNegrito)) { Border = 0, HorizontalAlignment = Element.ALIGN_CENTER };
-            linhas.Add(celula2);
-            var ultimaCelula = celula2;
+            // Products end with the group's net total (under Total Líquido, or under Total when
+            // the discounts are hidden, as their rows show); services end with gross and discount.
+            var ultimaCelula = new PdfPCell(new Phrase("R$ " + String.Format("{0:0,0.00}", totalSemDesconto - totalDescontoGrupo), fontDadosNegrito)) { Border = 0, HorizontalAlignment = Element.ALIGN_CENTER };
+            if (exibeDescontos || !calcularProduto)
+                linhas.Add(celula2);
             if (exibeDescontos)
             {
                 var celula3 = new PdfPCell(new Phrase("R$ " + String.Format("{0:0,0.00}", calcularProduto ? totalDescontoGrupo : totalDescontoGrupo), fontDadosNegrito)) { Border = 0, HorizontalAlignment = Element.ALIGN_CENTER };
                 linhas.Add(celula3);
-                ultimaCelula = celula3;
             }
-            linhas.Add(ultimaCelula);
+            if (calcularProduto)
+                linhas.Add(ultimaCelula);
             return linhas;
         }
 
