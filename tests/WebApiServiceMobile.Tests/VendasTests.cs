@@ -232,6 +232,13 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("Supermercado Boa Vista|Av. Brasil|500", Api.Sql($@"SELECT Nome, ""Endereço"", NumCasa FROM Prospects WHERE CodProspect = {cod}"));
             Assert.Equal("1090|Av. Brasil|500|Vila|Lins|16400-100|SP|Supermercado Boa Vista\n1091|Rua Nova|1|||||Mercearia Boa Vista",
                 Api.Sql(@"SELECT CodInterno, ""Endereço"", ""Número"", Bairro, Cidade, CEP, UF, ClienteNome FROM ""Orçamentos"" WHERE CodInterno IN (1090, 1091) ORDER BY CodInterno"));
+            // An edit that sends only the e-mail flag: the flags left out count as not selected.
+            prospect["emailUrl"] = "vendas@exemplo.com.br";
+            edicao = new JObject { ["prospect"] = prospect, ["itensAtualizar"] = JObject.Parse("{email:true}") };
+            (status, body) = await Api.Send(HttpMethod.Put, "api/Prospect/editar", edicao.ToString(), Vendedor);
+            Assert.Equal(200, status);
+            Assert.Equal("vendas@exemplo.com.br|Av. Brasil|Supermercado Boa Vista",
+                Api.Sql(@"SELECT Email, ""Endereço"", ClienteNome FROM ""Orçamentos"" WHERE CodInterno = 1090"));
 
             // Inactivated with a reason: its open quote is cancelled.
             (status, body) = await Api.Send(HttpMethod.Put, "api/Prospect",

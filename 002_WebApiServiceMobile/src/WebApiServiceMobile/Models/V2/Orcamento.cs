@@ -677,31 +677,31 @@ namespace WebApiServiceMobile.Models.V2
         {
             List<string> campos = new List<string>();
 
-            // The `?.` chain yields null for a missing field, and a null dynamic in an if throws
-            // at run time, so each flag must be present as a boolean or be fully absent.
-            if (itensAtualizar?.cpf?.Value)
+            // The `?.` chain yields null for a missing field, and `?? false` turns that null into
+            // "not selected" (a null dynamic in an if would throw at run time).
+            if (itensAtualizar?.cpf?.Value ?? false)
             {
                 campos.Add("CGCCPF = @cpf");
             }
 
-            if (itensAtualizar?.endereco?.Value)
+            if (itensAtualizar?.endereco?.Value ?? false)
             {
                 // One address flag writes all six address columns, so every one of these
                 // parameters must be supplied together.
                 campos.Add(@"Endereço = @endereco, Número = @numero, Bairro = @bairro, Cidade = @cidade, CEP = @cep, UF = @uf");
             }
 
-            if (itensAtualizar?.email?.Value)
+            if (itensAtualizar?.email?.Value ?? false)
             {
                 campos.Add("Email = @email");
             }
 
-            if (itensAtualizar?.telefone?.Value)
+            if (itensAtualizar?.telefone?.Value ?? false)
             {
                 campos.Add("Fone = @telefone");
             }
 
-            if (itensAtualizar?.nome?.Value)
+            if (itensAtualizar?.nome?.Value ?? false)
             {
                 campos.Add("ClienteNome = @nome");
             }
