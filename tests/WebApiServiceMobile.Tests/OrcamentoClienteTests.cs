@@ -242,10 +242,19 @@ namespace WebApiServiceMobile.Tests
             Orcamento(2218, 2218);
             Api.Sql(@"INSERT INTO ""OrçamentosProdutos"" (""Planílha"", CodProduto, ""Descrição"", Quantidade, ""Unitário"", Total, ""PreçoReal"", CustoGerencial)
                       VALUES (2218, 2218, 'Central 2218', 1, 800, 800, 800, 400);
-                      UPDATE LocalizaProdutos SET ""Preço"" = 950 WHERE CodProduto = 2218;");
+                      UPDATE LocalizaProdutos SET ""Preço"" = 950 WHERE CodProduto = 2218;
+                      INSERT INTO ""OrçamentosVeículos"" (CodInterno, ""Planílha"", Placa) VALUES (2218, 2218, 'DEF2218');
+                      INSERT INTO ""ServiçosAdicionais"" (CodInterno, ""Descrição"") VALUES (2218, 'Rastreamento 2218');
+                      INSERT INTO ""OrçamentosVeículosServiçosAdicionais"" (""Planílha"", ""CodVeículoOrc"", ""CodServiço"", ""ValorServiço"") VALUES (2218, 2218, 2218, 49.9);");
             object Copia() => new { numOrcamento = 2218, codEmpresa = 2218, codCliente = 2218, codVendedor = 2518, clienteNome = "Cliente 2218", usuario = "vendedor2218" };
 
-            Assert.Equal(800m, (decimal)(await Send(HttpMethod.Post, "api/Orcamento?enviaEmail=false&vencido=false", Copia()))["produtos"][0]["precoVenda"]);
+            var copia = await Send(HttpMethod.Post, "api/Orcamento?enviaEmail=false&vencido=false", Copia());
+            Assert.Equal(800m, (decimal)copia["produtos"][0]["precoVenda"]);
+            // The vehicle's add-on service goes with the copy, under the copy's worksheet, at its value in cents.
+            Assert.Equal(49.9, (double)copia["veiculos"][0]["servicosAdicionais"][0]["valorServico"]);
+            string AdicionaisDaPlanilha(int planilha) => Api.Sql($@"SELECT ""ValorServiço"" FROM ""OrçamentosVeículosServiçosAdicionais"" WHERE ""Planílha"" = {planilha}");
+            Assert.Equal("49.9", AdicionaisDaPlanilha((int)copia["planilha"]));
+            Assert.Equal("49.9", AdicionaisDaPlanilha(2218));
             Assert.Equal(950m, (decimal)(await Send(HttpMethod.Post, "api/Orcamento?enviaEmail=false&vencido=true", Copia()))["produtos"][0]["precoVenda"]);
         }
 

@@ -1358,7 +1358,7 @@ namespace WebApiServiceMobile.Models.V2
                                                                     planilha = Convert.ToInt32(Funcoes.DbNull(reader4, "Planílha")),
                                                                     codVeiculoOrc = Convert.ToInt32(Funcoes.DbNull(reader4, "CodVeículoOrc")),
                                                                     codServico = Convert.ToInt32(Funcoes.DbNull(reader4, "CodServiço")),
-                                                                    valorServico = Convert.ToInt32(Funcoes.DbNull(reader4, "ValorServiço")),
+                                                                    valorServico = Convert.ToDouble(Funcoes.DbNull(reader4, "ValorServiço")),
                                                                     seguradoraPlano = new ServicosAdicionais.SeguradoraPlano()
                                                                     {
                                                                         codInterno = Convert.ToInt32(Funcoes.DbNull(reader4, "codPlanoSeguradora")),
@@ -4027,7 +4027,7 @@ namespace WebApiServiceMobile.Models.V2
 
                                         cmdVeiculoSerAd.Parameters.Clear();
 
-                                        cmdVeiculoSerAd.Parameters.Add("@Planilha", SqlDbType.Int).Value = veiculoServAd.planilha;
+                                        cmdVeiculoSerAd.Parameters.Add("@Planilha", SqlDbType.Int).Value = orcamento.planilha;
                                         cmdVeiculoSerAd.Parameters.Add("@CodVeiculoOrcamento", SqlDbType.Int).Value = veiculo.codInterno;
                                         cmdVeiculoSerAd.Parameters.Add("@CodServico", SqlDbType.Int).Value = veiculoServAd.codServico;
                                         cmdVeiculoSerAd.Parameters.Add("@ValorServico", SqlDbType.Money).Value = veiculoServAd.valorServico;
