@@ -12,7 +12,7 @@
 // scalar functions (FuncoesDoBanco), AVG (SUM / COUNT), 'true'/'false' in VALUES, identifiers spelled with other accented capitals
 // than the database's (Grafias), CREATE TABLE / ALTER TABLE ADD (IDENTITY, (MAX), COLLATE NOCASE on text columns),
 // TRUNCATE TABLE -> DELETE FROM, comparisons of datetime with text as datetimes (COLLATE TSQL).
-// Refused as SQL Server refuses it: an empty IN () list.
+// Refused as SQL Server refuses it: an empty IN () list, a column given twice in one UPDATE's SET list.
 // The SQL functions live in TSqlFuncoes.cs.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -351,6 +351,7 @@ namespace System.Data.SqlClient
                 s = new List<Token> { new Token(TipoToken.Nome, "DELETE"), new Token(TipoToken.Nome, "FROM") }.Concat(s.Skip(2)).ToList();
                 cab = "DELETE";
             }
+            if (cab == "UPDATE") SetUmaVez(s);
             var t = Expressao(s, lote, tabelas);
             if (cab != "CREATE") Comparacoes(t);
             if (cab == "CREATE" && t.Count > 3 && t[1].E("TABLE"))
@@ -956,6 +957,21 @@ namespace System.Data.SqlClient
             novo.Add(S(")"));
             t.Clear();
             t.AddRange(novo);
+        }
+
+        // UPDATE ... SET a = .., a = ..: SQLite keeps the last value, SQL Server refuses the statement (error 264).
+        static void SetUmaVez(List<Token> t)
+        {
+            int set = Nivel0(t, 0, "SET");
+            if (set == t.Count) return;
+            var colunas = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var a in Virgulas(t.GetRange(set + 1, Nivel0(t, set + 1, "FROM", "WHERE", "OUTPUT") - set - 1)))
+            {
+                var coluna = a.Take(Math.Max(0, a.FindIndex(x => x.E("=")))).LastOrDefault(x => x.Nome);   // x.a = .. and a += .. -> a
+                if (coluna != null && !colunas.Add(coluna.Texto))
+                    throw new SqlException("The column name '" + coluna.Texto + "' is specified more than once in the SET clause or column list of an INSERT. " +
+                                           "A column cannot be assigned more than one value in the same clause.", null, 264);
+            }
         }
 
         // OUTPUT INSERTED.a, ... [INTO @t] -> RETURNING a, ...; gives the table that receives the rows.
