@@ -990,6 +990,12 @@ namespace WebApiServiceMobile.Tests
             (_, body) = await Enviar(HttpMethod.Post, "evbetor/os/UpdateOSEvbetor?idOS=ev-6151&codTecnico=6199", "", Evbetor());
             Assert.True((bool)Api.Json(body)["response"]);
             Assert.StartsWith("6199|<EVBETOR ", Api.Sql("SELECT \"Técnico\", ObservacoesInternas FROM OSs WHERE CodInterno = 6151;"));
+            // A technician and a status in one update: one note each, after the earlier note.
+            (status, body) = await Enviar(HttpMethod.Post, "evbetor/os/UpdateOSEvbetor?idOS=ev-6151&codTecnico=6199&statusOS=A", "", Evbetor());
+            Assert.True(status == 200, body);
+            Assert.True((bool)Api.Json(body)["response"]);
+            Assert.Matches(@"^<EVBETOR [^>]+>  TÉCNICO Vinculado 6199\s+<EVBETOR [^>]+>  TÉCNICO Vinculado 6199\s+<EVBETOR [^>]+>  STATUS ALTERADO PARA A\s*$",
+                           Api.Sql("SELECT ObservacoesInternas FROM OSs WHERE CodInterno = 6151;"));
 
             Api.Sql("UPDATE OSs SET MobileEncerrada = 1 WHERE CodInterno = 6151;");
             (status, body) = await Enviar(HttpMethod.Post, "evbetor/os/CloseOS", "{\"idOS\":\"ev-6151\",\"tecnico\":6199,\"dataFechamento\":\"2026-12-13T00:00:00\",\"horaFechamento\":\"2026-12-13T15:30:00\"}", Evbetor());

@@ -463,9 +463,11 @@ namespace WebApiServiceMobile.Models.Evbetor
             // Each part adds a leading comma only if an earlier part was emitted, so any mix of
             // the three inputs gives a valid SET list. ObservacoesInternas keeps the text read
             // beforehand, inlined as a literal, with the new @Observacao line appended after it.
+            // It is assigned once: with a technician, the status part sets only Status and
+            // @Observacao carries both notes.
             return (codTecnico > 0 ? $" Técnico = @CodTecnico, ObservacoesInternas =  '{observacaoInterna}' + @Observacao " : "") +
                     (dataAgendamento != null ? ((codTecnico > 0 ? "," : "") + " DataAgenda = @DataAgenda, HoraAgenda = @HoraAgenda") : "") +
-                    (string.IsNullOrEmpty(statusOS) ? "" : ((codTecnico > 0 || dataAgendamento != null ? "," : "") + $"Status = @Status,  ObservacoesInternas =  '{observacaoInterna}' +  @Observacao  "));
+                    (string.IsNullOrEmpty(statusOS) ? "" : ((codTecnico > 0 || dataAgendamento != null ? "," : "") + "Status = @Status" + (codTecnico > 0 ? "" : $",  ObservacoesInternas =  '{observacaoInterna}' +  @Observacao  ")));
         }
 
         public static string ReturnInternalObservation(string idOS)
@@ -513,7 +515,12 @@ namespace WebApiServiceMobile.Models.Evbetor
                 // so no update runs.
                 ValidateStatus(statusOS);
                 cmd.Parameters.AddWithValue("@Status", statusOS);
-                cmd.Parameters.AddWithValue("@Observacao", ReturnObservation(0, statusOS));
+                // With a technician too, the status note follows the technician's in the one
+                // @Observacao.
+                if (codTecnico > 0)
+                    cmd.Parameters["@Observacao"].Value += ReturnObservation(0, statusOS);
+                else
+                    cmd.Parameters.AddWithValue("@Observacao", ReturnObservation(0, statusOS));
             }
         }
 
