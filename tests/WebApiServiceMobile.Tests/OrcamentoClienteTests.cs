@@ -942,6 +942,8 @@ namespace WebApiServiceMobile.Tests
         {
             var endereco = await Get("api/Endereco?cep=95701-123&isCep=false");     // 95701 is retried as 95700-000
             Assert.Equal("Bento Gonçalves|95700-000", $"{endereco["cidade"]}|{endereco["cep"]}");
+            endereco = await Get("api/Endereco?cep=95700123&isCep=false");          // without a hyphen: its prefix 95700, as 95700-000
+            Assert.Equal("Bento Gonçalves|95700-000", $"{endereco["cidade"]}|{endereco["cep"]}");
 
             var (status, body) = await Api.Get("api/Endereco?cep=12345-678&isCep=false", Servico);
             Assert.Equal(500, status);

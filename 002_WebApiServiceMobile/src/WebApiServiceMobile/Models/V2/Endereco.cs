@@ -252,7 +252,9 @@ namespace WebApiServiceMobile.Models.V2
                                 }
                                 else
                                 {
-                                    string[] arrayCep = cep.Split('-');
+                                    // A code without a hyphen gives its first five digits as the
+                                    // prefix, so "95701123" is handled as "95701-123".
+                                    string[] arrayCep = cep.Contains("-") ? cep.Split('-') : new[] { cep.Substring(0, Math.Min(5, cep.Length)) };
 
                                     // Prefix 95701 is retried as 95700, so "95701-123" becomes
                                     // "95700-000".
@@ -261,8 +263,6 @@ namespace WebApiServiceMobile.Models.V2
                                         arrayCep[0] = "95700";
                                     }
 
-                                    // Split yields the whole string when there is no hyphen, so
-                                    // "95701123" is retried as "95701123-000".
                                     cep = arrayCep[0] + "-000";
                                     dadosEndereco = buscaEnderecoCEP(cep, true, false, usuario);
                                 }
