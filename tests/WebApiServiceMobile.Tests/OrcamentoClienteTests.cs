@@ -409,10 +409,12 @@ namespace WebApiServiceMobile.Tests
         {
             Unidade(2222);
             string pasta = PastaArquivos(2222), modelo = Path.Combine(Api.RunDir, "modelo2222.docx");
-            Docx(modelo, "vNomeCliente", "vEquipamentosSemCodigo");
+            Docx(modelo, "vNomeCliente", "vEquipamentosSemCodigo", "Parcelado: vValorParcelamento");
             Produto(2223, 2222, "Sensor 2223", 120, 5);
             Orcamento(2222, 2222);
             Api.Sql($@"INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade) VALUES (215, '1', '{modelo}', 2222);
+                       INSERT INTO ""CondiçõesPagto"" (""CodCondição"", CodFormaPagto, Entrada, Data1, Data2, Data3, ""JuroDiário"") VALUES (2224, 2222, 'E', 30, 60, 90, 0.1);
+                       INSERT INTO ""OrçamentosCondições"" (""Planílha"", ""Condição"") VALUES (2222, 2224);
                        INSERT INTO ""OrçamentosProdutos"" (""Planílha"", CodProduto, ""Descrição"", Quantidade, ""Unitário"", Total, ""Líquido"", ""TotalLíquido"", ""PreçoReal"", CustoGerencial)
                        VALUES (2222, 2223, 'Sensor 2223', 3, 120, 360, 120, 360, 120, 60);
                        INSERT INTO Prospects (CodProspect, Nome, Unidade, Vendedor, DataCadastro) VALUES (2222, 'Cliente 2222', 2222, 2522, '2026-01-05 10:00:00.000');
@@ -431,6 +433,8 @@ namespace WebApiServiceMobile.Tests
             string texto = pdftotext.StandardOutput.ReadToEnd();
             Assert.Contains("Cliente 2222", texto);
             Assert.Matches(@"Sensor 2223\s+3\s+R\$ 120,00\s+R\$ 360,00", texto);
+            // Down payment and three installments at 3% a month: a quarter of 360 down, 270 financed.
+            Assert.Contains("Parcelado: R$ 376,36", texto);
         }
 
         [Fact]

@@ -276,10 +276,10 @@ namespace WebApiServiceMobile.Models.V2
                                 if (rdr["Entrada"].ToString().Trim().ToUpper() == "E")
                                 {
                                     // With entrada "E" the down payment is total divided by
-                                    // (JuroDiário + 1), rounded to 2 places; e.g. total 1000 and
-                                    // JuroDiário 1 give a down payment of 500.00 and 500 left to
-                                    // finance.
-                                    decimal v = Math.Round((total / (Convert.ToDecimal(rdr["JuroDiário"]) + 1)), 2);
+                                    // (parcelas + 1), rounded to 2 places; e.g. total 1000 and
+                                    // three dated installments give a down payment of 250.00 and
+                                    // 750 left to finance.
+                                    decimal v = Math.Round((total / (parcelas + 1)), 2);
                                     decimal x = total - v;
                                     // Pmt takes the amount as negative so the returned installment
                                     // is positive; percent is the monthly rate as a fraction, e.g.
