@@ -184,7 +184,7 @@ namespace WebApiServiceMobile.Tests
             Base(3100);
             Os(3100, 3100);
             Api.Sql(@"UPDATE Unidades SET EnviaSMSDeslocamentoOS = 1, ""EndereçoExternoIntegra"" = 'https://portal3100.example',
-                             TextoSMSDeslocamento = 'Olá [nomecliente], o técnico [nometecnico] está a caminho da OS [ordem].' WHERE CodUnidade = 3100;
+                             TextoSMSDeslocamento = 'Olá [nomecliente], o técnico [nometecnico] está a caminho da sua ordem de serviço [ordem].' WHERE CodUnidade = 3100;
                       INSERT INTO ClienteTokenNotificacaoPortal (TokenDispositivo, CodCliente, RecebeNotificacao) VALUES ('fcm-3102', 3102, 1);");
 
             var (status, body) = await Api.Post("api/Deslocamento", new { codigo = 7, codigoService = 0, codTecnico = 3101, planilhaOs = 3100, dataInicio = "2025-03-10T10:00:00" }, Tecnico);
@@ -201,7 +201,7 @@ namespace WebApiServiceMobile.Tests
             (status, body) = await Api.Send(HttpMethod.Put, "api/Deslocamento?planilhaOS=3100&unidade=3100&nomeTecnico=Joao", "", Tecnico);
             Assert.True(status == 200, body);
             var sms = (await Outbox("sms-notifica")).Last(m => (string)m["para"] == "5514998763100");
-            Assert.Equal("Olá Cliente 3100, o técnico Técnico 3100 está a caminho da OS 3100.", (string)sms["mensagem"]);
+            Assert.Equal("Olá Cliente 3100, o técnico Técnico 3100 está a caminho da sua ordem de serviço 3100.", (string)sms["mensagem"]);
             Assert.Contains("Joao", Api.Sql(@"SELECT ObservacoesInternas FROM OSs WHERE ""Planílha"" = 3100"));
             Assert.Contains("Enviado mensagem sobre deslocamento iniciado, para o número 5514998763100.", Api.Sql(@"SELECT ObservacoesInternas FROM OSs WHERE ""Planílha"" = 3100"));
 

@@ -7,8 +7,8 @@ using System.Reflection;
 namespace WebApiServiceMobile.Models.V2
 {
     /// <summary>
-    /// Replaces the placeholders ordem, codcliente, nomecliente and nometecnico in a text with
-    /// field values from a service order.
+    /// Replaces the placeholders [ordem], [codcliente], [nomecliente] and [nometecnico] in a text
+    /// with field values from a service order.
     /// </summary>
     public class OSVariaveis
     {
@@ -40,9 +40,9 @@ namespace WebApiServiceMobile.Models.V2
         {
             foreach (KeyValuePair<string, string> item in variaveisComValor)
             {
-                // Square brackets are stripped after each replacement, so "[ordem]" becomes the
-                // bare value. Any other bracket in the text is removed too.
-                texto = texto.Replace(item.Key, item.Value).Replace("[", "").Replace("]", "");
+                // Only the bracketed name is replaced, so "[ordem]" becomes the bare value while the
+                // word "ordem" and any other bracket in the text stay as written.
+                texto = texto.Replace("[" + item.Key + "]", item.Value);
             }
 
             return texto;
