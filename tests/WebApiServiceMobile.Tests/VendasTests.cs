@@ -220,6 +220,13 @@ namespace WebApiServiceMobile.Tests
             // Its first contact, and the seller's position where he registered it.
             Assert.Equal("Mercearia Boa Vista|14999990000|1083", Api.Sql($"SELECT Nome, Fone1, Origem FROM ProspectsContatos WHERE CodProspect = {cod}"));
             Assert.Equal("-21.6|-49.7|P", Api.Sql(@"SELECT Latitude, Longitude, Evento FROM ""GeoLocalização"" WHERE CodCliente = 1081"));
+            // One without a fax (left out, as the app may) is saved too, with its first contact.
+            var semFax = JObject.FromObject(NovoProspect(1080, "Quitanda Sem Fax", "Rua do Fax", "2"));
+            semFax.Remove("fax");
+            (status, body) = await Api.Post("api/Prospect", semFax, Vendedor);
+            Assert.True(status == 200, body);
+            int codSemFax = (int)Api.Json(body)["codProspect"];
+            Assert.Equal("Quitanda Sem Fax||Quitanda Sem Fax|", Api.Sql($"SELECT p.Nome, p.Fax, c.Nome, c.Fax FROM Prospects p JOIN ProspectsContatos c ON c.CodProspect = p.CodProspect WHERE p.CodProspect = {codSemFax}"));
 
             // An open and a closed quote of the prospect; the edit carries the new address and name to the open one.
             Api.Sql($@"INSERT INTO ""Orçamentos"" (CodInterno, ""Planílha"", Empresa, Prospect, Status, ""Endereço"", ""Número"", ClienteNome) VALUES

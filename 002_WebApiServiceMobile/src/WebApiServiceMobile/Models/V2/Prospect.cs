@@ -635,7 +635,7 @@ namespace WebApiServiceMobile.Models.V2
                             comm.Parameters.Add("@Bairro", SqlDbType.NVarChar).Value = prospect.bairro.Trim();
                             comm.Parameters.Add("@Cidade", SqlDbType.NVarChar).Value = prospect.cidade.Trim();
                             comm.Parameters.Add("@Estado", SqlDbType.NVarChar).Value = prospect.estado.Trim();
-                            // Complement and CPF may be null and are saved as empty strings. Name,
+                            // Complement, fax and CPF may be null and are saved as empty strings. Name,
                             // street and the other address fields must be non-null because they
                             // are trimmed.
                             comm.Parameters.Add("@Complemento", SqlDbType.NVarChar).Value = prospect.complemento?.Trim() ?? "";
@@ -643,7 +643,7 @@ namespace WebApiServiceMobile.Models.V2
                             comm.Parameters.Add("@GeoLatitude", SqlDbType.Float).Value = prospect.geoLatitude;
                             comm.Parameters.Add("@GeoLongitude", SqlDbType.Float).Value = prospect.geoLongitude;
                             comm.Parameters.Add("@Fone", SqlDbType.NVarChar).Value = prospect.fone;
-                            comm.Parameters.Add("@Fax", SqlDbType.NVarChar).Value = prospect.fax;
+                            comm.Parameters.Add("@Fax", SqlDbType.NVarChar).Value = prospect.fax ?? "";
                             comm.Parameters.Add("@Email", SqlDbType.NVarChar).Value = prospect.emailUrl;
                             comm.Parameters.Add("@CodDEInteresse", SqlDbType.Int).Value = prospect.codDEInteresse;
                             comm.Parameters.Add("@CodDEAtividade", SqlDbType.Int).Value = prospect.codDEAtividade;
@@ -688,7 +688,7 @@ namespace WebApiServiceMobile.Models.V2
                                 comm2.Parameters.Add("@CodProspect", SqlDbType.Int).Value = prospect.codProspect;
                                 comm2.Parameters.Add("@Nome", SqlDbType.NVarChar).Value = prospect.nome.Trim();
                                 comm2.Parameters.Add("@Fone", SqlDbType.NVarChar).Value = prospect.fone;
-                                comm2.Parameters.Add("@Fax", SqlDbType.NVarChar).Value = prospect.fax;
+                                comm2.Parameters.Add("@Fax", SqlDbType.NVarChar).Value = prospect.fax ?? "";
                                 comm2.Parameters.Add("@Email", SqlDbType.NVarChar).Value = prospect.emailUrl;
                                 comm2.Parameters.Add("@CodDEOrigem", SqlDbType.Int).Value = prospect.codDEOrigem;
 
