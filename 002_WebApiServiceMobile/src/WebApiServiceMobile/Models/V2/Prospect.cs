@@ -583,6 +583,7 @@ namespace WebApiServiceMobile.Models.V2
                     SqlTransaction trans = conn.BeginTransaction(IsolationLevel.ReadCommitted);
                     try
                     {
+                        object codInserido;
                         using (SqlCommand comm = new SqlCommand("", conn, trans))
                         {
                             comm.Connection = conn;
@@ -600,7 +601,7 @@ namespace WebApiServiceMobile.Models.V2
                                                 ) VALUES (
                                                     @Nome, @Endereco, @NumeroEndereco, @Bairro, @Cidade, @Estado, @CEP, @Complemento, @GeoLatitude, @GeoLongitude, @Fone, @Fax, @CodDEInteresse, @CodDEAtividade, 
                                                     @CodVendedor, @CodDEOrigem, @DataCadastro, @Status, @CodClienteGerado, @FichaCadastral, @CodUnidade, @Email, @Usuario, 1, @Cpf, @Indicante, @OrigemSistema
-                                                )";
+                                                ); SELECT SCOPE_IDENTITY()";
                             }
                             else
                             {
@@ -665,15 +666,14 @@ namespace WebApiServiceMobile.Models.V2
                             // fichaCadastral must not be null; it is trimmed before it is bound.
                             comm.Parameters.Add("@FichaCadastral", SqlDbType.NText).Value = prospect.fichaCadastral.Trim();
 
-                            comm.ExecuteNonQuery();
+                            codInserido = comm.ExecuteScalar();
                         }
 
                         if (prospect.codProspect == 0)
                         {
-                            // The new id is read as the highest CodProspect using the same
-                            // connection and transaction as the insert. It must come before the
-                            // contact insert, which needs it.
-                            prospect.codProspect = Convert.ToInt32(Funcoes.Pesquisa("MAX(CodProspect)", "Prospects", "", conn, trans));
+                            // The new id is the one the insert made (SCOPE_IDENTITY in the same
+                            // command). It must come before the contact insert, which needs it.
+                            prospect.codProspect = Convert.ToInt32(codInserido);
 
                             using (SqlCommand comm2 = new SqlCommand("", conn, trans))
                             {
