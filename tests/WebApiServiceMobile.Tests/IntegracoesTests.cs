@@ -401,7 +401,7 @@ namespace WebApiServiceMobile.Tests
         static async Task SigmaCloud()
         {
             Api.Sql(@"DELETE FROM ""ConexãoSigma"" WHERE IDSigma = 6200;
-                      INSERT INTO ""ConexãoSigma"" (Unidade, IDSigma, ""TipoConexão"", TokenSigmaCloud, ""ConexãoPadrão"") VALUES (6200, 6200, 2, 'tok-6200', 1);
+                      INSERT INTO ""ConexãoSigma"" (Unidade, IDSigma, ""TipoConexão"", TokenSigmaCloud, ""ConexãoPadrão"") VALUES (6200, 6200, 2, 'tok-6200', 1), (6201, 6200, 2, 'tok-6200', 1);
                       INSERT OR REPLACE INTO Unidades (CodUnidade, Unidade, ""OSMobileEmailAlteraçãoCentral"") VALUES (6000, 'Unidade 6000', 'central6000@empresa.example');
                       INSERT OR REPLACE INTO Senhas (""IDUsuário"", ""Usuário"", Email) VALUES (6000, 'tec6000', 'tec6000@empresa.example');");
             var estado = await Estado("sigmacloud");
@@ -430,7 +430,6 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains(Api.Json(body)["usuarios"], u => (string)u["nome"] == nome && (string)u["fone1"] == "11999996200");
             Assert.Contains(await Outbox("smtp", antes), m => (string)m["assunto"] == "Alteração nos Contatos da Central 6200/6200" && ((string)m["mensagem"]).Contains(nome));
             // The technician's app asks by the panel's key and partition and its unit: unit 6201's monitoring company is 6200.
-            Api.Sql(@"INSERT INTO ""ConexãoSigma"" (Unidade, IDSigma, ""TipoConexão"", TokenSigmaCloud, ""ConexãoPadrão"") VALUES (6201, 6200, 2, 'tok-6200', 1);");
             (status, body) = await Api.Get("api/SigmaCloudContato?chave=6200&particao=001&unidade=6201", token);
             Assert.Equal(200, status);
             Assert.Contains(Api.Json(body), u => (string)u["nome"] == nome);
@@ -493,7 +492,6 @@ namespace WebApiServiceMobile.Tests
             (_, body) = await Api.Get("api/SigmaCloudZona?empresaSigma=6200", token);
             Assert.Contains(Api.Json(body), p => (string)p["descricao"] == "Sensor infravermelho");
             // The technician's app asks by the panel's key and partition and its unit: unit 6201's monitoring company is 6200.
-            Api.Sql(@"DELETE FROM ""ConexãoSigma"" WHERE Unidade = 6201; INSERT INTO ""ConexãoSigma"" (Unidade, IDSigma, ""TipoConexão"", TokenSigmaCloud, ""ConexãoPadrão"") VALUES (6201, 6200, 2, 'tok-6200', 1);");
             (status, body) = await Api.Get("api/SigmaCloudZona?chave=6200&particao=001&unidade=6201", token);
             Assert.Equal(200, status);
             Assert.Contains(Api.Json(body), z => (string)z["idEvento"] == codigo);
