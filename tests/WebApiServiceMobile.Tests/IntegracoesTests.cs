@@ -942,7 +942,7 @@ namespace WebApiServiceMobile.Tests
         static void OsEvbetor(int os)
         {
             Api.Sql($@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade, Fantasia, CGC) VALUES (6000, 6000, 'Empresa 6000', '12.345.678/0001-90');
-                       INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade, Empresa, ""Endereço"", NumCasa, Bairro, Cidade, Estado, Cep, Celular) VALUES ({os}, 'Cliente {os}', 6000, 6000, 'Rua A', '10', 'Centro', 'São Paulo', 'SP', '01310-100', '11988887777');
+                       INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade, Empresa, ""Endereço"", NumCasa, Bairro, Cidade, Estado, Cep, Celular, Latitude, Longitude) VALUES ({os}, 'Cliente {os}', 6000, 6000, 'Rua A', '10', 'Centro', 'São Paulo', 'SP', '01310-100', '11988887777', -23.5613, -46.6565);
                        INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Tipo) VALUES (6199, 'Técnico 6199', 'Z');
                        INSERT OR REPLACE INTO OSs (CodInterno, ""Planílha"", Ordem, Empresa, Cliente, Status, Tipo, Solicitante, ""Observações"", DataEntrega, ""TotalServiços"")
                          VALUES ({os}, {os}, {os}, 6000, {os}, 'A', 'M', 'Joana', 'Trocar sensor. ', '2026-12-20 10:00:00.000', 150);
@@ -965,6 +965,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("12.345.678/0001-90", (string)ordem["ownerCnpj"]);
             Assert.Equal("Trocar sensor. 11 - Manutenção", (string)ordem["description"]);
             Assert.Equal("Joana", (string)ordem["contact"]["Contato"]);
+            Assert.Equal("-23.5613|-46.6565", $"{ordem["address"]["location"]["Latitude"]}|{ordem["address"]["location"]["Longitude"]}");
 
             (status, body) = await Enviar(HttpMethod.Post, "evbetor/os/CloseOS", $"{{\"idOS\":\"{id}\",\"tecnico\":6199,\"dataFechamento\":\"2026-12-13T00:00:00\",\"horaFechamento\":\"2026-12-13T15:30:00\",\"observacao\":\"Sensor trocado\"}}", Evbetor());
             Assert.Equal(200, status);

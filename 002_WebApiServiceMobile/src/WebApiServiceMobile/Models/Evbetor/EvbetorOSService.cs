@@ -4,6 +4,7 @@ using RestSharp;
 using System;
 using System.Data.SqlClient;
 using System.Dynamic;
+using System.Globalization;
 using System.Net;
 using System.Reflection;
 using System.Web.UI;
@@ -543,8 +544,8 @@ namespace WebApiServiceMobile.Models.Evbetor
                 Estado,
                 location = new
                 {
-                    Latitude = Latitude.ToString(),
-                    Longitude = Longitude.ToString(),
+                    Latitude = Latitude.ToString(CultureInfo.InvariantCulture),
+                    Longitude = Longitude.ToString(CultureInfo.InvariantCulture),
                 }
             };
             jsonObject.service = ServicoIntegrado;
