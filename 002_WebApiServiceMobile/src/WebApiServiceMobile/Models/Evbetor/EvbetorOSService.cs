@@ -508,7 +508,7 @@ namespace WebApiServiceMobile.Models.Evbetor
                 cmd.Parameters.AddWithValue("@DataAgenda", new DateTime(dataAgendamento.Value.Year, dataAgendamento.Value.Month, dataAgendamento.Value.Day));
                 // The time of day sits on a fixed base date, so HoraAgenda carries only hour,
                 // minute and second. For example, 14:05:30 is stored as 1899-12-30 14:05:30.
-                cmd.Parameters.AddWithValue("@HoraAgenda", new DateTime(1899, 12, 30, dataAgendamento.Value.ToLocalTime().Hour, dataAgendamento.Value.ToLocalTime().Minute, dataAgendamento.Value.ToLocalTime().Second));
+                cmd.Parameters.AddWithValue("@HoraAgenda", new DateTime(1899, 12, 30, dataAgendamento.Value.Hour, dataAgendamento.Value.Minute, dataAgendamento.Value.Second));
             }
             if (!String.IsNullOrEmpty(statusOS))
             {
