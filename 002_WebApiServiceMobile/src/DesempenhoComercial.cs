@@ -322,7 +322,8 @@ public class DesempenhoComercial {
             conn.Open();                        
             using (SqlCommand comm = new SqlCommand()) {
                 comm.CommandText = @"SELECT Vendedor, Sum(TotalProdutos) As Produtos, Sum(TotalServiços) As Servicos FROM OSs WHERE Orçamento IS NULL AND
-                (TotalProdutos > 0 OR TotalServiços > 0) AND Status = 'F' AND DataAbertura BETWEEN '" + di + " 00:00:00' And '" + df + " 23:59:59' GROUP BY Vendedor";
+                (TotalProdutos > 0 OR TotalServiços > 0) AND Status = 'F' AND Empresa In " + codConciliadoras + (gerente != 0 ? " AND Gecom = @Gerente" : "") + " AND DataAbertura BETWEEN '" + di + " 00:00:00' And '" + df + " 23:59:59' GROUP BY Vendedor";
+                comm.Parameters.AddWithValue("@Gerente", gerente);
 
                 comm.Connection = conn;
                 using (SqlDataReader reader = comm.ExecuteReader()) {

@@ -51,6 +51,25 @@ namespace WebApiServiceMobile.Tests
         }
 
         [Fact]
+        public async Task TheSellersReportCountsTheDirectSalesOfTheSelectedCompaniesAndManager()
+        {
+            // DesempenhoComercial.listaVendedores: billed OSs without a quote are the seller's direct sales; the one of
+            // company 7742 (not selected) doesn't count, the one of another manager not when a manager is asked for.
+            Empresa();
+            Api.Sql(@"INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade, Tipo, Gecom, DataCadastro) VALUES (77430, 'Vendedor 7743', 774, 'V', 77439, '2024-01-02 00:00:00.000');
+                      DELETE FROM OSs WHERE Vendedor = 77430;
+                      INSERT INTO OSs (""Planílha"", Empresa, Vendedor, Gecom, Status, DataAbertura, TotalProdutos, ""TotalServiços"") VALUES
+                        (774301, 7741, 77430, 77439, 'F', '2024-05-10 09:00:00.000', 300, 50),
+                        (774302, 7742, 77430, 77439, 'F', '2024-05-11 09:00:00.000', 900, 0),
+                        (774303, 7741, 77430, 77438, 'F', '2024-05-12 09:00:00.000', 40, 0);");
+
+            var todos = await Gateway("DesempenhoComercial", "listaVendedores", Empresa7741, "2024-05-01", "2024-05-31", 0, 0);
+            Assert.Equal(390d, (double)todos.Single(v => (int)v["codVendedor"] == 77430)["equipamentoVenda"]);
+            var doGerente = await Gateway("DesempenhoComercial", "listaVendedores", Empresa7741, "2024-05-01", "2024-05-31", 0, 77439);
+            Assert.Equal(350d, (double)doGerente.Single(v => (int)v["codVendedor"] == 77430)["equipamentoVenda"]);
+        }
+
+        [Fact]
         public async Task AProspectsContactIsSavedAndListedWithItsMessengerName()
         {
             // ProspectsContatos.gravarContatos / listarContatos (column MSN).
