@@ -405,17 +405,18 @@ namespace WebApiServiceMobile.Models.V2
                                     throw new Exception("Digite um CEP válido!");
                                 }
 
-                                var _cep = cep.Split('-');
+                                // A code without a hyphen gives its first five digits as the
+                                // prefix, as in buscaEnderecoCEP.
+                                var _cep = cep.Contains("-") ? cep.Split('-') : new[] { cep.Substring(0, Math.Min(5, cep.Length)) };
 
-                                // Only this prefix is retried; any other failing code leaves the
-                                // coordinates as they were. A code without a hyphen never matches.
+                                // Any failing code is retried as its prefix with "-000"; prefix
+                                // 95701 as 95700, so 95701-123 is retried as 95700-000.
                                 if (_cep[0] == "95701")
                                 {
-                                    // For example, 95701-123 is retried as 95700-000.
                                     _cep[0] = "95700";
-                                    cep = _cep[0] + "-000";
-                                    buscarCoordenadas(cep, false);
                                 }
+                                cep = _cep[0] + "-000";
+                                buscarCoordenadas(cep, false);
                             }
                             else
                             {
