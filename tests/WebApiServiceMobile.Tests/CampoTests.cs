@@ -954,6 +954,14 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("2030-04-03 00:00:00.000|1899-12-30 14:00:00.000|1899-12-30 15:00:00.000|2030-04-03 15:00:00.000",
                 Api.Sql($@"SELECT DataAgenda, HoraAgenda, FimAgenda, DataEntrega FROM OSs WHERE ""Planílha"" = {planilha}"));
             Assert.Contains("> Agendamento alterado conforme o motivo: Cliente pediu", Api.Sql($@"SELECT EventosOS FROM OSs WHERE ""Planílha"" = {planilha}"));
+
+            // Unscheduling (AgendaOs false) clears the agenda and sets the deadline to the unit's term of code N (5 days).
+            Api.Sql("INSERT INTO DadosEntidades (CodEntidade, Codigo, Descreve, Unidade) VALUES (53, 'N', '5', 3890);");
+            (status, body) = await Api.Send(HttpMethod.Put, rota, Newtonsoft.Json.JsonConvert.SerializeObject(new { ValidarAgendamentoSalvar = false, AgendaOs = false, CodUnidade = 3890, MotivoAlteracaoAgenda = "Cliente viajou", Tecnico = new { CodTec = 3893 }, CodInternoLiberacoes = new int[0] }), Tecnico);
+            Assert.True(status == 200, body);
+            Assert.Equal(1, (int)Api.Json(body)["agendamento"]);
+            Assert.Equal($"0||||{DateTime.Today.AddDays(5):yyyy-MM-dd}",
+                Api.Sql($@"SELECT Agendada, DataAgenda, HoraAgenda, FimAgenda, SUBSTR(DataEntrega, 1, 10) FROM OSs WHERE ""Planílha"" = {planilha}"));
         }
 
         // ------------------------------------------------------------------ the technicians' status and last positions

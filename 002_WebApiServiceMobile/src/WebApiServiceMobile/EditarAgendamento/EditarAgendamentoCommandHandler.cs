@@ -105,7 +105,7 @@ namespace WebApiServiceMobile.EditarAgendamento
       return new EditarAgendamentoCommandResult
       {
         LiberacaoGerada = false,
-        Valor = 0
+        Valor = await EditarAgendamento(request, agendamentoDto)
       };
     }
 
