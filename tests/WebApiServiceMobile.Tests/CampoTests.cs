@@ -205,10 +205,14 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("Joao", Api.Sql(@"SELECT ObservacoesInternas FROM OSs WHERE ""Planílha"" = 3100"));
             Assert.Contains("Enviado mensagem sobre deslocamento iniciado, para o número 5514998763100.", Api.Sql(@"SELECT ObservacoesInternas FROM OSs WHERE ""Planílha"" = 3100"));
 
-            // The end of the trip is kept once.
+            // The end of the trip is kept once, and it tells the customer nothing more (the start and the notice pushed once each).
+            string avisos() => Api.Sql("SELECT COUNT(*) FROM ClienteNotificacoesPortal WHERE CodCliente = 3102");
+            Assert.Equal("2", await Esperar(async () => avisos() == "2" ? "2" : null));
             await Api.Post("api/Deslocamento", new { codigoService = viagem, codTecnico = 3101, planilhaOs = 3100, dataFinal = "2025-03-10T10:40:00" }, Tecnico);
             await Api.Post("api/Deslocamento", new { codigoService = viagem, codTecnico = 3101, planilhaOs = 3100, dataFinal = "2025-03-10T11:00:00" }, Tecnico);
             Assert.Equal("2025-03-10 10:40:00.000", Api.Sql($"SELECT DataFinal FROM Deslocamento WHERE Codigo = {viagem}"));
+            await Task.Delay(2000);
+            Assert.Equal("2", avisos());
         }
 
         [Fact]

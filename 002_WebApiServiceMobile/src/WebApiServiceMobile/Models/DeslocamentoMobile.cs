@@ -40,7 +40,7 @@ namespace WebApiServiceMobile.Models
         public static DeslocamentoMobile gravarNovoDeslocamento(DeslocamentoMobile deslocamento, SqlConnection con, SqlTransaction trans)
         {
             //Envia a notificação antes de gravar o Deslocamento para garantir que a mensagem seja enviada primeiro
-            if (EnviaSmsDeslocamento(Convert.ToInt32(deslocamento.codTecnico)))
+            if (deslocamento.codigoService == 0 && EnviaSmsDeslocamento(Convert.ToInt32(deslocamento.codTecnico)))
             {
                 // The push notification runs without being awaited, so its exceptions are never
                 // seen by this caller. It also runs before the insert, so a notification can go
