@@ -593,13 +593,13 @@ namespace WebApiServiceMobile.Models.Util
             if (usarBorda)
             {
                 //// table border
-                TableBorders tableBorders1 = new TableBorders(new NoBorder());
-                TopBorder topBorder1 = new TopBorder() { Val = BorderValues.Apples, Color = "#fff", Size = 0U, Space = (UInt32Value)0U };
-                LeftBorder leftBorder1 = new LeftBorder() { Val = BorderValues.Apples, Color = "#fff", Size = (UInt32Value)0U };
-                BottomBorder bottomBorder1 = new BottomBorder() { Val = BorderValues.Apples, Color = "#fff", Size = 0U, Space = (UInt32Value)0U };
-                RightBorder rightBorder1 = new RightBorder() { Val = BorderValues.Apples, Color = "#fff", Size = (UInt32Value)0U, Space = (UInt32Value)0U };
-                InsideHorizontalBorder insideHorizontalBorder1 = new InsideHorizontalBorder() { Val = BorderValues.Apples, Color = "#fff", Size = (UInt32Value)0U, Space = (UInt32Value)0U };
-                InsideVerticalBorder insideVerticalBorder1 = new InsideVerticalBorder() { Val = BorderValues.Apples, Color = "#fff", Size = 0U, Space = (UInt32Value)0U };
+                TableBorders tableBorders1 = new TableBorders();
+                TopBorder topBorder1 = new TopBorder() { Val = BorderValues.Single, Color = "FFFFFF", Size = 0U, Space = (UInt32Value)0U };
+                LeftBorder leftBorder1 = new LeftBorder() { Val = BorderValues.Single, Color = "FFFFFF", Size = (UInt32Value)0U };
+                BottomBorder bottomBorder1 = new BottomBorder() { Val = BorderValues.Single, Color = "FFFFFF", Size = 0U, Space = (UInt32Value)0U };
+                RightBorder rightBorder1 = new RightBorder() { Val = BorderValues.Single, Color = "FFFFFF", Size = (UInt32Value)0U, Space = (UInt32Value)0U };
+                InsideHorizontalBorder insideHorizontalBorder1 = new InsideHorizontalBorder() { Val = BorderValues.Single, Color = "FFFFFF", Size = (UInt32Value)0U, Space = (UInt32Value)0U };
+                InsideVerticalBorder insideVerticalBorder1 = new InsideVerticalBorder() { Val = BorderValues.Single, Color = "FFFFFF", Size = 0U, Space = (UInt32Value)0U };
 
                 tableBorders1.Append(topBorder1);
                 tableBorders1.Append(leftBorder1);
@@ -610,8 +610,8 @@ namespace WebApiServiceMobile.Models.Util
 
                 tableProperties.Append(tableBorders1);
             }
-            tableProperties.Append(tableStyle);
-            tableProperties.Append(tableWidthProperty1);
+            tableProperties.TableStyle = tableStyle;
+            tableProperties.TableWidth = tableWidthProperty1;
             tableProperties.Append(tableLook1);
             TableGrid tableGrid1 = new TableGrid();
             for (int i = 0; i < numColumns; i++)
