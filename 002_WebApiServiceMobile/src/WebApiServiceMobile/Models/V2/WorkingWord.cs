@@ -622,19 +622,19 @@ namespace WebApiServiceMobile.Models.V2
             TableLook tableIndent = new TableLook() { Val = "04A0" };
             if (usarBorda)
             {
-                TableBorders tableBorders = new TableBorders(new NoBorder());
-                TopBorder topBorder = new TopBorder() { Val = BorderValues.Apples, Color = "#fff", Size = 0, Space = 0 };
-                LeftBorder leftBorder = new LeftBorder() { Val = BorderValues.Apples, Color = "#fff", Size = 0 };
-                BottomBorder bottomBorder = new BottomBorder() { Val = BorderValues.Apples, Color = "#fff", Size = 0, Space = 0 };
-                RightBorder rightBorder = new RightBorder() { Val = BorderValues.Apples, Color = "#fff", Size = 0, Space = 0 };
-                InsideHorizontalBorder insideHBorder = new InsideHorizontalBorder() { Val = BorderValues.Apples, Color = "#fff", Size = 0, Space = 0 };
-                InsideVerticalBorder insideVBorder = new InsideVerticalBorder() { Val = BorderValues.Apples, Color = "#fff", Size = 0, Space = 0 };
+                TableBorders tableBorders = new TableBorders();
+                TopBorder topBorder = new TopBorder() { Val = BorderValues.Single, Color = "FFFFFF", Size = 0, Space = 0 };
+                LeftBorder leftBorder = new LeftBorder() { Val = BorderValues.Single, Color = "FFFFFF", Size = 0 };
+                BottomBorder bottomBorder = new BottomBorder() { Val = BorderValues.Single, Color = "FFFFFF", Size = 0, Space = 0 };
+                RightBorder rightBorder = new RightBorder() { Val = BorderValues.Single, Color = "FFFFFF", Size = 0, Space = 0 };
+                InsideHorizontalBorder insideHBorder = new InsideHorizontalBorder() { Val = BorderValues.Single, Color = "FFFFFF", Size = 0, Space = 0 };
+                InsideVerticalBorder insideVBorder = new InsideVerticalBorder() { Val = BorderValues.Single, Color = "FFFFFF", Size = 0, Space = 0 };
 
                 tableBorders.Append(topBorder, leftBorder, bottomBorder, rightBorder, insideHBorder, insideVBorder);
                 tableProp.Append(tableBorders);
             }
-            tableProp.Append(style);
-            tableProp.Append(width);
+            tableProp.TableStyle = style;
+            tableProp.TableWidth = width;
             tableProp.Append(tableIndent);
 
             // Make a columns.
