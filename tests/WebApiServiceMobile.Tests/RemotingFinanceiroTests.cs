@@ -98,6 +98,11 @@ namespace WebApiServiceMobile.Tests
 
             Assert.Equal("https://contaderecebimento.com.br/boleto/97201&nunca_atualizar_boleto=1",
                          (string)await Chamar("Boleto", "RetornaLinkBoletoAsync", "00000972011", 97201, 237));
+
+            // Unit 972 masks the payer's CPF/CNPJ on its slips; a customer without one still has the slip read.
+            Api.Sql(@"INSERT OR REPLACE INTO Unidades (CodUnidade, BoletosMascararCPFCNPJ) VALUES (972, 1);
+                      UPDATE Clientes SET CGCCPF = '' WHERE CodCliente = 97201;");
+            Assert.Equal("", (string)(await Chamar("Boleto", "ListaDadosBoleto", "00000972011", 97201, 237))["sacCPFCNPJ"]);
         }
 
         [Fact]

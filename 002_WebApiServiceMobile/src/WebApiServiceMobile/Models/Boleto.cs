@@ -416,7 +416,7 @@ namespace WebApiServiceMobile.Models
         {
             Regex reg = new Regex("[^0-9]");
 
-            int qtdPosicoesParaVisualizar = reg.Replace(cgc, "").Length <= 11 ? 3 : 2;
+            int qtdPosicoesParaVisualizar = Math.Min(reg.Replace(cgc, "").Length <= 11 ? 3 : 2, reg.Replace(cgc, "").Length);
 
             return reg.Replace(cgc, "").Substring(0, qtdPosicoesParaVisualizar) +
                    Regex.Replace(cgc, "[0-9]", "*").Substring(qtdPosicoesParaVisualizar);
