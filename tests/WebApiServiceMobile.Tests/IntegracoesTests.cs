@@ -821,9 +821,10 @@ namespace WebApiServiceMobile.Tests
         public async Task IntegraDocsGivesEachSlipOfTheSheetItsOwnFile()
         {
             BoletoInside(6700, "https://contaderecebimento.com.br/boletos/6700.pdf");
+            // Slips 6702 and 6703 of the same sheet; 6703's link is stored without the host, as a reissued slip's is.
             Api.Sql($@"INSERT INTO ContasReceber (CodInterno, ""Planílha"", Cliente, Empresa, ""Número"", Letra, FormaPagamento, ""DataEmissão"", Vencimento, VencimentoOriginal, Saldo, Pago, NossoNumero, LinkBoleto, BoletoLinhaDigitavel)
                        SELECT CodInterno + n, ""Planílha"", Cliente, Empresa, ""Número"", 'B', FormaPagamento, ""DataEmissão"", Vencimento, VencimentoOriginal, Saldo, Pago, NossoNumero + n,
-                              'https://contaderecebimento.com.br/boletos/' || (CodInterno + n) || '.pdf', '00190.00009 0' || (CodInterno + n) || '.000000'
+                              (CASE n WHEN 2 THEN 'https://contaderecebimento.com.br' ELSE '' END) || '/boletos/' || (CodInterno + n) || '.pdf', '00190.00009 0' || (CodInterno + n) || '.000000'
                        FROM ContasReceber, (SELECT 2 AS n UNION SELECT 3) WHERE CodInterno = 6700;");
             var conteudos = new List<string>();
             foreach (var boleto in new[] { 6700, 6702, 6703 })

@@ -137,6 +137,9 @@ namespace WebApiServiceMobile.Tests
 
             // The new slip is served at its link.
             Assert.StartsWith("%PDF", await Api.Http.GetStringAsync("http://127.0.0.1:8089/contaderecebimento" + novo["linkBoleto"]));
+
+            // Asked for again, the slip's link (stored without the host) comes back with it.
+            Assert.Equal("https://contaderecebimento.com.br" + novo["linkBoleto"], (string)await Chamar("Boleto", "GerarBoletoBancarioComDados", numero, 97411, 900));
         }
 
         [Fact]

@@ -390,6 +390,9 @@ namespace WebApiServiceMobile.Models
             retorno.codNFE                      = Convert.ToString(Funcoes.DbNull(dr, "NumeroNFSe"));
             retorno.serieNFE                    = Convert.ToString(Funcoes.DbNull(dr, "Série"));
             retorno.linkBoletoInside            = Convert.ToString(Funcoes.DbNull(dr, "linkBoleto"));
+            // A link stored without its host (as AtualizaInboleto saves it) gets the host back, as in RetornaLinkBoletoAsync.
+            if (!string.IsNullOrEmpty(retorno.linkBoletoInside) && retorno.linkBoletoInside.IndexOf("http") == -1)
+                retorno.linkBoletoInside = "https://contaderecebimento.com.br" + retorno.linkBoletoInside;
 
             if (!retorno.contaReceberPlanilha.Equals(0))
             {
@@ -671,7 +674,7 @@ namespace WebApiServiceMobile.Models
             if (response.success)
             {
                 // The fixed host prefix is removed before saving, so the stored link is relative.
-                // RetornaLinkBoletoAsync adds the host back when reading.
+                // RetornaLinkBoletoAsync and CriarBoleto add the host back when reading.
                 response.linkBoleto = response.linkBoleto.Replace("https://contaderecebimento.com.br", "");
 
                 //Atualiza dados gerados na InBoleto.
