@@ -404,6 +404,19 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("(09/0000000518-0)Tj", pdf);     // Bradesco's "carteira/nosso número-dígito"
             Assert.Contains("(10/02/2030)Tj", pdf);
             Assert.Contains("Boleto impresso pelo Portal - Valor: R$ 150,00", Api.Sql("SELECT EventosDuplicata FROM ContasReceber WHERE CodInterno = 5180;"));
+
+            // An overdue slip of the company's Mittu account is registered again at the bank before it is printed (the
+            // customer has no discount percentage set).
+            Api.Sql(@"INSERT INTO FormasPagto (CodFormaPagto, FormaPagto, Bloqueto) VALUES (5181, 'Boleto Mittu', '237');
+                      INSERT INTO BancosEmpresa (Empresa, FormaPagamento, CodBanco, ""DígitoGeral"", ""Agência"", ""DígitoAgência"", Conta, ""DígitoConta"", ""TipoCobrança"", Multa, Mora, Tarifa,
+                                                 UsaMittu, ""MittuEndereço"", MittuUser, MittuPass, MittuID, MittuSecret)
+                      VALUES (5180, 5181, '237', '2', '1234', '5', '0012345', '6', '09', 2, 1, 0, 1, 'http://127.0.0.1:8089/mittu', 'usuario5180', 'senha5180', 'id5180', 'segredo5180');
+                      UPDATE Clientes SET ""CEPCobrança"" = '95700123' WHERE CodCliente = 5180;");
+            Duplicata(5181, 5180, 5180, 5181, "00000005181", 120m, "2025-01-10");
+            var resposta = await Api.Get("api/Boletos?nossoNumero=00000005181&codigoCliente=5180&codBanco=237");
+            Assert.True(resposta.Status == 200, resposta.Body);
+            var titulo = JToken.Parse(await Api.Http.GetStringAsync("http://127.0.0.1:8089/_stubs/estado/mittu"))["titulos"]["00000005181"];
+            Assert.Equal("00000000", (string)titulo["percentualDesconto1"]);
         }
 
         [Fact]

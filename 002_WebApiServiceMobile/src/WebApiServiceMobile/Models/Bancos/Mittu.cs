@@ -236,14 +236,14 @@ namespace WebApiServiceMobile.Models.Bancos
         }
 
         /// <summary>
-        /// Splits the decimal's text on a comma, so the text must contain a comma, which depends on
-        /// a culture that uses it as the decimal separator. The integer part is padded to 3 digits
+        /// Writes the value with five decimals and splits the text on a comma, which depends on a
+        /// culture that uses it as the decimal separator. The integer part is padded to 3 digits
         /// and the fraction to 5, making 8 digits. For example, 2,5 becomes "002" + "50000" =
-        /// "00250000".
+        /// "00250000", and 0 (a client without a discount percentage) "00000000".
         /// </summary>
         public static string formataJurosMittu(decimal mora)
         {
-            string[] jurosSplit = mora.ToString().Split(',');
+            string[] jurosSplit = mora.ToString("F5").Split(',');
             //valor contém 3 dígitos, preenchidos com zeros à esquerda, a parte inteira e 5 casas decimais, preenchidos com zeros à direita, totalizando 8 dígitos.
             return jurosSplit[0].PadLeft(3, '0') + jurosSplit[1].PadRight(5, '0');
         }
