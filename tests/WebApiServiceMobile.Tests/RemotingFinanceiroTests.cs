@@ -112,7 +112,7 @@ namespace WebApiServiceMobile.Tests
             // due ten days ago.
             string venceu = DateTime.Today.AddDays(-10).ToString("yyyy-MM-dd 00:00:00.000");
             Api.Sql($@"INSERT OR REPLACE INTO Empresas (CodEmpresa, Unidade, ""RazãoSocial"") VALUES (9741, 974, 'Alarmes 9741');
-                       INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade, Empresa, CGCCPF) VALUES (97411, 'Cliente 97411', 974, 9741, '123.456.789-09');
+                       INSERT OR REPLACE INTO Clientes (CodCliente, Nome, Unidade, Empresa, CGCCPF, ""CEPCobrança"") VALUES (97411, 'Cliente 97411', 974, 9741, '123.456.789-09', '95700-123');
                        DELETE FROM BancosEmpresa WHERE Empresa = 9741;
                        INSERT INTO BancosEmpresa (Empresa, FormaPagamento, CodBanco, ""DígitoGeral"", Multa, Mora, Credencial, Chave)
                          VALUES (9741, 9741, '900', '0', 2, 0.1, 'cred-9741', 'chave-9741');
@@ -137,6 +137,9 @@ namespace WebApiServiceMobile.Tests
 
             // The new slip is served at its link.
             Assert.StartsWith("%PDF", await Api.Http.GetStringAsync("http://127.0.0.1:8089/contaderecebimento" + novo["linkBoleto"]));
+            // PJBank had the payer's billing CEP, in digits.
+            var pedido = JToken.Parse(await Api.Http.GetStringAsync("http://127.0.0.1:8089/_stubs/estado/pjbank"))["boletos"].Last(b => (string)b["nossonumero"] == numero);
+            Assert.Equal("95700123", (string)pedido["cep_cliente"]);
 
             // Asked for again, the slip's link (stored without the host) comes back with it.
             Assert.Equal("https://contaderecebimento.com.br" + novo["linkBoleto"], (string)await Chamar("Boleto", "GerarBoletoBancarioComDados", numero, 97411, 900));

@@ -348,7 +348,7 @@ namespace WebApiServiceMobile.Models
                                               Convert.ToString(Funcoes.DbNull(dr, "Uf")).ToUpper() + " - CEP: " +
                                               Convert.ToString(Funcoes.DbNull(dr, "CEP")) + " FONE: " +
                                               Convert.ToString(Funcoes.DbNull(dr, "Telefone"));
-            retorno.cedCep                  = Convert.ToString(Funcoes.DbNull(dr, "CEPCobrança")).ToUpper();
+            retorno.sacCEP                  = Convert.ToString(Funcoes.DbNull(dr, "CEPCobrança")).ToUpper();
             retorno.email                   = Convert.ToString(Funcoes.DbNull(dr, "Email")).ToUpper();
             retorno.cedLogo                 = (byte[])Funcoes.DbNull(dr, "Logo");
             retorno.cedInscMunicipal        = Convert.ToString(Funcoes.DbNull(dr, "InscriçãoMunicipal"));

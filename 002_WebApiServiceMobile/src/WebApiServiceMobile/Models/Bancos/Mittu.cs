@@ -174,8 +174,8 @@ namespace WebApiServiceMobile.Models.Bancos
         /// getMittu. nuNegociacao pads the agency to 4 digits and the account to 6, so agency 12
         /// and account 345 give "0012000345". Dates are sent as dd.MM.yyyy. controleParticipante is
         /// company (4), customer code (6) and slip number (6), so "1", 25 and "7" give
-        /// "0001000025000007". The CEP is cut as characters 0 to 4 and 6 onward, which expects a
-        /// mask like "12345-678" and yields "12345" and "678". The payer is flagged 2 when the
+        /// "0001000025000007". The payer's CEP is cut, in digits, as characters 0 to 4 and 5 onward, so
+        /// "12345-678" and "12345678" both yield "12345" and "678". The payer is flagged 2 when the
         /// document has more than 11 characters and 1 otherwise.
         /// </summary>
         private string retornaBody(Boleto boleto)
@@ -216,8 +216,8 @@ namespace WebApiServiceMobile.Models.Bancos
                 logradouroPagador = boleto.sacEndereco.Split(',')[0],
                 nuLogradouroPagador = boleto.sacNumEndereco,
                 complementoLogradouroPagador = boleto.complementoEndCobranca,
-                cepPagador = Funcoes.removeAcentos(boleto.cedCep).Substring(0, 5),
-                complementoCepPagador = Funcoes.removeAcentos(boleto.cedCep).Substring(6),
+                cepPagador = Funcoes.limpaLetras(boleto.sacCEP).Substring(0, 5),
+                complementoCepPagador = Funcoes.limpaLetras(boleto.sacCEP).Substring(5),
                 bairroPagador = boleto.sacBairro,
                 municipioPagador = boleto.sacCidade,
                 ufPagador = boleto.sacEstado,
