@@ -150,11 +150,12 @@ namespace WebApiServiceMobile.Models.Bancos
 
         /// <summary>
         /// Builds the body for atualizarTitulo. The document number is split by position after its
-        /// punctuation is removed: characters 1 to 8, then 9 to 12, then everything from 13 on.
+        /// punctuation is removed and it is padded to 15 digits: characters 1 to 8, then 9 to 12, then
+        /// everything from 13 on, so CNPJ 11.222.333/0001-81 gives "11222333", "0001" and "81".
         /// </summary>
         private static string retornaBodyAtualiza(Boleto boleto, int codProduto)
         {
-            string cnpjCpf = Funcoes.RemoveCaracteresCPFCNPJ(boleto.cedCPFCNPJ);
+            string cnpjCpf = Funcoes.RemoveCaracteresCPFCNPJ(boleto.cedCPFCNPJ).PadLeft(15, '0');
 
             var resultado = new
             {
@@ -180,7 +181,7 @@ namespace WebApiServiceMobile.Models.Bancos
         /// </summary>
         private string retornaBody(Boleto boleto)
         {
-            string cnpjCpf = Funcoes.RemoveCaracteresCPFCNPJ(boleto.cedCPFCNPJ);
+            string cnpjCpf = Funcoes.RemoveCaracteresCPFCNPJ(boleto.cedCPFCNPJ).PadLeft(15, '0');
 
             MittuDados dados = new MittuDados
             {
