@@ -406,8 +406,8 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("Boleto impresso pelo Portal - Valor: R$ 150,00", Api.Sql("SELECT EventosDuplicata FROM ContasReceber WHERE CodInterno = 5180;"));
 
             // An overdue slip of the company's Mittu account is registered again at the bank before it is printed (the
-            // customer has no discount percentage set), with the company's CNPJ in its three parts and the customer's billing
-            // CEP (kept without a dash) in its two.
+            // customer has no discount percentage set), with the company's CNPJ in its three parts, the value in cents and the
+            // customer's billing CEP (kept without a dash) in its two parts.
             Api.Sql(@"INSERT INTO FormasPagto (CodFormaPagto, FormaPagto, Bloqueto) VALUES (5181, 'Boleto Mittu', '237');
                       INSERT INTO BancosEmpresa (Empresa, FormaPagamento, CodBanco, ""DígitoGeral"", ""Agência"", ""DígitoAgência"", Conta, ""DígitoConta"", ""TipoCobrança"", Multa, Mora, Tarifa,
                                                  UsaMittu, ""MittuEndereço"", MittuUser, MittuPass, MittuID, MittuSecret)
@@ -419,6 +419,7 @@ namespace WebApiServiceMobile.Tests
             var titulo = JToken.Parse(await Api.Http.GetStringAsync("http://127.0.0.1:8089/_stubs/estado/mittu"))["titulos"]["00000005181"];
             Assert.Equal("00000000", (string)titulo["percentualDesconto1"]);
             Assert.Equal("11222333|0001|81", $"{titulo["nuCPFCNPJ"]}|{titulo["filialCPFCNPJ"]}|{titulo["ctrlCPFCNPJ"]}");
+            Assert.Equal("12000", (string)titulo["vlNominalTitulo"]);
             Assert.Equal("95700|123", $"{titulo["cepPagador"]}|{titulo["complementoCepPagador"]}");
         }
 

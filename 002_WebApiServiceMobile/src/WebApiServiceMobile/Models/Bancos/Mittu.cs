@@ -249,12 +249,12 @@ namespace WebApiServiceMobile.Models.Bancos
             return jurosSplit[0].PadLeft(3, '0') + jurosSplit[1].PadRight(5, '0');
         }
         /// <summary>
-        /// Removes both separators from the value's text. For example, 1234,50 becomes "123450",
-        /// which is the amount in cents when two decimals are present.
+        /// Writes the value with two decimals and removes both separators, giving the amount in
+        /// cents. For example, 1234,5 (or 1234,5000 as a money column gives it) becomes "123450".
         /// </summary>
         private static string formataMonetarioMittu(decimal bolValor)
         {
-            return Convert.ToString(bolValor).Replace(".", string.Empty).Replace(",", string.Empty);
+            return bolValor.ToString("F2").Replace(".", string.Empty).Replace(",", string.Empty);
         }
 
         private string getTokenMittu()
