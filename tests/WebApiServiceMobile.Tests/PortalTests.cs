@@ -406,8 +406,8 @@ namespace WebApiServiceMobile.Tests
             Assert.Contains("Boleto impresso pelo Portal - Valor: R$ 150,00", Api.Sql("SELECT EventosDuplicata FROM ContasReceber WHERE CodInterno = 5180;"));
 
             // An overdue slip of the company's Mittu account is registered again at the bank before it is printed (the
-            // customer has no discount percentage set), with the company's CNPJ in its three parts, the value in cents and the
-            // customer's billing CEP (kept without a dash) in its two parts.
+            // customer has no discount percentage set), with the company's CNPJ in its three parts, the value in cents, the
+            // customer as a person (CPF 123.456.789-09) and the customer's billing CEP (kept without a dash) in its two parts.
             Api.Sql(@"INSERT INTO FormasPagto (CodFormaPagto, FormaPagto, Bloqueto) VALUES (5181, 'Boleto Mittu', '237');
                       INSERT INTO BancosEmpresa (Empresa, FormaPagamento, CodBanco, ""DígitoGeral"", ""Agência"", ""DígitoAgência"", Conta, ""DígitoConta"", ""TipoCobrança"", Multa, Mora, Tarifa,
                                                  UsaMittu, ""MittuEndereço"", MittuUser, MittuPass, MittuID, MittuSecret)
@@ -420,6 +420,7 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("00000000", (string)titulo["percentualDesconto1"]);
             Assert.Equal("11222333|0001|81", $"{titulo["nuCPFCNPJ"]}|{titulo["filialCPFCNPJ"]}|{titulo["ctrlCPFCNPJ"]}");
             Assert.Equal("12000", (string)titulo["vlNominalTitulo"]);
+            Assert.Equal(1, (int)titulo["cdIndCpfcnpjPagador"]);
             Assert.Equal("95700|123", $"{titulo["cepPagador"]}|{titulo["complementoCepPagador"]}");
         }
 

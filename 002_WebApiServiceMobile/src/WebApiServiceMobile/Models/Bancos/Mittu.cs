@@ -176,8 +176,8 @@ namespace WebApiServiceMobile.Models.Bancos
         /// and account 345 give "0012000345". Dates are sent as dd.MM.yyyy. controleParticipante is
         /// company (4), customer code (6) and slip number (6), so "1", 25 and "7" give
         /// "0001000025000007". The payer's CEP is cut, in digits, as characters 0 to 4 and 5 onward, so
-        /// "12345-678" and "12345678" both yield "12345" and "678". The payer is flagged 2 when the
-        /// document has more than 11 characters and 1 otherwise.
+        /// "12345-678" and "12345678" both yield "12345" and "678". The payer is flagged 2 (CNPJ) when
+        /// the document has more than 11 digits and 1 (CPF) otherwise, whatever its punctuation.
         /// </summary>
         private string retornaBody(Boleto boleto)
         {
@@ -222,7 +222,7 @@ namespace WebApiServiceMobile.Models.Bancos
                 bairroPagador = boleto.sacBairro,
                 municipioPagador = boleto.sacCidade,
                 ufPagador = boleto.sacEstado,
-                cdIndCpfcnpjPagador = boleto.sacCPFCNPJ.Length > 11 ? 2 : 1,
+                cdIndCpfcnpjPagador = Funcoes.RemoveCaracteresCPFCNPJ(boleto.sacCPFCNPJ).Length > 11 ? 2 : 1,
                 nuCpfcnpjPagador = boleto.sacCPFCNPJ,
                 endBravezaicoPagador = boleto.email,
             };
