@@ -53,8 +53,8 @@ namespace WebApiServiceMobile.Models.Bancos
             baixaBoletoMittu(boleto, URL_BASE, getToken, dadosMittu.codProduto);
 
             // Registration runs only after baixaBoletoMittu returns. That method throws if the
-            // bank rejects the cancellation, and it has already archived and updated the
-            // receivable in the database before this request is sent.
+            // bank rejects the cancellation; the receivable in the database is archived and
+            // updated only after the bank has accepted this registration too.
             var client = new RestClient(URL_BASE + "registrarTitulo");
             var request = new RestRequest(Method.POST);
             request.AddHeader("Authorization", string.Format("Bearer {0}", getToken));
@@ -94,14 +94,17 @@ namespace WebApiServiceMobile.Models.Bancos
             if (!string.IsNullOrEmpty(erro))
                 throw new Exception("Não foi Possível Atualizar o Boleto no Banco Mittu " + erro);
 
+            // The local records change only after the bank has answered OK to the registration.
+            AtualizaDadosBoleto(boleto);
+
             System.Diagnostics.Trace.WriteLine($"{DateTime.Now} - {json.nuTituloGerado}");
 
         }
 
         /// <summary>
-        /// Cancels the current title at the bank and, only if that succeeds, moves the local
-        /// receivable to the new number and due date. Any failure throws, so the method returns
-        /// only true.
+        /// Cancels the current title at the bank; AtualizaBoletoMittu moves the local receivable
+        /// to the new number and due date once the new title is registered. Any failure throws,
+        /// so the method returns only true.
         /// </summary>
         private static bool baixaBoletoMittu(Boleto boleto, string url, string token, int codProduto)
         {
@@ -141,9 +144,6 @@ namespace WebApiServiceMobile.Models.Bancos
 
             if (!string.IsNullOrEmpty(erro))
                 throw new Exception("Não foi Possível Atualizar o Boleto no Banco Mittu " + erro);
-
-            // The local records change only after the bank has answered OK to the cancellation.
-            AtualizaDadosBoleto(boleto);
 
             return true;
         }
