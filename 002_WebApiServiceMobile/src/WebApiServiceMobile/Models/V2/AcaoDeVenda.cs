@@ -362,10 +362,9 @@ namespace WebApiServiceMobile.Models.V2
                         // 1899-12-30 base date.
                         if (acaoVendas.proximoContato > new DateTime(1900, 1, 1))
                         {
-                            // ToLocalTime treats a value of kind Unspecified as UTC, so the stored
-                            // day can move by one when the time is near midnight. Only the
-                            // resulting day is kept, at 00:00:00.
-                            DateTime bras_proximoContato = new DateTime(acaoVendas.proximoContato.ToLocalTime().Year, acaoVendas.proximoContato.ToLocalTime().Month, acaoVendas.proximoContato.ToLocalTime().Day, 0, 0, 0);
+                            // The day is kept as given, as the agenda entry above keeps it, at
+                            // 00:00:00.
+                            DateTime bras_proximoContato = new DateTime(acaoVendas.proximoContato.Year, acaoVendas.proximoContato.Month, acaoVendas.proximoContato.Day, 0, 0, 0);
                             command.Parameters.Add("@ProximoContato", SqlDbType.DateTime).Value = bras_proximoContato;
                         }
                         else
@@ -375,10 +374,9 @@ namespace WebApiServiceMobile.Models.V2
 
                         if (acaoVendas.proximoContatoHora > new DateTime(1899, 12, 30, 0, 0, 0))
                         {
-                            // The next-contact time is also converted to local time before its
-                            // date is replaced with the base date. It therefore follows the same
-                            // UTC rule as the date above.
-                            DateTime bras_proximoHora = new DateTime(1899, 12, 30, acaoVendas.proximoContatoHora.ToLocalTime().Hour, acaoVendas.proximoContatoHora.ToLocalTime().Minute, acaoVendas.proximoContatoHora.ToLocalTime().Second);
+                            // The next-contact time is kept as given, as the agenda entry's time,
+                            // and its date is replaced with the base date.
+                            DateTime bras_proximoHora = new DateTime(1899, 12, 30, acaoVendas.proximoContatoHora.Hour, acaoVendas.proximoContatoHora.Minute, acaoVendas.proximoContatoHora.Second);
                             command.Parameters.Add("@ProximoContatoHora", SqlDbType.DateTime).Value = bras_proximoHora;
                         }
                         else
