@@ -692,6 +692,11 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("Prospect Mercado 4960 atribuído ao vendedor|GER4960",
                 Api.Sql($@"SELECT Evento, ""Usuário"" FROM ProspectsVendedoresRoteamentoEventos WHERE CodProspect = {id}"));
             Assert.Equal(Dia, Api.Sql("SELECT date(UltimoRepasse) FROM ProspectsVendedoresRoteamento WHERE Vendedor = 4961"));
+
+            // Without a phone the phone rule is skipped: the catch-all seller takes it, and it is saved with an empty phone.
+            (status, body) = await Api.Post("api/v3/AllManagerProspect", Prospect("Padaria 4960", null, "Rua 4960 B"));
+            Assert.True(status == 200, body);
+            Assert.Equal("4962|", Api.Sql($"SELECT Vendedor, Fone1 FROM Prospects WHERE CodProspect = {(int)Api.Json(body)["id"]}"));
         }
 
         [Fact]

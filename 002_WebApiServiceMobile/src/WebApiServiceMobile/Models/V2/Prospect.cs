@@ -454,7 +454,7 @@ namespace WebApiServiceMobile.Models.V2
         /// </summary>
         internal static void ValidDistribuicao(Prospect prospect)
         {
-            if (prospect.codVendedor == 0 && prospect.fone != "")
+            if (prospect.codVendedor == 0 && !string.IsNullOrEmpty(prospect.fone))
             {
                 // Removes letters from the phone and writes the result back to the lead, so the
                 // cleaned value is the one that gets saved. The range check then uses the first
@@ -636,14 +636,14 @@ namespace WebApiServiceMobile.Models.V2
                             comm.Parameters.Add("@Bairro", SqlDbType.NVarChar).Value = prospect.bairro.Trim();
                             comm.Parameters.Add("@Cidade", SqlDbType.NVarChar).Value = prospect.cidade.Trim();
                             comm.Parameters.Add("@Estado", SqlDbType.NVarChar).Value = prospect.estado.Trim();
-                            // Complement, fax and CPF may be null and are saved as empty strings. Name,
+                            // Complement, phone, fax and CPF may be null and are saved as empty strings. Name,
                             // street and the other address fields must be non-null because they
                             // are trimmed.
                             comm.Parameters.Add("@Complemento", SqlDbType.NVarChar).Value = prospect.complemento?.Trim() ?? "";
                             comm.Parameters.Add("@CEP", SqlDbType.NVarChar).Value = prospect.cep.Trim();
                             comm.Parameters.Add("@GeoLatitude", SqlDbType.Float).Value = prospect.geoLatitude;
                             comm.Parameters.Add("@GeoLongitude", SqlDbType.Float).Value = prospect.geoLongitude;
-                            comm.Parameters.Add("@Fone", SqlDbType.NVarChar).Value = prospect.fone;
+                            comm.Parameters.Add("@Fone", SqlDbType.NVarChar).Value = prospect.fone ?? "";
                             comm.Parameters.Add("@Fax", SqlDbType.NVarChar).Value = prospect.fax ?? "";
                             comm.Parameters.Add("@Email", SqlDbType.NVarChar).Value = prospect.emailUrl;
                             comm.Parameters.Add("@CodDEInteresse", SqlDbType.Int).Value = prospect.codDEInteresse;
@@ -687,7 +687,7 @@ namespace WebApiServiceMobile.Models.V2
 
                                 comm2.Parameters.Add("@CodProspect", SqlDbType.Int).Value = prospect.codProspect;
                                 comm2.Parameters.Add("@Nome", SqlDbType.NVarChar).Value = prospect.nome.Trim();
-                                comm2.Parameters.Add("@Fone", SqlDbType.NVarChar).Value = prospect.fone;
+                                comm2.Parameters.Add("@Fone", SqlDbType.NVarChar).Value = prospect.fone ?? "";
                                 comm2.Parameters.Add("@Fax", SqlDbType.NVarChar).Value = prospect.fax ?? "";
                                 comm2.Parameters.Add("@Email", SqlDbType.NVarChar).Value = prospect.emailUrl;
                                 comm2.Parameters.Add("@CodDEOrigem", SqlDbType.Int).Value = prospect.codDEOrigem;
