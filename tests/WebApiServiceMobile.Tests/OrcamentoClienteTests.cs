@@ -293,6 +293,13 @@ namespace WebApiServiceMobile.Tests
             Assert.False((bool)await Get("api/OrcamentoFechamento?codProspect=2119"));
             Assert.Equal("Liberado", (string)Api.Json((await Api.Post("api/Veiculo", orcamento, Servico)).Body));
 
+            // A vehicle whose contract date the database can't hold (year 202, mistyped) fails the save; the quote keeps its items.
+            var recusado = (JObject)orcamento.DeepClone();
+            recusado["veiculos"] = new JArray(new JObject { ["placa"] = "DEF2019", ["vencimentoContrato"] = "0202-05-10T00:00:00" }, orcamento["veiculos"][0]);
+            recusado["usuario"] = "vendedor2019";
+            Assert.Equal(500, (await Api.Post("api/Orcamento?visualizaPdf=false", recusado, Servico)).Status);
+            Assert.Equal("2020|ABC2019", Api.Sql(@"SELECT p.CodProduto, v.Placa FROM ""OrçamentosProdutos"" p JOIN ""OrçamentosVeículos"" v ON v.""Planílha"" = p.""Planílha"" WHERE p.""Planílha"" = 2019"));
+
             orcamento["CGCCPF"] = "98765432100";
             orcamento["cep"] = "01310100";
             orcamento["usuario"] = "vendedor2019";

@@ -3666,6 +3666,9 @@ namespace WebApiServiceMobile.Models.V2
                     using (var cmd = new SqlCommand())
                     {
                         cmd.Connection = conn;
+                        // The quote and its items are written in one transaction: when a write fails, the items
+                        // deleted before it come back (the connection rolls it back when it closes uncommitted).
+                        cmd.Transaction = conn.BeginTransaction();
 
                         if (orcamento.codInterno == 0)
                         {
@@ -3809,7 +3812,8 @@ namespace WebApiServiceMobile.Models.V2
                             {
                                 using (SqlCommand cmdPro = new SqlCommand())
                                 {
-                                    cmdPro.Connection = connPro;
+                                    cmdPro.Connection = conn;
+                                    cmdPro.Transaction = cmd.Transaction;
 
                                     decimal valMonitoramento = produto.precoVenda - (produto.precoVenda * (orcamento.pDesconto / 100));
 
@@ -3863,7 +3867,8 @@ namespace WebApiServiceMobile.Models.V2
                             {
                                 using (SqlCommand cmdSer = new SqlCommand())
                                 {
-                                    cmdSer.Connection = connSer;
+                                    cmdSer.Connection = conn;
+                                    cmdSer.Transaction = cmd.Transaction;
                                     cmdSer.CommandText = @"Insert Into OrçamentoServiços 
                                                             (CodServiço, Quantidade, Unitário, Total, CobraLocado, Planílha, Descrição, ContaPontos, Custo, CustoTotal, Bruto, TotalBruto, GrupoOrçamento, PreçoReal) Values 
                                                             (@CodServico, @Quantidade, @Unitario, @Total, @CobraLocado, @Planilha, @Descricao, @ContaPontos, @Custo, @CustoTotal, @Bruto, @TotalBruto, @GrupoOrcamento, @PrecoReal)";
@@ -3902,7 +3907,8 @@ namespace WebApiServiceMobile.Models.V2
                             {
                                 using (SqlCommand cmdSerAd = new SqlCommand())
                                 {
-                                    cmdSerAd.Connection = connSerAd;
+                                    cmdSerAd.Connection = conn;
+                                    cmdSerAd.Transaction = cmd.Transaction;
                                     cmdSerAd.CommandText = "Insert Into OrçamentosServiçosAdicionais (Planílha, CodServiço, ValorServiço, Manutenção, Observações, Quantidade, DescontoTotal) Values (@Planilha, @CodServico, @ValorServico, @Manutencao, @Observacoes, @Quantidade, @DescontoTotal)";
 
                                     cmdSerAd.Parameters.Add("@Planilha", SqlDbType.Int).Value = orcamento.planilha;
@@ -3936,7 +3942,8 @@ namespace WebApiServiceMobile.Models.V2
                                     cmd.CommandText = $"Delete From OrçamentosVeículosServiçosAdicionais Where Planílha={orcamento.planilha} AND CodVeículoOrc = {veiculo.codInterno}";
                                     cmd.ExecuteNonQuery();
 
-                                    cmdVeiculo.Connection = connVeiculo;
+                                    cmdVeiculo.Connection = conn;
+                                    cmdVeiculo.Transaction = cmd.Transaction;
                                     cmdVeiculo.CommandText = @"Insert Into OrçamentosVeículos 
                                                             (Planílha, Placa, Observações, Modelo, Combustível, Ano, Cor, Renavam, Chassis, Panico, DataVencimentoContrato, Seguro, ValorSeguro, 
                                                             Assistência, ValorAssistência, UsaBloqueio, ValorBloqueio, ReleInvertido, ValorRastreamento, ValorLocação, Voltagem, TipoVeículo,
@@ -4018,7 +4025,8 @@ namespace WebApiServiceMobile.Models.V2
 
                                 using (SqlCommand cmdVeiculoSerAd = new SqlCommand())
                                 {
-                                    cmdVeiculoSerAd.Connection = connVeiculo;
+                                    cmdVeiculoSerAd.Connection = conn;
+                                    cmdVeiculoSerAd.Transaction = cmd.Transaction;
                                     veiculo.servicosAdicionais.ForEach(veiculoServAd =>
                                     {
                                         cmdVeiculoSerAd.CommandText = @"Insert Into OrçamentosVeículosServiçosAdicionais 
@@ -4053,7 +4061,8 @@ namespace WebApiServiceMobile.Models.V2
                                 {
                                     using (SqlCommand cmdOrcCond = new SqlCommand())
                                     {
-                                        cmdOrcCond.Connection = connOrcCond;
+                                        cmdOrcCond.Connection = conn;
+                                        cmdOrcCond.Transaction = cmd.Transaction;
                                         cmdOrcCond.CommandText = "Insert Into OrçamentosCondições (Planílha, Condição) Values (@Planilha, @Condicao)";
 
                                         cmdOrcCond.Parameters.Clear();
@@ -4064,6 +4073,8 @@ namespace WebApiServiceMobile.Models.V2
                                 });
                             }
                         }
+
+                        cmd.Transaction.Commit();
                     }
                 }
 
