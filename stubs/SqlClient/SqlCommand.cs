@@ -223,7 +223,7 @@ namespace System.Data.SqlClient
             sql = sql.Trim();
             Console.Error.WriteLine("[SqlClient stand-in] " + msg + "\n  T-SQL: " + (sql.Length > 1000 ? sql.Substring(0, 1000) + " ..." : sql));
             if (chave != null) return new SqlException(chave, e, 547);
-            var m = Regex.Match(msg, @"no such (column|table): (?:\w+\.)?(.+)$");
+            var m = Regex.Match(Regex.Replace(msg, @"^table \S+ has no column named ", "no such column: "), @"no such (column|table): (?:\w+\.)?(.+)$");   // also an INSERT's column list
             if (!m.Success) return new SqlException(msg, e);
             bool coluna = m.Groups[1].Value == "column";
             return new SqlException((coluna ? "Invalid column name '" : "Invalid object name '") + m.Groups[2].Value.Trim() + "'.", e, coluna ? 207 : 208);
