@@ -227,6 +227,11 @@ namespace WebApiServiceMobile.Tests
             Assert.True(status == 200, body);
             int codSemFax = (int)Api.Json(body)["codProspect"];
             Assert.Equal("Quitanda Sem Fax||Quitanda Sem Fax|", Api.Sql($"SELECT p.Nome, p.Fax, c.Nome, c.Fax FROM Prospects p JOIN ProspectsContatos c ON c.CodProspect = p.CodProspect WHERE p.CodProspect = {codSemFax}"));
+            // An error naming OrigemSistema that is no missing column (an empty origin, bound as null, is a parameter not
+            // supplied) is answered at once, not retried without end.
+            (status, body) = await Api.Post("api/Prospect?origemSistema=", NovoProspect(1080, "Quitanda Sem Origem", "Rua da Origem", "3"), Vendedor);
+            Assert.Equal(500, status);
+            Assert.Equal("0", Api.Sql("SELECT COUNT(*) FROM Prospects WHERE Nome = 'Quitanda Sem Origem'"));
 
             // An open and a closed quote of the prospect; the edit carries the new address and name to the open one.
             Api.Sql($@"INSERT INTO ""Orçamentos"" (CodInterno, ""Planílha"", Empresa, Prospect, Status, ""Endereço"", ""Número"", ClienteNome) VALUES

@@ -721,11 +721,13 @@ namespace WebApiServiceMobile.Models.V2
             }
             catch (Exception error)
             {
-                // When an error mentions OrigemSistema, the column is added to the database and
-                // the whole save is tried again from the start. The failed insert was rolled back
-                // by then. Other errors are rethrown as they are (the duplicate-prospect exceptions
-                // keep their type for AllManagerProspectController).
-                if (error.ToString().Contains("OrigemSistema"))
+                // When the OrigemSistema column is missing (SQL Server error 207, invalid column
+                // name, naming it), the column is added to the database and the whole save is
+                // tried again from the start. The failed insert was rolled back by then. Other
+                // errors, those naming OrigemSistema for another reason too, are rethrown as they
+                // are (the duplicate-prospect exceptions keep their type for
+                // AllManagerProspectController).
+                if ((error as SqlException)?.Number == 207 && error.ToString().Contains("OrigemSistema"))
                 {
                     AtualizaBancoScripts.AdicionaCampoOrigemSistema();
 
