@@ -985,19 +985,20 @@ def geocoding(p):
                              "location_type": "ROOFTOP" if tipo == "street_address" else "APPROXIMATE"},
                 "place_id": f"stand-in-{digitos(e['cep'])}-{tipo}"}
 
+    conhecidos = [e for e in SEMENTES["enderecos"] if "lat" in e]
     resultados = []
     if p.query.get("latlng"):
         try:
             lat, lng = (float(x) for x in p.query["latlng"].replace(" ", "").split(","))
         except ValueError:
             return js({"error_message": "Invalid request. Invalid 'latlng' parameter.", "results": [], "status": "INVALID_REQUEST"})
-        perto = min(SEMENTES["enderecos"], key=lambda e: math.hypot(e["lat"] - lat, e["lng"] - lng))
+        perto = min(conhecidos, key=lambda e: math.hypot(e["lat"] - lat, e["lng"] - lng))
         if math.hypot(perto["lat"] - lat, perto["lng"] - lng) <= 0.02:
             resultados = [resultado(perto, "street_address"), resultado(perto, "route")]
     elif p.query.get("address"):
         consulta = normalizar(p.query["address"])
         so_cep = re.fullmatch(r"\d{8}", consulta.replace(" ", ""))
-        for e in SEMENTES["enderecos"]:
+        for e in conhecidos:
             if so_cep and digitos(e["cep"]) == consulta.replace(" ", ""):
                 resultados.append(resultado(e, "postal_code"))
             elif not so_cep and (normalizar(e["logradouro"]) in consulta or digitos(e["cep"]) in digitos(consulta)):

@@ -955,6 +955,8 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("Bento Gonçalves|95700-000", $"{endereco["cidade"]}|{endereco["cep"]}");
             endereco = await Get("api/Endereco?cep=95700123&isCep=false");          // without a hyphen: its prefix 95700, as 95700-000
             Assert.Equal("Bento Gonçalves|95700-000", $"{endereco["cidade"]}|{endereco["cep"]}");
+            endereco = await Get("api/Endereco?cep=95700123&isCep=true");           // ViaCEP knows it, geocoding only as 95700-000
+            Assert.Equal("Rua Nova|-29.1662|-51.5165", $"{endereco["endereco"]}|{endereco["geoLatitude"]}|{endereco["geoLongitude"]}");
 
             var (status, body) = await Api.Get("api/Endereco?cep=12345-678&isCep=false", Servico);
             Assert.Equal(500, status);
