@@ -471,6 +471,8 @@ def mittu(p):
             return js({"cdErro": "401", "msgErro": "Token inválido ou expirado."}, 401)
         corpo = p.json() or {}
         numero = str(corpo.get("nuTitulo", ""))
+        if acao == "registrartitulo" and len(digitos(str(corpo.get("nuCpfcnpjPagador", "")))) not in (11, 14):
+            return js({"cdErro": "422", "msgErro": "CPF/CNPJ do pagador inválido."}, 422)
         with trava:
             titulos = estado["mittu"]["titulos"]
             if acao == "registrartitulo":

@@ -422,6 +422,15 @@ namespace WebApiServiceMobile.Tests
             Assert.Equal("12000", (string)titulo["vlNominalTitulo"]);
             Assert.Equal(1, (int)titulo["cdIndCpfcnpjPagador"]);
             Assert.Equal("95700|123", $"{titulo["cepPagador"]}|{titulo["complementoCepPagador"]}");
+
+            // The bank refuses the registration of a customer without a CPF/CNPJ: the receivable keeps its due date
+            // and is not archived.
+            Cliente(5182, 5180);
+            Api.Sql(@"UPDATE Clientes SET CGCCPF = '', ""CEPCobrança"" = '95700-123' WHERE CodCliente = 5182;");
+            Duplicata(5182, 5182, 5180, 5181, "00000005182", 80m, "2025-01-10");
+            resposta = await Api.Get("api/Boletos?nossoNumero=00000005182&codigoCliente=5182&codBanco=237");
+            Assert.NotEqual(200, resposta.Status);
+            Assert.Equal("2025-01-10 00:00:00.000|0", Api.Sql(@"SELECT Vencimento || '|' || (SELECT COUNT(*) FROM ContasReceberEliminadas WHERE CodInternoOriginal = 5182) FROM ContasReceber WHERE CodInterno = 5182"));
         }
 
         [Fact]
